@@ -1,0 +1,11 @@
+namespace Telrarel.Hive.DataAccess.Common
+{
+    public interface IChromatogramPoint
+    {
+        /// <summary>
+        /// Each point pairs a retention time with its measured intensity.
+        /// </summary>
+        double RetentionTime { get; }
+        double Intensity { get; }
+    }
+}

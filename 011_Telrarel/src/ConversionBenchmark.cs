@@ -1,0 +1,247 @@
+using System;
+using System.Diagnostics;
+
+/// <summary>
+/// 整数のバイト変換処理の計測クラス
+/// </summary>
+internal sealed class ConversionBenchmark
+{
+    /// <summary>ストップウォッチ</summary>
+    private Stopwatch stopwatch = new Stopwatch();
+
+    /// <summary>
+    /// コンストラクタ
+    /// </summary>
+    public ConversionBenchmark()
+    {
+    }
+
+    /// <summary>
+    /// 計測処理
+    /// </summary>
+    public static void RunBenchmarks()
+    {
+        var tester = new ConversionBenchmark();
+
+        // Each level from 2 to 26 runs all six integer kinds, so there are 25 × 6 = 150 timed
+        // runs.
+        for (int level = 2; level <= 26; level++)
+        {
+            tester.TestCompressor(StringLookup.nu(-1660142059), level, 0, 0);
+            tester.TestCompressor(StringLookup.nu(-1660142056), level, 0, 0);
+            tester.TestCompressor(StringLookup.nu(-1660141844), level, 0, 0);
+            tester.TestCompressor(StringLookup.nu(-1660141837), level, 0, 0);
+            tester.TestCompressor(StringLookup.nu(-1660141881), level, 0, 0);
+            tester.TestCompressor(StringLookup.nu(-1660141878), level, 0, 0);
+        }
+    }
+
+    /// <summary>
+    /// テスト
+    /// </summary>
+    /// <param name="kind">種別</param>
+    /// <param name="level">レベル</param>
+    /// <param name="expectedConsumed">予測する消費文字数</param>
+    /// <param name="expectedProduced">予測する書き出し文字数</param>
+    private void TestCompressor(string kind, int level, int expectedConsumed, int expectedProduced)
+    {
+        // The expected counts are passed through to the output and the codec; RunBenchmarks always
+        // passes 0 for both.
+        Console.WriteLine(StringLookup.nu(-1660141858), kind, level, expectedConsumed, expectedProduced);
+
+        stopwatch.Reset();
+        stopwatch.Start();
+
+        // 処理した件数
+        ulong count = 0;
+
+        BinaryIntegerCodec codec;
+        if (kind == StringLookup.nu(-1660142059))
+        {
+            codec = new BinaryIntegerCodec(level, false);
+
+            // The i < ushort.MaxValue check stops i++ from wrapping to 0; the break below handles
+            // the case where the maximum equals ushort.MaxValue.
+            for (ushort i = (ushort)codec.mx().Value; i <= codec.mw().Value && i < ushort.MaxValue; i++)
+            {
+                var array = codec.nc(i, expectedConsumed, level);
+                // Each value is encoded and then decoded, and any mismatch is printed instead of
+                // thrown, so one run reports every failing value.
+                ushort ret = codec.ni(array, expectedConsumed);
+                if (i != ret)
+                {
+                    Console.WriteLine(StringLookup.nu(-1660142228), ret, i, kind);
+                }
+
+                count++;
+                // The break runs on the last value, so the maximum is still tested, but i++ never
+                // runs past it and cannot overflow.
+                if (i == codec.mw().Value)
+                {
+                    break;
+                }
+            }
+
+            // One past the maximum is tested to see whether the codec reports it as out of range;
+            // a message is printed when na returns true.
+            if (codec.na(codec.mw().Value + 1UL))
+            {
+                Console.WriteLine(StringLookup.nu(-1660142299), kind);
+            }
+        }
+        else if (kind == StringLookup.nu(-1660142056))
+        {
+            codec = new BinaryIntegerCodec(level, true);
+
+            for (short j = (short)codec.mz().Value; j <= codec.my().Value && j < short.MaxValue; j++)
+            {
+                var array = codec.nc(j, expectedConsumed, level);
+                short ret = codec.nj(array, expectedConsumed);
+                if (j != ret)
+                {
+                    Console.WriteLine(StringLookup.nu(-1660142228), ret, j, kind);
+                }
+
+                count++;
+                if (j == codec.my().Value)
+                {
+                    break;
+                }
+            }
+
+            // For signed kinds, both one below the minimum and one above the maximum are tested;
+            // each is cast to ulong before the call.
+            if (codec.na((ulong)(codec.mz().Value - 1L)))
+            {
+                Console.WriteLine(StringLookup.nu(-1660142299), kind);
+            }
+
+            if (codec.na((ulong)(codec.my().Value + 1L)))
+            {
+                Console.WriteLine(StringLookup.nu(-1660142299), kind);
+            }
+        }
+        else if (kind == StringLookup.nu(-1660141844))
+        {
+            codec = new BinaryIntegerCodec(level, false);
+
+            for (uint k = (uint)codec.mx().Value; k <= codec.mw().Value && k < uint.MaxValue; k++)
+            {
+                var array = codec.nc(k, expectedConsumed, level);
+                uint ret = codec.ng(array, expectedConsumed);
+                if (k != ret)
+                {
+                    Console.WriteLine(StringLookup.nu(-1660142228), ret, k, kind);
+                }
+
+                count++;
+                if (k == codec.mw().Value)
+                {
+                    break;
+                }
+            }
+
+            if (codec.na(codec.mw().Value + 1UL))
+            {
+                Console.WriteLine(StringLookup.nu(-1660142299), kind);
+            }
+        }
+        else if (kind == StringLookup.nu(-1660141837))
+        {
+            codec = new BinaryIntegerCodec(level, true);
+
+            for (int l = (int)codec.mz().Value; l <= codec.my().Value && l < int.MaxValue; l++)
+            {
+                var array = codec.nc(l, expectedConsumed, level);
+                int ret = codec.nh(array, expectedConsumed);
+                if (l != ret)
+                {
+                    Console.WriteLine(StringLookup.nu(-1660142228), ret, l, kind);
+                }
+
+                count++;
+                if (l == codec.my().Value)
+                {
+                    break;
+                }
+            }
+
+            if (codec.na((ulong)(codec.mz().Value - 1L)))
+            {
+                Console.WriteLine(StringLookup.nu(-1660142299), kind);
+            }
+
+            if (codec.na((ulong)(codec.my().Value + 1L)))
+            {
+                Console.WriteLine(StringLookup.nu(-1660142299), kind);
+            }
+        }
+        else if (kind == StringLookup.nu(-1660141881))
+        {
+            codec = new BinaryIntegerCodec(level, false);
+
+            // The ulong loop has no type-limit guard, so the break on the maximum is the only
+            // thing that stops the loop if that maximum is ulong.MaxValue.
+            for (ulong m = codec.mx().Value; m <= codec.mw().Value; m++)
+            {
+                var array = codec.nc(m, expectedConsumed, level);
+                ulong ret = codec.ne(array, expectedConsumed);
+                if (m != ret)
+                {
+                    Console.WriteLine(StringLookup.nu(-1660142228), ret, m, kind);
+                }
+
+                count++;
+                if (m == codec.mw().Value)
+                {
+                    break;
+                }
+            }
+
+            // When mw is ulong.MaxValue, adding 1UL wraps to 0 in an unchecked context, so 0 is
+            // the value tested.
+            if (codec.na(codec.mw().Value + 1UL))
+            {
+                Console.WriteLine(StringLookup.nu(-1660142299), kind);
+            }
+        }
+        else if (kind == StringLookup.nu(-1660141878))
+        {
+            codec = new BinaryIntegerCodec(level, true);
+
+            for (long n = codec.mz().Value; n <= codec.my().Value; n++)
+            {
+                var array = codec.nc(n, expectedConsumed, level);
+                long ret = codec.nf(array, expectedConsumed);
+                if (n != ret)
+                {
+                    Console.WriteLine(StringLookup.nu(-1660142228), ret, n, kind);
+                }
+
+                count++;
+                if (n == codec.my().Value)
+                {
+                    break;
+                }
+            }
+
+            // If mz is long.MinValue, subtracting 1 wraps to long.MaxValue in an unchecked
+            // context.
+            if (codec.na((ulong)(codec.mz().Value - 1L)))
+            {
+                Console.WriteLine(StringLookup.nu(-1660142299), kind);
+            }
+
+            if (codec.na((ulong)(codec.my().Value + 1L)))
+            {
+                Console.WriteLine(StringLookup.nu(-1660142299), kind);
+            }
+        }
+
+        stopwatch.Stop();
+        // The elapsed time covers the whole run, including the round trips, the bound checks and
+        // every console write.
+        Console.WriteLine(StringLookup.nu(-1660142325), kind, stopwatch.Elapsed, count);
+        Console.WriteLine();
+    }
+}

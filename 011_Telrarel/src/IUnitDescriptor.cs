@@ -1,0 +1,9 @@
+/// <summary>
+/// Names and describes a unit record.
+/// </summary>
+internal interface IUnitDescriptor
+{
+	string GetName();
+
+	string GetDescription();
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// A unit descriptor that also carries a typed value.
+/// </summary>
+internal interface IValueDescriptor<T> : IUnitDescriptor
+{
+	T GetValue();
+}

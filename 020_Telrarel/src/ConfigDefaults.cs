@@ -1,0 +1,6 @@
+/// <summary>
+/// Has no members of its own.
+/// </summary>
+internal sealed class ConfigDefaults
+{
+}

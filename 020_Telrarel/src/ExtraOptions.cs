@@ -1,0 +1,6 @@
+/// <summary>
+/// Adds no members to CvParamContainer.
+/// </summary>
+internal sealed class ExtraOptions : CvParamContainer
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Has no members; it carries meaning only as a type.
+/// </summary>
+internal sealed class EmptyMarker
+{
+}

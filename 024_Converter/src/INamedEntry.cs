@@ -1,0 +1,8 @@
+/// <summary>
+/// Minimal name-and-description contract used by all attribute entries.
+/// </summary>
+internal interface INamedEntry
+{
+    string GetName();
+    string GetDescription();
+}

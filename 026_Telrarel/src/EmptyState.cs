@@ -1,0 +1,4 @@
+/// <summary>
+/// Has no members; it only serves as a type.
+/// </summary>
+internal sealed class EmptyState{public EmptyState() { }}

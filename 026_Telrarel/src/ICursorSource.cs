@@ -1,0 +1,7 @@
+/// <summary>
+/// Creates a new untyped cursor on each call.
+/// </summary>
+internal interface ICursorSource
+{
+    ICursor CreateCursor();
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// Display text for an item shown to users.
+/// </summary>
+internal interface INamed
+{
+    string DisplayName();
+
+    string Description();
+}

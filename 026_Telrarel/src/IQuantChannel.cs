@@ -1,0 +1,13 @@
+using Telrarel.ALROLIA.Common;
+
+/// <summary>
+/// A detector channel that also performs quantification on paired arrays.
+/// </summary>
+internal interface IQuantChannel : IDetectorChannel, ILabelHolder, ILifecycle
+{
+    AlroliaQuanAnalysisTypes AnalysisType();
+
+    void AnalysisType(AlroliaQuanAnalysisTypes p0);
+
+    void Quantify(double[] p0, double[] p1);
+}

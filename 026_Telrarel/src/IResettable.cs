@@ -1,0 +1,7 @@
+/// <summary>
+/// Returns an object to its starting state.
+/// </summary>
+internal interface IResettable
+{
+    void Reset();
+}
