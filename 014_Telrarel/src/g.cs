@@ -2,11 +2,13 @@ using Telrarel.ALROLIA.Common;
 using System;
 
 /// <summary>
-/// First, last and step describe which scans are taken; GetCount has no setter here.
+/// First, last and step describe which scans are taken.
 /// </summary>
 internal interface IScanSettings : ISourceContainer, IResettable
 {
 	int GetCount();
+
+	void SetCount(int value);
 
 	int GetFirstIndex();
 
@@ -42,6 +44,8 @@ internal interface IFrameInfo : IDetectorSettings, ISourceContainer, IResettable
 internal interface IFrameSettings : ISourceContainer, IResettable
 {
 	uint GetMsLevel();
+
+	void SetMsLevel(ushort value);
 
 	/// <summary>
 	/// Nullable getters let a frame report a value as absent instead of as zero.

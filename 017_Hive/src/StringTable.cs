@@ -123,7 +123,7 @@ internal static partial class StringTable
                     {
                         // Folds every buffer value into the accumulator. The order matters because
                         // step changes each round.
-                        while (values.MoveNext())
+                        while (values.HasNextRecord())
                         {
                             int value = values.ReadValue();
                             accumulator ^= value - step;

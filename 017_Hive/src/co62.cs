@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.CompilerServices;
 
 internal interface IRefreshable
@@ -8,7 +9,7 @@ internal interface IRefreshable
 /// <summary>
 /// Combines record reading with a refresh hook and a typed read.
 /// </summary>
-internal interface IValueSource<T0> : IRecordReader, IRefreshable
+internal interface IValueSource<T0> : IRecordReader, IRefreshable, IDisposable
 {
     /// <summary>
     /// Marked as a special name, so the compiler treats it like an accessor-style member.

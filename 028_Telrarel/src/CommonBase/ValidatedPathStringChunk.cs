@@ -18,6 +18,16 @@ namespace Telrarel.CommonBase
 
         public string Chunk { get; protected set; }
         public bool IsValid { get; protected set; }
+        public bool IsIssue => !IsValid;
+        public ValidatedPathStringChunk TContentsOrException => this;
+
+        /// <summary>
+        /// The exception that tells of an issue chunk, or null for a valid one.
+        /// </summary>
+        public Exception DataOrException()
+        {
+            return IsValid ? null : new ArgumentException($"characters above U+00FF in \"{Chunk}\"");
+        }
 
         public override bool Equals(object obj)
         {

@@ -9,6 +9,9 @@ namespace Telrarel.ALROLIA.Common
         Undef = 0,
         [System.Obsolete("Instead of this, should use MS_Spectra, MS_Fixed or MS_Reference")]
         MS = 10,
+        SIM = (byte)(MS + 1),
+        MSChrom = (byte)(MS + 2),
+        IC = (byte)(MS + 3),
         MS_Reference = (byte)(MS + 5),
         MS_Spectra = (byte)(MS + 6),
         MS_Fixed = (byte)(MS + 7),
@@ -18,6 +21,11 @@ namespace Telrarel.ALROLIA.Common
         Analog_VL = (byte)(Analog + 2),
         Analog_UV = (byte)(Analog + 3),
         Analog_CCAD = (byte)(Analog + 4),
+        AnalogChromatogram = (byte)(Analog + 5),
+        AnalogMassSpec = (byte)(Analog + 6),
+        AnalogSpectrum = (byte)(Analog + 7),
+        AnalogTrace = (byte)(Analog + 8),
+        LCChromatogram = (byte)(Analog + 9),
         Other = 99,
     }
 }

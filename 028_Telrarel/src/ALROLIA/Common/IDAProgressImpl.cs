@@ -292,11 +292,12 @@ namespace Telrarel.ALROLIA.Common
         }
 
         /// <summary>
-        /// Recomputes this node from the weighted sum of its children whenever one of them changes.
+        /// Recomputes this node from the sum of its children whenever one of them changes; each
+        /// child's ProgressToReport already carries its weight.
         /// </summary>
         void ReportSelfProgressBase(object sender, IDAProgressChangedEventArgs e)
         {
-            SetProgressToReport( _sonProgresses?.Sum(son => son.WeightFactor * son.ProgressToReport) ?? 0);
+            SetProgressToReport( _sonProgresses?.Sum(son => son.ProgressToReport) ?? 0);
 
             if (ProgressToReport != _progressValue4Comparison)
             {

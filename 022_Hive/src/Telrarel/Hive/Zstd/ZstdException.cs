@@ -1,4 +1,5 @@
 using System;
+using ZstdSharp.Unsafe;
 
 namespace Telrarel.Hive.Zstd
 {

@@ -4,7 +4,7 @@ namespace Telrarel.ALROLIA.Common
     {
         /// <summary>
         /// Returns the more severe of the two results (Error &gt; Warning &gt; Information &gt;
-        /// Success), so folding a batch with Combine yields its worst outcome.
+        /// NA), so folding a batch with Combine yields its worst outcome.
         /// </summary>
         public static AlroliaConversionResultTypes Combine(this AlroliaConversionResultTypes res1, AlroliaConversionResultTypes res2)
         {
@@ -19,12 +19,12 @@ namespace Telrarel.ALROLIA.Common
                         : AlroliaConversionResultTypes.Warning;
 
                 case AlroliaConversionResultTypes.Information:
-                    return res2 != AlroliaConversionResultTypes.Success
+                    return res2 != AlroliaConversionResultTypes.NA
                         ? res2
                         : AlroliaConversionResultTypes.Information;
             }
 
-            // Success, or any value not listed above, defers entirely to res2.
+            // NA, or any value not listed above, defers entirely to res2.
             return res2;
         }
     }
