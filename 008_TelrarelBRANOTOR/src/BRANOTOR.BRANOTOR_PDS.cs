@@ -1,6 +1,5 @@
 namespace Telrarel.BRANOTOR {
     using Zenronex.Files;
-    using Telrarel.BRANOTOR.MS;
 // ========================================================================================= //
     public enum BRANOTOR_PDS_VERSION_ID {
         /// <summary>

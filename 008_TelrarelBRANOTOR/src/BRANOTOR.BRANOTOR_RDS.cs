@@ -1,7 +1,6 @@
 namespace Telrarel.BRANOTOR {
     using System;
     using System.Collections.Generic;
-    using Telrarel.BRANOTOR.MS;
 
 	using System.Linq;
 	using System.Dynamic;

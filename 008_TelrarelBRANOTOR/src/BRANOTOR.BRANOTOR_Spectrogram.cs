@@ -4,7 +4,6 @@ namespace Telrarel.BRANOTOR {
 
     using Zenronex.Files;
 
-    using Telrarel.BRANOTOR.MS;
 
 // ========================================================================================= //
 	/// <summary>

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using Zenronex.Files;
 using Telrarel.BRANOTOR;
-using Telrarel.BRANOTOR.MS;
 
 namespace Telrarel.BRANOTOR {
 	/// <summary>

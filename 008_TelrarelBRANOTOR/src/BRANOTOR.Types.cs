@@ -54,6 +54,7 @@ namespace Telrarel.BRANOTOR {
 	[Flags]
 	public enum BRANOTORConvert_RequiredFunctoinTypes : int {
 		NA = 0,
+		Undef = NA,
 		Qual = 1,
 		Quant = 2,
 		Both = 3,
@@ -74,6 +75,7 @@ namespace Telrarel.BRANOTOR {
 	public enum BRANOTOR_DATA_INTENSITY_UNIT : byte {
 		Blank = 0,
 		None = 1,
+		INTENSITY_UNIT_NON = None,
 		Count = 2,
 		pA = 3,
 		microV = 4,
@@ -87,6 +89,7 @@ namespace Telrarel.BRANOTOR {
 	public enum BRANOTOR_DATA_MASS_UNIT : byte {
 		Blank = 0,
 		None = 1,
+		MASS_UNIT_NON = None,
 		MoverZ = 2,
 		amu = 3,
 		Th = 4,
@@ -100,6 +103,7 @@ namespace Telrarel.BRANOTOR {
 	public enum BRANOTOR_DATA_SEPARATION_UNIT : byte {
 		Blank = 0,
 		None = 1,
+		SEPARATION_UNIT_NON = None,
 		Min = 2,
 		Sec = 3,
 		Hour = 4,
@@ -118,6 +122,7 @@ namespace Telrarel.BRANOTOR {
 
 	public enum BRANOTOR_FILE_COMPAT : int {
 		BRANOTOR_FILE_COMPAT_UNK = 0,
+		BRANOTOR_FILE_COMPAT_NON = BRANOTOR_FILE_COMPAT_UNK,
 		BRANOTOR_FILE_COMPAT_RP_V1 = 11,
 		BRANOTOR_FILE_COMPAT_MR_V1 = 21,
 		BRANOTOR_FILE_COMPAT_XA_V1 = 31,
@@ -135,6 +140,7 @@ namespace Telrarel.BRANOTOR {
 
 	public enum BRANOTOR_FUNC_TYPE : byte {
 		BRANOTOR_FUNC_UNDEF = 0,
+		BRANOTOR_FUNC_UNKNOWN = BRANOTOR_FUNC_UNDEF,
 		BRANOTOR_FUNC_MS = 10,
 		BRANOTOR_FUNC_MS_REFERENCE = 15,
 		BRANOTOR_FUNC_PDA = 20,
@@ -144,6 +150,7 @@ namespace Telrarel.BRANOTOR {
 		BRANOTOR_FUNC_ANALOG_UV = 33,
 		BRANOTOR_FUNC_ANALOG_CCAD = 34,
 		BRANOTOR_FUNC_OTHER = 99,
+		ANY = 255,
 	}
 
 	public enum BRANOTOR_MASSCHRO_TYPE : int {
@@ -153,7 +160,7 @@ namespace Telrarel.BRANOTOR {
 	}
 
 	[Flags]
-	public enum BRANOTOR_OUTFILE_OPTIONS : byte {
+	public enum BRANOTOR_OUTFILE_OPTIONS : ushort {
 		Nothing = 0,
 		Append = 1,
 		Overwrite = 2,
@@ -162,6 +169,8 @@ namespace Telrarel.BRANOTOR {
 		BackupDest = 16,
 		SeparateFiles = 32,
 		UseSampleFileName = 64,
+		DigitizeTofSegment = 128,
+		JeolMsFile = 256,
 		/// <summary>
 		/// AllForSingleFile is 1 | 4 | 8 | 16 = 29; it never includes Overwrite.
 		/// </summary>
@@ -209,6 +218,8 @@ namespace Telrarel.BRANOTOR {
 	public enum BRANOTOR_RangeOpt_InEx : int {
 		Include = 0,
 		Exclude = 1,
+		Included = Include,
+		Excluded = Exclude,
 	}
 
 	/// <summary>

@@ -5,6 +5,7 @@ using System.Text.RegularExpressions;
 using System.IO;
 using System.ComponentModel;
 using Telrarel.ABFCvt;
+using ConverterStatusCode = Telrarel.ABFCvt.ABFConverterResult.STATUS;
 
 namespace Telrarel.BRANOTOR
 {

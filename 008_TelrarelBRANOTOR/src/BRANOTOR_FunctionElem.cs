@@ -15,7 +15,7 @@ namespace Telrarel.BRANOTOR
     //   RAW Measurement Data Function
     //      Bottom layer of data
     // ***********************************
-    public class BRANOTOR_FunctionElem : BRANOTOR_Function {
+    public partial class BRANOTOR_FunctionElem : BRANOTOR_Function {
         BRANOTOR_FUNC_TYPE funcType;
         int funcNumber;
         /// <summary>

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 
-using Zenronex.Base;
 using Zenronex.Files;
 
 using GCHandle = System.Runtime.InteropServices.GCHandle;
@@ -42,7 +41,7 @@ namespace Telrarel.BRANOTOR {
 				string strHeadId;
 				// The first four characters of the record identify the version head.
 				DAT.UnpackData(4, out strHeadId);
-				var verId = BranotorPdsHead.ToVersionId(strHeadId);
+				var verId = PdsVersionTable.ToVersionId(strHeadId);
 				// An unrecognised head is read as initialization data. It is yielded at most once,
 				// and the walk ends there.
 				if (verId == BRANOTOR_PDS_VERSION_ID.PDS_VERSION_UNK) {
@@ -198,6 +197,7 @@ namespace Telrarel.BRANOTOR {
 		///  This enumeration clarifies an order of Chromatograms which is prepared by Zenronex.
 		/// </summary>
 		public enum QgdChromatogramsOrderOptions {
+			Undef = -1,
 			/// <summary>
 			///  <para>Chromotogragms are prepared ordered by name of compounds.</para>
 			/// </summary>

@@ -2,7 +2,7 @@ using System.Text.RegularExpressions;
 
 namespace Telrarel.BRANOTOR
 {
-    public class BRANOTOR_MesHeader
+    public partial class BRANOTOR_MesHeader
     {
         public BRANOTOR_DATA_UNIT DataUnit = new BRANOTOR_DATA_UNIT();
 

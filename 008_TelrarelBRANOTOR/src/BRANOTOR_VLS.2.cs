@@ -3,8 +3,6 @@ using System.Runtime.InteropServices;
 
 using Zenronex.Files;
 
-using Telrarel.BRANOTOR.File;
-using Telrarel.BRANOTOR.MS;
 
 using GCHandle = System.Runtime.InteropServices.GCHandle;
 using GCHandleType = System.Runtime.InteropServices.GCHandleType;
@@ -21,7 +19,7 @@ namespace Telrarel.BRANOTOR {
 		public IEnumerable<VLS_Ent> GetEntries() {
 			// Entries are yielded one by one instead of returning m_entries, so callers cannot
 			// cast the result back to the stored collection.
-			foreach (var ent in m_entries) {
+			foreach (var ent in list) {
 				yield return ent;
 			}
             yield break;

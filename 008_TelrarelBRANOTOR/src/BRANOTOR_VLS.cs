@@ -3,7 +3,7 @@ namespace Telrarel.BRANOTOR {
     using System.Collections.Generic;
     using System.Linq;
 
-    public class BRANOTOR_VLS : ALROLIAMfileDataBlock {
+    public partial class BRANOTOR_VLS : ALROLIAMfileDataBlock {
         bool sorted;
         List<VLS_Ent> list = new List<VLS_Ent>();
         List<RT2Ent> RTlist = new List<RT2Ent>();
@@ -34,7 +34,7 @@ namespace Telrarel.BRANOTOR {
 
             // write para's
             foreach( VLS_Ent e in getListSorted() ) {
-                facc.Write( e.getData() );
+                facc.Write( e.ToData() );
             }
             facc.WriteEOS();
 
@@ -369,7 +369,7 @@ namespace Telrarel.BRANOTOR {
         internal void dumpList() {
             Console.WriteLine( "== Dump List ==" );
             foreach( VLS_Ent dat in list ) {
-                dat.printList();
+                dat.DumpData();
             }
         }
     }

@@ -9,7 +9,7 @@ namespace Telrarel.BRANOTOR
 	/// <summary>
 	/// File System utility
 	/// </summary>
-	public class VLdata_File : FileStream
+	public partial class VLdata_File : FileStream
 	{
 
 		#region "File access"

@@ -189,4 +189,21 @@ internal sealed class ConversionSettings {
 		}
 		reader.ExpectSymbol(HiveSymbols.EndOfConversionOption);
 	}
+
+	/// <summary>Writes the tagged list that ReadFrom reads (HiveFileHeader.Write calls it).</summary>
+	internal void WriteTo(HiveWriter writer) {
+		writer.ReserveBytes(64);
+		writer.WriteSymbol(HiveSymbols.BeginOfConversionOption);
+		StringCodec.WriteField(writer, 1u, new BoundedValue((uint)GetAnalysisType()));
+		if (GetFlagA()) writer.WriteLengthHeader(new BoundedValue(2u));
+		if (GetFlagB()) writer.WriteLengthHeader(new BoundedValue(3u));
+		writer.WriteLengthHeader(new BoundedValue(4u));
+		writer.WriteValueTag(new BoundedUInt12((uint)GetQuanAnalysisType()));
+		if (GetNullableFlagA().HasValue) StringCodec.WriteField(writer, 5u, GetNullableFlagA().Value);
+		ushort[] settings = { GetUshortSettingA(), GetUshortSettingB(), GetUshortSettingC(), GetUshortSettingD(), GetUshortSettingE() };
+		for (int i = 0; i < settings.Length; i++) StringCodec.WriteField(writer, 6u + (uint)i, new BoundedValue(settings[i]));
+		StringCodec.WriteField(writer, 11u, GetFlagC());
+		if (GetNullableFlagB().HasValue) StringCodec.WriteField(writer, 12u, GetNullableFlagB().Value);
+		writer.WriteSymbol(HiveSymbols.EndOfConversionOption);
+	}
 }

@@ -117,7 +117,7 @@ internal sealed class HiveFileHeader
         return _description;
     }
 
-    private void SetDescription(ConversionSettings description)
+    internal void SetDescription(ConversionSettings description)
     {
         _description = description;
     }
@@ -316,6 +316,16 @@ internal sealed class HiveFileHeader
 
         stream.WriteUInt16(GetFlags());
 
+        // Read expects the software version and the conversion settings from format 3.3 on.
+        bool withSettings = VersionChecker.IsNewerMajorMinor(GetFormatVersion(), new Version(3, 2));
+        if (withSettings)
+        {
+            Version software = GetSoftwareVersion() ?? GetFormatVersion();
+            stream.WriteValueTag(new BoundedUInt12((ushort)software.Major));
+            stream.WriteValueTag(new BoundedUInt12((ushort)software.Minor));
+            stream.WriteUInt16((ushort)Math.Max(0, software.Build));
+        }
+
         //Hive v3.x
         if (password != null && password.Length != 0)
         {
@@ -325,6 +335,11 @@ internal sealed class HiveFileHeader
         else
         {
             stream.WriteUInt16((ushort)0);
+        }
+
+        if (withSettings)
+        {
+            (GetDescription() ?? new ConversionSettings()).WriteTo(stream);
         }
 
         stream.WriteSymbol(HiveSymbols.EndOfHiveDescription);

@@ -68,7 +68,7 @@ internal sealed class HiveFileSplitter
                     reader.ExpectSymbol(HiveSymbols.BeginOfFunctionIndexBlock);
 
                     reader.ReadVarUInt32();
-                    reader.qf();
+                    reader.ReadInt64Array();
 
                     // The stored offset is measured from after this 4-byte field, hence the +4.
                     int ofsFunctionToMeasurementTotalOffset = reader.ReadInt32() + 4;
@@ -95,7 +95,7 @@ internal sealed class HiveFileSplitter
                     writer.WriteInt64(offsetToMeasurement);
                     {
                         var elementState = functionElement.GetState();
-                        elementState.kf(writer);
+                        elementState.Write(writer);
                     }
                     writer.EndDeferredWrites();
 

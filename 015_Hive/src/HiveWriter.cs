@@ -2117,7 +2117,7 @@ internal sealed partial class HiveWriter : IDisposable
     /// </summary>
     private void WriteSpectrumMzFittedZstd(double[] mzData, double[] intensityData, int writable, IntensityStatistics statistics)
     {
-        PolynomialFitter.wh(mzData, out double fitError, out double[] coefficients);
+        PolynomialFitter.GetMaxOffsetPoint(mzData, out double fitError, out double[] coefficients);
         if (fitError > GetIntensityCutoff())
         {
             WriteSpectrumZstd(mzData, intensityData, writable, true, statistics);
@@ -2136,7 +2136,7 @@ internal sealed partial class HiveWriter : IDisposable
     /// </summary>
     private void WriteSpectrumMzFittedZstdEfficient(double[] mzData, double[] intensityData, int writable)
     {
-        PolynomialFitter.wh(mzData, out double fitError, out double[] coefficients);
+        PolynomialFitter.GetMaxOffsetPoint(mzData, out double fitError, out double[] coefficients);
         if (fitError > GetIntensityCutoff())
         {
             WriteSpectrumZstdEfficient(mzData, intensityData, writable, true, null);

@@ -79,7 +79,7 @@ internal sealed class IndexBlockList
                     segIdx.SetTimestamp(tmp + offsetIndex);
                 }
 
-                segIdx.GetState().FromReader(file_reader);
+                segIdx.GetState().Read(file_reader);
 
                 this.List.Add(segIdx);
             }
@@ -102,7 +102,7 @@ internal sealed class IndexBlockList
 
                 segIdx.SetTimestamp(tmp);
 
-                segIdx.GetState().FromReader(file_reader);
+                segIdx.GetState().Read(file_reader);
 
                 List.Add(segIdx);
             }

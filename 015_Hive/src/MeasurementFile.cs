@@ -133,7 +133,7 @@ internal sealed class MeasurementFile : IDisposable
 					// offsets again.
 					state.SetTimestamp(state.GetTimestamp() + this.timestampOffsets[i]);
 					writer.WriteInt64(blocks[j].GetTimestamp());
-					blocks[j].GetState().kf(writer);
+					blocks[j].GetState().Write(writer);
 				}
 			}
 
@@ -221,7 +221,7 @@ internal sealed class MeasurementFile : IDisposable
 		{
 			writer.ReserveBytes(10240);
 			writer.WriteInt64(targetBlocks[targetIndex].GetTimestamp());
-			targetBlocks[targetIndex].GetState().kf(writer);
+			targetBlocks[targetIndex].GetState().Write(writer);
 		}
 
 		int sourceIndex;
@@ -232,7 +232,7 @@ internal sealed class MeasurementFile : IDisposable
 			ProcessingState state = sourceBlocks[sourceIndex];
 			state.SetTimestamp(state.GetTimestamp() + (targetLength + addressDelta));
 			writer.WriteInt64(sourceBlocks[sourceIndex].GetTimestamp());
-			sourceBlocks[sourceIndex].GetState().kf(writer);
+			sourceBlocks[sourceIndex].GetState().Write(writer);
 		}
 
 		writer.EndDeferredWrites();

@@ -62,12 +62,12 @@ internal sealed class AdditionalCondition : IEquatable<AdditionalCondition?>
     /// </summary>
     public void WriteTo(AnnotationWriter writer)
     {
-        writer.aie(HiveBlockKind.BeginOfAdditionalCondition);
-        MeasurementHelpers.xc(writer, 1u, new FixedUInt((byte)this.GetKind()));
-        MeasurementHelpers.xc(writer, 2u, this.GetValue().Value);
-        MeasurementHelpers.xc(writer, 3u, this.GetFirstRange());
-        MeasurementHelpers.xc(writer, 4u, this.GetSecondRange());
-        writer.aie(HiveBlockKind.EndOfAdditionalCondition);
+        writer.Write(HiveBlockKind.BeginOfAdditionalCondition);
+        MeasurementHelpers.WriteField(writer, 1u, new FixedUInt((byte)this.GetKind()));
+        MeasurementHelpers.WriteField(writer, 2u, this.GetValue().Value);
+        MeasurementHelpers.WriteField(writer, 3u, this.GetFirstRange());
+        MeasurementHelpers.WriteField(writer, 4u, this.GetSecondRange());
+        writer.Write(HiveBlockKind.EndOfAdditionalCondition);
     }
 
     public void ReadFrom(DataReader reader)
@@ -151,4 +151,13 @@ internal sealed class AdditionalCondition : IEquatable<AdditionalCondition?>
     {
         return !(left == right);
     }
+
+    // The getters of the scan-mode part of an acquisition record.
+    public ScanKind GetScanKind() => this.GetKind();
+
+    public double? GetTargetMz() => this.GetValue();
+
+    public ValueRange<double> GetQ1Range() => this.GetFirstRange();
+
+    public ValueRange<double> GetQ3Range() => this.GetSecondRange();
 }

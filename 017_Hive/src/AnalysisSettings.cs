@@ -281,13 +281,13 @@ internal sealed class AnalysisSettings
 		writer.Write( false );
 		// The enabled flag is written as a three-state number: 0 unset, 1 true, 2 false.
 		writer.Write( new FixedUInt( ( UInt32 )( GetEnabled().HasValue ? ( GetEnabled().Value ? 1 : 2 ) : 0 ) ) );
-		MeasurementHelpers.AddNullable( writer, ( UInt32 )1, GetStartMz() );
-		MeasurementHelpers.AddNullable( writer, ( UInt32 )2, GetTitle() );
-		MeasurementHelpers.AddNullable( writer, ( UInt32 )3, GetUpperLimit() );
-		MeasurementHelpers.AddNullable( writer, ( UInt32 )4, GetScaleFactor() );
-		MeasurementHelpers.AddNullable( writer, ( UInt32 )5, GetEndTime() );
-		MeasurementHelpers.AddNullable( writer, ( UInt32 )6, GetOffset() );
-		MeasurementHelpers.AddNullable( writer, ( UInt32 )7, GetThreshold() );
+		MeasurementHelpers.WriteField( writer, ( UInt32 )1, GetStartMz() );
+		MeasurementHelpers.WriteField( writer, ( UInt32 )2, GetTitle() );
+		MeasurementHelpers.WriteField( writer, ( UInt32 )3, GetUpperLimit() );
+		MeasurementHelpers.WriteField( writer, ( UInt32 )4, GetScaleFactor() );
+		MeasurementHelpers.WriteField( writer, ( UInt32 )5, GetEndTime() );
+		MeasurementHelpers.WriteField( writer, ( UInt32 )6, GetOffset() );
+		MeasurementHelpers.WriteField( writer, ( UInt32 )7, GetThreshold() );
 		// Enum fields at their default or undefined value are not written, so reading back leaves
 		// them at the default.
 		if ( GetQuanAnalysisType() != default( QuanAnalysisTypes ) )
@@ -310,8 +310,8 @@ internal sealed class AnalysisSettings
 			writer.Write( new FixedUInt( ( UInt32 )11 ) );
 			writer.Write( new FixedUInt( ( UInt32 )GetPolarity() ) );
 		}
-		MeasurementHelpers.AddNullable( writer, ( UInt32 )12, GetTolerance() );
-		MeasurementHelpers.AddNullable( writer, ( UInt32 )55, GetExtraParameters() );
+		MeasurementHelpers.WriteField( writer, ( UInt32 )12, GetTolerance() );
+		MeasurementHelpers.WriteField( writer, ( UInt32 )55, GetExtraParameters() );
 		writer.Write( HiveBlockKind.EndOfFunctionDescription );
 	}
 }

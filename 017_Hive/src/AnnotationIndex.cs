@@ -106,8 +106,8 @@ internal sealed class AnnotationIndex
         if (reader.GetFormatVersion().Major == 2)
         {
             reader.ReadAnnotatedBlock();
-            GetFirstEntry().anq(reader.GetAbsolutePosition());
-            GetFirstEntry().ans((int)(reader.GetLength() - reader.GetAbsolutePosition()));
+            GetFirstEntry().SetOffset(reader.GetAbsolutePosition());
+            GetFirstEntry().SetLength((int)(reader.GetLength() - reader.GetAbsolutePosition()));
             return;
         }
         if (reader.GetFormatVersion().Major >= 3)
@@ -116,22 +116,22 @@ internal sealed class AnnotationIndex
             // offset to the end as the first entry.
             if (!reader.IsMapStart())
             {
-                GetFirstEntry().anq(indexOffset);
-                GetFirstEntry().ans((int)(reader.GetLength() - indexOffset));
+                GetFirstEntry().SetOffset(indexOffset);
+                GetFirstEntry().SetLength((int)(reader.GetLength() - indexOffset));
                 return;
             }
             reader.ExpectDataKind(HiveBlockKind.BeginOfAnnotationIndexBlock);
             // Element 0 of both arrays belongs to the first entry and the rest follow in list
             // order, matching what GetOffsets and GetLengths write.
-            long[] offsets = reader.aco();
-            int[] lengths = reader.acm();
-            GetFirstEntry().anq(offsets[0]);
-            GetFirstEntry().ans(lengths[0]);
+            long[] offsets = reader.ReadAsArrayInt64();
+            int[] lengths = reader.ReadAsArrayInt32();
+            GetFirstEntry().SetOffset(offsets[0]);
+            GetFirstEntry().SetLength(lengths[0]);
             int index = 1;
             foreach (IndexEntry2 entry in GetEntries())
             {
-                entry.anq(offsets[index]);
-                entry.ans(lengths[index]);
+                entry.SetOffset(offsets[index]);
+                entry.SetLength(lengths[index]);
                 index++;
             }
             reader.ExpectDataKind(HiveBlockKind.EndOfAnnotationIndexBlock);
@@ -153,14 +153,14 @@ internal sealed class AnnotationIndex
     {
         if (!IsIndexWritten())
         {
-            GetFirstEntry().anq(0L);
-            GetFirstEntry().ans(0);
+            GetFirstEntry().SetOffset(0L);
+            GetFirstEntry().SetLength(0);
             // Data between the index offset and the trailer is dropped by cutting the file back to
             // just past the new index block.
-            if (indexOffset < writer.ahi() - (long)GetTrailerSize())
+            if (indexOffset < writer.GetLength() - (long)GetTrailerSize())
             {
                 WriteIndex(writer);
-                writer.ahd().SetLength(dataOffset);
+                writer.GetStream().SetLength(dataOffset);
             }
             else
             {
@@ -181,17 +181,17 @@ internal sealed class AnnotationIndex
     {
         if (!IsIndexWritten())
         {
-            if (indexOffset < writer.ahi())
+            if (indexOffset < writer.GetLength())
             {
-                int length = (int)(writer.ahi() - indexOffset);
+                int length = (int)(writer.GetLength() - indexOffset);
                 byte[] buffer = new byte[length];
-                writer.ahd().Seek(indexOffset, System.IO.SeekOrigin.Begin);
-                writer.ahd().Read(buffer, 0, length);
+                writer.GetStream().Seek(indexOffset, System.IO.SeekOrigin.Begin);
+                writer.GetStream().Read(buffer, 0, length);
                 WriteIndex(writer);
-                GetFirstEntry().anq(dataOffset);
-                GetFirstEntry().ans(length);
-                writer.ahd().Seek(dataOffset, System.IO.SeekOrigin.Begin);
-                writer.ahd().Write(buffer, 0, length);
+                GetFirstEntry().SetOffset(dataOffset);
+                GetFirstEntry().SetLength(length);
+                writer.GetStream().Seek(dataOffset, System.IO.SeekOrigin.Begin);
+                writer.GetStream().Write(buffer, 0, length);
             }
             else
             {
@@ -212,9 +212,9 @@ internal sealed class AnnotationIndex
     {
         if (!IsIndexWritten())
         {
-            writer.ahd().SetLength(indexOffset);
-            GetFirstEntry().anq(0L);
-            GetFirstEntry().ans(0);
+            writer.GetStream().SetLength(indexOffset);
+            GetFirstEntry().SetOffset(0L);
+            GetFirstEntry().SetLength(0);
             return;
         }
         RemoveEntry(writer, GetFirstEntry());
@@ -244,11 +244,11 @@ internal sealed class AnnotationIndex
         bool cleared = false;
         foreach (IndexEntry2 entry in GetEntries())
         {
-            if (entry.anp() != 0L)
+            if (entry.GetOffset() != 0L)
             {
                 cleared = true;
-                entry.anq(0L);
-                entry.ans(0);
+                entry.SetOffset(0L);
+                entry.SetLength(0);
             }
         }
         if (!cleared)
@@ -257,25 +257,25 @@ internal sealed class AnnotationIndex
         }
         // When the first entry already starts at dataOffset, cutting the file just after it
         // removes every other block.
-        if (GetFirstEntry().anp() == dataOffset)
+        if (GetFirstEntry().GetOffset() == dataOffset)
         {
-            writer.ahd().SetLength(GetFirstEntry().anp() + (long)GetFirstEntry().anr());
+            writer.GetStream().SetLength(GetFirstEntry().GetOffset() + (long)GetFirstEntry().GetLength());
             RecordIndexIfNeeded(writer);
             return;
         }
-        if (GetFirstEntry().anr() > 0)
+        if (GetFirstEntry().GetLength() > 0)
         {
-            byte[] buffer = new byte[GetFirstEntry().anr()];
-            writer.ahd().Seek(GetFirstEntry().anp(), System.IO.SeekOrigin.Begin);
-            writer.ahd().Read(buffer, 0, GetFirstEntry().anr());
-            writer.ahd().SetLength(dataOffset);
-            writer.ahd().Seek(dataOffset, System.IO.SeekOrigin.Begin);
-            writer.ahd().Write(buffer, 0, GetFirstEntry().anr());
-            GetFirstEntry().anq(dataOffset);
+            byte[] buffer = new byte[GetFirstEntry().GetLength()];
+            writer.GetStream().Seek(GetFirstEntry().GetOffset(), System.IO.SeekOrigin.Begin);
+            writer.GetStream().Read(buffer, 0, GetFirstEntry().GetLength());
+            writer.GetStream().SetLength(dataOffset);
+            writer.GetStream().Seek(dataOffset, System.IO.SeekOrigin.Begin);
+            writer.GetStream().Write(buffer, 0, GetFirstEntry().GetLength());
+            GetFirstEntry().SetOffset(dataOffset);
         }
         else
         {
-            writer.ahd().SetLength(dataOffset);
+            writer.GetStream().SetLength(dataOffset);
         }
         WriteIndex(writer);
     }
@@ -287,48 +287,48 @@ internal sealed class AnnotationIndex
     private bool WriteEntry(AnnotationWriter writer, byte[] data, IndexEntry2 entry)
     {
         // A position of zero marks an unused entry; new data is appended where the trailer starts.
-        if (entry.anp() == 0L)
+        if (entry.GetOffset() == 0L)
         {
-            entry.anq(writer.ahi() - (long)GetTrailerSize());
-            entry.ans(writer.aib(data, entry.anp()));
-            writer.ahd().SetLength(entry.ant());
+            entry.SetOffset(writer.GetLength() - (long)GetTrailerSize());
+            entry.SetLength(writer.CompressAt(data, entry.GetOffset()));
+            writer.GetStream().SetLength(entry.GetEndOffset());
             return true;
         }
         // An entry that is the only block after the index and ends at the trailer is overwritten
         // in place and the file is resized to fit.
-        if (entry.anp() == dataOffset && entry.ant() == writer.ahi() - (long)GetTrailerSize())
+        if (entry.GetOffset() == dataOffset && entry.GetEndOffset() == writer.GetLength() - (long)GetTrailerSize())
         {
-            entry.ans(writer.aib(data, entry.anp()));
-            writer.ahd().SetLength(entry.ant());
+            entry.SetLength(writer.CompressAt(data, entry.GetOffset()));
+            writer.GetStream().SetLength(entry.GetEndOffset());
             return true;
         }
-        byte[] encoded = writer.aia(data);
-        if (entry.anr() == encoded.Length)
+        byte[] encoded = writer.Compress(data);
+        if (entry.GetLength() == encoded.Length)
         {
-            writer.ahd().Seek(entry.anp(), System.IO.SeekOrigin.Begin);
-            writer.ahd().Write(encoded, 0, encoded.Length);
+            writer.GetStream().Seek(entry.GetOffset(), System.IO.SeekOrigin.Begin);
+            writer.GetStream().Write(encoded, 0, encoded.Length);
             return false;
         }
-        if (entry.ant() == writer.ahi() - (long)GetTrailerSize())
+        if (entry.GetEndOffset() == writer.GetLength() - (long)GetTrailerSize())
         {
-            writer.ahd().Seek(entry.anp(), System.IO.SeekOrigin.Begin);
-            writer.ahd().Write(encoded, 0, encoded.Length);
-            entry.ans(encoded.Length);
-            writer.ahd().SetLength(entry.ant());
+            writer.GetStream().Seek(entry.GetOffset(), System.IO.SeekOrigin.Begin);
+            writer.GetStream().Write(encoded, 0, encoded.Length);
+            entry.SetLength(encoded.Length);
+            writer.GetStream().SetLength(entry.GetEndOffset());
         }
         else
         {
             // A block in the middle is resized by moving the following bytes, and later entries
             // are shifted by the size change, e.g. 100 bytes growing to 140 moves every later
             // entry by 40.
-            writer.aid(entry.ant(), entry.anp() + (long)encoded.Length);
-            writer.ahd().Seek(entry.anp(), System.IO.SeekOrigin.Begin);
-            writer.ahd().Write(encoded, 0, encoded.Length);
-            int delta = encoded.Length - entry.anr();
-            entry.ans(encoded.Length);
+            writer.MoveBlock(entry.GetEndOffset(), entry.GetOffset() + (long)encoded.Length);
+            writer.GetStream().Seek(entry.GetOffset(), System.IO.SeekOrigin.Begin);
+            writer.GetStream().Write(encoded, 0, encoded.Length);
+            int delta = encoded.Length - entry.GetLength();
+            entry.SetLength(encoded.Length);
             ShiftEntries(entry, delta);
             // Removes the trailer length again after the move.
-            writer.ahd().SetLength(writer.ahd().Length - (long)GetTrailerSize());
+            writer.GetStream().SetLength(writer.GetStream().Length - (long)GetTrailerSize());
         }
         return true;
     }
@@ -339,22 +339,22 @@ internal sealed class AnnotationIndex
     /// </summary>
     private void RemoveEntry(AnnotationWriter writer, IndexEntry2 entry)
     {
-        if (entry.anp() == 0L)
+        if (entry.GetOffset() == 0L)
         {
             return;
         }
-        if (entry.ant() == writer.ahi() - (long)GetTrailerSize())
+        if (entry.GetEndOffset() == writer.GetLength() - (long)GetTrailerSize())
         {
-            writer.ahd().SetLength(entry.anp());
-            entry.anq(0L);
-            entry.ans(0);
+            writer.GetStream().SetLength(entry.GetOffset());
+            entry.SetOffset(0L);
+            entry.SetLength(0);
             return;
         }
-        writer.aid(entry.ant(), entry.anp());
-        ShiftEntries(entry, -entry.anr());
-        entry.anq(0L);
-        entry.ans(0);
-        writer.ahd().SetLength(writer.ahd().Length - (long)GetTrailerSize());
+        writer.MoveBlock(entry.GetEndOffset(), entry.GetOffset());
+        ShiftEntries(entry, -entry.GetLength());
+        entry.SetOffset(0L);
+        entry.SetLength(0);
+        writer.GetStream().SetLength(writer.GetStream().Length - (long)GetTrailerSize());
     }
 
     /// <summary>
@@ -362,16 +362,16 @@ internal sealed class AnnotationIndex
     /// </summary>
     private void ShiftEntries(IndexEntry2 changed, int delta)
     {
-        if (changed.anp() < GetFirstEntry().anp())
+        if (changed.GetOffset() < GetFirstEntry().GetOffset())
         {
             IndexEntry2 first = GetFirstEntry();
-            first.anq(first.anp() + (long)delta);
+            first.SetOffset(first.GetOffset() + (long)delta);
         }
         foreach (IndexEntry2 entry in GetEntries())
         {
-            if (changed.anp() < entry.anp())
+            if (changed.GetOffset() < entry.GetOffset())
             {
-                entry.anq(entry.anp() + (long)delta);
+                entry.SetOffset(entry.GetOffset() + (long)delta);
             }
         }
     }
@@ -384,25 +384,25 @@ internal sealed class AnnotationIndex
     {
         if (IsIndexWritten())
         {
-            writer.ahj(indexOffset + 2L);
+            writer.Seek(indexOffset + 2L);
             long[] offsets = GetOffsets();
             int[] lengths = GetLengths();
-            writer.aie(offsets);
-            writer.aie(lengths);
+            writer.Write(offsets);
+            writer.Write(lengths);
             RecordIndexIfNeeded(writer);
-            writer.aho();
+            writer.Flush();
             return;
         }
-        writer.ahj(indexOffset);
-        writer.aie(HiveBlockKind.BeginOfAnnotationIndexBlock);
+        writer.Seek(indexOffset);
+        writer.Write(HiveBlockKind.BeginOfAnnotationIndexBlock);
         long[] blockOffsets = GetOffsets();
         int[] blockLengths = GetLengths();
-        writer.aie(blockOffsets);
-        writer.aie(blockLengths);
-        writer.aie(HiveBlockKind.EndOfAnnotationIndexBlock);
-        writer.aho();
+        writer.Write(blockOffsets);
+        writer.Write(blockLengths);
+        writer.Write(HiveBlockKind.EndOfAnnotationIndexBlock);
+        writer.Flush();
         // Entry data begins right after the index block.
-        dataOffset = writer.ahe();
+        dataOffset = writer.GetPosition();
         if (GetTrailerSize() == 0)
         {
             GetCache().SetLastJumpTarget(indexOffset);
@@ -410,11 +410,11 @@ internal sealed class AnnotationIndex
         }
         else
         {
-            GetCache().SetHeaderOffset(writer.ahd().Length);
+            GetCache().SetHeaderOffset(writer.GetStream().Length);
             GetCache().SetLastJumpTarget(indexOffset);
             GetCache().WriteV3(writer);
         }
-        writer.aho();
+        writer.Flush();
         SetIndexWritten(true);
     }
 
@@ -425,7 +425,7 @@ internal sealed class AnnotationIndex
     {
         if (GetTrailerSize() == 20)
         {
-            GetCache().SetHeaderOffset(writer.ahd().Length);
+            GetCache().SetHeaderOffset(writer.GetStream().Length);
             GetCache().SetLastJumpTarget(indexOffset);
             GetCache().WriteV3(writer);
         }
@@ -434,11 +434,11 @@ internal sealed class AnnotationIndex
     private long[] GetOffsets()
     {
         long[] offsets = new long[GetEntries().Count + 1];
-        offsets[0] = GetFirstEntry().anp();
+        offsets[0] = GetFirstEntry().GetOffset();
         int index = 1;
         foreach (IndexEntry2 entry in GetEntries())
         {
-            offsets[index++] = entry.anp();
+            offsets[index++] = entry.GetOffset();
         }
         return offsets;
     }
@@ -446,11 +446,11 @@ internal sealed class AnnotationIndex
     private int[] GetLengths()
     {
         int[] lengths = new int[GetEntries().Count + 1];
-        lengths[0] = GetFirstEntry().anr();
+        lengths[0] = GetFirstEntry().GetLength();
         int index = 1;
         foreach (IndexEntry2 entry in GetEntries())
         {
-            lengths[index++] = entry.anr();
+            lengths[index++] = entry.GetLength();
         }
         return lengths;
     }

@@ -102,4 +102,10 @@ sealed class CacheOptions : System.IEquatable<CacheOptions> {
     public static bool operator !=(CacheOptions left, CacheOptions right) {
         return !(left == right);
     }
+
+    // The getters of the vendor part of an acquisition record.
+    public VendorType GetVendorType() { return this.GetKind(); }
+    public double? GetVoltage() { return this.GetRatio(); }
+    public int? GetEventNumber() { return this.GetCount(); }
+    public string GetScanFilter() { return this.GetLabel(); }
 }

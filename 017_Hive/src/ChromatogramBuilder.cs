@@ -166,7 +166,7 @@ internal sealed class ChromatogramBuilder
 			string exCond;
 			// CID detection reads a string property and is true only if it parses as a boolean. A
 			// missing or unparsable value leaves it false.
-			var hasExCondKey = GetRunContext().GetDescription().GetProperties().TryGetValue(StringTable.GetString(-591047206), out exCond);
+			var hasExCondKey = GetRunContext().GetDescription().GetExtraParameters().TryGetValue(StringTable.GetString(-591047206), out exCond);
 			var isCidScan = false;
 			// 実験条件データが格納されたプロパティ値が指定したキーで見つかったら
 			if (hasExCondKey)
@@ -202,8 +202,8 @@ internal sealed class ChromatogramBuilder
 					if (beginX != 0 || endX != 0)
 					{
 						// 記録済みのトランジションと追加するトランジションが違ったら追加する
-						if (mrmPrecursorMin != beginX) { GetRunContext().GetDescription().GetProperties().Add(StringTable.GetString(-591045353), mrmPrecursorMin.ToString()); } // 漠然と親イオン開始m/zという意味
-						if (mrmPrecursorMax != endX) { GetRunContext().GetDescription().GetProperties().Add(StringTable.GetString(-591045369), mrmPrecursorMax.ToString()); } // 漠然と親イオン終端m/zという意味
+						if (mrmPrecursorMin != beginX) { GetRunContext().GetDescription().GetExtraParameters().Add(StringTable.GetString(-591045353), mrmPrecursorMin.ToString()); } // 漠然と親イオン開始m/zという意味
+						if (mrmPrecursorMax != endX) { GetRunContext().GetDescription().GetExtraParameters().Add(StringTable.GetString(-591045369), mrmPrecursorMax.ToString()); } // 漠然と親イオン終端m/zという意味
 					}
 				}
 				//y-range
@@ -250,7 +250,7 @@ internal sealed class ChromatogramBuilder
 		if (reader.GetFormatVersion().Major == 2 || reader.GetFormatVersion().Major == 3)
 		{
 			// Returns the MS level from the description, not a point count.
-			return scanIndex[index].GetSpectrumDescription().GetMsLevel();
+			return scanIndex[index].GetMetadata().GetMsLevel();
 		}
 		else
 		{
@@ -262,7 +262,7 @@ internal sealed class ChromatogramBuilder
 	{
 		if (reader.GetFormatVersion().Major == 2 || reader.GetFormatVersion().Major == 3)
 		{
-			return new ScanSpectrum(scanIndex[index], reader, chunk.GetInfo().GetExtendedDescription().GetSettings());
+			return new ScanSpectrum(scanIndex[index], reader, chunk.GetInfo().GetExtendedDescription().GetCoefficients());
 		}
 		else
 		{
@@ -279,11 +279,11 @@ internal sealed class ChromatogramBuilder
 				{
 					// Entries without a minimum m/z value are excluded, because that value is used
 					// as the point's time.
-					return MatchesCondition(entry.GetSpectrumDescription(), acquisitionCondition, mzRange) && entry.GetSpectrumDescription().GetMinimumMz().HasValue;
+					return MatchesCondition(entry.GetMetadata(), acquisitionCondition, mzRange) && entry.GetMetadata().GetMinimumMz().HasValue;
 				}
 			)
 			.Select(
-				child => new SpectrumBasedChromatogramPoint(child.GetSpectrumDescription().GetSpectrumIndex(), child.GetSpectrumDescription().GetMinimumMz().Value, child.GetSpectrumDescription().GetTotalIonCurrent(), child.GetSpectrumDescription().GetBasePeakIntensity())
+				child => new SpectrumBasedChromatogramPoint(child.GetMetadata().GetSpectrumIndex(), child.GetMetadata().GetMinimumMz().Value, child.GetMetadata().GetTotalIonCurrent(), child.GetMetadata().GetBasePeakIntensity())
 			)
 			.ToArray();
 	}
@@ -299,11 +299,11 @@ internal sealed class ChromatogramBuilder
 				// スペクトルの条件を制御する
 				delegate (IndexEntry entry)
 				{
-					return MatchesCondition(entry.GetSpectrumDescription(), cond, mzRng) && entry.GetSpectrumDescription().GetMinimumMz().HasValue;
+					return MatchesCondition(entry.GetMetadata(), cond, mzRng) && entry.GetMetadata().GetMinimumMz().HasValue;
 				}
 			)
 			.Select(
-				child => new SpectrumBasedChromatogramPoint(child.GetSpectrumDescription().GetSpectrumIndex(), child.GetSpectrumDescription().GetMinimumMz().Value, child.GetSpectrumDescription().GetBasePeakMz(), child.GetSpectrumDescription().GetBasePeakIntensity())
+				child => new SpectrumBasedChromatogramPoint(child.GetMetadata().GetSpectrumIndex(), child.GetMetadata().GetMinimumMz().Value, child.GetMetadata().GetBasePeakMz(), child.GetMetadata().GetBasePeakIntensity())
 			)
 			.ToArray();
 
@@ -341,17 +341,17 @@ internal sealed class ChromatogramBuilder
 		for (int i = 0; i < chromatograms.Length; i++) { chromatograms[i] = new List<SpectrumBasedChromatogramPoint>(scanIndex.CountEntries()); }
 
 		foreach (var child in scanIndex.Where(
-			bh => bh.GetSpectrumDescription().GetMinimumMz().HasValue && MatchesAnyCondition(bh.GetSpectrumDescription(), acqcs, orderedRange)
+			bh => bh.GetMetadata().GetMinimumMz().HasValue && MatchesAnyCondition(bh.GetMetadata(), acqcs, orderedRange)
 			))
 		{
 			// Each spectrum is read by seeking to its own file position, so the reader's position
 			// after this method ends up at the last spectrum read.
-			reader.Seek(child.GetFilePosition(), 0);
+			reader.Seek(child.GetOffset(), 0);
 			SpectrumPoint[] points;
 
 			if (reader.GetFormatVersion().Major == 2)
 			{
-				points = ScanSpectrum.ReadSpectrumPoints(reader);
+				points = ScanSpectrum.ReadVersion2Points(reader);
 			}
 			else if (reader.GetFormatVersion().Major == 3)
 			{
@@ -367,10 +367,10 @@ internal sealed class ChromatogramBuilder
 					for (int i = 0; i < filterOptions.Length; i++) // filterOptionsの数だけループを回す。
 					{
 						var option = filterOptions[i];
-						if (option.AcquisitionCondition != child.GetSpectrumDescription().GetAcquisitionMode()) { continue; }
+						if (option.AcquisitionCondition != child.GetMetadata().GetAcquisitionMode()) { continue; }
 						if (option.RetentionTimeRange != null)
 						{
-							if (!option.RetentionTimeRange.ContainsValue(child.GetSpectrumDescription().GetMinimumMz().Value))
+							if (!option.RetentionTimeRange.ContainsValue(child.GetMetadata().GetMinimumMz().Value))
 							{
 								continue;
 							}
@@ -402,8 +402,8 @@ internal sealed class ChromatogramBuilder
 
 						chromatograms[i].Add(
 							new SpectrumBasedChromatogramPoint(
-								child.GetSpectrumDescription().GetSpectrumIndex(),
-								child.GetSpectrumDescription().GetMinimumMz().Value,//時間	time
+								child.GetMetadata().GetSpectrumIndex(),
+								child.GetMetadata().GetMinimumMz().Value,//時間	time
 								sumIntensity / pi, //強度 intensity
 								peakMz / pw
 							)
@@ -426,10 +426,10 @@ internal sealed class ChromatogramBuilder
 			for (int i = 0; i < filterOptions.Length; i++)
 			{
 				var option = filterOptions[i];
-				if (option.AcquisitionCondition != child.GetSpectrumDescription().GetAcquisitionMode()) { continue; }
+				if (option.AcquisitionCondition != child.GetMetadata().GetAcquisitionMode()) { continue; }
 				if (option.RetentionTimeRange != null)
 				{
-					if (!option.RetentionTimeRange.ContainsValue(child.GetSpectrumDescription().GetMinimumMz().Value))
+					if (!option.RetentionTimeRange.ContainsValue(child.GetMetadata().GetMinimumMz().Value))
 					{
 						continue;
 					}
@@ -458,8 +458,8 @@ internal sealed class ChromatogramBuilder
 
 				chromatograms[i].Add(
 					new SpectrumBasedChromatogramPoint(
-						 child.GetSpectrumDescription().GetSpectrumIndex(),
-						 child.GetSpectrumDescription().GetMinimumMz().Value,
+						 child.GetMetadata().GetSpectrumIndex(),
+						 child.GetMetadata().GetMinimumMz().Value,
 						 extractMzSumIntensity,
 						 extractMz
 						 )
@@ -475,7 +475,7 @@ internal sealed class ChromatogramBuilder
 	public SpectrumBasedChromatogramPointCollection GetPeakChromatogramPoints(ValueRange<double> extractMzRange, float[] masses)
 	{
 		// This method is refused for Xic analysis runs.
-		if (GetRunContext().GetExtendedDescription().GetAnalysisKind() == AnalysisKind.Xic)
+		if (GetRunContext().GetExtendedDescription().GetFunctionType() == AnalysisKind.Xic)
 		{
 			throw new InvalidOperationException(StringTable.GetString(-591052274));
 		}
@@ -484,15 +484,15 @@ internal sealed class ChromatogramBuilder
 
 		foreach (var child in scanIndex)
 		{
-			if (!child.GetSpectrumDescription().GetMinimumMz().HasValue) { continue; }
+			if (!child.GetMetadata().GetMinimumMz().HasValue) { continue; }
 
-			reader.Seek(child.GetFilePosition(), 0);
+			reader.Seek(child.GetOffset(), 0);
 			SpectrumPoint[] points;
 			// When masses is given, intensities are paired with that m/z list instead of the
 			// points stored for the spectrum.
 			if (masses == null)
 			{
-				if (reader.GetFormatVersion().Major == 2) { points = ScanSpectrum.ReadSpectrumPoints(reader); }
+				if (reader.GetFormatVersion().Major == 2) { points = ScanSpectrum.ReadVersion2Points(reader); }
 				else { points = reader.ReadSpectrum(); }
 
 			}
@@ -509,7 +509,7 @@ internal sealed class ChromatogramBuilder
 			if (points.Length == 0 || extractMax < points[0].X || extractMin > points[points.Length - 1].X)
 			{
 				// arrayの個数が0個か、解析対象のm/z rangeがデータ点の範囲から外れていたら
-				chromatogram.Add(new SpectrumBasedChromatogramPoint(child.GetSpectrumDescription().GetSpectrumIndex(), child.GetSpectrumDescription().GetMinimumMz().Value, sum, idxIntensityMax));
+				chromatogram.Add(new SpectrumBasedChromatogramPoint(child.GetMetadata().GetSpectrumIndex(), child.GetMetadata().GetMinimumMz().Value, sum, idxIntensityMax));
 				continue;
 			}
 			for (var i = 0; i < points.Length; i++)
@@ -609,7 +609,7 @@ internal sealed class ChromatogramBuilder
 					}
 				}
 			}
-			chromatogram.Add(new SpectrumBasedChromatogramPoint(child.GetSpectrumDescription().GetSpectrumIndex(), child.GetSpectrumDescription().GetMinimumMz().Value, sum, idxIntensityMax));
+			chromatogram.Add(new SpectrumBasedChromatogramPoint(child.GetMetadata().GetSpectrumIndex(), child.GetMetadata().GetMinimumMz().Value, sum, idxIntensityMax));
 		}
 		return (SpectrumBasedChromatogramPointCollection)chromatogram;
 	}
@@ -639,20 +639,20 @@ internal sealed class ChromatogramBuilder
 
 		foreach (var child in scanIndex)
 		{
-			if (!child.GetSpectrumDescription().GetMinimumMz().HasValue) { continue; }
+			if (!child.GetMetadata().GetMinimumMz().HasValue) { continue; }
 
-			reader.Seek(child.GetFilePosition(), 0);
+			reader.Seek(child.GetOffset(), 0);
 			SpectrumPoint[] points;
 			if (masses == null)
 			{
-				if (reader.GetFormatVersion().Major == 2) { points = ScanSpectrum.ReadSpectrumPoints(reader); }
+				if (reader.GetFormatVersion().Major == 2) { points = ScanSpectrum.ReadVersion2Points(reader); }
 				else { points = reader.ReadSpectrum(); }
 			}
 			else { points = reader.ZipWithIntensities(masses); }
 
 			if (points.Length == 0)
 			{
-				chromatogram.Add(new SpectrumBasedChromatogramPoint(child.GetSpectrumDescription().GetSpectrumIndex(), child.GetSpectrumDescription().GetMinimumMz().Value, 0, -1));
+				chromatogram.Add(new SpectrumBasedChromatogramPoint(child.GetMetadata().GetSpectrumIndex(), child.GetMetadata().GetMinimumMz().Value, 0, -1));
 				continue;
 			}
 
@@ -675,7 +675,7 @@ internal sealed class ChromatogramBuilder
 			// empty spectrum.
 			if (max == Double.MinValue)
 			{
-				chromatogram.Add(new SpectrumBasedChromatogramPoint(child.GetSpectrumDescription().GetSpectrumIndex(), child.GetSpectrumDescription().GetMinimumMz().Value, 0, -1));
+				chromatogram.Add(new SpectrumBasedChromatogramPoint(child.GetMetadata().GetSpectrumIndex(), child.GetMetadata().GetMinimumMz().Value, 0, -1));
 			}
 			else
 			{
@@ -695,7 +695,7 @@ internal sealed class ChromatogramBuilder
 					}
 				}
 				var val = (cnt > 0) ? sum / cnt : (double)0;
-				chromatogram.Add(new SpectrumBasedChromatogramPoint(child.GetSpectrumDescription().GetSpectrumIndex(), child.GetSpectrumDescription().GetMinimumMz().Value, val, mz));
+				chromatogram.Add(new SpectrumBasedChromatogramPoint(child.GetMetadata().GetSpectrumIndex(), child.GetMetadata().GetMinimumMz().Value, val, mz));
 			}
 		}
 		return (SpectrumBasedChromatogramPointCollection)chromatogram;
@@ -741,14 +741,14 @@ internal sealed class ChromatogramBuilder
 
 		foreach (var child in scanIndex)
 		{
-			if (acquisitionCondition != null && child.GetSpectrumDescription().GetAcquisitionMode() != acquisitionCondition) { continue; }
-			if (!child.GetSpectrumDescription().GetMinimumMz().HasValue) { continue; }
+			if (acquisitionCondition != null && child.GetMetadata().GetAcquisitionMode() != acquisitionCondition) { continue; }
+			if (!child.GetMetadata().GetMinimumMz().HasValue) { continue; }
 
-			var diff = Math.Abs(child.GetSpectrumDescription().GetMinimumMz().Value - retentionTime);
+			var diff = Math.Abs(child.GetMetadata().GetMinimumMz().Value - retentionTime);
 			if (diff < tolerance)
 			{
 				tolerance = diff;
-				nearestIndex = child.GetSpectrumDescription().GetSpectrumIndex();
+				nearestIndex = child.GetMetadata().GetSpectrumIndex();
 			}
 		}
 

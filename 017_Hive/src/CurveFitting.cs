@@ -57,7 +57,7 @@ internal static class CurveFitting
 		}
 		foreach ( Point2D c in points )
 		{
-			Double currentDiff = Math.Abs( coefficients[0] * c.GetX() * c.GetX() + coefficients[1] * c.GetX() + coefficients[2] - c.GetY() );
+			Double currentDiff = Math.Abs( coefficients[0] * c.GetMass() * c.GetMass() + coefficients[1] * c.GetMass() + coefficients[2] - c.GetIntensity() );
 			if ( currentDiff > maxY )
 			{
 				maxY = currentDiff;

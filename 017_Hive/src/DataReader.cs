@@ -515,7 +515,7 @@ internal sealed partial class DataReader : IDisposable
     {
         if ((buff[pointer] & 0b11110000) == 0b10000000)
         {
-            var idc = compactDecoder12.Decode(ReadBytesFrom(buff, ref pointer, 2, true), 4);
+            var idc = compactDecoder12.DecodeUInt32(ReadBytesFrom(buff, ref pointer, 2, true), 4);
             value = (BlockMarker)idc;
             return true;
         }
@@ -540,7 +540,7 @@ internal sealed partial class DataReader : IDisposable
     {
         if ((buff[pointer] & 0b11110000) == 0b10000000)
         {
-            var idc = compactDecoder12.Decode(ReadBytesFrom(buff, ref pointer, 2, true), 4);
+            var idc = compactDecoder12.DecodeUInt32(ReadBytesFrom(buff, ref pointer, 2, true), 4);
             value = (HiveBlockKind)idc;
             return true;
         }
@@ -605,7 +605,7 @@ internal sealed partial class DataReader : IDisposable
         {
             pointer = pointer + 1;
 
-            value = compactDecoder6.Decode(header, 2);
+            value = compactDecoder6.DecodeUInt32(header, 2);
             return true;
         }
 
@@ -629,7 +629,7 @@ internal sealed partial class DataReader : IDisposable
     {
         if ((buff[pointer] & 0b10010000) == 0b10010000)
         {
-            value = compactDecoder12.Decode(ReadBytesFrom(buff, ref pointer, 2, true), 4);
+            value = compactDecoder12.DecodeUInt32(ReadBytesFrom(buff, ref pointer, 2, true), 4);
             return true;
         }
 
@@ -930,13 +930,13 @@ internal sealed partial class DataReader : IDisposable
                         }
                     }
 
-                    var ret = compactDecoder6.Decode(m, 2);
+                    var ret = compactDecoder6.DecodeUInt32(m, 2);
                     item = ret;
                     return typeof(FixedUInt);
                 }
                 else //AsciiString
                 {
-                    var length = compactDecoder6.Decode(m, 2);
+                    var length = compactDecoder6.DecodeUInt32(m, 2);
                     item = Encoding.ASCII.GetString(ReadBytes((int)length, true));
                     return typeof(string);
                 }
@@ -1081,12 +1081,12 @@ internal sealed partial class DataReader : IDisposable
         var c = 0;
         if ((first & 0xc0) == 0x40)
         {
-            c = (int)compactDecoder6.Decode(first, 2);
+            c = (int)compactDecoder6.DecodeUInt32(first, 2);
             _readover++;
         }
         else if ((first & 0xf0) == 0xa0)
         {
-            c = (int)compactDecoder11.Decode(ReadBytes2(2, true), 5);
+            c = (int)compactDecoder11.DecodeUInt32(ReadBytes2(2, true), 5);
         }
         else
         {

@@ -112,6 +112,9 @@ internal sealed class FileHeader
         isChecksumValid = value;
     }
 
+    /// <summary>A file whose checksum verified is read-only for annotations.</summary>
+    internal bool IsReadOnly() => GetIsChecksumValid();
+
     public void ReadHeader(DataReader reader)
     {
         // The first four bytes hold the start and begin markers, but they can only be interpreted
@@ -268,30 +271,30 @@ internal sealed class FileHeader
 
     public void WriteHeader(AnnotationWriter writer, byte[]? block)
     {
-        writer.aie(HiveBlockKind.BeginOfHiveDescription);
-        writer.aie(HiveSignature);
-        writer.aie(new UInt12(GetMajorVersion()));
-        writer.aie(new UInt12(GetMinorVersion()));
-        writer.aie(GetBuildNumber());
-        writer.aie(GetFlags());
+        writer.Write(HiveBlockKind.BeginOfHiveDescription);
+        writer.Write(HiveSignature);
+        writer.Write(new UInt12(GetMajorVersion()));
+        writer.Write(new UInt12(GetMinorVersion()));
+        writer.Write(GetBuildNumber());
+        writer.Write(GetFlags());
         // An empty or null block is written as a zero length with no payload, which matches the
         // length-prefixed read of the secondary block.
         if (block?.Length > 0)
         {
-            writer.aie((ushort)block!.Length);
-            writer.aie(block);
+            writer.Write((ushort)block!.Length);
+            writer.Write(block);
         }
         else
         {
-            writer.aie((ushort)0);
+            writer.Write((ushort)0);
         }
-        writer.aie(HiveBlockKind.EndOfHiveDescription);
+        writer.Write(HiveBlockKind.EndOfHiveDescription);
     }
 
     public void WriteFlags(AnnotationWriter writer, ushort value)
     {
-        writer.ahj(18L);
-        writer.aie(new UInt12(value));
-        writer.aho();
+        writer.Seek(18L);
+        writer.Write(new UInt12(value));
+        writer.Flush();
     }
 }

@@ -10,7 +10,7 @@ internal sealed class FunctionDescription
 
     private float[]? coefficients;
 
-    private List<i>? entries;
+    private List<ConditionEntry>? entries;
 
     private List<ConditionRecord>? links;
 
@@ -44,12 +44,12 @@ internal sealed class FunctionDescription
         coefficients = value;
     }
 
-    public List<i>? GetEntries()
+    public List<ConditionEntry>? GetEntries()
     {
         return entries;
     }
 
-    public void SetEntries(List<i>? value)
+    public void SetEntries(List<ConditionEntry>? value)
     {
         entries = value;
     }
@@ -76,7 +76,7 @@ internal sealed class FunctionDescription
             switch (num)
             {
             case 1u:
-                SetCoefficients(reader.acq());
+                SetCoefficients(reader.ReadAsArrayFloat());
                 break;
             case 2u:
                 SetFunctionType((AnalysisKind)(byte)reader.ReadUInt());
@@ -84,12 +84,12 @@ internal sealed class FunctionDescription
             case 3u:
                 {
                     int num7 = reader.ReadInt32();
-                    SetEntries(new List<i>());
+                    SetEntries(new List<ConditionEntry>());
                     int num3 = 0;
                     while (num3 < num7)
                     {
-                        i entry = new i();
-                        entry.fw(reader);
+                        ConditionEntry entry = new ConditionEntry();
+                        entry.ReadFrom(reader);
                         GetEntries()!.Add(entry);
                         num3++;
                     }
@@ -103,14 +103,14 @@ internal sealed class FunctionDescription
                     while (num5 < num4)
                     {
                         ConditionRecord link = new ConditionRecord();
-                        link.hd(reader);
+                        link.ReadFrom(reader);
                         GetLinks()!.Add(link);
                         num5++;
                     }
                     break;
                 }
             case 55u:
-                SetAttributes(MeasurementHelpers.xe(reader.ReadString()));
+                SetAttributes(MeasurementHelpers.ParseKeyValuePairs(reader.ReadString()));
                 break;
             default:
                 reader.ReadTypedValue(out _);
@@ -125,34 +125,34 @@ internal sealed class FunctionDescription
         }
         foreach (ConditionRecord item in GetLinks()!)
         {
-            var entryIndex = item.gz();
+            var entryIndex = item.GetPriority();
             // An index outside the entries list is reported as a format error instead of an index
             // exception.
             if (entryIndex < 0 || entryIndex >= GetEntries()!.Count)
             {
                 throw new HiveException(StringTable.aqb(-591045945));
             }
-            item.hc(GetEntries()![entryIndex]);
+            item.SetCondition(GetEntries()![entryIndex]);
         }
     }
 
     public void WriteFunctionDescription(AnnotationWriter writer)
     {
-        writer.aie(HiveBlockKind.BeginOfFunctionDescription);
+        writer.Write(HiveBlockKind.BeginOfFunctionDescription);
         // Entries and links are not written back; only the function type, the coefficients and the
         // attributes are written.
-        writer.aie(true);
+        writer.Write(true);
         if (GetFunctionType() != 0)
         {
-            writer.aie(new FixedUInt(2u));
-            writer.aie(new FixedUInt((uint)GetFunctionType()));
+            writer.Write(new FixedUInt(2u));
+            writer.Write(new FixedUInt((uint)GetFunctionType()));
         }
         if (GetCoefficients()?.Length > 0)
         {
-            writer.aie(new FixedUInt(1u));
-            writer.air(GetCoefficients());
+            writer.Write(new FixedUInt(1u));
+            writer.WriteSingleArray(GetCoefficients());
         }
-        MeasurementHelpers.xc(writer, 55u, GetAttributes());
-        writer.aie(HiveBlockKind.EndOfFunctionDescription);
+        MeasurementHelpers.WriteField(writer, 55u, GetAttributes());
+        writer.Write(HiveBlockKind.EndOfFunctionDescription);
     }
 }

@@ -65,7 +65,7 @@ internal sealed class FunctionIndexTable
                 // The relative offset is truncated to int before adding, so offsets above the int
                 // range are not preserved.
                 chunk.SetOffset((int)num + GetSectionOffset());
-                chunk.GetInfo().nh(reader);
+                chunk.GetInfo().Read(reader);
                 GetEntries().Add(chunk);
             }
             reader.ExpectMarker(BlockMarker.EndOfFunctionIndexBlock);
@@ -77,7 +77,7 @@ internal sealed class FunctionIndexTable
             // The count must be nonzero and must not exceed the offset array; otherwise indexing
             // would fail.
             uint num2 = reader.ReadCompactUInt32();
-            long[] array = reader.aco();
+            long[] array = reader.ReadAsArrayInt64();
             if (num2 == 0 || array == null || num2 > array.Length)
             {
                 throw new HiveException(StringTable.aqb(-591045974));
@@ -87,7 +87,7 @@ internal sealed class FunctionIndexTable
             for (int i = 0; i < num2; i++)
             {
                 ChunkInfo chunk2 = new ChunkInfo();
-                chunk2.GetInfo().nh(reader);
+                chunk2.GetInfo().Read(reader);
                 chunk2.SetOffset(array[i] + GetSectionOffset());
                 GetEntries().Add(chunk2);
             }

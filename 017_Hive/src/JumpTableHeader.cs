@@ -90,17 +90,17 @@ internal sealed class JumpTableHeader
     /// </summary>
     internal void WriteV3(AnnotationWriter writer)
     {
-        writer.ahj(GetHeaderOffset());
-        writer.aie(HiveBlockKind.GlobalJumpTable);
-        writer.aie(GetFirstJumpTarget());
-        writer.aie(GetLastJumpTarget());
+        writer.Seek(GetHeaderOffset());
+        writer.Write(HiveBlockKind.GlobalJumpTable);
+        writer.Write(GetFirstJumpTarget());
+        writer.Write(GetLastJumpTarget());
     }
 
     internal void WriteV2(AnnotationWriter writer)
     {
-        writer.ahj(GetHeaderOffset());
-        writer.aie(BlockMarker.GlobalJumpTable);
-        writer.aie(GetFirstJumpTarget());
-        writer.aie(GetLastJumpTarget());
+        writer.Seek(GetHeaderOffset());
+        writer.Write(BlockMarker.GlobalJumpTable);
+        writer.Write(GetFirstJumpTarget());
+        writer.Write(GetLastJumpTarget());
     }
 }

@@ -551,7 +551,7 @@ internal sealed class MeasurementDescription
             }
             // The attributes decoded from the text block come first; a legacy attribute is added
             // only when its key is not already present, so the text block wins on duplicate keys.
-            SetAttributes(MeasurementHelpers.xf(legacyAttributesText));
+            SetAttributes(MeasurementHelpers.ParseControlPairs(legacyAttributesText));
             SetAttributes(GetAttributes().Concat(from pair in legacyAttributes
                                                  where !GetAttributes().ContainsKey(pair.Key)
                                                  select pair).ToDictionary((KeyValuePair<string, string> pair) => pair.Key, (KeyValuePair<string, string> pair) => pair.Value));
@@ -623,7 +623,7 @@ internal sealed class MeasurementDescription
                 }
                 else if (fieldKey == 55u)
                 {
-                    SetAttributes(MeasurementHelpers.xe(reader.ReadString()));
+                    SetAttributes(MeasurementHelpers.ParseKeyValuePairs(reader.ReadString()));
                 }
                 else
                 {
@@ -643,32 +643,63 @@ internal sealed class MeasurementDescription
     /// </summary>
     public void Write(AnnotationWriter writer)
     {
-        writer.aie(HiveBlockKind.BeginOfMeasurementDescription);
-        writer.aie(GetHeader());
-        MeasurementHelpers.xc(writer, 1u, GetTitle());
-        MeasurementHelpers.xc(writer, 2u, GetUnit());
-        MeasurementHelpers.xc(writer, 3u, GetSource());
-        MeasurementHelpers.xc(writer, 4u, GetMinimumValue());
-        MeasurementHelpers.xc(writer, 5u, GetMaximumValue());
-        MeasurementHelpers.xc(writer, 6u, GetDescription());
-        MeasurementHelpers.xc(writer, 7u, GetModel());
-        MeasurementHelpers.xc(writer, 8u, GetSerialNumber());
-        MeasurementHelpers.xc(writer, 9u, GetOperatorName());
-        MeasurementHelpers.xc(writer, 10u, GetLocation());
+        writer.Write(HiveBlockKind.BeginOfMeasurementDescription);
+        writer.Write(GetHeader());
+        MeasurementHelpers.WriteField(writer, 1u, GetTitle());
+        MeasurementHelpers.WriteField(writer, 2u, GetUnit());
+        MeasurementHelpers.WriteField(writer, 3u, GetSource());
+        MeasurementHelpers.WriteField(writer, 4u, GetMinimumValue());
+        MeasurementHelpers.WriteField(writer, 5u, GetMaximumValue());
+        MeasurementHelpers.WriteField(writer, 6u, GetDescription());
+        MeasurementHelpers.WriteField(writer, 7u, GetModel());
+        MeasurementHelpers.WriteField(writer, 8u, GetSerialNumber());
+        MeasurementHelpers.WriteField(writer, 9u, GetOperatorName());
+        MeasurementHelpers.WriteField(writer, 10u, GetLocation());
         // Timestamp and manufacturer are written directly and only when set; None is never
         // written, so reading it back leaves the default.
         if (GetTimestamp() != null)
         {
-            writer.aie(new FixedUInt(11u));
-            writer.aie(GetTimestamp().Value);
+            writer.Write(new FixedUInt(11u));
+            writer.Write(GetTimestamp().Value);
         }
         if (GetManufacturer() != InstrumentManufacturers.None)
         {
-            writer.aie(new FixedUInt(12u));
-            writer.aie(new FixedUInt((uint)GetManufacturer()));
+            writer.Write(new FixedUInt(12u));
+            writer.Write(new FixedUInt((uint)GetManufacturer()));
         }
-        MeasurementHelpers.xc(writer, 13u, GetComment());
-        MeasurementHelpers.xc(writer, 55u, GetAttributes());
-        writer.aie(HiveBlockKind.EndOfMeasurementDescription);
+        MeasurementHelpers.WriteField(writer, 13u, GetComment());
+        MeasurementHelpers.WriteField(writer, 55u, GetAttributes());
+        writer.Write(HiveBlockKind.EndOfMeasurementDescription);
     }
+
+    // The measurement properties that Measurement exposes, on the fields that hold them.
+    internal string GetHash() => GetHeader();
+
+    internal string GetSampleName() => GetTitle();
+
+    internal string GetSampleId() => GetUnit();
+
+    internal string GetAcquisitionMethodFileName() => GetSource();
+
+    internal double? GetDilutionFactor() => GetMinimumValue();
+
+    internal double? GetInjectionVolume() => GetMaximumValue();
+
+    internal string GetOriginalFilePath() => GetDescription();
+
+    internal string GetInstrumentProductName() => GetModel();
+
+    internal string GetPlateCode() => GetSerialNumber();
+
+    internal string GetMeasurementUserName() => GetOperatorName();
+
+    internal string GetWellCode() => GetLocation();
+
+    internal DateTime? GetMeasurementDateTime() => GetTimestamp();
+
+    internal InstrumentManufacturers GetInstrumentManufacturer() => GetManufacturer();
+
+    internal string GetSourceFileDefinition() => GetComment();
+
+    internal IReadOnlyDictionary<string, string> GetSupplementalProperties() => GetAttributes();
 }

@@ -52,7 +52,7 @@ internal sealed class ScanIndex : IEnumerable<IndexEntry> {
         foreach (var si in indicesList()) {
             // Each entry's condition index must be a valid position in conditions, or the list
             // indexer throws.
-            si.attributesAll().condition(conditions[si.attributesAll().conditionIndex()]);
+            si.GetMetadata().SetAcquisitionMode(conditions[si.GetMetadata().GetMsLevel()]);
         }
     }
 
@@ -89,12 +89,12 @@ internal sealed class ScanIndex : IEnumerable<IndexEntry> {
                     long jumb = heapByteBufReader.ReadInt64();
 
                     var scanIndex = new IndexEntry();
-                    scanIndex.attributesAll().retentionTime(heapByteBufReader);
-                    scanIndex.attributesAll().id(idx++);
+                    scanIndex.GetMetadata().ReadScanDescription(heapByteBufReader);
+                    scanIndex.GetMetadata().SetSpectrumIndex(idx++);
                     // This branch never sets the base offset, so it uses whatever SetBaseOffset
                     // stored before this call (zero if never set). Example: a stored value of 100
                     // with a base of 4000 gives 4100.
-                    scanIndex.spectrumBytesStartIndex(jumb + GetBaseOffset());
+                    scanIndex.SetOffset(jumb + GetBaseOffset());
 
                     indicesList().Add(scanIndex);
                 }
@@ -114,10 +114,10 @@ internal sealed class ScanIndex : IEnumerable<IndexEntry> {
             uint spectrumNumber = heapByteBufReader.ReadUInt32();
 
             bool existsProduct = heapByteBufReader.ReadBool();
-            long[] longs = heapByteBufReader.ReadInt64Array();
+            long[] longs = heapByteBufReader.ReadAsArrayInt64();
             long[] offsetForProduct = null;
             if (existsProduct) {
-                offsetForProduct = heapByteBufReader.ReadInt64Array();
+                offsetForProduct = heapByteBufReader.ReadAsArrayInt64();
             }
 
             // The offset arrays are read before this point. Only the per-spectrum retention times
@@ -127,12 +127,12 @@ internal sealed class ScanIndex : IEnumerable<IndexEntry> {
             // Both offset arrays need at least spectrumNumber items, or indexing throws.
             for (int i = 0; i < spectrumNumber; i++) {
                 var tmp = new IndexEntry();
-                tmp.attributesAll().retentionTimeV3(heapByteBufReader);
-                tmp.attributesAll().id(i);
-                tmp.spectrumBytesStartIndex(longs[i] + this.GetBaseOffset());
+                tmp.GetMetadata().ReadSpectrumDescription(heapByteBufReader);
+                tmp.GetMetadata().SetSpectrumIndex(i);
+                tmp.SetOffset(longs[i] + this.GetBaseOffset());
 
                 if (existsProduct) {
-                    tmp.productSpectrumOffsetBytes(offsetForProduct[i] + this.GetBaseOffset());
+                    tmp.SetSecondaryOffset(offsetForProduct[i] + this.GetBaseOffset());
                 }
 
                 indicesList().Add(tmp);

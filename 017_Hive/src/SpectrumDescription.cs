@@ -315,7 +315,7 @@ internal sealed class SpectrumDescription
                 SetPrecursorMz(reader.ReadDouble());
                 break;
             case 7u:
-                SetPeakOffsets(reader.acm());
+                SetPeakOffsets(reader.ReadAsArrayInt32());
                 break;
             case 8u:
                 // Polarity and spectrum type are stored as plain unsigned integers and cast
@@ -338,7 +338,7 @@ internal sealed class SpectrumDescription
                 SetMsLevel(reader.ReadInt32());
                 break;
             case 55u:
-                SetAnnotations(MeasurementHelpers.xe(reader.ReadString()));
+                SetAnnotations(MeasurementHelpers.ParseKeyValuePairs(reader.ReadString()));
                 break;
             default:
                 reader.ReadTypedValue(out _);
@@ -523,55 +523,56 @@ internal sealed class SpectrumDescription
     /// </summary>
     internal void WriteSpectrumDescription(AnnotationWriter writer)
     {
-        writer.aie(HiveBlockKind.BeginOfSpectrumDescription);
-        MeasurementHelpers.xc(writer, 1u, GetRetentionTime());
-        MeasurementHelpers.xc(writer, 2u, GetScanNumber());
-        MeasurementHelpers.xc(writer, 3u, GetChargeState());
-        MeasurementHelpers.xc(writer, 4u, GetMinimumMz());
-        MeasurementHelpers.xc(writer, 5u, GetMaximumMz());
-        MeasurementHelpers.xc(writer, 6u, GetPrecursorMz());
+        writer.Write(HiveBlockKind.BeginOfSpectrumDescription);
+        MeasurementHelpers.WriteField(writer, 1u, GetRetentionTime());
+        MeasurementHelpers.WriteField(writer, 2u, GetScanNumber());
+        MeasurementHelpers.WriteField(writer, 3u, GetChargeState());
+        MeasurementHelpers.WriteField(writer, 4u, GetMinimumMz());
+        MeasurementHelpers.WriteField(writer, 5u, GetMaximumMz());
+        MeasurementHelpers.WriteField(writer, 6u, GetPrecursorMz());
         if (GetPeakOffsets()?.Length > 0)
         {
-            writer.aie(new FixedUInt(7u));
-            writer.aie(GetPeakOffsets());
+            writer.Write(new FixedUInt(7u));
+            writer.Write(GetPeakOffsets());
         }
         // A value of zero for polarity or spectrum type is treated as unset and omitted, so it
         // reads back as the default.
         if (GetPolarity() != 0)
         {
-            writer.aie(new FixedUInt(8u));
-            writer.aie(new FixedUInt((uint)GetPolarity()));
+            writer.Write(new FixedUInt(8u));
+            writer.Write(new FixedUInt((uint)GetPolarity()));
         }
         if (GetSpectrumType() != 0)
         {
-            writer.aie(new FixedUInt(9u));
-            writer.aie(new FixedUInt((uint)GetSpectrumType()));
+            writer.Write(new FixedUInt(9u));
+            writer.Write(new FixedUInt((uint)GetSpectrumType()));
         }
         if (GetMassRange() != null)
         {
-            writer.aie(new FixedUInt(10u));
-            writer.aie(GetMassRange()!.Min);
-            writer.aie(GetMassRange()!.Max);
+            writer.Write(new FixedUInt(10u));
+            writer.Write(GetMassRange()!.Min);
+            writer.Write(GetMassRange()!.Max);
         }
         if (GetIsolationRange() != null)
         {
-            writer.aie(new FixedUInt(11u));
-            writer.aie(GetIsolationRange()!.Min);
-            writer.aie(GetIsolationRange()!.Max);
+            writer.Write(new FixedUInt(11u));
+            writer.Write(GetIsolationRange()!.Min);
+            writer.Write(GetIsolationRange()!.Max);
         }
         if (GetIsProfile().HasValue)
         {
-            MeasurementHelpers.xc(writer, 12u, GetIsProfile()!.Value);
+            MeasurementHelpers.WriteField(writer, 12u, GetIsProfile()!.Value);
         }
         // GetAnnotations never returns null, but it may return an empty dictionary.
-        MeasurementHelpers.xc(writer, 55u, GetAnnotations());
-        writer.aie(GetHasBasePeak());
+        MeasurementHelpers.WriteField(writer, 55u, GetAnnotations());
+        writer.Write(GetHasBasePeak());
         if (GetHasBasePeak())
         {
-            writer.aie(GetTotalIonCurrent());
-            writer.aie(GetBasePeakIntensity());
-            writer.aie(GetBasePeakMz());
+            writer.Write(GetTotalIonCurrent());
+            writer.Write(GetBasePeakIntensity());
+            writer.Write(GetBasePeakMz());
         }
-        writer.aie(HiveBlockKind.EndOfSpectrumDescription);
+        writer.Write(HiveBlockKind.EndOfSpectrumDescription);
     }
+
 }

@@ -8,7 +8,7 @@ using Telrarel.Hive.DataAccess.Qual;
 /// Acquisition settings for one spectrum, compared by value. The sample count is stored but takes
 /// no part in Equals or GetHashCode.
 /// </summary>
-internal sealed class AcquisitionCondition : IEquatable<AcquisitionCondition?>
+internal sealed class ConditionEntry : IEquatable<ConditionEntry?>
 {
     private ushort? channel;
     private PolarityTypes polarity;
@@ -19,14 +19,14 @@ internal sealed class AcquisitionCondition : IEquatable<AcquisitionCondition?>
     private CacheOptions settings;
     private AdditionalCondition additional;
 
-    public AcquisitionCondition()
+    public ConditionEntry()
     { }
 
     /// <summary>
     /// The sample count and the additional condition are not filled from the description. Settings
     /// are filled only through ApplyFilterSource.
     /// </summary>
-    public AcquisitionCondition(SpectrumDescription description)
+    public ConditionEntry(SpectrumDescription description)
     {
         this.SetChannel(description.GetChargeState());
         this.SetPolarity(description.GetPolarity());
@@ -209,10 +209,10 @@ internal sealed class AcquisitionCondition : IEquatable<AcquisitionCondition?>
 
     public override bool Equals(object? obj)
     {
-        return this.Equals(obj as AcquisitionCondition);
+        return this.Equals(obj as ConditionEntry);
     }
 
-    public bool Equals(AcquisitionCondition? other)
+    public bool Equals(ConditionEntry? other)
     {
         // Nullable members compare lifted: two nulls are equal, and a null never equals a value.
         // Settings and additional use their own equality, under which two nulls are equal.
@@ -242,12 +242,12 @@ internal sealed class AcquisitionCondition : IEquatable<AcquisitionCondition?>
         return hashCode;
     }
 
-    public static bool operator ==(AcquisitionCondition? left, AcquisitionCondition? right)
+    public static bool operator ==(ConditionEntry? left, ConditionEntry? right)
     {
-        return EqualityComparer<AcquisitionCondition?>.Default.Equals(left, right);
+        return EqualityComparer<ConditionEntry?>.Default.Equals(left, right);
     }
 
-    public static bool operator !=(AcquisitionCondition? left, AcquisitionCondition? right)
+    public static bool operator !=(ConditionEntry? left, ConditionEntry? right)
     {
         return !(left == right);
     }
@@ -255,7 +255,7 @@ internal sealed class AcquisitionCondition : IEquatable<AcquisitionCondition?>
 
 /// <summary>
 /// One condition record per spectrum. Channel, polarity, threshold, range, spectrum type, settings
-/// and additional are read through the held AcquisitionCondition. Those getters, Equals and
+/// and additional are read through the held ConditionEntry. Those getters, Equals and
 /// GetHashCode therefore need the condition to be set first.
 /// </summary>
 internal sealed class ConditionRecord : IEquatable<ConditionRecord?>
@@ -266,7 +266,7 @@ internal sealed class ConditionRecord : IEquatable<ConditionRecord?>
     private ValueRange<double> span;
     private int count;
     private int priority;
-    private AcquisitionCondition condition;
+    private ConditionEntry condition;
 
     public ConditionRecord()
     { }
@@ -275,7 +275,7 @@ internal sealed class ConditionRecord : IEquatable<ConditionRecord?>
     {
         // The acquisition condition is built first, then duration and span are taken from the same
         // description.
-        this.SetCondition(new AcquisitionCondition(description));
+        this.SetCondition(new ConditionEntry(description));
         this.SetDuration(description.GetPrecursorMz());
         this.SetSpan(description.GetMassRange());
     }
@@ -375,19 +375,19 @@ internal sealed class ConditionRecord : IEquatable<ConditionRecord?>
         this.priority = priority;
     }
 
-    public AcquisitionCondition GetCondition()
+    public ConditionEntry GetCondition()
     {
         return this.condition;
     }
 
-    public void SetCondition(AcquisitionCondition condition)
+    public void SetCondition(ConditionEntry condition)
     {
         this.condition = condition;
     }
 
     /// <summary>
     /// Only priority, duration, span and codes are read here. The condition, index and count are
-    /// not filled. The block uses the same begin and end markers as AcquisitionCondition.
+    /// not filled. The block uses the same begin and end markers as ConditionEntry.
     /// </summary>
     public void ReadFrom(DataReader reader)
     {
@@ -411,7 +411,7 @@ internal sealed class ConditionRecord : IEquatable<ConditionRecord?>
                     this.SetSpan(new ValueRange<double>(min, max));
                     break;
                 case 4:
-                    this.SetCodes(reader.acm());
+                    this.SetCodes(reader.ReadAsArrayInt32());
                     break;
                 // Unknown codes are skipped, so extra fields do not stop the read.
                 default:
@@ -469,4 +469,20 @@ internal sealed class ConditionRecord : IEquatable<ConditionRecord?>
     {
         return !(left == right);
     }
+
+    // The getters of an acquisition record (AcquisitionRecord) that the public
+    // AcquisitionCondition is built from; they name the fields above by their meaning.
+    internal ushort? GetMsLevel() => this.GetChannel();
+
+    internal ValueRange<double> GetMassRange() => this.GetRange();
+
+    internal double? GetCollisionEnergy() => this.GetThreshold();
+
+    internal double? GetPrecursorValue() => this.GetDuration();
+
+    internal ValueRange<double> GetPrecursorRange() => this.GetSpan();
+
+    internal CacheOptions GetVendorInfo() => this.GetSettings();
+
+    internal AdditionalCondition GetScanInfo() => this.GetAdditional();
 }

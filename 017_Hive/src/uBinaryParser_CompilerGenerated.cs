@@ -155,6 +155,9 @@ internal enum ScanSelectionMode : byte {
 	MS1Preferable = 11,
 	// MS2データ推奨
 	MS2Preferable = 12,
+	MSG3Only = 3,
+	MSG4Only = 4,
+	MSG3Preferable = 13,
 	// SWATH
 	[System.Obsolete("Should not use this for filter condition for currently this is not yet supported")]
 	SWATH = 30,

@@ -633,7 +633,7 @@ internal sealed class AlroliaFileReader : ConversionBase
             spectrum.SetNumber(++spectrumCounter);
 
             if (!string.IsNullOrEmpty(scanNumber) && uint.TryParse(scanNumber, out var number))
-                spectrum.SetScanNumber(number);
+                spectrum.SetOffset(number);
 
             if (!string.IsNullOrEmpty(retentionTimeText))
             {

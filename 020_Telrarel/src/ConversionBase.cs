@@ -61,6 +61,25 @@ internal abstract class ConversionBase : IDisposable
 
 	#endregion Abstract methods
 
+	/// <summary>
+	/// Reads the source under the invariant culture: the analysis flags and counts are set from the
+	/// options first, and the cultures are restored even when the read throws.
+	/// </summary>
+	public void ReadData(string path)
+	{
+		ApplyInvariantCulture();
+		try
+		{
+			ApplyAnalysisFlags();
+			ResetCounts();
+			OpenSource(path);
+		}
+		finally
+		{
+			RestoreCulture();
+		}
+	}
+
 	#region Accessors
 
 	protected IAlroliaDevice GetState()

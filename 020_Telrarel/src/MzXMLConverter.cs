@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Telrarel.ALROLIA.Common;
 using Telrarel.ALROLIA.PWizXML;
 using Telrarel.ALROLIA.PWizXML.PWizCV;
+using ValueKind = ArrayLoader.ValueKind;
 
 // ==========================================================================
 //  .Net Framework 4.8 対応

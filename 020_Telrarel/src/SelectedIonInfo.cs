@@ -1,4 +1,5 @@
 using Telrarel.ALROLIA.PWizXML;
+using PWizCV = Telrarel.ALROLIA.PWizXML.PWizCV;
 
 /// <summary>
 /// Parameters of a selected ion: m/z, and optionally intensity and charge state.

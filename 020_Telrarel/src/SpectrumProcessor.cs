@@ -234,9 +234,9 @@ internal sealed class SpectrumProcessor : IAlroliaChannelValues
         // The loaded array holds m/z and intensity pairs, so a length of 7 gives 3 peaks and the
         // odd last value is ignored.
         int count = loader.GetResult().Length / 2;
-        // A value type of 0 means single-precision data, which is widened to double before
+        // A precision of 0 (Bits32) means single-precision data, which is widened to double before
         // splitting.
-        double[] interleaved = loader.Options.GetValueType() == 0
+        double[] interleaved = loader.Options.GetPrecision() == 0
             ? loader.GetResult().Cast<float>().Select(value => (double)value).ToArray()
             : (double[])loader.GetResult();
 

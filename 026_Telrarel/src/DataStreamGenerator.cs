@@ -150,7 +150,7 @@ internal abstract class DetectorBase :
    /// <summary>
    /// Clears the labels, input range and detector type. The owner and buffer size are kept.
    /// </summary>
-   public virtual void Complete() => this.ClearState();
+   public virtual void Initialize() => this.ClearState();
 
    public virtual void Shutdown()
    {

@@ -20,21 +20,17 @@ internal sealed class DetectorAnalysisStep : DetectorBase, IChannel, IDetectorCh
     public DetectorAnalysisStep(AnalysisSession session) : base(session) { }
 
     #region プロパティ
-    public string? Label
-    {
-        get => _functionType;
-        set => _functionType = value;
-    }
+    public string? Label() => _functionType;
 
-    public uint Index
+    public void Label(string? value) => _functionType = value;
+
+    public uint Index() => _spectraNumber;
+
+    public void Index(uint value)
     {
-        get { return _spectraNumber; }
-        set
-        {
-            _spectraNumber = value;
-            // Integer division, so Index 1000 to 1999 gives 1 and Index 2500 gives 2.
-            _intervalMilliseconds = value / 1000;
-        }
+        _spectraNumber = value;
+        // Integer division, so Index 1000 to 1999 gives 1 and Index 2500 gives 2.
+        _intervalMilliseconds = value / 1000;
     }
     public SpectrumInfo GetRecorder()
     {
@@ -45,15 +41,15 @@ internal sealed class DetectorAnalysisStep : DetectorBase, IChannel, IDetectorCh
     #endregion プロパティ
     #region プロパティの操作
 
-    public IAcquisitionSettings AppendSpectra(uint timeMilliseconds)
+    public IAcquisitionSettings GetSettings(uint timeMilliseconds)
     {
         GetRecorder().SetSpectrumNumber(timeMilliseconds);
         // Below 1000 the interval is 0. Recording every call here keeps the modulo below from
         // dividing by zero.
-        if (Index < 1000)
+        if (Index() < 1000)
         {
-            owner.GetProgress().RecordSpan(BufferSize, Index,
-                timeMilliseconds, DetectorType == AlroliaDetectorTypes.Uv);
+            owner.GetProgress().RecordSpan(BufferSize(), Index(),
+                timeMilliseconds, DetectorType() == AlroliaDetectorTypes.Uv);
         }
         else
         {
@@ -61,8 +57,8 @@ internal sealed class DetectorAnalysisStep : DetectorBase, IChannel, IDetectorCh
             // recorded: with Index 2500, 0, 2 and 4 ms are recorded and 1 and 3 are not.
             if (timeMilliseconds % _intervalMilliseconds == 0)
             {
-                owner.GetProgress().RecordSpan(BufferSize, Index,
-                    timeMilliseconds, DetectorType == AlroliaDetectorTypes.Uv);
+                owner.GetProgress().RecordSpan(BufferSize(), Index(),
+                    timeMilliseconds, DetectorType() == AlroliaDetectorTypes.Uv);
             }
         }
         return GetRecorder();
@@ -89,7 +85,7 @@ internal sealed class DetectorAnalysisStep : DetectorBase, IChannel, IDetectorCh
     protected override void ClearState()
     {
         base.ClearState();
-        Label = null;
+        Label(null);
     }
 
     public override void Shutdown()
@@ -98,29 +94,29 @@ internal sealed class DetectorAnalysisStep : DetectorBase, IChannel, IDetectorCh
         // Settings are attached to the active block first and filled in afterwards. Everything
         // below writes into the attached object.
         owner.GetIndex().GetChunkWriter().GetActiveBlock().GetScanData().SetDetectorSettings(settings);
-        settings.SetDetectorType(DetectorType);
+        settings.SetDetectorType(DetectorType());
         settings.SetWeights(owner.GetSamples());
         // Parent/child links must exist before the layout is built, because the layout reads the
         // isolation ranges set there.
         LinkRecords();
         AssignLayout(settings);
-        if (!string.IsNullOrEmpty(Label))
+        if (!string.IsNullOrEmpty(Label()))
         {
             // The label is stored as metadata only when no entry has an extension.
             if (settings.Entries().All(entry => entry.GetExtension() == null))
             {
-                settings.Metadata().Add(ResourceLoader.GetString(1856645596), Label);
+                settings.Metadata().Add(ResourceLoader.GetString(1856645596), Label());
             }
         }
         // Progress is recorded only after the base shutdown has run.
         base.Shutdown();
-        if (DetectorType == AlroliaDetectorTypes.Uv)
+        if (DetectorType() == AlroliaDetectorTypes.Uv)
         {
-            owner.GetProgress().RecordHit(BufferSize, AlroliaAnalysisTypes.Uv);
+            owner.GetProgress().RecordHit(BufferSize(), AlroliaAnalysisTypes.Uv);
         }
         else
         {
-            owner.GetProgress().RecordHit(BufferSize, AlroliaAnalysisTypes.Ms);
+            owner.GetProgress().RecordHit(BufferSize(), AlroliaAnalysisTypes.Ms);
         }
     }
     private void LinkRecords()
@@ -136,7 +132,7 @@ internal sealed class DetectorAnalysisStep : DetectorBase, IChannel, IDetectorCh
             records[group.Key].Options().SetChildIndices(group.Select(record => record.Options().GetIndex()).ToArray());
         }
         // Isolation ranges are inherited only when a label is set.
-        if (!string.IsNullOrEmpty(Label))
+        if (!string.IsNullOrEmpty(Label()))
         {
             foreach (IGrouping<int, Session> group in byParent)
             {
@@ -203,7 +199,7 @@ internal sealed class DetectorAnalysisStep : DetectorBase, IChannel, IDetectorCh
     }
     public override void Refresh()
     {
-        if (DetectorType == AlroliaDetectorTypes.Ms)
+        if (DetectorType() == AlroliaDetectorTypes.Ms)
         {
             // Only mass-spectrometry channels mark the session complete.
             owner.SetIsComplete(true);

@@ -11,5 +11,5 @@ internal interface IChannel : IDetectorChannel, ILabelHolder, ILifecycle
 
     void Label(string p0);
 
-    IAcquisitionSettings GetAcquisitionSettings(uint p0);
+    IAcquisitionSettings GetSettings(uint p0);
 }

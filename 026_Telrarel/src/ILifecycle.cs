@@ -5,5 +5,8 @@ internal interface ILifecycle
 {
     void Initialize();
 
+    /// <summary>The readers call Initialize under this name.</summary>
+    void Start() => Initialize();
+
     void Shutdown();
 }

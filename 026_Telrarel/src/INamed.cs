@@ -5,5 +5,5 @@ internal interface INamed
 {
     string DisplayName();
 
-    string Description();
+    string ValueText();
 }

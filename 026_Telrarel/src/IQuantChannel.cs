@@ -5,9 +5,9 @@ using Telrarel.ALROLIA.Common;
 /// </summary>
 internal interface IQuantChannel : IDetectorChannel, ILabelHolder, ILifecycle
 {
-    AlroliaQuanAnalysisTypes AnalysisType();
+    AlroliaQuanAnalysisTypes QuanAnalysisType();
 
-    void AnalysisType(AlroliaQuanAnalysisTypes p0);
+    void QuanAnalysisType(AlroliaQuanAnalysisTypes p0);
 
     void Quantify(double[] p0, double[] p1);
 }

@@ -18,9 +18,10 @@ internal sealed class LabeledValue<T0> : INamedValue<T0>, INamed
         this.stringValue = stringValue ?? value?.ToString();
     }
 
-    public string DisplayName => key;
-    public T0 Value => value;
+    public string DisplayName() => key;
+    public T0 Value() => value;
     public string StringValue => stringValue;
+    public string ValueText() => stringValue;
 
     public override bool Equals(object other)
     {
@@ -30,16 +31,16 @@ internal sealed class LabeledValue<T0> : INamedValue<T0>, INamed
             return false;
         }
 
-        return DisplayName == pair.DisplayName && StringValue == pair.StringValue;
+        return DisplayName() == pair.DisplayName() && StringValue == pair.ValueText();
     }
 
     public override int GetHashCode()
     {
-        return DisplayName.GetHashCode() ^ StringValue.GetHashCode();
+        return DisplayName().GetHashCode() ^ StringValue.GetHashCode();
     }
 
     public override string ToString()
     {
-        return DisplayName + " (" + StringValue + ")";
+        return DisplayName() + " (" + StringValue + ")";
     }
 }

@@ -24,7 +24,7 @@ internal sealed class PropertyExporter : IRegionBounds, ILabelHolder, ILifecycle
 
     public void SetEntries(List<INamed> value) => _labels = value;
 
-    public int CurrentLeft() => _session.GetProgress().GetLeft();
+    public int Width() => _session.GetProgress().GetLeft();
 
     public void Left(int value) => _session.GetProgress().SetLeft(value);
 
@@ -78,7 +78,11 @@ internal sealed class PropertyExporter : IRegionBounds, ILabelHolder, ILifecycle
             .ToDictionary(pair => pair.First(), pair => pair.Second());
     }
 
-    public void Begin()
+    public void Refresh()
+    {
+    }
+
+    public void Initialize()
     {
         _session.GetWriter().WriteMarker(ChunkId.PropertiesStart);
     }

@@ -20,17 +20,9 @@ internal sealed partial class QuanAnalyzer : DetectorBase, IQuantChannel, IDetec
   /// <summary>
   /// <see cref="quanAnalysisType"/> を取得または設定する。
   /// </summary>
-  public AlroliaQuanAnalysisTypes QuanAnalysisType
-  {
-    get
-    {
-      return quanAnalysisType;
-    }
-    set
-    {
-      quanAnalysisType = value;
-    }
-  }
+  public AlroliaQuanAnalysisTypes QuanAnalysisType() => quanAnalysisType;
+
+  public void QuanAnalysisType(AlroliaQuanAnalysisTypes value) => quanAnalysisType = value;
 
   /// <summary>
   /// 初期化処理を実行する。
@@ -64,7 +56,7 @@ internal sealed partial class QuanAnalyzer : DetectorBase, IQuantChannel, IDetec
   protected override void ClearState()
   {
     base.ClearState();
-    QuanAnalysisType = AlroliaQuanAnalysisTypes.NoQuan;
+    QuanAnalysisType(AlroliaQuanAnalysisTypes.NoQuan);
   }
 
   /// <summary>

@@ -486,7 +486,7 @@ internal sealed class SpectrumInfo : IAcquisitionSettings, ILabelHolder, ILifecy
 		}
 	}
 
-	public void Reset()
+	public void Initialize()
 	{
 		ClearValues();
 	}

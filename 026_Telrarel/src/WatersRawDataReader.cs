@@ -451,7 +451,7 @@ internal sealed partial class WatersRawDataReader : ConversionBase
             // functions with the lowest start value. For example, starts of 50, 50 and 100 for
             // functions 1, 2 and 3 give [{1,2}@50, {3}@100].
             List<Pair<List<int>, float>> msLevels = profileScanInfoMap.Values
-                .Select(scanInfo => new Pair3<int, float>(scanInfo.Id, scanInfo.MassValue))
+                .Select(scanInfo => new Pair<int, float>(scanInfo.Id, scanInfo.MassValue))
                 .Distinct()
                 .Join(allMsFunctions,
                       scanKey => scanKey.GetFirst(),

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using DataContract = System.Runtime.Serialization.DataContractAttribute;
-using DataMember = System.Runtime.Serialization.DataMemberAttribute;
 using System.Runtime.Serialization;
 using Zenronex.Abf.V2;
 using CuDataBase = Zenronex.Abf.V2.ExtensionForPeakData;

@@ -224,7 +224,7 @@ namespace Zenronex.Abf.API
 
                     ScanDataProvider qualData = new ScanDataProvider(1, 0f);
                     // The single placeholder scan holds exactly one peak at mz 1 with intensity 1.
-                    qualData.SpectrumPeaksCollection = Enumerable.Range(0,1).Select(_ => new SpectrumPeak { mz = 1, intensity = 1, });
+                    qualData.SpectrumPeaksCollection = Enumerable.Range(0,1).Select(_ => new SpectrumPeak { Mz = 1, Intensity = 1, });
 
                     qualFunction.WriteFunctionForSpectraEach(fileWriter, qualData);
 

@@ -7,7 +7,7 @@ namespace Zenronex.Abf.V2 {
     /// Peak filters are lazy: each one reads the upstream sequence only as far as the consumer
     /// pulls.
     /// </summary>
-    public static class ExtensionForPeakData {
+    public static partial class ExtensionForPeakData {
         /// <summary>
         ///     This sliding window average filter is different from the real "sliding window average/mean" 
         /// </summary>

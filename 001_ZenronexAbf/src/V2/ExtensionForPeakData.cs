@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace Zenronex.Abf.V2
 {
-    public static class ExtensionForPeakData
+    public static partial class ExtensionForPeakData
     {
         public static IEnumerable<IPeakData> SuppressZeroIntensity(this IEnumerable<IPeakData> peaksCollection)
         {

@@ -2,7 +2,7 @@ namespace Zenronex.Abf.V2
 {
     using System;
     using System.Collections.Generic;
-    using VersatileDataPack;
+    using global::VersatileDataPack;
 
     /// <summary>
     /// ABF(Analysis Base Framework) scan data contains minimal amount of information.

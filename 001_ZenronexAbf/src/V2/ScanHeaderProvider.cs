@@ -1,7 +1,7 @@
 namespace Zenronex.Abf.V2
 {
     using System.Collections.Generic;
-    using VersatileDataPack;
+    using global::VersatileDataPack;
 
     /// <summary>
     /// ABF(Analysis Base Framework) minimal scan data implementation.

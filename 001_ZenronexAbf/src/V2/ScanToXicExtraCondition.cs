@@ -1,7 +1,7 @@
 namespace Zenronex.Abf.V2
 {
     using System;
-    using VersatileDataPack;
+    using global::VersatileDataPack;
 
     /// <summary>
     /// Object that represents an additional icondition to scan that will be used for the MS XIC detection.

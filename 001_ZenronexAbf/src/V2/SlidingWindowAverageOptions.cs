@@ -13,6 +13,13 @@ namespace Zenronex.Abf.V2
         /// <summary>
         /// PLACE HOLDER
         /// </summary>
-        PeakPositionAtWindowCenterWithMissingSegmentEdges
+        PeakPositionAtWindowCenterWithMissingSegmentEdges,
+        PeakPositionAtWindowCenter = 4,
+        PeakPositionAtWindowMinRealTime = 8,
+        PeakPositionAtWindowMinMZ = 16,
+        /// <summary>
+        /// The bits that choose the peak position.
+        /// </summary>
+        PeakPositionMask = 0x1F
     }
 }

@@ -2,8 +2,7 @@ namespace Zenronex.Abf.V2
 {
     using System;
 
-    using VersatileDataPack;
-    using VersatileDataPack.V2;
+    using global::VersatileDataPack;
 
     /// <summary>
     /// MS Spectrum Peak struct.
@@ -37,6 +36,8 @@ namespace Zenronex.Abf.V2
             get { return this.Mz; }
             set { this.Mz = value; }
         }
+
+        public float? MZ => this.Mz;
 
         public override string ToString()
         {

@@ -3,7 +3,7 @@ namespace Zenronex.Abf.V2
     using System;
     using System.Diagnostics;
 
-    using VersatileDataPack;
+    using global::VersatileDataPack;
 
     /// <summary>
     /// Test <c> IntegerToBitConverter </c> 

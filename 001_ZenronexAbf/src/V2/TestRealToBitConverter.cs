@@ -5,7 +5,7 @@ namespace Zenronex.Abf.V2
     using System.IO;
     using System.Text;
 
-    using VersatileDataPack;    
+    using global::VersatileDataPack;    
 
     /// <summary>
     /// Test <c> RealToBitConverter </c> backword compatibility.

@@ -170,6 +170,14 @@ namespace Zenronex.Abf.V2
                     specialSymbol = VersatileDataPack.SpecialSymbols.None;
                 }
 
+                // The writer tags each optional value with the symbol numbered 0x100 plus its tag index.
+                if (isSpecialSymbol && VersatileDataPack.SpecialSymbols.MsScanTypeString <= specialSymbol && specialSymbol <= VersatileDataPack.SpecialSymbols.CalibrationCompoundConcentration)
+                {
+                    type = typeof(TinyUInt);
+                    valueObject = new TinyUInt((uint)specialSymbol - 0x100);
+                    isSpecialSymbol = false;
+                }
+
                 switch (state)
                 {
                     case State.Undo:

@@ -1,5 +1,3 @@
-using RawExtractDataProvider;
-using RawExtractServer;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -9,7 +7,7 @@ namespace Zenronex.Abf.V2
     /// This class manages to read in a common block for functions.
     /// </summary>
 
-    public class VdpFunctionReader : VdpFunction
+    public partial class VdpFunctionReader : VdpFunction
     {
         // members
 
@@ -58,10 +56,14 @@ namespace Zenronex.Abf.V2
                    VersatileDataPack.SpecialSymbols.BeginOfFunctionBlock);
             }
 
-            ((VdpFunctionDescriptorReader)_functionDescriptor).Read();
+            ((VdpFunctionDescriptorReader)_functionDescriptor).ReadFunctionDescriptor(false);
             if (HasChromatogram)
             {
                 _chromatogram = new VdpChromatogramReader(fileReader, versatileDataPackReader);
+                fileReader.VdpReader.ReadExpectedSymbol(
+                    VersatileDataPack.SpecialSymbols.FunctionContainsChromatogramInsteadOfScanSpectra);
+                ((VdpChromatogramReader)_chromatogram).ReadChromatogram();
+                ((VdpChromatogramReader)_chromatogram).VerifyEndOfFunctionBlock();
             }
             else if (_functionDescriptor.IsScannedSpectraFunction)
             {
@@ -75,6 +77,7 @@ namespace Zenronex.Abf.V2
                     fileReader.VdpReader.ReadExpectedSymbol(
                         VersatileDataPack.SpecialSymbols.BeginOfScanBlock);
                     var scan = new VdpScanReader(fileReader, versatileDataPackReader);
+                    scan.ReadScan(true);
                     yield return scan;
                 }
                 fileReader.VdpReader.ReadExpectedSymbol(VersatileDataPack.SpecialSymbols.EndOfFunctionBlock);

@@ -54,6 +54,18 @@ namespace Zenronex.Abf.V2
         /// </summary>
         Analog_CCAD,
 
+        Quant_MRM = 40,
+        SIM,
+        MID,
+        MRM,
+        SRM,
+
+        A_D1 = 51,
+        A_D2,
+        A_D3,
+        A_D4,
+        A_D5,
+
         /// <summary>
         /// For orther type that is not difine above.
         /// </summary>

@@ -7,7 +7,7 @@ namespace Zenronex.Abf.V2
 	/// Reads one spectrum record from the shared VersatileDataPack stream. It expects tokens in
 	/// exactly the order VdpSpectrumWriter.WriteSpectrum packs them.
 	/// </summary>
-	public class VdpSpectrumReader : VdpSpectrum
+	public partial class VdpSpectrumReader : VdpSpectrum
 	{
 		protected VersatileDataFileReader fileReader;
 		protected VersatileDataPack versatileDataPackReader;

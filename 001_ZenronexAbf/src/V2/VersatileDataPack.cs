@@ -1,4 +1,5 @@
 using System;
+using global::VersatileDataPack;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
@@ -2029,7 +2030,12 @@ namespace Zenronex.Abf.V2
             return bufferX;
         }
 
-        internal abstract class UnpackingEnumeratorBase<T> : IEnumerator<T>
+        /// <summary>
+        /// A reader of unpacked elements that UnpackedCollection hands out as its enumerator.
+        /// </summary>
+        public interface IBufferReader<T> : IEnumerator<T> { }
+
+        internal abstract class UnpackingEnumeratorBase<T> : IEnumerator<T>, IBufferReader<T>
         {
             private T current;
 
@@ -2269,6 +2275,42 @@ namespace Zenronex.Abf.V2
             AbsolutePositionIndex = 0x_0047,
 
             AbfFormatOptions1 = 0x_0048,
+
+            BeginOfScanBlock = BeginOfScanDataBlock,
+            NewOriginOfRFA_BeginOfVdx = CurrentPositionAsRelativeOrigin,
+            NewOriginOfRFA_BeginOfData = AbsolutePositionIndex,
+
+            // Tags of the optional values of a function descriptor: 0x100 plus the tag index that
+            // VdpFunctionDescriptorReader reads.
+            MsScanTypeString = 0x_0101,
+            MsScanModeString = 0x_0102,
+            MsPolarityString = 0x_0103,
+            MrmTransitionQ1 = 0x_0104,
+            MrmTransitionQ3 = 0x_0105,
+            MrmTransitionStartTime = 0x_0106,
+            MrmCompoundName = 0x_0107,
+            MrmCompoundType = 0x_0108,
+            MrmCompoundIstdGroup = 0x_0109,
+            MrmCompoundRetentionTime = 0x_010A,
+            MsSegmentString = 0x_010B,
+            MsEventString = 0x_010C,
+            MsSegmentNo = 0x_010D,
+            MsEventNo = 0x_010E,
+            TimeSegmentNo = 0x_010F,
+            ScanSegmentNo = 0x_0110,
+            MsMsAcquisitionType = 0x_0111,
+            IsAnalyteForQuantAnalysis = 0x_0112,
+            MrmTransitionId = 0x_0113,
+            MrmExperimentId = 0x_0114,
+            MsChannelNo = 0x_0115,
+            MsCollisionEnergy = 0x_0116,
+            DescriptionString = 0x_0117,
+            MrmCompoundIdNos = 0x_0118,
+            MrmCompoundRtRangeLo = 0x_0119,
+            MrmCompoundRtRangeHi = 0x_011A,
+            CompoundIdentificationType = 0x_011B,
+            CompoundIdentRelativeInt = 0x_011C,
+            CalibrationCompoundConcentration = 0x_011D,
 
             // Special dummy symbols
             LastDummySymbol = 0x_0FFF // to discriminate static symbols from dynamic variable(pointers) index

@@ -14,6 +14,13 @@ namespace Telrarel.Hive.DataAccess
         /// <summary>
         /// All is 15, the four single bits combined; new kinds must be added here.
         /// </summary>
-        All = Qual | Quan | DAD | Analog
+        All = Qual | Quan | DAD | Analog,
+
+        // Names under which the converter selects the same kinds.
+        None = NA,
+        Msu = Qual,
+        Msms = Quan,
+        FullRangeMS = DAD,
+        EnableAll = All
     }
 }

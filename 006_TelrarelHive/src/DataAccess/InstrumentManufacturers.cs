@@ -13,6 +13,9 @@ namespace Telrarel.Hive.DataAccess
         SCIEX,
         Shimadzu,
         ThermoFisher,
-        Waters
+        Waters,
+        Hioki,
+        Oest,
+        None = NA
     }
 }

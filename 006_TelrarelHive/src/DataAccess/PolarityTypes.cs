@@ -12,6 +12,11 @@ namespace Telrarel.Hive.DataAccess
         /// <summary>
         /// Both equals 3; test membership with HasFlag rather than equality.
         /// </summary>
-        Both = Positive | Negative
+        Both = Positive | Negative,
+
+        // Names under which the reader's descriptors use the same values.
+        UNDEFINED = NA,
+        POSITIVE = Positive,
+        NEGATIVE = Negative
     }
 }

@@ -14,5 +14,6 @@ namespace Telrarel.Hive.DataAccess.Qual
         Unknown = 4,
 
         Both = Centroid | Profile,
+        NotDefined = Unknown,
     }
 }

@@ -12,6 +12,10 @@ namespace Telrarel.Hive.DataAccess.Quan
         ISTD = 0x01,
         Reference = 0x02,
 
-        Both = ISTD | Reference
+        Both = ISTD | Reference,
+
+        PROTEIN = 0x04,
+        CARBOHYDRATE = 0x08,
+        UNDEFINED = Unknown
     }
 }

@@ -8,10 +8,16 @@ namespace Telrarel.Hive.DataAccess.Quan
 
         SRM = 1,
         SIM = 2,
+        XIC = 4,
+        GOP = 8,
+        OI = 16,
+        MRM = SRM,
 
         /// <summary>
         /// All sets every bit, not just SRM | SIM (3).
         /// </summary>
-        All = 255
+        All = 255,
+
+        EnableAll = All
     }
 }

@@ -70,5 +70,10 @@ namespace Telrarel.ABFCvt
             SetStatus( Status | STATUS.RuntimeError ) ;
             _Msg.AppendLine( a ) ;
         }
+        // The names the client calls, on the members above.
+        internal void SetAsError( string a ) { AddParameterError( a ) ; }
+        internal void SetAsAborted( string a ) { AddRuntimeError( a ) ; }
+        internal void AddAsWarning( string a ) { AddWarning( a ) ; }
+        internal void SetExceptionToMessage( Exception a ) { SetInnerException( a ) ; if ( a != null ) _Msg.AppendLine( a.Message ) ; }
     }
 }

@@ -590,9 +590,9 @@ namespace Telrarel.ABFCvt
           while (PipeConnectionThreadRunning)
             if (BgWorker.CancellationPending)
             {
-              // Cancellation aborts the pipe thread instead of signalling the server, and the
-              // result is marked aborted with "User Cancelled".
-              PipeConnectionThread.Abort();
+              // Cancellation closes the pipe under the pipe thread (Thread.Abort is gone on .NET 8),
+              // which ends its read, and the result is marked aborted with "User Cancelled".
+              pipeClient?.Dispose();
               PipeConnectionThreadRunning = false;
               if (SILENT)
                 ;

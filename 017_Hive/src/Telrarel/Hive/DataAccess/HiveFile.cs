@@ -58,7 +58,7 @@ namespace Telrarel.Hive.DataAccess
             {
                 throw new HiveException(TextResources.GetText08());
             }
-            if (MeasurementCollection.index.nz() == 0)
+            if (MeasurementCollection.index.GetLastJumpTarget() == 0)
             {
                 return null;
             }
@@ -66,15 +66,15 @@ namespace Telrarel.Hive.DataAccess
             // block that begins at the recorded offset.
             if (reader.GetFormatVersion().Major == 2)
             {
-                int length = (int)(reader.GetLength() - MeasurementCollection.index.nz());
-                reader.Seek(MeasurementCollection.index.nz(), length);
+                int length = (int)(reader.GetLength() - MeasurementCollection.index.GetLastJumpTarget());
+                reader.Seek(MeasurementCollection.index.GetLastJumpTarget(), length);
                 reader.ReadAnnotatedBlock();
                 length = (int)(reader.GetLength() - reader.GetAbsolutePosition());
                 return reader.ReadBytes2(length, true);
             }
             if (reader.GetFormatVersion().Major == 3)
             {
-                return AnnotationStore.GetFirstEntry().anu(reader);
+                return AnnotationStore.GetFirstEntry().ReadSegment(reader);
             }
             throw new HiveException($"{StringTable.aqb(-591048147)}{reader.GetFormatVersion()}{StringTable.aqb(-591048166)}");
         }
@@ -93,14 +93,14 @@ namespace Telrarel.Hive.DataAccess
             if (reader.GetFormatVersion().Major == 2)
             {
                 // With no annotation yet, the new one is appended at the current end of the file.
-                long num = MeasurementCollection.index.nz();
+                long num = MeasurementCollection.index.GetLastJumpTarget();
                 if (num == 0L)
                 {
                     num = reader.GetLength();
                 }
-                MeasurementCollection.index.oa(num);
-                MeasurementCollection.index.od(writer);
-                writer.aic(annotationBytes, num);
+                MeasurementCollection.index.SetLastJumpTarget(num);
+                MeasurementCollection.index.WriteV2(writer);
+                writer.WriteAnnotatedBlock(annotationBytes, num);
             }
             else
             {
@@ -132,14 +132,14 @@ namespace Telrarel.Hive.DataAccess
             if (reader.GetFormatVersion().Major == 2)
             {
                 // Version 2 removes the annotation by cutting the file off at its start offset.
-                reader.GetStream().SetLength(MeasurementCollection.index.nz());
-                MeasurementCollection.index.oa(0L);
-                MeasurementCollection.index.oc(writer);
+                reader.GetStream().SetLength(MeasurementCollection.index.GetLastJumpTarget());
+                MeasurementCollection.index.SetLastJumpTarget(0L);
+                MeasurementCollection.index.WriteV2(writer);
             }
             else if (reader.GetFormatVersion().Major == 3)
             {
                 // Nothing to clear; returns without touching the file.
-                if (AnnotationStore.GetFirstEntry().anp() == 0L)
+                if (AnnotationStore.GetFirstEntry().GetOffset() == 0L)
                 {
                     writer.Dispose();
                     return;

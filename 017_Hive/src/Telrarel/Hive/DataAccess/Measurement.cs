@@ -41,7 +41,7 @@ public class Measurement
 			var tmp = analysisDataCollection.GetSpectrumInfo(i);
 			if (tmp.GetIsExtended())
 			{
-				if (tmp.GetExtendedDescription().GetAnalysisKind() == AnalysisKind.MassSpectrometry)
+				if (tmp.GetExtendedDescription().GetFunctionType() == AnalysisKind.MassSpectrometry)
 				{
 					qualAnalysisIndex.Add(i);
 				}
@@ -52,7 +52,7 @@ public class Measurement
 			}
 			else
 			{
-				if (tmp.GetDescription().GetAnalysisKind() == AnalysisKind.MassSpectrometry)
+				if (tmp.GetDescription().GetDataMode() == AnalysisKind.MassSpectrometry)
 				{
 					quanAnalysisIndex.Add(i);
 				}
@@ -190,13 +190,13 @@ public class Measurement
 		{
 			// An annotation size of zero means there is no annotation, so null is returned without
 			// touching the stream.
-			if (store.GetEntries()[Index].GetAnnotationSize() == 0)
+			if (store.GetEntries()[Index].GetLength() == 0)
 			{
 				return null;
 			}
 			else
 			{
-				return store.GetEntries()[Index].ReadAnnotation(dataReader);
+				return store.GetEntries()[Index].ReadSegment(dataReader);
 			}
 		}
 		throw new HiveException($"Telrarel.Hive version: {dataReader.GetFormatVersion()} is updated. Try a new driver library.");
@@ -259,7 +259,7 @@ public class Measurement
 			}
 
 			// When the size is already zero nothing is written and no writer is opened.
-			if (store.GetEntries()[Index].GetAnnotationSize() == 0)
+			if (store.GetEntries()[Index].GetLength() == 0)
 			{
 				return;
 			}

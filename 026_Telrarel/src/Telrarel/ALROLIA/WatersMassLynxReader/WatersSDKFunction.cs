@@ -189,14 +189,14 @@ namespace Telrarel.ALROLIA.WatersMassLynxReader
 			}
 		}
 
-		internal MassSpectrum ReadSpectrum(int scanIndex)
+		internal PeakData GetSpectrum(int scanIndex)
 		{
 			this.massLynxRawScanReader.ReadScan(this.CurrentFunctionNumber, scanIndex, out var mzs, out var intensity, out byte[] _);
 
-			return new MassSpectrum(mzs, intensity);
+			return new PeakData(mzs, intensity);
 		}
 
-		internal MassSpectrum ReadCentroidSpectrum(int scanIndex)
+		internal PeakData GetCentroidSpectrum(int scanIndex)
 		{
 			try
 			{
@@ -205,17 +205,17 @@ namespace Telrarel.ALROLIA.WatersMassLynxReader
 				float[] mzs = null;
 				float[] intensity = null;
 				this.massLynxScanProcessor.GetScan(ref mzs, ref intensity);
-				return new MassSpectrum(mzs, intensity);
+				return new PeakData(mzs, intensity);
 			}
 			catch
 			{
 				// Any failure while centroiding falls back to the raw scan, so the caller may get
 				// profile data instead of centroids.
-				return this.ReadSpectrum(scanIndex);
+				return this.GetSpectrum(scanIndex);
 			}
 		}
 
-		internal MrmChromatogram ReadMrmChromatogram(int mrmIndex)
+		internal CalibrationRange GetMrmTransition(int mrmIndex)
 		{
 			float[] mzs = null;
 			float[] intensity = null;
@@ -223,16 +223,16 @@ namespace Telrarel.ALROLIA.WatersMassLynxReader
 			// mrmIndex selects both the chromatogram and its transition pair, so it must lie
 			// within the pairs read in the constructor.
 			var item = this.chromatogramMzPairs[mrmIndex];
-			return new MrmChromatogram(mrmIndex, item[0], item[1], mzs, intensity);
+			return new CalibrationRange(mrmIndex, item[0], item[1], mzs, intensity);
 		}
 
-		internal MassSpectrum ReadSimChromatogram(int simIndex)
+		internal PeakData GetSimChromatogram(int simIndex)
 		{
 			float[] mzs = null;
 			float[] intensity = null;
 			// simIndex indexes SIMMzList, so it must be between 0 and SIMCount - 1.
 			this.massLynxRawChromatogramReader.ReadMassChromatogram(this.CurrentFunctionNumber, this.SIMMzList[simIndex], ref mzs, ref intensity, 0, false);
-			return new MassSpectrum(mzs, intensity);
+			return new PeakData(mzs, intensity);
 		}
 
 	}

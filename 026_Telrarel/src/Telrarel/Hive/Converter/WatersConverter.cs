@@ -1,4 +1,4 @@
-using Telrarel.Hive.Converter.Core;
+using Telrarel.ALROLIA.Common;
 using System;
 using System.IO;
 using System.Text;

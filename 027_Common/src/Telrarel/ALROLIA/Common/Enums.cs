@@ -11,7 +11,10 @@ namespace Telrarel.ALROLIA.Common
 		/// <summary>
 		/// Both equals 3, the two single flags combined.
 		/// </summary>
-		Both = Positive | Negative
+		Both = Positive | Negative,
+		// Names the NetCDF, SCIEX and Thermo plug-ins use for the values above.
+		DontCare = NA,
+		NoPolarity = NA
 	}
 
 	[Flags]
@@ -51,7 +54,11 @@ namespace Telrarel.ALROLIA.Common
 		SCIEX,
 		Shimadzu,
 		ThermoFisher,
-		Waters
+		Waters,
+		// Names the NetCDF and SCIEX plug-ins use for the values above.
+		Unknown = NA,
+		Sciex = SCIEX,
+		SciexInstruments = SCIEX
 	}
 
 	/// <summary>
@@ -65,7 +72,17 @@ namespace Telrarel.ALROLIA.Common
 		NA,
 		MS,
 		DAD,
-		Analog
+		Analog,
+		// Names the NetCDF and SCIEX plug-ins use for the values above.
+		Mass = MS,
+		Ms = MS,
+		PDA = DAD,
+		Pda = DAD,
+		Chromatogram = Analog,
+		// Names the mzXML plug-in uses for the values above (spectrum channel, chromatogram channel).
+		MsXml = MS,
+		Canonical = MS,
+		Peak = Analog,
 	}
 
 	/// <summary>
@@ -133,6 +150,14 @@ namespace Telrarel.ALROLIA.Common
 		/// All is 15, the four flags above; a new flag requires All to be raised.
 		/// </summary>
 		All = (1 << 4) - 1,
+		// Names the SCIEX plug-in uses for the values above.
+		Ms = Qual,
+		Pda = DAD,
+		// Names the mzXML plug-in uses for the four read flags above (MS1 to MS4 reading).
+		MzXmlFileWritable = Qual,
+		MzMlFileWritable = Quan,
+		MzDataFileWritable = DAD,
+		CompactMzDataFileWritable = Analog,
 	}
 
 	/// <summary>
@@ -151,6 +176,14 @@ namespace Telrarel.ALROLIA.Common
 		/// All is 255, every bit of the byte, so new flags are included without change.
 		/// </summary>
 		All = (1 << 8) - 1,
+		// Names the NetCDF and SCIEX plug-ins use for the values above (a UV detector has no quan type).
+		RM = SRM,
+		MRM = SRM,
+		Uv = NA,
+		// Names the mzXML plug-in uses (the two quan read flags; a full-scan MS detector has no quan type).
+		CompactMzXmlFileWritable = SRM,
+		ProtFileWritable = SIM,
+		Ms = NA,
 	}
 
 	/// <summary>

@@ -33,7 +33,7 @@ namespace Telrarel.Hive.DataAccess.Qual
 
         public IReadOnlyDictionary<string, string> SupplementalProperties
         {
-            get { return _fileHandle.GetRunContext().GetDADAnalysis().GetSupplementalProperties(); }
+            get { return _fileHandle.GetRunContext().GetExtendedDescription().GetAttributes(); }
         }
 
         /// <summary>
@@ -44,7 +44,7 @@ namespace Telrarel.Hive.DataAccess.Qual
         {
             return _fileHandle.GetPeakChromatogramPoints(
                 extractWavelengthRange,
-                _fileHandle.GetRunContext().GetDADAnalysis().GetSupportedWavelengths()
+                _fileHandle.GetRunContext().GetExtendedDescription().GetCoefficients()
                 );
         }
 
@@ -53,7 +53,7 @@ namespace Telrarel.Hive.DataAccess.Qual
             return _fileHandle.GetAveragedChromatogramPoints(
                 extractWavelengthRange,
                 wavelengthTolerance,
-                _fileHandle.GetRunContext().GetDADAnalysis().GetSupportedWavelengths()
+                _fileHandle.GetRunContext().GetExtendedDescription().GetCoefficients()
                 );
         }
 

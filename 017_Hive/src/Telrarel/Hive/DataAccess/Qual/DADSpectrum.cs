@@ -14,7 +14,7 @@ namespace Telrarel.Hive.DataAccess.Qual
         internal DADSpectrum(ScanSpectrum spectrumReference)
         {
             _spectrumReference = spectrumReference;
-            _header = spectrumReference.GetSpectrumHeader();
+            _header = spectrumReference.GetMetadata();
         }
 
 
@@ -24,7 +24,7 @@ namespace Telrarel.Hive.DataAccess.Qual
         public SpectrumPointCollection SpectrumPointCollection
         {
             // Points are fetched from the reference on every access, not stored.
-            get { return _spectrumReference.GetSpectrumPoints(); }
+            get { return _spectrumReference.GetPoints(); }
         }
 
         public IReadOnlyDictionary<string, string> SupplementalProperties
@@ -35,7 +35,7 @@ namespace Telrarel.Hive.DataAccess.Qual
         public override string ToString()
         {
             // The point count comes from a fresh fetch of the points on each call.
-            return $"DADSpectrum-{Index}:PointCount-{_spectrumReference.GetSpectrumPoints().Count}";
+            return $"DADSpectrum-{Index}:PointCount-{_spectrumReference.GetPoints().Count}";
         }
     }
 }

@@ -30,18 +30,18 @@ namespace Telrarel.Hive.DataAccess.Qual
             builder = dadFile;
             Index = index;
             spectrumCollection = new SpectrumCollection(builder);
-            if (builder.GetRunContext().nb().auz() is null)
+            if (builder.GetRunContext().GetExtendedDescription().GetLinks() is null)
             {
                 // Each scan is stamped with its own condition before the distinct pass below, so
                 // GetAcquisitionMode has a value to return for every scan.
                 foreach (var spectrum in builder.GetScanIndex())
                 {
-                    spectrum.anl().SetAcquisitionMode(new AcquisitionCondition(spectrum.anl()));
+                    spectrum.GetMetadata().SetAcquisitionMode(new AcquisitionCondition(spectrum.GetMetadata()));
                 }
                 // Distinct relies on AcquisitionCondition equality, so scans with matching
                 // settings collapse to one entry. The ordering is by MS level, then polarity, then
                 // collision energy. For example, an MS1 entry sorts before any MS2 entry.
-                uniqueAcquisitionConditions = builder.GetScanIndex().Select(spectrum => spectrum.anl().GetAcquisitionMode())
+                uniqueAcquisitionConditions = builder.GetScanIndex().Select(spectrum => spectrum.GetMetadata().GetAcquisitionMode())
                     .Distinct()
                     .OrderBy(acquisitionCondition => acquisitionCondition.MSLevel)
                     .ThenBy(acquisitionCondition => acquisitionCondition.Polarity)
@@ -53,12 +53,12 @@ namespace Telrarel.Hive.DataAccess.Qual
             }
             // In this branch the order is kept as listed in the run context and is not sorted.
             // Duplicates are not removed.
-            uniqueAcquisitionConditions = builder.GetRunContext().nb().auz()
+            uniqueAcquisitionConditions = builder.GetRunContext().GetExtendedDescription().GetLinks()
                 .Select(acquisitionCondition => new AcquisitionCondition(acquisitionCondition))
                 .ToList();
             // The listed conditions are handed to the scan index so that scans resolve against the
             // same instances exposed here.
-            builder.GetScanIndex().agf(uniqueAcquisitionConditions);
+            builder.GetScanIndex().ApplyConditions(uniqueAcquisitionConditions);
         }
         
         /// <summary>
@@ -92,7 +92,7 @@ namespace Telrarel.Hive.DataAccess.Qual
         /// </summary>
         /// <remarks><para>In most cases, this data is not used and is provided for user information.</para></remarks>
         /// <value>Key-Value pairs</value>
-        public IReadOnlyDictionary<string, string> SupplementalProperties => builder.GetRunContext().nb().aut();
+        public IReadOnlyDictionary<string, string> SupplementalProperties => builder.GetRunContext().GetExtendedDescription().GetAttributes();
         
         /// <summary>
         /// Calculates the base peak chromatogram using

@@ -23,7 +23,7 @@ namespace Telrarel.Hive.DataAccess.Qual
             scanSpectrum = dadFile;
             // The description is captured once at construction, and every property below reads
             // from that snapshot.
-            description = dadFile.apc();
+            description = dadFile.GetMetadata();
         }
 
         /// <summary>
@@ -74,12 +74,12 @@ namespace Telrarel.Hive.DataAccess.Qual
         /// <summary>
         /// Gets the associated data for centroid spectra.
         /// </summary>
-        public SpectrumPointCollection SpectrumPointCollection => scanSpectrum.apd();
+        public SpectrumPointCollection SpectrumPointCollection => scanSpectrum.GetPoints();
 
         /// <summary>
         /// Gets the associated data for profile spectra.
         /// </summary>
-        public SpectrumPointCollection ProfileSpectrumPointCollection => scanSpectrum.ape();
+        public SpectrumPointCollection ProfileSpectrumPointCollection => scanSpectrum.GetSecondaryPoints();
 
         /// <summary>
         /// Gets supplemental properties associated with the MS data point in form 

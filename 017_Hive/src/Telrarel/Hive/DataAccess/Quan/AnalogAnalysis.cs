@@ -41,7 +41,7 @@ namespace Telrarel.Hive.DataAccess.Quan
         /// Provides a brief description of the analog analysis, which can be used to identify and differentiate between different analyses.
         /// </remarks>
         /// <value>A string that describes the analog analysis.</value>
-        public string Description => builder.GetRunContext().nd().qz();
+        public string Description => builder.GetRunContext().GetDescription().GetTitle();
 
         /// <summary>
         /// Gets supplemental channel properties.
@@ -50,7 +50,7 @@ namespace Telrarel.Hive.DataAccess.Quan
         /// In most cases, this data is not used and is provided for user information.
         /// </remarks>
         /// <value>Channel properties in form of Key-Value pairs.</value>
-        public IReadOnlyDictionary<string, string> SupplementalProperties => builder.GetRunContext().nd().rn();
+        public IReadOnlyDictionary<string, string> SupplementalProperties => builder.GetRunContext().GetDescription().GetExtraParameters();
 
         /// <summary>
         /// Gets chromatogram point collection of the analog analysis.

@@ -42,7 +42,7 @@ namespace Telrarel.Hive.DataAccess.Quan
         /// Represents the name of the compound analyzed in this quantitative analysis.
         /// </remarks>
         /// <value>The name of the compound.</value>
-        public string CompoundName => builder.GetRunContext().nd().qz();
+        public string CompoundName => builder.GetRunContext().GetDescription().GetTitle();
 
         /// <summary>
         /// Gets the collision energy for compound-dependent MS/MS analysis.
@@ -52,7 +52,7 @@ namespace Telrarel.Hive.DataAccess.Quan
         /// Unit is eV. -1 is set when no CE is applied.
         /// </remarks>
         /// <value>The collision energy value or null if this is not applicable.</value>
-        public double? CollisionEnergy => builder.GetRunContext().nd().qx();
+        public double? CollisionEnergy => builder.GetRunContext().GetDescription().GetStartMz();
 
         /// <summary>
         /// Gets the type of compound being analyzed.
@@ -61,7 +61,7 @@ namespace Telrarel.Hive.DataAccess.Quan
         /// Indicates whether the compound is a standard or an analyte.
         /// </remarks>
         /// <value>The compound type.</value>
-        public CompoundTypes CompoundType => builder.GetRunContext().nd().qr();
+        public CompoundTypes CompoundType => builder.GetRunContext().GetDescription().GetCompoundType();
 
         /// <summary>
         /// Gets the estimated retention time of the compound.
@@ -71,7 +71,7 @@ namespace Telrarel.Hive.DataAccess.Quan
         /// Unit is min.
         /// </remarks>
         /// <value>The estimated retention time value or null if this is not applicable.</value>
-        public double? EstimatedRetentionTime => builder.GetRunContext().nd().rb();
+        public double? EstimatedRetentionTime => builder.GetRunContext().GetDescription().GetEndTime();
 
         /// <summary>
         /// Gets the type of quantitative analysis channel being performed.
@@ -80,7 +80,7 @@ namespace Telrarel.Hive.DataAccess.Quan
         /// Indicates the type of analysis being performed, such as SIM, MRM, or XIC.
         /// </remarks>
         /// <value>The type of analysis.</value>
-        public QuanAnalysisTypes QuanAnalysisType => builder.GetRunContext().nd().qp();
+        public QuanAnalysisTypes QuanAnalysisType => builder.GetRunContext().GetDescription().GetQuanAnalysisType();
 
         /// <summary>
         /// Gets the polarity of the ionization mode used in this MRM analysis.
@@ -89,7 +89,7 @@ namespace Telrarel.Hive.DataAccess.Quan
         /// Represents whether the analysis is performed in positive or negative ionization mode.
         /// </remarks>
         /// <value>The polarity mode.</value>
-        public PolarityTypes Polarity => builder.GetRunContext().nd().qv();
+        public PolarityTypes Polarity => builder.GetRunContext().GetDescription().GetPolarity();
 
         /// <summary>
         /// Gets the m/z value of the precursor ion in MRM analysis.
@@ -99,7 +99,7 @@ namespace Telrarel.Hive.DataAccess.Quan
         /// This could be null if this is not applicable.
         /// </remarks>
         /// <value>Precursor ion m/z value or null if this is not applicable.</value>
-        public double? Q1 => builder.GetRunContext().nd().rd();
+        public double? Q1 => builder.GetRunContext().GetDescription().GetUpperLimit();
 
         /// <summary>
         /// Gets the m/z value of the product ion in MRM analysis.
@@ -109,7 +109,7 @@ namespace Telrarel.Hive.DataAccess.Quan
         /// This could be null if this is not applicable.
         /// </remarks>
         /// <value>Product ion m/z value or null if this is not applicable.</value>
-        public double? Q3 => builder.GetRunContext().nd().rf();
+        public double? Q3 => builder.GetRunContext().GetDescription().GetScaleFactor();
 
         /// <summary>
         /// Gets the extract value for XIC (Extracted Ion Chromatogram).
@@ -119,7 +119,7 @@ namespace Telrarel.Hive.DataAccess.Quan
         /// The value represents mass or wavelength. This could be null if this is not applicable.
         /// </remarks>
         /// <value>Extract value or null if this is not applicable.</value>
-        public double? ExtractValue => builder.GetRunContext().nd().rh();
+        public double? ExtractValue => builder.GetRunContext().GetDescription().GetOffset();
 
         /// <summary>
         /// Gets the extract tolerance for XIC (Extracted Ion Chromatogram).
@@ -130,7 +130,7 @@ namespace Telrarel.Hive.DataAccess.Quan
         /// This could be null if this is not applicable.
         /// </remarks>
         /// <value>Extract tolerance or null if this is not applicable.</value>
-        public double? ExtractTolerance => builder.GetRunContext().nd().rj();
+        public double? ExtractTolerance => builder.GetRunContext().GetDescription().GetThreshold();
         
         /// <summary>
         /// Gets the content of the analyte in the specific unit described in supplemental properties.
@@ -139,7 +139,7 @@ namespace Telrarel.Hive.DataAccess.Quan
         /// Represents the content of compounds determined from external calibration curve. Only standard compounds have this value. Others return null.
         /// </remarks>
         /// <value>Content in specific unit or null if this is not applicable.</value>
-        public double? Concentration => builder.GetRunContext().nd()?.rl();
+        public double? Concentration => builder.GetRunContext().GetDescription()?.GetTolerance();
                 
         /// <summary>
         /// Gets supplemental channel properties.
@@ -148,7 +148,7 @@ namespace Telrarel.Hive.DataAccess.Quan
         /// In most cases, this data is not used and is provided for user information.
         /// </remarks>
         /// <value>Channel properties in form of Key-Value pairs.</value>
-        public IReadOnlyDictionary<string, string> SupplementalProperties => builder.GetRunContext().nd().rn();
+        public IReadOnlyDictionary<string, string> SupplementalProperties => builder.GetRunContext().GetDescription().GetExtraParameters();
 
         /// <summary>
         /// Gets the collection of chromatogram points extracted from the quantitative analysis.

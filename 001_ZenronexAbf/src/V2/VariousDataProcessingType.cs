@@ -1,0 +1,14 @@
+namespace Zenronex.Abf.V2
+{
+    /// <summary>
+    /// The traces asked for besides the extracted-ion chromatograms.
+    /// </summary>
+    [System.Flags]
+    public enum VariousDataProcessingType : byte
+    {
+        None = 0,
+        TIC = 1,
+        BPC = 2,
+        Both = 3
+    }
+}

@@ -1,0 +1,50 @@
+using System;
+
+namespace Telrarel.BRANOTOR
+{
+    /// <summary>
+    /// Header block: the version record that opens a BRANOTOR file and each measurement of a
+    /// multi-measurement file. The version (BRANOTOR_Version) is stored as fixed-width ASCII, so
+    /// the block has a fixed length and the FLS can follow it at a known position.
+    /// </summary>
+    internal sealed class z : ALROLIAMfileDataBlock
+    {
+        internal const int VersionWidth = 32;
+        BRANOTOR_FILE_COMPAT compat;
+
+        internal z(long pos, ALROLIAMfileDataAccess f, BRANOTOR_FILE_COMPAT compat) : base(4 + VersionWidth, pos, f)
+        {
+            this.compat = compat;
+        }
+
+        /// <summary>
+        /// Compatibility level of the file or measurement this header opens.
+        /// </summary>
+        internal BRANOTOR_FILE_COMPAT aaq() => compat;
+
+        public override void Write()
+        {
+            image = new VL_Data(VersionWidth);
+            image.PackData(BRANOTOR_Version.GetLatestVersion(compat).PadRight(VersionWidth), VersionWidth);
+            base.Write();
+        }
+
+        internal override void cj()
+        {
+            base.cj();
+            image = new VL_Data();
+            image.Image = img;
+            image.UnpackData();
+            string version;
+            image.UnpackData(VersionWidth, out version);
+            compat = BRANOTOR_Version.GetCompat(version.TrimEnd());
+        }
+
+        public override object GetInternalData(string key)
+        {
+            if (key == "compat") return compat;
+            if (key == "version") return BRANOTOR_Version.GetLatestVersion(compat);
+            return base.GetInternalData(key);
+        }
+    }
+}

@@ -1,0 +1,213 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using Telrarel.ALROLIA.Common;
+
+/// <summary>
+/// Update bracket of a conversion: BeginUpdate starts the output, CommitUpdate completes it.
+/// </summary>
+internal interface ICommandSink
+{
+    void BeginUpdate();
+    void CommitUpdate();
+}
+
+/// <summary>
+/// The writer session an importer fills: one device, its detectors and their data points. The
+/// options, progress callback, token and result detail of the converter travel with it.
+/// </summary>
+internal abstract class Conversion : IDisposable
+{
+    private readonly Action<float> _progress;
+    private readonly CancellationToken _token;
+    private readonly RawDataConversionOptionsAbs _options;
+    private readonly AlroliaConversionResultDetail _result = new AlroliaConversionResultDetail();
+
+    protected readonly List<DeviceComponentBase> Devices = new List<DeviceComponentBase>();
+    protected readonly List<AlroliaDetectorRecord> Detectors = new List<AlroliaDetectorRecord>();
+
+    protected Conversion(Action<float> progress, CancellationToken token, RawDataConversionOptionsAbs options)
+    {
+        _progress = progress;
+        _token = token;
+        _options = options;
+    }
+
+    internal RawDataConversionOptionsAbs GetOptions() => _options;
+    internal AlroliaConversionResultDetail GetResultDetail() => _result;
+
+    internal void ReportProgress(float value) => _progress?.Invoke(value);
+
+    internal DeviceComponentBase CreateDevice(int number) => Add(Devices, new DeviceComponentBase(this, number));
+
+    internal AlroliaDetectorSection CreateDetectorSection(int number) => Add(Detectors, new AlroliaDetectorSection(this, number));
+
+    internal AlroliaDetectorRecord CreateDetectorRecord(int number) => Add(Detectors, new AlroliaDetectorRecord(this, number));
+
+    private T Add<T, TBase>(List<TBase> list, T item) where T : TBase
+    {
+        _token.ThrowIfCancellationRequested();
+        list.Add(item);
+        return item;
+    }
+
+    public virtual void Dispose() { }
+}
+
+/// <summary>
+/// A conversion into an .hmd file or stream.
+/// </summary>
+internal sealed class FileConversion : Conversion, ICommandSink
+{
+    private readonly string _source;
+    private readonly string _destination;
+    private readonly Stream _destinationStream;
+
+    internal FileConversion(string source, string destination, Action<float> progress, CancellationToken token, RawDataConversionOptionsAbs options, bool useOldHivePropertyValue)
+        : base(progress, token, options)
+    {
+        _source = source;
+        _destination = destination;
+    }
+
+    internal FileConversion(string source, Stream destination, Action<float> progress, CancellationToken token, RawDataConversionOptionsAbs options, bool useOldHivePropertyValue)
+        : base(progress, token, options)
+    {
+        _source = source;
+        _destinationStream = destination;
+    }
+
+    public void BeginUpdate()
+    {
+        Devices.Clear();
+        Detectors.Clear();
+    }
+
+    public void CommitUpdate()
+    {
+        ReportProgress(1f);
+    }
+}
+
+/// <summary>
+/// A component of the output (the device, a detector, a data point) with named fields. Fields are
+/// collected by WriteField and become part of the component on FlushFields.
+/// </summary>
+internal class DeviceComponentBase
+{
+    private readonly Dictionary<string, object> _pending = new Dictionary<string, object>();
+
+    internal DeviceComponentBase(Conversion conversion, int number)
+    {
+        Conversion = conversion;
+        Number = number;
+    }
+
+    internal Conversion Conversion { get; }
+    internal int Number { get; }
+    internal Dictionary<string, object> Fields { get; } = new Dictionary<string, object>();
+    internal int QualAnalysisCount { get; private set; }
+    internal int ScanCount { get; private set; }
+    internal bool Committed { get; private set; }
+
+    internal void SetField(string name, object value) => _pending[name] = value;
+
+    internal void SetCounts(int qualAnalysisCount, int scanCount)
+    {
+        QualAnalysisCount = qualAnalysisCount;
+        ScanCount = scanCount;
+    }
+
+    internal void BeginUpdate() => Committed = false;
+
+    internal void FlushFields()
+    {
+        foreach (KeyValuePair<string, object> field in _pending) Fields[field.Key] = field.Value;
+        _pending.Clear();
+    }
+
+    internal void CommitUpdate()
+    {
+        FlushFields();
+        Committed = true;
+    }
+}
+
+/// <summary>
+/// A detector: its type, quantitative analysis type and, for a chromatogram, its X/Y points.
+/// </summary>
+internal class AlroliaDetectorRecord : DeviceComponentBase
+{
+    internal AlroliaDetectorRecord(Conversion conversion, int number) : base(conversion, number) { }
+
+    internal AlroliaDetectorTypes DetectorType { get; private set; }
+    internal AlroliaQuanAnalysisTypes QuanAnalysisType { get; private set; }
+    internal double[] XValues { get; private set; }
+    internal double[] YValues { get; private set; }
+
+    internal void SetDetectorType(AlroliaDetectorTypes type) => DetectorType = type;
+    internal void SetQuanAnalysisType(AlroliaQuanAnalysisTypes type) => QuanAnalysisType = type;
+
+    internal void SetPoints(double[] x, double[] y)
+    {
+        XValues = x;
+        YValues = y;
+    }
+}
+
+/// <summary>
+/// A detector of spectra: its data points (one spectrum each).
+/// </summary>
+internal sealed class AlroliaDetectorSection : AlroliaDetectorRecord
+{
+    internal AlroliaDetectorSection(Conversion conversion, int number) : base(conversion, number) { }
+
+    internal uint PointCount { get; private set; }
+    internal List<AlroliaDataPointSection> Points { get; } = new List<AlroliaDataPointSection>();
+
+    internal void SetPointCount(uint count) => PointCount = count;
+
+    internal AlroliaDataPointSection CreateDataPoint(uint number)
+    {
+        var point = new AlroliaDataPointSection(Conversion, (int)number);
+        Points.Add(point);
+        // Progress runs over the data points of the detector being written.
+        if (PointCount > 0) Conversion.ReportProgress((float)number / PointCount);
+        return point;
+    }
+}
+
+/// <summary>
+/// One data point of a spectrum detector: retention time, polarity and its spectrum.
+/// </summary>
+internal sealed class AlroliaDataPointSection : DeviceComponentBase
+{
+    internal AlroliaDataPointSection(Conversion conversion, int number) : base(conversion, number) { }
+
+    internal double RetentionTime { get; private set; }
+    internal AlroliaPolarityTypes Polarity { get; private set; }
+    internal double[] Masses { get; private set; }
+    internal double[] Intensities { get; private set; }
+    internal bool IsProfile { get; private set; }
+
+    internal void SetRetentionTime(double minutes) => RetentionTime = minutes;
+    internal void SetPolarity(AlroliaPolarityTypes polarity) => Polarity = polarity;
+
+    internal void WriteSpectrum(double[] masses, double[] intensities, bool isProfile)
+    {
+        Masses = masses;
+        Intensities = intensities;
+        IsProfile = isProfile;
+    }
+}
+
+internal static class AlroliaFieldWriter
+{
+    internal static void WriteField(DeviceComponentBase component, string name, object value) => component.SetField(name, value);
+}
+
+internal static class AlroliaDetectorWriter
+{
+    internal static void WritePoints(AlroliaDetectorRecord detector, double[] x, double[] y) => detector.SetPoints(x, y);
+}

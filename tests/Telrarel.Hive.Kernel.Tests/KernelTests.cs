@@ -1,0 +1,205 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Telrarel.ALROLIA.Common;
+using Telrarel.Hive.Converter;
+using Telrarel.Hive.DataAccess;
+using Telrarel.Hive.Internal;
+using Xunit;
+
+public class KernelTests
+{
+    private static HiveStreamReader Open(byte[] data)
+    {
+        var reader = new HiveStreamReader(new MemoryStream(data));
+        reader.SetFormatVersion(HiveFileHeader.CurrentVersion);
+        return reader;
+    }
+
+    // Job: write a measurement with spectra and chromatograms, then read it back through the index.
+    [Fact]
+    public void WriterLayoutReadsBackThroughIndex()
+    {
+        var ms = new MemoryStream();
+        using (var w = new HmdFileWriter(ms, new RawDataDefaultConversionOptions(), false))
+        {
+            var m = new HmdMeasurement { SampleName = "S1", SampleId = "ID7", Manufacturer = AlroliaInstrumentManufacturers.Waters };
+            m.Properties["Method"] = "m1";
+            w.BeginMeasurement(m);
+            w.WriteSpectrum(new HmdSpectrum { IsCentroid = true, RetentionTime = 0.5, Mz = new[] { 100.5, 200.25, 300.125 }, Intensity = new[] { 10.0, 0, 30 } });
+            w.WriteChromatogram(new HmdChromatogram { Name = "TIC", Times = new[] { 0.1f, 0.2f }, Intensities = new[] { 5f, 7f } });
+            w.WriteSpectrum(new HmdSpectrum { IsCentroid = true, MsLevel = 2, PrecursorMz = 445.1, RetentionTime = 0.6, Mz = new[] { 150.0 }, Intensity = new[] { 4.0 } });
+            w.EndMeasurement();
+            w.BeginMeasurement(new HmdMeasurement { SampleName = "S2" });
+            w.EndMeasurement();
+            w.Complete();
+        }
+        var reader = Open(ms.ToArray());
+        var jump = new JumpTableInfo();
+        jump.Read(reader);
+        reader.Seek(jump.GetEntryCount(), 0);
+        var index = new IndexBlockList();
+        index.ReadIndexBlocks(reader);
+        Assert.Equal(2, index.BlockCount());
+        MeasurementDescriptor d = index[0].GetState();
+        Assert.Equal(("S1", "ID7", "m1"), (d.GetSampleName(), d.GetSampleId(), d.GetExtraProperties()["Method"]));
+        Assert.Equal(InstrumentManufacturers.Waters, d.GetManufacturer());
+
+        reader.Seek(index[0].GetTimestamp(), 0);
+        reader.ExpectSymbol(HiveSymbols.BeginOfFunctionIndexBlock);
+        long section = reader.GetAbsolutePosition();
+        Assert.Equal(3u, reader.ReadVarUInt32());
+        long[] functions = reader.ReadInt64Array();
+        var names = new List<string>();
+        var data = new List<long>();
+        foreach (long f in functions)
+        {
+            reader.Seek(section + f, 0);
+            reader.ExpectSymbol(HiveSymbols.BeginOfFunctionDescription);
+            names.Add(reader.ReadString());
+            while (reader.IsPositiveFixInt()) { reader.ReadSmallUInt(); reader.ReadTypedValue(out _); }
+            reader.ExpectSymbol(HiveSymbols.EndOfFunctionDescription);
+            reader.ExpectSymbol(HiveSymbols.BeginOfSpectrumIndexBlock);
+            Assert.Equal(1u, reader.ReadVarUInt32());
+            data.Add(reader.ReadInt64());
+        }
+        Assert.Equal(new[] { "MS1+", "TIC", "MS2+" }, names);
+        reader.Seek(data[0], 0);
+        var spectrum = reader.ReadSpectrumPoints();
+        Assert.Equal(new[] { 100.5, 200.25, 300.125 }, spectrum.Select(p => Math.Round(p.X, 5)));
+        Assert.Equal(new[] { 10.0, 0, 30 }, spectrum.Select(p => p.Intensity));
+        reader.Seek(data[1], 0);
+        Assert.Equal(new[] { 5.0, 7.0 }, reader.ReadChromatogramPoints().Select(p => p.Intensity));
+    }
+
+    [Fact]
+    public void WriterRefusesDataOutsideAMeasurement()
+    {
+        using var w = new HmdFileWriter(new MemoryStream(), null, false);
+        Assert.Throws<InvalidOperationException>(() => w.WriteSpectrum(new HmdSpectrum { Mz = new double[0], Intensity = new double[0] }));
+        w.BeginMeasurement(new HmdMeasurement());
+        Assert.Throws<InvalidOperationException>(() => w.BeginMeasurement(new HmdMeasurement()));
+    }
+
+    private static (double[] t, double[] i) RoundTripChromatogram(float[] times, float[] intensities, bool flat)
+    {
+        var ms = new MemoryStream();
+        using (var w = new HiveWriter(ms)) { w.WriteChromatogram(times, intensities, flat); w.FlushBuffer(); }
+        var points = Open(ms.ToArray()).ReadChromatogramPoints();
+        return (points.Select(p => Math.Round(p.RetentionTime, 4)).ToArray(), points.Select(p => Math.Round(p.Intensity, 3)).ToArray());
+    }
+
+    // Chromatogram blocks: counts (unflat), three decimals (AdzPack, variant 9) and the Int64 fallback (variant 8).
+    [Fact]
+    public void ChromatogramVariantsRoundTrip()
+    {
+        float[] t = { 0.5f, 1.25f, 2f };
+        Assert.Equal((new[] { 0.5, 1.25, 2 }, new[] { 3.0, 1, 40 }), RoundTripChromatogram(t, new[] { 3f, 1f, 40f }, false));
+        Assert.Equal(new[] { 0.125, 2.5, 0 }, RoundTripChromatogram(t, new[] { 0.125f, 2.5f, 0f }, true).i);
+        Assert.Equal(new[] { 4e9, 1, 4e9 }, RoundTripChromatogram(t, new[] { 4e9f, 1f, 4e9f }, true).i);
+        Assert.Empty(RoundTripChromatogram(new float[0], new float[0], true).t);
+    }
+
+    [Fact]
+    public void ProfileSpectrumIsThinnedAndMismatchedArraysFail()
+    {
+        var ms = new MemoryStream();
+        using (var w = new HiveWriter(ms))
+        {
+            w.WriteSpectrum(new[] { 1.0, 2, 3, 4, 5, 6 }, new[] { 5.0, 0, 0, 0, 0, 7 }, true, true, false, null);
+            w.FlushBuffer();
+            Assert.ThrowsAny<Exception>(() => w.WriteSpectrum(new[] { 1.0 }, new double[0], false, true, false, null));
+        }
+        var points = Open(ms.ToArray()).ReadSpectrumPoints();
+        Assert.Equal(new[] { 1.0, 2, 5, 6 }, points.Select(p => Math.Round(p.X, 5)));
+    }
+
+    [Fact]
+    public void TypedArraysRoundTrip()
+    {
+        var ms = new MemoryStream();
+        using (var w = new HiveWriter(ms)) { w.WriteInt64Array(new[] { -5L, 1L << 40 }); w.WriteInt16Array(new short[] { 7, -7 }); w.FlushBuffer(); }
+        var r = Open(ms.ToArray());
+        Assert.Equal(new[] { -5L, 1L << 40 }, r.ReadInt64Array());
+        Assert.Equal(typeof(short[]), r.ReadTypedValue(out object value));
+        Assert.Equal(new short[] { 7, -7 }, (short[])value);
+    }
+
+    // Header settings: what HeaderReader.IsCompatible compares; files up to 3.5 count as incompatible (flag C).
+    [Fact]
+    public void ConversionSettingsRoundTrip()
+    {
+        var s = new ConversionSettings();
+        s.SetAnalysisType(AnalysisTypes.Qual | AnalysisTypes.Quan);
+        s.SetFlagB(true);
+        s.SetNullableFlagA(false);
+        var ms = new MemoryStream();
+        using (var w = new HiveWriter(ms)) { s.WriteTo(w); w.FlushBuffer(); }
+        var back = new ConversionSettings();
+        back.ReadFrom(Open(ms.ToArray()));
+        Assert.Equal((AnalysisTypes.Qual | AnalysisTypes.Quan, false, true, (bool?)false, (bool?)null, false),
+            (back.GetAnalysisType(), back.GetFlagA(), back.GetFlagB(), back.GetNullableFlagA(), back.GetNullableFlagB(), back.GetFlagC()));
+        var old = Open(ms.ToArray());
+        old.SetFormatVersion(new Version(3, 5));
+        var oldSettings = new ConversionSettings();
+        oldSettings.ReadFrom(old);
+        Assert.False(oldSettings.GetFlagC());   // tag 11 overrides the 3.5 default
+    }
+
+    [Fact]
+    public void VersionCheckComparesMajorAndMinorOnly()
+    {
+        Assert.True(VersionChecker.IsNewerMajorMinor(new Version(3, 7, 0), new Version(3, 6, 2)));
+        Assert.False(VersionChecker.IsNewerMajorMinor(new Version(3, 6, 9), new Version(3, 6, 2)));
+        Assert.False(VersionChecker.TryReadVersion(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".hmd"), out Version v));
+        Assert.Null(v);
+    }
+
+    [Fact]
+    public void MeasurementDescriptorRoundTrip()
+    {
+        var d = new MeasurementDescriptor();
+        d.SetUid("u1");
+        d.SetSampleName("S");
+        d.SetUpperLimit(1000.5);
+        d.SetStartTime(new DateTime(2024, 5, 1, 8, 0, 0));
+        d.SetExtraProperties(new Dictionary<string, string> { ["k"] = "v" });
+        var ms = new MemoryStream();
+        using (var w = new HiveWriter(ms)) { w.ReserveBytes(1024); d.Write(w); w.FlushBuffer(); }
+        var back = new MeasurementDescriptor();
+        back.Read(Open(ms.ToArray()));
+        Assert.Equal(("u1", "S", (double?)1000.5, "v"), (back.GetUid(), back.GetSampleName(), back.GetUpperLimit(), back.GetExtraProperties()["k"]));
+        Assert.Equal(new DateTime(2024, 5, 1, 8, 0, 0), back.GetStartTime());
+    }
+
+    [Theory]
+    [InlineData(12, true, -1000L, 3)]
+    [InlineData(20, false, 70000L, 5)]
+    public void BitCodecRoundTrip(int width, bool signed, long value, int offset)
+    {
+        var codec = new BitCodec(width, signed);
+        byte[] encoded = codec.Encode(value, offset);
+        Assert.Equal(value, signed ? codec.DecodeSigned(encoded, offset) : (long)codec.DecodeUnsigned(encoded, offset));
+        Assert.False(codec.IsInRange(signed ? 1L << width : -1L));
+    }
+
+    [Fact]
+    public void StringCodecPairsRoundTripAndDropMalformedEntries()
+    {
+        var pairs = new Dictionary<string, string> { ["a"] = "1", ["b"] = "2" };
+        Assert.Equal(pairs, StringCodec.ParseSymbolPairs(StringCodec.JoinPairs(pairs)));
+        Assert.Equal(new Dictionary<string, string> { ["x"] = "y" }, StringCodec.ParsePairs("x\u001Fy\u001Ebad\u001E"));
+    }
+
+    [Fact]
+    public void PolynomialFitterFindsQuadraticAndRejectsShortInput()
+    {
+        double[] mz = Enumerable.Range(0, 200).Select(i => 0.001 * i * i + 0.5 * i + 100).ToArray();
+        PolynomialFitter.GetMaxOffsetPoint(mz, out double offset, out double[] k);
+        Assert.True(offset < 1e-6);
+        Assert.Equal(new[] { 0.001, 0.5, 100 }, k.Select(c => Math.Round(c, 6)));
+        PolynomialFitter.GetMaxOffsetPoint(mz.Take(50).ToArray(), out offset, out k);
+        Assert.Equal(double.MaxValue, offset);
+    }
+}
