@@ -9,7 +9,7 @@ public VersatileDataIndexWriter(VersatileDataIndex.VersatileDataIndexTypes index
 
 public VersatileDataIndexWriter(VersatileDataIndex baseIndex)
 {
-    if (baseIndex.IndexType != VersatileDataIndex.VersatileDataIndexTypes.MeasurementIndex)
+    if (baseIndex.getIndexTypeForDerivativeOnly() != VersatileDataIndex.VersatileDataIndexTypes.MeasurementIndex)
     {
         throw new NotSupportedException(q.ii(-782574027));
     }
@@ -17,7 +17,7 @@ public VersatileDataIndexWriter(VersatileDataIndex baseIndex)
     _indexType = VersatileDataIndex.VersatileDataIndexTypes.MeasurementIndex;
     // Each copied measurement entry gets long.MaxValue as its position, so none of them is taken
     // as a real file offset. The entry must be placed again before it is written out.
-    _positionValuePairsList = new List<VdxPositionValuePair>(baseIndex.PdxPositionValuePairsList.Select((VdxPositionValuePair p) => new VdxPositionValuePair(long.MaxValue, (VdpMeasurementDescriptorWriter)(VdxEntryDescriptor)p.Value)));
+    _positionValuePairsList = new List<VdxPositionValuePair>(baseIndex.getPositionValuePairsListForDerivativeOnly().Select((VdxPositionValuePair p) => new VdxPositionValuePair(long.MaxValue, (VdpMeasurementDescriptorWriter)(VdxEntryDescriptor)p.Value)));
     functionPositionSlots = new Dictionary<int, long>();
 }
 
@@ -108,7 +108,7 @@ public void WriteIndex(VersatileDataFileWriter fileWriter, long originForRelativ
             // marker chosen above.
             if (positionValuePair is VdxPositionValuePairForMeasurement pvpfm && pvpfm.IsNotValidPositionAsAbsolute)
             {
-                pvpfm.Reindex(originForRelativePosition);
+                pvpfm.AdjustProvisionalPosition(originForRelativePosition);
                 if (isIndexPositionAbsolute)
                 {
                     fileWriter.VDP.PackData(pvpfm.Position);

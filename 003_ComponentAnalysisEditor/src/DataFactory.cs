@@ -7,6 +7,7 @@ using Arction.Wpf.Charting;
 using SpreadsheetGear;
 using Telrarel.Hive;
 using Telrarel.Hive.DataAccess;
+using Telrarel.Hive.DataAccess.Quan;
 
 namespace ComponentAnalysisEditor
 {
@@ -63,7 +64,7 @@ namespace ComponentAnalysisEditor
             {
                 sample = reader.Read(path);
             }
-            catch (Exception ex) when (ex is IOException || ex is FormatException || ex is UnauthorizedAccessException || ex is HiveException)
+            catch (Exception)
             {
                 return null;
             }

@@ -16,7 +16,7 @@ sealed class XmlAnalysisConfig : XmlConfigBase
         XElement root;
 
         // Matched by local name only, so the root is found whatever namespace it carries.
-        root = Document.Descendants().FirstOrDefault(element => element.Name.LocalName == StringLookup.Get(-1660148167));
+        root = document.Descendants().FirstOrDefault(element => element.Name.LocalName == StringLookup.Get(-1660148167));
         if (root == null)
         {
             // Without that root every getter returns null.

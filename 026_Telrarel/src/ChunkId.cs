@@ -1,18 +1,27 @@
 /// <summary>
-/// Block tags of this copy of the Hive writer (CompressedHiveWriter.Write(ChunkId) and the record
-/// classes). The first commit holds the names only; the numbers here are this build's own, each
-/// tag distinct, End a bit of its own so that Header | End stays distinct.
+/// Block tags of this copy of the Hive writer under its own names. The copy also writes bare
+/// numbers ((ChunkId)1u start of file, 20u/21u measurement index, 26u/27u function index, 28u/29u
+/// function description, 32u/33u spectrum index), which are the Hive format symbols; each name here
+/// takes the symbol of the block it opens or closes. End is the bit that turns an even begin tag
+/// into its end tag (Header | End).
 /// </summary>
 internal enum ChunkId : uint
 {
     End = 1,
-    Header = 2,
-    PairBegin = 4, PairEnd, FloatPair, CompressedFloatPair, ScaledPair,
-    SeriesBegin = 10, SeriesEnd, FloatSeries, CompressedFloatSeries, ScaledSeries, CompressedDoubleSeries,
-    FittedFloatSeries, FittedScaledSeries, IndexedFloatSeries, IndexedScaledSeries, CalibratedSeries, FloatValues, ScaledValues,
-    PropertiesStart = 24, PropertiesEnd, OffsetTableStart, OffsetTableEnd, ChannelInfoStart, ChannelInfoEnd,
-    NestedRecordStart = 30, NestedRecordEnd, functions, functions_end, array_props, array_props_end,
-    ALROLIA_TAG_BEGIN_SPECTRUM_DIADDA = 36, ALROLIA_TAG_END_SPECTRUM_DIADDA
+    OffsetTableStart = 10, OffsetTableEnd = 9,
+    PairBegin = 15, PairEnd = 16,
+    SeriesBegin = 13, SeriesEnd = 14,
+    PropertiesStart = 22, PropertiesEnd = 23,
+    array_props = 24, array_props_end = 25,
+    functions = 28, functions_end = 29,
+    ChannelInfoStart = 30, ChannelInfoEnd = 31,
+    Header = 34,
+    NestedRecordStart = 36, NestedRecordEnd = 37,
+    FloatSeries = 40, CompressedFloatSeries = 41, ScaledSeries = 42, IndexedFloatSeries = 43,
+    FloatPair = 45, CompressedFloatPair = 46, ScaledPair = 47,
+    CompressedDoubleSeries = 50, FloatValues = 51, FittedFloatSeries = 52, FittedScaledSeries = 53,
+    IndexedScaledSeries = 54, ScaledValues = 55, CalibratedSeries = 56,
+    ALROLIA_TAG_BEGIN_SPECTRUM_DIADDA = 100, ALROLIA_TAG_END_SPECTRUM_DIADDA = 101
 }
 
 /// <summary>
@@ -20,8 +29,8 @@ internal enum ChunkId : uint
 /// </summary>
 internal enum ShortTag : uint
 {
-    HeaderBegin = 1,
-    HeaderEnd = 2
+    HeaderBegin = 3,
+    HeaderEnd = 4
 }
 
 /// <summary>

@@ -13,7 +13,7 @@ public class KernelTests
     private static HiveStreamReader Open(byte[] data)
     {
         var reader = new HiveStreamReader(new MemoryStream(data));
-        reader.SetFormatVersion(HiveFileHeader.CurrentVersion);
+        reader.SetFormatVersion(VersionChecker.GetRequiredVersion());
         return reader;
     }
 
@@ -51,6 +51,10 @@ public class KernelTests
         long section = reader.GetAbsolutePosition();
         Assert.Equal(3u, reader.ReadVarUInt32());
         long[] functions = reader.ReadInt64Array();
+        // HiveFileSplitter's rule: the Int32 after the offsets plus 4 reaches the end of the measurement.
+        int tail = reader.ReadInt32() + 4;
+        reader.Seek(reader.GetAbsolutePosition() + tail, 0);
+        reader.ExpectSymbol(HiveSymbols.BeginOfMeasurementBlock);
         var names = new List<string>();
         var data = new List<long>();
         foreach (long f in functions)
@@ -95,7 +99,9 @@ public class KernelTests
     public void ChromatogramVariantsRoundTrip()
     {
         float[] t = { 0.5f, 1.25f, 2f };
-        Assert.Equal((new[] { 0.5, 1.25, 2 }, new[] { 3.0, 1, 40 }), RoundTripChromatogram(t, new[] { 3f, 1f, 40f }, false));
+        var counts = RoundTripChromatogram(t, new[] { 3f, 1f, 40f }, false);
+        Assert.Equal(new[] { 0.5, 1.25, 2 }, counts.t);
+        Assert.Equal(new[] { 3.0, 1, 40 }, counts.i);
         Assert.Equal(new[] { 0.125, 2.5, 0 }, RoundTripChromatogram(t, new[] { 0.125f, 2.5f, 0f }, true).i);
         Assert.Equal(new[] { 4e9, 1, 4e9 }, RoundTripChromatogram(t, new[] { 4e9f, 1f, 4e9f }, true).i);
         Assert.Empty(RoundTripChromatogram(new float[0], new float[0], true).t);

@@ -35,8 +35,8 @@ internal static class HiveFileBuilder
         long quanChromatogram = WriteChromatogram(w, [1f, 2f, 3f], [100f, 400f, 200f]);
         long analogChromatogram = WriteChromatogram(w, [1f, 2f], [0.1f, 0.2f]);
 
-        long qualIndex = WriteScanIndex(w, spectrumOffsets, Scans.Select((s, i) => Description(i, s.Rt, s.Level)));
-        long dadIndex = WriteScanIndex(w, [dadSpectrum], [Description(0, 1.2, 1)]);
+        long qualIndex = WriteScanIndex(w, spectrumOffsets, Scans.Select((s, i) => Description(i, s.Rt, s.Level, s.Mz, s.Int)));
+        long dadIndex = WriteScanIndex(w, [dadSpectrum], [Description(0, 1.2, 1, [], [])]);
 
         long functionIndex = w.GetPosition();
         w.Write(HiveBlockKind.BeginOfFunctionIndexBlock);
@@ -115,7 +115,7 @@ internal static class HiveFileBuilder
         return at;
     }
 
-    private static SpectrumDescription Description(int index, double rt, ushort level)
+    private static SpectrumDescription Description(int index, double rt, ushort level, float[] mz, float[] intensity)
     {
         var description = new SpectrumDescription();
         // The description keeps the retention time under MinimumMz and the MS level under
@@ -124,6 +124,16 @@ internal static class HiveFileBuilder
         description.SetChargeState(level);
         description.SetPolarity(PolarityTypes.Positive);
         description.SetIsProfile(false);
+        // The summary that TIC and BPC are built from, in the fields the chromatogram builder
+        // reads: the base peak's intensity under BasePeakMz and its m/z under BasePeakIntensity.
+        if (mz.Length > 0)
+        {
+            int top = Array.IndexOf(intensity, intensity.Max());
+            description.SetHasBasePeak(true);
+            description.SetTotalIonCurrent(intensity.Sum());
+            description.SetBasePeakMz(intensity[top]);
+            description.SetBasePeakIntensity(mz[top]);
+        }
         return description;
     }
 

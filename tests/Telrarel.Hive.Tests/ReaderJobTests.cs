@@ -46,7 +46,7 @@ public class ReaderJobTests : IDisposable
         Assert.Equal(3, Qual.SpectrumCollection.Count);
         Spectrum second = Qual.SpectrumCollection[1];
         Assert.Equal(1.5, second.RetentionTime);
-        Assert.Equal(new[] { 150.0, 250.0 }, second.SpectrumPointCollection.Select(p => p.Mass));
+        Assert.Equal(new[] { 150.0, 250.0 }, second.SpectrumPointCollection.Select(p => p.X));
         Assert.Equal(2, second.AcquisitionCondition.MSLevel);
         Assert.Equal(SpectrumTypes.Centroid, second.AcquisitionCondition.OriginalMeasuredSpectrumType);
         // Distinct conditions, MS1 before MS2.
@@ -59,6 +59,7 @@ public class ReaderJobTests : IDisposable
         AcquisitionCondition ms1 = Qual.UniqueAcquisitionConditions[0];
         Assert.Equal(new[] { 80.0, 75.0 }, Qual.GetTIC(ms1).Select(p => p.Intensity));
         Assert.Equal(new[] { 50.0, 40.0 }, Qual.GetBPC(ms1).Select(p => p.Intensity));
+        Assert.Equal(new[] { 200.0, 300.0 }, Qual.GetBPC(ms1).Select(p => p.BaseXValue));
         var xic = Qual.GetXIC(new ChromatogramFilterOption(ms1, new ValueRange<double>(250, 350)));
         Assert.Equal(new[] { 1.0, 2.0 }, xic.Select(p => p.RetentionTime));
         Assert.Equal(new[] { 20.0, 40.0 }, xic.Select(p => p.Intensity));
@@ -86,9 +87,10 @@ public class ReaderJobTests : IDisposable
     {
         DADAnalysis dad = measurements[0].DADAnalysisCollection[0];
         var points = dad.SpectrumCollection[0].SpectrumPointCollection;
-        Assert.Equal(new[] { 254.0, 280.0 }, points.Select(p => p.Mass));
+        Assert.Equal(new[] { 254.0, 280.0 }, points.Select(p => p.X));
         Assert.Equal(new[] { 0.5, 0.25 }, points.Select(p => p.Intensity));
-        Assert.Equal(0.25, Assert.Single(dad.GetChromatogram(new ValueRange<double>(270, 290))).Intensity);
+        // The mean absorbance over the range: the trapezoid area from 254 to 280 over its width.
+        Assert.Equal(0.375, Assert.Single(dad.GetChromatogram(new ValueRange<double>(254, 280))).Intensity);
     }
 
     [Fact]

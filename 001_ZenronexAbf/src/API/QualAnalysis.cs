@@ -1,4 +1,3 @@
-using ZenronexCommonBase.TimeTimeline;
 using Zenronex.Abf.V2;
 using System;
 using System.Collections;
@@ -27,7 +26,7 @@ namespace Zenronex.Abf.API
                 if (tgtMzIndex < tgtMzs.Count)
                 {
                     var conditions = new ValueCenterWidth<double>(tgtMzs[tgtMzIndex]);
-                    yield return new Chromatogram(item, ChromatogramTypes.EIC,
+                    yield return new Chromatogram(item, ChromatogramTypes.XIC,
                         conditions.Center, conditions.Tolerance,
                         commonFilterConditions?.Polarity, commonFilterConditions?.MsLevel);
                 }

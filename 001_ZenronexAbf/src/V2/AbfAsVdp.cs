@@ -11,7 +11,7 @@ namespace Zenronex.Abf.V2
     /// and VersatileDataFileWriter, which have are more general and compliant with
     /// the versatile concept.
     /// </summary>
-    public abstract class AbfAsVdp
+    public abstract partial class AbfAsVdp
     {
         public bool DoesValidAnnotationExist()
         {

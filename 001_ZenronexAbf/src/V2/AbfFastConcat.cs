@@ -132,7 +132,7 @@ namespace Zenronex.Abf.V2
         }
         else
         {
-          ((VersatileDataIndexWriter)((AbfAsVdp)appendTargetWriterEx).MeasurementIndex).WriteIndex(appendTargetFileWriter);
+          ((VersatileDataIndexWriter)((AbfAsVdp)appendTargetWriterEx).MeasurementIndex).WriteIndex(appendTargetFileWriter, idxPos);
           appendTargetFileWriter.VDP.PackData(VersatileDataPack.SpecialSymbols.StartOfAbfAsVDP);
           appendTargetFileWriter.WriteBufferAndClear();
         }
@@ -144,7 +144,7 @@ namespace Zenronex.Abf.V2
         if (preserveParameterlessVdxOffsetSrc == false)
         {// OriginMarker should be adjusted.
           foreach (var item in ((VersatileDataIndexWriter)((AbfAsVdp)appendTargetWriterEx).MeasurementIndex)
-            .GetIndexList().OfType<VdxPositionValuePairForMeasurement>().Where(iv => iv.RelativePosition != VersatileDataFileWriter.NullPosition))
+            .GetIndexList().OfType<VdxPositionValuePairForMeasurement>().Where(iv => iv.RawRelativePosition != VersatileDataFileWriter.NullPosition))
           {
             appendTargetFileWriter.Position = item.Position;
 

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
-using Zenronex.Abf.V1;
 using Zenronex.Abf.CvtV2;
-using RawExtractServer;
 
 namespace Zenronex.Abf.V2
 {

@@ -1,4 +1,4 @@
-using ZenronexCommonBase;
+using Telrarel.CommonBase;
 using System.Collections.Generic;
 namespace Zenronex.Abf.V2 {
     public abstract partial class AbfFunctionsCollectionForAPI

@@ -1,5 +1,3 @@
-using RawExtractDataProvider;
-using RawExtractServer;
 using System;
 
 namespace Zenronex.Abf.V2

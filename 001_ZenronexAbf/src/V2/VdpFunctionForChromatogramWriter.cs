@@ -1,4 +1,3 @@
-using RawExtractDataProvider;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,3 @@
-using RawExtractDataProvider;
 using System.Collections.Generic;
 
 namespace Zenronex.Abf.V2

@@ -1,4 +1,3 @@
-using RawExtractDataProvider;
 
 namespace Zenronex.Abf.V2
 {

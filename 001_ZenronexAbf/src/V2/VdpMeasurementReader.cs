@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Zenronex.Altevio.OmicsSoft.Utility;
 using System;
 
 namespace Zenronex.Abf.V2

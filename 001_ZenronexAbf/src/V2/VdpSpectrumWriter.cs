@@ -69,7 +69,7 @@ namespace Zenronex.Abf.V2
 				// The callback runs on every buffer flush, whether explicit or internal, and adds
 				// an entry holding the flush position and the minimum m/z. It is cleared at the
 				// end.
-				fileWriter.SetActionWhenWriteBufferAndClear(
+				fileWriter.SetRecordXValueLocation(
 														(Int64 position, Single minMz) =>
 														{
 															sidWriter = new VdxSpectrumIndexDescriptorWriter(scanSerialNumberToRecord, minMz);
@@ -115,7 +115,7 @@ namespace Zenronex.Abf.V2
 					// only their start value.
 					sidWriter.CompleteMzRange((float)MzRange.Max);
 				}
-				fileWriter.SetActionWhenWriteBufferAndClear(null);
+				fileWriter.SetRecordXValueLocation(null);
 			}
 		}
 	}

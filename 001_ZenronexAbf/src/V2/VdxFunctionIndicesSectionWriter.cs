@@ -92,7 +92,7 @@ namespace Zenronex.Abf.V2
 			// Each placeholder is overwritten in place, and then the writer returns to the end of
 			// the section. Every key must have a recorded offset, or the indexer throws.
 			Int64 positionOfCurrent = fileWriter.Position;
-			foreach (var positionKvp in ((VersatileDataIndexWriter)_functionIndex).PositionsToUpdateForWhenWriting)
+			foreach (var positionKvp in ((VersatileDataIndexWriter)_functionIndex).functionPositionSlots)
 			{
 				int targetFunctionNumber = positionKvp.Key;
 

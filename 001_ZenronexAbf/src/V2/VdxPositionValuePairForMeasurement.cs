@@ -33,6 +33,14 @@ namespace Zenronex.Abf.V2
 		/// For example, a raw value of 200 with an origin of 5000 gives 5200. Calling it again
 		/// recomputes from the raw value and does not add twice.
 		/// </summary>
+		/// <summary>
+		/// The absolute position of the entry, as a copy of an index entry writes it.
+		/// </summary>
+		internal long GetValue<T>() where T : VdxPositionValuePair
+		{
+			return Position;
+		}
+
 		internal void AdjustProvisionalPosition(long absoluteIndexMarkOriginPosition)
 		{
 			Position = RawRelativePosition + absoluteIndexMarkOriginPosition;

@@ -109,6 +109,26 @@ namespace Zenronex.Abf.V2
 			UsingState = Statuses.NotUsed;
 		}
 
+		// The members below are the names the file reader and VersatileDataPack use for this buffer:
+		// the bytes from StartByteIndex up to DataLength are the data handed out for parsing.
+		private int _consumedLength;
+		internal byte[] ByteArray => _blockBuffer;
+		internal byte[] WriteRange => _blockBuffer;
+		internal int StartByteIndex { get => AbsulutePosition; set => AbsulutePosition = value; }
+		internal int DataLength { get => AbsoluteLength; set => AbsoluteLength = value; }
+		internal int StartIndex => StartByteIndex;
+		internal int Length => DataLength - StartByteIndex;
+		internal int CurrentDataEnd => DataLength;
+		internal int RemainingSpace => blockBufferSize - DataLength;
+		internal bool ReachEof { get; set; }
+		internal Statuses CurrentBufferState { get => UsingState; set => UsingState = value; }
+		internal Statuses PreFetchStatus { get => UsingState; set => UsingState = value; }
+		/// <summary>How far the pack reading this buffer has got.</summary>
+		internal int BufferPosition_LengthFlag => _consumedLength;
+		internal int BufferPosition_MustBeLessThanFlag_Length { get => _consumedLength; set => _consumedLength = value; }
+		internal void ResetIndex(int index) { _consumedLength = index; }
+		internal void Clear() { ClearForFreshNessGenerally(); ReachEof = false; _consumedLength = 0; }
+
 		public enum Statuses : int
 		{
 			NotUsed = 0,

@@ -210,6 +210,79 @@ namespace Zenronex.Abf.V2
                 return this.bufferForParsing;
             }
         }
+
+        /// <summary>
+        /// Hands out the buffer that holds the data at the current position, reading the next block
+        /// when needed. Afterwards the stream stands after the data handed out, so the next call
+        /// moves on to the following block.
+        /// </summary>
+        internal VersatileDataCommonBuffer ReadCommonBuffer(bool refillBuffer = false)
+        {
+            var buffer = ManageBufferAndPrefetch(refillBuffer);
+            base.Position = this.lastReadEndPosition;
+            if (buffer.Length <= 0)
+            {
+                throw new VersatileDataPackDataException("Data read was attempted beyond the end of the file.");
+            }
+            return buffer;
+        }
+
+        /// <summary>
+        /// Reads symbols from the pack that was last created on this file.
+        /// </summary>
+        internal VdpReader VdpReader { get; private set; }
+
+        internal void AttachPack(VersatileDataPack pack)
+        {
+            this.VdpReader = new VdpReader(pack);
+        }
         #endregion
+    }
+
+    /// <summary>
+    /// Reads the structure symbols of a pack, with one symbol of look-ahead.
+    /// </summary>
+    internal class VdpReader
+    {
+        private readonly VersatileDataPack pack;
+        private VersatileDataPack.SpecialSymbols? pending;
+
+        internal VdpReader(VersatileDataPack pack)
+        {
+            this.pack = pack;
+        }
+
+        private VersatileDataPack.SpecialSymbols readSymbol()
+        {
+            if (pending.HasValue)
+            {
+                var symbol = pending.Value;
+                pending = null;
+                return symbol;
+            }
+            object value;
+            if (pack.UnpackData(out value) != typeof(VersatileDataPack.SpecialSymbols))
+                throw new VersatileDataPackDataException("A structure symbol was expected.");
+            return (VersatileDataPack.SpecialSymbols)value;
+        }
+
+        internal void ReadExpectedSymbol(VersatileDataPack.SpecialSymbols expected)
+        {
+            var symbol = readSymbol();
+            if (symbol != expected)
+                throw new VersatileDataPackDataException(expected + " was expected but " + symbol + " was found.");
+        }
+
+        /// <summary>
+        /// Reads the next symbol. If it ends a scan series it is consumed and true is returned;
+        /// otherwise it is kept for the next read and false is returned.
+        /// </summary>
+        internal bool TryReadNextSymbol(out VersatileDataPack.SpecialSymbols symbol)
+        {
+            symbol = readSymbol();
+            if (symbol == VersatileDataPack.SpecialSymbols.EndOfScanSeriesBlock) return true;
+            pending = symbol;
+            return false;
+        }
     }
 }

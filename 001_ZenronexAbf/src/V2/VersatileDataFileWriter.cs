@@ -5,6 +5,11 @@ namespace Zenronex.Abf.V2
 
     public class VersatileDataFileWriter : VersatileDataFileBase
     {
+        /// <summary>
+        /// A position that stands for none.
+        /// </summary>
+        public const long NullPosition = -1L;
+
         protected VersatileDataPack _vdp;
         protected Byte[] _internalBuffer;
         private Action<long, float> recordXValueLocation;

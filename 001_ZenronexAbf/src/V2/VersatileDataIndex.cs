@@ -279,6 +279,10 @@ namespace Zenronex.Abf.V2
         #region ●派生クラスでのみ使用するメソッドたち
         internal VersatileDataIndexTypes getIndexTypeForDerivativeOnly() { return this._indexType; }
         internal List<VdxPositionValuePair> getPositionValuePairsListForDerivativeOnly() { return this._positionValuePairsList; }
+        /// <summary>The entries of the index, in file order; a writer writes what this list holds.</summary>
+        public List<VdxPositionValuePair> GetIndexList() { return this._positionValuePairsList; }
+        /// <summary>The entries of a scan index, the first of which points at the function block.</summary>
+        public List<VdxPositionValuePair> GetScanIndexPositionValuePairs() { return this._positionValuePairsList; }
         #endregion
 
         protected internal long? originOfRelativePosition { get; protected set; }

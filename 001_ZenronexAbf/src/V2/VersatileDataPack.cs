@@ -99,6 +99,7 @@ namespace Zenronex.Abf.V2
         public VersatileDataPack(VersatileDataFileReader fileReader)
         {
             this.fileReader = fileReader;
+            this.fileReader.AttachPack(this);
             commonBuffer = this.fileReader.ReadCommonBuffer();
             this._memStream = new MemoryStream(commonBuffer.ByteArray, commonBuffer.StartIndex, commonBuffer.Length, false);
             commonBuffer.CurrentBufferState = VersatileDataCommonBuffer.Statuses.Used; // to use explicitly
@@ -107,6 +108,7 @@ namespace Zenronex.Abf.V2
         public VersatileDataPack(VersatileDataFileReader fileReader, long locateFilePosition)
         {
             this.fileReader = fileReader;
+            this.fileReader.AttachPack(this);
             this.fileReader.Position = locateFilePosition;
             // Reading starts from locateFilePosition. The refillBuffer flag is passed to
             // ReadCommonBuffer to load the buffer for that position.
@@ -155,7 +157,7 @@ namespace Zenronex.Abf.V2
             {
                 // For file-backed reading, the in-buffer offset is mapped back to a file offset by
                 // the reader.
-                if (fileReader != null) return fileReader.getActualFilePosition(_memStream.Position);
+                if (fileReader != null) return fileReader.getActualFilePosition(commonBuffer.StartIndex + _memStream.Position);
                 if (fileWriter != null) return fileWriter.Position; // in writing state, PositioninReadingFile is identical to PositionInVdpBuffer
                 throw new VersatileDataPackDataException("PositioninReadingFile property starts to yield valid value only after specifying a VersatileDataFileReader (i.e. in a form of constructor)");
             }

@@ -14,7 +14,17 @@ namespace Telrarel.ALROLIA.Common
 		Both = Positive | Negative,
 		// Names the NetCDF, SCIEX and Thermo plug-ins use for the values above.
 		DontCare = NA,
-		NoPolarity = NA
+		NoPolarity = NA,
+		// Names the Agilent and Bruker plug-ins (011-014) use for the values above.
+		NotSpecified = NA,
+		Undefined = NA,
+		Unknown = NA,
+		Other = NA,
+		ALROLIA_POLARITY_NULL = NA,
+		ALROLIA_POLARITY_POSITIVE = Positive,
+		ALROLIA_POLARITY_NEGATIVE = Negative,
+		ESIPositiveOrAPCIPositive = Positive,
+		ESINeutralOrAPCINegative = Negative,
 	}
 
 	[Flags]
@@ -58,7 +68,9 @@ namespace Telrarel.ALROLIA.Common
 		// Names the NetCDF and SCIEX plug-ins use for the values above.
 		Unknown = NA,
 		Sciex = SCIEX,
-		SciexInstruments = SCIEX
+		SciexInstruments = SCIEX,
+		// Names the Agilent and Bruker plug-ins (011-014) use for the values above.
+		BrukerDaltonics = Bruker,
 	}
 
 	/// <summary>
@@ -83,6 +95,10 @@ namespace Telrarel.ALROLIA.Common
 		MsXml = MS,
 		Canonical = MS,
 		Peak = Analog,
+		// Names the Agilent and Bruker plug-ins (011-014) use for the values above.
+		MassSpectrometer = MS,
+		Electrical = MS,
+		Uv = DAD,
 	}
 
 	/// <summary>
@@ -158,6 +174,13 @@ namespace Telrarel.ALROLIA.Common
 		MzMlFileWritable = Quan,
 		MzDataFileWritable = DAD,
 		CompactMzDataFileWritable = Analog,
+		// Names the Agilent and Bruker plug-ins (011-014) use for the values above.
+		IdMs = Qual,
+		IdMsMs = Quan,
+		ImsMs = DAD,
+		ImsMsMs = Analog,
+		QuantQuant = Quan,
+		SimQuant = Quan,
 	}
 
 	/// <summary>
@@ -184,6 +207,13 @@ namespace Telrarel.ALROLIA.Common
 		CompactMzXmlFileWritable = SRM,
 		ProtFileWritable = SIM,
 		Ms = NA,
+		// Names the Agilent and Bruker plug-ins (011-014) use for the values above.
+		Ms1Quan = SIM,
+		Ms2Quan = SRM,
+		Srm = SRM,
+		Sim = SIM,
+		None = NA,
+		Eic = SIM,
 	}
 
 	/// <summary>

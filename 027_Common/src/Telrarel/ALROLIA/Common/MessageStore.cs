@@ -1301,5 +1301,21 @@ namespace Telrarel.ALROLIA.Common
         public static AlroliaMessageSourceEntity ALROLIA565015 => Alrolia565015;
         public static AlroliaMessageSourceEntity ALROLIA065016 => Alrolia065016;
         public static AlroliaMessageSourceEntity ALROLIA065017 => Alrolia065017;
+
+        // Sample property keys that the SCIEX WIFF2 reader (022 SampleConverter) writes through KnownPropertyWriter.
+        public const string CoreManufacturerPname = "CoreManufacturer";
+        public const string Core = "Core";
+        public const string InstrumentManufacturer = "InstrumentManufacturer";
+        public const string SampleId = "SampleId";
+        public const string SampleName = "SampleName";
+        public const string Comment = "Comment";
+        public const string AcquisitionMethodFile = "AcquisitionMethodFile";
+        public const string Operator = "Operator";
+        public const string SampleType = "SampleType";
+        public const string AnalysisDateTime = "AnalysisDateTime";
+        public const string PlatePosition = "PlatePosition";
+        public const string RackPosition = "RackPosition";
+        public const string VialPosition = "VialPosition";
+        public const string InjectionVolume = "InjectionVolume";
     }
 }

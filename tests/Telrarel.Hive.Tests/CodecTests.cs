@@ -1,0 +1,113 @@
+using Telrarel.Hive.DataAccess.Qual;
+using Telrarel.Hive.Exceptions;
+using Xunit;
+
+/// <summary>
+/// The encodings the reading jobs rest on: bit-packed integers, typed values, Zstd blocks,
+/// tagged descriptor fields and attribute text.
+/// </summary>
+public class CodecTests
+{
+    private static DataReader ReaderOf(Action<AnnotationWriter> write)
+    {
+        var stream = new MemoryStream();
+        write(new AnnotationWriter(stream));
+        stream.Position = 0;
+        var reader = new DataReader(stream);
+        reader.SetFormatVersion(HiveFileBuilder.Version);
+        return reader;
+    }
+
+    [Theory]
+    [InlineData(12, false, 4, 4095L)]
+    [InlineData(18, true, 6, -131071L)]
+    [InlineData(11, false, 5, 1234L)]
+    public void IntegerCodecRoundTrips(int bits, bool signed, int offset, long value)
+    {
+        var codec = new IntegerCodec(bits, signed);
+        Assert.Equal(value, codec.DecodeInt64(codec.Encode(value, offset), offset));
+    }
+
+    [Fact]
+    public void IntegerCodecClampsAndUInt12Rejects()
+    {
+        var codec = new IntegerCodec(4, false);
+        Assert.Equal(15u, codec.DecodeUInt32(codec.Encode(20u, 0)[0], 0));
+        Assert.Throws<ArgumentOutOfRangeException>(() => new UInt12(4096));
+    }
+
+    [Fact]
+    public void TypedValuesRoundTripAndMismatchesThrow()
+    {
+        var when = new DateTime(2024, 5, 6, 7, 8, 9, DateTimeKind.Utc);
+        using var reader = ReaderOf(w =>
+        {
+            w.Write(new UInt12(3000));
+            w.Write("ascii");
+            w.Write(new string('µ', 40));
+            w.Write(when);
+            w.Write(new[] { 1L, -2L });
+            w.Write(1.5);
+        });
+        Assert.Equal(3000u, reader.ReadMediumUInt());
+        Assert.Equal("ascii", reader.ReadString());
+        Assert.Equal(new string('µ', 40), reader.ReadString());
+        Assert.Equal(when, reader.ReadDateTime());
+        Assert.Equal(typeof(long[]), reader.ReadTypedValue(out object array));
+        Assert.Equal(new[] { 1L, -2L }, (long[])array);
+        Assert.Throws<HiveException>(() => reader.ReadInt32());
+        Assert.Throws<HiveException>(() => reader.ExpectDataKind(HiveBlockKind.BeginOfSpectrum));
+    }
+
+    [Fact]
+    public void ZstdSpectrumBlockIsRead()
+    {
+        using var reader = ReaderOf(w =>
+        {
+            w.Write(HiveBlockKind.BeginOfSpectrum);
+            w.Write(new FixedUInt(1));
+            w.Write(HiveBlockKind.SpectrumZstdCompression);
+            HiveFileBuilder.WriteCompressed(w, x =>
+            {
+                x.Write(2);
+                x.Write(HiveFileBuilder.Floats(101f, 202f, 3f, 4f));
+            });
+            w.Write(HiveBlockKind.EndOfSpectrum);
+        });
+        SpectrumPoint[] points = reader.ReadSpectrum();
+        Assert.Equal(new[] { (101.0, 3.0), (202.0, 4.0) }, points.Select(p => (p.X, p.Intensity)));
+    }
+
+    [Fact]
+    public void UnknownDescriptorTagsAreSkipped()
+    {
+        using var reader = ReaderOf(w =>
+        {
+            w.Write(HiveBlockKind.BeginOfSpectrumDescription);
+            MeasurementHelpers.WriteField(w, 40, 9.5);
+            MeasurementHelpers.WriteField(w, 41, "later field");
+            MeasurementHelpers.WriteField(w, 4, 3.25);
+            w.Write(false);
+            w.Write(HiveBlockKind.EndOfSpectrumDescription);
+        });
+        var description = new SpectrumDescription();
+        description.ReadSpectrumDescription(reader);
+        Assert.Equal(3.25, description.GetMinimumMz());
+    }
+
+    [Fact]
+    public void AttributeTextKeepsWellFormedPairsOnly()
+    {
+        var pairs = MeasurementHelpers.ParseKeyValuePairs("a␟1␞broken␞b␟2␟3␞c␟");
+        Assert.Equal(new[] { ("a", "1"), ("c", "") }, pairs.Select(p => (p.Key, p.Value)));
+        Assert.Empty(MeasurementHelpers.ParseControlPairs(null));
+    }
+
+    [Fact]
+    public void OnlyMajorAndMinorDecideANewerVersion()
+    {
+        Assert.False(VersionHelper.IsNewerVersion(new Version(3, 6, 9), VersionHelper.GetMinimumVersion()));
+        Assert.True(VersionHelper.IsNewerVersion(new Version(3, 7), VersionHelper.GetMinimumVersion()));
+        Assert.True(VersionHelper.IsNewerVersion(new Version(4, 0), new Version(3, 9)));
+    }
+}
