@@ -27,8 +27,10 @@ namespace Telrarel.BRANOTOR
             if (!offsets.Contains(pos)) offsets.Add(pos);
         }
 
-        /// <summary>Reloads the list from the file before the first append.</summary>
-        internal void dl() { load(); }
+        /// <summary>
+        /// Called before the first append; the list is already loaded when the file is opened.
+        /// </summary>
+        internal void dl() { }
 
         internal void load()
         {

@@ -5,7 +5,7 @@ using ALROLIA = Telrarel.ALROLIA.Common;
 /// Per-function analysis settings. Each value is written as an optional field keyed by a fixed
 /// numeric tag.
 /// </summary>
-internal sealed class AlroliaAnalysisOptions
+internal sealed partial class AlroliaAnalysisOptions
 {
     public bool? GetSampleFlag() => _mAutoExported;
 

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 /// <summary>
 /// 解析のオプション値を保持し、書き出すクラスです。
 /// </summary>
-internal sealed class AnalysisOptions
+internal sealed partial class AnalysisOptions
 {
   /// <summary>
   /// Only some fields reach Write; the rest are held for other readers of this object and never

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Telrarel.ALROLIA.Common;
 
-internal sealed class ChannelInfo : IEquatable<ChannelInfo>
+internal sealed partial class ChannelInfo : IEquatable<ChannelInfo>
 {
     private int offset;
 

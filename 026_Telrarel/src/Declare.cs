@@ -56,7 +56,7 @@ internal sealed class CurveFitter
     }
 }
 
-internal sealed class Sample
+internal sealed partial class Sample
 {
     private long _timestamp;
     private HeaderMetadata _details = new HeaderMetadata();

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 /// <summary>
 /// 検出器の設定を保持し、書き出すクラスです。
 /// </summary>
-internal sealed class DetectorSettings
+internal sealed partial class DetectorSettings
 {
   /// <summary>
   /// メタデータ。 
@@ -153,7 +153,7 @@ internal sealed class DetectorSettings
       foreach (ChannelInfo channel in Channels())
       {
         writer.EnsureCapacity(1024);
-        channel.anu(writer);
+        channel.WriteTo(writer);
       }
     }
     // Metadata is initialized empty, so it is passed here even when nothing was added, unless set

@@ -7,7 +7,7 @@ using Telrarel.ALROLIA.Common;
 /// <summary>
 /// Header fields written as a tagged section between chunk ids 22 and 23.
 /// </summary>
-internal sealed class HeaderMetadata
+internal sealed partial class HeaderMetadata
 {
     private string formatTag;
     private string title;

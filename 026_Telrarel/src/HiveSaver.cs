@@ -12,7 +12,7 @@ using Telrarel.Hive.Converter;
 /// CompressedHiveWriter. It is created once per output stream, and the constructor may refuse the
 /// conversion.
 /// </summary>
-internal sealed class HiveSaver
+internal sealed partial class HiveSaver
 {
     internal HiveHeader Header;
     internal ScanTiming Index;

@@ -42,7 +42,7 @@ internal static class ConverterFactory
     }
 }
 
-internal sealed class ResultDispatcher
+internal sealed partial class ResultDispatcher
 {
     private DetectorSettings primaryTarget;
     private AlroliaAnalysisOptions fallbackTarget;

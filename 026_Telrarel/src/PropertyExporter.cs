@@ -24,21 +24,21 @@ internal sealed class PropertyExporter : IRegionBounds, ILabelHolder, ILifecycle
 
     public void SetEntries(List<INamed> value) => _labels = value;
 
-    public int Width() => _session.GetProgress().GetLeft();
+    public int Width() => _session.GetProgress().GetTotalOne();
 
-    public void Left(int value) => _session.GetProgress().SetLeft(value);
+    public void Left(int value) => _session.GetProgress().SetTotalOne(value);
 
-    public int Top() => _session.GetProgress().GetTop();
+    public int Top() => _session.GetProgress().GetTotalTwo();
 
-    public void Top(int value) => _session.GetProgress().SetTop(value);
+    public void Top(int value) => _session.GetProgress().SetTotalTwo(value);
 
-    public int Right() => _session.GetProgress().GetRight();
+    public int Right() => _session.GetProgress().GetTotalFour();
 
-    public void Right(int value) => _session.GetProgress().SetRight(value);
+    public void Right(int value) => _session.GetProgress().SetTotalFour(value);
 
-    public int Bottom() => _session.GetProgress().GetBottom();
+    public int Bottom() => _session.GetProgress().GetTotalEight();
 
-    public void Bottom(int value) => _session.GetProgress().SetBottom(value);
+    public void Bottom(int value) => _session.GetProgress().SetTotalEight(value);
 
     public void Labels(INamed label)
     {
@@ -97,7 +97,7 @@ internal sealed class PropertyExporter : IRegionBounds, ILabelHolder, ILifecycle
         _session.GetIndex().Store().Close();
         // 終了マーカーはストアを閉じた後に書かれる。
         _session.GetWriter().WriteMarker(ChunkId.PropertiesEnd);
-        _session.GetProgress().Finish(Left());
+        _session.GetProgress().ReportBatch(Left());
     }
 
     private void UpdateFormatTag()

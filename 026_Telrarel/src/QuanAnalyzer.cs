@@ -42,11 +42,11 @@ internal sealed partial class QuanAnalyzer : DetectorBase, IQuantChannel, IDetec
     // fluorimetric.
     if (DetectorType() == AlroliaDetectorTypes.Opti)
     {
-      owner.GetProgress().asi(BufferSize(), AlroliaAnalysisTypes.Uv);
+      owner.GetProgress().RecordHit(BufferSize(), AlroliaAnalysisTypes.Uv);
     }
     else
     {
-      owner.GetProgress().asi(BufferSize(), AlroliaAnalysisTypes.Fluorimetric);
+      owner.GetProgress().RecordHit(BufferSize(), AlroliaAnalysisTypes.Fluorimetric);
     }
   }
 

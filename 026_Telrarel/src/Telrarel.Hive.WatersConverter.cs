@@ -363,7 +363,7 @@ internal sealed class ProgressTracker
 /// Writes the data payloads, then the block index and per-block record groups, recording each
 /// payload's stream position for the offset tables.
 /// </summary>
-internal sealed class ChunkWriter
+internal sealed partial class ChunkWriter
 {
     private SessionState _activeBlock;
     private List<Session> _records;

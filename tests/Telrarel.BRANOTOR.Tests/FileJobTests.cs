@@ -54,5 +54,70 @@ namespace Telrarel.BRANOTOR.Tests
                 Assert.Equal(new[] { 2u }, f2.RetrieveAllScans_Raw().Select(s => s.MsLevel));
             }
         }
+    
+        static string[] Names(string path)
+        {
+            using (var f = new ALROLIAMfileDataAccess(path, true))
+            {
+                return Enumerable.Range(0, f.CountMeasurements).Select(i => f.Measurements[i].DataFileName).ToArray();
+            }
+        }
+
+        [Fact]
+        public void MultiMeasureFilesAppendAndDeleteMeasurements()
+        {
+            string dir = Data.TempDir();
+            string a = Path.Combine(dir, "a.abf"), b = Path.Combine(dir, "b.abf");
+            Data.Write(a, BRANOTOR_OUTFILE_OPTIONS.MultiMeasure, "A1", "A2");
+            Data.Write(b, BRANOTOR_OUTFILE_OPTIONS.MultiMeasure, "B1");
+            Data.Write(b, BRANOTOR_OUTFILE_OPTIONS.MultiMeasure | BRANOTOR_OUTFILE_OPTIONS.Append, "B2");
+            Assert.True(ALROLIAMfileDataAccess.IsBRANOTOR_MultiMeasure(a));
+            Assert.Equal(new[] { "B1", "B2" }, Names(b));
+
+            BRANOTOR_FilesOperation.AppendFile(b, a);
+            Assert.Equal(new[] { "B1", "B2", "A1", "A2" }, Names(b));
+            BRANOTOR_FilesOperation.DeleteMeasures(b, new System.Collections.Generic.List<int> { 1, 2 });
+            Assert.Equal(new[] { "B1", "A2" }, Names(b));
+
+            using (var f = new ALROLIAMfileDataAccess(b, true))
+            {
+                var m = f.Measurements[1];
+                Assert.Equal(2, m.FunctionCount);
+                Assert.Equal(new[] { 65.0, 90, 70 }, m.Functions[0].Get_TIC().Select(p => p[3]));
+            }
+            Assert.Throws<ArgumentException>(() => BRANOTOR_FilesOperation.DeleteMeasures(b, new System.Collections.Generic.List<int> { 2 }));
+            Assert.Throws<ApplicationException>(() => Data.Write(a, BRANOTOR_OUTFILE_OPTIONS.MultiMeasure, "X"));
+        }
+
+        [Fact]
+        public void AnnotationIsWrittenReadAddedAndRemoved()
+        {
+            string dir = Data.TempDir();
+            string annotated = Path.Combine(dir, "n.abf"), plain = Path.Combine(dir, "p.abf"), again = Path.Combine(dir, "r.abf");
+            Data.Write(annotated, BRANOTOR_OUTFILE_OPTIONS.MultiMeasure | BRANOTOR_OUTFILE_OPTIONS.Annotated, "N1", "N2");
+            Assert.True(BRANOTOR_Annotation.HasAnnotation(annotated));
+            using (var f = new ALROLIAMfileDataAccess(annotated, true))
+            {
+                AnnotationImageWithName img = f.ReadAnnotImageWhole();
+                Assert.Equal("Test", img.Header);
+                Assert.Equal("N2", ((DataTag)new XtraDataSerializer().Read(img.Image, typeof(DataTag))).Title);
+            }
+
+            Assert.True(BRANOTOR_Annotation.RemoveAnnotation(annotated, plain));
+            Assert.False(BRANOTOR_Annotation.HasAnnotation(plain));
+            Assert.Equal(new[] { "N1", "N2" }, Names(plain));
+            Assert.False(BRANOTOR_Annotation.RemoveAnnotation(plain, again));
+
+            BRANOTOR_Annotation.AppendAnnotation(plain, again, new DataTag { Title = "new" });
+            using (var f = new ALROLIAMfileDataAccess(again, true))
+            {
+                Assert.True(f.HasXmlAnnotA);
+                Assert.Equal("new", ((DataTag)new XtraDataSerializer().Read(f.ReadAnnotImageWhole().Image, typeof(DataTag))).Title);
+                Assert.Equal(2, f.CountMeasurements);
+            }
+            string single = Path.Combine(dir, "s.abf");
+            Data.Write(single, BRANOTOR_OUTFILE_OPTIONS.Nothing, "S");
+            Assert.Throws<NotSupportedException>(() => BRANOTOR_Annotation.AppendAnnotation(single, again, null));
+        }
     }
 }
