@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using Telrarel.ALROLIA.Common;
+using Telrarel.Hive.Converter;
 
 /// <summary>
 /// The data file a ChemStation export writes: one sample (interval settings), spectrum data sets
@@ -12,24 +14,20 @@ using Telrarel.ALROLIA.Common;
 /// </summary>
 internal sealed class RawDataConversionJob : IAlroliaDataFile
 {
-    private readonly string src;
-    private readonly string dest;
-    private readonly Stream destStream;
+    private readonly HmdFileWriter writer;
     private readonly Dictionary<int, CsSample> samples = new Dictionary<int, CsSample>();
     private readonly Dictionary<int, CsNode> dataSets = new Dictionary<int, CsNode>();
     private int activeIndex;
 
     internal RawDataConversionJob(string src, string dest, Action<float> progress, CancellationToken cancellationToken, RawDataConversionOptionsAbs options, bool updateTimestamp)
-        : this(src, dest, null, progress, cancellationToken, options) { }
+        : this(new HmdFileWriter(dest, options, progress, cancellationToken), progress, cancellationToken, options) { }
 
     internal RawDataConversionJob(string src, Stream destStream, Action<float> progress, CancellationToken cancellationToken, RawDataConversionOptionsAbs options, bool updateTimestamp)
-        : this(src, null, destStream, progress, cancellationToken, options) { }
+        : this(new HmdFileWriter(destStream, options, progress, cancellationToken), progress, cancellationToken, options) { }
 
-    private RawDataConversionJob(string src, string dest, Stream destStream, Action<float> progress, CancellationToken cancellationToken, RawDataConversionOptionsAbs options)
+    internal RawDataConversionJob(HmdFileWriter writer, Action<float> progress, CancellationToken cancellationToken, RawDataConversionOptionsAbs options)
     {
-        this.src = src;
-        this.dest = dest;
-        this.destStream = destStream;
+        this.writer = writer;
         Progress = progress;
         CancellationToken = cancellationToken;
         Options = options;
@@ -79,11 +77,9 @@ internal sealed class RawDataConversionJob : IAlroliaDataFile
         dataSets.Clear();
     }
 
-    public void Save() => HiveOutput.Write(this, src, dest, destStream);
+    public void Save() => HiveOutput.Write(this, writer);
 
-    public void Dispose()
-    {
-    }
+    public void Dispose() => writer.Dispose();
 }
 
 /// <summary>A named value of an item (IRecordCollection unit).</summary>
@@ -294,12 +290,65 @@ internal static class MassChromatogramExporter
 }
 
 /// <summary>
-/// Hands the saved data file to the Hive writer.
+/// Hands the saved data file to the Hive writer: the sample as the measurement, the spectra of
+/// each channel set as one function (DAD or MS), and the chromatograms.
 /// </summary>
 internal static class HiveOutput
 {
-    internal static void Write(RawDataConversionJob job, string src, string destPath, Stream destStream)
+    internal static void Write(RawDataConversionJob job, HmdFileWriter writer)
     {
-        // joined to the Hive writer kernel below
+        foreach (var sample in job.GetSamples())
+        {
+            var measurement = new HmdMeasurement();
+            foreach (var pair in sample.GetProperties())
+            {
+                if (pair.Value is AlroliaInstrumentManufacturers manufacturer)
+                {
+                    measurement.Manufacturer = manufacturer;
+                }
+                else if (pair.Value is DateTime time)
+                {
+                    measurement.StartTime = time;
+                }
+                else
+                {
+                    measurement.Properties[pair.Key] = Convert.ToString(pair.Value, CultureInfo.InvariantCulture);
+                }
+            }
+            writer.BeginMeasurement(measurement);
+            foreach (var dataSet in job.GetDataSets())
+            {
+                var dad = dataSet is CsDetectorNode node && node.GetDetectorType() == AlroliaDetectorTypes.DAD;
+                if (dataSet is CsChannelSet channelSet)
+                {
+                    foreach (var spectrum in channelSet.GetSpectra())
+                    {
+                        writer.WriteSpectrum(new HmdSpectrum
+                        {
+                            Function = dad ? "DAD " + channelSet.Index : null,
+                            AnalysisType = dad ? AlroliaAnalysisTypes.DAD : AlroliaAnalysisTypes.Qual,
+                            Polarity = spectrum.Polarity,
+                            RetentionTime = spectrum.TimeOffset ?? 0d,
+                            IsCentroid = spectrum.Centroid,
+                            Mz = spectrum.X ?? new double[0],
+                            Intensity = spectrum.Y ?? new double[0],
+                        });
+                    }
+                }
+                else if (dataSet is CsQuanAnalysis analysis)
+                {
+                    var type = analysis.GetDetectorType();
+                    writer.WriteChromatogram(new HmdChromatogram
+                    {
+                        AnalysisType = type == AlroliaDetectorTypes.MS ? AlroliaAnalysisTypes.Quan : dad ? AlroliaAnalysisTypes.DAD : AlroliaAnalysisTypes.Analog,
+                        QuanType = analysis.GetAnalysisType(),
+                        Times = Array.ConvertAll(analysis.Times ?? new double[0], x => (float)x),
+                        Intensities = Array.ConvertAll(analysis.Values ?? new double[0], x => (float)x),
+                    });
+                }
+            }
+            writer.EndMeasurement();
+        }
+        writer.Complete();
     }
 }

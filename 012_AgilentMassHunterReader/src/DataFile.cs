@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 using System.Linq;
 using Telrarel.ALROLIA.Common;
 using Telrarel.Hive.Converter;
@@ -174,20 +175,17 @@ internal sealed class MhChromatogram : MhNode, ChromatogramWriter
 /// </summary>
 internal sealed class MhDataFile : MhNode, DataFile, IDisposable
 {
-    private readonly string dest;
-    private readonly Stream destStream;
+    private readonly HmdFileWriter writer;
     internal MhSample Sample { get; private set; }
     private readonly Dictionary<int, MhNode> dataSets = new Dictionary<int, MhNode>();
 
-    private MhDataFile(string dest, Stream destStream)
-    {
-        this.dest = dest;
-        this.destStream = destStream;
-    }
+    internal MhDataFile(HmdFileWriter writer) => this.writer = writer;
 
-    internal static DataFile Create(string dest, IRawDataConverter converter) => new MhDataFile(dest, null);
+    internal static DataFile Create(string dest, IRawDataConverter converter)
+        => new MhDataFile(new HmdFileWriter(dest, converter.ConversionOptions, converter.ProgressAction, converter.CancellationToken));
 
-    internal static DataFile Create(Stream destStream, IRawDataConverter converter) => new MhDataFile(null, destStream);
+    internal static DataFile Create(Stream destStream, IRawDataConverter converter)
+        => new MhDataFile(new HmdFileWriter(destStream, converter.ConversionOptions, converter.ProgressAction, converter.CancellationToken));
 
     public CountSink __ne0765961e2bee89a0c4825a9(int index) => Sample = new MhSample();
     public SectionWriter __n68378737facf772080e17e31(int index) => (SectionWriter)(dataSets[index] = new MhSection());
@@ -199,21 +197,71 @@ internal sealed class MhDataFile : MhNode, DataFile, IDisposable
     public override void __n6ebf9cd66f9248206805f63c()
     {
         base.__n6ebf9cd66f9248206805f63c();
-        HiveOutput.Write(this, dest, destStream);
+        HiveOutput.Write(this, writer);
     }
 
-    public void Dispose()
-    {
-    }
+    public void Dispose() => writer.Dispose();
 }
 
 /// <summary>
-/// Hands the finished file to the Hive writer.
+/// Hands the finished file to the Hive writer: the sample as the measurement, the spectra of each
+/// data set as one function, and the chromatograms.
 /// </summary>
 internal static class HiveOutput
 {
-    internal static void Write(MhDataFile file, string destPath, Stream destStream)
+    internal static void Write(MhDataFile file, HmdFileWriter writer)
     {
-        // joined to the Hive writer kernel below
+        var measurement = new HmdMeasurement();
+        foreach (var pair in file.Sample?.Attributes ?? new Dictionary<string, object>())
+        {
+            if (pair.Value is AlroliaInstrumentManufacturers manufacturer)
+            {
+                measurement.Manufacturer = manufacturer;
+            }
+            else if (pair.Value is DateTime time)
+            {
+                measurement.StartTime = time;
+            }
+            else
+            {
+                measurement.Properties[pair.Key] = Convert.ToString(pair.Value, CultureInfo.InvariantCulture);
+            }
+        }
+        writer.BeginMeasurement(measurement);
+        foreach (var dataSet in file.GetDataSets())
+        {
+            if (dataSet is MhSection section)
+            {
+                var dad = section.DetectorType == AlroliaDetectorTypes.DAD;
+                foreach (var item in section.GetSpectra())
+                {
+                    writer.WriteSpectrum(new HmdSpectrum
+                    {
+                        Function = section.Name,
+                        AnalysisType = dad ? AlroliaAnalysisTypes.DAD : AlroliaAnalysisTypes.Qual,
+                        MsLevel = item.Attributes.TryGetValue(nameof(Agilent.MassSpectrometry.DataAnalysis.MSLevel), out var level) ? System.Convert.ToInt32(level) : 1,
+                        CollisionEnergy = item.Attributes.TryGetValue("CollisionEnergy", out var energy) ? System.Convert.ToDouble(energy) : (double?)null,
+                        PrecursorMz = item.Attributes.TryGetValue("MZOfInterest", out var mz) ? System.Convert.ToDouble(mz) : (double?)null,
+                        RetentionTime = item.RetentionTime ?? 0d,
+                        IsCentroid = item.Kind == 1,
+                        Mz = item.X ?? new double[0],
+                        Intensity = item.Y ?? new double[0],
+                    });
+                }
+            }
+            else if (dataSet is MhChromatogram chromatogram)
+            {
+                writer.WriteChromatogram(new HmdChromatogram
+                {
+                    AnalysisType = chromatogram.DetectorType == AlroliaDetectorTypes.Analog ? AlroliaAnalysisTypes.Analog
+                        : chromatogram.DetectorType == AlroliaDetectorTypes.DAD ? AlroliaAnalysisTypes.DAD : AlroliaAnalysisTypes.Quan,
+                    QuanType = chromatogram.QuanType,
+                    Times = Array.ConvertAll(chromatogram.X ?? new double[0], x => (float)x),
+                    Intensities = Array.ConvertAll(chromatogram.Y ?? new double[0], x => (float)x),
+                });
+            }
+        }
+        writer.EndMeasurement();
+        writer.Complete();
     }
 }

@@ -28,22 +28,22 @@ internal abstract class ImportContext
 /// </summary>
 internal sealed class DocumentWriter : ImportContext, IDisposable
 {
-    private readonly string destPath;
-    private readonly Stream destStream;
+    private readonly HmdFileWriter writer;
     internal readonly List<SectionWriter> Sections = new List<SectionWriter>();
     internal readonly List<SpectrumGroupWriter> Groups = new List<SpectrumGroupWriter>();
 
-    private DocumentWriter(IRawDataConverter converter, string destPath, Stream destStream)
+    internal DocumentWriter(HmdFileWriter writer, RawDataConversionOptionsAbs options, CancellationToken cancellationToken)
     {
-        Options = converter.ConversionOptions;
-        CancellationToken = converter.CancellationToken;
-        this.destPath = destPath;
-        this.destStream = destStream;
+        this.writer = writer;
+        Options = options;
+        CancellationToken = cancellationToken;
     }
 
-    internal static DocumentWriter Create(string destPath, IRawDataConverter converter) => new DocumentWriter(converter, destPath, null);
+    internal static DocumentWriter Create(string destPath, IRawDataConverter converter)
+        => new DocumentWriter(new HmdFileWriter(destPath, converter.ConversionOptions, converter.ProgressAction, converter.CancellationToken), converter.ConversionOptions, converter.CancellationToken);
 
-    internal static DocumentWriter Create(Stream destStream, IRawDataConverter converter) => new DocumentWriter(converter, null, destStream);
+    internal static DocumentWriter Create(Stream destStream, IRawDataConverter converter)
+        => new DocumentWriter(new HmdFileWriter(destStream, converter.ConversionOptions, converter.ProgressAction, converter.CancellationToken), converter.ConversionOptions, converter.CancellationToken);
 
     internal void WriteStart()
     {
@@ -53,7 +53,7 @@ internal sealed class DocumentWriter : ImportContext, IDisposable
 
     internal void WriteEnd()
     {
-        HiveOutput.Write(this, destPath, destStream);
+        HiveOutput.Write(this, writer);
     }
 
     internal override SectionWriter CreateSection(int number)
@@ -70,9 +70,7 @@ internal sealed class DocumentWriter : ImportContext, IDisposable
         return group;
     }
 
-    public void Dispose()
-    {
-    }
+    public void Dispose() => writer.Dispose();
 }
 
 /// <summary>

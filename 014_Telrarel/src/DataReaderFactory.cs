@@ -10,10 +10,10 @@ using Telrarel.Hive.Converter;
 internal static class DataReaderFactory
 {
     internal static ITimsDataSet Create(string src, string dest, IRawDataConverter converter, bool updateTimestamp)
-        => new TimsDataSet(src, dest, null, converter);
+        => new TimsDataSet(new HmdFileWriter(dest, converter.ConversionOptions, converter.ProgressAction, converter.CancellationToken));
 
     internal static ITimsDataSet Create(string src, Stream dest, IRawDataConverter converter, bool updateTimestamp)
-        => new TimsDataSet(src, null, dest, converter);
+        => new TimsDataSet(new HmdFileWriter(dest, converter.ConversionOptions, converter.ProgressAction, converter.CancellationToken));
 }
 
 /// <summary>
@@ -58,23 +58,13 @@ internal abstract class SourceContainer : ISourceContainer, IResettable
 /// <summary>The written file: one sample (scan settings) and its data sets (frame infos).</summary>
 internal sealed class TimsDataSet : ITimsDataSet
 {
-    private readonly string src;
-    private readonly string dest;
-    private readonly Stream destStream;
+    private readonly HmdFileWriter writer;
     private readonly Dictionary<int, ScanSettings> samples = new Dictionary<int, ScanSettings>();
     private readonly Dictionary<int, FrameInfo> frameInfos = new Dictionary<int, FrameInfo>();
     private readonly Dictionary<int, QuantSettings> quanSettings = new Dictionary<int, QuantSettings>();
     private int activeSegment;
 
-    internal TimsDataSet(string src, string dest, Stream destStream, IRawDataConverter converter)
-    {
-        this.src = src;
-        this.dest = dest;
-        this.destStream = destStream;
-        Options = converter.ConversionOptions;
-    }
-
-    internal RawDataConversionOptionsAbs Options { get; }
+    internal TimsDataSet(HmdFileWriter writer) => this.writer = writer;
 
     public IScanSettings GetScanSettings(int index) => Get(samples, index);
 
@@ -99,11 +89,9 @@ internal sealed class TimsDataSet : ITimsDataSet
     }
 
     /// <summary>Writes the collected sample and data sets to the Hive output.</summary>
-    public void Flush() => HiveOutput.Write(this, src, dest, destStream);
+    public void Flush() => HiveOutput.Write(this, writer);
 
-    public void Dispose()
-    {
-    }
+    public void Dispose() => writer.Dispose();
 
     private static T Get<T>(Dictionary<int, T> items, int index) where T : new()
     {

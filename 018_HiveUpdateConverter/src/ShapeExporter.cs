@@ -47,15 +47,23 @@ internal sealed class ShapeExporter : ExportJobBase
         // The file is disposed when the method ends, but _hiveFile still refers to the disposed
         // instance afterwards.
         using var hiveFile = _hiveFile = new HiveFile(InputFilePath);
-        _ = Writer.StartMeasurementCollection(hiveFile.MeasurementCollection.Count);
-        for (var i = 0; i < hiveFile.MeasurementCollection.Count; i++)
+        ExportMeasurements(hiveFile.MeasurementCollection);
+    }
+
+    /// <summary>
+    /// Writes the measurements of an open hive file (the part of ExportMeasurements after the file is opened).
+    /// </summary>
+    internal void ExportMeasurements(MeasurementCollection measurementCollection)
+    {
+        _ = Writer.StartMeasurementCollection(measurementCollection.Count);
+        for (var i = 0; i < measurementCollection.Count; i++)
         {
             // Measurements are numbered from 1, in collection order.
             var alroliaMeasurement = Writer.AddMeasurement(i + 1);
             // Each measurement's content is bracketed by start and end of its analysis data group.
             // An exception from the conversion leaves the group open.
             _ = alroliaMeasurement.StartAnalysisDataGroup();
-            ConvertToMeasurement(alroliaMeasurement, hiveFile.MeasurementCollection[i]);
+            ConvertToMeasurement(alroliaMeasurement, measurementCollection[i]);
             _ = alroliaMeasurement.EndAnalysisDataGroup();
             IncrementProcessedMeasurements();
         }
@@ -529,11 +537,11 @@ internal sealed class ShapeExporter : ExportJobBase
     /// <param name="hiveDadAnalysis">Hive dad data</param>
     private void ConvertDADData(AnalysisWriter alroliaDadAnalysis, DADAnalysis hiveDadAnalysis)
     {
-        alroliaDadAnalysis.WriteDetectorType(AlroliaDetectorTypes.TwoPhotodiodeArray);
+        alroliaDadAnalysis.WriteDetectorType(AlroliaDetectorTypes.DAD);
 
         // Write first and last retention time
-        var firstTime = hiveDadAnalysis.SpectrumCollection.OfType<Spectrum>().FirstOrDefault()?.RetentionTime;
-        var lastTime = hiveDadAnalysis.SpectrumCollection.OfType<Spectrum>().LastOrDefault()?.RetentionTime;
+        var firstTime = hiveDadAnalysis.SpectrumCollection.FirstOrDefault()?.RetentionTime;
+        var lastTime = hiveDadAnalysis.SpectrumCollection.LastOrDefault()?.RetentionTime;
         if (firstTime != null && lastTime != null)
         {
             alroliaDadAnalysis.WriteAnalysisRetentionTimeRange(new AlroliaValueRange<double>((double)firstTime, (double)lastTime));
@@ -579,7 +587,7 @@ internal sealed class ShapeExporter : ExportJobBase
     /// <param name="hiveAnalogAnalysis">Hive analog data</param>
     private void ConvertAnalogData(QuantAnalysisWriter alroliaAnalogAnalysis, AnalogAnalysis hiveAnalogAnalysis)
     {
-        alroliaAnalogAnalysis.WriteDetectorType(AlroliaDetectorTypes.AnalogDetector);
+        alroliaAnalogAnalysis.WriteDetectorType(AlroliaDetectorTypes.Analog);
         _ = alroliaAnalogAnalysis.WriteItem(AlroliaFileTags.COMPOUND_NAME, hiveAnalogAnalysis.Description);
 
         // Write first and last retention time

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Telrarel.ALROLIA.Common;
+using Telrarel.Hive.Converter;
 
 /// <summary>
 /// Update bracket of a conversion: BeginUpdate starts the output, CommitUpdate completes it.
@@ -22,16 +24,17 @@ internal abstract class Conversion : IDisposable
     private readonly Action<float> _progress;
     private readonly CancellationToken _token;
     private readonly RawDataConversionOptionsAbs _options;
-    private readonly AlroliaConversionResultDetail _result = new AlroliaConversionResultDetail();
+    private readonly AlroliaConversionResultDetail _result;
 
     protected readonly List<DeviceComponentBase> Devices = new List<DeviceComponentBase>();
     protected readonly List<AlroliaDetectorRecord> Detectors = new List<AlroliaDetectorRecord>();
 
-    protected Conversion(Action<float> progress, CancellationToken token, RawDataConversionOptionsAbs options)
+    protected Conversion(Action<float> progress, CancellationToken token, RawDataConversionOptionsAbs options, AlroliaConversionResultDetail result)
     {
         _progress = progress;
         _token = token;
         _options = options;
+        _result = result;
     }
 
     internal RawDataConversionOptionsAbs GetOptions() => _options;
@@ -56,26 +59,28 @@ internal abstract class Conversion : IDisposable
 }
 
 /// <summary>
-/// A conversion into an .hmd file or stream.
+/// A conversion into an .hmd file or stream: on CommitUpdate the device becomes one measurement of the
+/// kernel's HmdFileWriter, each spectrum detector's data points its spectra and each chromatogram
+/// detector a chromatogram.
 /// </summary>
 internal sealed class FileConversion : Conversion, ICommandSink
 {
-    private readonly string _source;
-    private readonly string _destination;
-    private readonly Stream _destinationStream;
+    private readonly HmdFileWriter _writer;
 
     internal FileConversion(string source, string destination, Action<float> progress, CancellationToken token, RawDataConversionOptionsAbs options, bool useOldHivePropertyValue)
-        : base(progress, token, options)
+        : this(new HmdFileWriter(destination, options, progress, token), progress, token)
     {
-        _source = source;
-        _destination = destination;
     }
 
     internal FileConversion(string source, Stream destination, Action<float> progress, CancellationToken token, RawDataConversionOptionsAbs options, bool useOldHivePropertyValue)
-        : base(progress, token, options)
+        : this(new HmdFileWriter(destination, options, progress, token), progress, token)
     {
-        _source = source;
-        _destinationStream = destination;
+    }
+
+    internal FileConversion(HmdFileWriter writer, Action<float> progress, CancellationToken token)
+        : base(progress, token, writer.Options, writer.Result)
+    {
+        _writer = writer;
     }
 
     public void BeginUpdate()
@@ -86,8 +91,45 @@ internal sealed class FileConversion : Conversion, ICommandSink
 
     public void CommitUpdate()
     {
+        foreach (DeviceComponentBase device in Devices)
+        {
+            var measurement = new HmdMeasurement();
+            foreach (KeyValuePair<string, object> field in device.Fields)
+            {
+                if (field.Value is AlroliaInstrumentManufacturers manufacturer) measurement.Manufacturer = manufacturer;
+                else if (field.Value is DateTime time) measurement.StartTime = time;
+                else if (field.Value != null) measurement.Properties[field.Key] = field.Value.ToString();
+            }
+            _writer.BeginMeasurement(measurement);
+            foreach (AlroliaDetectorRecord detector in Detectors)
+            {
+                if (detector is AlroliaDetectorSection section)
+                {
+                    foreach (AlroliaDataPointSection point in section.Points)
+                    {
+                        _writer.WriteSpectrum(new HmdSpectrum
+                        {
+                            Polarity = point.Polarity, RetentionTime = point.RetentionTime, IsCentroid = !point.IsProfile,
+                            Mz = point.Masses, Intensity = point.Intensities,
+                        });
+                    }
+                }
+                else if (detector.XValues != null)
+                {
+                    _writer.WriteChromatogram(new HmdChromatogram
+                    {
+                        Name = detector.Fields.Values.OfType<string>().FirstOrDefault(), AnalysisType = AlroliaAnalysisTypes.DAD,
+                        Times = detector.XValues.Select(x => (float)x).ToArray(), Intensities = detector.YValues.Select(y => (float)y).ToArray(),
+                    });
+                }
+            }
+            _writer.EndMeasurement();
+        }
+        _writer.Complete();
         ReportProgress(1f);
     }
+
+    public override void Dispose() => _writer.Dispose();
 }
 
 /// <summary>

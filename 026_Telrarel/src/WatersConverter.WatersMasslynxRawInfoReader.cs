@@ -27,6 +27,25 @@ internal abstract class ConversionBase : IDisposable
 
 	public abstract void ProcessData(string rawFilePath);
 
+	/// <summary>
+	/// Runs one conversion: invariant number and date formats, the collect flags from the options,
+	/// fresh counts, then ProcessData; the culture is restored even when it fails.
+	/// </summary>
+	public void Execute(string rawFilePath)
+	{
+		SaveInvariantCulture();
+		try
+		{
+			ApplyAnalysisFlags();
+			ResetCounts();
+			ProcessData(rawFilePath);
+		}
+		finally
+		{
+			RestoreCulture();
+		}
+	}
+
 	protected ConversionBase()
 	{
 	}

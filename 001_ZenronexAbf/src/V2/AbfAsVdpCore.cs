@@ -118,6 +118,7 @@ namespace Zenronex.Abf.V2
 
         private void update(int index, long value, VersatileDataFileWriter fileWriter)
         {
+            _ = fileWriter.VDP; // assigns the buffer of a writer that has not packed anything yet
             fileWriter.WriteBufferAndClear();
             long saved = fileWriter.Position;
             fileWriter.Position = PositionOfTableValues + index * entryLength;

@@ -459,7 +459,7 @@ namespace Zenronex.Abf.V2
             // Reading starts at entry 0 of the scan index, the entry the filtered paths skip.
             this._fileReader.Position = this._scannedFunctionsScanIndex.GetScanIndexPositionValuePairs()[0].Position;
             VdpFunctionReader vdpFuncReader = new VdpFunctionReader(this._fileReader);
-            return vdpFuncReader.ReadFunctionToGetScanEnumerator(withDrillingAttributes: false);
+            return vdpFuncReader.ReadFunctionToGetScanEnumerator(hasAlreadyReadBeginOfFunctionBlock: false);
         }
         #endregion //"VdpScan Getter Methods"
 
@@ -681,11 +681,11 @@ namespace Zenronex.Abf.V2
 
             internal IEnumerable<IScanDataProvider> ReadSetMS2PrecursorUserSpecifiedValueWhileEnumerating(IScanDataProvider vdpScanTmp, DataRetrievalFilterConditions filterCondition)
             {
-                ((ScanDataProviderAbs)EndScan).ReadSetMS2PrecursorUserSpecifiedValue = true;
-                ApplyFilterConditionValues((ScanDataProviderAbs)EndScan, filterCondition);
+                ((ScanDataProviderAbs)(IScanDataProvider)EndScan).ReadSetMS2PrecursorUserSpecifiedValue = true;
+                ApplyFilterConditionValues((ScanDataProviderAbs)(IScanDataProvider)EndScan, filterCondition);
                 // The flag is cleared only on the first call, and only when the scan passed in is
                 // not the first scan.
-                if (ConfirmToTurnOffReadSetMS2PrecursorUserSpecifiedValueFlag(vdpScanTmp)) { ((ScanDataProviderAbs)EndScan).ReadSetMS2PrecursorUserSpecifiedValue = false; }
+                if (ConfirmToTurnOffReadSetMS2PrecursorUserSpecifiedValueFlag(vdpScanTmp)) { ((ScanDataProviderAbs)(IScanDataProvider)EndScan).ReadSetMS2PrecursorUserSpecifiedValue = false; }
 
                 yield return EndScan;
             }

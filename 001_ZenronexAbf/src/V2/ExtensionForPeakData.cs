@@ -45,7 +45,7 @@ namespace Zenronex.Abf.V2
         public static IEnumerable<IPeakData> SlidingWindowAverage(this IEnumerable<IPeakData> peaksCollection, int windowWidth, SlidingWindowAverageOptions option = SlidingWindowAverageOptions.PeakPositionAtWindowCenterWithMissingSegmentEdges)
         {
             // Windowing aligns to the center only when the center flag bit is set in the option.
-            return peaksCollection.SlidingWindow(windowWidth, ((option & SlidingWindowAverageOptions.PeakPositionAtWindowCenter) == SlidingWindowAverageOptions.PeakPositionAtWindowCenter)).Select(winColl =>
+            return peaksCollection.SlidingWindow(windowWidth, ((option & SlidingWindowAverageOptions.PeakPositionAtWindowCenter) == SlidingWindowAverageOptions.PeakPositionAtWindowCenter)).Select<IList<IPeakData>, IPeakData>(winColl =>
             {
                 // The option is masked to its position bits so other flag bits do not select a
                 // case.

@@ -50,5 +50,9 @@ namespace Zenronex.Abf.V2
         /// </summary>
         ValueRange<double> DefinedSpectrumMzRange { get; }
         bool HasDefinedSpectrumMzRange { get; }
+        /// <summary>The scan's header values as a scan descriptor.</summary>
+        VdpScanDescriptor ScanDescriptor => new VdpScanDescriptorForSearch(ScanNumber, OriginalScanNumber,
+            IsRetentionTimeInMinutes ? RetentionTime : RetentionTime / 60f, Polarity, MsLevel, PrecursorMz, MsMsAcquisitionType,
+            PrecursorMzRangeLo, PrecursorMzRangeHi, CollisionEnergy, ParentScanNumber, DefinedSpectrumMzRange);
     }
 }

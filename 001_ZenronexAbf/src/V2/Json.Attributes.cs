@@ -20,6 +20,18 @@ namespace Zenronex.Abf.V2
 			this.Center = center;
 			this.Width = width;
 		}
+		/// <summary>
+		/// A window of unit width around the center.
+		/// </summary>
+		public ValueCenterWidth(T center) : this(center, (T)(dynamic)1.0)
+		{
+		}
+
+		public static explicit operator ValueRange<T>(ValueCenterWidth<T> value)
+		{
+			return value.ValueRange;
+		}
+
 		public ValueCenterWidth(ValueRange<T> valueRange)
 		{
 			dynamic lo = valueRange.Lo;

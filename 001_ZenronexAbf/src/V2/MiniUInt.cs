@@ -61,6 +61,10 @@ namespace Zenronex.Abf.V2 {
         /// The explicit cast goes through the constructor, so a value above 4095 throws instead of
         /// wrapping.
         /// </summary>
+        public static explicit operator MiniUInt(VdpFunctionTypes value)
+        {
+            return new MiniUInt((uint)value);
+        }
         public static explicit operator MiniUInt( uint value)
         {
             return new MiniUInt( value );

@@ -17,6 +17,11 @@ namespace Zenronex.Abf.V2
         /// Serial number used as the primary identity of the scan; it takes part in Equals and
         /// GetHashCode along with every other header field.
         /// </summary>
+        /// <summary>
+        /// Set while a filter's precursor values are applied to the scan.
+        /// </summary>
+        public bool ReadSetMS2PrecursorUserSpecifiedValue { get; set; }
+
         public uint ScanNumber
         {
             get; set;

@@ -61,6 +61,14 @@ namespace Zenronex.Abf.V2 {
         /// The explicit cast goes through the constructor, so a value above 55 throws instead of
         /// wrapping.
         /// </summary>
+        public static explicit operator TinyUInt(VdpMsMsAcquisitionTypes value)
+        {
+            return new TinyUInt((uint)value);
+        }
+        public static explicit operator TinyUInt(VdpCompoundIdentificationTypes value)
+        {
+            return new TinyUInt((uint)value);
+        }
         public static explicit operator TinyUInt( uint value)
         {
             return new TinyUInt( value );

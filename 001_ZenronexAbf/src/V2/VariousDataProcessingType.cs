@@ -12,3 +12,12 @@ namespace Zenronex.Abf.V2
         Both = 3
     }
 }
+
+namespace Zenronex.Abf.V2
+{
+    public static class VariousDataProcessingTypeExtension
+    {
+        public static bool IsTIC(this VariousDataProcessingType type) => (type & VariousDataProcessingType.TIC) != 0;
+        public static bool IsBPC(this VariousDataProcessingType type) => (type & VariousDataProcessingType.BPC) != 0;
+    }
+}

@@ -155,12 +155,17 @@ namespace Zenronex.Abf.V2
     /// <summary>
     /// Reads a measurement descriptor as VdpMeasurementDescriptorWriter.WriteDescription writes it.
     /// </summary>
-    public class VdpMeasurementDescriptorReader : VdpMeasurementDescriptor
+    /// <remarks>
+    /// It is a VdpMeasurementDescriptorWriter, so that a measurement index that was read can be
+    /// written again (VersatileDataIndexWriter writes its entries through that type).
+    /// </remarks>
+    public class VdpMeasurementDescriptorReader : VdpMeasurementDescriptorWriter
     {
         protected VersatileDataFileReader fileReader;
         protected VersatileDataPack versatileDataPackReader;
 
         public VdpMeasurementDescriptorReader(VersatileDataFileReader fileReader, VersatileDataPack versatileDataPackReader = null)
+            : base(0, null)
         {
             this.fileReader = fileReader;
             this.versatileDataPackReader = versatileDataPackReader ?? new VersatileDataPack(fileReader);

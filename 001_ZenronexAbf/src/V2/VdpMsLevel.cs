@@ -42,6 +42,11 @@ namespace Zenronex.Abf.V2
         /// Should not use this for filter condition. Only used for signalling that there are various types of MS level mixed in the objects appears in data file.
         /// </summary>
         [System.Obsolete("Should not use this for filter condition for currently this is not yet supported")]
-        OtherMixed
+        OtherMixed,
+        /// <summary>
+        /// Filter conditions that accept every scan or none.
+        /// </summary>
+        AlwaysTrue = 254,
+        AlwaysFalse = 255
     }
 }

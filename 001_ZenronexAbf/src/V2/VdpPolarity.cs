@@ -22,6 +22,10 @@ namespace Zenronex.Abf.V2
         /// polaritya are assigned as both positive and negative.
         /// </summary>
         [System.Obsolete("This does not imply both positive and negative modes exist at the same time. Should use NC for filter condition.")]
-        Both = 3
+        Both = 3,
+        /// <summary>
+        /// A filter condition that leaves polarity aside.
+        /// </summary>
+        Ignored = 0x80
     }
 }

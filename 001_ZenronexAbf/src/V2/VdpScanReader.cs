@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace Zenronex.Abf.V2
 {
@@ -40,6 +42,20 @@ namespace Zenronex.Abf.V2
         /// Expects BeginOfScanDataBlock, then a full descriptor and spectrum, then
         /// EndOfScanDataBlock. Pass true when the begin symbol has already been consumed.
         /// </summary>
+        /// <summary>
+        /// Reads the scan from its begin symbol. withDrillingAttributes is kept for the callers; the
+        /// descriptor is always read whole. With skipActualRetrievalOfSpectra the peaks are dropped,
+        /// and with mzRangesForXIC only the peaks inside one of the ranges are kept.
+        /// </summary>
+        public void ReadScan(bool withDrillingAttributes, bool skipActualRetrievalOfSpectra = false, IList<ValueRange<double>> mzRangesForXIC = null)
+        {
+            ReadScan(false);
+            if (skipActualRetrievalOfSpectra)
+                ((VdpSpectrumReader)_spectrum).KeepPeaks(_ => false);
+            else if (mzRangesForXIC != null)
+                ((VdpSpectrumReader)_spectrum).KeepPeaks(p => mzRangesForXIC.Any(r => r.Lo <= p.Mz && p.Mz <= r.Hi));
+        }
+
         public void ReadScan(bool hasAlreadyReadBeginOfScanDataBlock = false)
         {
             bool isSpecialSym = false;

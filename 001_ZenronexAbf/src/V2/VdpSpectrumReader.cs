@@ -11,6 +11,8 @@ namespace Zenronex.Abf.V2
 	{
 		protected VersatileDataFileReader fileReader;
 		protected VersatileDataPack versatileDataPackReader;
+		/// <summary>Limits that the Peaks enumerator applies.</summary>
+		protected float? minimumMz, maximumMz, minimumIntensity;
 
 		public VdpSpectrumReader(VersatileDataFileReader fileReader, VersatileDataPack versatileDataPackReader = null)
 		{
@@ -30,6 +32,11 @@ namespace Zenronex.Abf.V2
 		/// VersatileDataPackDataException. If the stream ends before the end token, the method
 		/// returns with no error and the fields may be only partly set.
 		/// </summary>
+		internal void KeepPeaks(Predicate<SpectrumPeak> match)
+		{
+			_peaksList.RemoveAll(p => !match(p));
+		}
+
 		public void ReadSpectrum()
 		{
 			const VersatileDataPack.SpecialSymbols accessTokenForSpectrum = VersatileDataPack.SpecialSymbols.BeginOfSpectrum;

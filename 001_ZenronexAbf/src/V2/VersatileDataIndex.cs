@@ -95,7 +95,7 @@ namespace Zenronex.Abf.V2
             checkIndexType();
             var tmp = _indexListForScan;
             const long defaultLongAsDescriptorLocation = 0L;
-            int n = tmp.BinarySearch(new VdxPositionValuePair(defaultLongAsDescriptorLocation, new VdpScanDescriptorForSearch(scanOri: scanOriginalNumber)), this.compareScanOriginalNumber);
+            int n = tmp.BinarySearch(new VdxPositionValuePair(defaultLongAsDescriptorLocation, new VdpScanDescriptorForSearch(scanOriginalNumber: scanOriginalNumber)), this.compareScanOriginalNumber);
             if (0 <= n)
             {
                 return _indexListForScan[n];
@@ -118,7 +118,7 @@ namespace Zenronex.Abf.V2
         public VdxPositionValuePair SearchScanIndexByScanSerialNumber(uint scanSerialNumber, bool doReturnLowerElementIfNotFound = false) // uses private field: _indexListForScan
         {
             checkIndexType();
-            int n = _indexListForScan.BinarySearch(new VdxPositionValuePair(0L, new VdpScanDescriptorForSearch(scanSer: scanSerialNumber)), this.compareScanSerialNumber);
+            int n = _indexListForScan.BinarySearch(new VdxPositionValuePair(0L, new VdpScanDescriptorForSearch(scanSerialNumber: scanSerialNumber)), this.compareScanSerialNumber);
             if (0 <= n)
             {
                 return _indexListForScan[n];
@@ -141,7 +141,7 @@ namespace Zenronex.Abf.V2
             checkIndexType();
             var tmp = _indexListForScan;
             const long defaultLongAsDescriptorLocation = 0L;
-            int n = tmp.BinarySearch(new VdxPositionValuePair(defaultLongAsDescriptorLocation, new VdpScanDescriptorForSearch(rt: retentionTimeInMinutes)), this.compareRetentionTimeInMinutes);
+            int n = tmp.BinarySearch(new VdxPositionValuePair(defaultLongAsDescriptorLocation, new VdpScanDescriptorForSearch(retentionTimeInMinutes: retentionTimeInMinutes)), this.compareRetentionTimeInMinutes);
             if (0 <= n)
             {
                 return _indexListForScan[n];
@@ -287,5 +287,15 @@ namespace Zenronex.Abf.V2
 
         protected internal long? originOfRelativePosition { get; protected set; }
         protected internal bool isIndexPositionAbsolute { get; protected set; }
+    }
+
+    internal static class VersatileDataIndexExtension
+    {
+        /// <summary>The entries of an index that must be present.</summary>
+        internal static List<VdxPositionValuePair> TestNotNull(this VersatileDataIndex index)
+        {
+            if (index == null) throw new ArgumentNullException(nameof(index), "The index section holds no scan and spectrum index.");
+            return index.GetIndexList();
+        }
     }
 }

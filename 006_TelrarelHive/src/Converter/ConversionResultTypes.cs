@@ -9,6 +9,14 @@ namespace Telrarel.Hive.Converter
 
         Error,
         Warning,
-        Information
+        Information,
+
+        // The names the converter reports under; they keep the byte values of
+        // HiveConversionResultTypes, which ConversionStatus casts across.
+        ConvertedSuccessfully = NA,
+        ErrorOccurred = Error,
+        UpToDateFileExists = Warning,
+        PossiblyCorruptedFileExists = Information,
+        Exception
     }
 }

@@ -64,7 +64,7 @@ namespace Zenronex.Abf.API.Thermo
         /// <summary>
         /// Groups are polarity sign, then the two bounds inside the square brackets.
         /// </summary>
-        static readonly Regex _rxFilter_ = new Regex( @"FTMS\s*\+\s*([+-])\s*[^[]\[\s*([\d\.]+)\s*-\s*([\d\.]+)\s*\]" );
+        static readonly Regex _rxFilter_ = new Regex( @"FTMS(\s*[+-][^[]*)\[\s*([\d\.]+)\s*-\s*([\d\.]+)\s*\]" );
         static readonly Regex _rxPolarity_ = new Regex( @"\s+([+-])\s+" );
         static readonly Regex _rxMs2OrHigher_ = new Regex( @"\s+(SRM\s+)*ms([n\d]+)", RegexOptions.IgnoreCase );
 

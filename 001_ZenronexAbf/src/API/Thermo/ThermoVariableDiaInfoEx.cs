@@ -36,7 +36,7 @@ namespace Zenronex.Abf.API.Thermo
         {
             // Keys by DeprecatedEventString; Add keys by ScanEventStr, so the two must hold the
             // same text for reuse to work after loading.
-            _scanEventStrDict_forBatchAdd = IdToVariableDiaScanInfoDict.ToDictionary( _ => _.Value.DeprecatedEventString, _ => _.Key );
+            _scanEventStrDict_forBatchAdd = IdToVariableDiaScanInfoDict.ToDictionary( _ => _.Value.ScanEventStr, _ => _.Key );
         }
 
 
@@ -48,7 +48,7 @@ namespace Zenronex.Abf.API.Thermo
 
 
 
-        public bool ContainsVariableDia => IdToVariableDiaScanInfoDict.Values.Any( _ => _.IsVariableDia );
+        public bool ContainsVariableDia => IdToVariableDiaScanInfoDict.Values.Any( _ => _.IsProductScan );
 
         /// <summary>
         /// sn is a position in EachScanInfo, not necessarily a scan number.
@@ -60,8 +60,8 @@ namespace Zenronex.Abf.API.Thermo
             // Both indices must equal the info's Id, which Add guarantees for scans added through
             // this class.
             return IdToVariableDiaScanInfoDict.Select( _ => _.Value ).SelectMany( XScanInfo => EachScanInfo.Where(
-                                                XSNumber => XSNumber.ScanFilterIndex == XScanInfo.Id &&
-                                                            XSNumber.ScanEventIndex == XScanInfo.Id )
+                                                XSNumber => XSNumber.ScanFilterIndex == XScanInfo.ID &&
+                                                            XSNumber.ScanEventIndex == XScanInfo.ID )
                                             .Select( XSNumber => new
                                                                  {
                                                                      Updn = XScanInfo,

@@ -242,10 +242,10 @@ namespace Telrarel.Hive.Converter{
 		/// </summary>
 		internal Telrarel.ALROLIA.Common.RawDataDefaultConversionOptions CreateDefaultRawDataOptions() {
 			var result = new ALROLIA.Common.RawDataDefaultConversionOptions() {
-				DesiredAnalysisType = this.DesiredAnalysisType,
+				DesiredAnalysisType = (ALROLIA.Common.AlroliaAnalysisTypes)this.DesiredAnalysisType,
 				KeepProfileSpectra = this.QualOptions.KeepProfileSpectra,
 				KeepOnlyMs1Spectra = this.QualOptions.KeepOnlyMS1Spectra,
-				DesiredQuanAnalysisType = this.QuanOptions.DesiredQuanAnalysisType,
+				DesiredQuanAnalysisType = (ALROLIA.Common.AlroliaQuanAnalysisTypes)this.QuanOptions.DesiredQuanAnalysisType,
 				FileFormatVersion = VersionInfo.GetFormatVersion()
 			};
 
@@ -258,10 +258,10 @@ namespace Telrarel.Hive.Converter{
 		/// </summary>
 		internal ALROLIA.Common.WatersConversionOptions CreateWatersOptions() {
 			var result = new ALROLIA.Common.WatersConversionOptions {
-				DesiredAnalysisType = this.DesiredAnalysisType,
+				DesiredAnalysisType = (ALROLIA.Common.AlroliaAnalysisTypes)this.DesiredAnalysisType,
 				KeepProfileSpectra = this.QualOptions.KeepProfileSpectra,
 				KeepOnlyMs1Spectra = this.QualOptions.KeepOnlyMS1Spectra,
-				DesiredQuanAnalysisType = this.QuanOptions.DesiredQuanAnalysisType,
+				DesiredQuanAnalysisType = (ALROLIA.Common.AlroliaQuanAnalysisTypes)this.QuanOptions.DesiredQuanAnalysisType,
 				FileFormatVersion = VersionInfo.GetFormatVersion(),
 				KeepLastMsFunctionInMSE = this.ManufacturerOptions.WatersOptions.KeepLastMSFunctionInMSE,
 			};
@@ -275,10 +275,10 @@ namespace Telrarel.Hive.Converter{
 		/// </summary>
 		internal ALROLIA.Common.ShimadzuConversionOptions CreateShimadzuOptions() {
 			var result = new ALROLIA.Common.ShimadzuConversionOptions {
-				DesiredAnalysisType = this.DesiredAnalysisType,
+				DesiredAnalysisType = (ALROLIA.Common.AlroliaAnalysisTypes)this.DesiredAnalysisType,
 				KeepProfileSpectra = this.QualOptions.KeepProfileSpectra,
 				KeepOnlyMs1Spectra = this.QualOptions.KeepOnlyMS1Spectra,
-				DesiredQuanAnalysisType = this.QuanOptions.DesiredQuanAnalysisType,
+				DesiredQuanAnalysisType = (ALROLIA.Common.AlroliaQuanAnalysisTypes)this.QuanOptions.DesiredQuanAnalysisType,
 				FileFormatVersion = VersionInfo.GetFormatVersion(),
 				ConsiderCompoundTable = this.ManufacturerOptions.ShimadzuOptions.UseShimadzuPostProcessing,
 			};

@@ -25,6 +25,12 @@ namespace Telrarel.ALROLIA.Common
 		ALROLIA_POLARITY_NEGATIVE = Negative,
 		ESIPositiveOrAPCIPositive = Positive,
 		ESINeutralOrAPCINegative = Negative,
+		// Names the Waters plug-in (026) uses for the values above.
+		PositiveIon = Positive,
+		NegativeIon = Negative,
+		DarPositive = Positive,
+		DarNegative = Negative,
+		DarUnassigned = NA,
 	}
 
 	[Flags]
@@ -42,6 +48,10 @@ namespace Telrarel.ALROLIA.Common
 		ISTD = 1 << 0,
 		Reference = 1 << 1,
 		Both = ISTD | Reference,
+		// Names the Waters plug-in (026) uses for the values above.
+		DarUnknownMolecule = Unknown,
+		DarSmallMolecule = ISTD,
+		DarLargeMolecule = Reference,
 	}
 
 	public enum AlroliaConversionResultTypes
@@ -71,6 +81,8 @@ namespace Telrarel.ALROLIA.Common
 		SciexInstruments = SCIEX,
 		// Names the Agilent and Bruker plug-ins (011-014) use for the values above.
 		BrukerDaltonics = Bruker,
+		// Names the Waters plug-in (026) uses for the values above.
+		None = NA,
 	}
 
 	/// <summary>
@@ -99,6 +111,10 @@ namespace Telrarel.ALROLIA.Common
 		MassSpectrometer = MS,
 		Electrical = MS,
 		Uv = DAD,
+		// Names the Waters plug-in (026) uses for the values above.
+		PhotoDiode = DAD,
+		Opti = Analog,
+		Not = NA,
 	}
 
 	/// <summary>
@@ -181,6 +197,17 @@ namespace Telrarel.ALROLIA.Common
 		ImsMsMs = Analog,
 		QuantQuant = Quan,
 		SimQuant = Quan,
+		// Names the Waters plug-in (026) uses for the values above.
+		Mrm = Quan,
+		Uvpda = DAD,
+		Lspda = Analog,
+		Uv = DAD,
+		Fluorimetric = Quan,
+		MSSingle = Qual,
+		IMS2D = Quan,
+		MS2 = DAD,
+		CHRO = Analog,
+		SIR = NA,
 	}
 
 	/// <summary>
@@ -214,6 +241,12 @@ namespace Telrarel.ALROLIA.Common
 		Sim = SIM,
 		None = NA,
 		Eic = SIM,
+		// Names the Waters plug-in (026) uses for the values above.
+		Ads = SIM,
+		Bpc = SRM,
+		MultipleReactionMonitoring = SRM,
+		SelectedIonMonitoring = SIM,
+		NoQuan = NA,
 	}
 
 	/// <summary>
