@@ -88,6 +88,13 @@ namespace MassLynxRawSDK
             CheckReturnCode(Provider.GetAcquisitionTimeRange(GetReader(), nWhichFunction, ref startTime, ref endTime));
         }
 
+        public MassLynxParameters GetScanItemValue(int nWhichFunction, int nWhichScan, MassLynxScanItem[] items)
+        {
+            var parameters = new MassLynxParameters();
+            CheckReturnCode(Provider.GetScanItemValue(GetReader(), nWhichFunction, nWhichScan, items, items.Length, parameters.GetParameters()));
+            return parameters;
+        }
+
         public float GetRetentionTime(int nWhichFunction, int nWhichScan)
         {
             var rt = 0f;

@@ -1,7 +1,6 @@
 using System;
 using Telrarel.ALROLIA.Common;
 using Telrarel.ALROLIA.PWizXML;
-using PWizCV = Telrarel.ALROLIA.PWizXML.PWizCV;
 
 /// <summary>
 /// Handler that fills a parameter container from its child elements.

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using Telrarel.ALROLIA.Common;
 using Telrarel.ALROLIA.PWizXML;
-using PWizCV = Telrarel.ALROLIA.PWizXML.PWizCV;
 
 /// <summary>
 /// A pair of single-precision coordinates. ToString formats them with the thread culture, so the

@@ -189,15 +189,10 @@ internal sealed class HiveFileConverter : IAlroliaDevice, IRunnable
         public IAlroliaChannelParams GetChannelParams(uint number)
         {
             owner.cancellation.ThrowIfCancellationRequested();
-            return Get(Spectra, (int)number, number);
-        }
-
-        private static SpectrumRecord Get(SortedDictionary<uint, SpectrumRecord> spectra, int _, uint number)
-        {
-            lock (spectra)
+            lock (Spectra)
             {
-                if (!spectra.TryGetValue(number, out SpectrumRecord record))
-                    spectra[number] = record = new SpectrumRecord(number);
+                if (!Spectra.TryGetValue(number, out SpectrumRecord record))
+                    Spectra[number] = record = new SpectrumRecord(number);
                 return record;
             }
         }

@@ -1,5 +1,4 @@
 using Telrarel.ALROLIA.PWizXML;
-using PWizCV = Telrarel.ALROLIA.PWizXML.PWizCV;
 
 /// <summary>
 /// Parameters of a selected ion: m/z, and optionally intensity and charge state.

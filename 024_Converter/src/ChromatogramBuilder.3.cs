@@ -62,11 +62,11 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
         // earlier return leaves dataId unchanged.
         context.source = this.GetDataSource().CreateChromatogram(++dataId);
         context.source.InitializeHeader();
-        context.source.SetChromType(AlroliaDetectorTypes.TIC);
+        context.source.SetDetectorType(AlroliaDetectorTypes.DAD);
         context.source.SetScanRange(new AlroliaValueRange<double>(ConvertToMinute(list.First()), ConvertToMinute(list.Last())));
         context.source.SetPointCount((uint)list.Count);
         context.source.BeginDataSet();
-        CollectionHelper.ForEach(list, context.LoadSpectrum);
+        CollectionHelper.ForEachItem(list, context.LoadSpectrum);
         context.source.EndDataSet();
     }
 
@@ -114,8 +114,8 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
             {
                 ChromatogramHolder holder = new ChromatogramHolder();
                 ChromatogramWriter chromDataObject = this.GetDataSource().AddChromatogram(++dataId);
-                chromDataObject.SetChromType(AlroliaDetectorTypes.BPC);
-                chromDataObject.SetQuanAnalysisType(AlroliaQuanAnalysisTypes.None);
+                chromDataObject.SetDetectorType(AlroliaDetectorTypes.Analog);
+                chromDataObject.SetAnalysisType(AlroliaQuanAnalysisTypes.NA);
                 chromDataObject.InitializeHeader();
                 // The channel number is the three digits after "Ch" in the tag name. If there is
                 // no match, Groups[1] is empty and the title starts with "ch:".
@@ -162,8 +162,8 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
             {
                 LSSChromatogramObject LSSChromatogram;
                 ChromatogramWriter chromData = this.GetDataSource().AddChromatogram(++dataId);
-                chromData.SetChromType(AlroliaDetectorTypes.BPC);
-                chromData.SetQuanAnalysisType(AlroliaQuanAnalysisTypes.None);
+                chromData.SetDetectorType(AlroliaDetectorTypes.Analog);
+                chromData.SetAnalysisType(AlroliaQuanAnalysisTypes.NA);
                 chromData.InitializeHeader();
                 Attributes.SetUserParam(chromData, "TITLE", string.Format("ch{0}:{1},{2},{3}", new object[] { sourceItem.ChNum, sourceItem.DataName, sourceItem.UserDefinedDataSourceName, sourceItem.DataSourceName }));
                 chromData.BeginDataSet();
@@ -292,11 +292,11 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
             Attributes.SetUserParam(store, "VIAL_POSITION", sampleInfo.VialNumber);
             Attributes.SetUserParam(store, "BARCODE", sampleInfo.Barcode);
             Attributes.SetUserParam(store, "SAMPLE_TYPE", sampleInfo.SampleTypeID.ToString()?.ToUtf16());
-            Attributes.SetUserParam(store, "DILUTION_FACTOR", CollectionHelper.ToDouble(sampleInfo.DilutionFactor));
-            Attributes.SetUserParam(store, "INJECT_AMOUNT", CollectionHelper.ToDouble(sampleInfo.InjectionVolume));
+            Attributes.SetUserParam(store, "DILUTION_FACTOR", CollectionHelper.ToDoubleCountingDecimals(sampleInfo.DilutionFactor));
+            Attributes.SetUserParam(store, "INJECT_AMOUNT", CollectionHelper.ToDoubleCountingDecimals(sampleInfo.InjectionVolume));
             string methodPath = sampleInfoFile.MethodFile?.ToUtf16();
             string method = Path.GetFileName(methodPath);
-            Attributes.SetUserParam(store, "INSTRUMENT_MAKER", AlroliaInstrumentManufacturers.AlroliaShimadzuBio);
+            Attributes.SetUserParam(store, "INSTRUMENT_MAKER", AlroliaInstrumentManufacturers.Shimadzu);
             Attributes.SetUserParam(store, "METHOD_FILE", method);
             // METHOD_FILE_PATH is written only when the stored value holds a directory part,
             // meaning the file name alone differs from the full path.
@@ -308,8 +308,8 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
             Attributes.SetUserParam(store, "TUNE_FILE_PATH", sampleInfoFile.TuneFile?.ToUtf16());
             Attributes.SetUserParam(store, "BATCH_FILE_PATH", sampleInfoFile.BatchFile?.ToUtf16());
             SampleInfoContext sampleInfoOption = new SampleInfoContext();
-            sampleInfoOption.option = this.dataObject.SampleInfoOption;
-            if (sampleInfoOption.option != null)
+            sampleInfoOption.sampleInfo = this.dataObject.SampleInfoOption;
+            if (sampleInfoOption.sampleInfo != null)
             {
                 // Reads option slots 1 to 10 and keeps only the named ones. Two slots with the
                 // same name make ToDictionary throw.
@@ -353,7 +353,7 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
             // assigned.
             if (this.HasOverride)
             {
-                CollectionHelper.ForEach(source, context.ApplyDelayTimes);
+                CollectionHelper.ForEachItem(source, context.ApplyDelayTimes);
                 return;
             }
 

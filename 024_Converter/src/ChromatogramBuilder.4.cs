@@ -71,6 +71,7 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
         [SpecialName]
         public Shimadzu.LabSolutions.IO.Generic.Param.MS.MassCompoundTable CompoundTable() { return compoundTable; }
         public void SetCompoundTable(Shimadzu.LabSolutions.IO.Generic.Param.MS.MassCompoundTable value) { compoundTable = value; }
+        public Shimadzu.LabSolutions.IO.Generic.Param.MS.MassCompoundTable GetCompoundTable() { return CompoundTable(); }
         public Shimadzu.LabSolutions.IO.Generic.Param.MS.MassIdentTable GetIdentTable() { return identTable; }
         public void SetIdentTable(Shimadzu.LabSolutions.IO.Generic.Param.MS.MassIdentTable value) { identTable = value; }
         public int GetIndex() { return index; }
@@ -146,6 +147,7 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
         private List<ChromatogramBuilder.IdentEntry> identEntries;
 
         public CompoundEntry(Shimadzu.LabSolutions.IO.Generic.Param.MS.MassCompoundTable compoundTable, List<ChromatogramBuilder.IdentEntry> identEntries) { this.compoundTable = compoundTable; this.identEntries = identEntries; }
+        public CompoundEntry(Shimadzu.LabSolutions.IO.Generic.Param.MS.MassCompoundTable compoundTable, IEnumerable<Shimadzu.LabSolutions.IO.Generic.Param.MS.MassIdentTable> identTables) : this(compoundTable, identTables?.Select(IdentEntryFactory.Selector ?? (IdentEntryFactory.Selector = IdentEntryFactory.Instance.CreateIdentEntry)).ToList() ?? new List<ChromatogramBuilder.IdentEntry>()) { }
         /// <summary>
         /// The clone shares the original's identEntries list. Marking an entry through one is
         /// visible through the other.
@@ -196,7 +198,7 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
         /// Reads the concentration at the given index. There is no bounds check, so an index
         /// outside Conc throws.
         /// </summary>
-        internal double ConcentrationAt(int index) { return CollectionHelper.ToDouble(compoundGroup.GetCompoundTable().Conc[index]); }
+        internal double ConcentrationAt(int index) { return CollectionHelper.ToDoubleCountingDecimals(compoundGroup.GetCompoundTable().Conc[index]); }
     }
     private sealed class IdentEntry : IEquatable<ChromatogramBuilder.IdentEntry>
     {

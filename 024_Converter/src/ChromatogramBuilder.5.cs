@@ -114,7 +114,7 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
 
         internal CeRecord CreateRecord(IdentTableRecord x)
         {
-            return new CeRecord(x.avy(), x.awa(), x.awc());
+            return new CeRecord(x.GetKind(), x.GetStep(), x.GetGroup());
         }
 
         internal CeRecord WrapRecord(IdentTableRecord x)
@@ -132,27 +132,27 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
         /// </summary>
         internal bool HasName(StringPair<string, string> x)
         {
-            return !string.IsNullOrWhiteSpace(x.asb());
+            return !string.IsNullOrWhiteSpace(x.GetFirst());
         }
 
         internal string GetFirstText(StringPair<string, string> x)
         {
-            return x.asb();
+            return x.GetFirst();
         }
 
         internal string GetSecondText(StringPair<string, string> x)
         {
-            return x.asc();
+            return x.GetSecond();
         }
 
         internal short GetKey(ChannelPair<short, double[]> x)
         {
-            return x.zm();
+            return x.GetFirst();
         }
 
         internal bool IsCompoundEvent(MassEventInfo x)
         {
-            return ChromatogramHelper.cjr(x);
+            return ChromatogramHelper.IsCompoundEvent(x);
         }
 
         internal (short PolarityFrom, short PolarityTo) FirstItem(((short, short) position, MassEventInfo eventInfo) x)
@@ -196,7 +196,7 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
 
         internal int GetEntryIndex(IndexedValue<int, ChromatogramRequest> x)
         {
-            return x.xw();
+            return x.GetIndex();
         }
 
         internal short ChannelOf(MassEventInfo m)
@@ -217,7 +217,7 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
         internal ChromPoint ToUnitRatio(KeyValuePair<int, (int Numerator, int Denominator)> g)
         {
             // Double division: a zero Denominator yields infinity or NaN rather than throwing.
-            return new ChromPoint(azm(g.Key), (double)g.Value.Numerator / (double)g.Value.Denominator);
+            return new ChromPoint(ConvertTimeTo(g.Key), (double)g.Value.Numerator / (double)g.Value.Denominator);
         }
 
         internal IEnumerable<EventEntry> EnumerateEntries(ChromGroup group)
@@ -342,7 +342,7 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
 
         internal double MzOfIndex(int i)
         {
-            return azm(i);
+            return ConvertTimeTo(i);
         }
 
         internal double ToDouble(int i)
@@ -404,7 +404,7 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
             Owner.bak(writer, record, false);
             Attributes.aaa(writer, ResourceStrings.aqq(-1556082661), (UseLibrary ? ResourceStrings.aqq(-1556082340) : ResourceStrings.aqq(-1556082359)) + ResourceStrings.aqq(-1556082385));
             Attributes.aaa<bool>(writer, ResourceStrings.aqq(-1556086368), UseLibrary);
-            Attributes.aaa<AlroliaCompoundIdentificationTypes>(writer, ResourceStrings.aqq(-1556086458), UseLibrary ? AlroliaCompoundIdentificationTypes.CompoundList : AlroliaCompoundIdentificationTypes.IonIdentify);
+            Attributes.aaa<AlroliaCompoundIdentificationTypes>(writer, ResourceStrings.aqq(-1556086458), UseLibrary ? AlroliaCompoundIdentificationTypes.Target : AlroliaCompoundIdentificationTypes.Reference);
             // The RInt attribute is written only when an identification table is attached, so
             // readers must treat it as optional.
             if (IdentTable != null)
@@ -585,7 +585,7 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
             // The flag is OR-accumulated across every resolved event, so once it is set it stays
             // set for this resolver.
             HasUnresolvedKey |= keyId == 0u;
-            bool isScan = ChromatogramHelper.cjv(eventInfo.AnalysisMode, false) == AcqModes.Scan;
+            bool isScan = ChromatogramHelper.NormalizeAcqMode(eventInfo.AnalysisMode, false) == AcqModes.Scan;
             // A failed lookup yields a null KeyId rather than 0. Downstream, null and 0 are
             // therefore distinct states.
             return (eventInfo, found ? keyId : default(uint?), isScan);

@@ -39,7 +39,7 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
             {
                 // By-base-peak mode keeps only groups with the first flag set, and by-m/z mode
                 // keeps only groups without it. Any other mode keeps every group.
-                if ((Owner.GetQuanAnalysisType() == AlroliaQuanAnalysisTypes.BY_BASE_PEAK && !group.GetFlagOne()) || (Owner.GetQuanAnalysisType() == AlroliaQuanAnalysisTypes.BY_MZ && group.GetFlagOne()))
+                if ((Owner.GetQuanAnalysisType() == AlroliaQuanAnalysisTypes.NA && !group.GetFlagOne()) || (Owner.GetQuanAnalysisType() == AlroliaQuanAnalysisTypes.SIM && group.GetFlagOne()))
                 {
                     continue;
                 }
@@ -139,6 +139,10 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
         {
             this.startMz = startMz;
         }
+
+        int EventKey.GetStartMz() => startMz;
+
+        int EventKey.GetEndMz() => 0;
 
         public Polarities GetPolarity()
         {
@@ -422,7 +426,7 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
         {
             // Only points with a positive background ratio count. If the ratio list is null, the
             // comparison is false and nothing is indexed. TimeIndex must be set before this runs.
-            CollectionHelper.ForEach<int>(Enumerable.Range(0, chromatogramObject.RetTimeList.Length), delegate (int index)
+            CollectionHelper.ForEachItem<int>(Enumerable.Range(0, chromatogramObject.RetTimeList.Length), delegate (int index)
             {
                 if (chromatogramObject.AbsBgndRatioList?[index] > 0f)
                 {

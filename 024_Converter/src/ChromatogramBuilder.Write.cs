@@ -63,7 +63,7 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
         var scan = chromatogram.AppendBlankScan(++scanNoOffset);
 
         scan.SetScanNoPointer();
-        scan.SetIonPolarPointer(ChromatogramHelper.ConvertToCommon(data.Polarity));
+        scan.SetIonPolarPointer(ChromatogramHelper.ToAlroliaPolarity(data.Polarity));
         if (msLevel != null)
             scan.SetMsLevelPointer(new ushort?(msLevel.Value));
         scan.SetCentroidModeNoPointer(data.ScanNo);
@@ -209,9 +209,9 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
         {
             // The Im target keeps only SIM events and the SrmTime target keeps only MRM events;
             // other targets keep every event.
-            if ((GetConvertTarget() != AlroliaQuanAnalysisTypes.Im ||
+            if ((GetConvertTarget() != AlroliaQuanAnalysisTypes.SIM ||
                  ChromatogramHelper.NormalizeAcqMode(simmassEvent.AnalysisMode, false) == AcqModes.Sim) &&
-                (GetConvertTarget() != AlroliaQuanAnalysisTypes.SrmTime ||
+                (GetConvertTarget() != AlroliaQuanAnalysisTypes.SRM ||
                  ChromatogramHelper.NormalizeAcqMode(simmassEvent.AnalysisMode, false) == AcqModes.Mrm))
             {
                 // The end mass is stored negated in the transition; lookups must use the same sign
@@ -328,7 +328,7 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
         if (TryAverageChromatograms(chromatogramList, out points))
             return points;
         state.TimeIndex = new SortedDictionary<int, (int, int)>();
-        CollectionHelper.ForEach(chromatogramList, state.BuildIndex);
+        CollectionHelper.ForEachItem(chromatogramList, state.BuildIndex);
         return state.TimeIndex.Select(DelegateCache.Instance.ToUnitRatio).ToArray();
     }
 
@@ -380,11 +380,11 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
             var compoundTableInfo = compoundEntry.GetCompoundTable();
             var peakInfoList = compoundEntry.GetIdentEntries();
             // Marks are cleared first so that only peaks matched during this pass end up marked.
-            CollectionHelper.ForEach(peakInfoList, a => a.SetMarked(false));
+            CollectionHelper.ForEachItem(peakInfoList, a => a.SetMarked(false));
             // SrmTime needs a compound with a nonzero end mass and Im needs one with a zero end
             // mass; other targets take every compound.
-            if ((GetConvertTarget() != AlroliaQuanAnalysisTypes.SrmTime || compoundTableInfo.EndMass != 0) &&
-                (GetConvertTarget() != AlroliaQuanAnalysisTypes.Im ||
+            if ((GetConvertTarget() != AlroliaQuanAnalysisTypes.SRM || compoundTableInfo.EndMass != 0) &&
+                (GetConvertTarget() != AlroliaQuanAnalysisTypes.SIM ||
                  compoundTableInfo.EndMass == 0))
             {
                 state.chromatogramObject = null;

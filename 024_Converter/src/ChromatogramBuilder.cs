@@ -175,7 +175,7 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
         if (uniqueCompoundTable is IonChromatogramTarget)
         {
             ionTarget = (IonChromatogramTarget)uniqueCompoundTable;
-            uniqueChrom.SetAlroliaQuanAnalysisType(AlroliaQuanAnalysisTypes.Scan);
+            uniqueChrom.SetAlroliaQuanAnalysisType(AlroliaQuanAnalysisTypes.NA);
             uniqueChrom.SetData(ResourceStrings.Get(-1556086722), ScaleTenThousandths(ionTarget.MidMass));
         }
         else if (uniqueCompoundTable is MassRangeFilter)

@@ -3,7 +3,7 @@ using Telrarel.ALROLIA.Common;
 /// <summary>
 /// Detector settings extended with a quantitation analysis type.
 /// </summary>
-internal interface ChromatogramWriter : IDetectorSettings, AttributeWriter, IResettable
+internal interface ChromatogramWriter : IDetectorSettings, AttributeWriter, IResettable, ChannelWriter
 {
     AlroliaQuanAnalysisTypes GetAnalysisType();
     void SetAnalysisType(AlroliaQuanAnalysisTypes analysisType);

@@ -10,4 +10,10 @@ internal interface DataSourceContext : IResettable, IDisposable
     ChromatogramWriter GetQuantitationSettings(int index);
     int GetCount();
     void SetActiveIndex(int index);
+    /// <summary>A new channel that is written when its data set ends.</summary>
+    ChartSource CreateChromatogram(int id);
+    ChromatogramWriter AddChromatogram(int id);
+    /// <summary>Ends the sample and the file.</summary>
+    void Complete();
+    Telrarel.ALROLIA.Common.AlroliaConversionResultDetail GetResult();
 }

@@ -12,7 +12,7 @@ namespace Shimadzu.LabSolutions.IO.Generic
     public enum AcqModes
     {
         Scan, Q1Scan, Q3Scan, Q1Sim, Q3Sim, MsScan, Ms1, Ms2, Product, Precursor, NeutralGainScan, Mrm, MrmScan,
-        Sim, MS2Scan, NLScan, Qgd, MS = Ms1, MRM = Mrm,
+        Sim, MS, MS2Scan, NLScan, Qgd, MRM = Mrm,
     }
 
     public sealed class MzTransition

@@ -6,13 +6,16 @@ using Xunit;
 
 public class ConvertTests
 {
+    // The run opens the session and writes the file header, then stops at the first hidden string:
+    // ConfigReader's parameter-file name (ResourceLoader), whose failure the error mapping turns into
+    // a MessageStore lookup (hidden too). The tests in ReaderTests begin behind that point.
     [Fact]
-    public void ConvertRunsUntilTheHiddenStringLookup()
+    public void ConvertWritesTheHeaderThenStopsAtTheHiddenStrings()
     {
-        var src = RawFolder.Write();
         var dest = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".hmd");
         var converter = new WatersConverter { ConversionOptions = new WatersConversionOptions { FileFormatVersion = 3 } };
-        var ex = Record.Exception(() => converter.Convert(src, dest));
-        File.WriteAllText("/tmp/waters_ex.txt", ex?.ToString()); Assert.Null(ex);
+        var ex = Assert.Throws<TypeInitializationException>(() => converter.Convert(RawFolder.Write(), dest));
+        Assert.Equal(typeof(MessageStore).FullName, ex.TypeName);
+        Assert.True(new FileInfo(dest).Length > 0);
     }
 }

@@ -8,9 +8,9 @@ internal static class RawFolder
         "acquisition 0\n" +
         "function 200 108 1 100 1000\n" +                       // MS ES+ continuum
         "scan 0.5 5 100 0 100.1 10 100.2 30 100.3 10 100.4 0\n" +
-        "scan 1.0 5 200 0 200.1 20 200.2 40 200.3 20 200.4 0\n" +
+        "scan 1.0 5 200 0 200.1 20 200.2 40 200.3 20 200.4 0\nitem 462 4\n" +
         "function 211 108 0 50 800\n" +                         // MS2 ES+ centroid
-        "scan 0.6 2 150 5 250 6\n" +
+        "scan 0.6 2 150 5 250 6\nitem 477 445.5\n" +
         "function 209 109 0 0 0\nmrm 500.3 200.1\nmrm 600.4 300.2\n" + // MRM ES-
         "scan 0.7 2 500.3 11 600.4 22\nscan 1.2 2 500.3 33 600.4 44\n" +
         "function 201 108 0 0 0\n" +                            // SIR ES+

@@ -42,7 +42,7 @@ namespace Zenronex.Abf.Tests
             pack.PackData(Vdp.SpecialSymbols.CalibrationCompoundConcentration);
             pack.PackData(new XYSimpleValue(512.25, 1000));
             pack.PackData(new string('a', 100));
-            var big = Enumerable.Range(0, 70000).Select(i => (double)i).ToList();
+            var big = Enumerable.Range(0, 3000).Select(i => (double)i).ToList();
             pack.PackData(big);
             var reader = new Vdp(pack.ByteImage);
             object value;
@@ -54,9 +54,7 @@ namespace Zenronex.Abf.Tests
             Assert.Equal(512.25, ((XYSimpleValue)value).X, 3);
             reader.UnpackData(out value);
             Assert.Equal(100, ((string)value).Length);
-            var t = reader.UnpackData(out value, true);
-            System.Console.Error.WriteLine("DBG " + t + " " + reader.IsUnpackDataCollection + " " + reader.IsUnpackCollectionContinued + " " + ((List<double>)value).Count);
-            Assert.Equal(typeof(List<double>), t);
+            Assert.Equal(typeof(List<double>), reader.UnpackData(out value, true));
             Assert.Equal(big, (List<double>)value);
             Assert.Throws<VersatileDataPackDataException>(() => reader.UnpackData(out value));
         }

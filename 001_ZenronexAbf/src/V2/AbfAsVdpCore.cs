@@ -323,7 +323,7 @@ namespace Zenronex.Abf.V2
 
             var index = new VersatileDataIndexReader(VersatileDataIndex.VersatileDataIndexTypes.MeasurementIndex, fileReader,
                 new VersatileDataPack(fileReader, table.PositionOfMeasurementIndexBlock));
-            index.ReadIndex(0);
+            index.ReadIndex(table.PositionOfMeasurementIndexBlock + 2); // the origin: after the begin symbol of the block
             MeasurementIndex = index;
             Measurements = new AbfMeasurementsCollection();
             foreach (var entry in index.GetIndexList())
