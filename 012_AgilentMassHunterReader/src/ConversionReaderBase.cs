@@ -23,6 +23,25 @@ internal abstract class ConversionReaderBase : IDisposable
 
     public abstract void SetSourcePath(string path);
 
+    /// <summary>
+    /// Reads the source with the requested analysis flags and zeroed counts, under invariant number
+    /// and date formats.
+    /// </summary>
+    public void Convert(string path)
+    {
+        this.SetInvariantCulture();
+        try
+        {
+            this.LoadAnalysisFlags();
+            this.ResetCounts();
+            this.SetSourcePath(path);
+        }
+        finally
+        {
+            this.RestoreCulture();
+        }
+    }
+
     protected DataFile GetDataFile() => this.dataFile;
     protected void SetDataFile(DataFile value) => this.dataFile = value;
     protected bool GetTicRequested() => this.ticRequested;

@@ -26,6 +26,23 @@ abstract class RawDataConverterBase2 : IDisposable
     private int _ms2SpectumToConvert;
     protected bool disposed;
     public abstract void OpenFile(string filePath);
+    /// <summary>
+    /// Reads the raw data set with the requested analysis flags, under invariant number and date
+    /// formats.
+    /// </summary>
+    public void Convert(string filePath)
+    {
+        this.SaveCulture();
+        try
+        {
+            this.ApplyAnalysisFlags();
+            this.OpenFile(filePath);
+        }
+        finally
+        {
+            this.RestoreCulture();
+        }
+    }
     private RawDataConversionOptionsAbs _rawDataConversionOption = new RawDataDefaultConversionOptions();
     private readonly AlroliaConversionResultDetail _conversionResult = new AlroliaConversionResultDetail();
     protected RawDataConverterBase2()

@@ -301,7 +301,7 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
         {
             // The first entry (index 0) gets its own label. Later ones are numbered from index +
             // 1, so index 1 is labelled 2.
-            return new EventEntry(group.chv(), group.chx(), index == 0 ? ResourceStrings.aqq(-1556082441) : string.Format(ResourceStrings.aqq(-1556082457), index + 1));
+            return new EventEntry(group.GetEventInfo(), group.GetContext(), index == 0 ? ResourceStrings.aqq(-1556082441) : string.Format(ResourceStrings.aqq(-1556082457), index + 1));
         }
 
         internal short GetEventOfGroup(EventGroup2 group)
@@ -401,7 +401,7 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
             // A record id of 0 is replaced by FallbackId, so the written id is never 0 unless
             // FallbackId is.
             Attributes.aaa<int>(writer, ResourceStrings.aqq(-1556082652), (record.apt() == 0) ? FallbackId : record.apt());
-            Owner.bak(writer, record, false);
+            Owner.ApplyScanInfo(writer, record, false);
             Attributes.aaa(writer, ResourceStrings.aqq(-1556082661), (UseLibrary ? ResourceStrings.aqq(-1556082340) : ResourceStrings.aqq(-1556082359)) + ResourceStrings.aqq(-1556082385));
             Attributes.aaa<bool>(writer, ResourceStrings.aqq(-1556086368), UseLibrary);
             Attributes.aaa<AlroliaCompoundIdentificationTypes>(writer, ResourceStrings.aqq(-1556086458), UseLibrary ? AlroliaCompoundIdentificationTypes.Target : AlroliaCompoundIdentificationTypes.Reference);
@@ -419,7 +419,7 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
             }
             // Compound attributes are written last, after the per-record and identification-type
             // attributes.
-            Owner.bal(writer, Compound);
+            Owner.AddEventIdmProperty(writer, Compound);
         }
     }
 

@@ -264,9 +264,9 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
         /// </summary>
         internal static IEnumerable<EventEntry> ParseEntries(ChromGroup group)
         {
-            if (!string.IsNullOrWhiteSpace(group.GetRecord().GetLabelText()))
+            if (!string.IsNullOrWhiteSpace(group.GetContext().GetTitle()))
             {
-                return group.GetRecord().GetLabelText().Split(Separators, StringSplitOptions.RemoveEmptyEntries).Select(text => new EventEntry(group.GetEventInfo(), group.GetRecord(), text.Trim()));
+                return group.GetContext().GetTitle().Split(Separators, StringSplitOptions.RemoveEmptyEntries).Select(text => new EventEntry(group.GetEventInfo(), group.GetContext(), text.Trim()));
             }
 
             // Without label text there is exactly one entry, labelled key text and key value. For
@@ -274,7 +274,7 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
             // "X/null".
             IEnumerable<EventEntry> enumerable = new EventEntry[1]
             {
-                new EventEntry(group.GetEventInfo(), group.GetRecord(), (group.GetRecord().GetKeyValue().GetValueOrDefault() == 0.0) ? string.Format("{0}/null", group.GetRecord().GetKeyText()) : string.Format("{0}/{1}", group.GetRecord().GetKeyText(), group.GetRecord().GetKeyValue()))
+                new EventEntry(group.GetEventInfo(), group.GetContext(), (group.GetContext().GetStart().GetValueOrDefault() == 0.0) ? string.Format("{0}/null", group.GetContext().GetKind()) : string.Format("{0}/{1}", group.GetContext().GetKind(), group.GetContext().GetStart()))
             };
             return enumerable;
         }

@@ -269,7 +269,7 @@ internal static class CollectionHelper
 
             // When the array is exactly two bytes, the whole array is reversed without Skip or
             // Take.
-            return BitConverter.ToInt16(bytes.Reverse().ToArray(), 0);
+            return BitConverter.ToInt16(Enumerable.Reverse(bytes).ToArray(), 0);
         }
 
         throw new RawDataAccessException(MessageStore.ALROLIA501002, (Exception)null, (string?)null, (Exception)new ArgumentException(ResourceStrings.aqq(-1556084714)), ResourceStrings.aqq(-1556084234), ResourceStrings.aqq(-1556083793), 266);
@@ -287,7 +287,7 @@ internal static class CollectionHelper
                 return BitConverter.ToUInt16(bytes.Skip(offset).Take(2).Reverse().ToArray(), 0);
             }
 
-            return BitConverter.ToUInt16(bytes.Reverse().ToArray(), 0);
+            return BitConverter.ToUInt16(Enumerable.Reverse(bytes).ToArray(), 0);
         }
 
         throw new RawDataAccessException(MessageStore.ALROLIA501003, (Exception)null, (string?)null, (Exception)new ArgumentException(ResourceStrings.aqq(-1556084714)), ResourceStrings.aqq(-1556084259), ResourceStrings.aqq(-1556083793), 276);
@@ -305,7 +305,7 @@ internal static class CollectionHelper
                 return BitConverter.ToInt32(bytes.Skip(offset).Take(4).Reverse().ToArray(), 0);
             }
 
-            return BitConverter.ToInt32(bytes.Reverse().ToArray(), 0);
+            return BitConverter.ToInt32(Enumerable.Reverse(bytes).ToArray(), 0);
         }
 
         throw new RawDataAccessException(MessageStore.ALROLIA501004, (Exception)null, (string?)null, (Exception)new ArgumentException(ResourceStrings.aqq(-1556084714)), ResourceStrings.aqq(-1556084317), ResourceStrings.aqq(-1556083793), 285);
@@ -320,7 +320,7 @@ internal static class CollectionHelper
                 return BitConverter.ToUInt32(bytes.Skip(offset).Take(4).Reverse().ToArray(), 0);
             }
 
-            return BitConverter.ToUInt32(bytes.Reverse().ToArray(), 0);
+            return BitConverter.ToUInt32(Enumerable.Reverse(bytes).ToArray(), 0);
         }
 
         throw new RawDataAccessException(MessageStore.ALROLIA501005, (Exception)null, (string?)null, (Exception)new ArgumentException(ResourceStrings.aqq(-1556084714)), ResourceStrings.aqq(-1556084298), ResourceStrings.aqq(-1556083793), 294);
@@ -335,7 +335,7 @@ internal static class CollectionHelper
                 return BitConverter.ToInt64(bytes.Skip(offset).Take(8).Reverse().ToArray(), 0);
             }
 
-            return BitConverter.ToInt64(bytes.Reverse().ToArray(), 0);
+            return BitConverter.ToInt64(Enumerable.Reverse(bytes).ToArray(), 0);
         }
 
         throw new RawDataAccessException(MessageStore.ALROLIA501006, (Exception)null, (string?)null, (Exception)new ArgumentException(ResourceStrings.aqq(-1556084714)), ResourceStrings.aqq(-1556084324), ResourceStrings.aqq(-1556083793), 303);
@@ -350,7 +350,7 @@ internal static class CollectionHelper
                 return BitConverter.ToUInt64(bytes.Skip(offset).Take(8).Reverse().ToArray(), 0);
             }
 
-            return BitConverter.ToUInt64(bytes.Reverse().ToArray(), 0);
+            return BitConverter.ToUInt64(Enumerable.Reverse(bytes).ToArray(), 0);
         }
 
         throw new RawDataAccessException(MessageStore.ALROLIA501007, (Exception)null, (string?)null, (Exception)new ArgumentException(ResourceStrings.aqq(-1556084714)), ResourceStrings.aqq(-1556084381), ResourceStrings.aqq(-1556083793), 312);
@@ -368,7 +368,7 @@ internal static class CollectionHelper
                 return BitConverter.ToSingle(bytes.Skip(offset).Take(4).Reverse().ToArray(), 0);
             }
 
-            return BitConverter.ToSingle(bytes.Reverse().ToArray(), 0);
+            return BitConverter.ToSingle(Enumerable.Reverse(bytes).ToArray(), 0);
         }
 
         throw new RawDataAccessException(MessageStore.ALROLIA501008, (Exception)null, (string?)null, (Exception)new ArgumentException(ResourceStrings.aqq(-1556084714)), ResourceStrings.aqq(-1556084407), ResourceStrings.aqq(-1556083793), 321);
@@ -386,7 +386,7 @@ internal static class CollectionHelper
                 return BitConverter.ToDouble(bytes.Skip(offset).Take(8).Reverse().ToArray(), 0);
             }
 
-            return BitConverter.ToDouble(bytes.Reverse().ToArray(), 0);
+            return BitConverter.ToDouble(Enumerable.Reverse(bytes).ToArray(), 0);
         }
 
         throw new RawDataAccessException(MessageStore.ALROLIA501009, (Exception)null, (string?)null, (Exception)new ArgumentException(ResourceStrings.aqq(-1556084714)), ResourceStrings.aqq(-1556084385), ResourceStrings.aqq(-1556083793), 330);

@@ -34,4 +34,9 @@ internal interface SpectrumRecord : AttributeWriter, IResettable
     void ApplyCorrection(double[] xValues, double[] yValues, bool flag);
     void ComputeResiduals(double[] xValues, double[] yValues);
     void FitCurve(int[] indices, double[] xValues, double[] yValues, int order);
+    /// <summary>Points are set between BeginUpdate and EndUpdate, which writes the spectrum.</summary>
+    void BeginUpdate();
+    void SetRetentionTime(Nullable<double> minutes);
+    void SetPoints(double[] xValues, double[] yValues, bool centroid);
+    void EndUpdate();
 }

@@ -92,6 +92,7 @@ namespace Shimadzu.LabSolutions.IO.Generic.Param.MS
     public sealed class MassEventInfo
     {
         public short Event { get; set; }
+        public short EventNo => Event;
         public short Segment { get; set; }
         public short Channel { get; set; }
         public int StartMz { get; set; }

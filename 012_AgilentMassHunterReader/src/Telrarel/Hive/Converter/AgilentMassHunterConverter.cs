@@ -27,7 +27,7 @@ namespace Telrarel.Hive.Converter
             using (var exporter = new MsdrExporter(dataFile))
             {
                 exporter.SetConversionOptions(ConversionOptions);
-                exporter.SetSourcePath(src);
+                exporter.Convert(src);
                 ConversionResult = new HiveConversionResult(exporter.GetResultDetail());
             }
         }

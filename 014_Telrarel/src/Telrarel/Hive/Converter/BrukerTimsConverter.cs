@@ -60,7 +60,7 @@ public class BrukerTimsConverter : RawDataConverterBase
 	private void RunConversion(string src, RawDataConverterBase2 converter)
 	{
 		converter.SetConversionOptions(base.ConversionOptions);
-		converter.OpenFile(src);
+		converter.Convert(src);
 		base.ConversionResult = new HiveConversionResult(converter.GetConversionResult());
 	}
 }

@@ -7,10 +7,12 @@ using MassLynxRawSDK;
 using Telrarel.ALROLIA.Common;
 using Xunit;
 
-public class PdaProbe
+public class PdaTests
 {
     private const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
 
+    // Behind the hidden strings: the reader's PDA job through the sink into this copy's writer.
+    // (Closing the file needs the format-tag string, which is hidden too.)
     [Fact]
     public void PdaSpectraReachTheWriter()
     {
@@ -27,11 +29,13 @@ public class PdaProbe
         typeof(WatersRawDataReader).GetMethod("CollectBasicFunctionsAndGetAllAcquisitionMassRange", Any).Invoke(reader, null);
         typeof(WatersRawDataReader).GetMethod("CollectAnalogCounts", Any).Invoke(reader, null);
         ((ILifecycle)stage).Start();
-        long before = output.Length;
         int scanId = 0;
-        try { reader.WriteRawFunctions(ref scanId); } catch (Exception e) { File.WriteAllText("/tmp/pda_ex.txt", e.ToString()); throw; }
-        Assert.Equal(1, scanId);
-        stage.Shutdown();
-        Assert.True(output.Length > before);
+        reader.WriteRawFunctions(ref scanId);
+        Assert.Equal(1, scanId);   // one PDA channel; the analog path is off (its label is a hidden string)
+        var session = (AnalysisSession)typeof(ConversionSession).GetField("_session", Any).GetValue(stage);
+        ChunkWriter chunks = session.GetIndex().GetChunkWriter();
+        Assert.Single(chunks.GetBlocks());
+        Assert.Single(chunks.GetRecords());   // the one PDA scan, written as a data record
+        Assert.True(chunks.GetRecords()[0].StartTime() > 0);
     }
 }
