@@ -106,8 +106,8 @@ internal sealed class RawObjectWriter : RawDataWriterBase
             // Sets are looked up by the measurement's own IndexNumber, not by its position in the
             // loop.
             var generalInfo = this.GetDocumentWriter().GetDataSet(measure.IndexNumber);
-            generalInfo.BeginUpdate();
-            ValueWriter.Set(generalInfo, RdID.DefaultSetName, measure.Description);
+            generalInfo.BeginPage();
+            ValueWriter.Set(generalInfo, RdID.DefaultSetName, measure.SampleName);
 
             var tempAcquisitionMethod = measure.AcquisitionMethod;
             var tempFileName = System.IO.Path.GetFileName(tempAcquisitionMethod);
@@ -261,7 +261,7 @@ internal sealed class RawObjectWriter : RawDataWriterBase
             // not to this method again.
             this.SetDataModels(measure, generalInfo);
 
-            generalInfo.EndUpdate();
+            generalInfo.EndPage();
         }
     }
 
@@ -278,26 +278,26 @@ internal sealed class RawObjectWriter : RawDataWriterBase
             return AlroliaPolarityTypes.Positive;
         }
 
-        if (polarityType == PolarityTypes.Unknown)
+        if (polarityType == PolarityTypes.NA)
         {
             return AlroliaPolarityTypes.Unknown;
         }
 
-        return AlroliaPolarityTypes.Unspecified;
+        return AlroliaPolarityTypes.NA;
     }
 
     private AlroliaInstrumentManufacturers GetAlroliaManufacturer(string maker)
     {
         if (string.IsNullOrEmpty(maker))
         {
-            return AlroliaInstrumentManufacturers.UnknownManufacturer;
+            return AlroliaInstrumentManufacturers.Unknown;
         }      
 
         // MEMO 以RdaInstrumentManufacturers中的值盡量符合Manufacturer
         var alrolia = Enum.GetValues(typeof(AlroliaInstrumentManufacturers)).Cast<AlroliaInstrumentManufacturers>().Skip(2).FirstOrDefault(x => maker.Replace(' ', '_').IndexOf(x.ToString(), StringComparison.OrdinalIgnoreCase) >= 0);
 
         // Exact full-name fallbacks for makers whose text contains no enum name.
-        if (alrolia == AlroliaInstrumentManufacturers.UnknownManufacturer)
+        if (alrolia == AlroliaInstrumentManufacturers.Unknown)
         {
             if (maker.Equals("Bruker Daltonics", StringComparison.OrdinalIgnoreCase))
             {
@@ -305,11 +305,11 @@ internal sealed class RawObjectWriter : RawDataWriterBase
             }
             else if (maker.Equals("Dionex Corporation", StringComparison.OrdinalIgnoreCase))
             {
-                alrolia = AlroliaInstrumentManufacturers.Dionex;
+                alrolia = AlroliaInstrumentManufacturers.ThermoFisher;
             }
             else if (maker.Equals("Dionex UltiMate Software", StringComparison.OrdinalIgnoreCase))
             {
-                alrolia = AlroliaInstrumentManufacturers.Dionex;
+                alrolia = AlroliaInstrumentManufacturers.ThermoFisher;
             }
         }
 
@@ -362,7 +362,7 @@ internal sealed class RawObjectWriter : RawDataWriterBase
                 // least one MS1 spectrum.
                 if (this.IsMsLevelOneOnly())
                 {
-                    if (qualAnalyze.SpectrumCollection.Any(x => x.MsLevel == MsLevelTypes.MSLevel1))
+                    if (qualAnalyze.SpectrumCollection.Any(x => x.MsLevel == MsLevelTypes.MS1))
                     {
                         var quantVolNo = this.GetNumberOfMrmQuals();
                         this.SetNumberOfMrmQuals(quantVolNo + 1);
@@ -375,7 +375,7 @@ internal sealed class RawObjectWriter : RawDataWriterBase
                 }
             }
             else if (this.IsMsMsQualEnabled()
-                && qualAnalyze.QualAnalysisType == QualAnalysisTypes.MsMs)
+                && qualAnalyze.QualAnalysisType == QualAnalysisTypes.MS)
             {
                 var quantVolNo = this.GetNumberOfMsMsQuals();
                 this.SetNumberOfMsMsQuals(quantVolNo + 1);
@@ -416,7 +416,7 @@ internal sealed class RawObjectWriter : RawDataWriterBase
     {
         // Only MS/MS and MRM qualitative analyses are written, each behind its own setting. All
         // other types return without using a volume number.
-        var homogSigFlag = analysis.QualAnalysisType == QualAnalysisTypes.MsMs;
+        var homogSigFlag = analysis.QualAnalysisType == QualAnalysisTypes.MS;
         var mrmFlag = analysis.QualAnalysisType == QualAnalysisTypes.MrmQualAnalysis;
 
         if (mrmFlag && !this.IsMrmQualEnabled())
@@ -439,7 +439,7 @@ internal sealed class RawObjectWriter : RawDataWriterBase
         quantVol.BeginUpdate();
         
         quantVol.SetDetectorType(mrmFlag
-            ? AlroliaDetectorTypes.Mrm
+            ? AlroliaDetectorTypes.MS
             : AlroliaDetectorTypes.Ms);
         {
             {
@@ -491,7 +491,7 @@ internal sealed class RawObjectWriter : RawDataWriterBase
                 // The fragmentation type is set for the whole volume. It becomes the MsE value
                 // when any precursor spectrum is MsE. Otherwise the current value is kept.
                 quantVol.SetFragmentationType(
-                    spectrum.MsMsAcquisitionType == MsMsAcquisitionTypes.MsE
+                    spectrum.MsMsAcquisitionType == MsMsAcquisitionTypes.DIA
                         ? AbfV2Names.FragmentationType
                         : quantVol.GetFragmentationType());
                 rec.SetPrecursorOneValue((Double)spectrum.PrecursorValue);
@@ -555,8 +555,8 @@ internal sealed class RawObjectWriter : RawDataWriterBase
 
         if (mrmFlag)
         {
-            quantVol.SetDetectorType(AlroliaDetectorTypes.Mrm);
-            quantVol.SetQuanAnalysisName(iStdFlag ? AlroliaQuanAnalysisTypes.Istd : AlroliaQuanAnalysisTypes.Quant);
+            quantVol.SetDetectorType(AlroliaDetectorTypes.MS);
+            quantVol.SetQuanAnalysisName(iStdFlag ? AlroliaQuanAnalysisTypes.SRM : AlroliaQuanAnalysisTypes.SRM);
 
             ValueWriter.Set(quantVol, AbfV2Names.CompoundName, analysis.CompoundName);
             ValueWriter.Set(quantVol, AbfV2Names.Description, analysis.Description);
@@ -564,7 +564,7 @@ internal sealed class RawObjectWriter : RawDataWriterBase
         else
         {
             ValueWriter.Set(quantVol, AbfV2Names.CompoundName, analysis.Description);
-            quantVol.SetDetectorType(AlroliaDetectorTypes.Extend);
+            quantVol.SetDetectorType(AlroliaDetectorTypes.Analog);
         }
 
         // For an internal standard, a Q3 value taken from the description wins. Q3 is written only

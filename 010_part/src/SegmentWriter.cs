@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 /// Collects the page items of one segment and brackets its records with page begin and end tags.
 /// Page size and margins are held by the workspace, not by this object.
 /// </summary>
-internal sealed class SegmentWriter : IMeasurementWriter, IPageSource, IPageRenderer
+internal sealed partial class SegmentWriter : IMeasurementWriter, IPageSource, IPageRenderer
 {
     private const string MetadataKeyPattern = "^<metadata-key-pattern>(.+)$";
 
@@ -85,7 +85,7 @@ internal sealed class SegmentWriter : IMeasurementWriter, IPageSource, IPageRend
         return metadata
             .Select(entry => MapEntry(entry, pattern, keysToKeep, keysToSkip))
             .Where(pair => pair != null)
-            .ToDictionary(pair => pair.qp(), pair => pair.qq());
+            .ToDictionary(pair => pair.GetFirst(), pair => pair.GetSecond());
     }
 
     private static Pair<string, string> MapEntry(

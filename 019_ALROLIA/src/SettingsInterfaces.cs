@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Telrarel.ALROLIA.Common;
+using Zenronex.Abf.V2;
 
 /// <summary>
 /// Typed sequence whose cursor also exposes the untyped ICursor.

@@ -5,10 +5,11 @@ using Telrarel.ALROLIA.Common;
 using Telrarel.Hive.Converter;
 
 /// <summary>
-/// The WIFF2 reader's IRawDataWriter joined to the kernel's HmdFileWriter: a sample record becomes a
-/// measurement, each experiment cycle a spectrum, and the requested TICs chromatograms.
+/// The WIFF2 reader's IRawDataWriter (and the WIFF reader's AlroliaFileWriter) joined to the kernel's
+/// HmdFileWriter: a sample record becomes a measurement, each experiment cycle a spectrum (MS or DAD), a
+/// detector with trace data a chromatogram, and the requested TICs chromatograms.
 /// </summary>
-internal sealed class HmdRawDataWriter : IRawDataWriter, IWriteSession
+internal sealed class HmdRawDataWriter : AlroliaFileWriter, IRawDataWriter
 {
     private readonly HmdFileWriter _writer;
     private readonly SortedSet<int> _ticLevels = new SortedSet<int>();
@@ -21,20 +22,23 @@ internal sealed class HmdRawDataWriter : IRawDataWriter, IWriteSession
         _writer = writer;
     }
 
-    public RawDataConversionOptionsAbs GetOptions() => _writer.Options;
-    public void ThrowIfCanceled() => _writer.ThrowIfCancellationRequested();
-    public void SetProgressBarMaxValue(int maxValue) => _sampleCount = maxValue;
+    public override RawDataConversionOptionsAbs GetOptions() => _writer.Options;
+    public override void ThrowIfCanceled() => _writer.ThrowIfCancellationRequested();
+    internal override AlroliaConversionResultDetail GetResult() => _writer.Result;
+    internal override int GetProgressBarMaxValue() => _sampleCount;
+    public override void SetProgressBarMaxValue(int maxValue) => _sampleCount = maxValue;
 
-    public void BeginExperiment() { }
+    public override void BeginExperiment() { }
+    public override void FlushRecordCache() { }
 
     /// <summary>
     /// Ends the file: writes the index.
     /// </summary>
-    public void EndExperiment() => _writer.Complete();
+    public override void EndExperiment() => _writer.Complete();
 
-    public ISampleWriter CreateAppendSampleSpotInformationRecord(int sampleIndex) => new SampleRecord(this, sampleIndex);
-    public IExperimentWriter CreateExperimentWriter(int chromatogramIndex) => new ExperimentRecord(this);
-    public IDetectorWriter CreateDetectorWriter(int chromatogramIndex) => new DetectorRecord();
+    public override ISampleWriter CreateAppendSampleSpotInformationRecord(int sampleIndex) => new SampleRecord(this, sampleIndex);
+    public override IExperimentWriter CreateExperimentWriter(int chromatogramIndex) => new ExperimentRecord(this);
+    public override IDetectorWriter CreateDetectorWriter(int chromatogramIndex) => new DetectorRecord(this, chromatogramIndex);
 
     public void AddTotalIonChromatogram(int msLevel) => _ticLevels.Add(msLevel);
 
@@ -54,7 +58,7 @@ internal sealed class HmdRawDataWriter : IRawDataWriter, IWriteSession
         _ticLevels.Clear();
     }
 
-    private sealed class SampleRecord : ISampleWriter
+    private sealed class SampleRecord : AlroliaSampleWriter
     {
         private readonly HmdRawDataWriter _owner;
         private readonly HmdMeasurement _measurement = new HmdMeasurement();
@@ -66,9 +70,9 @@ internal sealed class HmdRawDataWriter : IRawDataWriter, IWriteSession
             _measurement.Uid = sampleIndex.ToString();
         }
 
-        public void BeginExperiment() => _owner._written.Clear();
+        public override void BeginExperiment() => _owner._written.Clear();
 
-        public void SetProperty(string key, object value)
+        public override void SetProperty(string key, object value)
         {
             if (value == null) return;
             switch (key)
@@ -87,14 +91,14 @@ internal sealed class HmdRawDataWriter : IRawDataWriter, IWriteSession
         /// <summary>
         /// The first flush opens the measurement with the properties set so far.
         /// </summary>
-        public void FlushRecordCache()
+        public override void FlushRecordCache()
         {
             if (_begun) return;
             _owner._writer.BeginMeasurement(_measurement);
             _begun = true;
         }
 
-        public void EndExperiment()
+        public override void EndExperiment()
         {
             FlushRecordCache();
             _owner._writer.EndMeasurement();
@@ -103,45 +107,51 @@ internal sealed class HmdRawDataWriter : IRawDataWriter, IWriteSession
         }
     }
 
-    private sealed class ExperimentRecord : IExperimentWriter
+    private sealed class ExperimentRecord : AlroliaDetectorWriter
     {
         private readonly HmdRawDataWriter _owner;
         private string _outputTag;
+        private AlroliaAnalysisTypes _analysisType = AlroliaAnalysisTypes.Qual;
 
         internal ExperimentRecord(HmdRawDataWriter owner) { _owner = owner; }
 
-        public void BeginExperiment() { }
-        public void EndExperiment() { }
-        public void FlushRecordCache() { }
-        public void SetDetectorType(AlroliaDetectorTypes detectorType) { }
-        public void SetSampleRateMs(uint value) { }
-        public void SetOutputTag(string value) => _outputTag = value;
-        public ISpectrumWriter BeginCycle(uint cycleIndex) => new SpectrumRecord(_owner, _outputTag);
+        public override void BeginExperiment() { }
+        public override void EndExperiment() { }
+        public override void FlushRecordCache() { }
+        public override void SetDetectorType(AlroliaDetectorTypes detectorType) => _analysisType = detectorType == AlroliaDetectorTypes.DAD ? AlroliaAnalysisTypes.DAD : AlroliaAnalysisTypes.Qual;
+        public override void SetSampleRateMs(uint value) { }
+        public override void SetOutputTag(string value) => _outputTag = value;
+        public override ISpectrumWriter BeginCycle(uint cycleIndex) => new SpectrumRecord(_owner, _outputTag, _analysisType);
     }
 
-    private sealed class SpectrumRecord : ISpectrumWriter
+    private sealed class SpectrumRecord : AlroliaSpectrumWriter
     {
         private readonly HmdRawDataWriter _owner;
         private readonly HmdSpectrum _spectrum = new HmdSpectrum();
         private HmdSpectrum _profile;
 
-        internal SpectrumRecord(HmdRawDataWriter owner, string function)
+        internal SpectrumRecord(HmdRawDataWriter owner, string function, AlroliaAnalysisTypes analysisType)
         {
             _owner = owner;
             _spectrum.Function = function;
+            _spectrum.AnalysisType = analysisType;
         }
 
-        public void BeginExperiment() { }
-        public void FlushRecordCache() { }
-        public void SetMsLevel(ushort msLevel) => _spectrum.MsLevel = msLevel;
-        public void SetPolarity(AlroliaPolarityTypes polarity) => _spectrum.Polarity = polarity;
-        public void SetRetentionTime(double retentionTime) => _spectrum.RetentionTime = retentionTime;
-        public void SetCollisionEnergy(double collisionEnergy) => _spectrum.CollisionEnergy = collisionEnergy;
-        public void SetPrecursorMz(double precursorMz) => _spectrum.PrecursorMz = precursorMz;
-        public void SetIsolationWindow(AlroliaValueRange<double> window) { }
-        public void SetIsProfile(bool isProfile) => _spectrum.IsCentroid = !isProfile;
+        public override void BeginExperiment() { }
+        public override void FlushRecordCache() { }
+        /// <summary>
+        /// An HMD spectrum holds no named values.
+        /// </summary>
+        public override void SetProperty(string key, object value) { }
+        public override void SetMsLevel(ushort msLevel) => _spectrum.MsLevel = msLevel;
+        public override void SetPolarity(AlroliaPolarityTypes polarity) => _spectrum.Polarity = polarity;
+        public override void SetRetentionTime(double retentionTime) => _spectrum.RetentionTime = retentionTime;
+        public override void SetCollisionEnergy(double collisionEnergy) => _spectrum.CollisionEnergy = collisionEnergy;
+        public override void SetPrecursorMz(double precursorMz) => _spectrum.PrecursorMz = precursorMz;
+        public override void SetIsolationWindow(AlroliaValueRange<double> window) { }
+        public override void SetIsProfile(bool isProfile) => _spectrum.IsCentroid = !isProfile;
 
-        public void WriteSpectrumData(double[] xValues, double[] yValues, bool isProfile)
+        public override void WriteSpectrumData(double[] xValues, double[] yValues, bool isProfile)
         {
             _spectrum.Mz = xValues;
             _spectrum.Intensity = yValues;
@@ -150,16 +160,16 @@ internal sealed class HmdRawDataWriter : IRawDataWriter, IWriteSession
         /// <summary>
         /// The profile data of a centroided spectrum is written as a second, profile spectrum.
         /// </summary>
-        public void WriteProfileData(double[] xValues, double[] yValues)
+        public override void WriteProfileData(double[] xValues, double[] yValues)
         {
             _profile = new HmdSpectrum
             {
-                Function = _spectrum.Function, MsLevel = _spectrum.MsLevel, Polarity = _spectrum.Polarity, RetentionTime = _spectrum.RetentionTime,
+                Function = _spectrum.Function, AnalysisType = _spectrum.AnalysisType, MsLevel = _spectrum.MsLevel, Polarity = _spectrum.Polarity, RetentionTime = _spectrum.RetentionTime,
                 PrecursorMz = _spectrum.PrecursorMz, CollisionEnergy = _spectrum.CollisionEnergy, IsCentroid = false, Mz = xValues, Intensity = yValues,
             };
         }
 
-        public void EndExperiment()
+        public override void EndExperiment()
         {
             _owner._writer.WriteSpectrum(_spectrum);
             if (_profile != null) _owner._writer.WriteSpectrum(_profile);
@@ -167,12 +177,45 @@ internal sealed class HmdRawDataWriter : IRawDataWriter, IWriteSession
         }
     }
 
-    private sealed class DetectorRecord : IDetectorWriter
+    /// <summary>
+    /// A detector given trace data becomes a chromatogram named after its kind and detector number.
+    /// </summary>
+    private sealed class DetectorRecord : AlroliaChromatogramWriter
     {
-        public void BeginExperiment() { }
-        public void EndExperiment() { }
-        public void FlushRecordCache() { }
-        public void SetDetectorType(AlroliaDetectorTypes detectorType) { }
-        public void SetQuanAnalysisType(AlroliaQuanAnalysisTypes quanAnalysisType) { }
+        private readonly HmdRawDataWriter _owner;
+        private readonly int _index;
+        private readonly HmdChromatogram _chromatogram = new HmdChromatogram();
+
+        internal DetectorRecord(HmdRawDataWriter owner, int index)
+        {
+            _owner = owner;
+            _index = index;
+        }
+
+        public override void BeginExperiment() { }
+        public override void FlushRecordCache() { }
+        /// <summary>
+        /// An HMD chromatogram holds no named values.
+        /// </summary>
+        public override void SetProperty(string key, object value) { }
+        public override void SetQuanAnalysisType(AlroliaQuanAnalysisTypes quanAnalysisType) => _chromatogram.QuanType = quanAnalysisType;
+
+        public override void SetDetectorType(AlroliaDetectorTypes detectorType) => _chromatogram.AnalysisType =
+            detectorType == AlroliaDetectorTypes.DAD ? AlroliaAnalysisTypes.DAD : detectorType == AlroliaDetectorTypes.Analog ? AlroliaAnalysisTypes.Analog : AlroliaAnalysisTypes.Quan;
+
+        public override void WriteChromatogramData(double[] times, double[] intensities)
+        {
+            _chromatogram.Times = times.Select(t => (float)t).ToArray();
+            _chromatogram.Intensities = intensities.Select(i => (float)i).ToArray();
+        }
+
+        public override void EndExperiment()
+        {
+            if (_chromatogram.Times == null) return;
+            string kind = _chromatogram.AnalysisType == AlroliaAnalysisTypes.DAD ? "DAD" : _chromatogram.AnalysisType == AlroliaAnalysisTypes.Analog ? "Analog"
+                : _chromatogram.QuanType == AlroliaQuanAnalysisTypes.SRM ? "MRM" : _chromatogram.QuanType == AlroliaQuanAnalysisTypes.SIM ? "SIM" : "Trace";
+            _chromatogram.Name = kind + " " + _index;
+            _owner._writer.WriteChromatogram(_chromatogram);
+        }
     }
 }

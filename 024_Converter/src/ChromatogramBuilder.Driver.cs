@@ -286,23 +286,31 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
     }
 
     /// <summary>
-    /// The driver: opens the raw file, writes the sample information, then MS spectra, the MS
-    /// chromatograms, PDA and LSS chromatograms, each as the options ask.
+    /// The driver: opens the raw file, writes the sample information, then the rest (ExportContents).
+    /// At run time WriteSampleInfo stops at a hidden string (CollectionHelper's number formats).
     /// </summary>
     protected override void ExportData()
     {
         dataObject = new DataObject(RawPath);
-        ReportSection section = GetDataSource().GetReportSection(0);
         LoadMassEvents();
         State = ResolveExportMode();
-        WriteSampleInfo(section);
+        WriteSampleInfo(GetDataSource().GetReportSection(0));
+        ExportContents();
+    }
+
+    /// <summary>
+    /// After the sample information: compound tables and event reports, then MS spectra, the MS
+    /// chromatograms, PDA and LSS chromatograms, each as the options ask.
+    /// </summary>
+    internal void ExportContents()
+    {
         LoadCompoundTables();
         BuildCompoundGroups();
         if (ConversionOption.ConsiderCompoundTable)
         {
             SendEventReports();
         }
-        WriteSpectra(section);
+        WriteSpectra(GetDataSource().GetReportSection(0));
 
         int dataId = 0;
         if (WithSpectra())

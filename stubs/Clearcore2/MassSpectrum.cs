@@ -7,8 +7,8 @@ namespace Clearcore2.Data
 {
     public class XYData
     {
-        private readonly double[] _x;
-        private readonly double[] _y;
+        private double[] _x;
+        private double[] _y;
 
         public XYData(double[] x, double[] y, bool continuumData)
         {
@@ -21,6 +21,7 @@ namespace Clearcore2.Data
         public int NumDataPoints => _x.Length;
         public double[] GetActualXValues() => (double[])_x.Clone();
         public double[] GetActualYValues() => (double[])_y.Clone();
+        internal void SetValues(double[] x, double[] y) { _x = x; _y = y; }
     }
 
     /// <summary>
@@ -35,6 +36,7 @@ namespace Clearcore2.Data
             _roundingStep = roundingStep;
         }
 
+        public MassSpectrumInfo Info { get; set; }
         public bool MassRoundingSupported => _roundingStep > 0;
         public double Round(double mass) => Math.Round(mass / _roundingStep) * _roundingStep;
     }

@@ -21,5 +21,9 @@ namespace Zenronex.Abf.API
         /// Analog takes the next value after PDA, which is 3.
         /// </summary>
         Analog,
+        /// <summary>
+        /// for MRM spectra (a qualitative MRM analysis); named by the ABF V2 converter plug-in.
+        /// </summary>
+        MrmQualAnalysis,
     }
 }

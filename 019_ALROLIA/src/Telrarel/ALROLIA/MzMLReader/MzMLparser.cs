@@ -60,15 +60,15 @@ namespace Telrarel.ALROLIA.MzMLReader
             // Each flag is true only when every bit of that analysis type is set in the requested
             // mask. The test is analysisType == (analysisType | flag), so a combined request such
             // as MS1 plus EMR turns on both flags.
-            _bMS1      = analysisType == (analysisType | AlroliaAnalysisTypes.MS_spectrum_file);
-            _bMS2      = analysisType == (analysisType | AlroliaAnalysisTypes.MS_n_spectrum_file);
-            _bEMR      = analysisType == (analysisType | AlroliaAnalysisTypes.electromagnetic_radiation_file);
-            _bDAD      = analysisType == (analysisType | AlroliaAnalysisTypes.MS_pda_spectrum_file);
+            _bMS1      = analysisType == (analysisType | AlroliaAnalysisTypes.Qual);
+            _bMS2      = analysisType == (analysisType | AlroliaAnalysisTypes.Quan);
+            _bEMR      = analysisType == (analysisType | AlroliaAnalysisTypes.DAD);
+            _bDAD      = analysisType == (analysisType | AlroliaAnalysisTypes.Analog);
             // The MIM and SIM flags come from the separate quantitation mask. They only gate
             // selected-ion and selected-reaction chromatograms in parseChromatogram, never
             // spectra.
-            _bMIM      = (rawcom.GetOptions().DesiredQuanAnalysisType == (rawcom.GetOptions().DesiredQuanAnalysisType | AlroliaQuanAnalysisTypes.MS_quan_MIM_file));
-            _bSIM      = (rawcom.GetOptions().DesiredQuanAnalysisType == (rawcom.GetOptions().DesiredQuanAnalysisType | AlroliaQuanAnalysisTypes.MS_quan_SIM_file));
+            _bMIM      = (rawcom.GetOptions().DesiredQuanAnalysisType == (rawcom.GetOptions().DesiredQuanAnalysisType | AlroliaQuanAnalysisTypes.SIM));
+            _bSIM      = (rawcom.GetOptions().DesiredQuanAnalysisType == (rawcom.GetOptions().DesiredQuanAnalysisType | AlroliaQuanAnalysisTypes.SRM));
         }
         
         /// <summary>
@@ -79,9 +79,9 @@ namespace Telrarel.ALROLIA.MzMLReader
         public void Parse(string inputMzMLfilePath)
         {
             using (var fileStream = new FileStream(inputMzMLfilePath, FileMode.Open, FileAccess.Read))
-            using (var reader = new PWizXMLreader(fileStream))
+            using (var reader = new SaxXmlReader(fileStream))
             {
-                reader.read(new MzMLRootHandler(this));
+                reader.ReadNodes(new MzMLRootHandler(this));
             }
         }
 
@@ -94,7 +94,7 @@ namespace Telrarel.ALROLIA.MzMLReader
         private void SetFilecontentInfo(string timeString)
         {
             _scanSettings.Flush();
-            _scanSettings.SetEntry(StringResources.Get(822779847), AlroliaInstrumentManufacturers.Open_Standard);
+            _scanSettings.SetEntry(StringResources.Get(822779847), AlroliaInstrumentManufacturers.Generic);
             _scanSettings.SetEntry(StringResources.Get(822779473), StringResources.Get(822772955));
             // The run start time is stored only when DateTime.TryParse accepts it. An unparseable
             // timestamp is silently left out.
@@ -374,7 +374,7 @@ namespace Telrarel.ALROLIA.MzMLReader
                     if (dataIsProfile)
                     {
                         specData.MSSpecPrecCentroid(true);
-                        Params parameter = new Params(0.1, 0, 0.1, false);
+                        FilterSettings parameter = new FilterSettings(0.1, 0, 0.1, false);
                         specData.SetMSSpecDataPeaksOut(mzArray.GetData().Length, mzArray.GetDoubleArray(), intensityArray.GetDoubleArray(), true, _rawcom.SaveCentroid(), parameter);
                         _rawms.Create_SPEC_NumberOfPeaks(specData);
                     }
@@ -471,11 +471,11 @@ namespace Telrarel.ALROLIA.MzMLReader
             // The pre-increment numbers chromatograms after the spectra. FinalizeRawData has
             // already set _itemCount to the last MS scan number, because the spectrum list closes
             // before the chromatogram list starts.
-            IAnalysisSettings chromTG = _session.CreateAnalysisSettings(++_itemCount);
+            IAnalysisSettings chromTG = _session.GetAnalysisSettings(++_itemCount);
             chromTG.Flush();
             // Selected-ion and selected-reaction traces are stored as quantitation detectors;
             // every other trace is stored as a chromatogram detector.
-            chromTG.SetDetectorType(isSelected ? AlroliaDetectorTypes.Quantitation : AlroliaDetectorTypes.Chromatogram);
+            chromTG.SetDetectorType(isSelected ? AlroliaDetectorTypes.MS : AlroliaDetectorTypes.Chromatogram);
 
             if (isSelected)
             {
@@ -492,7 +492,7 @@ namespace Telrarel.ALROLIA.MzMLReader
 
             if (isSelectedIon)
             {
-                chromTG.SetAnalysisType(AlroliaQuanAnalysisTypes.MS_quan_MIM_file);
+                chromTG.SetAnalysisType(AlroliaQuanAnalysisTypes.SIM);
 
                 // A target m/z that is absent or doesn't parse as a double is left out rather than
                 // stored as zero.
@@ -502,7 +502,7 @@ namespace Telrarel.ALROLIA.MzMLReader
             }
             else if (isSelectedReaction)
             {
-                chromTG.SetAnalysisType(AlroliaQuanAnalysisTypes.MS_quan_SIM_file);
+                chromTG.SetAnalysisType(AlroliaQuanAnalysisTypes.SRM);
 
                 // For SRM, the precursor target and the product target are stored under separate
                 // keys. Either one may be missing on its own.
@@ -573,11 +573,11 @@ namespace Telrarel.ALROLIA.MzMLReader
                     throw new RawDataAccessException(MessageStore.ALROLIA522007, null, null, new NullReferenceException(StringResources.Get(822772699)), StringResources.Get(822774245), StringResources.Get(822774230), 502);
                 }
 
-                PWizAttrAttributes attrElem = attributes as PWizAttrAttributes;
+                AttributeList attrElem = attributes as AttributeList;
                 if (localName == StringResources.Get(822772642))
                 {
-                    _software.SetId(attrElem?.get(StringResources.Get(822774032))?.Value?.UrlDecode());
-                    _software.SetVersion(attrElem?.get(StringResources.Get(822772625))?.Value);
+                    _software.SetId(attrElem?.GetAttribute(StringResources.Get(822774032))?.Value?.UrlDecode());
+                    _software.SetVersion(attrElem?.GetAttribute(StringResources.Get(822772625))?.Value);
                     return SaxStatus.OK;
                 }
                 return base.startElement(localName, attributes);
@@ -613,10 +613,10 @@ namespace Telrarel.ALROLIA.MzMLReader
                     throw new RawDataAccessException(MessageStore.ALROLIA522013, null, null, new NullReferenceException(StringResources.Get(822771947)), StringResources.Get(822774245), StringResources.Get(822774230), 680);
                 }
 
-                PWizAttrAttributes attrElem = attributes as PWizAttrAttributes;
+                AttributeList attrElem = attributes as AttributeList;
                 if (localName == StringResources.Get(822771902) || localName == StringResources.Get(822771859))
                 {
-                    _dataProcessing.SetId(attrElem?.get(StringResources.Get(822774032))?.Value?.UrlDecode());
+                    _dataProcessing.SetId(attrElem?.GetAttribute(StringResources.Get(822774032))?.Value?.UrlDecode());
                     return SaxStatus.OK;
                 }
                 if (localName == StringResources.Get(822772315) || localName == StringResources.Get(822771853))
@@ -625,7 +625,7 @@ namespace Telrarel.ALROLIA.MzMLReader
                 }
                 if (localName == StringResources.Get(822775134))
                 {
-                    string groupRef = attrElem?.get(StringResources.Get(822774797))?.Value?.UrlDecode();
+                    string groupRef = attrElem?.GetAttribute(StringResources.Get(822774797))?.Value?.UrlDecode();
                     if (!string.IsNullOrEmpty(groupRef))
                     {
                         ParamGroup paramGroup = new ParamGroup(string.Empty, string.Empty, string.Empty);
@@ -675,21 +675,21 @@ namespace Telrarel.ALROLIA.MzMLReader
                     throw new RawDataAccessException(MessageStore.ALROLIA522017, null, null, new NullReferenceException(StringResources.Get(822772064)), StringResources.Get(822774245), StringResources.Get(822774230), 819);
                 }
 
-                PWizAttrAttributes attrElem = attributes as PWizAttrAttributes;
+                AttributeList attrElem = attributes as AttributeList;
                 if (localName == StringResources.Get(822772047))
                 {
-                    string index = attrElem?.get(StringResources.Get(822774043))?.Value;
+                    string index = attrElem?.GetAttribute(StringResources.Get(822774043))?.Value;
                     if (!string.IsNullOrEmpty(index) && int.TryParse(index, out int indexValue))
                         _spectrum.SetIndex(indexValue);
-                    _spectrum.SetSpotId(attrElem?.get(StringResources.Get(822773443))?.Value);
-                    string arrayLength = attrElem?.get(StringResources.Get(822774023))?.Value;
+                    _spectrum.SetSpotId(attrElem?.GetAttribute(StringResources.Get(822773443))?.Value);
+                    string arrayLength = attrElem?.GetAttribute(StringResources.Get(822774023))?.Value;
                     if (!string.IsNullOrEmpty(arrayLength) && int.TryParse(arrayLength, out int arrayLengthValue))
                         _spectrum.SetDefaultArrayLength(arrayLengthValue);
-                    _spectrum.SetId(attrElem?.get(StringResources.Get(822774032))?.Value);
-                    string sampleRef = attrElem?.get(StringResources.Get(822775550))?.Value?.UrlDecode();
+                    _spectrum.SetId(attrElem?.GetAttribute(StringResources.Get(822774032))?.Value);
+                    string sampleRef = attrElem?.GetAttribute(StringResources.Get(822775550))?.Value?.UrlDecode();
                     if (!string.IsNullOrEmpty(sampleRef))
                         _spectrum.SetSample(new Sample(sampleRef));
-                    string groupRef = attrElem?.get(StringResources.Get(822775134))?.Value?.UrlDecode();
+                    string groupRef = attrElem?.GetAttribute(StringResources.Get(822775134))?.Value?.UrlDecode();
                     if (!string.IsNullOrEmpty(groupRef))
                         _spectrum.SetParamGroupRef(new ParamGroup(groupRef, string.Empty, string.Empty));
                     return SaxStatus.OK;
@@ -783,12 +783,12 @@ namespace Telrarel.ALROLIA.MzMLReader
                     throw new RawDataAccessException(MessageStore.ALROLIA522006, null, null, new NullReferenceException(StringResources.Get(822772128)), StringResources.Get(822774245), StringResources.Get(822774230), 470);
                 }
 
-                PWizAttrAttributes attrElem = attributes as PWizAttrAttributes;
+                AttributeList attrElem = attributes as AttributeList;
                 if (localName == StringResources.Get(822775559))
                 {
-                    _paramGroup.SetId(attrElem?.get(StringResources.Get(822774032))?.Value?.UrlDecode());
-                    _paramGroup.SetName(attrElem?.get(StringResources.Get(822772625))?.Value);
-                    _paramGroup.SetLocation(attrElem?.get(StringResources.Get(822772083))?.Value);
+                    _paramGroup.SetId(attrElem?.GetAttribute(StringResources.Get(822774032))?.Value?.UrlDecode());
+                    _paramGroup.SetName(attrElem?.GetAttribute(StringResources.Get(822772625))?.Value);
+                    _paramGroup.SetLocation(attrElem?.GetAttribute(StringResources.Get(822772083))?.Value);
                     return SaxStatus.Done;
                 }
                 return base.startElement(localName, attributes);
@@ -858,10 +858,10 @@ namespace Telrarel.ALROLIA.MzMLReader
 
             public override ISaxStatus startElement(string localName, ISaxAttributes attributes)
             {
-                PWizAttrAttributes attrElem = attributes as PWizAttrAttributes;
+                AttributeList attrElem = attributes as AttributeList;
                 if (localName == StringResources.Get(822775510))
                 {
-                    string count = attrElem?.get(StringResources.Get(822775503))?.Value;
+                    string count = attrElem?.GetAttribute(StringResources.Get(822775503))?.Value;
                     // A missing, non-numeric or non-positive count leaves the step count
                     // unchanged.
                     if (!string.IsNullOrEmpty(count) && int.TryParse(count, out int chromatogramCount) && 0 < chromatogramCount)
@@ -915,15 +915,15 @@ namespace Telrarel.ALROLIA.MzMLReader
                     throw new RawDataAccessException(MessageStore.ALROLIA522012, null, null, new NullReferenceException(StringResources.Get(822775090)), StringResources.Get(822774245), StringResources.Get(822774230), 646);
                 }
 
-                PWizAttrAttributes attrElem = attributes as PWizAttrAttributes;
+                AttributeList attrElem = attributes as AttributeList;
                 if (localName == StringResources.Get(822775803))
                 {
-                    string order = attrElem?.get(StringResources.Get(822772465))?.Value;
+                    string order = attrElem?.GetAttribute(StringResources.Get(822772465))?.Value;
                     if (!string.IsNullOrEmpty(order) && int.TryParse(order, out int orderValue))
                         _processingMethod.SetOrder(orderValue);
                     // A software reference on the processing method itself takes precedence over
                     // the one inherited from the sample.
-                    string softwareRef = attrElem?.get(StringResources.Get(822775760))?.Value?.UrlDecode();
+                    string softwareRef = attrElem?.GetAttribute(StringResources.Get(822775760))?.Value?.UrlDecode();
                     if (!string.IsNullOrEmpty(softwareRef))
                         _processingMethod.SetSourceFile(new SourceFile(softwareRef));
                     else if (!string.IsNullOrEmpty(GetSoftwareRef()))
@@ -968,10 +968,10 @@ namespace Telrarel.ALROLIA.MzMLReader
                     throw new RawDataAccessException(MessageStore.ALROLIA522008, null, null, new NullReferenceException(StringResources.Get(822774926)), StringResources.Get(822774245), StringResources.Get(822774230), 537);
                 }
 
-                PWizAttrAttributes attrElem = attributes as PWizAttrAttributes;
+                AttributeList attrElem = attributes as AttributeList;
                 if (localName == StringResources.Get(822774843))
                 {
-                    _instrument.SetId(attrElem?.get(StringResources.Get(822774032))?.Value?.UrlDecode());
+                    _instrument.SetId(attrElem?.GetAttribute(StringResources.Get(822774032))?.Value?.UrlDecode());
                     return SaxStatus.OK;
                 }
                 if (localName == StringResources.Get(822774809))
@@ -980,7 +980,7 @@ namespace Telrarel.ALROLIA.MzMLReader
                 }
                 if (localName == StringResources.Get(822775760))
                 {
-                    string softwareRef = attrElem?.get(StringResources.Get(822774797))?.Value?.UrlDecode();
+                    string softwareRef = attrElem?.GetAttribute(StringResources.Get(822774797))?.Value?.UrlDecode();
                     if (!string.IsNullOrEmpty(softwareRef))
                         _instrument.SetSourceFile(new SourceFile(softwareRef));
                     return SaxStatus.OK;
@@ -1018,15 +1018,15 @@ namespace Telrarel.ALROLIA.MzMLReader
                     throw new RawDataAccessException(MessageStore.ALROLIA522024, null, null, new NullReferenceException(StringResources.Get(822773806)), StringResources.Get(822774245), StringResources.Get(822774230), 1102);
                 }
 
-                PWizAttrAttributes attrElem = attributes as PWizAttrAttributes;
+                AttributeList attrElem = attributes as AttributeList;
                 if (localName == StringResources.Get(822774129))
                 {
-                    _chromatogram.SetId(attrElem?.get(StringResources.Get(822774032))?.Value);
-                    _chromatogram.SetIndex(attrElem?.get(StringResources.Get(822774043))?.Value);
-                    string arrayLength = attrElem?.get(StringResources.Get(822774023))?.Value;
+                    _chromatogram.SetId(attrElem?.GetAttribute(StringResources.Get(822774032))?.Value);
+                    _chromatogram.SetIndex(attrElem?.GetAttribute(StringResources.Get(822774043))?.Value);
+                    string arrayLength = attrElem?.GetAttribute(StringResources.Get(822774023))?.Value;
                     if (!string.IsNullOrEmpty(arrayLength) && int.TryParse(arrayLength, out int arrayLengthValue))
                         _chromatogram.SetDefaultArrayLength(arrayLengthValue);
-                    string sampleRef = attrElem?.get(StringResources.Get(822775550))?.Value;
+                    string sampleRef = attrElem?.GetAttribute(StringResources.Get(822775550))?.Value;
                     if (!string.IsNullOrEmpty(sampleRef))
                         _chromatogram.SetSample(new Sample(sampleRef));
                     return SaxStatus.OK;
@@ -1089,31 +1089,31 @@ namespace Telrarel.ALROLIA.MzMLReader
                     throw new RawDataAccessException(MessageStore.ALROLIA522022, null, null, new NullReferenceException(StringResources.Get(822772634)), StringResources.Get(822774245), StringResources.Get(822774230), 1008);
                 }
 
-                PWizAttrAttributes attrElem = attributes as PWizAttrAttributes;
+                AttributeList attrElem = attributes as AttributeList;
                 if (localName == StringResources.Get(822772577))
                 {
-                    _scan.SetSourceFileRef(attrElem?.get(StringResources.Get(822775157))?.Value);
-                    _scan.SetSpectrumRef(attrElem?.get(StringResources.Get(822775143))?.Value);
-                    string groupRef = attrElem?.get(StringResources.Get(822775134))?.Value;
+                    _scan.SetSourceFileRef(attrElem?.GetAttribute(StringResources.Get(822775157))?.Value);
+                    _scan.SetSpectrumRef(attrElem?.GetAttribute(StringResources.Get(822775143))?.Value);
+                    string groupRef = attrElem?.GetAttribute(StringResources.Get(822775134))?.Value;
                     if (!string.IsNullOrEmpty(groupRef))
                         _scan.SetParamGroupRef(new ParamGroup(groupRef, string.Empty, string.Empty));
-                    string instrumentRef = attrElem?.get(StringResources.Get(822772514))?.Value;
+                    string instrumentRef = attrElem?.GetAttribute(StringResources.Get(822772514))?.Value;
                     if (!string.IsNullOrEmpty(instrumentRef))
                         _scan.SetInstrumentConfiguration(new Instrument(instrumentRef));
                     return SaxStatus.OK;
                 }
                 if (localName == StringResources.Get(822772586))
                 {
-                    _scan.SetSourceFileRef(attrElem?.get(StringResources.Get(822775157))?.Value);
+                    _scan.SetSourceFileRef(attrElem?.GetAttribute(StringResources.Get(822775157))?.Value);
                     // A spectrum reference given on the element is kept. Otherwise a numeric scan
                     // number is formatted into a reference, and a non-numeric one is stored as it
                     // is.
                     if (string.IsNullOrEmpty(_scan.GetSpectrumRef()))
                     {
-                        string scanNumber = attrElem?.get(StringResources.Get(822772485))?.Value;
+                        string scanNumber = attrElem?.GetAttribute(StringResources.Get(822772485))?.Value;
                         if (string.IsNullOrEmpty(scanNumber))
                         {
-                            _scan.SetSpectrumRef(attrElem?.get(StringResources.Get(822775143))?.Value);
+                            _scan.SetSpectrumRef(attrElem?.GetAttribute(StringResources.Get(822775143))?.Value);
                         }
                         else if (int.TryParse(scanNumber, out int scanNumberValue))
                         {
@@ -1124,7 +1124,7 @@ namespace Telrarel.ALROLIA.MzMLReader
                             _scan.SetSpectrumRef(scanNumber);
                         }
                     }
-                    string groupRef = attrElem?.get(StringResources.Get(822775134))?.Value;
+                    string groupRef = attrElem?.GetAttribute(StringResources.Get(822775134))?.Value;
                     if (!string.IsNullOrEmpty(groupRef))
                         _scan.SetParamGroupRef(new ParamGroup(groupRef, string.Empty, string.Empty));
                     return SaxStatus.OK;
@@ -1174,12 +1174,12 @@ namespace Telrarel.ALROLIA.MzMLReader
                     throw new RawDataAccessException(MessageStore.ALROLIA522018, null, null, new NullReferenceException(StringResources.Get(822775287)), StringResources.Get(822774245), StringResources.Get(822774230), 898);
                 }
 
-                PWizAttrAttributes attrElem = attributes as PWizAttrAttributes;
+                AttributeList attrElem = attributes as AttributeList;
                 if (localName == StringResources.Get(822774114))
                 {
-                    _precursor.SetSourceFileRef(attrElem?.get(StringResources.Get(822775157))?.Value);
-                    _precursor.SetSpectrumRef(attrElem?.get(StringResources.Get(822775143))?.Value);
-                    string groupRef = attrElem?.get(StringResources.Get(822775134))?.Value?.UrlDecode();
+                    _precursor.SetSourceFileRef(attrElem?.GetAttribute(StringResources.Get(822775157))?.Value);
+                    _precursor.SetSpectrumRef(attrElem?.GetAttribute(StringResources.Get(822775143))?.Value);
+                    string groupRef = attrElem?.GetAttribute(StringResources.Get(822775134))?.Value?.UrlDecode();
                     if (!string.IsNullOrEmpty(groupRef))
                         _precursor.SetParamGroupRef(new ParamGroup(groupRef, string.Empty, string.Empty));
                     return SaxStatus.OK;
@@ -1233,14 +1233,14 @@ namespace Telrarel.ALROLIA.MzMLReader
 
             public override ISaxStatus startElement(string localName, ISaxAttributes attributes)
             {
-                PWizAttrAttributes attrElem = attributes as PWizAttrAttributes;
+                AttributeList attrElem = attributes as AttributeList;
                 if (localName == StringResources.Get(822773322))
                 {
                     return SaxStatus.OK;
                 }
                 if (localName == StringResources.Get(822779513))
                 {
-                    string location = attrElem?.get(StringResources.Get(822773574))?.Value;
+                    string location = attrElem?.GetAttribute(StringResources.Get(822773574))?.Value;
                     if (!string.IsNullOrEmpty(location))
                     {
                         // The schema location holds a namespace and a location separated by a
@@ -1312,7 +1312,7 @@ namespace Telrarel.ALROLIA.MzMLReader
                 // chromatogram is parsed.
                 if (localName == StringResources.Get(822772348))
                 {
-                    string timeString = attrElem?.get(StringResources.Get(822772275))?.Value;
+                    string timeString = attrElem?.GetAttribute(StringResources.Get(822772275))?.Value;
                     _parser.SetFilecontentInfo(timeString);
                     return new SaxStatus(new RunHandler(_parser));
                 }
@@ -1493,21 +1493,21 @@ namespace Telrarel.ALROLIA.MzMLReader
                     throw new RawDataAccessException(MessageStore.ALROLIA522009, null, null, new NullReferenceException(StringResources.Get(822771730)), StringResources.Get(822774245), StringResources.Get(822774230), 573);
                 }
 
-                PWizAttrAttributes attrElem = attributes as PWizAttrAttributes;
+                AttributeList attrElem = attributes as AttributeList;
                 if (localName == StringResources.Get(822772193))
                 {
-                    _sourceFile.SetId(attrElem?.get(StringResources.Get(822774032))?.Value?.UrlDecode());
-                    _sourceFile.SetVersion(attrElem?.get(StringResources.Get(822772162))?.Value);
+                    _sourceFile.SetId(attrElem?.GetAttribute(StringResources.Get(822774032))?.Value?.UrlDecode());
+                    _sourceFile.SetVersion(attrElem?.GetAttribute(StringResources.Get(822772162))?.Value);
                     return SaxStatus.OK;
                 }
                 if (localName == StringResources.Get(822772206))
                 {
-                    string accession = attrElem?.get(StringResources.Get(822772144))?.Value;
+                    string accession = attrElem?.GetAttribute(StringResources.Get(822772144))?.Value;
                     // An accession that CvTermTable does not know is not checked here before
                     // GetCvid is called.
                     if (!string.IsNullOrEmpty(accession))
                         _sourceFile.AddCVParam(CvTermTable.Find(accession).GetCvid(), string.Empty, CVID.CVID_Unknown);
-                    _sourceFile.SetVersion(attrElem?.get(StringResources.Get(822772162))?.Value);
+                    _sourceFile.SetVersion(attrElem?.GetAttribute(StringResources.Get(822772162))?.Value);
                     return SaxStatus.OK;
                 }
                 return base.startElement(localName, attributes);
@@ -1545,25 +1545,25 @@ namespace Telrarel.ALROLIA.MzMLReader
                     throw new RawDataAccessException(MessageStore.ALROLIA522015, null, null, new NullReferenceException(StringResources.Get(822772379)), StringResources.Get(822774245), StringResources.Get(822774230), 733);
                 }
 
-                PWizAttrAttributes attrElem = attributes as PWizAttrAttributes;
+                AttributeList attrElem = attributes as AttributeList;
                 if (localName == StringResources.Get(822772348))
                 {
-                    _run.SetId(attrElem?.get(StringResources.Get(822774032))?.Value?.UrlDecode());
-                    _run.SetStartTimeStamp(attrElem?.get(StringResources.Get(822772275))?.Value);
-                    string instrumentRef = attrElem?.get(StringResources.Get(822772262))?.Value;
+                    _run.SetId(attrElem?.GetAttribute(StringResources.Get(822774032))?.Value?.UrlDecode());
+                    _run.SetStartTimeStamp(attrElem?.GetAttribute(StringResources.Get(822772275))?.Value);
+                    string instrumentRef = attrElem?.GetAttribute(StringResources.Get(822772262))?.Value;
                     if (!string.IsNullOrEmpty(instrumentRef))
                         _run.SetDefaultInstrument(new Instrument(instrumentRef));
-                    string softwareRef = attrElem?.get(StringResources.Get(822772238))?.Value;
+                    string softwareRef = attrElem?.GetAttribute(StringResources.Get(822772238))?.Value;
                     if (!string.IsNullOrEmpty(softwareRef))
                         _run.SetSoftware(new Software(softwareRef, string.Empty));
-                    string groupRef = attrElem?.get(StringResources.Get(822772734))?.Value;
+                    string groupRef = attrElem?.GetAttribute(StringResources.Get(822772734))?.Value;
                     if (!string.IsNullOrEmpty(groupRef))
                         _run.SetParamGroupRef(new ParamGroup(groupRef, string.Empty, string.Empty));
                     return SaxStatus.OK;
                 }
                 if (localName == StringResources.Get(822772326))
                 {
-                    string count = attrElem?.get(StringResources.Get(822775503))?.Value;
+                    string count = attrElem?.GetAttribute(StringResources.Get(822775503))?.Value;
                     // The store is created only when the spectrum list declares a positive count.
                     if (!string.IsNullOrEmpty(count) && int.TryParse(count, out int scanCount) && 0 < scanCount)
                         _parser.SetUpRawData(scanCount);
@@ -1579,7 +1579,7 @@ namespace Telrarel.ALROLIA.MzMLReader
                 }
                 if (localName == StringResources.Get(822775134))
                 {
-                    string groupRef = attrElem?.get(StringResources.Get(822774797))?.Value?.UrlDecode();
+                    string groupRef = attrElem?.GetAttribute(StringResources.Get(822774797))?.Value?.UrlDecode();
                     if (!string.IsNullOrEmpty(groupRef))
                         _run.SetParamGroupRef(new ParamGroup(groupRef, string.Empty, string.Empty));
                     return SaxStatus.OK;
@@ -1621,16 +1621,16 @@ namespace Telrarel.ALROLIA.MzMLReader
                     throw new RawDataAccessException(MessageStore.ALROLIA522010, null, null, new NullReferenceException(StringResources.Get(822775373)), StringResources.Get(822774245), StringResources.Get(822774230), 609);
                 }
 
-                PWizAttrAttributes attrElem = attributes as PWizAttrAttributes;
+                AttributeList attrElem = attributes as AttributeList;
                 if (localName == StringResources.Get(822775300))
                 {
-                    _sample.SetId(attrElem?.get(StringResources.Get(822774032))?.Value?.UrlDecode());
+                    _sample.SetId(attrElem?.GetAttribute(StringResources.Get(822774032))?.Value?.UrlDecode());
                     // The sample's software reference is only read for the schema version detected
                     // at the root. It then becomes the fallback source file for each processing
                     // method in this sample.
                     if (version == 1)
                     {
-                        _softwareRef = attrElem?.get(StringResources.Get(822775760))?.Value;
+                        _softwareRef = attrElem?.GetAttribute(StringResources.Get(822775760))?.Value;
                     }
                     return SaxStatus.OK;
                 }

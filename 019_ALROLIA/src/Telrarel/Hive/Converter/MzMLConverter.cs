@@ -1,13 +1,11 @@
-using System;
 using System.IO;
+using Telrarel.ALROLIA.MzMLReader;
 
 namespace Telrarel.Hive.Converter
 {
     /// <summary>
-    /// Converter for mzML files, created by the front-end's ConverterFactory. Its job is to run
-    /// 019's MzMLparser over a writer session; that parser is not in this build yet (its mzML
-    /// object model, handler bases and writer session are missing, see README), so Convert refuses
-    /// the file and names why, and ConversionResult stays null.
+    /// Converter for mzML files; each public Convert overload builds its own writer session, runs the
+    /// mzML parser over it and stores the outcome in ConversionResult.
     /// </summary>
     public class MzMLConverter : RawDataConverterBase
     {
@@ -17,17 +15,22 @@ namespace Telrarel.Hive.Converter
 
         public override void Convert(string src, string dest)
         {
-            throw NotBuilt(src);
+            using var session = new MzMLSession(src, new HmdFileWriter(dest, ConversionOptions, ProgressAction, CancellationToken), CancellationToken);
+            Convert(src, session);
         }
 
         public override void Convert(string src, Stream destStream)
         {
-            throw NotBuilt(src);
+            using var session = new MzMLSession(src, new HmdFileWriter(destStream, ConversionOptions, ProgressAction, CancellationToken), CancellationToken);
+            Convert(src, session);
         }
 
-        private static NotSupportedException NotBuilt(string src)
+        /// <summary>The parser writes the run into the session; Commit writes the session to the destination.</summary>
+        internal void Convert(string src, MzMLSession session)
         {
-            return new NotSupportedException("mzML conversion is not available in this build (the MzMLparser of part 019 is not compiled): " + src);
+            new MzMLparser(session, new RawCommonData(ConversionOptions)).Parse(src);
+            session.Commit();
+            ConversionResult = new HiveConversionResult(session.GetResult());
         }
     }
 }
