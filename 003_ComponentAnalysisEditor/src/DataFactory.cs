@@ -4,6 +4,8 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using Arction.Wpf.Charting;
+using Shimadzu.LabSolutions.IO.Data;
+using Shimadzu.LabSolutions.IO.Generic;
 using SpreadsheetGear;
 using Telrarel.Hive;
 using Telrarel.Hive.DataAccess;
@@ -153,6 +155,45 @@ namespace ComponentAnalysisEditor
                     a.ChromatogramPointCollection.Select(p => new SeriesPoint(p.RetentionTime, p.Intensity)).ToArray()));
                 return new Sample(measurement.SampleName ?? Path.GetFileNameWithoutExtension(path), DataFactory.ToCompoundData(series));
             }
+        }
+    }
+
+    /// <summary>
+    /// Reads the detector chromatograms of a LabSolutions data file: each PDA extraction
+    /// wavelength, then each LSS parameter channel (times in ms, shown in minutes).
+    /// </summary>
+    class LcdDataReader : IDataReader
+    {
+        public Sample Read(string path)
+        {
+            var lss = new DataObject(path).LSSData;
+            var series = new List<(string, string, string, SeriesPoint[])>();
+            if (lss.PDAParam.GetWholeMultiCRTable(out var table) == IoModuleResult.Success && table?.Table != null)
+            {
+                foreach (var row in table.Table)
+                {
+                    if (lss.PDAChromatogram.GetPDAChromatogramAdvanced(out var chromatogram, row.Derivative.c_wave, row.Derivative.bandwidth, false) == IoModuleResult.Success)
+                    {
+                        series.Add(($"PDA {row.Derivative.c_wave / 100.0} nm", "", "", ToPoints(chromatogram)));
+                    }
+                }
+            }
+            if (lss.LSSDetChInfo.GetChromatogramParameterIDList(out var ids) == IoModuleResult.Success)
+            {
+                foreach (var id in ids)
+                {
+                    if (lss.LSSChromatogram.GetLSSChromatogramFromParameterIDAdvanced(out var chromatogram, id, false) == IoModuleResult.Success)
+                    {
+                        series.Add((id.DataName, "", "", ToPoints(chromatogram)));
+                    }
+                }
+            }
+            return series.Count == 0 ? null : new Sample(Path.GetFileNameWithoutExtension(path), DataFactory.ToCompoundData(series));
+        }
+
+        private static SeriesPoint[] ToPoints(Shimadzu.LabSolutions.IO.Generic.LSSChromatogramObject chromatogram)
+        {
+            return chromatogram.ChromList.Select((y, i) => new SeriesPoint((chromatogram.StartRT + i * chromatogram.Interval) / 60000.0, y * chromatogram.IntensityMultiplier)).ToArray();
         }
     }
 

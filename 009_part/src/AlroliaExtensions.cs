@@ -12,29 +12,24 @@ internal static class AlroliaExtensions
             // function type.
             if(branotorFunction.IsMRM)
             {
-                return AlroliaAnalysisTypes.MRM;
+                return AlroliaAnalysisTypes.Quan;
             }
 
             switch (((BRANOTOR_Function)branotorFunction).FuncType)
             {
-                case BRANOTOR_FUNC_TYPE.MS1_SCAN:
-                case BRANOTOR_FUNC_TYPE.MS2_SCAN:
-                    return AlroliaAnalysisTypes.Scan;
+                case BRANOTOR_FUNC_TYPE.BRANOTOR_FUNC_MS:
+                    return AlroliaAnalysisTypes.Qual;
 
-                case BRANOTOR_FUNC_TYPE.MS1_TIC:
-                    return AlroliaAnalysisTypes.RecalculatedScan;
+                case BRANOTOR_FUNC_TYPE.BRANOTOR_FUNC_ANALOG:
+                    return AlroliaAnalysisTypes.Analog;
 
-                // All photodiode-array function types map to MS3D, matching the MS3D detector in
+                // The photodiode-array function type maps to DAD, matching the DAD detector in
                 // GetDetectorAndQuanTypes.
-                case BRANOTOR_FUNC_TYPE.PDA_3D:
-                case BRANOTOR_FUNC_TYPE.PDA_ABS:
-                case BRANOTOR_FUNC_TYPE.PDA_PHOT:
-                case BRANOTOR_FUNC_TYPE.PDA_FLUORE:
-                case BRANOTOR_FUNC_TYPE.PDA_OTHER:
-                    return AlroliaAnalysisTypes.MS3D;
+                case BRANOTOR_FUNC_TYPE.BRANOTOR_FUNC_PDA:
+                    return AlroliaAnalysisTypes.DAD;
                     
                 default:
-                    return AlroliaAnalysisTypes.None;
+                    return AlroliaAnalysisTypes.NA;
             }
     }
 
@@ -42,24 +37,19 @@ internal static class AlroliaExtensions
     {
         switch (((BRANOTOR_Function)branotorFunction).FuncType)
         {
-            case BRANOTOR_FUNC_TYPE.MS1_SCAN:
-            case BRANOTOR_FUNC_TYPE.MS2_SCAN:
+            case BRANOTOR_FUNC_TYPE.BRANOTOR_FUNC_MS:
                 return (AlroliaDetectorTypes.MS, branotorFunction.GetQuanType());
 
-            // A TIC function is treated as a UV detector with no quan type. This pairs with
-            // RecalculatedScan in GetAnalysisType.
-            case BRANOTOR_FUNC_TYPE.MS1_TIC:
-                return (AlroliaDetectorTypes.UV, AlroliaQuanAnalysisTypes.None);
+            // A TIC (analog) function is treated as an analog detector with no quan type. This pairs
+            // with Analog in GetAnalysisType.
+            case BRANOTOR_FUNC_TYPE.BRANOTOR_FUNC_ANALOG:
+                return (AlroliaDetectorTypes.Analog, AlroliaQuanAnalysisTypes.None);
 
-            case BRANOTOR_FUNC_TYPE.PDA_3D:
-            case BRANOTOR_FUNC_TYPE.PDA_ABS:
-            case BRANOTOR_FUNC_TYPE.PDA_PHOT:
-            case BRANOTOR_FUNC_TYPE.PDA_FLUORE:
-            case BRANOTOR_FUNC_TYPE.PDA_OTHER:
-                return (AlroliaDetectorTypes.MS3D, AlroliaQuanAnalysisTypes.None);
+            case BRANOTOR_FUNC_TYPE.BRANOTOR_FUNC_PDA:
+                return (AlroliaDetectorTypes.DAD, AlroliaQuanAnalysisTypes.None);
 
             default:
-                return (AlroliaDetectorTypes.None, AlroliaQuanAnalysisTypes.None);
+                return (AlroliaDetectorTypes.NA, AlroliaQuanAnalysisTypes.None);
         }
     }
 
@@ -80,16 +70,16 @@ internal static class AlroliaExtensions
             //Q3が入ってない場合はQual
             if (q3Val == 0)
             {
-                return AlroliaQuanAnalysisTypes.Qual;
+                return AlroliaQuanAnalysisTypes.SIM;
             }
             else
             {
-                return AlroliaQuanAnalysisTypes.Quan;
+                return AlroliaQuanAnalysisTypes.SRM;
             }
         }
         else
         {
-            return AlroliaQuanAnalysisTypes.Qual;
+            return AlroliaQuanAnalysisTypes.SIM;
         }
     }
 
@@ -97,14 +87,14 @@ internal static class AlroliaExtensions
     {
         switch (msPolarity)
         {
-            case MsPolarity.Pos:
-                return AlroliaPolarityTypes.Pos;
-            case MsPolarity.Neg:
-                return AlroliaPolarityTypes.Neg;
-            case MsPolarity.AnyType:
-                return AlroliaPolarityTypes.AnyType;
+            case MsPolarity.Positive:
+                return AlroliaPolarityTypes.Positive;
+            case MsPolarity.Negative:
+                return AlroliaPolarityTypes.Negative;
+            case MsPolarity.Both:
+                return AlroliaPolarityTypes.Both;
             default:
-                return AlroliaPolarityTypes.None;
+                return AlroliaPolarityTypes.NA;
         }
     }
 
@@ -117,19 +107,19 @@ internal static class AlroliaExtensions
     {
         if (string.IsNullOrWhiteSpace(funcName))
         {
-            return AlroliaPolarityTypes.None;
+            return AlroliaPolarityTypes.NA;
         }
 
         // "acquired" is matched case-insensitively, but "alf" and "a3msm" below are
         // case-sensitive.
         if (funcName.ToLower().Contains("acquired"))
         {
-            return AlroliaPolarityTypes.AnyType;
+            return AlroliaPolarityTypes.Both;
         }
 
         if (funcName.Contains("alf") && funcName.Contains("a3msm"))
         {
-            return AlroliaPolarityTypes.AnyType;
+            return AlroliaPolarityTypes.Both;
         }
 
         // Only the first character decides, so "+Scan" and "Positive" give Pos, and "neg" gives
@@ -142,16 +132,16 @@ internal static class AlroliaExtensions
             case '+':
             // the like to be "P"
             case 'p':
-                return AlroliaPolarityTypes.Pos;
+                return AlroliaPolarityTypes.Positive;
 
             // [-]  or the like
             case '-':
             // the like to be "N"
             case 'n':
-                return AlroliaPolarityTypes.Neg;
+                return AlroliaPolarityTypes.Negative;
 
             default:
-                return AlroliaPolarityTypes.None;
+                return AlroliaPolarityTypes.NA;
         }
     }
 
@@ -164,14 +154,14 @@ internal static class AlroliaExtensions
         {
             // [+]  or the like
             case '+':
-                return AlroliaPolarityTypes.Pos;
+                return AlroliaPolarityTypes.Positive;
 
             // [-]  or the like
             case '-':
-                return AlroliaPolarityTypes.Neg;
+                return AlroliaPolarityTypes.Negative;
 
             default:
-                return AlroliaPolarityTypes.None;
+                return AlroliaPolarityTypes.NA;
         }
     }
 

@@ -234,7 +234,7 @@ internal sealed partial class AlroliaFileImporter : AlroliaBaseWriter
             // negative retrieval yields at least one scan. Otherwise every MS scan function
             // counts.
             if (Controller.Option.AlroliaMsExtract is true && detType == AlroliaDetectorTypes.MS &&
-                analysisType == AlroliaAnalysisTypes.Scan)
+                analysisType == AlroliaAnalysisTypes.Qual)
             {
                 if (Controller.Option.ConvertPosNegWavelengthData)
                 {
@@ -255,30 +255,30 @@ internal sealed partial class AlroliaFileImporter : AlroliaBaseWriter
                 }
             }
 
-            if (Controller.Option.Tc_AlroliaMsExtract is true && detType == AlroliaDetectorTypes.MS && analysisType == AlroliaAnalysisTypes.MRM)
+            if (Controller.Option.Tc_AlroliaMsExtract is true && detType == AlroliaDetectorTypes.MS && analysisType == AlroliaAnalysisTypes.Quan)
             {
                 // Qual is tested first. Each MRM function adds at most one chromatogram, and only
                 // when the option for its own quan type is set.
-                if (Controller.Option.Tc_GetMrmQual is true && quanType == AlroliaQuanAnalysisTypes.Qual)
+                if (Controller.Option.Tc_GetMrmQual is true && quanType == AlroliaQuanAnalysisTypes.SIM)
                 {
                     var countMRM = ChromatogramCount;
                     ChromatogramCount = countMRM + 1;
                 }
                 //TCに関してはGetMrmQuanAndQualを無視する
-                else if (Controller.Option.Tc_GetMrmQuan is true && quanType == AlroliaQuanAnalysisTypes.Quan)
+                else if (Controller.Option.Tc_GetMrmQuan is true && quanType == AlroliaQuanAnalysisTypes.SRM)
                 {
                     var countMRM = ChromatogramCount;
                     ChromatogramCount = countMRM + 1;
                 }
             }
 
-            if(Controller.Option.Tc_AlroliaRecScanExtract is true && detType == AlroliaDetectorTypes.UV)
+            if(Controller.Option.Tc_AlroliaRecScanExtract is true && detType == AlroliaDetectorTypes.Analog)
             {
                 var countUVData = SpectrumCount;
                 SpectrumCount = countUVData + 1;
             }
 
-            if (Controller.Option.Tc_AlroliaStaExtract is true && detType == AlroliaDetectorTypes.MS3D)
+            if (Controller.Option.Tc_AlroliaStaExtract is true && detType == AlroliaDetectorTypes.DAD)
             {
                 var countMsData = Ms3dCount;
                 Ms3dCount = countMsData + 1;
@@ -298,16 +298,16 @@ internal sealed partial class AlroliaFileImporter : AlroliaBaseWriter
 
             switch (rfunc.GetAnalysisType())
             {
-                case AlroliaAnalysisTypes.Scan when Controller.Option.AlroliaMsExtract is true:
+                case AlroliaAnalysisTypes.Qual when Controller.Option.AlroliaMsExtract is true:
                     AddInfoMassSpectrum(rfunc, ref counter);
                     break;
-                case AlroliaAnalysisTypes.MRM when Controller.Option.Tc_AlroliaMsExtract is true:
+                case AlroliaAnalysisTypes.Quan when Controller.Option.Tc_AlroliaMsExtract is true:
                     AddInfoMultiChromatogram(rfunc, ref counter);
                     break;
-                case AlroliaAnalysisTypes.RecalculatedScan when Controller.Option.Tc_AlroliaRecScanExtract is true:
+                case AlroliaAnalysisTypes.Analog when Controller.Option.Tc_AlroliaRecScanExtract is true:
                     AddInfoSpectrum(rfunc, ref counter);
                     break;
-                case AlroliaAnalysisTypes.MS3D when Controller.Option.Tc_AlroliaStaExtract is true:
+                case AlroliaAnalysisTypes.DAD when Controller.Option.Tc_AlroliaStaExtract is true:
                     AddInfoMass3dSpectrum(rfunc, ref counter);
                     break;
             }
@@ -333,7 +333,7 @@ internal sealed partial class AlroliaFileImporter : AlroliaBaseWriter
         var data = rfunc.RetrieveRange_Raw(false);
 
         chromN2.RtRange = data.Summary.RTrange.ToValueRange();
-        chromN2.Detector = AlroliaDetectorTypes.UV;
+        chromN2.Detector = AlroliaDetectorTypes.Analog;
         chromN2.SetIfNotNull(TcChromDataKeys.Description, rfunc.Description);
 
         // EntrySize must be set before Commit. It matches the number of timepoints written below.

@@ -38,11 +38,11 @@ internal sealed class QuantitativeAnalysis : HiveDataCore, QuanFunctionRecord
 
         if (Detector == AlroliaDetectorTypes.MS)
         {
-            HiveDataFileList.Instance.Add(Type, AlroliaAnalysisTypes.MRM);
+            HiveDataFileList.Instance.Add(Type, AlroliaAnalysisTypes.Quan);
         }
         else
         {
-            HiveDataFileList.Instance.Add(Type, AlroliaAnalysisTypes.MS3D);
+            HiveDataFileList.Instance.Add(Type, AlroliaAnalysisTypes.DAD);
         }
     }
 

@@ -21,45 +21,17 @@ internal static partial class StringTable
 
 /// <summary>
 /// The buffer of values that the string table folds into its key. It is reached only after the
-/// (absent) string resource has been opened; it yields its count of values from its seed.
+/// (absent) string resource has been opened; it is here for the build only and yields nothing.
 /// </summary>
 internal sealed class PointBuffer : IRecordCollection<int>
 {
-    private readonly int count;
-
     public PointBuffer(int count)
     {
-        this.count = count;
     }
 
     public int Seed { get; set; }
 
-    public IValueSource<int> GetEnumerator() => new Source(this);
+    public IValueSource<int> GetEnumerator() => throw new NotSupportedException();
 
     IRecordReader IRecordSource.GetReader() => GetEnumerator();
-
-    private sealed class Source : IValueSource<int>
-    {
-        private readonly PointBuffer owner;
-        private int position = -1;
-
-        public Source(PointBuffer owner)
-        {
-            this.owner = owner;
-        }
-
-        public bool HasNextRecord() => ++position < owner.count;
-
-        public int ReadValue() => owner.Seed + position;
-
-        object IRecordReader.ReadValue() => ReadValue();
-
-        public void Reset() => position = -1;
-
-        public void Refresh() => Reset();
-
-        public void Dispose()
-        {
-        }
-    }
 }

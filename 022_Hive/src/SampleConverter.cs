@@ -123,7 +123,7 @@ internal sealed class SampleConverter : DataWriterBase
 
         #region HmtSampleSpotFilePropertyGroupの書き込み
         KnownPropertyWriter.SetProperty(sampleSpotInfo, MessageStore.CoreManufacturerPname, MessageStore.Core);
-        KnownPropertyWriter.SetProperty(sampleSpotInfo, MessageStore.InstrumentManufacturer, AlroliaInstrumentManufacturers.SciexInstruments);
+        KnownPropertyWriter.SetProperty(sampleSpotInfo, MessageStore.InstrumentManufacturer, AlroliaInstrumentManufacturers.SCIEX);
         KnownPropertyWriter.SetProperty(sampleSpotInfo, MessageStore.SampleId, _sample.UserSampleId);
         KnownPropertyWriter.SetProperty(sampleSpotInfo, MessageStore.SampleName, _sample.SampleName);
         KnownPropertyWriter.SetProperty(sampleSpotInfo, MessageStore.Comment, _sample.SampleComment);
@@ -320,7 +320,7 @@ internal sealed class SampleConverter : DataWriterBase
         chromatogramIndex += 1;
         IExperimentWriter experimentWriter = dataWriter.CreateExperimentWriter(chromatogramIndex);
         experimentWriter.BeginExperiment();
-        experimentWriter.SetDetectorType(AlroliaDetectorTypes.Ms);
+        experimentWriter.SetDetectorType(AlroliaDetectorTypes.MS);
         // The spectrum count is passed as the sample rate; the writer derives its progress
         // interval from it.
         experimentWriter.SetSampleRateMs(spectrumCount);
@@ -348,8 +348,8 @@ internal sealed class SampleConverter : DataWriterBase
         detectorWriter.BeginExperiment();
         // Even though this is the UV detector, the detector type is MS and UV is given only as the
         // quan analysis type.
-        detectorWriter.SetDetectorType(AlroliaDetectorTypes.Ms);
-        detectorWriter.SetQuanAnalysisType(AlroliaQuanAnalysisTypes.Uv);
+        detectorWriter.SetDetectorType(AlroliaDetectorTypes.MS);
+        detectorWriter.SetQuanAnalysisType(AlroliaQuanAnalysisTypes.NA);
         detectorWriter.FlushRecordCache();
         detectorWriter.EndExperiment();
     }

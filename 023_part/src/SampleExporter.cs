@@ -166,7 +166,7 @@ internal sealed class SampleExporter : SampleProcessorBase
     {
         SampleInfo details = sample.Details;
         MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.jr(-1457180312), StringLookup.jr(-1457183224));
-        MetadataHelper.pg<AlroliaInstrumentManufacturers>((IMetadataTarget)sampleWriter, StringLookup.jr(-1457178914), AlroliaInstrumentManufacturers.Sciex);
+        MetadataHelper.pg<AlroliaInstrumentManufacturers>((IMetadataTarget)sampleWriter, StringLookup.jr(-1457178914), AlroliaInstrumentManufacturers.SCIEX);
         MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.jr(-1457180358), details.SampleName);
         MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.jr(-1457180371), details.SampleID);
         string methodName = null;
@@ -667,7 +667,7 @@ internal sealed class SampleExporter : SampleProcessorBase
                     double[] yValues = ((Clearcore2.Data.XYData)chromatogram).GetActualYValues();
                     AlroliaValueRange<double> timeRange = new AlroliaValueRange<double>(xValues);
                     mrmWriter.__n4fa881b8cbbd9477d2894a0d(timeRange);
-                    mrmWriter.__n52f3f396563888e32f698920(AlroliaQuanAnalysisTypes.MRM);
+                    mrmWriter.__n52f3f396563888e32f698920(AlroliaQuanAnalysisTypes.SRM);
                     // A null ID is passed through as null. Otherwise it is trimmed.
                     MetadataHelper.pg((IMetadataTarget)mrmWriter, StringLookup.jr(-1457178817), mrmRange.ID?.Trim());
                     MetadataHelper.pg((IMetadataTarget)mrmWriter, StringLookup.jr(-1457183491), ((Clearcore2.Data.XYDataInfo)((Clearcore2.Data.MSExperimentData)chromatogram).Info).GetDescription(false));
@@ -729,7 +729,7 @@ internal sealed class SampleExporter : SampleProcessorBase
             detectorIndex++;
             dadWriter = fileWriter.__n054c6a3c7d05a0df484966c8(detectorIndex);
             dadWriter.__n93663d32fa1862eee41085b9();
-            dadWriter.__n83c411b5785005c9b4b6d17d(AlroliaDetectorTypes.PDA);
+            dadWriter.__n83c411b5785005c9b4b6d17d(AlroliaDetectorTypes.DAD);
             // The declared spectrum count is taken from the DAD sample before any spectrum is
             // read.
             dadWriter.__n97ad56ca5cb448c67c1976dd((uint)sample.DADSample.NumberOfSpectra);
@@ -871,7 +871,7 @@ internal sealed class SampleExporter : SampleProcessorBase
             return AlroliaPolarityTypes.Positive;
         }
         // Any polarity other than positive or negative maps to no polarity.
-        return AlroliaPolarityTypes.NoPolarity;
+        return AlroliaPolarityTypes.NA;
     }
 
     protected override void Dispose(bool disposing)

@@ -61,7 +61,7 @@ namespace Telrarel.BRANOTOR.Tests
             // The existing file is neither overwritten nor a multi-measurement file to append to.
             ABFConverterResult result = new ABFCvtClientProc(RawFileType.TestConversionServer).ConvertOneToAppend(src, dest);
             Assert.True(result.IsError);
-            Assert.Contains("Append", result.Message);
+            Assert.Contains("Cannot append", result.Message);
 
             var bw = new BackgroundWorker { WorkerSupportsCancellation = true };
             bw.CancelAsync();

@@ -35,7 +35,7 @@ public class AgilentChemStationTests : IDisposable
     {
         WriteFile("DAD1.CH", 1, w => { w.Write(0.1); w.Write(2.0); });
         var converter = (IRawDataConverter)new AgilentChemStationConverter { ConversionOptions = new RawDataDefaultConversionOptions { FileFormatVersion = 3 } };
-        Assert.ThrowsAny<Exception>(() => converter.Convert(dir, Path.Combine(dir, "out.hmd")));
+        Assert.Throws<TypeInitializationException>(() => converter.Convert(dir, Path.Combine(dir, "out.hmd")));
     }
 
     [Fact]

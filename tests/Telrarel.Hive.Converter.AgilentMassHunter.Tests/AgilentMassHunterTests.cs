@@ -29,7 +29,7 @@ public class AgilentMassHunterTests : IDisposable
     public void ConvertStopsAtTheHiddenHiveHeader()
     {
         var converter = (IRawDataConverter)new AgilentMassHunterConverter { ConversionOptions = new RawDataDefaultConversionOptions() };
-        Assert.ThrowsAny<Exception>(() => converter.Convert(dir, Path.Combine(dir, "out.hmd")));
+        Assert.Throws<TypeInitializationException>(() => converter.Convert(dir, Path.Combine(dir, "out.hmd")));
     }
 
     /// <summary>

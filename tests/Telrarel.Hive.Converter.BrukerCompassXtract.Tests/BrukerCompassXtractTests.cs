@@ -31,7 +31,7 @@ public class BrukerCompassXtractTests : IDisposable
     public void ConvertStopsAtTheHiddenHiveHeader()
     {
         var converter = new BrukerCompassXtractConverter { ConversionOptions = new RawDataDefaultConversionOptions() };
-        Assert.ThrowsAny<Exception>(() => converter.Convert(dir, Path.Combine(dir, "out.hmd")));
+        Assert.Throws<TypeInitializationException>(() => converter.Convert(dir, Path.Combine(dir, "out.hmd")));
     }
 
     /// <summary>

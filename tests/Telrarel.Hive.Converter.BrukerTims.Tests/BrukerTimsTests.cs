@@ -38,7 +38,7 @@ public class BrukerTimsTests : IDisposable
         WriteFrames((1, new[] { new uint[] { 10, 5 } }, new uint[0]));
         var converter = new BrukerTimsConverter { ConversionOptions = new RawDataDefaultConversionOptions() };
         // The .hmd signature of the writer and the file names of the reader are hidden strings.
-        Assert.ThrowsAny<Exception>(() => converter.Convert(dir, Path.Combine(dir, "out.hmd")));
+        Assert.Throws<TypeInitializationException>(() => converter.Convert(dir, Path.Combine(dir, "out.hmd")));
         Assert.Null(converter.ConversionResult);
     }
 

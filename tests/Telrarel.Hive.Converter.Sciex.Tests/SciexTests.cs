@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using Clearcore2.Data;
 using Telrarel.ALROLIA.Common;
 using Telrarel.Hive.Converter;
@@ -10,8 +11,11 @@ using Xunit;
 
 public class SciexTests
 {
-    /// <summary>Function names of the first measurement of a header-less .hmd stream, and the measurement count.</summary>
-    private static (int Count, List<string> Names) ReadBack(byte[] data)
+    /// <summary>
+    /// Function names of the first measurement of a header-less .hmd stream, the measurement count, and the
+    /// retention times of its spectra in the order their data was written.
+    /// </summary>
+    private static (int Count, List<string> Names, double[] SpectrumTimes) ReadBack(byte[] data)
     {
         var reader = new HiveStreamReader(new MemoryStream(data));
         reader.SetFormatVersion(VersionChecker.GetRequiredVersion());
@@ -25,13 +29,29 @@ public class SciexTests
         long section = reader.GetAbsolutePosition();
         reader.ReadVarUInt32();
         var names = new List<string>();
+        var spectra = new List<(long Offset, double Time)>();
         foreach (long f in reader.ReadInt64Array())
         {
             reader.Seek(section + f, 0);
             reader.ExpectSymbol(HiveSymbols.BeginOfFunctionDescription);
             names.Add(reader.ReadString());
+            if (names[^1].StartsWith("TIC")) continue;
+            while (reader.IsPositiveFixInt()) { reader.ReadSmallUInt(); reader.ReadTypedValue(out _); }
+            reader.ExpectSymbol(HiveSymbols.EndOfFunctionDescription);
+            reader.ExpectSymbol(HiveSymbols.BeginOfSpectrumIndexBlock);
+            uint items = reader.ReadVarUInt32();
+            for (int i = 0; i < items; i++)
+            {
+                long offset = reader.ReadInt64();
+                reader.ExpectSymbol(HiveSymbols.BeginOfSpectrumDescription);
+                reader.ReadSmallUInt();
+                reader.ReadTypedValue(out object time);
+                spectra.Add((offset, (double)time));
+                while (reader.IsPositiveFixInt()) { reader.ReadSmallUInt(); reader.ReadTypedValue(out _); }
+                reader.ExpectSymbol(HiveSymbols.EndOfSpectrumDescription);
+            }
         }
-        return (index.BlockCount(), names);
+        return (index.BlockCount(), names, spectra.OrderBy(p => p.Offset).Select(p => p.Time).ToArray());
     }
 
     // Job: a .wiff2 file whose two experiments (MS1 and product ion) are merged by retention time, one sample.
@@ -48,9 +68,63 @@ public class SciexTests
         {
             converter.Convert(src, writer);
         }
-        var (count, names) = ReadBack(ms.ToArray());
+        var (count, names, times) = ReadBack(ms.ToArray());
         Assert.Equal(1, count);
         Assert.Equal(new[] { "MS1+", "MS2+", "TIC", "TIC MS1" }, names);
+        Assert.Equal(new[] { 0.10, 0.20, 0.30 }, times.Select(t => Math.Round(t, 2)));
+        File.Delete(src);
+    }
+
+    // Job: a .wiff batch (two samples; MS and product-ion scans, one MRM, one DAD channel) as HmdConverter calls the
+    // converter. It reaches the WIFF reader (SampleExporter) and stops there at the hidden Clearcore2 licence key
+    // (StringLookup.jr: no string resource is shipped); every later step of the reader names hidden strings too.
+    [Fact]
+    public void ConvertWiffReachesTheWiffReaderAndStopsAtItsHiddenKey()
+    {
+        string src = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".wiff");
+        var sample = new[] { "EXPERIMENT MS Profile + 100 300", "SCAN 0.10 1", "200.00 0", "200.01 50", "200.02 0",
+            "EXPERIMENT Product Profile + 50 300", "SCAN 0.15 2 445.1 30", "150.00 0", "150.01 20", "150.02 0",
+            "EXPERIMENT MRM Mrm + 0 0", "RANGE MRM 445.1 300.2 t1", "0.1 5", "0.2 7", "DAD", "SPECTRUM 0.1", "254 0.5", "280 0.7" };
+        File.WriteAllLines(src, new[] { "#WIFF 1", "SAMPLE one", "SampleID=1" }.Concat(sample).Concat(new[] { "SAMPLE two" }).Concat(sample));
+        var converter = new SciexWiffConverter { ConversionOptions = new RawDataDefaultConversionOptions() };
+        using (var writer = new HmdFileWriter(new MemoryStream(), converter.ConversionOptions, false))
+        {
+            Exception error = Record.Exception(() => converter.Convert(src, writer));
+            Assert.NotNull(error);
+            Assert.Contains("StringLookup.GetString", error.StackTrace);
+            Assert.Contains("SampleExporter..ctor", error.StackTrace);
+        }
+        File.Delete(src);
+    }
+
+    // The step of the .wiff job that runs behind the hidden strings: the DAD channel of a sample. The exporter is
+    // set up as its constructor does after the licence-key lookup (rd with the file writer); it writes the DAD
+    // spectra of the open sample as one DAD function.
+    [Fact]
+    public void WiffDadChannelIsWrittenAsDadSpectra()
+    {
+        string src = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".wiff");
+        File.WriteAllLines(src, new[] { "#WIFF 1", "SAMPLE one", "DAD", "SPECTRUM 0.1", "254 0.5", "280 0.7", "SPECTRUM 0.2", "254 0.6", "280 0.8" });
+        var sample = Clearcore2.Data.AnalystDataProvider.AnalystDataProviderFactory.CreateBatch(src, null).GetSample(0);
+        var ms = new MemoryStream();
+        using (var writer = new HmdFileWriter(ms, new RawDataDefaultConversionOptions(), false))
+        {
+            var fileWriter = new HmdRawDataWriter(writer);
+            var exporter = (SampleExporter)RuntimeHelpers.GetUninitializedObject(typeof(SampleExporter));
+            exporter.rd(fileWriter);
+            exporter.rv(1);
+            AlroliaSampleWriter sampleWriter = fileWriter.__n3929d78d2df7bb7b5e45e7a1(1);
+            sampleWriter.__n93663d32fa1862eee41085b9();
+            sampleWriter.__n020a6e516c6b4f1cd3439a54();
+            int detectorIndex = 0;
+            exporter.WriteDetectorChannels(sample, ref detectorIndex);
+            sampleWriter.__n2dead27ede28b1a5ccc22671();
+            fileWriter.__n2dead27ede28b1a5ccc22671();
+            Assert.Equal(1, detectorIndex);
+        }
+        var (count, names, times) = ReadBack(ms.ToArray());
+        Assert.Equal(new[] { "DAD" }, names);
+        Assert.Equal(new[] { 0.1, 0.2 }, times.Select(t => Math.Round(t, 2)));
         File.Delete(src);
     }
 

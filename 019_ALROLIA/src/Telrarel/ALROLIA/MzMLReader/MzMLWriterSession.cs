@@ -65,7 +65,6 @@ namespace Telrarel.ALROLIA.MzMLReader
         private CVID activation = CVID.CVID_Unknown;
         private bool profile;
         private bool centroid = true;
-        private double[] profileX, profileY;
 
         internal void MSLevel(ushort value) => msLevel = value;
         internal void Polarity(AlroliaPolarityTypes value) => polarity = value;
@@ -90,9 +89,7 @@ namespace Telrarel.ALROLIA.MzMLReader
             this.centroid = !centroid || saveCentroid;
             if (centroid && saveCentroid && solver != null)
             {
-                profileX = xValues;
-                profileY = yValues;
-                solver.SolveCurve(profileX, profileY, out IList<double> peakX, out IList<double> peakY);
+                solver.SolveCurve(xValues, yValues, out IList<double> peakX, out IList<double> peakY);
                 xValues = peakX.ToArray();
                 yValues = peakY.ToArray();
             }
@@ -241,7 +238,7 @@ namespace Telrarel.ALROLIA.MzMLReader
                 foreach (AcquisitionRecord scan in channel.Details.Values)
                     writer.WriteSpectrum(scan.ToSpectrum(channel.GetDetectorType()));
             }
-            foreach (AnalysisRecord analysis in analyses.Values.Where(a => a.Committed))
+            foreach (AnalysisRecord analysis in analyses.Values.Where(a => a.IsCommitted))
                 writer.WriteChromatogram(analysis.ToChromatogram());
             writer.EndMeasurement();
             writer.Complete();
@@ -427,7 +424,7 @@ namespace Telrarel.ALROLIA.MzMLReader
         {
             private AlroliaQuanAnalysisTypes analysisType;
             private double[] times = new double[0], intensities = new double[0];
-            internal bool Committed;
+            internal bool IsCommitted;
 
             internal AnalysisRecord(int index) : base(index)
             {
@@ -446,7 +443,7 @@ namespace Telrarel.ALROLIA.MzMLReader
             public override void Commit()
             {
                 base.Commit();
-                Committed = true;
+                IsCommitted = true;
             }
 
             /// <summary>

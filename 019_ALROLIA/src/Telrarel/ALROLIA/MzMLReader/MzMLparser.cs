@@ -318,7 +318,7 @@ namespace Telrarel.ALROLIA.MzMLReader
                     IsolationWindow isolationWindow = x.GetIsolationWindow();
                     CVID unit;
                     double? low = isolationWindow.HasCVParam(CVID.MS_isolation_window_lower_limit_OBSOLETE, out double lowerLimit, out unit, null) ? lowerLimit : (double?)null;
-                    double? upper = isolationWindow.HasCVParam(CVID.MS_isolation_window_lower_limit_OBSOLETE, out double upperLimit, out unit, null) ? upperLimit : (double?)null;
+                    double? upper = isolationWindow.HasCVParam(CVID.MS_isolation_window_upper_limit_OBSOLETE, out double upperLimit, out unit, null) ? upperLimit : (double?)null;
                     double? targetMZ = isolationWindow.HasCVParam(CVID.MS_isolation_window_target_m_z, out double target, out unit, null) ? target : (double?)null;
                     // A lower or upper offset, when present, replaces the absolute limit read
                     // above and is measured from the target m/z. For example, a target of 500 with

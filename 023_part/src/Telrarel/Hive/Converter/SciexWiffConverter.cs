@@ -4,9 +4,9 @@ using System.IO;
 namespace Telrarel.Hive.Converter
 {
     /// <summary>
-    /// Converter for SCIEX .wiff2 files (022 SampleConverter over the SCIEX Data API); each Convert
-    /// overload builds its own writer and stores the outcome in ConversionResult.
-    /// .wiff files need 023's SampleExporter (Clearcore2), which this build leaves out (see README).
+    /// Converter for SCIEX .wiff files (023 SampleExporter over Clearcore2) and .wiff2 files (022
+    /// SampleConverter over the SCIEX Data API); each Convert overload builds its own writer and stores
+    /// the outcome in ConversionResult.
     /// </summary>
     public class SciexWiffConverter : RawDataConverterBase
     {
@@ -28,14 +28,20 @@ namespace Telrarel.Hive.Converter
 
         internal void Convert(string src, HmdFileWriter writer)
         {
-            if (!string.Equals(Path.GetExtension(src), ".wiff2", StringComparison.OrdinalIgnoreCase))
+            // The front-end sends .wiff and .wiff2 files here alike; the extension picks the reader.
+            if (string.Equals(Path.GetExtension(src), ".wiff2", StringComparison.OrdinalIgnoreCase))
             {
-                throw new NotSupportedException("WIFF (.wiff) reading is not part of this build: " + src);
+                using (var reader = new SampleConverter(new HmdRawDataWriter(writer)))
+                {
+                    reader.WriteData(src);
+                }
             }
-
-            using (var reader = new SampleConverter(new HmdRawDataWriter(writer)))
+            else
             {
-                reader.WriteData(src);
+                using (var reader = new SampleExporter(new HmdRawDataWriter(writer)))
+                {
+                    reader.__n5af921f6259617320314baac(src);
+                }
             }
 
             ConversionResult = new HiveConversionResult(writer.Result);

@@ -48,6 +48,7 @@ namespace Telrarel.ALROLIA.PWizXML.PWizCV
         MS_selected_ion_current_chromatogram = 1000627,
         MS_basepeak_chromatogram = 1000628,
         MS_selected_ion_m_z = 1000744,
+        MS_isolation_window_upper_limit_OBSOLETE = 1000793,
         MS_isolation_window_lower_limit_OBSOLETE = 1000794,
         MS_electromagnetic_radiation_spectrum = 1000804,
         MS_ion_current_chromatogram = 1000810,
