@@ -15,6 +15,9 @@ namespace Telrarel.BRANOTOR {
     /// </remarks>
     public class VK_Data
     {
+        // Code page 932 (Shift-JIS) comes from the CodePages provider on .NET 8.
+        static VK_Data() { Encoding.RegisterProvider(CodePagesEncodingProvider.Instance); }
+
         /// <summary>
         /// Constructor for my own internal use. Shouldn't be used externally
         /// other than from my own branotor code.

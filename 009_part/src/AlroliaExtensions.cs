@@ -165,6 +165,14 @@ internal static class AlroliaExtensions
         }
     }
 
+    /// <summary>
+    /// A blank text or "None" (any case) gives null; any other text is returned as it is.
+    /// </summary>
+    internal static string NoneToNull(this string value)
+    {
+        return string.IsNullOrWhiteSpace(value) || value.Trim().Equals("None", StringComparison.OrdinalIgnoreCase) ? null : value;
+    }
+
     internal static IEnumerable<ChromaPoint> ToChromaPoints(this BRANOTOR_MassChro massChro)
     {
         // Each row must have at least four entries. Index 1 becomes the time and index 3 becomes

@@ -67,6 +67,6 @@ internal sealed partial class AlroliaFileImporter
 
     private void AddGeneralInfo(Sample sample)
     {
-        sample.SetIfNotNull(SampleDataKeys.FunctionCount, _branotor.Measurements.Count == 0 ? null : sample.Number.ToString(CultureInfo.InvariantCulture));
+        sample.SetIfNotNull(SampleDataKeys.FunctionCount, _branotor.Measurements[sample.Number - 1].Functions.Count.ToString(CultureInfo.InvariantCulture));
     }
 }

@@ -287,8 +287,8 @@ namespace Telrarel.ALROLIA.Common.Hive
                     Name = this.Type,
                     AnalysisType = this.Detector == AlroliaDetectorTypes.MS ? AlroliaAnalysisTypes.Quan : this.Detector == AlroliaDetectorTypes.DAD ? AlroliaAnalysisTypes.DAD : AlroliaAnalysisTypes.Analog,
                     QuanType = (this as QuanFunctionRecord)?.QuanType ?? AlroliaQuanAnalysisTypes.NA,
-                    PrecursorMz = Number(this.Get(TcChromDataKeys.Q1)),
-                    ProductMz = Number(this.Get(TcChromDataKeys.Q3)),
+                    PrecursorMz = ParseNumber(this.Get(TcChromDataKeys.Q1)),
+                    ProductMz = ParseNumber(this.Get(TcChromDataKeys.Q3)),
                     Times = Array.ConvertAll(list[i].X, t => (float)t),
                     Intensities = Array.ConvertAll(list[i].Y, v => (float)v),
                 });
@@ -304,7 +304,7 @@ namespace Telrarel.ALROLIA.Common.Hive
             this.firstXy = this.Sample.Data.XyList.Count;
         }
 
-        private static double? Number(string text) => double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var value) && value != 0 ? value : (double?)null;
+        private static double? ParseNumber(string text) => double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var value) && value != 0 ? value : (double?)null;
     }
 
     /// <summary>A function record of spectra: each timepoint is written as one spectrum when it ends.</summary>
@@ -344,10 +344,10 @@ namespace Telrarel.ALROLIA.Common.Hive
             {
             }
 
-            public void SetMzIntensityValues(double[] mz, double[] intensity, bool isCentroid)
+            public void SetMzIntensityValues(float[] mz, float[] intensity, bool isCentroid)
             {
-                this.spectrum.Mz = mz;
-                this.spectrum.Intensity = intensity;
+                this.spectrum.Mz = Array.ConvertAll(mz, v => (double)v);
+                this.spectrum.Intensity = Array.ConvertAll(intensity, v => (double)v);
                 this.spectrum.IsCentroid = isCentroid;
             }
 

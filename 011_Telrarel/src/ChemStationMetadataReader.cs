@@ -257,10 +257,10 @@ internal sealed class ChemStationMetadataReader
                                 // negative one; text that matches neither is stored as
                                 // ALROLIA_POLARITY_NULL.
                                 msAcqInfo.csm(Regex.IsMatch(polarity, StringLookup.nu(-1660149257), RegexOptions.IgnoreCase)
-                                    ? AlroliaPolarityTypes.ALROLIA_POLARITY_POSITIVE
+                                    ? AlroliaPolarityTypes.Positive
                                     : Regex.IsMatch(polarity, StringLookup.nu(-1660149256), RegexOptions.IgnoreCase)
-                                        ? AlroliaPolarityTypes.ALROLIA_POLARITY_NEGATIVE
-                                        : AlroliaPolarityTypes.ALROLIA_POLARITY_NULL);
+                                        ? AlroliaPolarityTypes.Negative
+                                        : AlroliaPolarityTypes.NA);
                             }
                         }
                         else if (msRangeBlockRegex.IsMatch(inputLine))

@@ -285,14 +285,14 @@ internal sealed class MsAcqParser
         // when stored.
         if (string.Compare(type, StringLookup.nu(-1660148299), true) == 0)
         {
-            AlroliaPolarityTypes polarity = AlroliaPolarityTypes.Unknown;
+            AlroliaPolarityTypes polarity = AlroliaPolarityTypes.NA;
             if (Regex.IsMatch(value, StringLookup.nu(-1660148352), RegexOptions.IgnoreCase))
             {
-                polarity = AlroliaPolarityTypes.ESIPositiveOrAPCIPositive;
+                polarity = AlroliaPolarityTypes.Positive;
             }
             else if (Regex.IsMatch(value, StringLookup.nu(-1660148342), RegexOptions.IgnoreCase))
             {
-                polarity = AlroliaPolarityTypes.ESINeutralOrAPCINegative;
+                polarity = AlroliaPolarityTypes.Negative;
             }
 
             MsAcqModes modes = MsAcqModes.None;
@@ -326,9 +326,9 @@ internal sealed class MsAcqParser
         {
             // The same two literals are reused with the opposite meaning for polarity: the one
             // that means SIM above means negative here.
-            AlroliaPolarityTypes polarity = value == StringLookup.nu(-1660148616) ? AlroliaPolarityTypes.ESINeutralOrAPCINegative
-                : value == StringLookup.nu(-1660148672) ? AlroliaPolarityTypes.ESIPositiveOrAPCIPositive
-                : AlroliaPolarityTypes.Unknown;
+            AlroliaPolarityTypes polarity = value == StringLookup.nu(-1660148616) ? AlroliaPolarityTypes.Negative
+                : value == StringLookup.nu(-1660148672) ? AlroliaPolarityTypes.Positive
+                : AlroliaPolarityTypes.NA;
             SetMassSpectrometerInfo(moduleSeq, PropertyKind.Polarity, polarity);
         }
     }
@@ -406,7 +406,7 @@ internal sealed class MsAcqParser
                 if (value is AlroliaPolarityTypes)
                 {
                     AlroliaPolarityTypes polarity = (AlroliaPolarityTypes)value;
-                    if (polarity != AlroliaPolarityTypes.Unknown)
+                    if (polarity != AlroliaPolarityTypes.NA)
                     {
                         this.GetAcqInfos()[module].SetPolarity(polarity);
                     }

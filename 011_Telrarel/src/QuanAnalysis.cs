@@ -29,13 +29,13 @@ sealed class QuanAnalysis : AnalysisStepBase, IQuantAnalysisSettings, IDetectorS
     {
         base.Save();
 
-        if (GetDetectorType() == global::Telrarel.ALROLIA.Common.AlroliaDetectorTypes.Ms)
+        if (GetDetectorType() == global::Telrarel.ALROLIA.Common.AlroliaDetectorTypes.MS)
         {
-            ServiceHub.GetAnalysisRegistry().Register(GetDetectorIndex(), global::Telrarel.ALROLIA.Common.AlroliaAnalysisTypes.QuantQuant);
+            ServiceHub.GetAnalysisRegistry().Register(GetDetectorIndex(), global::Telrarel.ALROLIA.Common.AlroliaAnalysisTypes.Quan);
         }
         else
         {
-            ServiceHub.GetAnalysisRegistry().Register(GetDetectorIndex(), global::Telrarel.ALROLIA.Common.AlroliaAnalysisTypes.SimQuant);
+            ServiceHub.GetAnalysisRegistry().Register(GetDetectorIndex(), global::Telrarel.ALROLIA.Common.AlroliaAnalysisTypes.Quan);
         }
     }
 
@@ -43,7 +43,7 @@ sealed class QuanAnalysis : AnalysisStepBase, IQuantAnalysisSettings, IDetectorS
     {
         base.OnReset();
         // A reset returns the quantitation type to None on top of the base reset.
-        SetAnalysisType(global::Telrarel.ALROLIA.Common.AlroliaQuanAnalysisTypes.None);
+        SetAnalysisType(global::Telrarel.ALROLIA.Common.AlroliaQuanAnalysisTypes.NA);
     }
 
     public override void ClearUnits()
@@ -61,7 +61,7 @@ sealed class QuanAnalysis : AnalysisStepBase, IQuantAnalysisSettings, IDetectorS
         state.GetSettings().GetPointSettings().SetPointCount(xValues.Length);
         SignalProcessor processor = ServiceHub.GetProcessingService().CreateProcessor();
         processor.GetStates().Add(state);
-        if (GetDetectorType() == global::Telrarel.ALROLIA.Common.AlroliaDetectorTypes.Ms)
+        if (GetDetectorType() == global::Telrarel.ALROLIA.Common.AlroliaDetectorTypes.MS)
         {
             processor.Calibrate(state, xValues, yValues, ServiceHub.GetProcessingService().GetModes().GetMsMode());
         }

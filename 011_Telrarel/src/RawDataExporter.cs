@@ -412,7 +412,7 @@ internal sealed partial class RawDataExporter : ProcessorBase
 
                         var builder = GetDataFile().GetChannelSet(++lastFileNumber);
                         builder.Load();
-                        builder.SetDetectorType(AlroliaDetectorTypes.Ms);
+                        builder.SetDetectorType(AlroliaDetectorTypes.MS);
                         builder.SetChannelNumber(totalDataProcessPoints);
                         RecordHelper.AddProperty(builder, StringLookup.Get(-1660143298), StringLookup.Get(-1660143351) + analysisTypeDetectableDataFileChromatogramsPathsString);
                         builder.ClearUnits();
@@ -428,7 +428,7 @@ internal sealed partial class RawDataExporter : ProcessorBase
                             lcBuilder.Load();
                             lcBuilder.SetTimeOffset(chromatogram.value.GetRetentionTime());
 
-                            lcBuilder.SetPolarity(CanAnalysisTypeDetectable(chromatogram.key, out var msAcqInfo, false) ? msAcqInfo.Polarity : AlroliaPolarityTypes.Unknown);
+                            lcBuilder.SetPolarity(CanAnalysisTypeDetectable(chromatogram.key, out var msAcqInfo, false) ? msAcqInfo.Polarity : AlroliaPolarityTypes.NA);
 
                             lcBuilder.ClearUnits();
                             // The sorted sequence is enumerated twice, once for mass and once for
@@ -476,7 +476,7 @@ internal sealed partial class RawDataExporter : ProcessorBase
 
                         var builder = GetDataFile().GetChannelSet(++lastFileNumber);
                         builder.Load();
-                        builder.SetDetectorType(AlroliaDetectorTypes.Ms);
+                        builder.SetDetectorType(AlroliaDetectorTypes.MS);
                         builder.SetChannelNumber((uint) chromatogramInfo.getChromatogramPointCount());
                         RecordHelper.AddProperty(builder, StringLookup.Get(-1660143298), Path.GetFileName(dataFileName));
                         builder.ClearUnits();
@@ -528,7 +528,7 @@ internal sealed partial class RawDataExporter : ProcessorBase
                 var windData = new MsWindData();
                 var task = windData.initMSWindData(fileName, false, semaphore, builder, chromatogramValuesList != null, _shouldChromatogramTitlesParsed ? _analysisConfig?.GetChannelInfo() : null);
                 builder.Load();
-                builder.SetDetectorType(AlroliaDetectorTypes.Pda);
+                builder.SetDetectorType(AlroliaDetectorTypes.DAD);
                 builder.SetChannelNumber((uint)windData.GetHeader().GetPointCount());
                 RecordHelper.AddProperty(builder, StringLookup.Get(-1660143298), Path.GetFileName(fileName));
                 builder.ClearUnits();
@@ -556,15 +556,15 @@ internal sealed partial class RawDataExporter : ProcessorBase
             {
                 var analysis = GetDataFile().GetQuanAnalysis(++lastFileNumber);
                 analysis.Load();
-                analysis.SetDetectorType(AlroliaDetectorTypes.Ms);
-                analysis.SetAnalysisType(AlroliaQuanAnalysisTypes.Eic);
+                analysis.SetDetectorType(AlroliaDetectorTypes.MS);
+                analysis.SetAnalysisType(AlroliaQuanAnalysisTypes.SIM);
                 analysis.SetValueRange(new AlroliaValueRange<double>(points.FirstOrDefault().GetRetentionTime(), points.LastOrDefault().GetRetentionTime()));
                 RecordHelper.AddProperty(analysis, StringLookup.Get(-1660143298), Path.GetFileName(massChromatogram.getDataFilePath()));
                 RecordHelper.AddProperty(analysis, StringLookup.Get(-1660145000), targetValue);
 
                 // Polarity is recorded only when the acquisition info is present, active and of
                 // known polarity.
-                if ((massChromatogram.getChromatogramInfo()?.IsActive ?? false) && massChromatogram.getChromatogramInfo().Polarity != AlroliaPolarityTypes.Unknown)
+                if ((massChromatogram.getChromatogramInfo()?.IsActive ?? false) && massChromatogram.getChromatogramInfo().Polarity != AlroliaPolarityTypes.NA)
                 {
                     RecordHelper.AddProperty(analysis, StringLookup.Get(-1660145342), massChromatogram.getChromatogramInfo().Polarity);
                 }

@@ -579,7 +579,7 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
         DataFile dataFile = GetDataFile();
         SectionWriter section = dataFile.__n68378737facf772080e17e31(++chargeCount);
         section.__n2f03526f0ddf7c2fa4e62511();
-        section.__nbc4a8cdd82996b89e8544733(AlroliaDetectorTypes.Ms);
+        section.__nbc4a8cdd82996b89e8544733(AlroliaDetectorTypes.MS);
         section.__ncac088748b9114acd52785b8((uint)totalScans);
         section.__n657ad17127047bcece207941();
 
@@ -967,8 +967,8 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
             }
 
             handle.__neccb73496ba3e8fb4f4a97c1(precursorRange);
-            handle.__nbc4a8cdd82996b89e8544733(AlroliaDetectorTypes.Ms);
-            handle.__nbfc4f056821b95d32da4a2b0(AlroliaQuanAnalysisTypes.Srm);
+            handle.__nbc4a8cdd82996b89e8544733(AlroliaDetectorTypes.MS);
+            handle.__nbfc4f056821b95d32da4a2b0(AlroliaQuanAnalysisTypes.SRM);
             AttributeWriter.adi<double>(handle, StringLookup.bhz(-72661889), charge.Key.ry);
             AttributeWriter.adi<double>(handle, StringLookup.bhz(-72661950), charge.Key.rz);
             AttributeWriter.adi<double>(handle, StringLookup.bhz(-72661763), charge.Key.sa);
@@ -1019,9 +1019,9 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
             var timeRange = new AlroliaValueRange<double>(chromInfo.AcquiredTimeRange[0].Start, chromInfo.AcquiredTimeRange[0].End);
             ChromatogramWriter handle = GetDataFile().__nc3e6b3ba19634e7ce6531707(++chargeCount);
             handle.__n2f03526f0ddf7c2fa4e62511();
-            handle.__nbc4a8cdd82996b89e8544733(AlroliaDetectorTypes.Ms);
+            handle.__nbc4a8cdd82996b89e8544733(AlroliaDetectorTypes.MS);
             handle.__neccb73496ba3e8fb4f4a97c1(timeRange);
-            handle.__nbfc4f056821b95d32da4a2b0(AlroliaQuanAnalysisTypes.Sim);
+            handle.__nbfc4f056821b95d32da4a2b0(AlroliaQuanAnalysisTypes.SIM);
             var massRange = chromInfo.MeasuredMassRange[0] as CenterWidthRange;
             AttributeWriter.adi<double>(handle, StringLookup.bhz(-72661834), massRange.Center);
             AttributeWriter.adi<double>(handle, StringLookup.bhz(-72661883), massRange.Width);
@@ -1068,7 +1068,7 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                                         ChromatogramWriter handle = GetDataFile().__nc3e6b3ba19634e7ce6531707(++chargeCount);
                                         handle.__n2f03526f0ddf7c2fa4e62511();
                                         handle.__nbc4a8cdd82996b89e8544733(AlroliaDetectorTypes.Analog);
-                                        handle.__nbfc4f056821b95d32da4a2b0(AlroliaQuanAnalysisTypes.None);
+                                        handle.__nbfc4f056821b95d32da4a2b0(AlroliaQuanAnalysisTypes.NA);
                                         AttributeWriter.adi(handle, StringLookup.bhz(-72661817), StringLookup.bhz(-72655921) + chromData.SignalName + StringLookup.bhz(-72655909) + chromData.SignalDescription);
                                         AttributeWriter.adi(handle, StringLookup.bhz(-72657883), string.Format(StringLookup.bhz(-72655917), device.DeviceType));
                                         handle.__n657ad17127047bcece207941();
@@ -1109,8 +1109,8 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                                     {
                                         ChromatogramWriter handle = GetDataFile().__nc3e6b3ba19634e7ce6531707(++chargeCount);
                                         handle.__n2f03526f0ddf7c2fa4e62511();
-                                        handle.__nbc4a8cdd82996b89e8544733(AlroliaDetectorTypes.Uv);
-                                        handle.__nbfc4f056821b95d32da4a2b0(AlroliaQuanAnalysisTypes.None);
+                                        handle.__nbc4a8cdd82996b89e8544733(AlroliaDetectorTypes.DAD);
+                                        handle.__nbfc4f056821b95d32da4a2b0(AlroliaQuanAnalysisTypes.NA);
                                         AttributeWriter.adi(handle, StringLookup.bhz(-72661817), StringLookup.bhz(-72655921) + chromData.SignalName + StringLookup.bhz(-72655909) + chromData.SignalDescription);
                                         AttributeWriter.adi(handle, StringLookup.bhz(-72657883), string.Format(StringLookup.bhz(-72656177), device.DeviceType));
                                         handle.__n657ad17127047bcece207941();
@@ -1139,7 +1139,7 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                     {
                         SectionWriter section = GetDataFile().__n68378737facf772080e17e31(++chargeCount);
                         section.__n2f03526f0ddf7c2fa4e62511();
-                        section.__nbc4a8cdd82996b89e8544733(AlroliaDetectorTypes.Uv);
+                        section.__nbc4a8cdd82996b89e8544733(AlroliaDetectorTypes.DAD);
                         AttributeWriter.adi(section, StringLookup.bhz(-72656169), string.Format(StringLookup.bhz(-72656219), device.DeviceType));
                         section.__n657ad17127047bcece207941();
                         section.__ncac088748b9114acd52785b8((uint)chrom.XArray.Length);
@@ -1244,7 +1244,7 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
             case IonPolarity.Mixed:
                 return AlroliaPolarityTypes.Both;
             default:
-                return AlroliaPolarityTypes.Other;
+                return AlroliaPolarityTypes.NA;
         }
     }
 

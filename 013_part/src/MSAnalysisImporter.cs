@@ -208,7 +208,7 @@ internal sealed class MSAnalysisImporter : ImporterBase
         group = GetContext().CreateSpectrumGroup(++groupNumber);
         group.WriteStart();
 
-        group.SetDetectorType(AlroliaDetectorTypes.Electrical);
+        group.SetDetectorType(AlroliaDetectorTypes.MS);
         group.SetSpectrumCount((uint)count);
         group.CommitAttributes();
 
@@ -487,7 +487,7 @@ internal sealed class MSAnalysisImporter : ImporterBase
         }
 
         // Any polarity other than positive or negative maps to Undefined.
-        return AlroliaPolarityTypes.Undefined;
+        return AlroliaPolarityTypes.NA;
     }
 
     protected void Dispose(bool disposing)

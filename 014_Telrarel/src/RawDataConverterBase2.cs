@@ -265,16 +265,16 @@ abstract class RawDataConverterBase2 : IDisposable
     protected void ApplyAnalysisFlags()
     {
         this.SetReadMs1(
-            (this.GetAnalysisType() & AlroliaAnalysisTypes.IdMs) == AlroliaAnalysisTypes.IdMs);
+            (this.GetAnalysisType() & AlroliaAnalysisTypes.Qual) == AlroliaAnalysisTypes.Qual);
         this.SetReadMs2(
-            (this.GetAnalysisType() & AlroliaAnalysisTypes.IdMsMs) == AlroliaAnalysisTypes.IdMsMs);
+            (this.GetAnalysisType() & AlroliaAnalysisTypes.Quan) == AlroliaAnalysisTypes.Quan);
         this.SetReadMobility(
-            (this.GetAnalysisType() & AlroliaAnalysisTypes.ImsMs) == AlroliaAnalysisTypes.ImsMs);
+            (this.GetAnalysisType() & AlroliaAnalysisTypes.DAD) == AlroliaAnalysisTypes.DAD);
         this.SetReadChromatograms(
-            (this.GetAnalysisType() & AlroliaAnalysisTypes.ImsMsMs) == AlroliaAnalysisTypes.ImsMsMs);
+            (this.GetAnalysisType() & AlroliaAnalysisTypes.Analog) == AlroliaAnalysisTypes.Analog);
         // The quant calibration flag follows Ms2Quan and the targets flag follows Ms1Quan.
-        this.SetQuantCalibration((this.GetQuanAnalysisType() & AlroliaQuanAnalysisTypes.Ms2Quan) == AlroliaQuanAnalysisTypes.Ms2Quan);
-        this.SetQuantTargets((this.GetQuanAnalysisType() & AlroliaQuanAnalysisTypes.Ms1Quan) == AlroliaQuanAnalysisTypes.Ms1Quan);
+        this.SetQuantCalibration((this.GetQuanAnalysisType() & AlroliaQuanAnalysisTypes.SRM) == AlroliaQuanAnalysisTypes.SRM);
+        this.SetQuantTargets((this.GetQuanAnalysisType() & AlroliaQuanAnalysisTypes.SIM) == AlroliaQuanAnalysisTypes.SIM);
     }
     /// <summary>
     /// Runs from both Dispose and the finalizer, so it touches no other managed object besides the

@@ -304,7 +304,7 @@ internal sealed partial class TimsFileReader : RawDataConverterBase2
                 frameInfo.Reset();
                 // The dataset count is set to the number of spooled summaries, one spectrum each.
                 frameInfo.SetId((uint)this.SummaryCount);
-                frameInfo.SetDetectorType(AlroliaDetectorTypes.MassSpectrometer);
+                frameInfo.SetDetectorType(AlroliaDetectorTypes.MS);
                 AttributeSetter.SetAttribute(frameInfo, StringResolver.GetString(613450017), StringResolver.GetString(613450195));
                 if (reader.ShouldIncludeGroups())
                 {
@@ -484,7 +484,7 @@ internal sealed partial class TimsFileReader : RawDataConverterBase2
             => (ushort)(IsMsOne() ? 1 : IsMsOrFragment() ? 2 : GetMsLevel());
         public AlroliaPolarityTypes GetPolarity()
             => GetPolarityText() == "POSITIVE" ? AlroliaPolarityTypes.Positive :
-                GetPolarityText() == "NEGATIVE" ? AlroliaPolarityTypes.Negative : AlroliaPolarityTypes.NotSpecified;
+                GetPolarityText() == "NEGATIVE" ? AlroliaPolarityTypes.Negative : AlroliaPolarityTypes.NA;
 
 
         internal void WriteTo(BinaryWriter bw)
@@ -1187,7 +1187,7 @@ internal sealed partial class TimsFileReader : RawDataConverterBase2
 
         this.ScanSettings = this.GetSettings().GetScanSettings(1);
         this.ScanSettings.Reset();
-        MetadataSetter.SetMetadata(this.ScanSettings, StringResolver.GetString(613451899), AlroliaInstrumentManufacturers.BrukerDaltonics);
+        MetadataSetter.SetMetadata(this.ScanSettings, StringResolver.GetString(613451899), AlroliaInstrumentManufacturers.Bruker);
         if (this.GetDataType() == TimsDataTypes.TSF)
         {
             MetadataSetter.SetMetadata(this.ScanSettings, StringResolver.GetString(613453773), "Bruker TimsTOF series");
@@ -1304,7 +1304,7 @@ internal sealed partial class TimsFileReader : RawDataConverterBase2
         var frameInfo = this.GetSettings().GetFrameInfo(++datasetCount);
         frameInfo.Reset();
         frameInfo.SetId((uint)this.AllFrame.Length);
-        frameInfo.SetDetectorType(AlroliaDetectorTypes.MassSpectrometer);
+        frameInfo.SetDetectorType(AlroliaDetectorTypes.MS);
         frameInfo.Clear();
 
         uint SpectrumID = 0;
@@ -1518,7 +1518,7 @@ internal sealed partial class TimsFileReader : RawDataConverterBase2
             var summaryInfo = this.GetSettings().GetFrameInfo(++datasetCount);
             summaryInfo.Reset();
             summaryInfo.SetId((uint)total);
-            summaryInfo.SetDetectorType(AlroliaDetectorTypes.MassSpectrometer);
+            summaryInfo.SetDetectorType(AlroliaDetectorTypes.MS);
             AttributeSetter.SetAttribute(summaryInfo, StringResolver.GetString(613450017), StringResolver.GetString(613457890));
             if (this.ShouldIncludeGroups())
             {
@@ -1588,7 +1588,7 @@ internal sealed partial class TimsFileReader : RawDataConverterBase2
         var frameInfo = this.GetSettings().GetFrameInfo(++datasetCount);
         frameInfo.Reset();
         frameInfo.SetId((uint)spectrumCount);
-        frameInfo.SetDetectorType(AlroliaDetectorTypes.MassSpectrometer);
+        frameInfo.SetDetectorType(AlroliaDetectorTypes.MS);
         AttributeSetter.SetAttribute(frameInfo, StringResolver.GetString(613450017),
             StringResolver.GetString(613457849) + (wantsMsMs | wantsDetails
                 ? StringResolver.GetString(613455945) + string.Join(

@@ -308,7 +308,7 @@ internal sealed class ShapeExporter : ExportJobBase
             _ = alroliaQualAnalysis.WriteDataFileName(fileWithPath);
         }
 
-        _ = alroliaQualAnalysis.WriteDetectorType(AlroliaDetectorTypes.MassSpectrometer);
+        _ = alroliaQualAnalysis.WriteDetectorType(AlroliaDetectorTypes.MS);
 
         // Write first and last retention time
         var firstTime = hiveQualAnalysis.SpectrumCollection.OfType<Spectrum>().FirstOrDefault()?.RetentionTime;
@@ -487,7 +487,7 @@ internal sealed class ShapeExporter : ExportJobBase
     private void ConvertQuanData(QuantAnalysisWriter alroliaQuanAnalysis, QuanAnalysis hiveQuanAnalysis)
     {
         _ = alroliaQuanAnalysis.WriteQuanAnalysisType(hiveQuanAnalysis.QuanAnalysisType);
-        _ = alroliaQuanAnalysis.WriteDetectorType(AlroliaDetectorTypes.MassSpectrometer);
+        _ = alroliaQuanAnalysis.WriteDetectorType(AlroliaDetectorTypes.MS);
         if (hiveQuanAnalysis.SupplementalProperties.TryGetValue(AlroliaFileTags.IS_INTERNAL_STANDARD_COMPOUND, out string value))
         {
             // The flag is stored as a boolean. It is true only when the trimmed, lower-cased text

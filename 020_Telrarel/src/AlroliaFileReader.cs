@@ -79,7 +79,7 @@ internal sealed class AlroliaFileReader : ConversionBase
 
     private void WriteScanSettings(IAlroliaScanSettings settings, IDictionary<string, string> attributes)
     {
-        ParamHelpers.AddParameter((IItemContainer)settings, EncodedStrings.Resolve(-29551601), AlroliaInstrumentManufacturers.Unknown);
+        ParamHelpers.AddParameter((IItemContainer)settings, EncodedStrings.Resolve(-29551601), AlroliaInstrumentManufacturers.NA);
         ParamHelpers.AddParameter((IItemContainer)settings, EncodedStrings.Resolve(-29551623), EncodedStrings.Resolve(-29553486));
         if (attributes != null)
         {
@@ -125,7 +125,7 @@ internal sealed class AlroliaFileReader : ConversionBase
         count++;
         IAlroliaChannel channel = device.GetChannel(count);
         channel.Start();
-        channel.SetDetectorType(AlroliaDetectorTypes.MsXml);
+        channel.SetDetectorType(AlroliaDetectorTypes.MS);
         channel.SetChannelId(0u);
         channel.ClearItems();
         channel.Stop();
@@ -147,8 +147,8 @@ internal sealed class AlroliaFileReader : ConversionBase
         count++;
         IAlroliaQuanAnalysis analysis = device.GetAnalysis(count);
         analysis.Start();
-        analysis.SetDetectorType(AlroliaDetectorTypes.MsXml);
-        analysis.SetAnalysisType(AlroliaQuanAnalysisTypes.Ms);
+        analysis.SetDetectorType(AlroliaDetectorTypes.MS);
+        analysis.SetAnalysisType(AlroliaQuanAnalysisTypes.NA);
         analysis.ClearItems();
         analysis.Stop();
     }

@@ -330,12 +330,12 @@ internal abstract class ConversionBase : IDisposable
 	/// </summary>
 	protected void ApplyAnalysisFlags()
 	{
-		this.SetReadMs1((GetAnalysisType() & AlroliaAnalysisTypes.MzXmlFileWritable) == AlroliaAnalysisTypes.MzXmlFileWritable);
-		this.SetReadMs2((GetAnalysisType() & AlroliaAnalysisTypes.MzMlFileWritable) == AlroliaAnalysisTypes.MzMlFileWritable);
-		this.SetReadMs3((GetAnalysisType() & AlroliaAnalysisTypes.MzDataFileWritable) == AlroliaAnalysisTypes.MzDataFileWritable);
-		this.SetReadMs4((GetAnalysisType() & AlroliaAnalysisTypes.CompactMzDataFileWritable) == AlroliaAnalysisTypes.CompactMzDataFileWritable);
-		this.SetReadQuanA((GetQuanAnalysisType() & AlroliaQuanAnalysisTypes.CompactMzXmlFileWritable) == AlroliaQuanAnalysisTypes.CompactMzXmlFileWritable);
-		this.SetReadQuanB((GetQuanAnalysisType() & AlroliaQuanAnalysisTypes.ProtFileWritable) == AlroliaQuanAnalysisTypes.ProtFileWritable);
+		this.SetReadMs1((GetAnalysisType() & AlroliaAnalysisTypes.Qual) == AlroliaAnalysisTypes.Qual);
+		this.SetReadMs2((GetAnalysisType() & AlroliaAnalysisTypes.Quan) == AlroliaAnalysisTypes.Quan);
+		this.SetReadMs3((GetAnalysisType() & AlroliaAnalysisTypes.DAD) == AlroliaAnalysisTypes.DAD);
+		this.SetReadMs4((GetAnalysisType() & AlroliaAnalysisTypes.Analog) == AlroliaAnalysisTypes.Analog);
+		this.SetReadQuanA((GetQuanAnalysisType() & AlroliaQuanAnalysisTypes.SRM) == AlroliaQuanAnalysisTypes.SRM);
+		this.SetReadQuanB((GetQuanAnalysisType() & AlroliaQuanAnalysisTypes.SIM) == AlroliaQuanAnalysisTypes.SIM);
 	}
 
 	/// <summary>

@@ -133,7 +133,7 @@ internal sealed class DetectorSession
         SetWriter(tmpDataEntry.BufferSpect(tmp_CurrentNumberOfInnerDetectors));
         GetWriter().Start();
         // Peak marks a chromatogram channel and Canonical a spectrum channel.
-        GetWriter().SetDetectorType(chromatogram ? AlroliaDetectorTypes.Peak : AlroliaDetectorTypes.Canonical);
+        GetWriter().SetDetectorType(chromatogram ? AlroliaDetectorTypes.Analog : AlroliaDetectorTypes.MS);
         GetWriter().SetChannelId((uint)number);
         GetWriter().ClearItems();
     }

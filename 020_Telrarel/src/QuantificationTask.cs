@@ -50,7 +50,7 @@ internal sealed class QuantificationTask : DetectorBase, IAlroliaQuanAnalysis, I
         if (GetDetectorType() == AlroliaDetectorTypes.MS)
         {
             // 素材解析種別としてMSが設定
-            Owner.my().bpr(GetDetectorCount(), AlroliaAnalysisTypes.Ms);
+            Owner.my().bpr(GetDetectorCount(), AlroliaAnalysisTypes.Qual);
             return;
         }
         // 素材解析種別として吸光光度計を設定

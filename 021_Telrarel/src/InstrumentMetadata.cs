@@ -201,7 +201,7 @@ internal sealed class InstrumentMetadata
         if (this.AcquisitionTime().HasValue) { writer.jd(new PacketHeader(0x0B)); writer.jd(this.AcquisitionTime().Value); }
         // An Unknown manufacturer is left out entirely. Any other manufacturer is written as its
         // enum integer.
-        if (this.Manufacturer() != AlroliaInstrumentManufacturers.Unknown) { writer.jd(new PacketHeader(0x0C)); writer.jd(new PacketHeader((uint)(int)this.Manufacturer())); }
+        if (this.Manufacturer() != AlroliaInstrumentManufacturers.NA) { writer.jd(new PacketHeader(0x0C)); writer.jd(new PacketHeader((uint)(int)this.Manufacturer())); }
         SerializationHelpers.xx(writer, 0x0D, this.Notes());
         SerializationHelpers.xx(writer, 0x37, this.ExtraProperties());
         writer.jd((PacketTag)0x17);

@@ -75,17 +75,17 @@ internal sealed partial class AlroliaAnalysisOptions
     {
         if (value.Equals("Mass"))
         {
-            SetCompoundType(ALROLIA.AlroliaCompoundTypes.DarSmallMolecule);
+            SetCompoundType(ALROLIA.AlroliaCompoundTypes.ISTD);
             return;
         }
 
         if (value.Equals("Protein"))
         {
-            SetCompoundType(ALROLIA.AlroliaCompoundTypes.DarLargeMolecule);
+            SetCompoundType(ALROLIA.AlroliaCompoundTypes.Reference);
             return;
         }
 
-        SetCompoundType(ALROLIA.AlroliaCompoundTypes.DarUnknownMolecule);
+        SetCompoundType(ALROLIA.AlroliaCompoundTypes.Unknown);
     }
 
     /// <summary>
@@ -96,17 +96,17 @@ internal sealed partial class AlroliaAnalysisOptions
     {
         if (value.Equals("ES+"))
         {
-            SetPolarityType(ALROLIA.AlroliaPolarityTypes.DarPositive);
+            SetPolarityType(ALROLIA.AlroliaPolarityTypes.Positive);
             return;
         }
 
         if (value.Equals("ES-"))
         {
-            SetPolarityType(ALROLIA.AlroliaPolarityTypes.DarNegative);
+            SetPolarityType(ALROLIA.AlroliaPolarityTypes.Negative);
             return;
         }
 
-        SetPolarityType(ALROLIA.AlroliaPolarityTypes.DarUnassigned);
+        SetPolarityType(ALROLIA.AlroliaPolarityTypes.NA);
     }
 
     /// <summary>
@@ -134,7 +134,7 @@ internal sealed partial class AlroliaAnalysisOptions
             writer.Write(new SectionTag((uint)GetQuanAnalysisType()));
         }
 
-        if (GetCompoundType() != ALROLIA.AlroliaCompoundTypes.DarUnknownMolecule)
+        if (GetCompoundType() != ALROLIA.AlroliaCompoundTypes.Unknown)
         {
             writer.Write(new SectionTag(9u));
             writer.Write(new SectionTag((uint)GetCompoundType()));
@@ -146,7 +146,7 @@ internal sealed partial class AlroliaAnalysisOptions
             writer.Write(new SectionTag((uint)GetDetectorType()));
         }
 
-        if (GetPolarityType() != ALROLIA.AlroliaPolarityTypes.DarUnassigned)
+        if (GetPolarityType() != ALROLIA.AlroliaPolarityTypes.NA)
         {
             writer.Write(new SectionTag(11u));
             writer.Write(new SectionTag((uint)GetPolarityType()));

@@ -49,7 +49,7 @@ internal sealed class DetectorAnalysisStep : DetectorBase, IChannel, IDetectorCh
         if (Index() < 1000)
         {
             owner.GetProgress().RecordSpan(BufferSize(), Index(),
-                timeMilliseconds, DetectorType() == AlroliaDetectorTypes.Uv);
+                timeMilliseconds, DetectorType() == AlroliaDetectorTypes.DAD);
         }
         else
         {
@@ -58,7 +58,7 @@ internal sealed class DetectorAnalysisStep : DetectorBase, IChannel, IDetectorCh
             if (timeMilliseconds % _intervalMilliseconds == 0)
             {
                 owner.GetProgress().RecordSpan(BufferSize(), Index(),
-                    timeMilliseconds, DetectorType() == AlroliaDetectorTypes.Uv);
+                    timeMilliseconds, DetectorType() == AlroliaDetectorTypes.DAD);
             }
         }
         return GetRecorder();
@@ -110,13 +110,13 @@ internal sealed class DetectorAnalysisStep : DetectorBase, IChannel, IDetectorCh
         }
         // Progress is recorded only after the base shutdown has run.
         base.Shutdown();
-        if (DetectorType() == AlroliaDetectorTypes.Uv)
+        if (DetectorType() == AlroliaDetectorTypes.DAD)
         {
-            owner.GetProgress().RecordHit(BufferSize(), AlroliaAnalysisTypes.Uv);
+            owner.GetProgress().RecordHit(BufferSize(), AlroliaAnalysisTypes.DAD);
         }
         else
         {
-            owner.GetProgress().RecordHit(BufferSize(), AlroliaAnalysisTypes.Ms);
+            owner.GetProgress().RecordHit(BufferSize(), AlroliaAnalysisTypes.Qual);
         }
     }
     private void LinkRecords()
@@ -199,7 +199,7 @@ internal sealed class DetectorAnalysisStep : DetectorBase, IChannel, IDetectorCh
     }
     public override void Refresh()
     {
-        if (DetectorType() == AlroliaDetectorTypes.Ms)
+        if (DetectorType() == AlroliaDetectorTypes.MS)
         {
             // Only mass-spectrometry channels mark the session complete.
             owner.SetIsComplete(true);

@@ -121,7 +121,7 @@ internal sealed partial class HeaderMetadata
             src.Write(new SectionTag(11u));
             src.Write(GetRecordedAt().Value);
         }
-        if (GetManufacturer() != AlroliaInstrumentManufacturers.None) {
+        if (GetManufacturer() != AlroliaInstrumentManufacturers.NA) {
             src.Write(new SectionTag(12u));
             // The manufacturer's enum value is written inside a SectionTag.
             src.Write(new SectionTag((UInt32)GetManufacturer()));

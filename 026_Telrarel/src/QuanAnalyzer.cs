@@ -40,13 +40,13 @@ internal sealed partial class QuanAnalyzer : DetectorBase, IQuantChannel, IDetec
     base.Shutdown();
     // Opti detectors are recorded as UV analysis; every other detector type is recorded as
     // fluorimetric.
-    if (DetectorType() == AlroliaDetectorTypes.Opti)
+    if (DetectorType() == AlroliaDetectorTypes.Analog)
     {
-      owner.GetProgress().RecordHit(BufferSize(), AlroliaAnalysisTypes.Uv);
+      owner.GetProgress().RecordHit(BufferSize(), AlroliaAnalysisTypes.DAD);
     }
     else
     {
-      owner.GetProgress().RecordHit(BufferSize(), AlroliaAnalysisTypes.Fluorimetric);
+      owner.GetProgress().RecordHit(BufferSize(), AlroliaAnalysisTypes.Quan);
     }
   }
 
@@ -56,7 +56,7 @@ internal sealed partial class QuanAnalyzer : DetectorBase, IQuantChannel, IDetec
   protected override void ClearState()
   {
     base.ClearState();
-    QuanAnalysisType(AlroliaQuanAnalysisTypes.NoQuan);
+    QuanAnalysisType(AlroliaQuanAnalysisTypes.NA);
   }
 
   /// <summary>
@@ -81,7 +81,7 @@ internal sealed partial class QuanAnalyzer : DetectorBase, IQuantChannel, IDetec
     // The state is added to the block list before its data is written.
     writer.GetBlocks().Add(state);
 
-    if (DetectorType() == AlroliaDetectorTypes.Opti)
+    if (DetectorType() == AlroliaDetectorTypes.Analog)
     {
       writer.WriteBlockData(state, xValues, yValues, owner.GetIndex().mf().aea());
     }

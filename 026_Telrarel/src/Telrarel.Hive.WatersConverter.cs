@@ -312,23 +312,23 @@ internal sealed class ProgressTracker
         GetCancelToken().ThrowIfCancellationRequested();
         switch (dataType)
         {
-            case AlroliaAnalysisTypes.MSSingle:
+            case AlroliaAnalysisTypes.Qual:
                 _hitsOne++;
                 break;
 
-            case AlroliaAnalysisTypes.IMS2D:
+            case AlroliaAnalysisTypes.Quan:
                 _hitsTwo++;
                 break;
 
-            case AlroliaAnalysisTypes.MS2:
+            case AlroliaAnalysisTypes.DAD:
                 _hitsFour++;
                 break;
 
-            case AlroliaAnalysisTypes.CHRO:
+            case AlroliaAnalysisTypes.Analog:
                 _hitsEight++;
                 break;
 
-            case AlroliaAnalysisTypes.SIR:
+            case AlroliaAnalysisTypes.NA:
                 break;
         }
 

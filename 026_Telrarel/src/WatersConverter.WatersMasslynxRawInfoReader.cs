@@ -282,12 +282,12 @@ internal abstract class ConversionBase : IDisposable
 	{
 		// Each flag is set only when every bit of that enum value is present in the requested
 		// mask.
-		SetCollectingMs1((GetAnalysisType() & AlroliaAnalysisTypes.Ms) == AlroliaAnalysisTypes.Ms);
-		SetCollectingMs2((GetAnalysisType() & AlroliaAnalysisTypes.Mrm) == AlroliaAnalysisTypes.Mrm);
-		SetCollectingMs3((GetAnalysisType() & AlroliaAnalysisTypes.Uvpda) == AlroliaAnalysisTypes.Uvpda);
-		SetCollectingProfile((GetAnalysisType() & AlroliaAnalysisTypes.Lspda) == AlroliaAnalysisTypes.Lspda);
-		SetQuanRequested((GetQuanAnalysisType() & AlroliaQuanAnalysisTypes.Ads) == AlroliaQuanAnalysisTypes.Ads);
-		SetQuanRatioRequested((GetQuanAnalysisType() & AlroliaQuanAnalysisTypes.Bpc) == AlroliaQuanAnalysisTypes.Bpc);
+		SetCollectingMs1((GetAnalysisType() & AlroliaAnalysisTypes.Qual) == AlroliaAnalysisTypes.Qual);
+		SetCollectingMs2((GetAnalysisType() & AlroliaAnalysisTypes.Quan) == AlroliaAnalysisTypes.Quan);
+		SetCollectingMs3((GetAnalysisType() & AlroliaAnalysisTypes.DAD) == AlroliaAnalysisTypes.DAD);
+		SetCollectingProfile((GetAnalysisType() & AlroliaAnalysisTypes.Analog) == AlroliaAnalysisTypes.Analog);
+		SetQuanRequested((GetQuanAnalysisType() & AlroliaQuanAnalysisTypes.SIM) == AlroliaQuanAnalysisTypes.SIM);
+		SetQuanRatioRequested((GetQuanAnalysisType() & AlroliaQuanAnalysisTypes.SRM) == AlroliaQuanAnalysisTypes.SRM);
 	}
 
 	/// <summary>

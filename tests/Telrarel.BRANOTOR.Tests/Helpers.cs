@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using Telrarel.BRANOTOR;
 
+// The library keeps the section positions of the file it works on in static fields.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Telrarel.BRANOTOR.Tests
 {
     /// <summary>Test data made with the library's own writer.</summary>

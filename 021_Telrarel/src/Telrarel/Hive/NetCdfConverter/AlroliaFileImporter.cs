@@ -190,7 +190,7 @@ namespace Telrarel.Hive.NetCdfConverter
             AlroliaDetectorSection section = GetConversion().CreateDetectorSection( ++by);
             section.BeginUpdate();
 
-            section.SetDetectorType( AlroliaDetectorTypes.Mass);
+            section.SetDetectorType( AlroliaDetectorTypes.MS);
             // The point count is narrowed to uint for the section header.
             section.SetPointCount( (uint)pointCount);
             // Section fields are flushed before any data point is created.
@@ -238,8 +238,8 @@ namespace Telrarel.Hive.NetCdfConverter
             AlroliaDetectorRecord detector = GetConversion().CreateDetectorRecord( ++by);
             detector.BeginUpdate();
 
-            detector.SetDetectorType( AlroliaDetectorTypes.Mass);
-            detector.SetQuanAnalysisType( AlroliaQuanAnalysisTypes.RM);
+            detector.SetDetectorType( AlroliaDetectorTypes.MS);
+            detector.SetQuanAnalysisType( AlroliaQuanAnalysisTypes.SRM);
 
             detector.FlushFields();
             detector.CommitUpdate();
@@ -256,7 +256,7 @@ namespace Telrarel.Hive.NetCdfConverter
                     AlroliaDetectorRecord detector = GetConversion().CreateDetectorRecord( ++by);
                     detector.BeginUpdate();
 
-                    detector.SetDetectorType( AlroliaDetectorTypes.Chromatogram);
+                    detector.SetDetectorType( AlroliaDetectorTypes.Analog);
 
                     // Only non-empty name, unit and description values are written. Empty ones
                     // produce no field.

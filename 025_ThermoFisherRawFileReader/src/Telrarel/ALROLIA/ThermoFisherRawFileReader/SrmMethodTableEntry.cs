@@ -114,7 +114,7 @@ namespace Telrarel.ALROLIA.ThermoFisherRawFileReader
             if (!string.IsNullOrWhiteSpace(match.Groups[4].Value))  // Polarity
                 this.Polarity = match.Groups[4].Value.StartsWith("Neg", StringComparison.InvariantCultureIgnoreCase) ? AlroliaPolarityTypes.Negative
                           : match.Groups[4].Value.StartsWith("Pos", StringComparison.InvariantCultureIgnoreCase) ? AlroliaPolarityTypes.Positive
-                          : AlroliaPolarityTypes.DontCare;
+                          : AlroliaPolarityTypes.NA;
 
             // Q1
             if (!string.IsNullOrWhiteSpace(match.Groups[5].Value) && double.TryParse(match.Groups[5].Value, out value)) // MassParent
@@ -154,7 +154,7 @@ namespace Telrarel.ALROLIA.ThermoFisherRawFileReader
                 if (this.Reference != entry.Reference) { return false; }
             }
             // When this entry's polarity is DontCare, any polarity on the other entry matches.
-            if (this.Polarity != AlroliaPolarityTypes.DontCare)
+            if (this.Polarity != AlroliaPolarityTypes.NA)
             {
                 if (this.Polarity != entry.Polarity) { return false; }
             }
@@ -179,7 +179,7 @@ namespace Telrarel.ALROLIA.ThermoFisherRawFileReader
             // Example output: "Caffeine 195.1>138 (RT 1.2-3.4 CE 20) pol=Pos". Null RT bounds
             // print as nothing, giving "(RT - CE 20)".
             var srmEntry = $"{this.Name} {this.Q1}>{this.Q3} (RT {this.RTstart}-{this.RTstop} CE {this.CE})";
-            if (this.Polarity != AlroliaPolarityTypes.DontCare)
+            if (this.Polarity != AlroliaPolarityTypes.NA)
             {
                 srmEntry += $" pol={(this.Polarity == AlroliaPolarityTypes.Positive ? "Pos" : (this.Polarity == AlroliaPolarityTypes.Negative ? "Neg" : "DontCare"))}";
             }

@@ -65,7 +65,7 @@ namespace Telrarel.ALROLIA.ThermoFisherRawFileReader
                     IScanEvent scanEvent = raw.GetScanEventForScanNumber(scan);
                     double time = raw.RetentionTimeFromScanNumber(scan);
                     AlroliaPolarityTypes polarity = scanEvent.Polarity == PolarityType.Positive ? AlroliaPolarityTypes.Positive
-                        : scanEvent.Polarity == PolarityType.Negative ? AlroliaPolarityTypes.Negative : AlroliaPolarityTypes.DontCare;
+                        : scanEvent.Polarity == PolarityType.Negative ? AlroliaPolarityTypes.Negative : AlroliaPolarityTypes.NA;
                     ScanStatistics stats = raw.GetScanStatsForScanNumber(scan);
 
                     if (scanEvent.ScanMode == ScanModeType.Srm)

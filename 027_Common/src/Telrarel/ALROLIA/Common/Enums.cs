@@ -13,24 +13,9 @@ namespace Telrarel.ALROLIA.Common
 		/// </summary>
 		Both = Positive | Negative,
 		// Names the NetCDF, SCIEX and Thermo plug-ins use for the values above.
-		DontCare = NA,
-		NoPolarity = NA,
 		// Names the Agilent and Bruker plug-ins (011-014) use for the values above.
-		NotSpecified = NA,
-		Undefined = NA,
 		Unknown = NA,
-		Other = NA,
-		ALROLIA_POLARITY_NULL = NA,
-		ALROLIA_POLARITY_POSITIVE = Positive,
-		ALROLIA_POLARITY_NEGATIVE = Negative,
-		ESIPositiveOrAPCIPositive = Positive,
-		ESINeutralOrAPCINegative = Negative,
 		// Names the Waters plug-in (026) uses for the values above.
-		PositiveIon = Positive,
-		NegativeIon = Negative,
-		DarPositive = Positive,
-		DarNegative = Negative,
-		DarUnassigned = NA,
 	}
 
 	[Flags]
@@ -49,9 +34,6 @@ namespace Telrarel.ALROLIA.Common
 		Reference = 1 << 1,
 		Both = ISTD | Reference,
 		// Names the Waters plug-in (026) uses for the values above.
-		DarUnknownMolecule = Unknown,
-		DarSmallMolecule = ISTD,
-		DarLargeMolecule = Reference,
 	}
 
 	public enum AlroliaConversionResultTypes
@@ -77,10 +59,7 @@ namespace Telrarel.ALROLIA.Common
 		Waters,
 		// Names the NetCDF and SCIEX plug-ins use for the values above.
 		Unknown = NA,
-		Sciex = SCIEX,
-		SciexInstruments = SCIEX,
 		// Names the Agilent and Bruker plug-ins (011-014) use for the values above.
-		BrukerDaltonics = Bruker,
 		// Names the Waters plug-in (026) uses for the values above.
 		None = NA,
 	}
@@ -98,23 +77,12 @@ namespace Telrarel.ALROLIA.Common
 		DAD,
 		Analog,
 		// Names the NetCDF and SCIEX plug-ins use for the values above.
-		Mass = MS,
 		Ms = MS,
-		PDA = DAD,
 		Pda = DAD,
 		Chromatogram = Analog,
 		// Names the mzXML plug-in uses for the values above (spectrum channel, chromatogram channel).
-		MsXml = MS,
-		Canonical = MS,
-		Peak = Analog,
 		// Names the Agilent and Bruker plug-ins (011-014) use for the values above.
-		MassSpectrometer = MS,
-		Electrical = MS,
-		Uv = DAD,
 		// Names the Waters plug-in (026) uses for the values above.
-		PhotoDiode = DAD,
-		Opti = Analog,
-		Not = NA,
 	}
 
 	/// <summary>
@@ -186,28 +154,8 @@ namespace Telrarel.ALROLIA.Common
 		Ms = Qual,
 		Pda = DAD,
 		// Names the mzXML plug-in uses for the four read flags above (MS1 to MS4 reading).
-		MzXmlFileWritable = Qual,
-		MzMlFileWritable = Quan,
-		MzDataFileWritable = DAD,
-		CompactMzDataFileWritable = Analog,
 		// Names the Agilent and Bruker plug-ins (011-014) use for the values above.
-		IdMs = Qual,
-		IdMsMs = Quan,
-		ImsMs = DAD,
-		ImsMsMs = Analog,
-		QuantQuant = Quan,
-		SimQuant = Quan,
 		// Names the Waters plug-in (026) uses for the values above.
-		Mrm = Quan,
-		Uvpda = DAD,
-		Lspda = Analog,
-		Uv = DAD,
-		Fluorimetric = Quan,
-		MSSingle = Qual,
-		IMS2D = Quan,
-		MS2 = DAD,
-		CHRO = Analog,
-		SIR = NA,
 	}
 
 	/// <summary>
@@ -227,26 +175,10 @@ namespace Telrarel.ALROLIA.Common
 		/// </summary>
 		All = (1 << 8) - 1,
 		// Names the NetCDF and SCIEX plug-ins use for the values above (a UV detector has no quan type).
-		RM = SRM,
-		MRM = SRM,
-		Uv = NA,
 		// Names the mzXML plug-in uses (the two quan read flags; a full-scan MS detector has no quan type).
-		CompactMzXmlFileWritable = SRM,
-		ProtFileWritable = SIM,
-		Ms = NA,
 		// Names the Agilent and Bruker plug-ins (011-014) use for the values above.
-		Ms1Quan = SIM,
-		Ms2Quan = SRM,
-		Srm = SRM,
-		Sim = SIM,
 		None = NA,
-		Eic = SIM,
 		// Names the Waters plug-in (026) uses for the values above.
-		Ads = SIM,
-		Bpc = SRM,
-		MultipleReactionMonitoring = SRM,
-		SelectedIonMonitoring = SIM,
-		NoQuan = NA,
 	}
 
 	/// <summary>
