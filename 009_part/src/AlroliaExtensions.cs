@@ -43,13 +43,13 @@ internal static class AlroliaExtensions
             // A TIC (analog) function is treated as an analog detector with no quan type. This pairs
             // with Analog in GetAnalysisType.
             case BRANOTOR_FUNC_TYPE.BRANOTOR_FUNC_ANALOG:
-                return (AlroliaDetectorTypes.Analog, AlroliaQuanAnalysisTypes.None);
+                return (AlroliaDetectorTypes.Analog, AlroliaQuanAnalysisTypes.NA);
 
             case BRANOTOR_FUNC_TYPE.BRANOTOR_FUNC_PDA:
-                return (AlroliaDetectorTypes.DAD, AlroliaQuanAnalysisTypes.None);
+                return (AlroliaDetectorTypes.DAD, AlroliaQuanAnalysisTypes.NA);
 
             default:
-                return (AlroliaDetectorTypes.NA, AlroliaQuanAnalysisTypes.None);
+                return (AlroliaDetectorTypes.NA, AlroliaQuanAnalysisTypes.NA);
         }
     }
 
@@ -62,7 +62,7 @@ internal static class AlroliaExtensions
     {
         if (!rfunc.IsMRM)
         {
-            return AlroliaQuanAnalysisTypes.None;
+            return AlroliaQuanAnalysisTypes.NA;
         }
 
         if (double.TryParse(rfunc.MRMTransitionQ3, out double q3Val))

@@ -193,14 +193,14 @@ internal sealed partial class AlroliaFileImporter : AlroliaBaseWriter
 
         if (string.IsNullOrEmpty(manufactory))
         {
-            return AlroliaInstrumentManufacturers.None;
+            return AlroliaInstrumentManufacturers.NA;
         }
 
         // 大文字 小文字 区別しないように String.Compare する
         AlroliaInstrumentManufacturers mMaker = Enum.GetValues(typeof(AlroliaInstrumentManufacturers)).Cast<AlroliaInstrumentManufacturers>()
             .Skip(2).FirstOrDefault(mm => manufactory.Replace(' ', '_').IndexOf(mm.ToString(), StringComparison.OrdinalIgnoreCase) >= 0);
 
-        if (mMaker == AlroliaInstrumentManufacturers.None)
+        if (mMaker == AlroliaInstrumentManufacturers.NA)
         {
             if (manufactory.Equals("SHIMADZU", StringComparison.OrdinalIgnoreCase))
             {
@@ -208,11 +208,11 @@ internal sealed partial class AlroliaFileImporter : AlroliaBaseWriter
             }
             else if (manufactory.Equals("shimadzu", StringComparison.OrdinalIgnoreCase))
             {
-                mMaker = AlroliaInstrumentManufacturers.Unknown;
+                mMaker = AlroliaInstrumentManufacturers.NA;
             }
             else if (manufactory.Equals("Shimadzu", StringComparison.OrdinalIgnoreCase))
             {
-                mMaker = AlroliaInstrumentManufacturers.Unknown;
+                mMaker = AlroliaInstrumentManufacturers.NA;
             }
         }
 

@@ -51,7 +51,7 @@ internal sealed class QuantitativeAnalysis : HiveDataCore, QuanFunctionRecord
         base.Reset();
 
         // Resets QuanType to None so that the next record does not inherit it.
-        QuanType = AlroliaQuanAnalysisTypes.None;
+        QuanType = AlroliaQuanAnalysisTypes.NA;
     }
 
     public override void Commit()

@@ -192,7 +192,7 @@ internal sealed class InstrumentRecord
             writer.abb(this.AcquisitionTime.Value);
         }
 
-        if (this.Manufacturer != AlroliaInstrumentManufacturers.Unknown)
+        if (this.Manufacturer != AlroliaInstrumentManufacturers.NA)
         {
             writer.abb(new WireValue(12u));
             writer.abb(new WireValue((uint)(int)this.Manufacturer));

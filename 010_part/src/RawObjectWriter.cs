@@ -280,7 +280,7 @@ internal sealed class RawObjectWriter : RawDataWriterBase
 
         if (polarityType == PolarityTypes.NA)
         {
-            return AlroliaPolarityTypes.Unknown;
+            return AlroliaPolarityTypes.NA;
         }
 
         return AlroliaPolarityTypes.NA;
@@ -290,14 +290,14 @@ internal sealed class RawObjectWriter : RawDataWriterBase
     {
         if (string.IsNullOrEmpty(maker))
         {
-            return AlroliaInstrumentManufacturers.Unknown;
+            return AlroliaInstrumentManufacturers.NA;
         }      
 
         // MEMO 以RdaInstrumentManufacturers中的值盡量符合Manufacturer
         var alrolia = Enum.GetValues(typeof(AlroliaInstrumentManufacturers)).Cast<AlroliaInstrumentManufacturers>().Skip(2).FirstOrDefault(x => maker.Replace(' ', '_').IndexOf(x.ToString(), StringComparison.OrdinalIgnoreCase) >= 0);
 
         // Exact full-name fallbacks for makers whose text contains no enum name.
-        if (alrolia == AlroliaInstrumentManufacturers.Unknown)
+        if (alrolia == AlroliaInstrumentManufacturers.NA)
         {
             if (maker.Equals("Bruker Daltonics", StringComparison.OrdinalIgnoreCase))
             {
@@ -440,7 +440,7 @@ internal sealed class RawObjectWriter : RawDataWriterBase
         
         quantVol.SetDetectorType(mrmFlag
             ? AlroliaDetectorTypes.MS
-            : AlroliaDetectorTypes.Ms);
+            : AlroliaDetectorTypes.MS);
         {
             {
                 var rt = analysis.GetRetentionTime(analysis.SpectrumCollection.FirstOrDefault().ScanNumber);

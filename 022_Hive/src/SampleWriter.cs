@@ -63,11 +63,11 @@ internal sealed class SampleWriter : SpectrumWriterBase, IExperimentWriter, IRec
         // is reported instead.
         if (GetSampleRateMs() < 1000u)
         {
-            _context.GetProgress().ReportCycle(GetExperimentNumber(), GetSampleRateMs(), cycleIndex, GetDetectorType() == AlroliaDetectorTypes.Ms);
+            _context.GetProgress().ReportCycle(GetExperimentNumber(), GetSampleRateMs(), cycleIndex, GetDetectorType() == AlroliaDetectorTypes.MS);
         }
         else if (cycleIndex % _reportInterval == 0u)
         {
-            _context.GetProgress().ReportCycle(GetExperimentNumber(), GetSampleRateMs(), cycleIndex, GetDetectorType() == AlroliaDetectorTypes.Ms);
+            _context.GetProgress().ReportCycle(GetExperimentNumber(), GetSampleRateMs(), cycleIndex, GetDetectorType() == AlroliaDetectorTypes.MS);
         }
         return GetProgressReporter();
     }
@@ -108,12 +108,12 @@ internal sealed class SampleWriter : SpectrumWriterBase, IExperimentWriter, IRec
             }
         }
         base.EndExperiment();
-        if (GetDetectorType() == AlroliaDetectorTypes.Ms)
+        if (GetDetectorType() == AlroliaDetectorTypes.MS)
         {
-            _context.GetProgress().ReportCompleted(GetExperimentNumber(), AlroliaAnalysisTypes.Ms);
+            _context.GetProgress().ReportCompleted(GetExperimentNumber(), AlroliaAnalysisTypes.Qual);
             return;
         }
-        _context.GetProgress().ReportCompleted(GetExperimentNumber(), AlroliaAnalysisTypes.Pda);
+        _context.GetProgress().ReportCompleted(GetExperimentNumber(), AlroliaAnalysisTypes.DAD);
     }
 
     protected override void Reset()
@@ -206,7 +206,7 @@ internal sealed class SampleWriter : SpectrumWriterBase, IExperimentWriter, IRec
     {
         // Flushing a PDA record marks the run as having detector data; BeginExperiment resets this
         // flag.
-        if (GetDetectorType() == AlroliaDetectorTypes.Pda)
+        if (GetDetectorType() == AlroliaDetectorTypes.DAD)
         {
             _context.SetHasDetectorData(true);
         }

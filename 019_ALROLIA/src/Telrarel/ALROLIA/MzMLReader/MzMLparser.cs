@@ -267,7 +267,7 @@ namespace Telrarel.ALROLIA.MzMLReader
                 // Both polarity terms present gives Both; only positive gives Positive; only
                 // negative gives Negative; neither gives Unknown.
                 specData.Polarity((cvParams.Any(x => x.GetCvid() == CVID.MS_positive_scan) && cvParams.Any(x => x.GetCvid() == CVID.MS_negative_scan))?AlroliaPolarityTypes.Both:
-                                  (cvParams.Any(x => x.GetCvid() == CVID.MS_positive_scan) ? AlroliaPolarityTypes.Positive : (cvParams.Any(x => x.GetCvid() == CVID.MS_negative_scan))? AlroliaPolarityTypes.Negative: AlroliaPolarityTypes.Unknown)
+                                  (cvParams.Any(x => x.GetCvid() == CVID.MS_positive_scan) ? AlroliaPolarityTypes.Positive : (cvParams.Any(x => x.GetCvid() == CVID.MS_negative_scan))? AlroliaPolarityTypes.Negative: AlroliaPolarityTypes.NA)
                                   );
             }
 
@@ -475,13 +475,13 @@ namespace Telrarel.ALROLIA.MzMLReader
             chromTG.Flush();
             // Selected-ion and selected-reaction traces are stored as quantitation detectors;
             // every other trace is stored as a chromatogram detector.
-            chromTG.SetDetectorType(isSelected ? AlroliaDetectorTypes.MS : AlroliaDetectorTypes.Chromatogram);
+            chromTG.SetDetectorType(isSelected ? AlroliaDetectorTypes.MS : AlroliaDetectorTypes.Analog);
 
             if (isSelected)
             {
                 // Polarity is written only for selected chromatograms. A missing or unrecognised
                 // polarity term is stored as Unknown rather than left out.
-                AlroliaPolarityTypes polarity = AlroliaPolarityTypes.Unknown;
+                AlroliaPolarityTypes polarity = AlroliaPolarityTypes.NA;
                 CVID? polarityCvid = chrom.GetCVParamChild(CVID.MS_scan_polarity)?.GetCvid();
                 if (polarityCvid == CVID.MS_negative_scan)
                     polarity = AlroliaPolarityTypes.Negative;
@@ -516,7 +516,7 @@ namespace Telrarel.ALROLIA.MzMLReader
             }
             else
             {
-                chromTG.SetAnalysisType(AlroliaQuanAnalysisTypes.None);
+                chromTG.SetAnalysisType(AlroliaQuanAnalysisTypes.NA);
             }
 
             // Collision energy is read for every imported chromatogram kind, not only SRM.

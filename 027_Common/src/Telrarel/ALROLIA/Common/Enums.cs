@@ -11,11 +11,7 @@ namespace Telrarel.ALROLIA.Common
 		/// <summary>
 		/// Both equals 3, the two single flags combined.
 		/// </summary>
-		Both = Positive | Negative,
-		// Names the NetCDF, SCIEX and Thermo plug-ins use for the values above.
-		// Names the Agilent and Bruker plug-ins (011-014) use for the values above.
-		Unknown = NA,
-		// Names the Waters plug-in (026) uses for the values above.
+		Both = Positive | Negative
 	}
 
 	[Flags]
@@ -33,7 +29,6 @@ namespace Telrarel.ALROLIA.Common
 		ISTD = 1 << 0,
 		Reference = 1 << 1,
 		Both = ISTD | Reference,
-		// Names the Waters plug-in (026) uses for the values above.
 	}
 
 	public enum AlroliaConversionResultTypes
@@ -56,12 +51,7 @@ namespace Telrarel.ALROLIA.Common
 		SCIEX,
 		Shimadzu,
 		ThermoFisher,
-		Waters,
-		// Names the NetCDF and SCIEX plug-ins use for the values above.
-		Unknown = NA,
-		// Names the Agilent and Bruker plug-ins (011-014) use for the values above.
-		// Names the Waters plug-in (026) uses for the values above.
-		None = NA,
+		Waters
 	}
 
 	/// <summary>
@@ -75,14 +65,7 @@ namespace Telrarel.ALROLIA.Common
 		NA,
 		MS,
 		DAD,
-		Analog,
-		// Names the NetCDF and SCIEX plug-ins use for the values above.
-		Ms = MS,
-		Pda = DAD,
-		Chromatogram = Analog,
-		// Names the mzXML plug-in uses for the values above (spectrum channel, chromatogram channel).
-		// Names the Agilent and Bruker plug-ins (011-014) use for the values above.
-		// Names the Waters plug-in (026) uses for the values above.
+		Analog
 	}
 
 	/// <summary>
@@ -150,12 +133,6 @@ namespace Telrarel.ALROLIA.Common
 		/// All is 15, the four flags above; a new flag requires All to be raised.
 		/// </summary>
 		All = (1 << 4) - 1,
-		// Names the SCIEX plug-in uses for the values above.
-		Ms = Qual,
-		Pda = DAD,
-		// Names the mzXML plug-in uses for the four read flags above (MS1 to MS4 reading).
-		// Names the Agilent and Bruker plug-ins (011-014) use for the values above.
-		// Names the Waters plug-in (026) uses for the values above.
 	}
 
 	/// <summary>
@@ -174,11 +151,6 @@ namespace Telrarel.ALROLIA.Common
 		/// All is 255, every bit of the byte, so new flags are included without change.
 		/// </summary>
 		All = (1 << 8) - 1,
-		// Names the NetCDF and SCIEX plug-ins use for the values above (a UV detector has no quan type).
-		// Names the mzXML plug-in uses (the two quan read flags; a full-scan MS detector has no quan type).
-		// Names the Agilent and Bruker plug-ins (011-014) use for the values above.
-		None = NA,
-		// Names the Waters plug-in (026) uses for the values above.
 	}
 
 	/// <summary>
