@@ -59,7 +59,9 @@ namespace Zenronex.Abf.Tests
                         scan(1, 0.1f, VdpPolarity.Positive, 100f, 10f, 200f, 50f),
                         scan(2, 0.2f, VdpPolarity.Negative, 100f, 20f, 300f, 5f),
                         scan(3, 0.3f, VdpPolarity.Positive, 150f, 7f) } },
-                    new Scans { FunctionNumber = 2, ScanSeriesProvider = new[] { scan(1, 0.5f, VdpPolarity.Positive, 400f, 1f) } },
+                    // More than 32767 peaks: the peak collection is split into blocks.
+                    new Scans { FunctionNumber = 2, ScanSeriesProvider = new[] { scan(1, 0.5f, VdpPolarity.Positive,
+                        Enumerable.Range(0, 80000).Select(i => i % 2 == 0 ? 400f + i : 1f).ToArray()) } },
                     new Mrm(),
                 };
                 var measurement = new VdpMeasurementWholeWriter(1, "orig.raw", providers, abfWriter) { SampleName = "S1", InstrumentMaker = "Thermo" };
@@ -85,6 +87,9 @@ namespace Zenronex.Abf.Tests
                 Assert.Equal(new[] { 100f, 300f }, spectrum.PeakCollection.Select(p => p.X));
                 var tic = qual.GetChromatogram(ChromatogramTypes.TIC);
                 Assert.Equal(new[] { 60f, 25f, 7f }, tic.ChromatogramPointCollection.Select(p => p.Intensity));
+                var large = m.QualAnalysisCollection[1].SpectrumCollection[0].PeakCollection;
+                Assert.Equal(40000, large.Count());
+                Assert.Equal(80398f, large.Last().X);
                 var quant = m.QuantAnalysisCollection[0];
                 Assert.Equal(500.5, quant.Q1);
                 Assert.Equal("C1", quant.CompoundName);

@@ -17,6 +17,7 @@ namespace Zenronex.Abf.Tests
             var bytes = c.ConvertToBytes(200000u, 6, 3);
             Assert.Equal(0, bytes[0] & 0xFC);
             Assert.Equal(200000u, c.GetUInt32(bytes, 6));
+            Assert.Equal(200000, c.GetInt32(bytes, 6)); // an unsigned field, the way the pack reads block lengths
             var s = new IntegerToBitConverter(12, true);
             Assert.Equal((short)-5, s.GetInt16(s.ConvertToBytes(-5, 4, 2), 4));
             Assert.False(c.IsValueInConvertibleRange(1UL << 18));
@@ -42,7 +43,7 @@ namespace Zenronex.Abf.Tests
             pack.PackData(Vdp.SpecialSymbols.CalibrationCompoundConcentration);
             pack.PackData(new XYSimpleValue(512.25, 1000));
             pack.PackData(new string('a', 100));
-            var big = Enumerable.Range(0, 3000).Select(i => (double)i).ToList();
+            var big = Enumerable.Range(0, 40000).Select(i => (double)i).ToList();
             pack.PackData(big);
             var reader = new Vdp(pack.ByteImage);
             object value;

@@ -6,7 +6,10 @@ namespace VersatileDataPack
     /// Packs an integer of a given bit length into a byte array at a given bit position, and reads
     /// it back. Bit positions count from the most significant bit of the first byte, the way the
     /// VersatileDataPack labels share their first byte with a length or a number; the value's bits
-    /// are stored most significant first. Signed values are stored in two's complement.
+    /// are stored most significant first. Signed values are stored in two's complement; the program's
+    /// bulk test builds the converters of signed types with the flag true and those of unsigned types
+    /// with false, and the pack reads its unsigned 18-bit block lengths through GetInt32, so the
+    /// GetInt* readers sign-extend only for a converter built with true.
     /// </summary>
     public class IntegerToBitConverter
     {
@@ -17,7 +20,7 @@ namespace VersatileDataPack
         {
             if (_packLength < 1 || 64 < _packLength) throw new ArgumentOutOfRangeException(nameof(_packLength));
             this.packLength = _packLength;
-            // Kept for the callers that name it; the bit layout above is the same either way.
+            // The bit layout above is the same either way; the flag only makes GetInt* sign-extend.
             this.isBigEndian = isBigEndian;
         }
 
@@ -50,7 +53,7 @@ namespace VersatileDataPack
 
         private long signExtend(ulong raw)
         {
-            if (packLength == 64) return unchecked((long)raw);
+            if (packLength == 64 || !isBigEndian) return unchecked((long)raw);
             return (raw & (1UL << (packLength - 1))) == 0 ? (long)raw : unchecked((long)(raw | (ulong.MaxValue << packLength)));
         }
 

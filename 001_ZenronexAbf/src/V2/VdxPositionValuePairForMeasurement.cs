@@ -33,17 +33,20 @@ namespace Zenronex.Abf.V2
 		/// For example, a raw value of 200 with an origin of 5000 gives 5200. Calling it again
 		/// recomputes from the raw value and does not add twice.
 		/// </summary>
+		internal void AdjustProvisionalPosition(long absoluteIndexMarkOriginPosition)
+		{
+			Position = RawRelativePosition + absoluteIndexMarkOriginPosition;
+		}
+
 		/// <summary>
-		/// The absolute position of the entry, as a copy of an index entry writes it.
+		/// The entry's position only. Its one caller is AbfFastConcat's path for two files that both
+		/// carry a format-option block with the parameterless VdxOffset layout; nothing in the program
+		/// writes such a block or that index layout, so the entry form of that path is not known and
+		/// the path does not give a working index.
 		/// </summary>
 		internal long GetValue<T>() where T : VdxPositionValuePair
 		{
 			return Position;
-		}
-
-		internal void AdjustProvisionalPosition(long absoluteIndexMarkOriginPosition)
-		{
-			Position = RawRelativePosition + absoluteIndexMarkOriginPosition;
 		}
 	}
 }
