@@ -1,9 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Telrarel.ALROLIA.Common;
 using Telrarel.Hive.DataAccess;
+using Telrarel.Hive.DataAccess.Qual;
+using Telrarel.Hive.DataAccess.Quan;
 using Telrarel.Hive.Internal;
 
 namespace Telrarel.Hive.Converter
@@ -44,9 +48,10 @@ namespace Telrarel.Hive.Converter
     }
 
     /// <summary>
-    /// The one .hmd writer the plug-ins share. It lays a file out the way MeasurementFile, HiveFileSplitter and
-    /// HiveFileHeader read it: header, per measurement the data blocks, function descriptions with their
-    /// spectrum index and a function index block, then the measurement index and the global jump table.
+    /// The one .hmd writer the plug-ins share. It lays a file out the way the reader (HiveFile's MeasurementCollection),
+    /// MeasurementFile, HiveFileSplitter and HiveFileHeader read it: header, per measurement the data blocks, a scan
+    /// index per spectrum function and the function index block (offsets, then the function descriptions), then the
+    /// measurement index and the global jump table.
     /// </summary>
     public sealed class HmdFileWriter : IDisposable
     {
@@ -182,12 +187,14 @@ namespace Telrarel.Hive.Converter
         public void EndMeasurement()
         {
             RequireMeasurement();
-            List<long> offsets = new List<long>();
+            // What each function's offset points at: a spectrum function's scan index, a trace's data block.
+            List<long> targets = new List<long>();
             foreach (FunctionEntry function in functions)
             {
+                if (function.Chromatogram != null) { targets.Add(function.Items[0].Offset); continue; }
                 writer.FlushBuffer();
-                offsets.Add(writer.GetLogicalPosition());
-                WriteFunction(function);
+                targets.Add(writer.GetLogicalPosition());
+                WriteScanIndex(function);
             }
             writer.ReserveBytes(16);
             writer.WriteSymbol(HiveSymbols.BeginOfFunctionIndexBlock);
@@ -195,18 +202,13 @@ namespace Telrarel.Hive.Converter
             long sectionOffset = writer.GetLogicalPosition();
             writer.ReserveBytes(8);
             writer.WriteUInt32((uint)functions.Count);
-            writer.WriteInt64Array(offsets.ConvertAll(o => o - sectionOffset).ToArray());
-            // The compressed part names the measurement and its functions; its length field is what
-            // HiveFileSplitter reads after the offsets.
-            writer.BeginDeferredWrites();
-            writer.ReserveBytes(1024);
-            writer.WriteEncodedString(current.GetUid(), System.Text.Encoding.UTF8);
-            foreach (FunctionEntry function in functions)
+            writer.WriteInt64Array(targets.ConvertAll(o => o - sectionOffset).ToArray());
+            // The function descriptions, as FunctionDescriptorReader reads them; the length field of this
+            // compressed block is what HiveFileSplitter reads after the offsets.
+            WriteCompressedRecords(x =>
             {
-                writer.ReserveBytes(1024);
-                writer.WriteEncodedString(function.Key ?? string.Empty, System.Text.Encoding.UTF8);
-            }
-            writer.EndDeferredWrites();
+                foreach (FunctionEntry function in functions) WriteFunctionDescription(x, function);
+            });
             writer.ReserveBytes(4);
             writer.WriteSymbol(HiveSymbols.EndOfFunctionIndexBlock);
             writer.WriteSymbol(HiveSymbols.EndOfMeasurementBlock);
@@ -219,42 +221,89 @@ namespace Telrarel.Hive.Converter
             functions = null;
         }
 
-        private void WriteFunction(FunctionEntry function)
+        /// <summary>A spectrum function's scan index: offsets relative to the block and one SpectrumDescription a scan.</summary>
+        private void WriteScanIndex(FunctionEntry function)
         {
-            HmdSpectrum s = function.Spectrum;
-            HmdChromatogram c = function.Chromatogram;
-            writer.ReserveBytes(4096);
-            writer.WriteSymbol(HiveSymbols.BeginOfFunctionDescription);
-            writer.WriteEncodedString(function.Key ?? string.Empty, System.Text.Encoding.UTF8);
-            StringCodec.WriteField(writer, 1u, new BoundedValue((uint)(s != null ? s.AnalysisType : c.AnalysisType)));
-            StringCodec.WriteField(writer, 2u, s?.MsLevel);
-            StringCodec.WriteField(writer, 3u, new BoundedValue((uint)(s != null ? s.Polarity : c.Polarity)));
-            StringCodec.WriteField(writer, 4u, new BoundedValue((uint)(c?.QuanType ?? AlroliaQuanAnalysisTypes.NA)));
-            StringCodec.WriteField(writer, 5u, c?.PrecursorMz);
-            StringCodec.WriteField(writer, 6u, c?.ProductMz);
-            StringCodec.WriteField(writer, 7u, c?.Wavelength);
-            StringCodec.WriteField(writer, 8u, c?.Unit);
-            StringCodec.WriteField(writer, 9u, s != null && s.IsCentroid);
-            StringCodec.WriteField(writer, 10u, c?.CollisionEnergy);
-            StringCodec.WriteField(writer, 11u, s?.ScanType);
-            writer.WriteSymbol(HiveSymbols.EndOfFunctionDescription);
+            writer.ReserveBytes(4);
             writer.WriteSymbol(HiveSymbols.BeginOfSpectrumIndexBlock);
+            writer.FlushBuffer();
+            long baseOffset = writer.GetLogicalPosition();
+            writer.ReserveBytes(8);
             writer.WriteUInt32((uint)function.Items.Count);
-            foreach ((long offset, HmdSpectrum item) in function.Items)
+            writer.WriteBool(false);
+            writer.WriteInt64Array(function.Items.ConvertAll(i => i.Offset - baseOffset).ToArray());
+            WriteCompressedRecords(x =>
             {
-                writer.ReserveBytes(256);
-                writer.WriteInt64(offset);
-                if (item == null) continue;
-                writer.WriteSymbol(HiveSymbols.BeginOfSpectrumDescription);
-                StringCodec.WriteField(writer, 1u, (double?)item.RetentionTime);
-                StringCodec.WriteField(writer, 2u, (int?)item.MsLevel);
-                StringCodec.WriteField(writer, 3u, item.PrecursorMz);
-                StringCodec.WriteField(writer, 4u, item.CollisionEnergy);
-                StringCodec.WriteField(writer, 5u, item.ParentScanIndex);
-                writer.WriteSymbol(HiveSymbols.EndOfSpectrumDescription);
-            }
+                foreach ((long _, HmdSpectrum item) in function.Items) Describe(item).WriteSpectrumDescription(x);
+            });
             writer.ReserveBytes(2);
             writer.WriteSymbol(HiveSymbols.EndOfSpectrumIndexBlock);
+        }
+
+        /// <summary>The scan's description in the fields the reader's Spectrum and AcquisitionCondition take it from.</summary>
+        private static SpectrumDescription Describe(HmdSpectrum s)
+        {
+            SpectrumDescription d = new SpectrumDescription();
+            d.SetMinimumMz(s.RetentionTime);
+            d.SetChargeState((ushort)s.MsLevel);
+            d.SetPolarity((PolarityTypes)(int)s.Polarity);
+            d.SetPrecursorMz(s.PrecursorMz);
+            d.SetMaximumMz(s.CollisionEnergy);
+            d.SetScanNumber(s.ParentScanIndex);
+            d.SetIsProfile(!s.IsCentroid);
+            d.SetSpectrumType(s.IsCentroid ? SpectrumTypes.Centroid : SpectrumTypes.Profile);
+            if (s.ScanType != null) d.SetAnnotations(new Dictionary<string, string> { ["ScanType"] = s.ScanType });
+            double[] intensity = s.Intensity ?? new double[0];
+            if (intensity.Length > 0 && s.Mz != null && s.Mz.Length == intensity.Length)
+            {
+                // The summary TIC and BPC are built from; the builder takes the base peak's intensity
+                // from BasePeakMz and its m/z from BasePeakIntensity.
+                int top = Array.IndexOf(intensity, intensity.Max());
+                d.SetHasBasePeak(true);
+                d.SetTotalIonCurrent(intensity.Sum());
+                d.SetBasePeakMz(intensity[top]);
+                d.SetBasePeakIntensity(s.Mz[top]);
+            }
+            return d;
+        }
+
+        /// <summary>
+        /// Spectrum functions are extended descriptions (Qual for MS, else DAD), traces plain ones (Quan for MS,
+        /// else Analog), as Measurement sorts them.
+        /// </summary>
+        private static void WriteFunctionDescription(AnnotationWriter x, FunctionEntry function)
+        {
+            HmdChromatogram c = function.Chromatogram;
+            if (c == null)
+            {
+                FunctionDescription f = new FunctionDescription();
+                f.SetFunctionType(function.Spectrum.AnalysisType == AlroliaAnalysisTypes.DAD ? AnalysisKind.Text : AnalysisKind.MassSpectrometry);
+                f.GetAttributes()["Function"] = function.Key ?? string.Empty;
+                f.WriteFunctionDescription(x);
+                return;
+            }
+            AnalysisSettings a = new AnalysisSettings();
+            a.SetTitle(c.Name);
+            a.SetUpperLimit(c.PrecursorMz);
+            a.SetScaleFactor(c.ProductMz);
+            a.SetStartMz(c.CollisionEnergy);
+            a.SetQuanAnalysisType((QuanAnalysisTypes)(byte)c.QuanType);
+            a.SetDataMode(c.AnalysisType == AlroliaAnalysisTypes.Quan ? AnalysisKind.MassSpectrometry : AnalysisKind.DateTime);
+            a.SetPolarity((PolarityTypes)(int)c.Polarity);
+            if (c.Wavelength.HasValue) a.GetExtraParameters()["Wavelength"] = c.Wavelength.Value.ToString(CultureInfo.InvariantCulture);
+            if (c.Unit != null) a.GetExtraParameters()["Unit"] = c.Unit;
+            a.WriteTo(x);
+        }
+
+        /// <summary>Records written by the reader's descriptors, in one compressed block of this writer.</summary>
+        private void WriteCompressedRecords(Action<AnnotationWriter> write)
+        {
+            MemoryStream records = new MemoryStream();
+            write(new AnnotationWriter(records));
+            writer.BeginDeferredWrites();
+            writer.ReserveBytes((int)records.Length + 16);
+            writer.WriteRawBytes(records.ToArray());
+            writer.EndDeferredWrites();
         }
 
         /// <summary>Writes the measurement index and the global jump table (as MeasurementFile.WriteIndex does).</summary>

@@ -279,8 +279,12 @@ internal sealed class AnalysisSettings
 	{
 		writer.Write( HiveBlockKind.BeginOfFunctionDescription );
 		writer.Write( false );
-		// The enabled flag is written as a three-state number: 0 unset, 1 true, 2 false.
-		writer.Write( new FixedUInt( ( UInt32 )( GetEnabled().HasValue ? ( GetEnabled().Value ? 1 : 2 ) : 0 ) ) );
+		// The enabled flag goes under tag 13, where ReadFrom takes it; an untagged value here would be
+		// read as a tag.
+		if ( GetEnabled().HasValue )
+		{
+			MeasurementHelpers.WriteField( writer, ( UInt32 )13, GetEnabled().Value );
+		}
 		MeasurementHelpers.WriteField( writer, ( UInt32 )1, GetStartMz() );
 		MeasurementHelpers.WriteField( writer, ( UInt32 )2, GetTitle() );
 		MeasurementHelpers.WriteField( writer, ( UInt32 )3, GetUpperLimit() );

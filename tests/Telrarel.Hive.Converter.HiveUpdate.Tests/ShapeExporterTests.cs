@@ -58,18 +58,37 @@ public class ShapeExporterTests
         r.Seek(index[0].GetTimestamp(), 0);
         r.ExpectSymbol(HiveSymbols.BeginOfFunctionIndexBlock);
         long section = r.GetAbsolutePosition();
-        r.ReadVarUInt32();
+        uint functionCount = r.ReadVarUInt32();
+        long[] offsets = r.ReadInt64Array();
         var names = new List<string>();
         var counts = new List<uint>();
-        foreach (long f in r.ReadInt64Array())
+        var extended = new List<bool>();
+        // The compressed function descriptions: a spectrum function's name is its "Function" attribute (tag 55),
+        // a trace's its title (tag 2).
+        r.PushDecompressedBuffer();
+        for (int f = 0; f < functionCount; f++)
         {
-            r.Seek(section + f, 0);
             r.ExpectSymbol(HiveSymbols.BeginOfFunctionDescription);
-            names.Add(r.ReadString());
-            while (r.IsPositiveFixInt()) { r.ReadSmallUInt(); r.ReadTypedValue(out _); }
+            extended.Add(r.ReadBool());
+            string name = null;
+            while (r.IsPositiveFixInt())
+            {
+                uint tag = r.ReadSmallUInt();
+                r.ReadTypedValue(out object value);
+                if (extended[f] && tag == 55) name = kernel::StringCodec.ParseSymbolPairs((string)value)["Function"];
+                else if (!extended[f] && tag == 2) name = (string)value;
+            }
             r.ExpectSymbol(HiveSymbols.EndOfFunctionDescription);
+            names.Add(name);
+        }
+        r.PopBuffer();
+        for (int f = 0; f < functionCount; f++)
+        {
+            // A spectrum function points at its scan index, a trace at its one data block.
+            if (!extended[f]) { counts.Add(1); continue; }
+            r.Seek(section + offsets[f], 0);
             r.ExpectSymbol(HiveSymbols.BeginOfSpectrumIndexBlock);
-            counts.Add(r.ReadVarUInt32());
+            counts.Add(r.ReadUInt32());
         }
         return (index[0].GetState(), names, counts);
     }

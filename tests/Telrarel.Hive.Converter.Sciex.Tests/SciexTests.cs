@@ -17,41 +17,9 @@ public class SciexTests
     /// </summary>
     private static (int Count, List<string> Names, double[] SpectrumTimes) ReadBack(byte[] data)
     {
-        var reader = new HiveStreamReader(new MemoryStream(data));
-        reader.SetFormatVersion(VersionChecker.GetRequiredVersion());
-        var jump = new JumpTableInfo();
-        jump.Read(reader);
-        reader.Seek(jump.GetEntryCount(), 0);
-        var index = new IndexBlockList();
-        index.ReadIndexBlocks(reader);
-        reader.Seek(index[0].GetTimestamp(), 0);
-        reader.ExpectSymbol(HiveSymbols.BeginOfFunctionIndexBlock);
-        long section = reader.GetAbsolutePosition();
-        reader.ReadVarUInt32();
-        var names = new List<string>();
-        var spectra = new List<(long Offset, double Time)>();
-        foreach (long f in reader.ReadInt64Array())
-        {
-            reader.Seek(section + f, 0);
-            reader.ExpectSymbol(HiveSymbols.BeginOfFunctionDescription);
-            names.Add(reader.ReadString());
-            if (names[^1].StartsWith("TIC")) continue;
-            while (reader.IsPositiveFixInt()) { reader.ReadSmallUInt(); reader.ReadTypedValue(out _); }
-            reader.ExpectSymbol(HiveSymbols.EndOfFunctionDescription);
-            reader.ExpectSymbol(HiveSymbols.BeginOfSpectrumIndexBlock);
-            uint items = reader.ReadVarUInt32();
-            for (int i = 0; i < items; i++)
-            {
-                long offset = reader.ReadInt64();
-                reader.ExpectSymbol(HiveSymbols.BeginOfSpectrumDescription);
-                reader.ReadSmallUInt();
-                reader.ReadTypedValue(out object time);
-                spectra.Add((offset, (double)time));
-                while (reader.IsPositiveFixInt()) { reader.ReadSmallUInt(); reader.ReadTypedValue(out _); }
-                reader.ExpectSymbol(HiveSymbols.EndOfSpectrumDescription);
-            }
-        }
-        return (index.BlockCount(), names, spectra.OrderBy(p => p.Offset).Select(p => p.Time).ToArray());
+        var (measurements, functions, _) = HmdReadBack.Read(data);
+        var spectra = functions[0].SelectMany(f => f.Items.Zip(f.Times)).ToList();
+        return (measurements.Count, functions[0].Select(f => f.Name).ToList(), spectra.OrderBy(p => p.First).Select(p => p.Second).ToArray());
     }
 
     // Job: a .wiff2 file whose two experiments (MS1 and product ion) are merged by retention time, one sample.

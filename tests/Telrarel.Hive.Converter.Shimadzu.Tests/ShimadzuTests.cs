@@ -98,29 +98,9 @@ public class ShimadzuTests
 
     private static Output Read(byte[] data, AlroliaConversionResultDetail result)
     {
-        var reader = Reader(data);
-        var jump = new JumpTableInfo();
-        jump.Read(reader);
-        reader.Seek(jump.GetEntryCount(), 0);
-        var index = new IndexBlockList();
-        index.ReadIndexBlocks(reader);
-        MeasurementDescriptor d = index[0].GetState();
-        reader.Seek(index[0].GetTimestamp(), 0);
-        reader.ExpectSymbol(HiveSymbols.BeginOfFunctionIndexBlock);
-        long section = reader.GetAbsolutePosition();
-        reader.ReadVarUInt32();
-        var functions = new List<(string, uint, long)>();
-        foreach (long f in reader.ReadInt64Array())
-        {
-            reader.Seek(section + f, 0);
-            reader.ExpectSymbol(HiveSymbols.BeginOfFunctionDescription);
-            string name = reader.ReadString();
-            while (reader.IsPositiveFixInt()) { reader.ReadSmallUInt(); reader.ReadTypedValue(out _); }
-            reader.ExpectSymbol(HiveSymbols.EndOfFunctionDescription);
-            reader.ExpectSymbol(HiveSymbols.BeginOfSpectrumIndexBlock);
-            uint count = reader.ReadVarUInt32();
-            functions.Add((name, count, reader.ReadInt64()));
-        }
+        var (measurements, list, _) = HmdReadBack.Read(data);
+        MeasurementDescriptor d = measurements[0];
+        var functions = list[0].Select(f => (f.Name, (uint)f.Items.Count, f.Items[0])).ToList();
         return new Output(d.GetSampleName(), d.GetExtraProperties(), functions, data, result);
     }
 

@@ -26,28 +26,7 @@ public class ThermoFisherTests
     }
 
     /// <summary>Function names of the first measurement of a header-less .hmd stream.</summary>
-    private static List<string> FunctionNames(byte[] data)
-    {
-        var reader = new HiveStreamReader(new MemoryStream(data));
-        reader.SetFormatVersion(VersionChecker.GetRequiredVersion());
-        var jump = new JumpTableInfo();
-        jump.Read(reader);
-        reader.Seek(jump.GetEntryCount(), 0);
-        var index = new IndexBlockList();
-        index.ReadIndexBlocks(reader);
-        reader.Seek(index[0].GetTimestamp(), 0);
-        reader.ExpectSymbol(HiveSymbols.BeginOfFunctionIndexBlock);
-        long section = reader.GetAbsolutePosition();
-        reader.ReadVarUInt32();
-        var names = new List<string>();
-        foreach (long f in reader.ReadInt64Array())
-        {
-            reader.Seek(section + f, 0);
-            reader.ExpectSymbol(HiveSymbols.BeginOfFunctionDescription);
-            names.Add(reader.ReadString());
-        }
-        return names;
-    }
+    private static List<string> FunctionNames(byte[] data) => HmdReadBack.Read(data).Functions[0].Select(f => f.Name).ToList();
 
     // Job: ThermoFisherConverter.Convert on a raw file (MS1, MS2 with precursor, SRM transitions named from the method table).
     [Fact]

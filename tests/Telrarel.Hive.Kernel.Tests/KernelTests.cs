@@ -1,11 +1,16 @@
+extern alias reader;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Telrarel.ALROLIA.Common;
 using Telrarel.Hive.Converter;
-using Telrarel.Hive.DataAccess;
 using Telrarel.Hive.Internal;
+using reader::Telrarel.Hive.DataAccess;
+using reader::Telrarel.Hive.DataAccess.Common;
+using reader::Telrarel.Hive.DataAccess.Qual;
+using reader::Telrarel.Hive.DataAccess.Quan;
+using DataReader = reader::DataReader;
 using Xunit;
 
 public class KernelTests
@@ -35,46 +40,80 @@ public class KernelTests
             w.EndMeasurement();
             w.Complete();
         }
-        var reader = Open(ms.ToArray());
+        var (measurements, functions, reader) = HmdReadBack.Read(ms.ToArray());
+        Assert.Equal(2, measurements.Count);
+        MeasurementDescriptor d = measurements[0];
+        Assert.Equal(("S1", "ID7", "m1"), (d.GetSampleName(), d.GetSampleId(), d.GetExtraProperties()["Method"]));
+        Assert.Equal(InstrumentManufacturers.Waters, d.GetManufacturer());
+        Assert.Equal(new[] { "MS1+", "TIC", "MS2+" }, functions[0].Select(f => f.Name));
+        reader.Seek(functions[0][0].Items[0], 0);
+        var spectrum = reader.ReadSpectrumPoints();
+        Assert.Equal(new[] { 100.5, 200.25, 300.125 }, spectrum.Select(p => Math.Round(p.X, 5)));
+        Assert.Equal(new[] { 10.0, 0, 30 }, spectrum.Select(p => p.Intensity));
+        reader.Seek(functions[0][1].Items[0], 0);
+        Assert.Equal(new[] { 5.0, 7.0 }, reader.ReadChromatogramPoints().Select(p => p.Intensity));
+        // HiveFileSplitter's rule: the Int32 after the offsets plus 4 reaches the end of the measurement.
         var jump = new JumpTableInfo();
         jump.Read(reader);
         reader.Seek(jump.GetEntryCount(), 0);
         var index = new IndexBlockList();
         index.ReadIndexBlocks(reader);
-        Assert.Equal(2, index.BlockCount());
-        MeasurementDescriptor d = index[0].GetState();
-        Assert.Equal(("S1", "ID7", "m1"), (d.GetSampleName(), d.GetSampleId(), d.GetExtraProperties()["Method"]));
-        Assert.Equal(InstrumentManufacturers.Waters, d.GetManufacturer());
-
         reader.Seek(index[0].GetTimestamp(), 0);
         reader.ExpectSymbol(HiveSymbols.BeginOfFunctionIndexBlock);
-        long section = reader.GetAbsolutePosition();
         Assert.Equal(3u, reader.ReadVarUInt32());
-        long[] functions = reader.ReadInt64Array();
-        // HiveFileSplitter's rule: the Int32 after the offsets plus 4 reaches the end of the measurement.
+        reader.ReadInt64Array();
         int tail = reader.ReadInt32() + 4;
         reader.Seek(reader.GetAbsolutePosition() + tail, 0);
         reader.ExpectSymbol(HiveSymbols.BeginOfMeasurementBlock);
-        var names = new List<string>();
-        var data = new List<long>();
-        foreach (long f in functions)
+    }
+
+    // Job: the program's reader (HiveFile's objects, behind the header) reads what HmdFileWriter writes, as
+    // DropMS reads a converted file: measurement, qual spectra (one function of MS1 and MS2 scans) and XIC, an MRM
+    // channel, a DAD spectrum.
+    [Fact]
+    public void ProgramReaderReadsWriterOutput()
+    {
+        var ms = new MemoryStream();
+        var positive = AlroliaPolarityTypes.Positive;
+        using (var w = new HmdFileWriter(ms, new RawDataDefaultConversionOptions(), false))
         {
-            reader.Seek(section + f, 0);
-            reader.ExpectSymbol(HiveSymbols.BeginOfFunctionDescription);
-            names.Add(reader.ReadString());
-            while (reader.IsPositiveFixInt()) { reader.ReadSmallUInt(); reader.ReadTypedValue(out _); }
-            reader.ExpectSymbol(HiveSymbols.EndOfFunctionDescription);
-            reader.ExpectSymbol(HiveSymbols.BeginOfSpectrumIndexBlock);
-            Assert.Equal(1u, reader.ReadVarUInt32());
-            data.Add(reader.ReadInt64());
+            var m = new HmdMeasurement { SampleName = "S1", SampleId = "ID7", Manufacturer = AlroliaInstrumentManufacturers.Waters };
+            m.Properties["Column"] = "C18";
+            w.BeginMeasurement(m);
+            w.WriteSpectrum(new HmdSpectrum { Function = "MS", IsCentroid = true, Polarity = positive, RetentionTime = 1.0, Mz = new[] { 100.0, 200, 300 }, Intensity = new[] { 10.0, 50, 20 } });
+            w.WriteSpectrum(new HmdSpectrum { Function = "MS", IsCentroid = true, Polarity = positive, MsLevel = 2, PrecursorMz = 200, CollisionEnergy = 25, RetentionTime = 1.5, Mz = new[] { 150.0 }, Intensity = new[] { 5.0 } });
+            w.WriteSpectrum(new HmdSpectrum { Function = "MS", IsCentroid = true, Polarity = positive, RetentionTime = 2.0, Mz = new[] { 100.0, 200, 300 }, Intensity = new[] { 30.0, 5, 40 } });
+            w.WriteChromatogram(new HmdChromatogram { Name = "Caffeine", QuanType = AlroliaQuanAnalysisTypes.SRM, Polarity = positive, PrecursorMz = 195.1, ProductMz = 138.1, Times = new[] { 1f, 2f, 3f }, Intensities = new[] { 100f, 400f, 200f } });
+            w.WriteSpectrum(new HmdSpectrum { AnalysisType = AlroliaAnalysisTypes.DAD, RetentionTime = 1.2, Mz = new[] { 254.0, 280 }, Intensity = new[] { 50.0, 25 } });
+            w.Complete();
         }
-        Assert.Equal(new[] { "MS1+", "TIC", "MS2+" }, names);
-        reader.Seek(data[0], 0);
-        var spectrum = reader.ReadSpectrumPoints();
-        Assert.Equal(new[] { 100.5, 200.25, 300.125 }, spectrum.Select(p => Math.Round(p.X, 5)));
-        Assert.Equal(new[] { 10.0, 0, 30 }, spectrum.Select(p => p.Intensity));
-        reader.Seek(data[1], 0);
-        Assert.Equal(new[] { 5.0, 7.0 }, reader.ReadChromatogramPoints().Select(p => p.Intensity));
+        using var file = new DataReader(new MemoryStream(ms.ToArray()));
+        file.SetFormatVersion(VersionChecker.GetRequiredVersion());
+        Measurement measurement = Assert.Single(new MeasurementCollection(file));
+        Assert.Equal(("S1", "ID7", InstrumentManufacturers.Waters, "C18"), (measurement.SampleName, measurement.SampleId, measurement.InstrumentManufacturer, measurement.SupplementalProperties["Column"]));
+
+        QualAnalysis qual = Assert.Single(measurement.QualAnalysisCollection);
+        Assert.Equal(3, qual.SpectrumCollection.Count);
+        Spectrum ms2 = qual.SpectrumCollection[1];
+        Assert.Equal(1.5, ms2.RetentionTime);
+        Assert.Equal(new[] { 150.0 }, ms2.SpectrumPointCollection.Select(p => Math.Round(p.X, 5)));
+        Assert.Equal(((ushort)2, (double?)200, (double?)25, PolarityTypes.Positive), (ms2.AcquisitionCondition.MSLevel, ms2.AcquisitionCondition.PrecursorValue, ms2.AcquisitionCondition.CollisionEnergy, ms2.AcquisitionCondition.Polarity));
+        AcquisitionCondition ms1 = qual.UniqueAcquisitionConditions[0];
+        Assert.Equal(new ushort[] { 1, 2 }, qual.UniqueAcquisitionConditions.Select(c => c.MSLevel));
+        Assert.Equal(new[] { 80.0, 75.0 }, qual.GetTIC(ms1).Select(p => p.Intensity));
+        Assert.Equal(new[] { 200.0, 300.0 }, qual.GetBPC(ms1).Select(p => p.BaseXValue));
+        var xic = qual.GetXIC(new ChromatogramFilterOption(ms1, new ValueRange<double>(250, 350)));
+        Assert.Equal(new[] { 20.0, 40.0 }, xic.Select(p => p.Intensity));
+
+        QuanAnalysis mrm = Assert.Single(measurement.QuanAnalysisCollection);
+        Assert.Equal(("Caffeine", QuanAnalysisTypes.MRM, 195.1, 138.1), (mrm.CompoundName, mrm.QuanAnalysisType, mrm.Q1.Value, mrm.Q3.Value));
+        Assert.Equal(new[] { 1.0, 2, 3 }, mrm.ChromatogramPointCollection.Select(p => Math.Round(p.RetentionTime, 4)));
+        Assert.Equal(new[] { 100.0, 400, 200 }, mrm.ChromatogramPointCollection.Select(p => p.Intensity));
+
+        DADSpectrum dad = Assert.Single(measurement.DADAnalysisCollection).SpectrumCollection[0];
+        Assert.Equal(1.2, dad.RetentionTime);
+        Assert.Equal(new[] { 254.0, 280 }, dad.SpectrumPointCollection.Select(p => Math.Round(p.X, 5)));
+        Assert.Equal(new[] { 50.0, 25 }, dad.SpectrumPointCollection.Select(p => p.Intensity));
     }
 
     [Fact]
