@@ -672,26 +672,27 @@ internal sealed class MeasurementDescription
         writer.Write(HiveBlockKind.EndOfMeasurementDescription);
     }
 
-    // The measurement properties that Measurement exposes, on the fields that hold them.
+    // The measurement properties that Measurement exposes, on the keys that the program's writer (015's
+    // MeasurementDescriptor) gives them; keys 1, 2, 7 and 13 carry properties the writer names no field for.
     internal string GetHash() => GetHeader();
 
-    internal string GetSampleName() => GetTitle();
+    internal string GetSampleName() => GetSerialNumber();
 
-    internal string GetSampleId() => GetUnit();
+    internal string GetSampleId() => GetOperatorName();
 
-    internal string GetAcquisitionMethodFileName() => GetSource();
+    internal string GetAcquisitionMethodFileName() => GetTitle();
 
     internal double? GetDilutionFactor() => GetMinimumValue();
 
     internal double? GetInjectionVolume() => GetMaximumValue();
 
-    internal string GetOriginalFilePath() => GetDescription();
+    internal string GetOriginalFilePath() => GetUnit();
 
-    internal string GetInstrumentProductName() => GetModel();
+    internal string GetInstrumentProductName() => GetDescription();
 
-    internal string GetPlateCode() => GetSerialNumber();
+    internal string GetPlateCode() => GetModel();
 
-    internal string GetMeasurementUserName() => GetOperatorName();
+    internal string GetMeasurementUserName() => GetSource();
 
     internal string GetWellCode() => GetLocation();
 

@@ -60,8 +60,8 @@ internal static class HiveFileBuilder
             x.Write(functionIndex);
             var description = new MeasurementDescription();
             description.SetHeader("hash-1");
-            description.SetTitle("Sample A");
-            description.SetUnit("ID-7");
+            description.SetSerialNumber("Sample A");
+            description.SetOperatorName("ID-7");
             description.SetMinimumValue(2.5);
             description.SetManufacturer(InstrumentManufacturers.Waters);
             description.SetAttributes(new Dictionary<string, string> { ["Column"] = "C18" });
