@@ -117,12 +117,12 @@ namespace Telrarel.BRANOTOR
 
         public static void CreateMultiMeasurementFile(string path)
         {
-            new ALROLIAMfileDataAccess(path, FileMode.Create, BRANOTOR_FILE_COMPAT.BRANOTOR_FILE_COMPAT_MR_V1, BRANOTOR_FILE_COMPAT.BRANOTOR_FILE_COMPAT_NON).Dispose();
+            new ALROLIAMfileDataAccess(path, FileMode.Create, BRANOTOR_FILE_COMPAT.BRANOTOR_FILE_COMPAT_MR_V1, BRANOTOR_FILE_COMPAT.BRANOTOR_FILE_COMPAT_UNK).Dispose();
         }
 
         public static void CreateMultiMesAnnotFile(string path)
         {
-            new ALROLIAMfileDataAccess(path, FileMode.Create, BRANOTOR_FILE_COMPAT.BRANOTOR_FILE_COMPAT_XA_V1, BRANOTOR_FILE_COMPAT.BRANOTOR_FILE_COMPAT_NON).Dispose();
+            new ALROLIAMfileDataAccess(path, FileMode.Create, BRANOTOR_FILE_COMPAT.BRANOTOR_FILE_COMPAT_XA_V1, BRANOTOR_FILE_COMPAT.BRANOTOR_FILE_COMPAT_UNK).Dispose();
         }
 
         public static bool IsBRANOTOR_MultiMeasure(string path)

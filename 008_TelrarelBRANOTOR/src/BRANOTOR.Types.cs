@@ -54,7 +54,6 @@ namespace Telrarel.BRANOTOR {
 	[Flags]
 	public enum BRANOTORConvert_RequiredFunctoinTypes : int {
 		NA = 0,
-		Undef = NA,
 		Qual = 1,
 		Quant = 2,
 		Both = 3,
@@ -75,7 +74,6 @@ namespace Telrarel.BRANOTOR {
 	public enum BRANOTOR_DATA_INTENSITY_UNIT : byte {
 		Blank = 0,
 		None = 1,
-		INTENSITY_UNIT_NON = None,
 		Count = 2,
 		pA = 3,
 		microV = 4,
@@ -89,7 +87,6 @@ namespace Telrarel.BRANOTOR {
 	public enum BRANOTOR_DATA_MASS_UNIT : byte {
 		Blank = 0,
 		None = 1,
-		MASS_UNIT_NON = None,
 		MoverZ = 2,
 		amu = 3,
 		Th = 4,
@@ -103,7 +100,6 @@ namespace Telrarel.BRANOTOR {
 	public enum BRANOTOR_DATA_SEPARATION_UNIT : byte {
 		Blank = 0,
 		None = 1,
-		SEPARATION_UNIT_NON = None,
 		Min = 2,
 		Sec = 3,
 		Hour = 4,
@@ -122,7 +118,6 @@ namespace Telrarel.BRANOTOR {
 
 	public enum BRANOTOR_FILE_COMPAT : int {
 		BRANOTOR_FILE_COMPAT_UNK = 0,
-		BRANOTOR_FILE_COMPAT_NON = BRANOTOR_FILE_COMPAT_UNK,
 		BRANOTOR_FILE_COMPAT_RP_V1 = 11,
 		BRANOTOR_FILE_COMPAT_MR_V1 = 21,
 		BRANOTOR_FILE_COMPAT_XA_V1 = 31,
@@ -140,7 +135,6 @@ namespace Telrarel.BRANOTOR {
 
 	public enum BRANOTOR_FUNC_TYPE : byte {
 		BRANOTOR_FUNC_UNDEF = 0,
-		BRANOTOR_FUNC_UNKNOWN = BRANOTOR_FUNC_UNDEF,
 		BRANOTOR_FUNC_MS = 10,
 		BRANOTOR_FUNC_MS_REFERENCE = 15,
 		BRANOTOR_FUNC_PDA = 20,
@@ -218,8 +212,6 @@ namespace Telrarel.BRANOTOR {
 	public enum BRANOTOR_RangeOpt_InEx : int {
 		Include = 0,
 		Exclude = 1,
-		Included = Include,
-		Excluded = Exclude,
 	}
 
 	/// <summary>

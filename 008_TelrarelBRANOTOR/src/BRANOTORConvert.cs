@@ -312,7 +312,7 @@ namespace Telrarel.BRANOTOR
                 //  RequiredFunctionType
                 if (this.OptionParameters.ContainsKey(s.dw(-859937897)) &&
                     (BRANOTORConvert_RequiredFunctoinTypes)this.OptionParameters[s.dw(-859937897)] !=
-                    BRANOTORConvert_RequiredFunctoinTypes.Undef)
+                    BRANOTORConvert_RequiredFunctoinTypes.NA)
                 {   //  the value is not Undef
                     clientProc.All_RequiredFunctionType = (BRANOTORConvert_RequiredFunctoinTypes)this.OptionParameters[s.dw(-859937897)];
                 }

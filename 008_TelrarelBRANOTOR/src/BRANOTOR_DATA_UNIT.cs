@@ -10,9 +10,9 @@ namespace Telrarel.BRANOTOR
 
         public BRANOTOR_DATA_UNIT()
         {
-            SepUnit = SepRelative = SepPrecision = BRANOTOR_DATA_SEPARATION_UNIT.SEPARATION_UNIT_NON;
-            MassUnit = MassRelative = MassPrecision = BRANOTOR_DATA_MASS_UNIT.MASS_UNIT_NON;
-            IntUnit = IntRelative = IntPrecision = BRANOTOR_DATA_INTENSITY_UNIT.INTENSITY_UNIT_NON;
+            SepUnit = SepRelative = SepPrecision = BRANOTOR_DATA_SEPARATION_UNIT.None;
+            MassUnit = MassRelative = MassPrecision = BRANOTOR_DATA_MASS_UNIT.None;
+            IntUnit = IntRelative = IntPrecision = BRANOTOR_DATA_INTENSITY_UNIT.None;
         }
 
         /// <summary>

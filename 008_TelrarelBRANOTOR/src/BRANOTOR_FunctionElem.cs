@@ -40,7 +40,7 @@ namespace Telrarel.BRANOTOR
             ParseDescription();
         }
         internal BRANOTOR_FunctionElem()
-            : this(null, -1, BRANOTOR_FUNC_TYPE.BRANOTOR_FUNC_UNKNOWN, null)
+            : this(null, -1, BRANOTOR_FUNC_TYPE.BRANOTOR_FUNC_UNDEF, null)
         {}
 
         // Loading
@@ -475,7 +475,7 @@ namespace Telrarel.BRANOTOR
         {
             // The single mz range is wrapped as an include or exclude series, depending on
             // isRangeExcluded.
-            var mzSeries = new MZ_RANGE_SERIES(mzRng, isRangeExcluded ? BRANOTOR_RangeOpt_InEx.Excluded : BRANOTOR_RangeOpt_InEx.Included);
+            var mzSeries = new MZ_RANGE_SERIES(mzRng, isRangeExcluded ? BRANOTOR_RangeOpt_InEx.Exclude : BRANOTOR_RangeOpt_InEx.Include);
             return RetrieveRange_Raw(ret, tmRng, mzSeries, minInt, msLevel, polarity, summaryOnly, includeZero, isFlexibleCheckOfMsLevelPolarity);
         }
         BRANOTOR_Scan RetrieveRange_Raw(BRANOTOR_Scan ret, RT_RANGE tmRng, MZ_RANGE_SERIES mzSeries, double minInt, uint msLevel, char polarity, bool summaryOnly, bool includeZero, bool isFlexibleCheckOfMsLevelPolarity)
@@ -584,7 +584,7 @@ namespace Telrarel.BRANOTOR
             // ahead of the parameterless LoadNext.
             rMes.DataStore.RDS.LoadNext(FuncNo);
             // isRangeExcluded here applies only to the mz range, since this path has no RT range.
-            var mzSeries = new MZ_RANGE_SERIES(mzRng, isRangeExcluded ? BRANOTOR_RangeOpt_InEx.Excluded : BRANOTOR_RangeOpt_InEx.Included);
+            var mzSeries = new MZ_RANGE_SERIES(mzRng, isRangeExcluded ? BRANOTOR_RangeOpt_InEx.Exclude : BRANOTOR_RangeOpt_InEx.Include);
             foreach (var rds in rMes.DataStore.RDS.LoadNext()) {
                 RestrictRange_Raw(ret, rds, mzSeries, minInt, msLevel, polarity, includeZero, isFlexibleCheckOfMsLevelPolarity);    // assumtion that all .VLD sza are the same for same FuncNo
             }

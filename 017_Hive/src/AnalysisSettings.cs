@@ -279,8 +279,7 @@ internal sealed class AnalysisSettings
 	{
 		writer.Write( HiveBlockKind.BeginOfFunctionDescription );
 		writer.Write( false );
-		// The enabled flag goes under tag 13, where ReadFrom takes it; an untagged value here would be
-		// read as a tag.
+		// The enabled flag goes under tag 13, where ReadFrom takes it.
 		if ( GetEnabled().HasValue )
 		{
 			MeasurementHelpers.WriteField( writer, ( UInt32 )13, GetEnabled().Value );

@@ -346,8 +346,8 @@ internal sealed class SampleConverter : DataWriterBase
         chromatogramIndex += 1;
         IDetectorWriter detectorWriter = dataWriter.CreateDetectorWriter(chromatogramIndex);
         detectorWriter.BeginExperiment();
-        // Even though this is the UV detector, the detector type is MS and UV is given only as the
-        // quan analysis type.
+        // Even though this is the UV detector, the detector type is MS and the quan analysis type
+        // is none.
         detectorWriter.SetDetectorType(AlroliaDetectorTypes.MS);
         detectorWriter.SetQuanAnalysisType(AlroliaQuanAnalysisTypes.NA);
         detectorWriter.FlushRecordCache();

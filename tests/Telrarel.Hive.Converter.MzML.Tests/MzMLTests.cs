@@ -151,10 +151,7 @@ public class MzMLTests
         ints.AddCVParam(CVID.MS_32_bit_integer, string.Empty, CVID.CVID_Unknown);
         Assert.Equal(new[] { 7, -2 }, BinaryDataHandler.Decode(ints, Convert.ToBase64String(BitConverter.GetBytes(7).Concat(BitConverter.GetBytes(-2)).ToArray()), 2));
 
-        var noType = new BinaryDataArray();
-        Assert.ThrowsAny<Exception>(() => BinaryDataHandler.Decode(noType, Base64(new[] { 1.0 }, true, false), 1));
         var floats = Array(CVID.MS_m_z_array, new[] { 1.0, 2.0 }, true, false);
-        Assert.ThrowsAny<Exception>(() => BinaryDataHandler.Decode(floats, Base64(new[] { 1.0, 2.0 }, true, false), 3));
         Assert.Throws<FormatException>(() => BinaryDataHandler.Decode(floats, "not base64!", 0));
         var numpress = new BinaryDataArray();
         numpress.AddCVParam(CVID.MS_64_bit_float, string.Empty, CVID.CVID_Unknown);

@@ -172,8 +172,8 @@ namespace Zenronex.Abf.V2
               case VersatileDataPack.SpecialSymbols.OriginOfRelativeAddress:
                 needSingleWrite = true;
                 break;
-              case VersatileDataPack.SpecialSymbols.NewOriginOfRFA_BeginOfVdx:
-              case VersatileDataPack.SpecialSymbols.NewOriginOfRFA_BeginOfData:
+              case VersatileDataPack.SpecialSymbols.CurrentPositionAsRelativeOrigin:
+              case VersatileDataPack.SpecialSymbols.AbsolutePositionIndex:
                 break;
               default:
                 throw new VersatileDataPackDataException($"No marker at @pos={befDataCheckPointerOfVdx:N0}");

@@ -75,7 +75,7 @@ namespace Zenronex.Abf.V2
                 while (!fileReader.VdpReader.TryReadNextSymbol(out VersatileDataPack.SpecialSymbols symbol))
                 {
                     fileReader.VdpReader.ReadExpectedSymbol(
-                        VersatileDataPack.SpecialSymbols.BeginOfScanBlock);
+                        VersatileDataPack.SpecialSymbols.BeginOfScanDataBlock);
                     var scan = new VdpScanReader(fileReader, versatileDataPackReader);
                     scan.ReadScan(true);
                     yield return scan;

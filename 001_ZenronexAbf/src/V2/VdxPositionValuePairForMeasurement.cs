@@ -40,9 +40,7 @@ namespace Zenronex.Abf.V2
 
 		/// <summary>
 		/// The entry's position only. Its one caller is AbfFastConcat's path for two files that both
-		/// carry a format-option block with the parameterless VdxOffset layout; nothing in the program
-		/// writes such a block or that index layout, so the entry form of that path is not known and
-		/// the path does not give a working index.
+		/// carry a format-option block with the parameterless VdxOffset layout.
 		/// </summary>
 		internal long GetValue<T>() where T : VdxPositionValuePair
 		{

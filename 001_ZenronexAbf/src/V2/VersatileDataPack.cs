@@ -2278,10 +2278,6 @@ namespace Zenronex.Abf.V2
 
             AbfFormatOptions1 = 0x_0048,
 
-            BeginOfScanBlock = BeginOfScanDataBlock,
-            NewOriginOfRFA_BeginOfVdx = CurrentPositionAsRelativeOrigin,
-            NewOriginOfRFA_BeginOfData = AbsolutePositionIndex,
-
             // Tags of the optional values of a function descriptor: 0x100 plus the tag index that
             // VdpFunctionDescriptorReader reads.
             MsScanTypeString = 0x_0101,
