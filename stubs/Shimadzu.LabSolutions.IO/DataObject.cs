@@ -1,5 +1,6 @@
 // Stand-in for the Shimadzu LabSolutions IO data object (no vendor code). It reads the stand-in's own
-// plain JSON file (QgdContent, written by the tests) and computes chromatograms from the stored spectra.
+// plain JSON file (QgdContent, written by the tests) and computes chromatograms from the stored spectra
+// (each point's background ratio and peak-width point are those its spectrum's record carries).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -188,7 +189,8 @@ namespace Shimadzu.LabSolutions.IO.Data
 
         /// <summary>
         /// Sums, per spectrum of the event, the centroid intensities whose mass lies in [start, |end|]
-        /// (end 0: the whole spectrum when start is 0, else start +- 0.5 Da). Masses in 1/10000 Da.
+        /// (end 0: the whole spectrum when start is 0, else start +- 0.5 Da). Masses in 1/10000 Da. The
+        /// spectrum's background ratio and peak-width point go with its point.
         /// </summary>
         private MassChromatogramObject Extract(short eventNo, int start, int end, short? segment = null)
         {
@@ -202,8 +204,8 @@ namespace Shimadzu.LabSolutions.IO.Data
             {
                 RetTimeList = spectra.Select(s => s.RetentionTime).ToArray(),
                 ChromIntList = ints,
-                AbsBgndRatioList = ints.Select(i => 1f).ToArray(),
-                PeakWidthPointList = spectra.Select(s => s.RetentionTime).ToArray(),
+                AbsBgndRatioList = spectra.Select(s => s.AbsBgndRatio).ToArray(),
+                PeakWidthPointList = spectra.Select(s => s.PeakWidthPoint).ToArray(),
                 Polarity = spectra[0].Polarity,
                 AnalysisMode = spectra[0].AnalysisMode,
                 Transition = new MzTransition { Segment = spectra[0].Segment, Event = eventNo, Channel = spectra[0].Channel, StartMass = start, EndMass = end },

@@ -58,6 +58,10 @@ namespace Shimadzu.LabSolutions.IO.Generic
         public int RetentionTime { get; set; }
         public uint ScanNo { get; set; }
         public int MsLevel { get; set; } = 1;
+        /// <summary>Stand-in file fields, carried into each chromatogram point extracted from the spectrum (optional:
+        /// absent, both read 0, the point not above background).</summary>
+        public float AbsBgndRatio { get; set; }
+        public int PeakWidthPoint { get; set; }
     }
 
     public sealed class LSSChromatogramObject

@@ -77,6 +77,14 @@ public class MzMLTests
     {
         var (session, parser, output) = Parser(Options());
         var ms2 = Spectrum("controllerType=0 scanId=12", 2, false, 1.2, new[] { 150.0, 250.5 }, new[] { 4.0, 8.0 }, true, true);
+        // As real files do, the m/z array names its kind and encoding through a referenceable param group.
+        var group = new ReferenceableParamGroup("mzArray");
+        foreach (CVID term in new[] { CVID.MS_m_z_array, CVID.MS_64_bit_float, CVID.MS_zlib_compression })
+            group.AddCVParam(term, string.Empty, CVID.CVID_Unknown);
+        parser._cvParams[group.GetId()] = new[] { group };
+        var mzArray = ms2.GetBinaryDataArrays()[0] = new BinaryDataArray();
+        mzArray.SetParamGroupRef(new ParamGroup("mzArray", string.Empty, string.Empty));
+        mzArray.SetData(BinaryDataHandler.Decode(mzArray, Base64(new[] { 150.0, 250.5 }, true, true), 2));
         var precursor = new Precursor();
         precursor.SetIsolationWindow(new IsolationWindow());
         precursor.GetIsolationWindow().AddCVParam(CVID.MS_isolation_window_target_m_z, "445", CVID.CVID_Unknown);
@@ -105,6 +113,7 @@ public class MzMLTests
         Assert.Equal(11u, spectra[1].GetOptionalIndex());
         Assert.Equal(90.0, spectra[1].GetOptionalLevel());
         Assert.Equal(AlroliaPolarityTypes.Positive, spectra[1].GetPolarity());
+        Assert.Equal(new[] { 150.0, 250.5 }, spectra[2].X);
         Assert.Equal(new[] { 4.0, 8.0 }, spectra[2].Y);
         Assert.Equal(12u, spectra[2].GetOptionalIndex());
         Assert.Equal((ushort)2, spectra[2].GetSmallIndex());

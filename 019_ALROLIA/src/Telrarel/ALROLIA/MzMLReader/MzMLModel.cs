@@ -147,7 +147,7 @@ namespace Telrarel.ALROLIA.MzMLReader
         internal void SetParamGroupRef(ParamGroup group) => paramGroups.Add(group);
         internal void AddCVParam(CVID cvid, string value, CVID unit) => cvParams.Add(new CvParam(cvid, value, unit));
 
-        private IEnumerable<CvParam> All() => cvParams.Concat(paramGroups.SelectMany(g => g.All()));
+        private protected virtual IEnumerable<CvParam> All() => cvParams.Concat(paramGroups.SelectMany(g => g.All()));
 
         internal bool HasCVParam(CVID cvid) => All().Any(p => p.GetCvid() == cvid);
 
@@ -182,10 +182,17 @@ namespace Telrarel.ALROLIA.MzMLReader
         internal bool HasCVParamValue<T>(CVID cvid, out T value, out CVID unit, IFormatProvider format) => HasCVParam(cvid, out value, out unit, format);
     }
 
+    /// <summary>A reference to a referenceable param group (by id): its params are those of the group it names.</summary>
     internal sealed class ParamGroup : ParamContainer
     {
+        /// <summary>The referenceable param groups of the file read on this thread: the parser's _cvParams, set when it is made.</summary>
+        [ThreadStatic] internal static Dictionary<string, IList<ReferenceableParamGroup>> Referenceable;
+        private readonly Dictionary<string, IList<ReferenceableParamGroup>> groups = Referenceable;
         private string name;
         private string location;
+
+        private protected override IEnumerable<CvParam> All() => base.All().Concat(GetId() != null && groups != null
+            && groups.TryGetValue(GetId(), out IList<ReferenceableParamGroup> group) ? group.SelectMany(g => g.CvParams()) : Enumerable.Empty<CvParam>());
 
         internal ParamGroup(string id, string name, string location)
         {

@@ -46,6 +46,7 @@ namespace Telrarel.ALROLIA.MzMLReader
             _session = session;
             _rawcom = rawcom;
             _scanSettings = _session.GetScanSettings(1);
+            ParamGroup.Referenceable = _cvParams;
         }
         public string MzMLfilePath{ get {return _filepath; }} 
         private void SetMzMLFilePath(string filepath) { _filepath = filepath; }
