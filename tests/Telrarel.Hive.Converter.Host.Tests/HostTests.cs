@@ -32,7 +32,7 @@ public class HostTests
         var (code, output) = Run(src, Path.Combine(dir, "example.hmd"));
         Assert.Equal(2, code);
         // The mzXML plug-in stops where the .hmd signature, a hidden string, is written.
-        Assert.IsType<TypeInitializationException>(ExceptionSerializer.DeserializeException(output));
+        Assert.Contains("'HiveFileHeader'", Assert.IsType<TypeInitializationException>(ExceptionSerializer.DeserializeException(output)).Message);
         Directory.Delete(dir, true);
     }
 

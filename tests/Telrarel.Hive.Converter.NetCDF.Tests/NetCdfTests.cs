@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using Telrarel.ALROLIA.Common;
+using Telrarel.Hive.Converter;
 using Xunit;
 
 public class NetCdfTests
@@ -55,5 +57,16 @@ data:
         {
             Assert.True(dataset.GetHasError());
         }
+    }
+
+    // Job: NetCDFConverter.Convert(src, dest) as NetCdfConverterFactory makes it; the run stops where its
+    // HmdFileWriter writes the .hmd signature (a hidden string).
+    [Fact]
+    public void ConvertStopsAtTheHiddenHiveHeader()
+    {
+        string src = MakeCdf();
+        var converter = (IRawDataConverter)new NetCDFConverter { ConversionOptions = new RawDataDefaultConversionOptions { FileFormatVersion = 3 } };
+        var ex = Assert.Throws<TypeInitializationException>(() => converter.Convert(src, Path.ChangeExtension(src, ".hmd")));
+        Assert.Contains("HiveFileHeader", ex.TypeName);
     }
 }

@@ -96,7 +96,7 @@ public class HmdConverterTests : IDisposable
         converter.SetFiles(MakeFile("a.mzXML", "<mzXML/>"), dst, true);
         var progress = new List<float>();
         converter.TotalProgressReportCallback = progress.Add;
-        Assert.Throws<TypeInitializationException>(() => converter.Convert());
+        Assert.Equal("HiveFileHeader", Assert.Throws<TypeInitializationException>(() => converter.Convert()).TypeName);
         Assert.False(File.Exists(dst));
         Assert.Equal(0f, progress[^1]);
     }
@@ -121,7 +121,7 @@ public class HmdConverterTests : IDisposable
         var converter = new HmdConverter();
         var dst = Path.Combine(dir, "merged.hmd");
         converter.SetFiles(new[] { MakeFile("a.mzXML"), MakeFile("b.mzXML") }, dst, true);
-        Assert.Throws<TypeInitializationException>(() => converter.Convert());
+        Assert.Equal("HiveFileHeader", Assert.Throws<TypeInitializationException>(() => converter.Convert()).TypeName);
         Assert.False(File.Exists(dst));
     }
 }

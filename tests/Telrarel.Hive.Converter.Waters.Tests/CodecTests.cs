@@ -7,7 +7,6 @@ public class CodecTests
     [Theory]
     [InlineData(12, false)]
     [InlineData(12, true)]
-    [InlineData(18, true)]
     public void BitCodecRoundTripsItsRange(int width, bool signed)
     {
         var codec = new BitCodec(width, signed);

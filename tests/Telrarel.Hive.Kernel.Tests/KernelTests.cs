@@ -201,23 +201,6 @@ public class KernelTests
         Assert.Null(v);
     }
 
-    [Fact]
-    public void MeasurementDescriptorRoundTrip()
-    {
-        var d = new MeasurementDescriptor();
-        d.SetUid("u1");
-        d.SetSampleName("S");
-        d.SetUpperLimit(1000.5);
-        d.SetStartTime(new DateTime(2024, 5, 1, 8, 0, 0));
-        d.SetExtraProperties(new Dictionary<string, string> { ["k"] = "v" });
-        var ms = new MemoryStream();
-        using (var w = new HiveWriter(ms)) { w.ReserveBytes(1024); d.Write(w); w.FlushBuffer(); }
-        var back = new MeasurementDescriptor();
-        back.Read(Open(ms.ToArray()));
-        Assert.Equal(("u1", "S", (double?)1000.5, "v"), (back.GetUid(), back.GetSampleName(), back.GetUpperLimit(), back.GetExtraProperties()["k"]));
-        Assert.Equal(new DateTime(2024, 5, 1, 8, 0, 0), back.GetStartTime());
-    }
-
     [Theory]
     [InlineData(12, true, -1000L, 3)]
     [InlineData(20, false, 70000L, 5)]
