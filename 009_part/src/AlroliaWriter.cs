@@ -363,14 +363,14 @@ namespace Telrarel.ALROLIA.Common.Hive
         }
     }
 
-    /// <summary>The registry of the record types written, with their analysis types.</summary>
+    /// <summary>The registry of the record types written, each with its analysis type once.</summary>
     internal sealed class HiveDataFileList
     {
         public static HiveDataFileList Instance { get; } = new HiveDataFileList();
 
-        private readonly List<KeyValuePair<string, AlroliaAnalysisTypes>> entries = new List<KeyValuePair<string, AlroliaAnalysisTypes>>();
+        private readonly HashSet<KeyValuePair<string, AlroliaAnalysisTypes>> entries = new HashSet<KeyValuePair<string, AlroliaAnalysisTypes>>();
 
-        public IReadOnlyList<KeyValuePair<string, AlroliaAnalysisTypes>> Entries => this.entries;
+        public IReadOnlyCollection<KeyValuePair<string, AlroliaAnalysisTypes>> Entries => this.entries;
 
         public void Add(string type, AlroliaAnalysisTypes analysisType)
         {
