@@ -87,6 +87,7 @@ namespace Zenronex.Abf.Tests
                 Assert.Equal(new[] { 100f, 300f }, spectrum.PeakCollection.Select(p => p.X));
                 var tic = qual.GetChromatogram(ChromatogramTypes.TIC);
                 Assert.Equal(new[] { 60f, 25f, 7f }, tic.ChromatogramPointCollection.Select(p => p.Intensity));
+                Assert.Equal(new[] { 50f, 20f, 7f }, qual.GetChromatogram(ChromatogramTypes.BPC).ChromatogramPointCollection.Select(p => p.Intensity));
                 var large = m.QualAnalysisCollection[1].SpectrumCollection[0].PeakCollection;
                 Assert.Equal(40000, large.Count());
                 Assert.Equal(80398f, large.Last().X);
@@ -95,7 +96,7 @@ namespace Zenronex.Abf.Tests
                 Assert.Equal("C1", quant.CompoundName);
                 Assert.Equal(new[] { 0f, 30f, 10f }, quant.ChromatogramPointCollection.Select(p => p.Intensity));
                 var xic = qual.GetChromatogram(ChromatogramTypes.XIC, 100, 0.5);
-                Assert.Equal(new[] { 10f, 20f }, xic.ChromatogramPointCollection.Take(2).Select(p => p.Intensity));
+                Assert.Equal(new[] { 10f, 20f, 0f }, xic.ChromatogramPointCollection.Select(p => p.Intensity));
             }
         }
     

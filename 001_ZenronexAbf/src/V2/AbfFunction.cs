@@ -198,10 +198,10 @@ namespace Zenronex.Abf.V2
             {
                 if (filterCondition == null || filterCondition.HasNoEffectiveCondition)
                 {
-                    // Same index-only shortcut as the TIC path, including skipping entry 0, so
-                    // with no condition the TIC and BPC enumerators yield the same points.
+                    // Same index-only shortcut as the TIC path, including skipping entry 0, but the
+                    // intensity is the base peak kept in the index entry.
                     return this._scannedFunctionsScanIndex.GetScanIndexPositionValuePairs().Skip(1).Select(
-                              positionValuePair => new ChromatogramPeakFromScan(positionValuePair));
+                              positionValuePair => new ChromatogramPeakFromScan(positionValuePair) { Intensity = ((VdpScanDescriptor)positionValuePair.Value).HasTotalIonBasePeak ? ((VdpScanDescriptor)positionValuePair.Value).BasePeakIntensity : 0f });
                 }
                 
                 IEnumerable<ChromatogramPeakFromScan> convertedEnumerator = ConvertScanDataCollectionToBPC(this.SpectraScanEnumeratorWithFilterCondition(filterCondition));
@@ -293,9 +293,8 @@ namespace Zenronex.Abf.V2
         {
             foreach (var cgpSource in scansCollection)
             {
-                // Starting at float.MinValue makes the first peak always win; a scan with no peaks
-                // yields intensity float.MinValue and m/z NaN, not zero.
-                float intensityToCompare = float.MinValue;
+                // Starting at 0, a scan with no peaks yields intensity 0 and m/z NaN, as the TIC path.
+                float intensityToCompare = 0;
                 float mzToCompare = float.NaN;
                 // A strict less-than keeps the first peak when several share the top intensity.
                 foreach (SpectrumPeak sp in cgpSource.SpectrumPeaksCollection)
@@ -338,8 +337,7 @@ namespace Zenronex.Abf.V2
                 }
                 else
                 {
-                    // An empty or null peak collection gives intensity 0 and m/z NaN, unlike the
-                    // BPC path.
+                    // An empty or null peak collection gives intensity 0 and m/z NaN.
                     mzToCompare = float.NaN;
                 }
 
