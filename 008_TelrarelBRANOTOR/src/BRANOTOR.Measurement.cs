@@ -36,7 +36,7 @@ namespace Telrarel.BRANOTOR
             {
                 facc.Seek(pos, SeekOrigin.Begin);
                 facc.ResetRead();
-                AddFunction(new BRANOTOR_FunctionElem(this, facc.Read()));
+                AddFunction(new BRANOTOR_FunctionElem(this, facc.Read(), FunctionCount));
             }
         }
 

@@ -96,8 +96,8 @@ namespace Telrarel.BRANOTOR {
 
         /// <summary>
         /// Finds the scan at or just after the given retention time in the function. A time past
-        /// the last entry clamps to the last entry. For example, with 5 entries and no match, the
-        /// insertion point 5 becomes index 4.
+        /// the function's last entry clamps to that entry. For example, with 5 entries and no
+        /// match, the insertion point 5 becomes index 4.
         /// </summary>
         public uint? RT2Scan( int funcNo , TimeSpan rt ) {
             if( !sorted ) {
@@ -107,8 +107,8 @@ namespace Telrarel.BRANOTOR {
             if( pos < 0 ) {
                 pos = ~pos;
             }
-            if( pos >= RTlist.Count ) {
-                pos = RTlist.Count - 1;
+            if( pos >= RTlist.Count || RTlist[ pos ].FuncNo != funcNo ) {
+                pos = pos - 1;
             }
             return RTlist[ pos ].ScanNum();
         }

@@ -24,6 +24,7 @@ namespace Telrarel.BRANOTOR
         internal RT2Ent(int funcNo, TimeSpan rt) : this(funcNo, BRANOTOR_FUNC_TYPE.ANY, 0, rt) { }
 
         internal uint? ScanNum() => scanNum;
+        internal int FuncNo => funcNo;
 
         public int CompareTo(RT2Ent other)
         {

@@ -39,6 +39,7 @@ namespace Telrarel.BRANOTOR.Tests
                 Assert.Throws<ArgumentException>(() => f1.Get_Spectrum(2, MsPolarity.Positive));
 
                 Assert.Equal(2u, f1.RT2Scan(1.7));
+                Assert.Equal(3u, f1.RT2Scan(9.0));
                 Assert.Equal(3.0, f1.Scan2RTmin(3));
                 // The filtered lookup walks down from the nearest scan first.
                 Assert.Equal(1u, f1.RT2Scan(1.7, 1, '+'));
@@ -51,6 +52,7 @@ namespace Telrarel.BRANOTOR.Tests
                 BRANOTOR_FunctionElem f2 = m.Functions[1];
                 Assert.True(f2.IsMRM);
                 Assert.Equal("200.1000", f2.MRMTransitionQ3);
+                Assert.Equal(new[] { 500.25, 200.1 }, f2.GetTransition());
                 Assert.Equal(new[] { 2u }, f2.RetrieveAllScans_Raw().Select(s => s.MsLevel));
             }
         }
