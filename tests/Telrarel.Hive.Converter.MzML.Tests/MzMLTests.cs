@@ -8,6 +8,8 @@ using Telrarel.ALROLIA.MzMLReader;
 using Telrarel.Hive.Converter;
 using Xunit;
 using CVID = Telrarel.ALROLIA.PWizXML.PWizCV.CVID;
+using MeasurementCollection = Telrarel.Hive.DataAccess.MeasurementCollection;
+using SpectrumTypes = Telrarel.Hive.DataAccess.Qual.SpectrumTypes;
 
 // The mzML element and attribute names are hidden strings (StringResources), so a whole file cannot be
 // parsed here: these tests begin behind the names, with the model the handlers fill and the parser
@@ -75,7 +77,7 @@ public class MzMLTests
     [Fact]
     public void SpectraAndChromatogramOfARunAreWrittenThroughTheSession()
     {
-        var (session, parser, output) = Parser(Options());
+        var (session, parser, output) = Parser(Options(keepProfile: true));
         var ms2 = Spectrum("controllerType=0 scanId=12", 2, false, 1.2, new[] { 150.0, 250.5 }, new[] { 4.0, 8.0 }, true, true);
         // As real files do, the m/z array names its kind and encoding through a referenceable param group.
         var group = new ReferenceableParamGroup("mzArray");
@@ -97,10 +99,10 @@ public class MzMLTests
         ms2.SetPrecursors(new[] { precursor }.ToList<Precursor>());
         var chromatogram = new Chromatogram();
         chromatogram.GetBinaryDataArrays().Add(Array(CVID.MS_time_array, new[] { 0.5, 1.0, 1.5 }, false, false));
-        chromatogram.GetBinaryDataArrays().Add(Array(CVID.MS_intensity_array, new[] { 10.0, 30.0, 20.0 }, true, true));
+        chromatogram.GetBinaryDataArrays().Add(Array(CVID.MS_intensity_array, new[] { 3.25, 17.5, 44.125 }, true, true));
 
         Call(parser, "SetUpRawData", 2);
-        Call(parser, "parseSpectrum", Spectrum("11", 1, false, 1.5, new[] { 100.5, 200.25 }, new[] { 10.0, 20.0 }, false, false));
+        Call(parser, "parseSpectrum", Spectrum("11", 1, true, 1.5, Enumerable.Range(0, 9).Select(i => 500 + i * 0.01).ToArray(), new double[] { 0, 1, 4, 9, 16, 9, 4, 1, 0 }, true, false));
         Call(parser, "parseSpectrum", ms2);
         Call(parser, "FinalizeRawData", null);
         Call(parser, "FinalizeChromatogram", 1);
@@ -109,7 +111,7 @@ public class MzMLTests
 
         var spectra = ((MzMLSession.ChannelRecord)session.GetChannelSettings(RawMSData.MsChannel)).Details;
         Assert.Equal(new[] { 1u, 2u }, spectra.Keys);
-        Assert.Equal(new[] { 100.5, 200.25 }, spectra[1].X);
+        Assert.Equal(500.04, Assert.Single(spectra[1].X), 6);
         Assert.Equal(11u, spectra[1].GetOptionalIndex());
         Assert.Equal(90.0, spectra[1].GetOptionalLevel());
         Assert.Equal(AlroliaPolarityTypes.Positive, spectra[1].GetPolarity());
@@ -122,35 +124,34 @@ public class MzMLTests
         Assert.Equal(444.0, spectra[2].GetGainRange().Min);
         Assert.Equal(446.5, spectra[2].GetGainRange().Max);
         Assert.Equal("MS:1000133", spectra[2].ToSpectrum(AlroliaDetectorTypes.MS).ScanType);
-        var trace = ((MzMLSession.AnalysisRecord)session.GetAnalysisSettings(3)).ToChromatogram();
-        Assert.Equal(new[] { 10f, 30f, 20f }, trace.Intensities);
-        Assert.Equal(AlroliaQuanAnalysisTypes.NA, trace.QuanType);
         Assert.Equal(1, session.GetScanSettings(1).GetStep());
-        Assert.True(output.Length > 0);
+        // Read back through the program's reader: the centroid beside its kept profile, the plain chromatogram as an analog trace.
+        using var file = new DataReader(new MemoryStream(output.ToArray()));
+        file.SetFormatVersion(VersionChecker.GetRequiredVersion());
+        var measurement = Assert.Single(new MeasurementCollection(file));
+        Assert.Equal(new[] { SpectrumTypes.Centroid, SpectrumTypes.Profile, SpectrumTypes.Centroid }, measurement.QualAnalysisCollection.Select(q => q.SpectrumCollection[0].SpectrumType));
+        Assert.Equal(9, measurement.QualAnalysisCollection[1].SpectrumCollection[0].SpectrumPointCollection.Count);
+        Assert.Equal(new[] { 3.25, 17.5, 44.125 }, Assert.Single(measurement.AnalogAnalysisCollection).ChromatogramPointCollection.Select(p => p.Intensity));
     }
 
     [Fact]
-    public void ProfileIsCentroidedUnlessKeptAndMsnIsOnlyCountedWhenOnlyMs1IsKept()
+    public void ProfileIsCentroidedAndMsnIsOnlyCountedWhenOnlyMs1IsKept()
     {
         double[] mz = Enumerable.Range(0, 9).Select(i => 500 + i * 0.01).ToArray();
         double[] intensity = { 0, 1, 4, 9, 16, 9, 4, 1, 0 };
-        foreach (bool keepProfile in new[] { false, true })
-        {
-            var (session, parser, _) = Parser(Options(keepOnlyMs1: true, keepProfile: keepProfile));
-            Call(parser, "SetUpRawData", 2);
-            Call(parser, "parseSpectrum", Spectrum("1", 2, false, 0.1, new[] { 1.0 }, new[] { 1.0 }, false, false));
-            Call(parser, "parseSpectrum", Spectrum("2", 1, true, 0.2, mz, intensity, true, false));
-            Call(parser, "FinalizeRawData", null);
+        var (session, parser, _) = Parser(Options(keepOnlyMs1: true));
+        Call(parser, "SetUpRawData", 2);
+        Call(parser, "parseSpectrum", Spectrum("1", 2, false, 0.1, new[] { 1.0 }, new[] { 1.0 }, false, false));
+        Call(parser, "parseSpectrum", Spectrum("2", 1, true, 0.2, mz, intensity, true, false));
+        Call(parser, "FinalizeRawData", null);
 
-            var spectrum = Assert.Single(((MzMLSession.ChannelRecord)session.GetChannelSettings(RawMSData.MsChannel)).Details);
-            Assert.Equal(1u, spectrum.Key);
-            Assert.Equal(2, session.GetScanSettings(1).GetCount());
-            var written = spectrum.Value.ToSpectrum(AlroliaDetectorTypes.MS);
-            Assert.Equal(!keepProfile, written.IsCentroid);
-            Assert.Equal(keepProfile ? 9 : 1, written.Mz.Length);
-            if (!keepProfile)
-                Assert.Equal(500.04, written.Mz[0], 6);
-        }
+        var spectrum = Assert.Single(((MzMLSession.ChannelRecord)session.GetChannelSettings(RawMSData.MsChannel)).Details);
+        Assert.Equal(1u, spectrum.Key);
+        Assert.Equal(2, session.GetScanSettings(1).GetCount());
+        var written = spectrum.Value.ToSpectrum(AlroliaDetectorTypes.MS);
+        Assert.True(written.IsCentroid);
+        Assert.Equal(500.04, Assert.Single(written.Mz), 6);
+        Assert.Null(spectrum.Value.ProfileX);
     }
 
     [Fact]

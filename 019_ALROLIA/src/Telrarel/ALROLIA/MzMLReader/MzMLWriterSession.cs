@@ -25,7 +25,7 @@ namespace Telrarel.ALROLIA.MzMLReader
         /// <summary>Keep only MS1 spectra (MS2 and higher are counted, not written).</summary>
         internal bool IsTmsOnly() => options.KeepOnlyMs1Spectra;
 
-        /// <summary>Whether a centroided profile spectrum is written centroided (else the profile is kept).</summary>
+        /// <summary>Whether a centroided profile spectrum is written without its profile (else the profile is kept beside it).</summary>
         internal bool SaveCentroid() => !options.KeepProfileSpectra;
     }
 
@@ -65,6 +65,7 @@ namespace Telrarel.ALROLIA.MzMLReader
         private CVID activation = CVID.CVID_Unknown;
         private bool profile;
         private bool centroid = true;
+        private double[] profileX, profileY;
 
         internal void MSLevel(ushort value) => msLevel = value;
         internal void Polarity(AlroliaPolarityTypes value) => polarity = value;
@@ -79,15 +80,20 @@ namespace Telrarel.ALROLIA.MzMLReader
         internal void MSSpecPrecCentroid(bool value) => profile = value;
 
         /// <summary>
-        /// Stores count peaks. With centroid set the profile is centroided by the solver; saveCentroid keeps
-        /// the centroided peaks, otherwise the profile itself is written.
+        /// Stores count peaks. With centroid set the profile is centroided by the solver; unless saveCentroid,
+        /// the profile is kept beside the centroided peaks.
         /// </summary>
         internal void SetMSSpecDataPeaksOut(int count, double[] mz, double[] intensity, bool centroid, bool saveCentroid, FilterSettings solver)
         {
             xValues = Take(count, mz);
             yValues = Take(count, intensity);
-            this.centroid = !centroid || saveCentroid;
-            if (centroid && saveCentroid && solver != null)
+            this.centroid = !centroid || solver != null;
+            if (centroid && !saveCentroid)
+            {
+                profileX = xValues;
+                profileY = yValues;
+            }
+            if (centroid && solver != null)
             {
                 solver.SolveCurve(xValues, yValues, out IList<double> peakX, out IList<double> peakY);
                 xValues = peakX.ToArray();
@@ -107,6 +113,8 @@ namespace Telrarel.ALROLIA.MzMLReader
                 target.SetGainRange(new AlroliaValueRange<double>(isolationLower.Value, isolationUpper.Value));
             target.SetOptionalFlag(profile);
             target.CorrectWithMode(xValues, yValues, centroid);
+            if (profileX != null)
+                target.Correct(profileX, profileY);
             if (activation != CVID.CVID_Unknown)
                 target.SetEntry(nameof(CVID.MS_dissociation_method), activation);
         }
@@ -236,7 +244,13 @@ namespace Telrarel.ALROLIA.MzMLReader
             foreach (ChannelRecord channel in channels.Values)
             {
                 foreach (AcquisitionRecord scan in channel.Details.Values)
-                    writer.WriteSpectrum(scan.ToSpectrum(channel.GetDetectorType()));
+                {
+                    HmdSpectrum spectrum = scan.ToSpectrum(channel.GetDetectorType());
+                    writer.WriteSpectrum(spectrum);
+                    // A kept profile is written beside its centroided spectrum, in a function of its own.
+                    if (scan.ProfileX != null)
+                        writer.WriteSpectrum(new HmdSpectrum { Function = $"MS{spectrum.MsLevel}{(spectrum.Polarity == AlroliaPolarityTypes.Negative ? "-" : "+")} profile", MsLevel = spectrum.MsLevel, Polarity = spectrum.Polarity, RetentionTime = spectrum.RetentionTime, PrecursorMz = spectrum.PrecursorMz, Mz = scan.ProfileX, Intensity = scan.ProfileY });
+                }
             }
             foreach (AnalysisRecord analysis in analyses.Values.Where(a => a.IsCommitted))
                 writer.WriteChromatogram(analysis.ToChromatogram());
@@ -457,7 +471,7 @@ namespace Telrarel.ALROLIA.MzMLReader
                 return new HmdChromatogram
                 {
                     Name = Value<string>(e => true) ?? "Chromatogram " + GetDetectorIndex(),
-                    AnalysisType = GetDetectorType() == AlroliaDetectorTypes.DAD ? AlroliaAnalysisTypes.DAD : AlroliaAnalysisTypes.Quan,
+                    AnalysisType = GetDetectorType() == AlroliaDetectorTypes.DAD ? AlroliaAnalysisTypes.DAD : GetDetectorType() == AlroliaDetectorTypes.Analog ? AlroliaAnalysisTypes.Analog : AlroliaAnalysisTypes.Quan,
                     QuanType = analysisType,
                     Polarity = Value<AlroliaPolarityTypes>(e => true),
                     PrecursorMz = doubles.Count == 0 ? null : Find(822779381) ?? Find(822779340),

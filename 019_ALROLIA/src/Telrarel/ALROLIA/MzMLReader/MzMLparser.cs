@@ -370,8 +370,8 @@ namespace Telrarel.ALROLIA.MzMLReader
                 if (isMS)
                 {
                     // Profile data is marked as centroided here, and the true flag asks
-                    // SetMSSpecDataPeaksOut to centroid it. SaveCentroid decides whether that
-                    // result is kept.
+                    // SetMSSpecDataPeaksOut to centroid it. SaveCentroid decides whether the
+                    // profile is kept beside it.
                     if (dataIsProfile)
                     {
                         specData.MSSpecPrecCentroid(true);
