@@ -145,7 +145,7 @@ internal sealed class ScanWriter : NodeWriter
     internal double RetentionTime { get; private set; }
     internal double? PrecursorMz { get; private set; }
     internal bool HasProfile { get; private set; }
-    internal readonly List<(double[] Mz, double[] Intensity, bool Flag)> Data = new List<(double[], double[], bool)>();
+    internal readonly List<(double[] Mz, double[] Intensity, bool Line)> Data = new List<(double[], double[], bool)>();
     internal (double[] Mz, double[] Intensity)? Profile { get; private set; }
 
     internal void SetScanNumber(uint value) => ScanNumber = value;
@@ -155,7 +155,7 @@ internal sealed class ScanWriter : NodeWriter
     internal ushort GetMSStage() => msStage;
     internal void SetPrecursorMz(double value) => PrecursorMz = value;
     internal void SetHasProfile(bool value) => HasProfile = value;
-    internal void WriteData(double[] mz, double[] intensity, bool flag) => Data.Add((mz, intensity, flag));
+    internal void WriteData(double[] mz, double[] intensity, bool line) => Data.Add((mz, intensity, line));
     internal void WriteProfileData(double[] mz, double[] intensity) => Profile = (mz, intensity);
 }
 

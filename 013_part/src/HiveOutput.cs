@@ -41,17 +41,18 @@ internal static class HiveOutput
                         Polarity = scan.Polarity,
                         RetentionTime = scan.RetentionTime,
                         PrecursorMz = scan.PrecursorMz,
-                        IsCentroid = !scan.HasProfile || scan.Profile.HasValue,
+                        IsCentroid = scan.Data[0].Line,
                         Mz = scan.Data[0].Mz,
                         Intensity = scan.Data[0].Intensity,
                     };
                     writer.WriteSpectrum(spectrum);
-                    if (scan.Profile.HasValue)
+                    // The profile node, or the further data sets the importer wrote, beside the spectrum.
+                    foreach (var profile in scan.Profile.HasValue ? new[] { scan.Profile.Value } : scan.Data.Skip(1).Select(x => (x.Mz, x.Intensity)))
                     {
                         writer.WriteSpectrum(new HmdSpectrum
                         {
                             Function = "Profile", MsLevel = spectrum.MsLevel, Polarity = spectrum.Polarity, RetentionTime = spectrum.RetentionTime,
-                            PrecursorMz = spectrum.PrecursorMz, Mz = scan.Profile.Value.Mz, Intensity = scan.Profile.Value.Intensity,
+                            PrecursorMz = spectrum.PrecursorMz, Mz = profile.Mz, Intensity = profile.Intensity,
                         });
                     }
                 }

@@ -313,7 +313,7 @@ internal sealed class MSAnalysisImporter : ImporterBase
 
                 // Line (centroid) data is preferred as the main data; profile is the main data
                 // only when no line data exists.
-                scan.WriteData(lineMzValues, lineIntensityValues, false);
+                scan.WriteData(lineMzValues, lineIntensityValues, true);
                 written = true;
             }
 
@@ -369,7 +369,7 @@ internal sealed class MSAnalysisImporter : ImporterBase
             // flags are not queried here.
             if (lineMzValues.Length != 0)
             {
-                scan.WriteData(lineMzValues, lineIntensityValues, false);
+                scan.WriteData(lineMzValues, lineIntensityValues, true);
                 written = true;
             }
 
@@ -415,7 +415,7 @@ internal sealed class MSAnalysisImporter : ImporterBase
 
             if (lineMzValues.Length != 0)
             {
-                scan.WriteData(lineMzValues, lineIntensityValues, false);
+                scan.WriteData(lineMzValues, lineIntensityValues, true);
                 written = true;
             }
 

@@ -7,6 +7,8 @@ using EDAL;
 using Telrarel.ALROLIA.Common;
 using Telrarel.Hive.Converter;
 using Xunit;
+using MeasurementCollection = Telrarel.Hive.DataAccess.MeasurementCollection;
+using SpectrumTypes = Telrarel.Hive.DataAccess.Qual.SpectrumTypes;
 
 public class BrukerCompassXtractTests : IDisposable
 {
@@ -60,6 +62,14 @@ public class BrukerCompassXtractTests : IDisposable
         return document;
     }
 
+    // The spectrum types, function by function, as the program's reader reads them back behind the header.
+    private static SpectrumTypes[] ReadTypes(MemoryStream output)
+    {
+        using var file = new DataReader(new MemoryStream(output.ToArray()));
+        file.SetFormatVersion(VersionChecker.GetRequiredVersion());
+        return Assert.Single(new MeasurementCollection(file)).QualAnalysisCollection.SelectMany(q => q.SpectrumCollection).Select(s => s.SpectrumType).ToArray();
+    }
+
     [Fact]
     public void PrefersLineDataAndKeepsPrecursorAndProfile()
     {
@@ -73,15 +83,18 @@ public class BrukerCompassXtractTests : IDisposable
         Assert.Equal(AlroliaPolarityTypes.Negative, scans[2].Polarity);
         Assert.Equal(0.8, scans[3].RetentionTime, 6);
         Assert.Equal(445.12, scans[3].PrecursorMz);
-        Assert.True(output.Length > 0);
+        // MS1+ (line, profile-only), MS1- (the line+profile scan's line data), its kept profile, MS2+.
+        Assert.Equal(new[] { SpectrumTypes.Centroid, SpectrumTypes.Profile, SpectrumTypes.Centroid, SpectrumTypes.Profile, SpectrumTypes.Centroid }, ReadTypes(output));
     }
 
     [Fact]
     public void SkipsFragmentsAndProfilesAsTheOptionsSay()
     {
-        var group = Import(false, true, new MemoryStream()).Groups.Single();
+        var output = new MemoryStream();
+        var group = Import(false, true, output).Groups.Single();
         Assert.Equal(3u, group.GetSpectrumCount());
         Assert.Equal(new uint[] { 1, 2, 3 }, group.Scans.Select(x => x.ScanNumber));
         Assert.Null(group.Scans[2].Profile);
+        Assert.Equal(new[] { SpectrumTypes.Centroid, SpectrumTypes.Profile, SpectrumTypes.Centroid }, ReadTypes(output));
     }
 }
