@@ -231,7 +231,7 @@ namespace Telrarel.BRANOTOR
                 if (m9.Success)
                 {
                     SetIsMRM(true);
-                    SetMRMTransitionQ1(m9.Groups[1].Value); SetMRMTransitionQ3(m9.Groups[2].Value); SetMRMTransitionStartTime(m9.Groups[3].Value); SetMRMCompoundID(m9.Groups[4].Value);
+                    SetMRMTransitionQ1(m9.Groups[3].Value); SetMRMTransitionQ3(m9.Groups[4].Value); SetMRMTransitionStartTime(m9.Groups[2].Value); SetMRMCompoundID(m9.Groups[1].Value);
                 }
                 m10 = reMRM_SegEvt.Match(this.Description);
                 if (m10.Success)

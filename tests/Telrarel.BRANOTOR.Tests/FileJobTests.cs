@@ -57,6 +57,13 @@ namespace Telrarel.BRANOTOR.Tests
             }
         }
     
+        [Fact]
+        public void CompoundTransitionDescriptionFillsEachFieldOfItsRole()
+        {
+            var fe = new BRANOTOR_FunctionElem(null, 1, BRANOTOR_FUNC_TYPE.BRANOTOR_FUNC_MS, "C1 RT: 1.45, Q1: 195.1000 Q3: 138.0000");
+            Assert.Equal(new[] { "195.1000", "138.0000", "1.45" }, new[] { fe.MRMTransitionQ1, fe.MRMTransitionQ3, fe.MRMTransitionStartTime });
+        }
+
         static string[] Names(string path)
         {
             using (var f = new ALROLIAMfileDataAccess(path, true))
