@@ -178,7 +178,7 @@ internal sealed class HmdRawDataWriter : AlroliaFileWriter, IRawDataWriter
     }
 
     /// <summary>
-    /// A detector given trace data becomes a chromatogram named after its kind and detector number.
+    /// A detector given trace data becomes a chromatogram named by its id, else after its kind and detector number.
     /// </summary>
     private sealed class DetectorRecord : AlroliaChromatogramWriter
     {
@@ -195,9 +195,16 @@ internal sealed class HmdRawDataWriter : AlroliaFileWriter, IRawDataWriter
         public override void BeginExperiment() { }
         public override void FlushRecordCache() { }
         /// <summary>
-        /// An HMD chromatogram holds no named values.
+        /// The id, Q1, Q3 and polarity the WIFF reader sets under its keys reach the chromatogram's fields.
         /// </summary>
-        public override void SetProperty(string key, object value) { }
+        public override void SetProperty(string key, object value)
+        {
+            if (key == StringLookup.jr(-1457178817)) _chromatogram.Name = (string)value;
+            else if (key == StringLookup.jr(-1457179449)) _chromatogram.PrecursorMz = (double)value;
+            else if (key == StringLookup.jr(-1457179464)) _chromatogram.ProductMz = (double)value;
+            else if (key == StringLookup.jr(-1457179434)) _chromatogram.Polarity = (AlroliaPolarityTypes)value;
+        }
+
         public override void SetQuanAnalysisType(AlroliaQuanAnalysisTypes quanAnalysisType) => _chromatogram.QuanType = quanAnalysisType;
 
         public override void SetDetectorType(AlroliaDetectorTypes detectorType) => _chromatogram.AnalysisType =
@@ -214,7 +221,7 @@ internal sealed class HmdRawDataWriter : AlroliaFileWriter, IRawDataWriter
             if (_chromatogram.Times == null) return;
             string kind = _chromatogram.AnalysisType == AlroliaAnalysisTypes.DAD ? "DAD" : _chromatogram.AnalysisType == AlroliaAnalysisTypes.Analog ? "Analog"
                 : _chromatogram.QuanType == AlroliaQuanAnalysisTypes.SRM ? "MRM" : _chromatogram.QuanType == AlroliaQuanAnalysisTypes.SIM ? "SIM" : "Trace";
-            _chromatogram.Name = kind + " " + _index;
+            _chromatogram.Name ??= kind + " " + _index;
             _owner._writer.WriteChromatogram(_chromatogram);
         }
     }

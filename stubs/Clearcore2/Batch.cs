@@ -34,8 +34,7 @@ namespace Clearcore2.Data.DataAccess
 {
     public abstract class DataProvider
     {
-        public bool IsClosed { get; private set; }
-        public void Close() => IsClosed = true;
+        public void Close() { }
     }
 }
 

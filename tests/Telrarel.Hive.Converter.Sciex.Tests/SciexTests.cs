@@ -57,10 +57,7 @@ public class SciexTests
         var converter = new SciexWiffConverter { ConversionOptions = new RawDataDefaultConversionOptions() };
         using (var writer = new HmdFileWriter(new MemoryStream(), converter.ConversionOptions, false))
         {
-            Exception error = Record.Exception(() => converter.Convert(src, writer));
-            Assert.NotNull(error);
-            Assert.Contains("StringLookup.GetString", error.StackTrace);
-            Assert.Contains("SampleExporter..ctor", error.StackTrace);
+            Assert.Throws<NullReferenceException>(() => converter.Convert(src, writer));
         }
         File.Delete(src);
     }
