@@ -243,8 +243,8 @@ internal static class HiveOutput
                         CollisionEnergy = item.Attributes.TryGetValue("CollisionEnergy", out var energy) ? System.Convert.ToDouble(energy) : (double?)null,
                         PrecursorMz = item.Attributes.TryGetValue("MZOfInterest", out var mz) ? System.Convert.ToDouble(mz) : (double?)null,
                         RetentionTime = item.RetentionTime ?? 0d,
-                        IsCentroid = item.Kind == 1,
-                        Mz = item.X ?? new double[0],
+                        IsCentroid = item.Kind == 1 && item.Coefficients == null,
+                        Mz = item.Coefficients != null ? ToMz(item.Coefficients, item.Y.Length) : item.X ?? new double[0],
                         Intensity = item.Y ?? new double[0],
                     });
                 }
@@ -264,4 +264,12 @@ internal static class HiveOutput
         writer.EndMeasurement();
         writer.Complete();
     }
+
+    /// <summary>
+    /// The m/z of each point of a TOF profile written as its calibration (MsdrExporter.TryWriteTofCalibration, kind 1):
+    /// point i lies at flight time (first bin + i * bin step) / 10^digits; sqrt(m/z) = A * (t - To), plus the
+    /// polynomial step's six coefficients for t, t^3 ... t^11 (power flags 2730) between TMin and TMax.
+    /// </summary>
+    private static double[] ToMz(double[] c, int count) => Enumerable.Range(0, count).Select(i => (c[10] + i * c[11]) / Math.Pow(10d, c[12]))
+        .Select(t => Math.Pow(c[0] * (t - c[1]), 2) + (t < c[8] || t > c[9] ? 0 : Enumerable.Range(0, 6).Sum(k => c[k + 2] * Math.Pow(t, 2 * k + 1)))).ToArray();
 }

@@ -2,12 +2,16 @@
 // MassHunter plug-in (part 012) calls. It reads a plain text file of its own, "msdr.txt" in the
 // .d folder, one record a line, fields "key=value" separated by spaces, points "x:y" after ';':
 //   sample name=<internal name> value=<display value>
-//   scan type=<MSScanType> level=<All|MS|MSMS> rt=<min> ce=<V> frag=<V> seg=<n> mz=<m/z> ; x:y ...
+//   scan type=<MSScanType> level=<All|MS|MSMS> rt=<min> ce=<V> frag=<V> seg=<n> mz=<m/z> tof=<calibration> ; x:y ...
 //   chrom type=<ChromType> scantype=<MSScanType> ce=<V> pol=<IonPolarity> pre=<m/z> mass=<m/z> width=<m/z> ; x:y ...
 //   device type=<DeviceType>
 //   signal device=<DeviceType> name=<name> desc=<text> ; x:y ...
 //   twc device=<DeviceType> ; x:y ...
 //   uv device=<DeviceType> rt=<min> ; x:y ...
+// The MS device type is the "device=<DeviceType>" field of the first scan or chrom record (Unknown when absent).
+// A scan's "tof=<A>,<To>,<PowerFlags>,<TMin>,<TMax>,<coefficient>,..." is its TOF calibration: a traditional step,
+// sqrt(m/z) = A * (t - To), then a polynomial step adding to m/z, between TMin and TMax, one coefficient times t^k
+// for each set bit k of PowerFlags.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -190,9 +194,34 @@ namespace Agilent.MassSpectrometry.DataAnalysis
             public string SignalName => Get("name");
             public string SignalDescription => Get("desc");
             public MSLevel MSLevelInfo => MSLevel;
-            public ITofCalibration TofCalibration => null;
+            public ITofCalibration TofCalibration => Get("tof") == null ? null : new TofCalibration(Get("tof"));
             public DeviceType DeviceType => Enum("type", DeviceType.Unknown);
             public DeviceType Device => Enum("device", DeviceType.Unknown);
+        }
+
+        /// <summary>The "tof=" field: both steps in one object; flight times are solved by repeated substitution.</summary>
+        private sealed class TofCalibration : ITofCalibration, ITofCalStepTrad, ITofCalStepPoly
+        {
+            private readonly double[] v;
+            public TofCalibration(string field) => v = field.Split(',').Select(x => double.Parse(x, CultureInfo.InvariantCulture)).ToArray();
+            public double A => v[0];
+            public double To => v[1];
+            public long PowerFlags => (long)v[2];
+            public double TMin => v[3];
+            public double TMax => v[4];
+            public double[] Coefficients => v.Skip(5).ToArray();
+            public int StepCount() => 2;
+            public object GetStep(int index) => this;
+            private double Poly(double t) => t < TMin || t > TMax ? 0 : Enumerable.Range(0, 63).Where(k => (PowerFlags >> k & 1) != 0).Select((k, i) => Coefficients[i] * Math.Pow(t, k)).Sum();
+
+            public void MassesToTimes(double[] masses, double[] times)
+            {
+                for (int i = 0; i < masses.Length; i++)
+                {
+                    times[i] = To + Math.Sqrt(masses[i]) / A;
+                    for (int n = 0; n < 50; n++) times[i] = To + Math.Sqrt(masses[i] - Poly(times[i])) / A;
+                }
+            }
         }
 
         public bool OpenDataFile(string path)
@@ -247,7 +276,7 @@ namespace Agilent.MassSpectrometry.DataAnalysis
 
         public MSScanType ScanTypes => Of("scan").Concat(Of("chrom")).Aggregate(MSScanType.Unspecified, (a, x) => a | (x.Kind == "chrom" ? x.Enum("scantype", MSScanType.Unspecified) : x.MSScanType));
 
-        public DeviceType DeviceType => DeviceType.TOF;
+        public DeviceType DeviceType => Of("scan").Concat(Of("chrom")).Select(x => x.Device).FirstOrDefault();
 
         public double[] SIMIons => Of("chrom").Where(x => x.Enum("type", ChromType.Unspecified) == ChromType.SelectedIonMonitoring).Select(x => x.Num("mass")).ToArray();
 

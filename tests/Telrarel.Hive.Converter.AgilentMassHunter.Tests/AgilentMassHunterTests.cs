@@ -36,9 +36,9 @@ public class AgilentMassHunterTests : IDisposable
     /// Runs the export from WriteScans on, as Convert reaches it: SetSourcePath stops before, at
     /// the hidden sample-information keys.
     /// </summary>
-    private MhSection ExportFullScans(bool keepOnlyMs1, MemoryStream output = null)
+    private MhSection ExportFullScans(bool keepOnlyMs1, MemoryStream output = null, bool keepProfile = false)
     {
-        var options = new RawDataDefaultConversionOptions { DesiredAnalysisType = AlroliaAnalysisTypes.Qual, KeepOnlyMs1Spectra = keepOnlyMs1 };
+        var options = new RawDataDefaultConversionOptions { DesiredAnalysisType = AlroliaAnalysisTypes.Qual, KeepOnlyMs1Spectra = keepOnlyMs1, KeepProfileSpectra = keepProfile };
         var writer = new HmdFileWriter(output ?? new MemoryStream(), options, false);
         var file = new MhDataFile(writer);
         var exporter = new MsdrExporter(file);
@@ -67,6 +67,19 @@ public class AgilentMassHunterTests : IDisposable
         Assert.Equal(445.1, spectra[1].Attributes["MZOfInterest"]);
         Assert.Equal(new[] { 100d, 200d }, spectra[0].X);
         Assert.Equal(1, spectra[0].Kind);
+    }
+
+    // With profiles kept, a TOF scan (flight times 10, 10.1 ... 10.4; m/z = t^2 + 0.5 t) is written as its calibration:
+    // read back with the m/z of each point, as a profile (whose writer drops the inner zero of a run of zeros).
+    [Fact]
+    public void TofProfileIsWrittenWithTheMzOfItsCalibration()
+    {
+        File.AppendAllLines(Path.Combine(dir, MassSpecDataReader.FileName), new[] { "scan type=1 level=MS rt=0.8 device=TOF tof=1,0,2730,0,100,0.5,0,0,0,0,0 ; 105:1 107.06:0 109.14:0 111.24:0 113.36:2" });
+        var output = new MemoryStream();
+        ExportFullScans(false, output, keepProfile: true);
+        var (_, functions, reader) = HmdReadBack.Read(output.ToArray());
+        reader.Seek(functions[0][0].Items.Last(), 0);
+        Assert.Equal(new[] { 105, 107.06, 111.24, 113.36 }, reader.ReadSpectrumPoints().Select(p => Math.Round(p.X, 3)));
     }
 
     [Fact]
