@@ -66,20 +66,22 @@ internal abstract class Conversion : IDisposable
 internal sealed class FileConversion : Conversion, ICommandSink
 {
     private readonly HmdFileWriter _writer;
+    private readonly string _source;
 
     internal FileConversion(string source, string destination, Action<float> progress, CancellationToken token, RawDataConversionOptionsAbs options, bool useOldHivePropertyValue)
-        : this(new HmdFileWriter(destination, options, progress, token), progress, token)
+        : this(source, new HmdFileWriter(destination, options, progress, token), progress, token)
     {
     }
 
     internal FileConversion(string source, Stream destination, Action<float> progress, CancellationToken token, RawDataConversionOptionsAbs options, bool useOldHivePropertyValue)
-        : this(new HmdFileWriter(destination, options, progress, token), progress, token)
+        : this(source, new HmdFileWriter(destination, options, progress, token), progress, token)
     {
     }
 
-    internal FileConversion(HmdFileWriter writer, Action<float> progress, CancellationToken token)
+    internal FileConversion(string source, HmdFileWriter writer, Action<float> progress, CancellationToken token)
         : base(progress, token, writer.Options, writer.Result)
     {
+        _source = source;
         _writer = writer;
     }
 
@@ -93,7 +95,8 @@ internal sealed class FileConversion : Conversion, ICommandSink
     {
         foreach (DeviceComponentBase device in Devices)
         {
-            var measurement = new HmdMeasurement();
+            var measurement = device.Measurement ?? new HmdMeasurement();
+            measurement.Name = measurement.SampleName = Path.GetFileNameWithoutExtension(_source);
             foreach (KeyValuePair<string, object> field in device.Fields)
             {
                 if (field.Value is AlroliaInstrumentManufacturers manufacturer) measurement.Manufacturer = manufacturer;
@@ -118,7 +121,7 @@ internal sealed class FileConversion : Conversion, ICommandSink
                 {
                     _writer.WriteChromatogram(new HmdChromatogram
                     {
-                        Name = detector.Fields.Values.OfType<string>().FirstOrDefault(), AnalysisType = AlroliaAnalysisTypes.DAD,
+                        Name = detector.Name, Unit = detector.Unit, AnalysisType = AlroliaAnalysisTypes.DAD,
                         Times = detector.XValues.Select(x => (float)x).ToArray(), Intensities = detector.YValues.Select(y => (float)y).ToArray(),
                     });
                 }
@@ -152,8 +155,11 @@ internal class DeviceComponentBase
     internal int QualAnalysisCount { get; private set; }
     internal int ScanCount { get; private set; }
     internal bool Committed { get; private set; }
+    internal HmdMeasurement Measurement { get; private set; }
 
     internal void SetField(string name, object value) => _pending[name] = value;
+
+    internal void SetMeasurement(HmdMeasurement measurement) => Measurement = measurement;
 
     internal void SetCounts(int qualAnalysisCount, int scanCount)
     {
@@ -177,7 +183,7 @@ internal class DeviceComponentBase
 }
 
 /// <summary>
-/// A detector: its type, quantitative analysis type and, for a chromatogram, its X/Y points.
+/// A detector: its type, quantitative analysis type and, for a chromatogram, its name, unit and X/Y points.
 /// </summary>
 internal class AlroliaDetectorRecord : DeviceComponentBase
 {
@@ -185,11 +191,19 @@ internal class AlroliaDetectorRecord : DeviceComponentBase
 
     internal AlroliaDetectorTypes DetectorType { get; private set; }
     internal AlroliaQuanAnalysisTypes QuanAnalysisType { get; private set; }
+    internal string Name { get; private set; }
+    internal string Unit { get; private set; }
     internal double[] XValues { get; private set; }
     internal double[] YValues { get; private set; }
 
     internal void SetDetectorType(AlroliaDetectorTypes type) => DetectorType = type;
     internal void SetQuanAnalysisType(AlroliaQuanAnalysisTypes type) => QuanAnalysisType = type;
+
+    internal void SetNameAndUnit(string name, string unit)
+    {
+        Name = name;
+        Unit = unit;
+    }
 
     internal void SetPoints(double[] x, double[] y)
     {

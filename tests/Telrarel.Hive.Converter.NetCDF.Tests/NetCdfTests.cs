@@ -1,9 +1,17 @@
+extern alias reader;
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
 using Telrarel.ALROLIA.Common;
+using Telrarel.ALROLIA.NetCdfReader;
 using Telrarel.Hive.Converter;
+using Telrarel.Hive.NetCdfConverter;
 using Xunit;
+using DataReader = reader::DataReader;
+using MeasurementCollection = reader::Telrarel.Hive.DataAccess.MeasurementCollection;
 
 public class NetCdfTests
 {
@@ -57,6 +65,59 @@ data:
         {
             Assert.True(dataset.GetHasError());
         }
+    }
+
+    private static void Set(object target, string field, object value)
+        => target.GetType().GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(target, value);
+
+    private static TempDoubleFile Table(params double[] values)
+    {
+        var table = new TempDoubleFile();
+        table.WriteDoubles(values);
+        table.Rewind();
+        return table;
+    }
+
+    // Job behind the hidden names: the dataset filled as NetCdfDataset's full read fills it from the file above,
+    // the importer's WriteDetectors, a chromatogram detector as WriteSupplementalDetectors writes it (its variable
+    // names are hidden), then CommitUpdate; read back through the program's reader.
+    [Fact]
+    public void ImporterWritesMeasurementSpectraAndTrace()
+    {
+        string src = MakeCdf();
+        var output = new MemoryStream();
+        var conversion = new FileConversion(src, new HmdFileWriter(output, new RawDataDefaultConversionOptions { DesiredAnalysisType = AlroliaAnalysisTypes.Qual }, false), null, default);
+        using var dataset = new NetCdfDataset(src, false);
+        Set(dataset, "_primaryIntData", new[] { 0, 2 });
+        Set(dataset, "_secondaryIntData", new[] { 2, 2 });
+        Set(dataset, "_primaryDoubleData", new[] { 30.0, 60 });
+        dataset.PrimaryTable = Table(100, 200, 100, 200);
+        dataset.SecondaryTable = Table(10, 20, 30, 40);
+        var record = (MeasurementRecord)RuntimeHelpers.GetUninitializedObject(typeof(MeasurementRecord));
+        Set(record, "source", dataset);
+        Set(record, "polarity", AlroliaPolarityTypes.Positive);
+        Set(record, "qualAnalyses", new List<QualAnalysis> { new QualAnalysis(record, QualAnalysisType.MS) });
+        dataset.SetDataSet(record);
+        var importer = new AlroliaFileImporter(conversion);
+        Set(importer, "dataset", dataset);
+
+        conversion.BeginUpdate();
+        importer.WriteDetectors(conversion.CreateDevice(1));
+        AlroliaDetectorRecord trace = conversion.CreateDetectorRecord(2);
+        trace.SetDetectorType(AlroliaDetectorTypes.Analog);
+        trace.SetNameAndUnit(null, "mAU");
+        trace.SetPoints(new[] { 0.5, 1.0 }, new[] { 1.5, 2.5 });
+        conversion.CommitUpdate();
+
+        using var file = new DataReader(new MemoryStream(output.ToArray()));
+        file.SetFormatVersion(VersionChecker.GetRequiredVersion());
+        var measurement = Assert.Single(new MeasurementCollection(file));
+        Assert.Equal(("andi", "andi"), (measurement.SampleName, measurement.AcquisitionMethodFileName));
+        var spectrum = measurement.QualAnalysisCollection[0].SpectrumCollection[1];
+        Assert.Equal(1.0, spectrum.RetentionTime);
+        Assert.Equal(new[] { 30.0, 40 }, spectrum.SpectrumPointCollection.Select(p => p.Intensity));
+        var analog = Assert.Single(measurement.AnalogAnalysisCollection);
+        Assert.Equal((null, "mAU"), (analog.Description, analog.SupplementalProperties["Unit"]));
     }
 
     // Job: NetCDFConverter.Convert(src, dest) as NetCdfConverterFactory makes it; the run stops where its

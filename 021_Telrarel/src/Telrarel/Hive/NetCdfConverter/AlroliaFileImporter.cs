@@ -1,4 +1,5 @@
 using Telrarel.ALROLIA.Common;
+using Telrarel.Hive.Converter;
 using System;
 
 namespace Telrarel.Hive.NetCdfConverter
@@ -103,6 +104,7 @@ namespace Telrarel.Hive.NetCdfConverter
             AlroliaFieldWriter.WriteField( device, ResourceStrings.Get(-465565662), record.Model());
             AlroliaFieldWriter.WriteField( device, ResourceStrings.Get(-465562372), record.SerialNumber());
             AlroliaFieldWriter.WriteField( device, ResourceStrings.Get(-465565517), record.Notes());
+            device.SetMeasurement( new HmdMeasurement { OperatorName = record.OperatorName(), InstrumentModel = record.Model(), SerialNumber = record.SerialNumber() });
 
             // The acquisition time is parsed from SourceFile with a fixed format and the invariant
             // culture. If parsing fails, the field is left out and no error is raised.
@@ -257,6 +259,7 @@ namespace Telrarel.Hive.NetCdfConverter
                     detector.BeginUpdate();
 
                     detector.SetDetectorType( AlroliaDetectorTypes.Analog);
+                    detector.SetNameAndUnit( info.GetName(), info.GetUnit());
 
                     // Only non-empty name, unit and description values are written. Empty ones
                     // produce no field.
