@@ -156,6 +156,8 @@ internal sealed class CsSample : CsNode, IIntervalSettings
 {
     private int minimum, maximum, step, repeat;
 
+    internal HmdMeasurement Measurement { get; set; }
+
     public int GetIntervalCount() => minimum + maximum + step + repeat;
     public int GetMinimumInterval() => minimum;
     public void SetMinimumInterval(int value) => minimum = value;
@@ -271,6 +273,10 @@ internal sealed class CsQuanAnalysis : CsDetectorNode, IQuantAnalysisSettings
 internal static class PropertyHelper
 {
     internal static void SetProperty(IIntervalSettings target, string name, object value) => target.AddUnit(new UnitDescriptor(name, value));
+
+    /// <summary>The sample's values whose role the exporter knows, as the measurement's fields.</summary>
+    internal static void SetMeasurement(IIntervalSettings target, string sampleName, string sampleId, string operatorName, string instrumentName)
+        => ((CsSample)target).Measurement = new HmdMeasurement { SampleName = sampleName, SampleId = sampleId, OperatorName = operatorName, InstrumentModel = instrumentName };
 }
 
 internal static class RecordHelper
@@ -299,7 +305,7 @@ internal static class HiveOutput
     {
         foreach (var sample in job.GetSamples())
         {
-            var measurement = new HmdMeasurement();
+            var measurement = sample.Measurement ?? new HmdMeasurement();
             foreach (var pair in sample.GetProperties())
             {
                 if (pair.Value is AlroliaInstrumentManufacturers manufacturer)
@@ -338,13 +344,18 @@ internal static class HiveOutput
                 else if (dataSet is CsQuanAnalysis analysis)
                 {
                     var type = analysis.GetDetectorType();
-                    writer.WriteChromatogram(new HmdChromatogram
+                    var chromatogram = new HmdChromatogram
                     {
                         AnalysisType = type == AlroliaDetectorTypes.MS ? AlroliaAnalysisTypes.Quan : dad ? AlroliaAnalysisTypes.DAD : AlroliaAnalysisTypes.Analog,
                         QuanType = analysis.GetAnalysisType(),
                         Times = Array.ConvertAll(analysis.Times ?? new double[0], x => (float)x),
                         Intensities = Array.ConvertAll(analysis.Values ?? new double[0], x => (float)x),
-                    });
+                    };
+                    foreach (var pair in analysis.GetProperties())
+                    {
+                        chromatogram.Properties[pair.Key] = Convert.ToString(pair.Value, CultureInfo.InvariantCulture);
+                    }
+                    writer.WriteChromatogram(chromatogram);
                 }
             }
             writer.EndMeasurement();

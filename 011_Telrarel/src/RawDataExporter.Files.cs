@@ -46,7 +46,7 @@ internal sealed partial class RawDataExporter
                 .ToDictionary(x => x.Key, x => x.First().GetValueText()));
         }
 
-        chromatogramValuesList = Wants(AlroliaAnalysisTypes.Quan) ? new List<(string, List<ChromatogramDataPoint>)>() : null;
+        chromatogramValuesList = Wants(AlroliaAnalysisTypes.Quan) ? new List<(string, List<ChromatogramDataPoint>, AlroliaDetectorTypes)>() : null;
     }
 
     /// <summary>Whether the MS scans are written as spectra, grouped by polarity.</summary>

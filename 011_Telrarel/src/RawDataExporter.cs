@@ -153,6 +153,7 @@ internal sealed partial class RawDataExporter : ProcessorBase
             PropertyHelper.SetProperty(builder, StringLookup.Get(-1660144883), result);
         }
 
+        PropertyHelper.SetMeasurement(builder, sampleName, sampleId, operatorName, instrumentName);
         builder.ClearUnits();
     }
 
@@ -257,10 +258,11 @@ internal sealed partial class RawDataExporter : ProcessorBase
         {
             // Collected titles and peak lists become extra analysis records after all the channel
             // sets, numbered on from the last record written above.
-            foreach (var (title, peakList) in chromatogramValuesList)
+            foreach (var (title, peakList, detectorType) in chromatogramValuesList)
             {
                 var analysis = GetDataFile().GetQuanAnalysis(++lastFileNumber);
                 analysis.Load();
+                analysis.SetDetectorType(detectorType);
                 // The value range runs from the first peak's retention time to the last, so it
                 // assumes the peak list is in retention-time order.
                 analysis.SetValueRange(new AlroliaValueRange<double>(peakList.FirstOrDefault().GetRetentionTime(), peakList.LastOrDefault().GetRetentionTime()));
@@ -278,6 +280,7 @@ internal sealed partial class RawDataExporter : ProcessorBase
             {
                 var analysis = GetDataFile().GetQuanAnalysis(++lastFileNumber);
                 analysis.Load();
+                analysis.SetDetectorType(AlroliaDetectorTypes.DAD);
                 analysis.SetValueRange(new AlroliaValueRange<double>(channel.Value.FirstOrDefault().GetRetentionTime(), channel.Value.LastOrDefault().GetRetentionTime()));
                 RecordHelper.AddProperty(analysis, StringLookup.Get(-1660144981), string.Format(StringLookup.Get(-1660142894), channel.Key));
                 analysis.ClearUnits();
@@ -506,7 +509,7 @@ internal sealed partial class RawDataExporter : ProcessorBase
 
                     if (chromatogramValuesList != null)
                     {
-                        chromatogramValuesList.Add((Path.GetFileName(dataFileName), chromatogramInfo.getChromatogramPoints()));
+                        chromatogramValuesList.Add((Path.GetFileName(dataFileName), chromatogramInfo.getChromatogramPoints(), AlroliaDetectorTypes.MS));
                     }
                 }
             }
@@ -538,7 +541,7 @@ internal sealed partial class RawDataExporter : ProcessorBase
 
                 if (chromatogramValuesList != null)
                 {
-                    chromatogramValuesList.Add((Path.GetFileName(fileName), windData.GetChromatogramPoints()));
+                    chromatogramValuesList.Add((Path.GetFileName(fileName), windData.GetChromatogramPoints(), AlroliaDetectorTypes.DAD));
                 }
 
                 // This is overwritten for each file, so only the channel chromatograms of the last
@@ -584,6 +587,7 @@ internal sealed partial class RawDataExporter : ProcessorBase
             var dadDataInfo = new DadDataInfo();
             dadDataInfo.init(signalFileName, false);
             analysis.Load();
+            analysis.SetDetectorType(AlroliaDetectorTypes.Analog);
             analysis.SetValueRange(new AlroliaValueRange<double>(dadDataInfo.getChromatogramPoints().FirstOrDefault().GetRetentionTime(), dadDataInfo.getChromatogramPoints().LastOrDefault().GetRetentionTime()));
 
             var fileName = Path.GetFileName(signalFileName);
@@ -647,7 +651,7 @@ internal sealed partial class RawDataExporter : ProcessorBase
     private TimsTofAcqMethodInfo acqMethodInfo;
     private PdaDataReader dataReader;
     private ReportLocator _reportLocator;
-    private List<(string title, List<ChromatogramDataPoint> peakList)> chromatogramValuesList;
+    private List<(string title, List<ChromatogramDataPoint> peakList, AlroliaDetectorTypes detectorType)> chromatogramValuesList;
     private bool _shouldChromatogramTitlesParsed;
     private Dictionary<ChannelInfo, List<ChromatogramDataPoint>> _readMassChromatograms;
     private Dictionary<int, MsAcqInfo> _msAcqInfo;

@@ -1,3 +1,4 @@
+extern alias reader;
 using System;
 using System.IO;
 using System.Linq;
@@ -7,6 +8,8 @@ using Telrarel.ALROLIA.AgilentChemStationReader;
 using Telrarel.ALROLIA.Common;
 using Telrarel.Hive.Converter;
 using Xunit;
+using DataReader = reader::DataReader;
+using MeasurementCollection = reader::Telrarel.Hive.DataAccess.MeasurementCollection;
 
 public class AgilentChemStationTests : IDisposable
 {
@@ -79,6 +82,23 @@ public class AgilentChemStationTests : IDisposable
         Assert.Equal(new[] { 16d, 128d }, extracted[1].points.Select(x => x.GetValue()));
         Assert.Equal(2, chromatogram.GetLcChromatogramModelCount());
         Assert.Null(new MassChromatogram().getTargetFragmentStatus());
+
+        // The total-ion trace handed to the job as RawDataExporter hands it (its property keys are hidden strings),
+        // saved and read back through the program's reader: an MS trace with its properties.
+        var output = new MemoryStream();
+        var job = new RawDataConversionJob(new HmdFileWriter(output, new RawDataDefaultConversionOptions(), false), null, default, null);
+        job.GetIntervalSettings(1).Save();
+        var analysis = job.GetQuanAnalysis(1);
+        analysis.Load();
+        analysis.SetDetectorType(AlroliaDetectorTypes.MS);
+        RecordHelper.AddProperty(analysis, "Key1", "MSD1.MS");
+        analysis.ClearUnits();
+        MassChromatogramExporter.WriteLcChromatograms(analysis, chromatogram.getChromatogramPoints());
+        analysis.Save();
+        job.Save();
+        using var file = new DataReader(new MemoryStream(output.ToArray()));
+        file.SetFormatVersion(VersionChecker.GetRequiredVersion());
+        Assert.Equal("MSD1.MS", Assert.Single(Assert.Single(new MeasurementCollection(file)).QuanAnalysisCollection).SupplementalProperties["Key1"]);
     }
 
     [Fact]
