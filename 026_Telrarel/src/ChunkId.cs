@@ -12,16 +12,16 @@ internal enum ChunkId : uint
     PairBegin = 15, PairEnd = 16,
     SeriesBegin = 13, SeriesEnd = 14,
     PropertiesStart = 22, PropertiesEnd = 23,
-    array_props = 24, array_props_end = 25,
+    array_props = 30, array_props_end = 31,
     functions = 28, functions_end = 29,
-    ChannelInfoStart = 30, ChannelInfoEnd = 31,
+    ChannelInfoStart = 34, ChannelInfoEnd = 35,
     Header = 34,
     NestedRecordStart = 36, NestedRecordEnd = 37,
-    FloatSeries = 40, CompressedFloatSeries = 41, ScaledSeries = 42, IndexedFloatSeries = 43,
+    FloatSeries = 40, CompressedFloatSeries = 41, ScaledSeries = 52, IndexedFloatSeries = 43,
     FloatPair = 45, CompressedFloatPair = 46, ScaledPair = 47,
-    CompressedDoubleSeries = 50, FloatValues = 51, FittedFloatSeries = 52, FittedScaledSeries = 53,
+    CompressedDoubleSeries = 50, FloatValues = 51, FittedFloatSeries = 42, FittedScaledSeries = 53,
     IndexedScaledSeries = 54, ScaledValues = 55, CalibratedSeries = 56,
-    ALROLIA_TAG_BEGIN_SPECTRUM_DIADDA = 100, ALROLIA_TAG_END_SPECTRUM_DIADDA = 101
+    ALROLIA_TAG_BEGIN_SPECTRUM_DIADDA = 36, ALROLIA_TAG_END_SPECTRUM_DIADDA = 37
 }
 
 /// <summary>

@@ -49,7 +49,7 @@ internal sealed class DetectorAnalysisStep : DetectorBase, IChannel, IDetectorCh
         if (Index() < 1000)
         {
             owner.GetProgress().RecordSpan(BufferSize(), Index(),
-                timeMilliseconds, DetectorType() == AlroliaDetectorTypes.DAD);
+                timeMilliseconds, DetectorType() == AlroliaDetectorTypes.Uv);
         }
         else
         {
@@ -58,7 +58,7 @@ internal sealed class DetectorAnalysisStep : DetectorBase, IChannel, IDetectorCh
             if (timeMilliseconds % _intervalMilliseconds == 0)
             {
                 owner.GetProgress().RecordSpan(BufferSize(), Index(),
-                    timeMilliseconds, DetectorType() == AlroliaDetectorTypes.DAD);
+                    timeMilliseconds, DetectorType() == AlroliaDetectorTypes.Uv);
             }
         }
         return GetRecorder();
@@ -110,7 +110,7 @@ internal sealed class DetectorAnalysisStep : DetectorBase, IChannel, IDetectorCh
         }
         // Progress is recorded only after the base shutdown has run.
         base.Shutdown();
-        if (DetectorType() == AlroliaDetectorTypes.DAD)
+        if (DetectorType() == AlroliaDetectorTypes.Uv)
         {
             owner.GetProgress().RecordHit(BufferSize(), AlroliaAnalysisTypes.DAD);
         }
@@ -199,9 +199,10 @@ internal sealed class DetectorAnalysisStep : DetectorBase, IChannel, IDetectorCh
     }
     public override void Refresh()
     {
-        if (DetectorType() == AlroliaDetectorTypes.MS)
+        if (DetectorType() == AlroliaDetectorTypes.Ms)
         {
-            // Only mass-spectrometry channels mark the session complete.
+            // Only Ms channels (the PDA spectra) mark the session complete: their spectra store
+            // intensities on one shared axis.
             owner.SetIsComplete(true);
         }
         base.Refresh();

@@ -123,7 +123,7 @@ internal sealed partial class DetectorSettings
     // This true is always written right after the start chunk id, before any optional section.
     writer.Write(true);
     // The Not type means unset, and its section is omitted entirely.
-    if (DetectorType() != AlroliaDetectorTypes.NA)
+    if (DetectorType() != AlroliaDetectorTypes.Not)
     {
       writer.Write(new SectionTag(2));
       writer.Write(new SectionTag((uint)DetectorType()));

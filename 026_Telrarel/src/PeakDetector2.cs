@@ -14,17 +14,17 @@ internal sealed class PeakDetector2 : IResultAnalyzer
     /// <summary>
     /// Runs peak detection when the per-peak details are not needed.
     /// </summary>
-    public void GetPickWillingPeakList(IList<double> inX, IList<double> inY, out IList<double> outX, out IList<double> outY)
+    public void Analyze(IList<double> inX, IList<double> inY, out IList<double> outX, out IList<double> outY)
     {
         IList<Peak> outInfo = null;
-        GetPickWillingPeakList(inX, inY, out outX, out outY, ref outInfo);
+        Analyze(inX, inY, out outX, out outY, ref outInfo);
     }
 
     /// <summary>
     /// Returns every point that is no lower than each neighbour within picks points on both sides.
     /// Empty or null input gives empty lists, and lists of unequal length throw.
     /// </summary>
-    public void GetPickWillingPeakList(IList<double> inX, IList<double> inY, out IList<double> outX, out IList<double> outY, ref IList<Peak> outInfo)
+    public void Analyze(IList<double> inX, IList<double> inY, out IList<double> outX, out IList<double> outY, ref IList<Peak> outInfo)
     {
         //ピーク検出
         outX = new List<double>();

@@ -40,7 +40,7 @@ internal sealed partial class QuanAnalyzer : DetectorBase, IQuantChannel, IDetec
     base.Shutdown();
     // Opti detectors are recorded as UV analysis; every other detector type is recorded as
     // fluorimetric.
-    if (DetectorType() == AlroliaDetectorTypes.Analog)
+    if (DetectorType() == AlroliaDetectorTypes.Opti)
     {
       owner.GetProgress().RecordHit(BufferSize(), AlroliaAnalysisTypes.DAD);
     }
@@ -81,7 +81,7 @@ internal sealed partial class QuanAnalyzer : DetectorBase, IQuantChannel, IDetec
     // The state is added to the block list before its data is written.
     writer.GetBlocks().Add(state);
 
-    if (DetectorType() == AlroliaDetectorTypes.Analog)
+    if (DetectorType() == AlroliaDetectorTypes.Opti)
     {
       writer.WriteBlockData(state, xValues, yValues, owner.GetIndex().mf().aea());
     }

@@ -261,7 +261,7 @@ internal sealed partial class WatersRawDataReader : ConversionBase
                 {
                     functionDescriptor.Category = 1;
                     functionDescriptor.Kind = FunctionKind.Ms;
-                    functionDescriptor.DetectorType = AlroliaDetectorTypes.MS;
+                    functionDescriptor.DetectorType = AlroliaDetectorTypes.MassSpectrometer;
                     break;
                 }
 
@@ -269,7 +269,7 @@ internal sealed partial class WatersRawDataReader : ConversionBase
                 {
                     functionDescriptor.Category = 2;
                     functionDescriptor.Kind = FunctionKind.Ms2;
-                    functionDescriptor.DetectorType = AlroliaDetectorTypes.MS;
+                    functionDescriptor.DetectorType = AlroliaDetectorTypes.MassSpectrometer;
                     break;
                 }
 
@@ -280,7 +280,7 @@ internal sealed partial class WatersRawDataReader : ConversionBase
                 {
                     functionDescriptor.Category = null;
                     functionDescriptor.Kind = FunctionKind.Ms;
-                    functionDescriptor.DetectorType = AlroliaDetectorTypes.MS;
+                    functionDescriptor.DetectorType = AlroliaDetectorTypes.MassSpectrometer;
                     break;
                 }
 
@@ -288,7 +288,7 @@ internal sealed partial class WatersRawDataReader : ConversionBase
                 {
                     functionDescriptor.Category = 1;
                     functionDescriptor.Kind = FunctionKind.Ms;
-                    functionDescriptor.DetectorType = AlroliaDetectorTypes.MS;
+                    functionDescriptor.DetectorType = AlroliaDetectorTypes.MassSpectrometer;
                     break;
                 }
 
@@ -296,28 +296,28 @@ internal sealed partial class WatersRawDataReader : ConversionBase
                 {
                     functionDescriptor.Category = 2;
                     functionDescriptor.Kind = FunctionKind.Daughter;
-                    functionDescriptor.DetectorType = AlroliaDetectorTypes.MS;
+                    functionDescriptor.DetectorType = AlroliaDetectorTypes.MassSpectrometer;
                     break;
                 }
 
             case MassLynxRawSDK.MassLynxFunctionType.MRM:
                 {
                     functionDescriptor.Kind = FunctionKind.Mrm;
-                    functionDescriptor.DetectorType = AlroliaDetectorTypes.MS;
+                    functionDescriptor.DetectorType = AlroliaDetectorTypes.MassSpectrometer;
                     break;
                 }
 
             case MassLynxRawSDK.MassLynxFunctionType.DAD:
                 {
                     functionDescriptor.Kind = FunctionKind.Pda;
-                    functionDescriptor.DetectorType = AlroliaDetectorTypes.DAD;
+                    functionDescriptor.DetectorType = AlroliaDetectorTypes.PhotoDiode;
                     break;
                 }
 
             case MassLynxRawSDK.MassLynxFunctionType.SIR:
                 {
                     functionDescriptor.Kind = FunctionKind.Sim;
-                    functionDescriptor.DetectorType = AlroliaDetectorTypes.MS;
+                    functionDescriptor.DetectorType = AlroliaDetectorTypes.MassSpectrometer;
                     break;
                 }
             default:
@@ -444,7 +444,7 @@ internal sealed partial class WatersRawDataReader : ConversionBase
         // The multi-level analysis runs only when more than one mass-spectrometer function is
         // neither MRM nor SIM; with one or none, every uncategorised MS function simply becomes
         // category 1.
-        if (functionDescriptorArray.Count(func => func.DetectorType == AlroliaDetectorTypes.MS && func.Kind != FunctionKind.Mrm && func.Kind != FunctionKind.Sim) > 1)
+        if (functionDescriptorArray.Count(func => func.DetectorType == AlroliaDetectorTypes.MassSpectrometer && func.Kind != FunctionKind.Mrm && func.Kind != FunctionKind.Sim) > 1)
         {
             // Groups the distinct (function, start value) pairs of uncategorised MS functions by
             // the absolute start value and orders them ascending, so msLevels[0] holds the
@@ -472,9 +472,9 @@ internal sealed partial class WatersRawDataReader : ConversionBase
                     if (functionDescriptorArray.Count(func => func.Flagged) == 0)
                     {
                         // Exclude last function because of the default settings
-                        if (functionDescriptorArray.Count(func => func.DetectorType == AlroliaDetectorTypes.MS && func.Kind != FunctionKind.Mrm && func.Kind != FunctionKind.Sim) > 2)
+                        if (functionDescriptorArray.Count(func => func.DetectorType == AlroliaDetectorTypes.MassSpectrometer && func.Kind != FunctionKind.Mrm && func.Kind != FunctionKind.Sim) > 2)
                         {
-                            targetMsFunctionId = functionDescriptorArray.Last(func => func.DetectorType == AlroliaDetectorTypes.MS && func.Kind != FunctionKind.Mrm && func.Kind != FunctionKind.Sim).FunctionId;
+                            targetMsFunctionId = functionDescriptorArray.Last(func => func.DetectorType == AlroliaDetectorTypes.MassSpectrometer && func.Kind != FunctionKind.Mrm && func.Kind != FunctionKind.Sim).FunctionId;
                             if (targetMsFunctionId.HasValue)
                             {
                                 // SingleOrDefault throws if the target id shows up in more than
@@ -624,7 +624,7 @@ internal sealed partial class WatersRawDataReader : ConversionBase
         IChannel scanDescriptor = GetStage().GetChannel(++scanId);
         scanDescriptor.Start();
 
-        scanDescriptor.DetectorType(AlroliaDetectorTypes.MS);
+        scanDescriptor.DetectorType(AlroliaDetectorTypes.MassSpectrometer);
         scanDescriptor.Index((uint)scanCount);
 
         // MSE and HDMSE acquisitions always get the first label. Otherwise the second label is
@@ -754,7 +754,7 @@ internal sealed partial class WatersRawDataReader : ConversionBase
         {
             IQuantChannel chromatogramDescriptor = GetStage().GetQuantChannel(++scanId);
             chromatogramDescriptor.Start();
-            chromatogramDescriptor.DetectorType(AlroliaDetectorTypes.MS);
+            chromatogramDescriptor.DetectorType(AlroliaDetectorTypes.MassSpectrometer);
             chromatogramDescriptor.QuanAnalysisType(AlroliaQuanAnalysisTypes.SRM);
             DictionaryHelpers.SetParameter(chromatogramDescriptor, ResourceLoader.GetString(1856645393), CommonExtensions.ParseFloatWithPrecision(transition.GetFourth().GetMinValue()));
             DictionaryHelpers.SetParameter(chromatogramDescriptor, ResourceLoader.GetString(1856645350), CommonExtensions.ParseFloatWithPrecision(transition.GetFourth().GetMaxValue()));
@@ -797,7 +797,7 @@ internal sealed partial class WatersRawDataReader : ConversionBase
                 string compoundName = compoundInfo.HasPage(func.FunctionId, index) ? compoundInfo.GetPages()[func.FunctionId][index] : null;
                 IQuantChannel chromatogramDescriptor = GetStage().GetQuantChannel(++scanId);
                 chromatogramDescriptor.Start();
-                chromatogramDescriptor.DetectorType(AlroliaDetectorTypes.MS);
+                chromatogramDescriptor.DetectorType(AlroliaDetectorTypes.MassSpectrometer);
                 chromatogramDescriptor.QuanAnalysisType(AlroliaQuanAnalysisTypes.SIM);
                 DictionaryHelpers.SetParameter(chromatogramDescriptor, ResourceLoader.GetString(1856645418), CommonExtensions.ParseFloatWithPrecision(func.SdkFunction.SIMMzList[index]));
                 DictionaryHelpers.SetParameter(chromatogramDescriptor, ResourceLoader.GetString(1856645376), func.Polarity);
@@ -822,7 +822,7 @@ internal sealed partial class WatersRawDataReader : ConversionBase
                 {
                     IChannel scanDescriptor = GetStage().GetChannel(++scanId);
                     scanDescriptor.Start();
-                    scanDescriptor.DetectorType(AlroliaDetectorTypes.DAD);
+                    scanDescriptor.DetectorType(AlroliaDetectorTypes.PhotoDiode);
                     scanDescriptor.Index((uint)sdkFunction.ScansCount);
                     scanDescriptor.Refresh();
                     for (int scanIndex = 0; scanIndex < sdkFunction.ScansCount; scanIndex++)
@@ -864,7 +864,7 @@ internal sealed partial class WatersRawDataReader : ConversionBase
 
                         IQuantChannel chromatogramDescriptor = GetStage().GetQuantChannel(++scanId);
                         chromatogramDescriptor.Start();
-                        chromatogramDescriptor.DetectorType(AlroliaDetectorTypes.DAD);
+                        chromatogramDescriptor.DetectorType(AlroliaDetectorTypes.Uv);
                         DictionaryHelpers.SetParameter(chromatogramDescriptor, ResourceLoader.GetString(1856648618), channelIndex);
                         DictionaryHelpers.SetParameter(chromatogramDescriptor, ResourceLoader.GetString(1856645497), description);
                         float[] times = null;

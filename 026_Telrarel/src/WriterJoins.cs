@@ -114,7 +114,8 @@ internal sealed partial class DetectorSettings
 
     public Dictionary<string, string> GetMetadata() => Metadata();
 
-    public double? GetRetentionTime() => Weights()?.Length;
+    /// <summary>A function's header holds no retention time, duration, start time or set values (its scans hold their times): each stays unset.</summary>
+    public double? GetRetentionTime() => null;
 
     public AlroliaDetectorTypes GetSet1() => DetectorType();
 
@@ -177,7 +178,7 @@ internal sealed partial class ChannelInfo
 
 internal sealed partial class Sample
 {
-    public ChunkId GetDataTypeId() => (ChunkId)11u;
+    public long GetDataTypeId() => GetTimestamp();
 
     public HeaderMetadata GetContent() => GetDetails();
 }
@@ -227,7 +228,7 @@ internal sealed partial class QuanAnalyzer
     {
         var state = new SessionState();
         AlroliaAnalysisOptions options = state.GetScanData().bbx();
-        options.SetDetectorType(DetectorType());
+        options.SetDetectorType((Telrarel.ALROLIA.Common.AlroliaDetectorTypes)DetectorType());
         options.SetQuanAnalysisType(QuanAnalysisType());
         var properties = new Dictionary<string, string>();
         foreach (INamed label in Labels())
