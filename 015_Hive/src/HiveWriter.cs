@@ -1572,14 +1572,14 @@ internal sealed partial class HiveWriter : IDisposable
     /// <summary>
     /// Drops interior zero-intensity points but keeps the first and last point. From each run of
     /// zeros it keeps the first zero and the zero just before the next nonzero value, so every peak
-    /// still has zero edges. Intensities 5,0,0,0,7 become 5,0,0,7. Empty input is returned
-    /// unchanged.
+    /// still has zero edges. Intensities 5,0,0,0,7 become 5,0,0,7. Empty or one-point input is
+    /// returned unchanged.
     /// </summary>
     private (double[], double[]) GetFlattedData(double[] value, double[] intensity)
     {
         List<double> mzData = new List<double>();
         List<double> intensityData = new List<double>();
-        if (value.Length == 0)
+        if (value.Length <= 1)
         {
             return (value, intensity);
         }
@@ -1588,8 +1588,8 @@ internal sealed partial class HiveWriter : IDisposable
         intensityData.Add(intensity[0]);
 
         bool kan = false;
-        // The first and last points are added outside this loop, so they are always kept. That is
-        // also why i+1 is always a valid index here.
+        // The first and last points are added outside this loop, so with two or more points both
+        // are kept. That is also why i+1 is always a valid index here.
         for (int i = 1; i < value.Length - 1; i++)
         {
             if (intensity[i] == 0)

@@ -45,6 +45,7 @@ namespace Telrarel.Hive.Converter
         public AlroliaPolarityTypes Polarity;
         public double? PrecursorMz, ProductMz, Wavelength, CollisionEnergy;
         public float[] Times, Intensities;
+        public Dictionary<string, string> Properties { get; } = new Dictionary<string, string>();
     }
 
     /// <summary>
@@ -168,7 +169,9 @@ namespace Telrarel.Hive.Converter
             if (function == null) functions.Add(function = new FunctionEntry { Key = key, Spectrum = spectrum });
             writer.FlushBuffer();
             function.Items.Add((writer.GetLogicalPosition(), spectrum));
-            writer.WriteSpectrum(spectrum.Mz ?? new double[0], spectrum.Intensity ?? new double[0], !spectrum.IsCentroid, true, false, null);
+            double[] intensity = spectrum.Intensity ?? new double[0];
+            // The efficient layout keeps whole-number intensities only; fractions (DAD absorbances) go uncompressed, as float.
+            writer.WriteSpectrum(spectrum.Mz ?? new double[0], intensity, !spectrum.IsCentroid, intensity.All(i => i == Math.Round(i)), false, null);
         }
 
         public void WriteChromatogram(HmdChromatogram chromatogram)
@@ -292,6 +295,7 @@ namespace Telrarel.Hive.Converter
             a.SetPolarity((PolarityTypes)(int)c.Polarity);
             if (c.Wavelength.HasValue) a.GetExtraParameters()["Wavelength"] = c.Wavelength.Value.ToString(CultureInfo.InvariantCulture);
             if (c.Unit != null) a.GetExtraParameters()["Unit"] = c.Unit;
+            foreach (KeyValuePair<string, string> property in c.Properties) a.GetExtraParameters()[property.Key] = property.Value;
             a.WriteTo(x);
         }
 

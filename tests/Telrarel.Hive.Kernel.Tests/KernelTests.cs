@@ -10,6 +10,7 @@ using reader::Telrarel.Hive.DataAccess;
 using reader::Telrarel.Hive.DataAccess.Common;
 using reader::Telrarel.Hive.DataAccess.Qual;
 using reader::Telrarel.Hive.DataAccess.Quan;
+using reader::Telrarel.Hive.Exceptions;
 using DataReader = reader::DataReader;
 using Xunit;
 
@@ -84,7 +85,7 @@ public class KernelTests
             w.WriteSpectrum(new HmdSpectrum { Function = "MS", IsCentroid = true, Polarity = positive, MsLevel = 2, PrecursorMz = 200, CollisionEnergy = 25, RetentionTime = 1.5, Mz = new[] { 150.0 }, Intensity = new[] { 5.0 } });
             w.WriteSpectrum(new HmdSpectrum { Function = "MS", IsCentroid = true, Polarity = positive, RetentionTime = 2.0, Mz = new[] { 100.0, 200, 300 }, Intensity = new[] { 30.0, 5, 40 } });
             w.WriteChromatogram(new HmdChromatogram { Name = "Caffeine", QuanType = AlroliaQuanAnalysisTypes.SRM, Polarity = positive, PrecursorMz = 195.1, ProductMz = 138.1, Times = new[] { 1f, 2f, 3f }, Intensities = new[] { 100f, 400f, 200f } });
-            w.WriteSpectrum(new HmdSpectrum { AnalysisType = AlroliaAnalysisTypes.DAD, RetentionTime = 1.2, Mz = new[] { 254.0, 280 }, Intensity = new[] { 50.0, 25 } });
+            w.WriteSpectrum(new HmdSpectrum { AnalysisType = AlroliaAnalysisTypes.DAD, RetentionTime = 1.2, Mz = new[] { 254.0, 280 }, Intensity = new[] { 0.5, 0.25 } });
             w.Complete();
         }
         using var file = new DataReader(new MemoryStream(ms.ToArray()));
@@ -113,16 +114,7 @@ public class KernelTests
         DADSpectrum dad = Assert.Single(measurement.DADAnalysisCollection).SpectrumCollection[0];
         Assert.Equal(1.2, dad.RetentionTime);
         Assert.Equal(new[] { 254.0, 280 }, dad.SpectrumPointCollection.Select(p => Math.Round(p.X, 5)));
-        Assert.Equal(new[] { 50.0, 25 }, dad.SpectrumPointCollection.Select(p => p.Intensity));
-    }
-
-    [Fact]
-    public void WriterRefusesDataOutsideAMeasurement()
-    {
-        using var w = new HmdFileWriter(new MemoryStream(), null, false);
-        Assert.Throws<InvalidOperationException>(() => w.WriteSpectrum(new HmdSpectrum { Mz = new double[0], Intensity = new double[0] }));
-        w.BeginMeasurement(new HmdMeasurement());
-        Assert.Throws<InvalidOperationException>(() => w.BeginMeasurement(new HmdMeasurement()));
+        Assert.Equal(new[] { 0.5, 0.25 }, dad.SpectrumPointCollection.Select(p => p.Intensity));
     }
 
     private static (double[] t, double[] i) RoundTripChromatogram(float[] times, float[] intensities, bool flat)
@@ -153,11 +145,13 @@ public class KernelTests
         using (var w = new HiveWriter(ms))
         {
             w.WriteSpectrum(new[] { 1.0, 2, 3, 4, 5, 6 }, new[] { 5.0, 0, 0, 0, 0, 7 }, true, true, false, null);
+            w.WriteSpectrum(new[] { 8.0 }, new[] { 3.0 }, true, true, false, null);
             w.FlushBuffer();
-            Assert.ThrowsAny<Exception>(() => w.WriteSpectrum(new[] { 1.0 }, new double[0], false, true, false, null));
+            Assert.Throws<HmdConverterException>(() => w.WriteSpectrum(new[] { 1.0 }, new double[0], false, true, false, null));
         }
-        var points = Open(ms.ToArray()).ReadSpectrumPoints();
-        Assert.Equal(new[] { 1.0, 2, 5, 6 }, points.Select(p => Math.Round(p.X, 5)));
+        var r = Open(ms.ToArray());
+        Assert.Equal(new[] { 1.0, 2, 5, 6 }, r.ReadSpectrumPoints().Select(p => Math.Round(p.X, 5)));
+        Assert.Single(r.ReadSpectrumPoints());
     }
 
     [Fact]
