@@ -10,12 +10,12 @@ internal static class Program
 {
     private static int Main(string[] args)
     {
-        if (HelpWriter.TryShowHelp(new HelpRequest(args)))
-        {
-            return 0;
-        }
         try
         {
+            if (HelpWriter.TryShowHelp(new HelpRequest(args)))
+            {
+                return 0;
+            }
             var converter = new HmdConverter();
             converter.SetFiles(args[0], args[1], true);
             converter.Convert();

@@ -62,13 +62,15 @@ public class HostTests
         Assert.Equal(new Dictionary<string, string> { ["a"] = "1", ["b"] = "2" }, ExceptionSerializer.SplitDictionary(text));
         Assert.Empty(ExceptionSerializer.SplitDictionary(null));
         // Joining formats each pair with a hidden string, and no string resource is shipped.
-        Assert.ThrowsAny<Exception>(() => ExceptionSerializer.JoinDictionary(new Dictionary<string, string> { ["a"] = "1" }));
+        Assert.Throws<NullReferenceException>(() => ExceptionSerializer.JoinDictionary(new Dictionary<string, string> { ["a"] = "1" }));
     }
 
     [Fact]
-    public void AskingForHelpStopsAtItsHiddenText()
+    public void AskingForHelpSerializesWhereItStops()
     {
-        // The help text is made of hidden strings: asking for help stops there.
-        Assert.ThrowsAny<Exception>(() => Run("-h"));
+        // The help text is made of hidden strings: asking for help stops at its first, a format string.
+        var (code, output) = Run("-h");
+        Assert.Equal(2, code);
+        Assert.IsType<NullReferenceException>(ExceptionSerializer.DeserializeException(output));
     }
 }
