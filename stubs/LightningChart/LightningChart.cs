@@ -111,7 +111,6 @@ namespace Arction.Wpf.Charting.SeriesXY
     public class LineSeriesValueSolveResult
     {
         public double NearestX;
-        public double NearestY;
         public bool SolveStatus;
     }
 
@@ -126,7 +125,7 @@ namespace Arction.Wpf.Charting.SeriesXY
             double best = double.MaxValue;
             foreach (var p in Points)
             {
-                if (Math.Abs(p.X - x) < best) { best = Math.Abs(p.X - x); result.NearestX = p.X; result.NearestY = p.Y; result.SolveStatus = true; }
+                if (Math.Abs(p.X - x) < best) { best = Math.Abs(p.X - x); result.NearestX = p.X; result.SolveStatus = true; }
             }
             return result;
         }

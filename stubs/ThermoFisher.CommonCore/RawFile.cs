@@ -8,7 +8,6 @@
 //   SAMPLE <name>               optional
 //   SCAN <rt minutes> <filter string>        e.g. "FTMS + p ESI Full ms [100.00-1000.00]"
 //   PRECURSOR <m/z> <collision energy>       optional (MSn)
-//   TRAILER <label>=<value>                  optional, repeatable
 //   <m/z> <intensity>                        one point a line
 //   END
 //
@@ -33,14 +32,12 @@ namespace ThermoFisher.CommonCore.Data.FilterEnums
 
 namespace ThermoFisher.CommonCore.Data.Business
 {
-    public enum Device { None = -1, MS = 0, Analog = 1, Pda = 3, UV = 4 }
+    public enum Device { MS = 0 }
 
     public sealed class RunHeaderEx
     {
         public int FirstSpectrum { get; internal set; }
         public int LastSpectrum { get; internal set; }
-        public double StartTime { get; internal set; }
-        public double EndTime { get; internal set; }
     }
 
     public sealed class SampleInformation
@@ -51,8 +48,6 @@ namespace ThermoFisher.CommonCore.Data.Business
     public sealed class ScanStatistics
     {
         public bool IsCentroidScan { get; internal set; }
-        public int PacketCount { get; internal set; }
-        public double StartTime { get; internal set; }
     }
 
     public sealed class SegmentedScan
@@ -66,19 +61,6 @@ namespace ThermoFisher.CommonCore.Data.Business
         public double[] Masses { get; internal set; }
         public double[] Intensities { get; internal set; }
         public int Length => Masses.Length;
-    }
-
-    public sealed class LogEntry
-    {
-        public string[] Labels { get; internal set; }
-        public string[] Values { get; internal set; }
-        public int Length => Labels.Length;
-    }
-
-    public sealed class Reaction : IReaction
-    {
-        public double PrecursorMass { get; internal set; }
-        public double CollisionEnergy { get; internal set; }
     }
 }
 
@@ -113,12 +95,10 @@ namespace ThermoFisher.CommonCore.Data.Interfaces
         void SelectInstrument(Device instrumentType, int instrumentIndex);
         string GetInstrumentMethod(int index);
         double RetentionTimeFromScanNumber(int scanNumber);
-        IScanFilter GetFilterForScanNumber(int scanNumber);
         IScanEvent GetScanEventForScanNumber(int scanNumber);
         ScanStatistics GetScanStatsForScanNumber(int scanNumber);
         SegmentedScan GetSegmentedScanFromScanNumber(int scanNumber, ScanStatistics stats);
         CentroidStream GetCentroidStream(int scanNumber, bool includeReferenceAndExceptionPeaks);
-        LogEntry GetTrailerExtraInformation(int scanNumber);
     }
 }
 
@@ -134,13 +114,10 @@ namespace ThermoFisher.CommonCore.RawFileReader
 
     internal sealed class TextRawFile : IRawDataPlus
     {
-        private sealed class ScanRecord : IScanEvent
+        private sealed class ScanRecord : IScanEvent, IReaction
         {
             public double Time;
             public string Filter;
-            public Reaction Reaction;
-            public List<string> Labels = new List<string>();
-            public List<string> Values = new List<string>();
             public List<double> Mz = new List<double>();
             public List<double> Intensity = new List<double>();
 
@@ -156,8 +133,10 @@ namespace ThermoFisher.CommonCore.RawFileReader
             public PolarityType Polarity => Filter.Contains(" - ") ? PolarityType.Negative : Filter.Contains(" + ") ? PolarityType.Positive : PolarityType.Any;
             public ScanModeType ScanMode => Filter.Contains("SRM") ? ScanModeType.Srm : Filter.Contains("SIM") ? ScanModeType.Sim : ScanModeType.Full;
             public bool IsCentroid => Regex.IsMatch(Filter, @"\sc\s");
-            public int MassCount => Reaction == null ? 0 : 1;
-            public IReaction GetReaction(int index) => index < MassCount ? Reaction : throw new ArgumentOutOfRangeException(nameof(index));
+            public int MassCount { get; set; }
+            public double PrecursorMass { get; set; }
+            public double CollisionEnergy { get; set; }
+            public IReaction GetReaction(int index) => index < MassCount ? this : throw new ArgumentOutOfRangeException(nameof(index));
             public override string ToString() => Filter;
         }
 
@@ -187,12 +166,7 @@ namespace ThermoFisher.CommonCore.RawFileReader
                     case "METHOD": inMethod = true; break;
                     case "SAMPLE": SampleInformation.SampleName = line.Trim().Substring(6).Trim(); break;
                     case "SCAN": _scans.Add(scan = new ScanRecord { Time = Number(words[1]), Filter = words[2] }); break;
-                    case "PRECURSOR": scan.Reaction = new Reaction { PrecursorMass = Number(words[1]), CollisionEnergy = Number(words[2]) }; break;
-                    case "TRAILER":
-                        string[] pair = line.Trim().Substring(7).Trim().Split('=', 2);
-                        scan.Labels.Add(pair[0]);
-                        scan.Values.Add(pair.Length > 1 ? pair[1] : string.Empty);
-                        break;
+                    case "PRECURSOR": scan.MassCount = 1; scan.PrecursorMass = Number(words[1]); scan.CollisionEnergy = Number(words[2]); break;
                     case "END": scan = null; break;
                     default:
                         scan.Mz.Add(Number(words[0]));
@@ -203,8 +177,6 @@ namespace ThermoFisher.CommonCore.RawFileReader
             _method = string.Join(Environment.NewLine, method);
             RunHeaderEx.FirstSpectrum = _scans.Count == 0 ? 0 : 1;
             RunHeaderEx.LastSpectrum = _scans.Count;
-            RunHeaderEx.StartTime = _scans.Count == 0 ? 0 : _scans.Min(s => s.Time);
-            RunHeaderEx.EndTime = _scans.Count == 0 ? 0 : _scans.Max(s => s.Time);
         }
 
         private static double Number(string text) => double.Parse(text, CultureInfo.InvariantCulture);
@@ -222,17 +194,14 @@ namespace ThermoFisher.CommonCore.RawFileReader
         }
         public string GetInstrumentMethod(int index) => index < InstrumentMethodsCount ? _method : throw new ArgumentOutOfRangeException(nameof(index));
         public double RetentionTimeFromScanNumber(int scanNumber) => Get(scanNumber).Time;
-        public IScanFilter GetFilterForScanNumber(int scanNumber) => Get(scanNumber);
         public IScanEvent GetScanEventForScanNumber(int scanNumber) => Get(scanNumber);
         public ScanStatistics GetScanStatsForScanNumber(int scanNumber) =>
-            new ScanStatistics { IsCentroidScan = Get(scanNumber).IsCentroid, PacketCount = Get(scanNumber).Mz.Count, StartTime = Get(scanNumber).Time };
+            new ScanStatistics { IsCentroidScan = Get(scanNumber).IsCentroid };
         public SegmentedScan GetSegmentedScanFromScanNumber(int scanNumber, ScanStatistics stats) =>
             new SegmentedScan { Positions = Get(scanNumber).Mz.ToArray(), Intensities = Get(scanNumber).Intensity.ToArray() };
         public CentroidStream GetCentroidStream(int scanNumber, bool includeReferenceAndExceptionPeaks) =>
             Get(scanNumber).IsCentroid ? new CentroidStream { Masses = Get(scanNumber).Mz.ToArray(), Intensities = Get(scanNumber).Intensity.ToArray() }
                                        : new CentroidStream { Masses = new double[0], Intensities = new double[0] };
-        public LogEntry GetTrailerExtraInformation(int scanNumber) =>
-            new LogEntry { Labels = Get(scanNumber).Labels.ToArray(), Values = Get(scanNumber).Values.ToArray() };
         public void Dispose() { }
     }
 }

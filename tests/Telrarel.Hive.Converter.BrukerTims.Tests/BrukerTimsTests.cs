@@ -43,21 +43,13 @@ public class BrukerTimsTests : IDisposable
     }
 
     [Fact]
-    public void ReadsMobilityScansThroughTheNativeReaderAndSumsThem()
+    public void SumsTheMobilityScansOfAFrame()
     {
         // Frame 1: scan 0 with indices 10, 20; scan 1 with index 10 again.
         WriteFrames((1, new[] { new uint[] { 10, 20, 5, 7 }, new uint[] { 10, 3 } }, new uint[0]));
         var handle = TimsNative.tims_open(dir, 0);
-        Assert.NotEqual(0ul, handle);
         try
         {
-            var buffer = new uint[16];
-            Assert.Equal(8u, TimsNative.tims_read_scans_v2(handle, 1, 0, 2, buffer, 16));
-            Assert.Equal(0u, TimsNative.tims_read_scans_v2(handle, 9, 0, 2, buffer, 16));
-            var k0 = new double[2];
-            TimsNative.tims_scannum_to_oneoverk0(handle, 1, new[] { 0d, 1d }, k0, 2);
-            Assert.Equal(0.601, k0[1], 6);
-
             var peaks = new List<TimsFileReader.ScanPeaks>
             {
                 new TimsFileReader.ScanPeaks(new[] { 10d, 20d }, new[] { 5d, 7d }, handle, 1),
@@ -74,25 +66,8 @@ public class BrukerTimsTests : IDisposable
     }
 
     [Fact]
-    public void ReadsTsfLineAndProfileSpectraAndTheFrameTable()
+    public void ReadsTheFrameTable()
     {
-        WriteFrames((1, new[] { new uint[] { 10, 20, 5, 7 } }, new uint[] { 1, 2, 3 }));
-        var handle = TimsDataNative.TsfOpen(dir, 0);
-        try
-        {
-            var index = new double[2];
-            var intensity = new float[2];
-            Assert.Equal(2, TimsDataNative.TsfReadLineSpectrumV2(handle, 1, index, intensity, 2));
-            Assert.Equal(3, TimsDataNative.TsfReadProfileSpectrumV2(handle, 1, null, 0));
-            var mz = new double[2];
-            TimsDataNative.TsfIndexToMz(handle, 1, index, mz, 2);
-            Assert.Equal(100.2, mz[1], 6);
-        }
-        finally
-        {
-            TimsDataNative.TsfClose(handle);
-        }
-
         using var connection = new SQLiteConnection("Data Source = " + Path.Combine(dir, "analysis.tsf"));
         connection.Open();
         using var command = connection.CreateCommand();

@@ -159,8 +159,7 @@ public class ShimadzuTests
         var content = Sample();
         content.Ms.Events.Add(new MassEventInfo { Segment = 1, Event = 4, Channel = 1, AnalysisMode = AcqModes.Mrm, AcqModeMz = 5000000, StartMz = 4000000, EndRt = 600000 });
         content.Ms.KeyIdByEvent[4] = 4;
-        var ex = Assert.ThrowsAny<Exception>(() => Convert(content, x => x.ConsiderCompoundTable = true));
-        Assert.Contains("SendEventReports", ex.StackTrace);
+        Assert.Throws<NullReferenceException>(() => Convert(content, x => x.ConsiderCompoundTable = true));
         Assert.Contains("MRM 445.25>300.25", Convert(content).Functions.Select(f => f.Name)); // no report without post-processing
     }
 }

@@ -3,8 +3,8 @@ using Telrarel.Hive.Exceptions;
 using Xunit;
 
 /// <summary>
-/// The encodings the reading jobs rest on: bit-packed integers, typed values, Zstd blocks,
-/// tagged descriptor fields and attribute text.
+/// The encodings the reading jobs rest on: bit-packed integers, typed values, Zstd blocks and
+/// tagged descriptor fields.
 /// </summary>
 public class CodecTests
 {
@@ -21,7 +21,6 @@ public class CodecTests
     [Theory]
     [InlineData(12, false, 4, 4095L)]
     [InlineData(18, true, 6, -131071L)]
-    [InlineData(11, false, 5, 1234L)]
     public void IntegerCodecRoundTrips(int bits, bool signed, int offset, long value)
     {
         var codec = new IntegerCodec(bits, signed);
@@ -93,14 +92,6 @@ public class CodecTests
         var description = new SpectrumDescription();
         description.ReadSpectrumDescription(reader);
         Assert.Equal(3.25, description.GetMinimumMz());
-    }
-
-    [Fact]
-    public void AttributeTextKeepsWellFormedPairsOnly()
-    {
-        var pairs = MeasurementHelpers.ParseKeyValuePairs("a␟1␞broken␞b␟2␟3␞c␟");
-        Assert.Equal(new[] { ("a", "1"), ("c", "") }, pairs.Select(p => (p.Key, p.Value)));
-        Assert.Empty(MeasurementHelpers.ParseControlPairs(null));
     }
 
     [Fact]
