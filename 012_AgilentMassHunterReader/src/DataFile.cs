@@ -267,9 +267,10 @@ internal static class HiveOutput
 
     /// <summary>
     /// The m/z of each point of a TOF profile written as its calibration (MsdrExporter.TryWriteTofCalibration, kind 1):
-    /// point i lies at flight time (first bin + i * bin step) / 10^digits; sqrt(m/z) = A * (t - To), plus the
-    /// polynomial step's six coefficients for t, t^3 ... t^11 (power flags 2730) between TMin and TMax.
+    /// point i lies at flight time t = (first bin + i * bin step) / 10^digits; m/z = (A * (t - To))^2 less the
+    /// polynomial step's six coefficients times t, t^3 ... t^11 (power flags 2730), t clamped into [TMin, TMax],
+    /// as the program's readers decode this layout (DataReader.ReadEfficientPolynomialSpectrum).
     /// </summary>
     private static double[] ToMz(double[] c, int count) => Enumerable.Range(0, count).Select(i => (c[10] + i * c[11]) / Math.Pow(10d, c[12]))
-        .Select(t => Math.Pow(c[0] * (t - c[1]), 2) + (t < c[8] || t > c[9] ? 0 : Enumerable.Range(0, 6).Sum(k => c[k + 2] * Math.Pow(t, 2 * k + 1)))).ToArray();
+        .Select(t => Math.Pow(c[0] * (t - c[1]), 2) - Enumerable.Range(0, 6).Sum(k => c[k + 2] * Math.Pow(Math.Min(Math.Max(t, c[8]), c[9]), 2 * k + 1))).ToArray();
 }

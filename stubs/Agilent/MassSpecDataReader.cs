@@ -10,8 +10,8 @@
 //   uv device=<DeviceType> rt=<min> ; x:y ...
 // The MS device type is the "device=<DeviceType>" field of the first scan or chrom record (Unknown when absent).
 // A scan's "tof=<A>,<To>,<PowerFlags>,<TMin>,<TMax>,<coefficient>,..." is its TOF calibration: a traditional step,
-// sqrt(m/z) = A * (t - To), then a polynomial step adding to m/z, between TMin and TMax, one coefficient times t^k
-// for each set bit k of PowerFlags.
+// m/z = (A * (t - To))^2, then a polynomial step subtracted from m/z, one coefficient times t^k for each set bit k
+// of PowerFlags, t clamped into [TMin, TMax].
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -212,14 +212,14 @@ namespace Agilent.MassSpectrometry.DataAnalysis
             public double[] Coefficients => v.Skip(5).ToArray();
             public int StepCount() => 2;
             public object GetStep(int index) => this;
-            private double Poly(double t) => t < TMin || t > TMax ? 0 : Enumerable.Range(0, 63).Where(k => (PowerFlags >> k & 1) != 0).Select((k, i) => Coefficients[i] * Math.Pow(t, k)).Sum();
+            private double Poly(double t) => Enumerable.Range(0, 63).Where(k => (PowerFlags >> k & 1) != 0).Select((k, i) => Coefficients[i] * Math.Pow(Math.Min(Math.Max(t, TMin), TMax), k)).Sum();
 
             public void MassesToTimes(double[] masses, double[] times)
             {
                 for (int i = 0; i < masses.Length; i++)
                 {
                     times[i] = To + Math.Sqrt(masses[i]) / A;
-                    for (int n = 0; n < 50; n++) times[i] = To + Math.Sqrt(masses[i] - Poly(times[i])) / A;
+                    for (int n = 0; n < 50; n++) times[i] = To + Math.Sqrt(masses[i] + Poly(times[i])) / A;
                 }
             }
         }

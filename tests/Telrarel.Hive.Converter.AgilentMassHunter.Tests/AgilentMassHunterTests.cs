@@ -69,17 +69,18 @@ public class AgilentMassHunterTests : IDisposable
         Assert.Equal(1, spectra[0].Kind);
     }
 
-    // With profiles kept, a TOF scan (flight times 10, 10.1 ... 10.4; m/z = t^2 + 0.5 t) is written as its calibration:
-    // read back with the m/z of each point, as a profile (whose writer drops the inner zero of a run of zeros).
+    // With profiles kept, a TOF scan (flight times 10, 10.1 ... 10.4; m/z = t^2 - 0.5 t, the correction's t clamped into
+    // [0, 10.2]) is written as its calibration: read back with the m/z of each point, as a profile (whose writer drops
+    // the inner zero of a run of zeros).
     [Fact]
     public void TofProfileIsWrittenWithTheMzOfItsCalibration()
     {
-        File.AppendAllLines(Path.Combine(dir, MassSpecDataReader.FileName), new[] { "scan type=1 level=MS rt=0.8 device=TOF tof=1,0,2730,0,100,0.5,0,0,0,0,0 ; 105:1 107.06:0 109.14:0 111.24:0 113.36:2" });
+        File.AppendAllLines(Path.Combine(dir, MassSpecDataReader.FileName), new[] { "scan type=1 level=MS rt=0.8 device=TOF tof=1,0,2730,0,10.2,0.5,0,0,0,0,0 ; 95:1 96.96:0 98.94:0 100.99:0 103.06:2" });
         var output = new MemoryStream();
         ExportFullScans(false, output, keepProfile: true);
         var (_, functions, reader) = HmdReadBack.Read(output.ToArray());
         reader.Seek(functions[0][0].Items.Last(), 0);
-        Assert.Equal(new[] { 105, 107.06, 111.24, 113.36 }, reader.ReadSpectrumPoints().Select(p => Math.Round(p.X, 3)));
+        Assert.Equal(new[] { 95, 96.96, 100.99, 103.06 }, reader.ReadSpectrumPoints().Select(p => Math.Round(p.X, 3)));
     }
 
     [Fact]

@@ -124,6 +124,7 @@ public class MzMLTests
         Assert.Equal(444.0, spectra[2].GetGainRange().Min);
         Assert.Equal(446.5, spectra[2].GetGainRange().Max);
         Assert.Equal("MS:1000133", spectra[2].ToSpectrum(AlroliaDetectorTypes.MS).ScanType);
+        Assert.Null(spectra[1].ToSpectrum(AlroliaDetectorTypes.MS).ScanType);
         Assert.Equal(1, session.GetScanSettings(1).GetStep());
         // Read back through the program's reader: the centroid beside its kept profile, the plain chromatogram as an analog trace.
         using var file = new DataReader(new MemoryStream(output.ToArray()));

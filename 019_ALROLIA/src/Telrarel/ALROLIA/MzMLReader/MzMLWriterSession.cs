@@ -290,7 +290,7 @@ namespace Telrarel.ALROLIA.MzMLReader
                 closed.Clear();
             }
 
-            internal T Value<T>(Func<IDisplayItem, bool> match) => Committed.Concat(entries).OfType<IValueHolder<T>>().Where(e => match(e)).Select(e => e.GetValue()).FirstOrDefault();
+            internal T Value<T>(Func<IDisplayItem, bool> match, T absent = default) => Committed.Concat(entries).OfType<IValueHolder<T>>().Where(e => match(e)).Select(e => e.GetValue()).DefaultIfEmpty(absent).First();
         }
 
         internal sealed class ScanSettingsRecord : EntryRecord, IScanSettings
@@ -417,7 +417,7 @@ namespace Telrarel.ALROLIA.MzMLReader
 
             internal HmdSpectrum ToSpectrum(AlroliaDetectorTypes detector)
             {
-                CVID activation = Value<CVID>(e => true);
+                CVID activation = Value(e => true, CVID.CVID_Unknown);
                 return new HmdSpectrum
                 {
                     AnalysisType = detector == AlroliaDetectorTypes.DAD ? AlroliaAnalysisTypes.DAD : AlroliaAnalysisTypes.Qual,
