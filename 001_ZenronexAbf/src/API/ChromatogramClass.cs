@@ -252,10 +252,9 @@ namespace Zenronex.Abf.API
         {
             get
             {
-                // The cast through uint drops the fractional part, so a stored 123.7 reads as 123;
-                // negative values do not survive this cast.
+                // Gives null unless the Base flag is set, whatever _basePeakX holds.
                 return (_status & ValueStatuses.Base) == ValueStatuses.Base
-                    ? (float)(uint)_basePeakX : default(float?);
+                    ? _basePeakX : default(float?);
             }
             set
             {
