@@ -44,7 +44,7 @@ namespace Zenronex.Abf.API
             // is int.MinValue. Ranges like "1-3" are not expanded: they fail TryParse and are
             // dropped.
             foreach (var item in
-                from i in summaryStr?.Split(',').Select(s => s.Trim())
+                from i in (summaryStr ?? string.Empty).Split(',').Select(s => s.Trim())
                 where !string.IsNullOrEmpty(i) && int.TryParse(i, out thisNum) && thisNum != int.MinValue
                 select thisNum)
                 yield return item;
