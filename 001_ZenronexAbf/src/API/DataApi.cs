@@ -199,12 +199,14 @@ namespace Zenronex.Abf.API
                     && (this.MsLevel == that.MsLevel)
                     && (this.PrecursorMz == that.PrecursorMz)
                     && (this.PrecursorMzTolerance == that.PrecursorMzTolerance)
-                    && ((this.RtLowerBound != that.RtLowerBound) || (this.RtUpperBound != that.RtUpperBound))
+                    && (
+                            ((this.RtLowerBound != that.RtLowerBound) || (this.RtUpperBound != that.RtUpperBound))
+                            || ((this.RtRanges is null) ? ((that.RtRanges is not null) && (0 < that.RtRanges.Count)) : !this.RtRanges.Equals(that.RtRanges))
+                       )
                     && (this.MzLowerBound == that.MzLowerBound)
                     && (this.MzUpperBound == that.MzUpperBound)
                     && (this.IntensityLowerBound == that.IntensityLowerBound)
                     && (this.RelativeIntensityCutoffRatio == that.RelativeIntensityCutoffRatio)
-                    && ((this.RtRanges is null) ? ((that.RtRanges is not null) && (0 < that.RtRanges.Count)) : !this.RtRanges.Equals(that.RtRanges))
                     && ((this.MzRanges is null) ? ((that.MzRanges is null) || (that.MzRanges.Count <= 0)) : this.MzRanges.Equals(that.MzRanges))
                     && (
                             (this.RtMzRanges is null)
@@ -228,11 +230,13 @@ namespace Zenronex.Abf.API
                     && (this.PrecursorMzTolerance == that.PrecursorMzTolerance)
                     && (this.RtLowerBound == that.RtLowerBound)
                     && (this.RtUpperBound == that.RtUpperBound)
-                    && ((this.MzLowerBound != that.MzLowerBound) || (this.MzUpperBound != that.MzUpperBound))
+                    && (
+                            ((this.MzLowerBound != that.MzLowerBound) || (this.MzUpperBound != that.MzUpperBound))
+                            || ((this.MzRanges is null) ? ((that.MzRanges is not null) && (0 < that.MzRanges.Count)) : !this.MzRanges.Equals(that.MzRanges))
+                       )
                     && (this.IntensityLowerBound == that.IntensityLowerBound)
                     && (this.RelativeIntensityCutoffRatio == that.RelativeIntensityCutoffRatio)
                     && ((RtRanges is null) ? ((that.RtRanges is null) || (that.RtRanges.Count <= 0)) : this.RtRanges.Equals(that.RtRanges))
-                    && ((this.MzRanges is null) ? ((that.MzRanges is not null) && (0 < that.MzRanges.Count)) : !this.MzRanges.Equals(that.MzRanges))
                     && (
                              ((this.RtMzRanges is null) && ((that.RtMzRanges is null) || (!that.RtMzRanges.HasEffectForSpectrum))) || (this.RtMzRanges?.IsDifferentOnlyForSpectrum(that.RtMzRanges) ?? false)
                        )
