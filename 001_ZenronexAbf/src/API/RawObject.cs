@@ -325,11 +325,11 @@ namespace Zenronex.Abf.API
         /// </summary>
         public void RemoveAnnotation()
         {
-            // The measurement collection is rebuilt here, but the cached annotation reader is not
-            // cleared. ReadAnnotation can therefore still return the annotation that was read
-            // before the removal.
+            // The measurement collection is rebuilt here and the cached annotation reader is
+            // cleared, so ReadAnnotation reads the current state after the removal.
             _abfReader.RemoveAnnotation(null);
             _measurementCollection = new MeasurementCollection(_abfReader.Measurements);
+            _annotationReader = null;
         }
 
         #endregion
