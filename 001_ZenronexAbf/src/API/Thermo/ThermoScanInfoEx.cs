@@ -2,6 +2,7 @@ using System;
 using System.Runtime.Serialization;
 using System.Text.RegularExpressions;
 using System.Linq;
+using System.Globalization;
 using System.Collections.Generic;
 using Zenronex.Abf.V2;
 using NotSupportedException = System.NotSupportedException;
@@ -95,15 +96,15 @@ namespace Zenronex.Abf.API.Thermo
 
             Match _mms2 = _rxMs2OrHigher_.Match( _restOfFilter_ );
             if ( _mms2.Success )
-                IsMs2OrHigher = !string.IsNullOrEmpty( _mms2.Groups[1].Value );
+                IsMs2OrHigher = _mms2.Groups[2].Value != "1";
 
 
 
             double _mzHi_, _mzLo_;
-            // Parsing uses the current culture, so a decimal point may fail under cultures with a
-            // comma separator.
-            if ( double.TryParse( _m.Groups[2].Value, out _mzHi_ ) &&
-                 double.TryParse( _m.Groups[3].Value, out _mzLo_ ) )
+            // Parsing uses the invariant culture, so the decimal point is read the same under
+            // every culture.
+            if ( double.TryParse( _m.Groups[2].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out _mzHi_ ) &&
+                 double.TryParse( _m.Groups[3].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out _mzLo_ ) )
             {
                 // The first bracketed number is passed as the high bound and the second as the
                 // low.
