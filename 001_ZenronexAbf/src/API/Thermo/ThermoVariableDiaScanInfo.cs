@@ -11,13 +11,13 @@ namespace Zenronex.Abf.API.Thermo
     /// </summary>
     public class ThermoVariableDiaScanInfo : IEquatable<ThermoVariableDiaScanInfo>
     {
-        int id;
-        string scanFilterStr;
-        string scanEventStr;
-        bool isProductScan;
-        float? precursorMz;
-        ValueRange<double> precursorRange;
-        float? collisionEnergy;
+        [DataMember] int id;
+        [DataMember] string scanFilterStr;
+        [DataMember] string scanEventStr;
+        [DataMember] bool isProductScan;
+        [DataMember] float? precursorMz;
+        [DataMember] ValueRange<double> precursorRange;
+        [DataMember] float? collisionEnergy;
 
         /// <summary>
         /// scanInfo must not be null. All setters are private, so values never change after
