@@ -105,9 +105,10 @@ namespace Zenronex.Abf.V2
               var annWithType = reader.ReadAnnotationAsAbfAnnotationReader();
               // The object is loaded while the source reader is still open, because the writer
               // uses the image after the using block ends.
-              var obj = annWithType.GetAnnotationObject(); // Load into memory before exiting using-statement
-              newAbfWriter.WriteAnnotation(
-                annWithType.Header, annWithType.TypeString, annWithType.IsBinarySerialized, annWithType.Image, vdfWriter);
+              var obj = annWithType?.GetAnnotationObject(); // Load into memory before exiting using-statement
+              if (annWithType != null)
+                newAbfWriter.WriteAnnotation(
+                  annWithType.Header, annWithType.TypeString, annWithType.IsBinarySerialized, annWithType.Image, vdfWriter);
             }
           }
         }
