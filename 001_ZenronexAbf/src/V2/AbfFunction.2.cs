@@ -154,9 +154,9 @@ namespace Zenronex.Abf.V2
                                 }
                             }
 
-                            // Recursive call without ranges or holder, so it goes through the
-                            // branch above rather than the per-range code below.
-                            foreach ( var v in SpectraScanEnumeratorWithFilterCondition(tempCond, doAdjustMzAtApex) )
+                            // Recursive call with the single range p[n] and without holder, so it
+                            // goes through the per-range code below rather than this branch.
+                            foreach ( var v in SpectraScanEnumeratorWithFilterCondition(tempCond, doAdjustMzAtApex, new ValueRange<double>[] { p[n] }) )
                             {                    
                                 if ( ( v != null ) && v.IsSkippableWhenSuppressZeroIntensity )
                                 {
@@ -260,28 +260,8 @@ namespace Zenronex.Abf.V2
                                        csIndex, 
                                        actionUnitRetriever() ) )
                 {
-                    // Empty scans are dropped only when a condition is given and DoSkipEmptyScans
-                    // is set; kept scans are marked as not skippable.
-                    if ( ( sdp != null ) && ! ( cond is null ) )
-                    {
-                        if ( ( sdp.SpectrumPeaksCollection.Count() == 0 ) && 
-                             ( DoSkipEmptyScans                        == true ) )
-                        {
-                            flHolder?.SetWhenNeccesaryAndCreate().SetForeignScanData ( sdp ) ;
-                            continue ;
-                        }
-
-                        sdp.IsSkippableWhenSuppressZeroIntensity = false ;
-                        yield return sdp ;
-                    }
-                    else
-                    {
-                        yield return sdp ;
-                    }
-
-                    // After a yield, this runs only if the caller keeps enumerating, so the last
-                    // scan may stay unadjusted. Callers that read sdp during the yield see it
-                    // before the adjustment.
+                    // Runs before the scan is handed out, so callers that read sdp during the
+                    // yield see it already adjusted.
                     if ( doAdjustMzAtApex )
                     {
                         // Picks the first range that holds the base-peak centre and falls back to
@@ -301,6 +281,25 @@ namespace Zenronex.Abf.V2
                         {
                             sdp.UpdateScanRepresentativeMz ( (float)applicableMzRng.Lo, (float)applicableMzRng.Hi ) ;
                         }
+                    }
+
+                    // Empty scans are dropped only when a condition is given and DoSkipEmptyScans
+                    // is set; kept scans are marked as not skippable.
+                    if ( ( sdp != null ) && ! ( cond is null ) )
+                    {
+                        if ( ( sdp.SpectrumPeaksCollection.Count() == 0 ) && 
+                             ( DoSkipEmptyScans                        == true ) )
+                        {
+                            flHolder?.SetWhenNeccesaryAndCreate().SetForeignScanData ( sdp ) ;
+                            continue ;
+                        }
+
+                        sdp.IsSkippableWhenSuppressZeroIntensity = false ;
+                        yield return sdp ;
+                    }
+                    else
+                    {
+                        yield return sdp ;
                     }
                 }
             }
@@ -518,12 +517,12 @@ namespace Zenronex.Abf.V2
 
         private IList<ValueRange<double>> RtMzRanges ( IList<ValueRange<double>> mzRanges, double? from = null, double? upto = null ) 
         {
-            // The window test uses the lowest Lo and the highest Lo of the ranges, not any Hi.
-            // Example: ranges 100–101 and 200–201 take index entries with 100 <= WValue <= 200.
+            // The window test uses the lowest Lo and the highest Hi of the ranges.
+            // Example: ranges 100–101 and 200–201 take index entries with 100 <= WValue <= 201.
             var retTimeList = from rt in _scannedFunctionsScanIndex
                               where
                                   ( (double)( mzRanges.Min ( r => r.Lo ) ) <= rt.WValue ) &&
-                                  ( rt.WValue <= (double)( mzRanges.Max ( r => r.Lo ) ) ) 
+                                  ( rt.WValue <= (double)( mzRanges.Max ( r => r.Hi ) ) ) 
                               select
                                   new ValueRange<double> (rt.PValue - interval4RetentionTimeAsMonitoringTarget, rt.PValue + interval4RetentionTimeAsMonitoringTarget) ;
 
