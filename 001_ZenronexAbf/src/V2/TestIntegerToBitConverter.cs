@@ -86,7 +86,7 @@ namespace Zenronex.Abf.V2
                         var test = new IntegerToBitConverter(sizeInBytes, true);
                         // Iterates over every signed value the converter can hold, bounded by
                         // short.MaxValue so the increment cannot overflow.
-                        for (var t = (short)test.MinValueForSigned; t <= test.MaxValueForSigned.Value && t < short.MaxValue; t++)
+                        for (var t = (short)Math.Max((long)test.MinValueForSigned, short.MinValue); t <= test.MaxValueForSigned.Value && t < short.MaxValue; t++)
                         {
                             var buffer = test.ConvertToBytes(t, startPos, sizeInBytes);
                             var parsedValue = test.GetInt16(buffer, startPos);
@@ -146,7 +146,7 @@ namespace Zenronex.Abf.V2
                         var test = new IntegerToBitConverter(sizeInBytes, true);
                         // With the larger byte sizes this goes through the full int range, which
                         // can take a long time.
-                        for (var i = (int)test.MinValueForSigned; i <= test.MaxValueForSigned.Value && i < int.MaxValue; i++)
+                        for (var i = (int)Math.Max((long)test.MinValueForSigned, int.MinValue); i <= test.MaxValueForSigned.Value && i < int.MaxValue; i++)
                         {
                             var buffer = test.ConvertToBytes(i, startPos, sizeInBytes);
                             var parsedValue = test.GetInt32(buffer, startPos);
