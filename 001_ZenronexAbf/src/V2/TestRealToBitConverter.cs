@@ -43,6 +43,7 @@ namespace Zenronex.Abf.V2
             var nullTarget = new TestRealToBitConverter();
             nullTarget.ExecBulkTest(500000, false, false, 15, 6, 0, 0);
             nullTarget.ExecBulkTest(500000, false, false, 22, 5, 0, 0);
+            nullTarget.Dispose();
         }
 
         /// <summary>
@@ -54,6 +55,7 @@ namespace Zenronex.Abf.V2
             nullTarget.ExecBulkTest(500000, false, false, 12, 6, 0, 0);
             nullTarget.ExecBulkTest(500000, false, false, 17, 5, 0, 0);
             nullTarget.ExecBulkTest(500000, false, false, 25, 5, 0, 0);
+            nullTarget.Dispose();
         }
 
         public static void RunTest_Extensive2()
@@ -66,6 +68,7 @@ namespace Zenronex.Abf.V2
                     nullTarget.ExecBulkTest(500000, false, false, r, si, 0, 0);
                 }
             }
+            nullTarget.Dispose();
         }
         public static void RunTest_Extensive()
         {
@@ -78,6 +81,7 @@ namespace Zenronex.Abf.V2
                     nullTarget.ExecBulkTest(500000, true, false, r, si, 0, 0);
                     nullTarget.ExecBulkTest(500000, false, false, r, si, 0, 0);
                 }
+            nullTarget.Dispose();
         }
         
         /// <summary>
