@@ -672,7 +672,7 @@ namespace Zenronex.Abf.V2
 							}
 					}
 				}
-				if (flagFinished || flagSeparated) { break; }
+				if (flagFinished) { break; }
 			}
 			if (!flagFinished)
 			{
@@ -737,9 +737,8 @@ namespace Zenronex.Abf.V2
 								flagFinished = true;
 								break;
 							}
-						case ComparisonsOfValueRanges.LocatesAfterSeparately:   // 次のValueRangeにたどり着いたが、combinedValueRangeとは単独で、合併出来ないので、処理終了。
+						case ComparisonsOfValueRanges.LocatesAfterSeparately:   // This stored range lies wholly before combinedValueRange and cannot merge; a later one still may, so the scan goes on.
 							{
-								flagFinished = true;
 								break;
 							}
 					}
