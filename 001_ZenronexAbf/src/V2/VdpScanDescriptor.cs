@@ -327,6 +327,11 @@ namespace Zenronex.Abf.V2
             _hasTotalIonBasePeak = false;
             _totalIonCurrent = _basePeakIntensity = _basePeakMz = _minimumIntensity = 0;
 
+            _msmsAcquisitionType = null;
+            _precursorMzRangeLo = _precursorMzRangeHi = _collisionEnergy = null;
+            _parentScanNumber = null;
+            _definedSpectrumMzRangeLo = _definedSpectrumMzRangeHi = null;
+
 
             // Stops when the pack returns null. If the stream ends before EndOfScanDescriptor, the
             // method returns quietly with whatever fields it has read so far.
