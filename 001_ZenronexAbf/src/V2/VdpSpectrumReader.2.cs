@@ -19,14 +19,14 @@ namespace Zenronex.Abf.V2 {
                 while ((type = this.versatileDataPackReader.UnpackData( out object res )) != null) {
                     if (type == typeof(IEnumerable<XYSinglePrecisionValue>)) {
                         foreach (XYSinglePrecisionValue measurePoint in spectrumReader.versatileDataPackReader.UnpackCollectionData<XYSinglePrecisionValue>( (IEnumerable<XYSinglePrecisionValue>)res )) {
-                            if (this.minimumMz.HasValue && this.minimumMz.Value < measurePoint.X) {
+                            if (this.maximumMz.HasValue && this.maximumMz.Value < measurePoint.X) {
                                 // exit current scope
  
                                 // do not read through rest
                                 yield break;
                             }
-                            // Points are skipped while X is below maximumMz.
-                            if (this.maximumMz.HasValue && measurePoint.X < this.maximumMz.Value) {
+                            // Points are skipped while X is below minimumMz.
+                            if (this.minimumMz.HasValue && measurePoint.X < this.minimumMz.Value) {
                                 // not yet a in range measured point
                                 continue;
                             }
