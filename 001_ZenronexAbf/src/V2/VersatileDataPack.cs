@@ -681,6 +681,7 @@ namespace Zenronex.Abf.V2
                     if (int.MaxValue <= length)
                         throw new VersatileDataPackDataException("PackData<VersatileDataPack>(pack, startPos, length) : startpos, length, or both should be within the range of int data type");
                     temp = new byte[length];
+                    value._memStream.Position = 0;
                     value._memStream.Read(temp, 0, (int)length);
                 }
             }
