@@ -565,7 +565,23 @@ namespace ListBoxSample
                     string filename_without_extension = Path.GetFileNameWithoutExtension(sampleFileName) + ".hmd";
                     string outfilename = Path.GetFullPath(direcory + "/" + filename_without_extension);
 
-                    ConvertSingleRawDataToSingleHiveFile(inputrawdata, outfilename);
+                    HiveFile hiveFile;
+                    try
+                    {
+                        ConvertSingleRawDataToSingleHiveFile(inputrawdata, outfilename);
+                        if (!File.Exists(outfilename))
+                        {
+                            throw new FileNotFoundException(outfilename);
+                        }
+                        hiveFile = new HiveFile(outfilename);
+                    }
+                    catch
+                    {
+                        consoleT.AppendText("\nCan't convert:" + inputrawdata);
+                        consoleT.ScrollToEnd();
+                        counter++;
+                        continue;
+                    }
 
                     // The XIC output is named from the .hmd path without its extension plus
                     // "_xic.txt".
@@ -573,7 +589,6 @@ namespace ListBoxSample
                     writeFile.WriteLine("chromatogramList:");
                     writeFile.WriteLine("cvParam: ");
 
-                    HiveFile hiveFile = new HiveFile(outfilename);
                     Console.WriteLine("\nReading Hive File: " + outfilename);
 
                     int sampleNumber = hiveFile.MeasurementCollection.Count;
@@ -608,7 +623,7 @@ namespace ListBoxSample
                                 {
                                     findAcquisitionCondition = analysis.UniqueAcquisitionConditions.FirstOrDefault(x => x.MSLevel == 2 && x.MassRange != null && x.MassRange.ContainsValue(mz[xicindex]));
 
-                                    var paakono = analysistt.UniqueAcquisitionConditions;
+                                    var paakono = analysis.UniqueAcquisitionConditions;
 
                                     int counter_dev = 0;
 
@@ -640,9 +655,8 @@ namespace ListBoxSample
                                                 // 499.995 to 500.005.
                                                 if (data.PrecursorValue < mz[xicindex] *(1 + width_ppm[xicindex]/1000000.0) && data.PrecursorValue> mz[xicindex] * (1 - width_ppm[xicindex] / 1000000.0))
                                                 {
-                                                    // counter_dev walks the first analysis's condition
-                                                    // list but indexes this analysis's list, so both are
-                                                    // assumed to be in the same order.
+                                                    // counter_dev walks this analysis's condition
+                                                    // list and indexes the same list.
                                                     findAcquisitionCondition = analysis.UniqueAcquisitionConditions[counter_dev];
                                                 }
                                             }
@@ -689,11 +703,11 @@ namespace ListBoxSample
                                 }
 
 
-                                // A target with no matching condition ends the whole handler at
-                                // this point; the finally still releases the workbook lock.
+                                // A target with no matching condition is skipped for this
+                                // analysis.
                                 if (findAcquisitionCondition == null)
                                 {
-                                    return;
+                                    continue;
                                 }
 
                                 // The half-width of the window in m/z: 500 m/z at 10 ppm gives
