@@ -646,6 +646,7 @@ namespace ComponentAnalysisEditor
         private void OnMouseUpSingle(object sender, MouseButtonEventArgs e)
         {
             var cc = listbox_area.SelectedItem;
+            bool chartUpdating = false;
 
             if (e.ChangedButton == MouseButton.Left)
             {
@@ -660,6 +661,7 @@ namespace ComponentAnalysisEditor
                             axisXSingle.CoordToValue((int)pos.X, out cursorX, true, true);
                             var result = chartSingle.ViewXY.PointLineSeries[0].SolveYValueAtXValue(cursorX);
                             chartSingle.BeginUpdate();
+                            chartUpdating = true;
                             var valueRange = areaBandSingle.ValueEnd - areaBandSingle.ValueBegin;
                             // A band narrower than about 1e-6 in X (squared width under 1e-12)
                             // counts as a plain click rather than a drag, so the selected
@@ -911,6 +913,7 @@ namespace ComponentAnalysisEditor
                             chartSingle.EndUpdate();
                             /////////////////////////////////////////////////////////////////////////////////////////////////////
 
+                            chartUpdating = false;
                             UIManager.Instance.UpdateChartSingle();
                             // The list is refreshed after the chart so both show the newly
                             // computed RT, area and status.
@@ -921,6 +924,10 @@ namespace ComponentAnalysisEditor
                         }
                         catch
                         {
+                            if (chartUpdating)
+                            {
+                                chartSingle.EndUpdate();
+                            }
                             areaBandSingle.Visible = false;
                         };
                         dragChartSingle = false;
