@@ -738,7 +738,7 @@ namespace ComponentAnalysisEditor
 
                         // This matches a row against any row's own name or comment, then uses that
                         // row's ISTD reference.
-                        if (result6c[q, 0].Text == s11name[z] || result6c[q, 1].Text == s11comment[z])
+                        if (result6c[q, 0].Text == s11name[z] || (s11comment[z] != "" && result6c[q, 1].Text == s11comment[z]))
                         {
                             if (result3array[z] != "")
                             {
@@ -887,6 +887,9 @@ namespace ComponentAnalysisEditor
                 {
                     result7c[q + 1, 0].Formula = result6c[q, 0].Text;
                     result7c[q + 1, 1].Formula = result6c[q, 1].Text;
+                    s11name[q] = result6c[q, 0].Text.Trim();
+                    s11comment[q] = result6c[q, 1].Text.Trim();
+                    result3array[q] = result6c[q, 2].Text.Trim();
                     q = q + 1;
                 }
 
@@ -984,8 +987,8 @@ namespace ComponentAnalysisEditor
                     result7c[q + 1, p + 6].Value = "=INDEX(LINEST(" + range52 + "," + range53 + ",false), 0)";
                     result7c[q + 1, p + 7].Value = "=SLOPE(" + range52 + "," + range53 + ")";
                     result7c[q + 1, p + 8].Value = "=Intercept(" + range52 + "," + range53 + ")";
-                    result7c[q + 1, p + 9].Value = "=INDEX(LINEST(" + range52 + "," + range53 + ",true,true), 3,1)";
-                    result7c[q + 1, p + 10].Value = "=INDEX(LINEST(" + range52 + "," + range53 + ",false,true), 3,1)";
+                    result7c[q + 1, p + 9].Value = "=INDEX(LINEST(" + range52 + "," + range53 + ",false,true), 3,1)";
+                    result7c[q + 1, p + 10].Value = "=INDEX(LINEST(" + range52 + "," + range53 + ",true,true), 3,1)";
                     result7c[q + 1, p + 11].Value = "=correl(" + range52 + "," + range53 + ")";
 
                     for (int r = 1; r < m; r++)
@@ -1004,7 +1007,7 @@ namespace ComponentAnalysisEditor
                             }
                         }
 
-                        if (result6c[q, 0].Text == s11name[r] || result6c[q, 1].Text == s11comment[r])
+                        if (result6c[q, 0].Text == s11name[r] || (s11comment[r] != "" && result6c[q, 1].Text == s11comment[r]))
                         {
                             if (result3array[r] != "")
                             {
