@@ -73,6 +73,7 @@ namespace ComponentAnalysisEditor
             int precision = 0;
             
             int.TryParse(UIManager.Instance.decimal123.Text, out precision);
+            precision = Math.Max(precision, 0);
             // Inserting decimals into the list
             if (precision > 9)
             {
@@ -142,8 +143,15 @@ namespace ComponentAnalysisEditor
                         UIManager.Instance.CurrentSelectedCompounds = list;
                     }
                     // The first gathered compound becomes the displayed one. If no sample had any
-                    // of the selected indices, the list is empty and this throws.
-                    UIManager.Instance.CurrentDisplayedCompound = list[0];
+                    // of the selected indices, nothing is selected or displayed.
+                    if (list.Count > 0)
+                    {
+                        UIManager.Instance.CurrentDisplayedCompound = list[0];
+                    }
+                    else
+                    {
+                        UIManager.Instance.CurrentSelectedCompounds = null;
+                    }
                 }
                 else
                 {
