@@ -342,7 +342,7 @@ namespace ComponentAnalysisEditor
                 foreach (var item in collection)
                 {
                     // Process the header line
-                    cellscompound[0, addcolumn1 + 2].Value = item.Name;
+                    cellscompound[0, addcolumn1].Value = item.Name;
 
                     for (int i2 = 0; i2 < item.Data.Count; i2++)
                     {
@@ -361,10 +361,9 @@ namespace ComponentAnalysisEditor
                             System.Windows.Forms.MessageBox.Show("A non-numeric string is detected, so the value of the corresponding cell is changed to 0." + ">>>" + "tab:alignment," + cellAlign[i2 + 1, addcolumn1 + 2].Address);
                         }
                         // Compound name corresponds to ID
-                        cellscompound[i2 + 1, 1].Formula = item.Data[i2].Compound.Name;
-                        // This Comment column is written before the comment sheet is read further
-                        // down, so it shows the comment as it stood before this Update.
-                        cellscompound[i2 + 1, 2].Formula = item.Data[i2].Comment;
+                        cellscompound[i2 + 1, addcolumn1].Formula = item.Data[i2].Compound.Name;
+                        // The ID column is rewritten as the constructor wrote it.
+                        cellscompound[i2 + 1, 0].Formula = Convert.ToString(item.Data[i2].Compound.Id);
                     }
                     // Process the Area_value sheet
                     cellArea[0, addcolumn1 + 2].Value = item.Name;
@@ -629,14 +628,24 @@ namespace ComponentAnalysisEditor
                 foreach (var item in collection)
                 {
                     // Update alignment from table cell
-                    cellscompound[0, addcolumn1 + 2].Value = item.Name;
+                    cellscompound[0, addcolumn1].Value = item.Name;
                     for (int i2 = 0; i2 < item.Data.Count; i2++)
                     {
-                        item.Data[i2].Alignment = double.Parse(cellAlign[i2 + 1, addcolumn1 + 2].Text);
+                        double vv;
+                        if (double.TryParse(cellAlign[i2 + 1, addcolumn1 + 2].Text, out vv))
+                        {
+                            item.Data[i2].Alignment = vv;
+                        }
+                        else
+                        {
+                            item.Data[i2].Alignment = 0.0;
+                            cellAlign[i2 + 1, addcolumn1 + 2].Value = 0;
+                            System.Windows.Forms.MessageBox.Show("A non-numeric string is detected, so the value of the corresponding cell is changed to 0." + ">>>" + "tab:alignment," + cellAlign[i2 + 1, addcolumn1 + 2].Address);
+                        }
 
                         // Compound name corresponds to ID
-                        cellscompound[i2 + 1, 1].Formula = item.Data[i2].Compound.Name;
-                        cellscompound[i2 + 1, 2].Formula = item.Data[i2].Comment;
+                        cellscompound[i2 + 1, addcolumn1].Formula = item.Data[i2].Compound.Name;
+                        cellscompound[i2 + 1, 0].Formula = Convert.ToString(item.Data[i2].Compound.Id);
                     }
 
                     // Process the RangeStart~End sheet
@@ -682,8 +691,8 @@ namespace ComponentAnalysisEditor
                                 item.Data[i2].TimeFrom = 0;
                                 item.Data[i2].TimeTo = 0;
                             };
-                            // This second pass reuses res and the baseline from the wide window.
-                            // The baseline for the narrowed window is only computed afterwards.
+                            // This second pass reuses res, with the baseline of the narrowed window.
+                            item.Data[i2].Baseline = item.Data[i2].CalculateBaseline(item.Data[i2].TimeFrom, item.Data[i2].TimeTo);
                             item.Data[i2].CalculateAll(item.Data[i2].TimeFrom, item.Data[i2].TimeTo, Double.Parse(item.Data[i2].Intensity_threshold), res, item.Data[i2].Area_value, item.Data[i2].Baseline);
                         }
                         item.Data[i2].RT_From = res[3];
