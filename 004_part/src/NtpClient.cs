@@ -33,6 +33,7 @@ internal sealed class NtpClient
     public static async Task<DateTime> GetNetworkTimeAsync(int timeoutMs, CancellationToken ct)
     {
         string server = DefaultServer;
+        Exception firstError = null;
         try
         {
             server = GetRegistryTimeServer();
@@ -49,8 +50,13 @@ internal sealed class NtpClient
                 server = DefaultServer;
             return await GetNetworkTimeAsync(server, timeoutMs, ct).ConfigureAwait(false);
         }
-        catch
+        catch (OperationCanceledException) when (ct.IsCancellationRequested)
         {
+            throw;
+        }
+        catch (Exception ex)
+        {
+            firstError = ex;
         }
 
         // The default server is tried again only when the first attempt used a different server,
@@ -61,13 +67,17 @@ internal sealed class NtpClient
             {
                 return await GetNetworkTimeAsync(DefaultServer, timeoutMs, ct).ConfigureAwait(false);
             }
+            catch (OperationCanceledException) when (ct.IsCancellationRequested)
+            {
+                throw;
+            }
             catch
             {
-                throw new Exception(StringLookup.GetString(1321043625) + server + StringLookup.GetString(1321048401));
+                throw new Exception(StringLookup.GetString(1321043625) + server + StringLookup.GetString(1321048401), firstError);
             }
         }
 
-        throw new Exception(StringLookup.GetString(1321043625) + server + StringLookup.GetString(1321048401));
+        throw new Exception(StringLookup.GetString(1321043625) + server + StringLookup.GetString(1321048401), firstError);
     }
 
     public static async Task<DateTime> GetNetworkTimeAsync(
