@@ -184,9 +184,14 @@ namespace MassLynxRawSDK
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
+            if (_disposed)
+                return;
+            _disposed = true;
             // If disposing equals true, dispose all managed 
             // and unmanaged resources.
             ReleaseUnmangedResources();
         }
+
+        private bool _disposed;
     }
 }
