@@ -305,7 +305,7 @@ namespace MassLynxRawSDK
         MASS_K = RawBase.HEADER_ITEM_BASE + 466,
         MASS_L = RawBase.HEADER_ITEM_BASE + 467,
         MASS_M = RawBase.HEADER_ITEM_BASE + 468,
-        MASS_N = RawBase.HEADER_ITEM_BASE + 459,
+        MASS_N = RawBase.HEADER_ITEM_BASE + 469,
         MASS_O = RawBase.HEADER_ITEM_BASE + 470,
         MASS_P = RawBase.HEADER_ITEM_BASE + 471,
         MASS_Q = RawBase.HEADER_ITEM_BASE + 472,
