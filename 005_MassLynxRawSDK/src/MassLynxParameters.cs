@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using MassLynxRawSDK.Handlers;
 using MassLynxRawSDK.Interfaces;
 using MassLynxRawSDK.Providers;
@@ -20,6 +21,7 @@ namespace MassLynxRawSDK
         /// call addresses this handle.
         /// </summary>
         private readonly IntPtr _parameters = IntPtr.Zero;
+        private bool _disposed;
 
         /// <summary>
         /// Creates an instance of a MassLynxParameters class
@@ -67,10 +69,10 @@ namespace MassLynxRawSDK
         /// </summary>
         public MassLynxParameters Set<T>(LockMassParameter item, T value)
         {
-            // Values travel as strings via ToString, which formats numbers with the current
-            // culture. For example, 0.5 becomes "0,5" under a comma-decimal culture. A null
+            // Values travel as strings via ToString, with formattable values using the invariant
+            // culture. For example, 0.5 becomes "0.5" under any culture. A null
             // reference value throws NullReferenceException.
-            _massLynxParametersProvider.SetParameterValue(_parameters, (int)item, value.ToString());
+            _massLynxParametersProvider.SetParameterValue(_parameters, (int)item, value is IFormattable f ? f.ToString(null, CultureInfo.InvariantCulture) : value.ToString());
             return this;
         }
         /// <summary>
@@ -112,8 +114,8 @@ namespace MassLynxRawSDK
         /// </summary>
         public MassLynxParameters Set<T>(MassLynxScanItem item, T value)
         {
-            // Same string conversion as the lock-mass Set<T>: culture-dependent number formatting,
-            // and null throws.
+            // Unlike the lock-mass Set<T>, numbers are formatted with the current culture; null
+            // throws.
             _massLynxParametersProvider.SetParameterValue(_parameters, (int)item, value.ToString());
             return this;
         }
@@ -398,6 +400,8 @@ namespace MassLynxRawSDK
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
+            if (_disposed) return;
+            _disposed = true;
             // If disposing equals true, dispose all managed 
             // and unmanaged resources.
             if (disposing)
