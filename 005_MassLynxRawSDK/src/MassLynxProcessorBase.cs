@@ -27,6 +27,7 @@ namespace MassLynxRawSDK
         /// GetProcessor exposes it to derived classes.
         /// </summary>
         private readonly IntPtr mlProcessor = IntPtr.Zero;
+        private bool _processorReleased;
         /// <summary>
         /// Returns the processor
         /// </summary>
@@ -147,6 +148,9 @@ namespace MassLynxRawSDK
         private void ReleaseUnmangedResources()
         {
             var x = mlProcessor;
+            if (_processorReleased)
+                return;
+            _processorReleased = true;
             // Both Dispose and the finalizer reach this call, which destroys the native processor
             // handle.
             Provider.DestroyRawProcessor(mlProcessor);
