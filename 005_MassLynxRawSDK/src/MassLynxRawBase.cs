@@ -157,12 +157,19 @@ namespace MassLynxRawSDK
             GC.SuppressFinalize(this);
         }
 
+        private bool _disposed;
+
         /// <summary>
         /// Managed release runs only when disposing is true. The native reader is released on both
         /// paths.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
+            if (_disposed)
+            {
+                return;
+            }
+            _disposed = true;
             // If disposing equals true, dispose all managed 
             // and unmanaged resources.
             if (disposing)
