@@ -26,6 +26,11 @@ namespace MassLynxRawSDK
         private readonly IntPtr mlRawWriter = IntPtr.Zero;
 
         /// <summary>
+        /// True once the native writer has been released.
+        /// </summary>
+        private bool disposed;
+
+        /// <summary>
         /// Internal object that handles the health status
         /// of the MassLynxRawReader or MassLynxRawWriter.
         /// </summary>
@@ -71,7 +76,12 @@ namespace MassLynxRawSDK
         /// </summary>
         /// <returns>The native raw writer pointer.</returns>
         /// <exception cref="ObjectDisposedException"/>
-        protected IntPtr GetRawWriter() => mlRawWriter;
+        protected IntPtr GetRawWriter()
+        {
+            if (disposed)
+                throw new ObjectDisposedException(GetType().Name);
+            return mlRawWriter;
+        }
 
         #endregion
 
@@ -87,7 +97,7 @@ namespace MassLynxRawSDK
         public bool AppendFunction(MassLynxParameters mlParams)
         {
             // Perform the function with the function parameters.
-            return mlCodeHandler.CheckReturnCode(_provider.AppendRawFunction(mlRawWriter, mlParams.GetParameters()));
+            return mlCodeHandler.CheckReturnCode(_provider.AppendRawFunction(GetRawWriter(), mlParams.GetParameters()));
         }
 
         /// <summary>
@@ -107,7 +117,7 @@ namespace MassLynxRawSDK
             int[] iItems = Array.ConvertAll(whichItems, new Converter<MassLynxScanItem, int>((s) => (int)s));
 
             // Perform the function with the function and statistics parameters.
-            return mlCodeHandler.CheckReturnCode(_provider.AppendRawFunctionWithStats(mlRawWriter, mlParams.GetParameters(), iItems, iCount));
+            return mlCodeHandler.CheckReturnCode(_provider.AppendRawFunctionWithStats(GetRawWriter(), mlParams.GetParameters(), iItems, iCount));
         }
 
         /// <summary>
@@ -124,7 +134,7 @@ namespace MassLynxRawSDK
             // Only masses.Length is passed as the point count, so intensities must be the same
             // length: 250 masses need 250 intensities. A null masses array throws before the
             // native call.
-            return mlCodeHandler.CheckReturnCode(_provider.AppendRawScan(mlRawWriter, masses, intensities, masses.Length, fRT));
+            return mlCodeHandler.CheckReturnCode(_provider.AppendRawScan(GetRawWriter(), masses, intensities, masses.Length, fRT));
         }
 
         /// <summary>
@@ -142,7 +152,7 @@ namespace MassLynxRawSDK
         {
             // The point count comes from masses alone, as in the overload above. mlStats carries
             // the per-scan statistics to store with this scan.
-            return mlCodeHandler.CheckReturnCode(_provider.AppendRawScanWithStats(mlRawWriter, masses, intensities, masses.Length, fRT, mlStats.GetParameters()));
+            return mlCodeHandler.CheckReturnCode(_provider.AppendRawScanWithStats(GetRawWriter(), masses, intensities, masses.Length, fRT, mlStats.GetParameters()));
         }
 
         /// <summary>
@@ -155,7 +165,7 @@ namespace MassLynxRawSDK
         public bool SetHeader(MassLynxParameters headerItems)
         {
             // Header items are sent as one parameter set from headerItems.
-            return mlCodeHandler.CheckReturnCode(_provider.SetRawHeaderItems(mlRawWriter, headerItems.GetParameters()));
+            return mlCodeHandler.CheckReturnCode(_provider.SetRawHeaderItems(GetRawWriter(), headerItems.GetParameters()));
         }
 
         /// <summary>
@@ -169,7 +179,7 @@ namespace MassLynxRawSDK
         {
             // times.Length is the point count, so intensities must match it. An acquisition
             // function must already have been appended, so call AppendFunction before this.
-            return mlCodeHandler.CheckReturnCode(_provider.AppendRawTrace(mlRawWriter, traceDefinition.GetParameters(), times, intensities, times.Length));
+            return mlCodeHandler.CheckReturnCode(_provider.AppendRawTrace(GetRawWriter(), traceDefinition.GetParameters(), times, intensities, times.Length));
         }
 
         /// <summary>
@@ -198,7 +208,7 @@ namespace MassLynxRawSDK
         {
             // Files needed to view the data are written only when this runs. Call it before
             // Dispose, and do not use the writer afterwards.
-            return mlCodeHandler.CheckReturnCode(_provider.CloseRawWriter(mlRawWriter));
+            return mlCodeHandler.CheckReturnCode(_provider.CloseRawWriter(GetRawWriter()));
         }
 
         #endregion
@@ -259,6 +269,9 @@ namespace MassLynxRawSDK
         /// <param name="disposing"></param>
         protected virtual void Dispose(bool disposing)
         {
+            if (disposed)
+                return;
+
             // Managed members are touched only on the Dispose path. During finalization they may
             // already have been collected.
             if (disposing)
@@ -269,6 +282,7 @@ namespace MassLynxRawSDK
             // Native release happens on both paths, so the writer is freed even if Dispose is
             // never called.
             ReleaseUnmangedResources();
+            disposed = true;
         }
 
         #endregion
