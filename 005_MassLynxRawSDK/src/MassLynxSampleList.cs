@@ -134,6 +134,11 @@ namespace MassLynxRawSDK
         #region Cleanup
 
         /// <summary>
+        /// Set once the resources have been released.
+        /// </summary>
+        private bool _disposed;
+
+        /// <summary>
         /// Central clean up for IDisposably interface.
         /// Ensures proper clean up of any managed resources.
         /// Allows the library to know the resource can be recalimed.
@@ -151,6 +156,12 @@ namespace MassLynxRawSDK
         /// <param name="disposing">True if released manually, false by gc finalizer.</param>
         protected virtual void Dispose(bool disposing)
         {
+            if (_disposed)
+            {
+                return;
+            }
+            _disposed = true;
+
             // Managed members are touched only when called from Dispose, never from the finalizer.
             if (disposing)
             {
