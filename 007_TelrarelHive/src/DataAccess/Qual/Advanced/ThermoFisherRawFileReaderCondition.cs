@@ -103,10 +103,8 @@ namespace Telrarel.Hive.DataAccess.Qual.Advanced
         /// <returns>true if the specified ThermoFisherRawFileCondition is equal to the current ThermoFisherRawFileCondition; otherwise, false.</returns>
         public bool Equals(ThermoFisherRawFileReaderCondition? other)
         {
-            // Only the spectrum ID decides equality. Two conditions with the same SID and
-            // different scan filters compare equal, and two with no SID compare equal whatever
-            // their filters are.
-            return other != null && this.SID == other.SID;
+            // Both the spectrum ID and the scan filter decide equality.
+            return other != null && this.SID == other.SID && this.ScanFilter == other.ScanFilter;
         }
 
         /// <summary>
@@ -115,9 +113,9 @@ namespace Telrarel.Hive.DataAccess.Qual.Advanced
         /// <returns>Hash code for the current ThermoFisherRawFileCondition</returns>
         public override int GetHashCode()
         {
-            // Hashes the SID alone, matching Equals. A null SID hashes to 0, so every instance
-            // without an SID shares one hash.
-            return 398796821 + this.SID.GetHashCode();
+            // Hashes the SID and the scan filter, matching Equals. A null SID or scan filter
+            // contributes 0.
+            return unchecked((398796821 + this.SID.GetHashCode()) * -1521134295 + (this.ScanFilter?.GetHashCode() ?? 0));
         }
 
         /// <summary>
