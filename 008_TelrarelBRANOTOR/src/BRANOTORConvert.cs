@@ -162,8 +162,11 @@ namespace Telrarel.BRANOTOR
             {
                 return exE.RetVal;
             }
-            catch (System.ApplicationException)
+            catch (System.ApplicationException appE)
             {
+                retVal.Severity = CONVERTER_STATUS_SEVERITY.Error;
+                retVal.Status |= CONVERTER_STATUS_VALUES.InvalidSrcFile;
+                retVal.Message += appE.Message;
                 return retVal;
             }
 
