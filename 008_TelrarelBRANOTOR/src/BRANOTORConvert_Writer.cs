@@ -143,6 +143,7 @@ namespace Telrarel.BRANOTOR
 
                         //  otherwise system will simply append to the file later
                         isCreateNew = false;
+                        OutFileOptions |= BRANOTOR_OUTFILE_OPTIONS.MultiMeasure;
                     }
                 }
 
