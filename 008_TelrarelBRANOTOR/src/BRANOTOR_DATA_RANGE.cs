@@ -302,9 +302,9 @@ namespace Telrarel.BRANOTOR
                 MaxIntensity = bpi;
             }
 
-            // Comparing against the MinIntensity getter is safe even before the first update,
-            // because the getter returns 0 for the sentinel.
-            if (MinIntensity > minInt)
+            // Comparing against the backing field is safe even before the first update,
+            // because the sentinel is larger than any real minimum.
+            if (_minInt > minInt)
             {
                 MinIntensity = minInt;
             }
