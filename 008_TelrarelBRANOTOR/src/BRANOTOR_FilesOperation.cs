@@ -149,7 +149,7 @@ namespace Telrarel.BRANOTOR
                     BRANOTOR_MeasurementAccess rma = new BRANOTOR_MeasurementAccess(alrolia);
 
                     // add
-                    if (alrolia.CountMeasurements == 1)
+                    if (alrolia.CountMeasurements == 1 && omited.ContainsKey(0) == false)
                     {
                         BRANOTOR_Measurement rm = rma.Get(0);
                         AppendMeasurement(tgtFile, rm, priAnnot);
