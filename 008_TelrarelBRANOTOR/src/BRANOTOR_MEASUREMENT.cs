@@ -35,7 +35,7 @@ namespace Telrarel.BRANOTOR {
 				if ((DAT = facc.Read()) == null)
 					yield break;
 				// A zero-length record ends the walk.
-				if ((DAT.DatLen == 0) || ((DAT.DatLen == 4) && (DAT.Image == new byte[] { 0x00, 0x00, 0x00, 0x00 })))
+				if ((DAT.DatLen == 0) || ((DAT.DatLen == 4) && (BitConverter.ToUInt32(DAT.Image, 4) == 0)))
 					yield break;
 				DAT.UnpackData();
 				string strHeadId;
