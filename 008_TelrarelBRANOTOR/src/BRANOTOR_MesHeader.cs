@@ -335,7 +335,7 @@ namespace Telrarel.BRANOTOR
                     }
                 }
             }
-            else if (head.Substring(0, 4) == "UV:")
+            else if (head.Substring(0, 3) == "UV:")
             {
                 Regex rg = new Regex(@"(UV:):*(.*?\.lcd:)(.*)");
                 Match m = rg.Match(str_Note);
@@ -413,7 +413,7 @@ namespace Telrarel.BRANOTOR
                     }
                 }
             }
-            else if (head.Substring(0, 6) == "CTF:")
+            else if (head.Substring(0, 4) == "CTF:")
             {
                 Regex rg = new Regex(@"CTF:\d*.*?(?:Vial:\d*)*.*?(?:Plate:([^-]*)-)*.*?(?:Rack:(\d+)-([^-]*)-)*.*?(?:Plate:([^-]*)-)*.*?(?:Rack:(\d+)-([^-]*)-)*.*?(?:Acq:([^-]*)-)*.*?");
                 Match m = rg.Match(str_Note);
@@ -552,7 +552,7 @@ namespace Telrarel.BRANOTOR
             Match m;
             if (head.Substring(0, 4) == "LCM:")
             {
-                Regex rg = new Regex(@"(LCM:\d+\W*:\\)([-\w]*.\w*)\\(\w*)");
+                Regex rg = new Regex(@"(LCM:\d+\W*:\\)([-\w]*.\w*)\\(\w*)(.*)");
                 m = rg.Match(_AnalyzerDesc);
                 if (m.Success)
                 {
@@ -589,9 +589,9 @@ namespace Telrarel.BRANOTOR
                 {
                     Set_AcquisitionMethod(m.Groups[1].Value);
                     Set_MeasurementCreatedOperator(m.Groups[2].Value);
-                    Set_MeasurementModifiedOperator(m.Groups[3].Value);
-                    Set_MeasurementCreatedDate(m.Groups[4].Value);
-                    Set_MeasurementModifiedDate(m.Groups[5].Value);
+                    Set_MeasurementModifiedOperator(m.Groups[2].Value);
+                    Set_MeasurementCreatedDate(m.Groups[3].Value + " " + m.Groups[4].Value);
+                    Set_MeasurementModifiedDate(m.Groups[3].Value + " " + m.Groups[4].Value);
                     // In this form the operator and the date shown are the created ones, so they
                     // are copied into the general fields as well.
                     Set_MeasurementOperator(MeasurementCreatedOperator);
@@ -599,7 +599,7 @@ namespace Telrarel.BRANOTOR
                     return;
                 }
             }
-            else if (head.Substring(0, 6) == "" || head.Substring(0, 6) == "CTF:")
+            else if (head.Substring(0, 6) == "" || head.Substring(0, 4) == "CTF:")
             {
                 // Skips the first two colon-separated parts, then expects "word, dd/dd/dddd
                 // dd:dd:dd".
@@ -621,9 +621,9 @@ namespace Telrarel.BRANOTOR
                 m = rg.Match(_AnalyzerDesc);
                 if (m.Success)
                 {
-                    Set_AcquisitionMethod(m.Groups[1].Value);
-                    Set_MeasurementOperator(m.Groups[2].Value);
-                    Set_MeasurementDate(m.Groups[3].Value);
+                    Set_MeasurementCreatedDate(m.Groups[1].Value + " " + m.Groups[2].Value);
+                    Set_MeasurementOperator(m.Groups[3].Value);
+                    Set_MeasurementDate(m.Groups[1].Value + " " + m.Groups[2].Value);
                     return;
                 }
             }
