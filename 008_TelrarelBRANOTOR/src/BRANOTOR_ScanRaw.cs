@@ -34,9 +34,9 @@ protected internal BRANOTOR_ScanRaw(BRANOTOR_Function fnc,bool summaryOnly)
 			// sa is taken from src, not copied, so both objects refer to the same function.
 			sa = src.sa;
 
-			Scan = new List<BRANOTOR_Spectrum>();
+			Scan = src.Scan == null ? null : new List<BRANOTOR_Spectrum>();
 
-			foreach ( BRANOTOR_Spectrum sp in src.Scan ) {
+			foreach ( BRANOTOR_Spectrum sp in src.Scan ?? new List<BRANOTOR_Spectrum>() ) {
 				Scan.Add ( new BRANOTOR_Spectrum(sp) );
 			}
 
@@ -51,9 +51,9 @@ protected internal BRANOTOR_ScanRaw(BRANOTOR_Function fnc,bool summaryOnly)
 		{
 			sa = src.sa;
 
-			Scan = new List<BRANOTOR_Spectrum>();
+			Scan = src.Scan == null ? null : new List<BRANOTOR_Spectrum>();
 
-			foreach ( BRANOTOR_Spectrum sp in src.Scan ) {
+			foreach ( BRANOTOR_Spectrum sp in src.Scan ?? new List<BRANOTOR_Spectrum>() ) {
 				Scan.Add ( new BRANOTOR_Spectrum(sp) );
 			}
 
