@@ -283,13 +283,21 @@ namespace Telrarel.BRANOTOR {
         /// An MS level of 0 means no level filter, so the plain nearest-entry lookup is used.
         /// </summary>
         internal VLS_Ent nextGetMS( int funcNo , uint scanNum , uint msLevel ) {
-            return ( msLevel == 0 ? nextGet( funcNo , scanNum ) : getScanOnNewFunc( searchFirstScan( funcNo , scanNum ) , msLevel ) );
+            if( msLevel == 0 ) {
+                return nextGet( funcNo , scanNum );
+            }
+            int pos = searchFirstScan( funcNo , scanNum );
+            return getScanOnNewFunc( pos < 0 ? ~pos : pos , msLevel );
         }
         internal VLS_Ent nextGetMS( int funcNo , TimeSpan rt , uint msLevel ) {
             return ( msLevel == 0 ? nextGet( funcNo , rt ) : getScanOnNewFunc( searchFirstRT( funcNo , rt ) , msLevel ) );
         }
         internal VLS_Ent nextGetMS( int funcNo , uint scanNum , uint msLevel , char polarity ) {
-            return ( polarity == 0 ? nextGetMS( funcNo , scanNum , msLevel ) : getScanOnNewFunc( searchFirstScan( funcNo , scanNum ) , msLevel , polarity ) );
+            if( polarity == 0 ) {
+                return nextGetMS( funcNo , scanNum , msLevel );
+            }
+            int pos = searchFirstScan( funcNo , scanNum );
+            return getScanOnNewFunc( pos < 0 ? ~pos : pos , msLevel , polarity );
         }
         internal VLS_Ent nextGetMS( int funcNo , TimeSpan rt , uint msLevel , char polarity ) {
             return ( polarity == 0 ? nextGetMS( funcNo , rt , msLevel ) : getScanOnNewFunc( searchFirstRT( funcNo , rt ) , msLevel , polarity ) );
@@ -344,15 +352,15 @@ namespace Telrarel.BRANOTOR {
                     }
                 }
                 if( funcNo.HasValue && MSLevel.HasValue && scan.HasValue && polarity.HasValue ) {
-                    return nextGetMS( funcNo.Value , MSLevel.Value , scan.Value , polarity.Value );
+                    return nextGetMS( funcNo.Value , scan.Value , MSLevel.Value , polarity.Value );
                 } else if( funcNo.HasValue && MSLevel.HasValue && scan.HasValue ) {
-                    return nextGetMS( funcNo.Value , MSLevel.Value , scan.Value );
-                } else if( funcNo.HasValue && MSLevel.HasValue ) {
-                    return nextGet( funcNo.Value , MSLevel.Value );
-                } else if( funcNo.HasValue && rt.HasValue && scan.HasValue && polarity.HasValue ) {
-                    return nextGetMS( funcNo.Value , TimeSpan.FromMinutes( rt.Value ) , scan.Value , polarity.Value );
-                } else if( funcNo.HasValue && rt.HasValue && scan.HasValue ) {
-                    return nextGetMS( funcNo.Value , TimeSpan.FromMinutes( rt.Value ) , scan.Value );
+                    return nextGetMS( funcNo.Value , scan.Value , MSLevel.Value );
+                } else if( funcNo.HasValue && scan.HasValue ) {
+                    return nextGet( funcNo.Value , scan.Value );
+                } else if( funcNo.HasValue && rt.HasValue && MSLevel.HasValue && polarity.HasValue ) {
+                    return nextGetMS( funcNo.Value , TimeSpan.FromMinutes( rt.Value ) , MSLevel.Value , polarity.Value );
+                } else if( funcNo.HasValue && rt.HasValue && MSLevel.HasValue ) {
+                    return nextGetMS( funcNo.Value , TimeSpan.FromMinutes( rt.Value ) , MSLevel.Value );
                 } else if( funcNo.HasValue && rt.HasValue ) {
                     return nextGet( funcNo.Value , TimeSpan.FromMinutes( rt.Value ) );
                 } else {
