@@ -292,7 +292,7 @@ namespace Telrarel.BRANOTOR
 			for(i=0; i<len; i++) {
 				// Flips the axis so higher intensity is drawn nearer the top. With start 5, end 90
 				// and range 0..100, intensity 100 maps to 5 and 0 maps to 90.
-				rval[i] = (int)Math.Floor(end - (end - start) * (y[i] - ymin) / (ymax - ymin));
+				rval[i] = (ymax == ymin) ? end : (int)Math.Floor(end - (end - start) * (y[i] - ymin) / (ymax - ymin));
 			}
 			return rval;
 		}
