@@ -221,7 +221,7 @@ namespace Telrarel.BRANOTOR
                 {
                     if(inEx == BRANOTOR_RangeOpt_InEx.Include)
                     {
-                        if (rng.RtRange.MaxMin < boundary)
+                        if (rng.RtRange.MaxMin <= boundary)
                         {
                             // Shortens the last slice so it ends where this slice starts, then
                             // adds the rest of the span after it. For example, seed 0-10, earlier
@@ -289,7 +289,7 @@ namespace Telrarel.BRANOTOR
                                 lastMax = rng.RtRange.MaxMin;
                             }
                         }
-                        else if (boundary < rng.RtRange.MinMin)
+                        else if (boundary <= rng.RtRange.MinMin)
                         {//new boundaryより以降のtimespanだったら分けて結果
                             // lastMax must hold a value here. It is set whenever the direction is
                             // upper-side include.
@@ -469,7 +469,7 @@ namespace Telrarel.BRANOTOR
                             else
                             {
                                 var rngPre = this.ranges[this.ranges.Count - 1];
-                                this.ranges[this.ranges.Count - 1] = new RT_RANGE_BOX(new RT_RANGE(rngPre.RtRange.MinMin, rng.RtRange.MinMin), rng.MzSeries);
+                                this.ranges[this.ranges.Count - 1] = new RT_RANGE_BOX(new RT_RANGE(rngPre.RtRange.MinMin, rng.RtRange.MinMin), rngPre.MzSeries);
                                 if (merged != null)
                                 {
                                     this.ranges.Add(new RT_RANGE_BOX(new RT_RANGE(rng.RtRange.MinMin, rngAdd.MaxMin), merged));
