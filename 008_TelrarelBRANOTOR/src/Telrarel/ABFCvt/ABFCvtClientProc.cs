@@ -356,8 +356,9 @@ namespace Telrarel.ABFCvt
         ;
       else
         Console.WriteLine("ls 54 => {0} => {1}", result.Status, result.Message);
-      // StartServer runs even when BeforeStartServer found an error, because that result is
-      // overwritten here before any check.
+      // StartServer runs only when BeforeStartServer found no error.
+      if (result.IsError)
+        return result;
       result = StartServer();
       if (SILENT)
         ;
