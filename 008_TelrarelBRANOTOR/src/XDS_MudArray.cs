@@ -242,7 +242,7 @@ namespace Telrarel.BRANOTOR
 
         private static void MuDumpArray(string name, Array ary, int xDepth, bool isDumpContents)
         {
-            bool isNumeric = System.Text.RegularExpressions.Regex.IsMatch(ary.GetType().FullName, @"int|long|float|double");
+            bool isNumeric = System.Text.RegularExpressions.Regex.IsMatch(ary.GetType().FullName, @"int|long|float|double", RegexOptions.IgnoreCase);
             Console.WriteLine("XDS_MudArray.MuDumpArray({0}) {1}[rank={2};length={3};type={4}; {5}]",
                                     xDepth, name, ary.Rank, ary.Length, ary.GetType(), isNumeric ? "Numeric" : "VfO Array");
 
