@@ -129,6 +129,7 @@ namespace Zenronex.Files {
 			// An uninitialized range takes the other range's state as a whole, so merging two
 			// empty ranges stays empty.
 			if (!initialized) { min = rangeValue.min; max = rangeValue.max; initialized=rangeValue.initialized; return;}
+			if (!rangeValue.initialized) return;
 			if (min.CompareTo(rangeValue.min) > 0)
 			{
 				min = rangeValue.min;
@@ -159,6 +160,7 @@ namespace Zenronex.Files {
 				return false;
 			// Bounds are converted to T first, so ranges of different element types can compare
 			// equal.
+			if (!((ValueRangeAbs)obj).HasValue) return false;
 			var a = new ValueRange<T>(obj as ValueRangeAbs);
 			if (min.Equals(a.min) && max.Equals(a.max)) return true;
 			return false;
