@@ -118,13 +118,13 @@ internal sealed class RawObjectWriter : RawDataWriterBase
                 TypedValueWriter.Set(generalInfo, AbfV2Names.AcquisitionMethod, tempAcquisitionMethod);
             }
 
-            // double.TryParse uses the current culture here. Text that does not parse leaves the
+            // double.TryParse uses the invariant culture here. Text that does not parse leaves the
             // property unwritten rather than writing zero.
-            if (double.TryParse(measure.DilutionFactor, out var dilutionFactor))
+            if (double.TryParse(measure.DilutionFactor, NumberStyles.Float, CultureInfo.InvariantCulture, out var dilutionFactor))
             {
                 TypedValueWriter.Set<Double>(generalInfo, AbfV2Names.DilutionFactor, dilutionFactor);
             }
-            if (double.TryParse(measure.InjectionVolume, out var injectionVolume))
+            if (double.TryParse(measure.InjectionVolume, NumberStyles.Float, CultureInfo.InvariantCulture, out var injectionVolume))
             {
                 TypedValueWriter.Set<Double>(generalInfo, AbfV2Names.InjectionVolume, injectionVolume);
             }
@@ -397,7 +397,7 @@ internal sealed class RawObjectWriter : RawDataWriterBase
                         var quantVolNo = this.GetNumberOfMrmQuants();
                         this.SetNumberOfMrmQuants(quantVolNo + 1);
                     }
-                    else if (this.IsCompoundQuantEnabled())
+                    else if (!EnumConversions.IsInvalidQuant(quantAnalyze) && this.IsCompoundQuantEnabled())
                     {
                         var quantVolNo = this.GetNumberOfMrmQuants();
                         this.SetNumberOfMrmQuants(quantVolNo + 1);
@@ -420,6 +420,12 @@ internal sealed class RawObjectWriter : RawDataWriterBase
         var mrmFlag = analysis.QualAnalysisType == QualAnalysisTypes.MrmQualAnalysis;
 
         if (mrmFlag && !this.IsMrmQualEnabled())
+        {
+            return;
+        }
+
+        if (mrmFlag && this.IsMsLevelOneOnly()
+            && !analysis.SpectrumCollection.Any(x => x.MsLevel == MsLevelTypes.MS1))
         {
             return;
         }
