@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
 using Telrarel.ALROLIA.AgilentChemStationReader;
@@ -314,12 +315,12 @@ internal sealed class ChemStationMetadataReader
                         double value;
                         // If a bound does not parse, or no entry exists yet, that bound is skipped
                         // and the state still returns to MsTable.
-                        if (double.TryParse(startText, out value) && msAcqInfo != null)
+                        if (double.TryParse(startText, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value) && msAcqInfo != null)
                         {
                             msAcqInfo.csn(value);
                         }
 
-                        if (double.TryParse(endText, out value) && msAcqInfo != null)
+                        if (double.TryParse(endText, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value) && msAcqInfo != null)
                         {
                             msAcqInfo.cso(value);
                         }
