@@ -60,9 +60,9 @@ internal sealed class ConversionBenchmark
         {
             codec = new BinaryIntegerCodec(level, false);
 
-            // The i < ushort.MaxValue check stops i++ from wrapping to 0; the break below handles
-            // the case where the maximum equals ushort.MaxValue.
-            for (ushort i = (ushort)codec.mx().Value; i <= codec.mw().Value && i < ushort.MaxValue; i++)
+            // The break below stops i++ from wrapping to 0 once the maximum or ushort.MaxValue
+            // has been tested.
+            for (ushort i = (ushort)codec.mx().Value; i <= codec.mw().Value; i++)
             {
                 var array = codec.nc(i, expectedConsumed, level);
                 // Each value is encoded and then decoded, and any mismatch is printed instead of
@@ -76,7 +76,7 @@ internal sealed class ConversionBenchmark
                 count++;
                 // The break runs on the last value, so the maximum is still tested, but i++ never
                 // runs past it and cannot overflow.
-                if (i == codec.mw().Value)
+                if (i == codec.mw().Value || i == ushort.MaxValue)
                 {
                     break;
                 }
@@ -93,7 +93,7 @@ internal sealed class ConversionBenchmark
         {
             codec = new BinaryIntegerCodec(level, true);
 
-            for (short j = (short)codec.mz().Value; j <= codec.my().Value && j < short.MaxValue; j++)
+            for (short j = (short)codec.mz().Value; j <= codec.my().Value; j++)
             {
                 var array = codec.nc(j, expectedConsumed, level);
                 short ret = codec.nj(array, expectedConsumed);
@@ -103,7 +103,7 @@ internal sealed class ConversionBenchmark
                 }
 
                 count++;
-                if (j == codec.my().Value)
+                if (j == codec.my().Value || j == short.MaxValue)
                 {
                     break;
                 }
