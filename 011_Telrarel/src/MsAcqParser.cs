@@ -252,9 +252,12 @@ internal sealed class MsAcqParser
     private void ExtractInstrumentName(string line)
     {
         Match ma = RegexDataItem.Match(line);
-        // A line that does not match clears the name to null instead of keeping the previous one,
-        // so the last line of the section decides the value.
-        this.SetCurrentName(ma.Success ? ma.Groups[4].Value : null);
+        // A line that does not match keeps the previous name,
+        // so the last matching line of the section decides the value.
+        if (ma.Success)
+        {
+            this.SetCurrentName(ma.Groups[4].Value);
+        }
     }
 
     /// <summary>
