@@ -383,9 +383,9 @@ internal sealed partial class RawDataExporter : ProcessorBase
                     totalDataProcessPoints += (uint)massChromatogram.getChromatogramPointCount();
                 }
 
-                // Paths are joined for files whose target-fragment status is anything but false,
-                // which includes null as well as true.
-                var analysisTypeDetectableDataFileChromatogramsPathsString = string.Join(StringLookup.Get(-1660143308), tempMassChromatogramList.Where(x => x.getTargetFragmentStatus() != false).Select(x => x.getDataFilePath()));
+                // Paths are joined for files whose target-fragment status is false, which are the
+                // files pooled into the channel set below.
+                var analysisTypeDetectableDataFileChromatogramsPathsString = string.Join(StringLookup.Get(-1660143308), tempMassChromatogramList.Where(x => x.getTargetFragmentStatus() == false).Select(x => x.getDataFilePath()));
 
                 // Only files with a status of exactly true are kept for the extracted
                 // chromatograms later on; a null status is neither kept here nor merged below.
@@ -523,6 +523,7 @@ internal sealed partial class RawDataExporter : ProcessorBase
     /// </summary>
     private void AddDadLcChromatogramModels(ref int lastFileNumber)
     {
+        _readMassChromatograms = new List<KeyValuePair<ChannelInfo, List<ChromatogramDataPoint>>>();
         foreach (var fileName in massChromatograms)
         {
             var builder = GetDataFile().GetChannelSet(++lastFileNumber);
@@ -544,9 +545,9 @@ internal sealed partial class RawDataExporter : ProcessorBase
                     chromatogramValuesList.Add((Path.GetFileName(fileName), windData.GetChromatogramPoints(), AlroliaDetectorTypes.DAD));
                 }
 
-                // This is overwritten for each file, so only the channel chromatograms of the last
-                // file are written later.
-                _readMassChromatograms = windData.GetChannelChromatograms();
+                // The channel chromatograms of every file are kept, so all of them are written
+                // later.
+                _readMassChromatograms.AddRange(windData.GetChannelChromatograms() ?? new Dictionary<ChannelInfo, List<ChromatogramDataPoint>>());
             }
         }
     }
@@ -653,7 +654,7 @@ internal sealed partial class RawDataExporter : ProcessorBase
     private ReportLocator _reportLocator;
     private List<(string title, List<ChromatogramDataPoint> peakList, AlroliaDetectorTypes detectorType)> chromatogramValuesList;
     private bool _shouldChromatogramTitlesParsed;
-    private Dictionary<ChannelInfo, List<ChromatogramDataPoint>> _readMassChromatograms;
+    private List<KeyValuePair<ChannelInfo, List<ChromatogramDataPoint>>> _readMassChromatograms;
     private Dictionary<int, MsAcqInfo> _msAcqInfo;
     private List<MassChromatogram> _massChromatograms = new List<MassChromatogram>();
 
