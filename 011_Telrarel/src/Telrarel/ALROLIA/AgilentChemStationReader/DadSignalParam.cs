@@ -212,7 +212,7 @@ namespace Telrarel.ALROLIA.AgilentChemStationReader
         private string ToStringCore()
         {
             // Null values format as empty text.
-            return string.Format("WL:{0}nm, BW:{1}nm. RefWL:{2}nm. RefBW:{3}nm.", SignalID, LowValue(), HighValue(), RangeLow(), RangeHigh());
+            return string.Format("WL:{1}nm, BW:{2}nm. RefWL:{3}nm. RefBW:{4}nm.", SignalID, LowValue(), HighValue(), RangeLow(), RangeHigh());
         }
     }
 }
