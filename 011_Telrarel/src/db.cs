@@ -5,13 +5,20 @@ using System.Xml.Linq;
 using Telrarel.ALROLIA.Common;
 
 /// <summary>
-/// Each instance loads one document, but Namespace is static, so every nested parser uses the
-/// namespace of the most recently loaded document.
+/// Each instance loads one document. Nested parsers take the namespace from the document that
+/// owns the element, and use the static Namespace only for elements outside any document.
 /// </summary>
 internal class XmlConfigBase
 {
     protected static XNamespace Namespace;
     protected XDocument document;
+
+    private static XNamespace GetNamespace(XElement element)
+    {
+        var root = element.Document?.Root;
+        if (root == null) return Namespace;
+        return root.Attribute(StringLookup.nu(-1660148145))?.Value ?? StringLookup.nu(-1660148141);
+    }
 
     protected XmlConfigBase(string path)
     {
@@ -29,7 +36,7 @@ internal class XmlConfigBase
         /// </summary>
         internal static XmlItem[][] ParseRecords(XElement element)
         {
-            var records = element.Descendants(Namespace + StringLookup.nu(-1660147892));
+            var records = element.Descendants(GetNamespace(element) + StringLookup.nu(-1660147892));
             if (records == null)
             {
                 return null;
@@ -53,7 +60,7 @@ internal class XmlConfigBase
 
         private static XmlItem[] ParseItems(XElement record)
         {
-            var elements = record.Descendants(Namespace + StringLookup.nu(-1660143479));
+            var elements = record.Descendants(GetNamespace(record) + StringLookup.nu(-1660143479));
             if (elements == null)
             {
                 return null;
@@ -91,10 +98,10 @@ internal class XmlConfigBase
         {
             // Only the local name is checked, so an item element from any namespace is accepted.
             if (element.Name.LocalName != StringLookup.nu(-1660143479)) throw new RawDataAccessException(MessageStore.ALROLIA532004, (Exception)null, (string)null, new ArgumentException(StringLookup.nu(-1660147882) + element.Name.LocalName), StringLookup.nu(-1660147913), StringLookup.nu(-1660147909), 32);
-            var kindElement = element.Element(Namespace + StringLookup.nu(-1660147808));
-            var categoryElement = element.Element(Namespace + StringLookup.nu(-1660147787));
-            var unitElement = element.Element(Namespace + StringLookup.nu(-1660147780));
-            var valueElement = element.Element(Namespace + StringLookup.nu(-1660147839));
+            var kindElement = element.Element(GetNamespace(element) + StringLookup.nu(-1660147808));
+            var categoryElement = element.Element(GetNamespace(element) + StringLookup.nu(-1660147787));
+            var unitElement = element.Element(GetNamespace(element) + StringLookup.nu(-1660147780));
+            var valueElement = element.Element(GetNamespace(element) + StringLookup.nu(-1660147839));
             if (kindElement != null)
             {
                 this.kind = kindElement.Value;
@@ -186,8 +193,8 @@ internal class XmlConfigBase
         {
             if (element.Name.LocalName != StringLookup.nu(-1660148103)) throw new RawDataAccessException(MessageStore.ALROLIA532004, (Exception)null, (string)null, new ArgumentException(StringLookup.nu(-1660147882) + element.Name.LocalName), StringLookup.nu(-1660147913), StringLookup.nu(-1660147909), 57);
             this.element = element;
-            var nameElement = element.Element(Namespace + StringLookup.nu(-1660147808));
-            var textElement = element.Element(Namespace + StringLookup.nu(-1660147787));
+            var nameElement = element.Element(GetNamespace(element) + StringLookup.nu(-1660147808));
+            var textElement = element.Element(GetNamespace(element) + StringLookup.nu(-1660147787));
             if (nameElement != null)
             {
                 this.name = nameElement.Value;
@@ -271,12 +278,12 @@ internal sealed class ChannelInfo
 
     /// <summary>
     /// When the label matches the first pattern, each match of the second pattern is replaced by
-    /// its first capture group. A record with no label item leaves the label null, and
-    /// Regex.IsMatch then throws ArgumentNullException.
+    /// its first capture group. A record with no label item leaves the label null, and null is
+    /// returned.
     /// </summary>
     internal string GetNormalizedLabel()
     {
-        if (!Regex.IsMatch(this.GetLabel(), StringLookup.nu(-1660142606))) return this.GetLabel();
+        if (this.GetLabel() == null || !Regex.IsMatch(this.GetLabel(), StringLookup.nu(-1660142606))) return this.GetLabel();
         return Regex.Replace(this.GetLabel(), StringLookup.nu(-1660142653), match => match.Groups[1].Value);
     }
 
