@@ -271,9 +271,10 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                             var type = elmentName.ToLower().Trim();
                             if (type == StringLookup.bhz(-72658235))
                             {
-                                // The first character is dropped before the number check, so only
-                                // values like a letter and then digits are kept.
-                                if (int.TryParse(val.Trim().Substring(1), out _))
+                                // An empty value is skipped; otherwise the first character is dropped
+                                // before the number check, so only values like a letter and then digits
+                                // are kept.
+                                if (val.Trim().Length > 0 && int.TryParse(val.Trim().Substring(1), out _))
                                 {
                                     vials.Add(val.Trim());
                                 }
