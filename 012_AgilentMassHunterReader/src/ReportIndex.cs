@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -39,7 +40,7 @@ internal sealed class ReportIndex
 		private string note;
 
 		/// <summary>
-		/// Parsing uses double.TryParse with the current culture. A value that is absent or
+		/// Parsing uses double.TryParse with the invariant culture. A value that is absent or
 		/// unparsable leaves the matching field null instead of 0, which keeps "missing" distinct
 		/// from zero in Equals and matching.
 		/// </summary>
@@ -51,23 +52,23 @@ internal sealed class ReportIndex
 			SetUnit(threoThreoName);
 			SetNote(isoPreName);
 			double result;
-			if (double.TryParse(radicalCode, out result))
+			if (double.TryParse(radicalCode, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result))
 			{
 				SetFourthValue(result);
 			}
-			if (double.TryParse(tgName, out result))
+			if (double.TryParse(tgName, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result))
 			{
 				SetFifthValue(result);
 			}
-			if (double.TryParse(r2, out result))
+			if (double.TryParse(r2, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result))
 			{
 				SetFirstValue(result);
 			}
-			if (double.TryParse(ccs, out result))
+			if (double.TryParse(ccs, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result))
 			{
 				SetSecondValue(result);
 			}
-			if (double.TryParse(correlationCode, out result))
+			if (double.TryParse(correlationCode, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result))
 			{
 				SetThirdValue(result);
 			}
