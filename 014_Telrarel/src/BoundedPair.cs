@@ -72,11 +72,11 @@ struct BoundedPair
             return false;
         }
         var that = (BoundedPair)obj;
-        // Tolerance is relative to this instance: 1 ppm for the first value and 0.1% for the
-        // second. For 500.0 the allowed difference is under 0.0005. A zero value never equals
-        // anything, even itself.
-        return (Math.Abs(this._mz - that._mz) < this._mz * 0.000001)
-                && (Math.Abs(this._height - that._height) < this._height * 0.001);
+        // Tolerance is relative to the larger of the two values: 1 ppm for the first value and 0.1%
+        // for the second. For 500.0 the allowed difference is about 0.0005. A zero value equals
+        // only zero.
+        return (Math.Abs(this._mz - that._mz) <= Math.Max(this._mz, that._mz) * 0.000001)
+                && (Math.Abs(this._height - that._height) <= Math.Max(this._height, that._height) * 0.001);
     }
     /// <summary>
     /// Hash is built from the exact bit values, so two pairs that are Equal within tolerance can
