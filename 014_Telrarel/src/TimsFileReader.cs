@@ -1584,7 +1584,8 @@ internal sealed partial class TimsFileReader : RawDataConverterBase2
         // Summaries are written to a temporary file while per-scan spectra are written, then
         // replayed into their own dataset afterwards, so that only one frame's peaks are held in
         // memory at a time.
-        var spool = new SpectrumSpool();
+        using (var spool = new SpectrumSpool())
+        {
         var frameInfo = this.GetSettings().GetFrameInfo(++datasetCount);
         frameInfo.Reset();
         frameInfo.SetId((uint)spectrumCount);
@@ -1727,6 +1728,7 @@ internal sealed partial class TimsFileReader : RawDataConverterBase2
                 return;
             }
             datasetCount--;
+        }
         }
     }
 
