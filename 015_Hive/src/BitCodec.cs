@@ -26,8 +26,8 @@ internal sealed class BitCodec
         {
             if (bitWidth < 3 || 65 < bitWidth)
             {
-                // The exception is created but never thrown, so an out-of-range width is accepted.
-                new ArgumentOutOfRangeException(StringDecoder.Lookup(-1765057314));
+                // An out-of-range width is rejected.
+                throw new ArgumentOutOfRangeException(StringDecoder.Lookup(-1765057314));
             }
             SetBitWidth(bitWidth - 1);
         }
@@ -35,7 +35,7 @@ internal sealed class BitCodec
         {
             if (bitWidth < 2 || 64 < bitWidth)
             {
-                new ArgumentOutOfRangeException(StringDecoder.Lookup(-1765057314));
+                throw new ArgumentOutOfRangeException(StringDecoder.Lookup(-1765057314));
             }
             SetBitWidth(bitWidth);
         }
