@@ -67,13 +67,13 @@ internal struct BoundedPair {
 		}
 		BoundedPair other = (BoundedPair)obj;
 		// Relative tolerances: first within one millionth, second within one thousandth. With 0
-		// values the strict less-than never holds, so zero pairs are never equal.
-		return Math.Abs(firstValue - other.firstValue) < firstValue * 1e-06 && Math.Abs(secondValue - other.secondValue) < secondValue * 0.001;
+		// values the bound is inclusive, so identical zero pairs compare equal.
+		return Math.Abs(firstValue - other.firstValue) <= firstValue * 1e-06 && Math.Abs(secondValue - other.secondValue) <= secondValue * 0.001;
 	}
 
 	public override int GetHashCode() {
-		// Tolerant Equals and an exact hash disagree, so near-equal pairs can hash differently.
-		return firstValue.GetHashCode() ^ secondValue.GetHashCode();
+		// Tolerant Equals is not transitive, so only a constant hash stays consistent with it.
+		return 0;
 	}
 
 	public override string ToString() {
