@@ -122,16 +122,16 @@ internal struct BoundedUInt12 : IConvertible
     }
 
     /// <summary>
-    /// ToByte, ToSByte and ToChar cast without a range check, so large values are truncated to fit.
+    /// ToByte and ToSByte throw OverflowException when the value does not fit; ToChar cannot overflow.
     /// </summary>
     byte IConvertible.ToByte(IFormatProvider provider)
     {
-        return (byte)GetValue();
+        return checked((byte)GetValue());
     }
 
     sbyte IConvertible.ToSByte(IFormatProvider provider)
     {
-        return (sbyte)GetValue();
+        return checked((sbyte)GetValue());
     }
 
     char IConvertible.ToChar(IFormatProvider provider)
