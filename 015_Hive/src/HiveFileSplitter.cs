@@ -42,7 +42,7 @@ internal sealed class HiveFileSplitter
             int functionCount = indexBlocks.BlockCount();
 
             // Returns before any output is made, so the original file stays in place.
-            if(functionCount == 1) return;
+            if(functionCount <= 1) return;
 
             string temporaryPath = TempFiles.CreateTempFile(string.Empty);
             using (var temporaryFs = new System.IO.FileStream(temporaryPath, System.IO.FileMode.Create, System.IO.FileAccess.Write)) {
@@ -131,6 +131,7 @@ internal sealed class HiveFileSplitter
         do {
             int size = buf.Length < restCopySize ? buf.Length : (int)restCopySize;
             int readCount = sourceStream.Read(buf, 0, size);
+            if (readCount == 0 && 0 < size) throw new EndOfStreamException();
             copyDestStream.Write(buf, 0, readCount);
             restCopySize -= readCount;
         } while (0 < restCopySize);
