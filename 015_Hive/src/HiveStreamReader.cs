@@ -36,6 +36,11 @@ internal sealed partial class HiveStreamReader : IDisposable
   public HiveStreamReader(byte[] data)
   {
     this.inMemory = true;
+    this.stream = new MemoryStream(data, false);
+    this.ownsStream = true;
+    this.bufferSize = data.Length;
+    this.buffer = ArrayPool<byte>.Shared.Rent(this.bufferSize);
+    this.stream.Read(this.buffer, 0, this.buffer.Length);
     this.position = 0;
     this.SetReadOnly(true);
   }
