@@ -465,7 +465,7 @@ internal sealed class MeasurementDescriptor
             // earlier value.
             if (_presetProperties.TryGetValue(StringDecoder.Lookup(-1765056789), out string lowerText) == true)
             {
-                if (double.TryParse(lowerText, out double lower) == true)
+                if (double.TryParse(lowerText, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double lower) == true)
                 {
                     this.SetLowerLimit(lower);
                 }
@@ -476,7 +476,7 @@ internal sealed class MeasurementDescriptor
             }
             if (_presetProperties.TryGetValue(StringDecoder.Lookup(-1765056827), out string upperText) == true)
             {
-                if (double.TryParse(upperText, out double upper) == true)
+                if (double.TryParse(upperText, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double upper) == true)
                 {
                     this.SetUpperLimit(upper);
                 }
