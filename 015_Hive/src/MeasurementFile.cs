@@ -211,9 +211,16 @@ internal sealed class MeasurementFile : IDisposable
 		long indexPosition = targetStream.Position;
 
 		writer.WriteSymbol(HiveSymbols.BeginOfMeasurementIndexBlock);
-		// Unlike WriteIndex, the combined count is always cast to UInt16, so totals above 65535
-		// wrap.
-		writer.WriteUInt16((ushort)(targetBlocks.BlockCount() + sourceBlocks.BlockCount()));
+		// As in WriteIndex, counts above 65535 are written as UInt32, otherwise as UInt16.
+		int cnt = targetBlocks.BlockCount() + sourceBlocks.BlockCount();
+		if (ushort.MaxValue < cnt)
+		{
+			writer.WriteUInt32((uint)cnt);
+		}
+		else
+		{
+			writer.WriteUInt16((ushort)cnt);
+		}
 		writer.BeginDeferredWrites();
 
 		int targetIndex;
