@@ -99,10 +99,12 @@ namespace Telrarel.Hive.Converter
 
 		/// <summary>
 		/// Subfolders under baseDir that the assembly resolver searches. GetConverter swaps this
-		/// array for each file type, so the folder searched depends on the format converted last.
+		/// array for each file type, so the folder searched depends on the format converted last
+		/// in the current execution flow; concurrent conversions each keep their own value.
 		/// The empty entry always keeps baseDir itself in the search.
 		/// </summary>
-		private static string[] plusDirs = { string.Empty };
+		private static readonly AsyncLocal<string[]> plusDirsLocal = new AsyncLocal<string[]>();
+		private static string[] plusDirs { get => plusDirsLocal.Value ?? new[] { string.Empty }; set => plusDirsLocal.Value = value; }
 
 		/// <summary>
 		/// Registering the handler in the static constructor makes it run once per AppDomain,
