@@ -269,8 +269,8 @@ internal sealed class AnalysisSettings
 		// even when tag 55 came later and replaced the dictionary.
 		if ( GetEnabled().HasValue )
 		{
-			// Add throws if the parsed parameters already hold this key.
-			GetExtraParameters().Add( Constants.EnrichmentAnalysisDetailTags.CAN_ROUTE, GetEnabled().Value ? Constants.EnrichmentAnalysisDetailTags.CAN_ROUTE_YES : Constants.EnrichmentAnalysisDetailTags.CAN_ROUTE_NO );
+			// The flag replaces any value the parsed parameters already hold for this key.
+			GetExtraParameters()[ Constants.EnrichmentAnalysisDetailTags.CAN_ROUTE ] = GetEnabled().Value ? Constants.EnrichmentAnalysisDetailTags.CAN_ROUTE_YES : Constants.EnrichmentAnalysisDetailTags.CAN_ROUTE_NO;
 		}
 	}
 
