@@ -36,6 +36,7 @@ internal sealed partial class DataReader : IDisposable
 
     public DataReader(byte[] data)
     {
+        _all = data;
         _isAllInMemory = true;
         _readover = 0;
         SetIsReadOnly(true);
@@ -163,7 +164,7 @@ internal sealed partial class DataReader : IDisposable
 
     private void ConfirmBufferSize(int plus)
     {
-        if (_isAllInMemory)
+        if (_isAllInMemory || _isReadMemoryMode)
         {
             return;
         }
@@ -739,7 +740,7 @@ internal sealed partial class DataReader : IDisposable
 
     public uint ReadCompactUInt32()
     {
-        ConfirmBufferSize(3);
+        ConfirmBufferSize(5);
 
         if (TryReadCompactUInt32(_all, ref _readover, out uint ret) == true)
         {
