@@ -95,7 +95,7 @@ internal sealed class IntegerCodec
 		{ 
 		return null;
 		}
-		return new long? (this.maxSigned);
+		return new long? (this.minSigned);
 	}
 
 	public long? GetMaxSigned()
@@ -104,7 +104,7 @@ internal sealed class IntegerCodec
 		{
             return null;
 		}
-		return new long?(this.minSigned);
+		return new long?(this.maxSigned);
 	}
 
 	public bool IsInRange(long value)
