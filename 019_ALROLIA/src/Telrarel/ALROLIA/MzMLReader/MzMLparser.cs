@@ -169,6 +169,8 @@ namespace Telrarel.ALROLIA.MzMLReader
         /// </summary>
         private void FinalizeRawData()
         {
+            if (_rawms == null)
+                return;
             // Cancellation is checked before finalizing, so a cancelled import never finalizes a
             // partial store.
             if (_rawms.IsCanceled())
@@ -300,7 +302,7 @@ namespace Telrarel.ALROLIA.MzMLReader
             if (isMS)
             {
                 var scanWindowResults = scans?.Where(x => x.ScanWindow != null)
-                    .SelectMany(x => x.ScanWindow.Where(sw => sw.LowerLimit.HasValue || sw.UpperLimit.HasValue)
+                    .SelectMany(x => x.ScanWindow.Where(sw => sw.LowerLimit.HasValue && sw.UpperLimit.HasValue)
                         .Select(sw => new { LowerLimit = sw.LowerLimit.Value, UpperLimit = sw.UpperLimit.Value }))
                     .ToList();
 
@@ -316,7 +318,7 @@ namespace Telrarel.ALROLIA.MzMLReader
             if (isMS && spec.GetPrecursors() != null)
             {
                 var selectedIonList = spec.GetPrecursors().Select(x => {
-                    IsolationWindow isolationWindow = x.GetIsolationWindow();
+                    IsolationWindow isolationWindow = x.GetIsolationWindow() ?? new IsolationWindow();
                     CVID unit;
                     double? low = isolationWindow.HasCVParam(CVID.MS_isolation_window_lower_limit_OBSOLETE, out double lowerLimit, out unit, null) ? lowerLimit : (double?)null;
                     double? upper = isolationWindow.HasCVParam(CVID.MS_isolation_window_upper_limit_OBSOLETE, out double upperLimit, out unit, null) ? upperLimit : (double?)null;
@@ -1504,9 +1506,9 @@ namespace Telrarel.ALROLIA.MzMLReader
                 if (localName == StringResources.Get(822772206))
                 {
                     string accession = attrElem?.GetAttribute(StringResources.Get(822772144))?.Value;
-                    // An accession that CvTermTable does not know is not checked here before
-                    // GetCvid is called.
-                    if (!string.IsNullOrEmpty(accession))
+                    // An accession that CvTermTable does not know is skipped before GetCvid is
+                    // called.
+                    if (!string.IsNullOrEmpty(accession) && CvTermTable.Find(accession) != null)
                         _sourceFile.AddCVParam(CvTermTable.Find(accession).GetCvid(), string.Empty, CVID.CVID_Unknown);
                     _sourceFile.SetVersion(attrElem?.GetAttribute(StringResources.Get(822772162))?.Value);
                     return SaxStatus.OK;
