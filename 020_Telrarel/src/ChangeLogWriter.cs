@@ -207,6 +207,7 @@ internal sealed class ChangeLogWriter
         if (GetHead().GetValue() == rootOffset)
         {
             writer.bsq().SetLength(GetHead().GetValue() + GetHead().GetOffset());
+            Commit(writer);
             return;
         }
         byte[] buffer = new byte[GetHead().GetOffset()];
