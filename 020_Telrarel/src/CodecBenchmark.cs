@@ -87,7 +87,7 @@ internal sealed class CodecBenchmark
 		else if (algorithm == "algorithm 1a")
 		{
 			codec = new BitFieldCodec(numBits, true);
-			short value = (short)codec.GetSignedMin().Value;
+			short value = (short)Math.Max(codec.GetSignedMin().Value, short.MinValue);
 			while (value <= codec.GetSignedMax().Value && value < short.MaxValue)
 			{
 				var data = codec.Encode(value, offset, numBits);
