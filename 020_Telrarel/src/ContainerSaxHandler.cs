@@ -68,6 +68,10 @@ internal sealed class ContainerSaxHandler : SaxHandler
 			throw new RawDataAccessException(MessageStore.ALROLIA520011, (Exception)null, EncodedStrings.Resolve(-29543500) + name, (Exception)null, EncodedStrings.Resolve(-29556115), EncodedStrings.Resolve(-29544332), 219);
 		}
 
+		// A recognised element with no spectrum kind produces no entry.
+		if (spc is null)
+			return SaxStatus.OK;
+
 		// Entries are added in document order, before their values are read by the child handler.
 		list.Add(spc);
 
