@@ -94,8 +94,8 @@ internal struct BoundedPair
 		var p = (BoundedPair)obj;
 		// Both tolerances are relative to this instance. For example, a first value of 1000
 		// matches within 0.001, and a second value of 1000 matches within 1.
-		return (System.Math.Abs(first - p.first) < first * 0.000001)
-			&& (System.Math.Abs(second - p.second) < second * 0.001)
+		return (System.Math.Abs(first - p.first) <= first * 0.000001)
+			&& (System.Math.Abs(second - p.second) <= second * 0.001)
 			;
 
 	}
