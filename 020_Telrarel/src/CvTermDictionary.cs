@@ -42,9 +42,9 @@ internal sealed class CvTermDictionary
   internal void SetTerm( string name, CVID term )
   {
     var text = NormalizeKey( name );
-    // The indexer throws KeyNotFoundException when the key is absent, so a new name cannot be
-    // added through this method.
-    if ( IsReservedMapping( text, GetTerms()[text], term ) )
+    // A new name is stored directly; an existing entry is kept only when the mapping is reserved.
+    CVID current;
+    if ( GetTerms().TryGetValue( text, out current ) && IsReservedMapping( text, current, term ) )
     {
       return;
     }
