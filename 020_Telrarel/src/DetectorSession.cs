@@ -44,7 +44,11 @@ internal sealed class DetectorSession
     public bool GetStopRequested() => GetCurrentReturnedStatus_BackingField;
     public void SetStopRequested(bool value) => GetCurrentReturnedStatus_BackingField = value;
 
-    internal void Add(SpectrumProcessor item) => mzPairTaskQueue.Add(item);
+    internal void Add(SpectrumProcessor item)
+    {
+        lock (mzPairTaskQueue)
+            mzPairTaskQueue.Add(item);
+    }
     internal void Add(CalculationTask item) => IntensityPairTaskQueue.Add(item);
 
     /// <summary>
@@ -182,19 +186,27 @@ internal sealed class DetectorSession
         {
             // The processor for this position has not been added yet, so the loop waits and checks
             // again.
-            if (i >= mzPairTaskQueue.Count)
+            bool pending;
+            lock (mzPairTaskQueue)
+                pending = i >= mzPairTaskQueue.Count;
+            if (pending)
             {
                 await Task.Delay(20);
                 continue;
             }
 
+            SpectrumProcessor current;
+            lock (mzPairTaskQueue)
+                current = mzPairTaskQueue[i];
+
             // A processor is finished once it has a completion callback. Its slot is nulled after
             // the callback runs, and a failure stops the loop at once.
-            if (!(mzPairTaskQueue[i].GetCompletionCallback() is null))
+            if (!(current.GetCompletionCallback() is null))
             {
-                mzPairTaskQueue[i].GetCompletionCallback()?.Invoke(GetWriter());
-                SetStopRequested(mzPairTaskQueue[i].GetHasFailed());
-                mzPairTaskQueue[i] = null;
+                current.GetCompletionCallback()?.Invoke(GetWriter());
+                SetStopRequested(current.GetHasFailed());
+                lock (mzPairTaskQueue)
+                    mzPairTaskQueue[i] = null;
                 if (GetStopRequested())
                     break;
                 uint count = GetWriter().GetChannelId();
@@ -206,7 +218,7 @@ internal sealed class DetectorSession
 
             // Not finished yet: the loop waits for its background and conversion tasks and then
             // checks the same slot again.
-            SpectrumProcessor Tmp = mzPairTaskQueue[i];
+            SpectrumProcessor Tmp = current;
             if (!(Tmp.GetBackgroundTask() is null))
             {
                 Task tmpTask = Tmp.GetBackgroundTask();
