@@ -77,6 +77,11 @@ internal sealed class ProgressTracker
 	/// </summary>
 	float baseline;
 
+	/// <summary>
+	/// Progress value of the completed steps.
+	/// </summary>
+	float stepOffset;
+
 	public ProgressTracker()
 	{ }
 
@@ -243,6 +248,7 @@ internal sealed class ProgressTracker
 		// Reports an absolute position: value steps times the scale. Counts are reset so the next
 		// step's weighted fraction starts from zero.
 		Update(value * GetProgressScale());
+		stepOffset = value * GetProgressScale();
 		typeOneCount = 0;
 		typeTwoCount = 0;
 		typeFourCount = 0;
@@ -275,9 +281,9 @@ internal sealed class ProgressTracker
 			case AlroliaAnalysisTypes.Not_Analyzable:
 				break;
 		}
-		// The result covers only the current step's share. With 10300 of 20600 weighted and a
-		// scale of 25 this reports 12.5.
-		Update(GetWeightedCount() / GetWeightedTotal() * GetProgressScale());
+		// The current step's share is added to the completed steps. With 10300 of 20600 weighted
+		// and a scale of 25 this adds 12.5.
+		Update(GetWeightedCount() / GetWeightedTotal() * GetProgressScale() + stepOffset);
 		// Clearing the flag makes the next fractional report take a new baseline that includes
 		// this analysis.
 		started = false;
@@ -299,7 +305,7 @@ internal sealed class ProgressTracker
 			started = true;
 			// The baseline is captured once per analysis, so later fractional reports add to the
 			// same starting point.
-			baseline = GetWeightedCount() / GetWeightedTotal() * GetProgressScale();
+			baseline = GetWeightedCount() / GetWeightedTotal() * GetProgressScale() + stepOffset;
 		}
 
 		var c = peak ? typeOneWeight : typeFourWeight;
