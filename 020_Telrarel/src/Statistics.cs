@@ -74,11 +74,11 @@ internal static class Statistics
 
   internal static double Median( IList< double > values, int count )
   {
-    // Odd counts average items count/2 and count/2+1. Even counts return item count/2.
+    // Odd counts return item count/2. Even counts average items count/2-1 and count/2.
     var num = count/2;
-    if (count%2 == 1)
+    if (count%2 == 0)
     {
-      return ( values[num] + values[num + 1] )/2.0;
+      return ( values[num - 1] + values[num] )/2.0;
     }
 
     return values[num];
