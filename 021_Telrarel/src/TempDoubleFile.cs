@@ -54,6 +54,7 @@ internal sealed class TempDoubleFile : IDisposable
         {
             double readValue = Convert.ToDouble(x);
             _binaryWriter.Write(readValue);
+            UpdateCount(GetItemCount() + 1);
         }
     }
 
