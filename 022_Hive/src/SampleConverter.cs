@@ -56,10 +56,20 @@ internal sealed class SampleConverter : DataWriterBase
         #region WiffFileを操作するSampleDataApiを取得
         IDataApiFactory factory = new DataApiFactory();
         _sampleDataApi = factory.CreateSampleDataApi();
-        this.WriteAnalysisBatch();
         #endregion
-        // オープンしているファイルを解放
-        _sampleDataApi.CloseFile(_sourceFile);
+        try
+        {
+            this.WriteAnalysisBatch();
+        }
+        finally
+        {
+            // オープンしているファイルを解放
+            if (_sourceFile != null)
+            {
+                _sampleDataApi.CloseFile(_sourceFile);
+                _sourceFile = null;
+            }
+        }
     }
 
     /// <summary>AnalysisBatchを書き込む</summary>
@@ -99,8 +109,12 @@ internal sealed class SampleConverter : DataWriterBase
             this.ThrowIfCanceled();
             #region 一つのWiffFile中のSampleをExperimentの情報に関連付ける
             _sample = reader.GetCurrent();
-            // Only the first source of each sample is kept, and ConvertFile closes only the source
-            // of the last sample read.
+            // Only the first source of each sample is kept; the previous sample's source is closed
+            // here and ConvertFile closes the source of the last sample read.
+            if (_sourceFile != null)
+            {
+                _sampleDataApi.CloseFile(_sourceFile);
+            }
             _sourceFile = _sample.Sources[0];
             #endregion
             sampleSpotInfo = GetDataWriter().CreateAppendSampleSpotInformationRecord(analysisUnitIndex);
@@ -498,9 +512,11 @@ internal sealed class SampleConverter : DataWriterBase
                 ISpectraReader profileReader = sampleDataApi.GetSpectra(request);
                 _profileReaders.Add(experimentIndex, profileReader);
 
-                // The result of MoveNext is ignored, so every experiment is assumed to have at
-                // least one spectrum.
-                centroidReader.MoveNext();
+                // An experiment without spectra gets no cursor and is left out of the merge.
+                if (!centroidReader.MoveNext())
+                {
+                    continue;
+                }
                 ISpectrum spectrum = centroidReader.GetCurrent();
                 ISpectrum profileSpectrum = ReadProfileSpectrum(experimentIndex);
                 SpectrumCursor cursor = new SpectrumCursor();
