@@ -268,9 +268,9 @@ internal sealed class SampleExporter : SampleProcessorBase
                         {
                             this.GetExperiments().Add(experiment);
                             // The experiment is added to the list before its scans are collected,
-                            // so the index stored in each ScanReference points at it. entry.Item2
-                            // is passed along only as a value.
-                            this.CollectScans(experiment, entry.Item2, scansByTime, ref scanCount, ref singlePrecursor);
+                            // so the index stored in each ScanReference points at it. Its position
+                            // in the list is passed, not entry.Item2.
+                            this.CollectScans(experiment, this.GetExperiments().Count - 1, scansByTime, ref scanCount, ref singlePrecursor);
                         }
                         break;
                     case ExperimentType.SIM:
@@ -292,10 +292,10 @@ internal sealed class SampleExporter : SampleProcessorBase
         {
             this.WriteSpectra(scansByTime, scanCount, singlePrecursor, ref detectorIndex);
         }
-        else if (this.re() && this.sh())
+        else if (this.re() && this.sh() && this.rq() > 0)
         {
             // No spectra were produced, so the declared detector count is lowered by one. This
-            // happens when re() and sh() both return true.
+            // happens when re() and sh() both return true and a spectrum detector was counted.
             int count = sampleWriter.__nf4ee50908345f8425ebd652e();
             sampleWriter.__n32cb5d9184459823a3d1ca5a(count - 1);
         }
@@ -941,6 +941,7 @@ internal sealed class SampleExporter : SampleProcessorBase
             SampleExporter.SpectrumResult result;
             SampleExporter.ScanReference scanRef = this.State.ScanRefs[this.ScanOffset + index];
             result = new SampleExporter.SpectrumResult();
+            result.SetSpectrumIndex(scanRef.GetScanIndex());
             // Each worker writes only its own slot, Results[index], so the shared array needs no
             // lock. The array holds batchSize slots and is reused by every batch.
             this.State.Results[index] = result;
