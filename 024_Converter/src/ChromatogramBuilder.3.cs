@@ -104,7 +104,7 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
         private void AddChannelChromatograms(ref int dataId)
         {
             List<LSSDataItemInfo> statusItemList;
-            if (this.dataObject.LSSData.LSSDetChInfo.GetLSSStatusItemInfo(out statusItemList) != 0)
+            if (this.dataObject.LSSData.LSSDetChInfo.GetLSSStatusItemInfo(out statusItemList) != 0 || statusItemList == null)
             {
                 return;
             }
