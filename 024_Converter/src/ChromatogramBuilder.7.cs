@@ -102,10 +102,10 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
           int @or = by.row.Item2.GetEvents().Where(by.IsCandidate).Select(by.GetDistance).DefaultIfEmpty(int.MaxValue).OrderBy((int @if) => @if).First();
           return (by.row.Item1, by.row.Item2, by.row.Item3, @or);
         })
-        .FirstOrDefault();
-      // Item4 is int.MaxValue both when no join row matched (FirstOrDefault yields a default tuple
-      // only if the sequence is empty, whose Item4 is 0) and when a row had no candidate event; a
-      // default tuple has Item4 of 0, so an empty join passes this test with null items.
+        .DefaultIfEmpty((null, null, null, int.MaxValue)).First();
+      // Item4 is int.MaxValue both when no join row matched (DefaultIfEmpty then supplies a tuple
+      // with null items and int.MaxValue) and when a row had no candidate event, so this test
+      // passes only for a joined row with a usable event.
       if (@is.Item4 != int.MaxValue)
       {
         this.options = ChromatogramFactory.CreateCeRecord(@is.Item1.GetInfo());
