@@ -39,11 +39,11 @@ namespace Telrarel.ALROLIA.ThermoFisherRawFileReader
             var q3Index = Enumerable.Range(0, headers.Length).First(idx => headers[idx] == RawFileUtility.DATA_HEADER_PRODUCT_MASS || headers[idx] == RawFileUtility.DATA_HEADER_PRODUCT_MASS2);
             if (double.TryParse(columns[q3Index], out tempDouble) == false) { throw new RawDataAccessException(MessageStore.ALROLIA561010, null, null, new ArgumentException($"Q3(ProductMass) format is wrong !! : {columns[q3Index]}"), RawFileUtility.METHOD_NAME_CONSTRUCTOR, RawFileUtility.CLASS_NAME_SRM_METHOD_TABLEENTRY); }
             this.Q3 = tempDouble;
-            // FirstOrDefault gives 0 when no header matches, and 0 is read as an absent column, so
+            // FindIndex gives -1 when no header matches, and -1 is read as an absent column, so
             // the property stays null. The RT start, RT stop, time, reference and name lookups
             // below follow the same rule.
-            var q3WidthIndex = Enumerable.Range(0, headers.Length).FirstOrDefault(idx => headers[idx] == RawFileUtility.DATA_HEADER_Q3_WIDTH);
-            if (0 < q3WidthIndex)
+            var q3WidthIndex = Array.FindIndex(headers, h => h == RawFileUtility.DATA_HEADER_Q3_WIDTH);
+            if (0 <= q3WidthIndex)
             {
                 if (double.TryParse(columns[q3WidthIndex], out tempDouble) == false) { throw new RawDataAccessException(MessageStore.ALROLIA561011, null, null, new ArgumentException($"Q3 width format is wrong !! : {columns[q3WidthIndex]}"), RawFileUtility.METHOD_NAME_CONSTRUCTOR, RawFileUtility.CLASS_NAME_SRM_METHOD_TABLEENTRY); }
                 this.Q3width = tempDouble;
@@ -55,8 +55,8 @@ namespace Telrarel.ALROLIA.ThermoFisherRawFileReader
             var ceIndex = Enumerable.Range(0, headers.Length).First(idx => headers[idx] == RawFileUtility.DATA_HEADER_COLLISION_ENERGY);
             if (double.TryParse(columns[ceIndex], out tempDouble) == false) { throw new RawDataAccessException(MessageStore.ALROLIA561012, null, null, new ArgumentException($"Collision energy format is wrong !! : {columns[ceIndex]}"), RawFileUtility.METHOD_NAME_CONSTRUCTOR, RawFileUtility.CLASS_NAME_SRM_METHOD_TABLEENTRY); }
             this.CE = tempDouble;
-            var rtStartIndex = Enumerable.Range(0, headers.Length).FirstOrDefault(idx => headers[idx] == RawFileUtility.DATA_HEADER_RETENTION_TIME_START);
-            if (0 < rtStartIndex)
+            var rtStartIndex = Array.FindIndex(headers, h => h == RawFileUtility.DATA_HEADER_RETENTION_TIME_START);
+            if (0 <= rtStartIndex)
             {
                 if (double.TryParse(columns[rtStartIndex], out tempDouble) == false) { throw new RawDataAccessException(MessageStore.ALROLIA561013, null, null, new ArgumentException($"Retention start time format is wrong !! : {columns[rtStartIndex]}"), RawFileUtility.METHOD_NAME_CONSTRUCTOR, RawFileUtility.CLASS_NAME_SRM_METHOD_TABLEENTRY); }
                 this.RTstart = tempDouble;
@@ -65,8 +65,8 @@ namespace Telrarel.ALROLIA.ThermoFisherRawFileReader
             {
                 this.RTstart = null;
             }
-            var rtStopIndex = Enumerable.Range(0, headers.Length).FirstOrDefault(idx => headers[idx] == RawFileUtility.DATA_HEADER_RETENTION_TIME_STOP);
-            if (0 < rtStopIndex)
+            var rtStopIndex = Array.FindIndex(headers, h => h == RawFileUtility.DATA_HEADER_RETENTION_TIME_STOP);
+            if (0 <= rtStopIndex)
             {
                 if (double.TryParse(columns[rtStopIndex], out tempDouble) == false) { throw new RawDataAccessException(MessageStore.ALROLIA561014, null, null, new ArgumentException($"Retention stop time format is wrong !! : {columns[rtStopIndex]}"), RawFileUtility.METHOD_NAME_CONSTRUCTOR, RawFileUtility.CLASS_NAME_SRM_METHOD_TABLEENTRY); }
                 this.RTstop = tempDouble;
@@ -75,8 +75,8 @@ namespace Telrarel.ALROLIA.ThermoFisherRawFileReader
             {
                 this.RTstop = null;
             }
-            var timeIndex = Enumerable.Range(0, headers.Length).FirstOrDefault(idx => headers[idx] == RawFileUtility.DATA_HEADER_TIME);
-            if (0 < timeIndex)
+            var timeIndex = Array.FindIndex(headers, h => h == RawFileUtility.DATA_HEADER_TIME);
+            if (0 <= timeIndex)
             {
                 if (double.TryParse(columns[timeIndex], out tempDouble) == false) { throw new RawDataAccessException(MessageStore.ALROLIA561015, null, null, new ArgumentException($"Time format is wrong !! : {columns[timeIndex]}"), RawFileUtility.METHOD_NAME_CONSTRUCTOR, RawFileUtility.CLASS_NAME_SRM_METHOD_TABLEENTRY); }
                 this.Time = tempDouble;
@@ -85,11 +85,11 @@ namespace Telrarel.ALROLIA.ThermoFisherRawFileReader
             {
                 this.Time = null;
             }
-            var refIndex = Enumerable.Range(0, headers.Length).FirstOrDefault(idx => headers[idx] == RawFileUtility.DATA_HEADER_COMPOUND_ID_TAG);
+            var refIndex = Array.FindIndex(headers, h => h == RawFileUtility.DATA_HEADER_COMPOUND_ID_TAG);
             // Reference is kept as written; only Name is trimmed.
-            this.Reference = 0 < refIndex ? columns[refIndex] : null;
-            var nameIndex = Enumerable.Range(0, headers.Length).FirstOrDefault(idx => headers[idx] == RawFileUtility.DATA_HEADER_COMPOUND_NAME);
-            this.Name = 0 < nameIndex ? columns[nameIndex].Trim() : null;
+            this.Reference = 0 <= refIndex ? columns[refIndex] : null;
+            var nameIndex = Array.FindIndex(headers, h => h == RawFileUtility.DATA_HEADER_COMPOUND_NAME);
+            this.Name = 0 <= nameIndex ? columns[nameIndex].Trim() : null;
         }
         /// <summary>
         /// The pattern must yield exactly 8 groups: group 0 plus seven captures, in order name, RT
@@ -170,8 +170,7 @@ namespace Telrarel.ALROLIA.ThermoFisherRawFileReader
                 ^ (this.RTstop?.GetHashCode() ?? 0)
                 ^ (this.Time?.GetHashCode() ?? 0)
                 ^ this.CE.GetHashCode()
-                ^ (this.Reference?.GetHashCode() ?? 0)
-                ^ this.Polarity.GetHashCode()
+                ^ (string.IsNullOrEmpty(this.Reference) ? 0 : this.Reference.GetHashCode())
                 ;
         }
         public override string ToString()
