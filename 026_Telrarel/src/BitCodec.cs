@@ -28,14 +28,14 @@ internal sealed class BitCodec
         if (sign)
         {
             if (length < 3 || 65 < length)
-            { new ArgumentOutOfRangeException("length"); }
+            { throw new ArgumentOutOfRangeException("length"); }
 
             SetBitWidth(length - 1);
         }
         else
         {
             if (length < 2 || 64 < length)
-            { new ArgumentOutOfRangeException("length"); }
+            { throw new ArgumentOutOfRangeException("length"); }
 
             SetBitWidth(length);
         }
@@ -93,12 +93,12 @@ internal sealed class BitCodec
         {
             // Sign-magnitude is symmetric, so the minimum is the negated maximum magnitude, for
             // example -127, not -128.
-            this.SignedMin = -(long)ullTemp;
+            this.SignedMin = -(long)Math.Min(ullTemp, (ulong)long.MaxValue);
             // Clears the leading sign bit before decoding the positive maximum again. This only
             // works because the field starts at bit 0 of byte 0.
             bBytes[0] ^= 0x80;
             this.GetValueUll(bBytes, 0, out ullTemp, out boolMinus);
-            this.SignedMax = (long)ullTemp;
+            this.SignedMax = (long)Math.Min(ullTemp, (ulong)long.MaxValue);
             if (TraceEnabled)
             { Console.WriteLine("  lmin:0x{0:X}, lmax:0x{1:X}", this.SignedMin, this.SignedMax); }
         }
@@ -624,7 +624,7 @@ internal sealed class BitCodec
         if (start < 0)
         { throw new System.ArgumentOutOfRangeException("start", "(start)bstart < 0 or bsize < 0"); }
         if (8 < (start + this.GetBitWidth()))
-        { new ArgumentOutOfRangeException("length", "get_length Over the buffer size"); }
+        { throw new ArgumentOutOfRangeException("length", "get_length Over the buffer size"); }
         Value = 0;
         Sign = false;
         // 符号
