@@ -57,9 +57,8 @@ internal sealed class ChildRecord : IEquatable<ChildRecord>
 		// these numbers must stay fixed.
 		writer.Write(ChunkId.ALROLIA_TAG_BEGIN_SPECTRUM_DIADDA);
 		MetadataCodec.WriteOptionalField(writer, 1U, new SectionTag((byte)this.GetKind()));
-		// The threshold must be set before writing, because Value on an empty nullable throws
-		// InvalidOperationException.
-		MetadataCodec.WriteOptionalField(writer, 2U, new double?(this.GetThreshold().Value));
+		// An unset threshold is passed on as it is and written as an absent optional field.
+		MetadataCodec.WriteOptionalField(writer, 2U, this.GetThreshold());
 		MetadataCodec.WriteOptionalField(writer, 3U, this.GetPrimaryRange());
 		MetadataCodec.WriteOptionalField(writer, 4U, this.GetSecondaryRange());
 		writer.Write(ChunkId.ALROLIA_TAG_END_SPECTRUM_DIADDA);
