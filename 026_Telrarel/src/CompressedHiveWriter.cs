@@ -295,6 +295,7 @@ internal sealed partial class CompressedHiveWriter : IDisposable
     {
         FlushBuffer();
         stream.Write(data, 0, data.Length);
+        streamPosition += data.Length;
     }
 
     /// <summary>
@@ -358,7 +359,7 @@ internal sealed partial class CompressedHiveWriter : IDisposable
             // In deferred mode nothing may be flushed, so the buffer is grown by half and the
             // existing bytes are copied across. Positions recorded since BeginBlock keep their
             // meaning.
-            if (buffer.Length <= bufferPosition + count)
+            while (buffer.Length <= bufferPosition + count)
             {
                 byte[] grown = ArrayPool<byte>.Shared.Rent((int)((double)buffer.Length * 1.5));
                 buffer.CopyTo(grown, 0);
@@ -386,7 +387,7 @@ internal sealed partial class CompressedHiveWriter : IDisposable
                     await PreallocateAsync(count);
                 }
             }
-            else if (buffer.Length <= bufferPosition + count)
+            else while (buffer.Length <= bufferPosition + count)
             {
                 byte[] grown = ArrayPool<byte>.Shared.Rent((int)((double)buffer.Length * 1.5));
                 buffer.CopyTo(grown, 0);
@@ -939,8 +940,8 @@ internal sealed partial class CompressedHiveWriter : IDisposable
     {
         target[offset++] = 208;
         int[] bits = decimal.GetBits(value);
-        Buffer.BlockCopy(bits, 0, target, offset, bits.Length);
-        offset += bits.Length;
+        Buffer.BlockCopy(bits, 0, target, offset, bits.Length * 4);
+        offset += bits.Length * 4;
     }
 
     /// <summary>
@@ -1627,8 +1628,11 @@ internal sealed partial class CompressedHiveWriter : IDisposable
             keptIntensities.Add(intensities[i]);
         }
 
-        keptPositions.Add(positions[positions.Length - 1]);
-        keptIntensities.Add(intensities[intensities.Length - 1]);
+        if (positions.Length > 1)
+        {
+            keptPositions.Add(positions[positions.Length - 1]);
+            keptIntensities.Add(intensities[intensities.Length - 1]);
+        }
         return (keptPositions.ToArray(), keptIntensities.ToArray());
     }
 
@@ -3075,7 +3079,15 @@ internal sealed partial class CompressedHiveWriter : IDisposable
             return;
         }
 
-        ReleaseBuffer();
+        if (disposing)
+        {
+            ReleaseBuffer();
+        }
+        else if (buffer != null)
+        {
+            ArrayPool<byte>.Shared.Return(buffer);
+        }
+
         ReturnWorkBuffers();
         if (ownsStream)
         {
