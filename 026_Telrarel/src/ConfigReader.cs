@@ -161,10 +161,9 @@ internal sealed partial class ConfigReader
             isFunction = isAnalog = false;
             header = line;
 
-            // Checked in this order: with a case-insensitive compare both this branch and the next
-            // match any spelling of "fn", so this one always wins and the second branch is never
-            // reached.
-            if (header.StartsWith("Fn", StringComparison.CurrentCultureIgnoreCase))
+            // Checked in this order: this branch matches only the exact spelling "Fn"; any other
+            // spelling of "fn" falls through to the next branch.
+            if (header.StartsWith("Fn", StringComparison.Ordinal))
             {
               isFunction = true;
               Match functionMatch = functionRegex.Match(line);
