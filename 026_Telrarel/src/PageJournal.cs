@@ -147,10 +147,11 @@ internal sealed class PageJournal
       if (!cleared)
          return;
       // If the head already sits right after the header, the cleared entries lay past it, so
-      // truncating at the head's end is enough and the header needs no rewrite.
+      // truncating at the head's end is enough before the header is rewritten.
       if (this.HeadEntry().GetStartOffset() == this.seekPos)
       {
          bw.GetStream().SetLength(this.HeadEntry().GetStartOffset() + (long) this.HeadEntry().GetLength());
+         this.WriteHeader(bw);
          return;
       }
       // Otherwise the head is copied down to the first byte after the header and everything past
