@@ -63,7 +63,7 @@ internal sealed class Pair2<T0, T1>
   [DebuggerHidden]
   public override string ToString()
   {
-    const string format = "{ T0 = {{ {0} }}, T1 = {{ {1} }} }";
+    const string format = "{{ T0 = {{ {0} }}, T1 = {{ {1} }} }}";
     object[] args = new object[2];
     T0 firstValue = first;
     // A null component becomes a null argument, which string.Format prints as empty text.
