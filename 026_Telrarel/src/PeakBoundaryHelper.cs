@@ -40,7 +40,7 @@ internal sealed class PeakBoundaryHelper
                 {
                     growth += slope;
                     double rc = outX[ii + id - 1] + ct + growth;
-                    bool atEnd = ii + id >= inY.Count;
+                    bool atEnd = ii + id >= outY.Count;
                     double rd = atEnd ? 0 : outX[ii + id] - rc;
                     // The added position lies more than one spacing past the next real point, so
                     // the padding stops.
