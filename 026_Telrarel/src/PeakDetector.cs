@@ -116,11 +116,11 @@ private void FinalOutput(List<double> mzArrayCompact,List<double> intensityArray
 int index;int num;double num2;double num3;double num5;int num4;int num6;double actualObjectValue;for(index=0;index<mzIndiceArray.Count;index++){actualObjectValue=Statistics.Median(mzArrayCompact,mzIndiceArray[index].PositionIndex);int num8=mzIndiceArray[index].ScaleIndex;double aliquotMz=estimatedCanonicalPeakWidths[num8]*weightArray[mzIndiceArray[index].PositionIndex/2];num4=Statistics.LowerBoundIndex(mzArrayCompact,actualObjectValue-aliquotMz);num6=Statistics.UpperBoundIndex(mzArrayCompact,actualObjectValue+aliquotMz);num2=0.0;num5=0.0;num3=0.0;double mzValue=0.0;if(outputModel){for(int i=num4;i<=num6;i++){num5+=intensityArrayCompact[i];num3+=intensityArrayCompact[i]*mzArrayCompact[i];if(intensityArrayCompact[i]>=num2){num2=intensityArrayCompact[i];}}
 mzValue=num3/num5;}
 else{for(int j=num4;j<=num6;j++){if(intensityArrayCompact[j]>=num2){num2=intensityArrayCompact[j];mzValue=mzArrayCompact[j];}}}
-// A peak whose m/z equals the previous one is skipped, so the output lists can become shorter than
-// mzIndiceArray.
-if(mzArraySmoothed.Count==0||mzValue!=mzArraySmoothed.Last()){mzArraySmoothed.Add(mzValue);intensityArraySmoothed.Add(num2);}}
-// Index 0 is never removed, and removal indexes mzIndiceArray by output position, which only
-// matches while nothing was skipped above.
+// A peak whose m/z equals the previous one is skipped, and its index and model entries are dropped
+// with it so all lists stay aligned.
+if(mzArraySmoothed.Count==0||mzValue!=mzArraySmoothed.Last()){mzArraySmoothed.Add(mzValue);intensityArraySmoothed.Add(num2);}else{mzIndiceArray.RemoveAt(index);modelValueArray.RemoveAt(index);index--;}}
+// Index 0 is never removed, and removal indexes mzIndiceArray by output position, which matches
+// because skipped peaks were dropped above.
 for(index=mzArraySmoothed.Count-1;index>0;index--){if(intensityArraySmoothed[index]<2.0&&mzIndiceArray[index].ScaleIndex<1){mzArraySmoothed.RemoveAt(index);intensityArraySmoothed.RemoveAt(index);modelValueArray.RemoveAt(index);}}
 var list=(from i in Enumerable.Range(0,mzArraySmoothed.Count)
 orderby mzArraySmoothed[i]
