@@ -21,7 +21,8 @@ internal sealed class PeakDetector2 : IResultAnalyzer
     }
 
     /// <summary>
-    /// Returns every point that is no lower than each neighbour within picks points on both sides.
+    /// Returns every positive point that is no lower than each neighbour within picks points on both
+    /// sides.
     /// Empty or null input gives empty lists, and lists of unequal length throw.
     /// </summary>
     public void Analyze(IList<double> inX, IList<double> inY, out IList<double> outX, out IList<double> outY, ref IList<Peak> outInfo)
@@ -66,7 +67,7 @@ internal sealed class PeakDetector2 : IResultAnalyzer
             }
 
             //上記操作で正常データばクリアしていたら、それを採用。
-            if (ok)
+            if (ok && expandedY[center_point] > 0)
             {
                 outX.Add(expandedX[center_point]);
                 outY.Add(expandedY[center_point]);
