@@ -52,7 +52,7 @@ internal sealed class RoundTripBenchmark
         else if (typeName == ResourceLoader.GetString(1856644522))
         {
             var codec = new BitCodec(bits, true);
-            for (short value = (short)codec.GetSignedMin().Value;
+            for (short value = (short)Math.Max(codec.GetSignedMin().Value, short.MinValue);
                  value <= codec.GetSignedMax().Value && value < short.MaxValue;
                  value++)
             {
