@@ -66,6 +66,10 @@ internal static class Statistics
         }
         else
         {
+            while (index > 0 && samples[index - 1].CompareTo(query) == 0)
+            {
+                index--;
+            }
             return index;
         }
     }
