@@ -29,7 +29,7 @@ namespace Telrarel.ALROLIA.Common
 
         /// <summary>
         /// Only one observer is held, and a new subscribe replaces the old one. Disposing the
-        /// observer clears it here, so later sends are dropped.
+        /// current observer clears it here, so later sends are dropped.
         /// </summary>
         public void Subscribe(IDAObserver<T> observer)
         {
@@ -37,7 +37,8 @@ namespace Telrarel.ALROLIA.Common
             // This overwrites any OnDisposing already set on the observer.
             observer.OnDisposing = () =>
             {
-                this.ObserverDedicated = null;
+                if (ReferenceEquals(this.ObserverDedicated, observer))
+                    this.ObserverDedicated = null;
             };
         }
 
