@@ -47,9 +47,9 @@ namespace Telrarel.ALROLIA.Common
             {
                 var center_time = (StartTime.GetValueOrDefault() + EndTime.GetValueOrDefault()) / 2.0;
                 var half_width = value / 2.0;
-                // Keeps the start from going below zero by shifting the center up by half the
+                // Keeps the start from going below zero by moving the center to half the
                 // width, so start lands at zero. Center 1, width 4 gives start 0, end 4.
-                if ((center_time - half_width) < 0) center_time += half_width;
+                if ((center_time - half_width) < 0) center_time = half_width;
 
                 StartTime = center_time - half_width;
                 EndTime = center_time + half_width;
