@@ -47,7 +47,7 @@ namespace Telrarel.CommonBase
       var s = PathExtension.RawDataPathHelpers.IsStringPathSafeAsSingleByteChars(validatedPath);
       return
         s != false ?
-          (messageForOK??("Rebuild() was successful :" + string.Join("", validatedPath.Select(p =>  $"[{p.ToString()}]"))))
+          (messageForOK??("Rebuild() was successful :" + string.Join("", (validatedPath ?? new ValidatedPathStringChunk[0]).Select(p =>  $"[{p.ToString()}]"))))
           :
           ("Rebuild() has issues :" + string.Join(" / ", validatedPath
             .Where(a => a.IsIssue).Select(a => a.TContentsOrException.DataOrException().Message)) + System.Environment.NewLine + "check detailed info inside RawDataPathException.ValidatedStringPath()."
