@@ -21,13 +21,13 @@ namespace Zenronex.Abf.V2
         /// The base constructor receives center and width; this override relies on it to store them
         /// through these properties.
         /// </summary>
-        public override Double Center { get => _center; set => _center = value; }
+        public override Double Center { get => base.Center; set => base.Center = _center = value; }
 
         /// <summary>
         /// Width value of a range which is to be expressed by this instance.
         /// </summary>
         Double _width;
-        public override Double Width { get => _width; set => _width = value; }
+        public override Double Width { get => base.Width; set => base.Width = _width = value; }
 
         /// <summary>
         /// With center 10 and width 4, the bounds are 8 and 12.
