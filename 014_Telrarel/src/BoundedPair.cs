@@ -79,12 +79,11 @@ struct BoundedPair
                 && (Math.Abs(this._height - that._height) <= Math.Max(this._height, that._height) * 0.001);
     }
     /// <summary>
-    /// Hash is built from the exact bit values, so two pairs that are Equal within tolerance can
-    /// still hash differently.
+    /// Tolerant Equals is not transitive, so only a constant hash stays consistent with it.
     /// </summary>
     public override int GetHashCode()
     {
-        return this._mz.GetHashCode() ^ this._height.GetHashCode();
+        return 0;
     }
     public override string ToString()
     {

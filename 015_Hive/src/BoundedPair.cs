@@ -66,9 +66,9 @@ internal struct BoundedPair {
 			return false;
 		}
 		BoundedPair other = (BoundedPair)obj;
-		// Relative tolerances: first within one millionth, second within one thousandth. With 0
-		// values the bound is inclusive, so identical zero pairs compare equal.
-		return Math.Abs(firstValue - other.firstValue) <= firstValue * 1e-06 && Math.Abs(secondValue - other.secondValue) <= secondValue * 0.001;
+		// Relative tolerances of the larger value: first within one millionth, second within one
+		// thousandth. With 0 values the bound is inclusive, so identical zero pairs compare equal.
+		return Math.Abs(firstValue - other.firstValue) <= Math.Max(firstValue, other.firstValue) * 1e-06 && Math.Abs(secondValue - other.secondValue) <= Math.Max(secondValue, other.secondValue) * 0.001;
 	}
 
 	public override int GetHashCode() {
