@@ -425,17 +425,16 @@ internal struct TwelveBitValue : IConvertible
     }
 
     /// <summary>
-    /// Values above 255 do not fit a byte. In an unchecked context the cast keeps the low 8 bits,
-    /// so 256 becomes 0 and 4095 becomes 255.
+    /// ToByte and ToSByte throw OverflowException when the value does not fit.
     /// </summary>
     byte IConvertible.ToByte(IFormatProvider provider)
     {
-        return (byte)this.GetValue();
+        return checked((byte)this.GetValue());
     }
 
     sbyte IConvertible.ToSByte(IFormatProvider provider)
     {
-        return (sbyte)this.GetValue();
+        return checked((sbyte)this.GetValue());
     }
 
     char IConvertible.ToChar(IFormatProvider provider)

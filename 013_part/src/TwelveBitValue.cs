@@ -117,14 +117,14 @@ internal struct TwelveBitValue : IConvertible
 
     byte IConvertible.ToByte(IFormatProvider provider)
     {
-        // Values 0 to 4095 fit Int16 and larger types unchanged; byte, sbyte and char casts can
-        // truncate values above their range.
-        return (byte)GetValue();
+        // Values 0 to 4095 fit Int16 and larger types unchanged; byte and sbyte throw
+        // OverflowException when the value does not fit.
+        return checked((byte)GetValue());
     }
 
     sbyte IConvertible.ToSByte(IFormatProvider provider)
     {
-        return (sbyte)GetValue();
+        return checked((sbyte)GetValue());
     }
 
     char IConvertible.ToChar(IFormatProvider provider)

@@ -103,17 +103,16 @@ internal struct UInt12 : IConvertible
     }
 
     /// <summary>
-    /// Narrowing casts keep only the low bits. For example, 4095 converts to the byte 255 and the
-    /// sbyte -1.
+    /// ToByte and ToSByte throw OverflowException when the value does not fit.
     /// </summary>
     byte IConvertible.ToByte(IFormatProvider provider)
     {
-        return (byte)GetValue();
+        return checked((byte)GetValue());
     }
 
     sbyte IConvertible.ToSByte(IFormatProvider provider)
     {
-        return (sbyte)GetValue();
+        return checked((sbyte)GetValue());
     }
 
     char IConvertible.ToChar(IFormatProvider provider)

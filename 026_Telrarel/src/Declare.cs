@@ -206,10 +206,10 @@ internal struct BoundedUInt12 : System.IConvertible
     => GetValue();
 
     byte System.IConvertible.ToByte(System.IFormatProvider p)
-    => (byte)GetValue();
+    => checked((byte)GetValue());
 
     sbyte System.IConvertible.ToSByte(System.IFormatProvider p)
-    => (sbyte)GetValue();
+    => checked((sbyte)GetValue());
 
     char System.IConvertible.ToChar(System.IFormatProvider p)
     => (char)GetValue();

@@ -103,14 +103,13 @@ namespace Zenronex.Abf.V2 {
 
         byte IConvertible.ToByte( IFormatProvider provider )
         {
-            // An unchecked narrowing cast keeps only the low bits for values above the target's
-            // range.
-            return (byte)Value;
+            // ToByte and ToSByte throw OverflowException when the value does not fit.
+            return checked((byte)Value);
         }
 
         sbyte IConvertible.ToSByte( IFormatProvider provider )
         {
-            return (sbyte)Value;
+            return checked((sbyte)Value);
         }
 
         char IConvertible.ToChar( IFormatProvider provider )
