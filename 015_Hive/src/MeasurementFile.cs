@@ -268,9 +268,9 @@ internal sealed class MeasurementFile : IDisposable
 		do
 		{
 			int toRead = buffer.Length < remaining ? buffer.Length : (int)remaining;
-			// A zero-byte read before length is reached makes this loop spin forever, so the
-			// source must hold at least length bytes.
+			// A zero-byte read before length is reached means the source is truncated.
 			int read = source.Read(buffer, 0, toRead);
+			if (read == 0 && 0 < remaining) throw new EndOfStreamException();
 			destination.Write(buffer, 0, read);
 			remaining -= read;
 		} while (0 < remaining);
