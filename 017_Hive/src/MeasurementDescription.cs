@@ -511,7 +511,7 @@ internal sealed class MeasurementDescription
             if (legacyAttributes.TryGetValue(StringTable.aqb(-591052537), out minimumText))
             {
                 double minimum;
-                if (double.TryParse(minimumText, out minimum))
+                if (double.TryParse(minimumText, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out minimum))
                 {
                     SetMinimumValue(new double?(minimum));
                 }
@@ -524,7 +524,7 @@ internal sealed class MeasurementDescription
             if (legacyAttributes.TryGetValue(StringTable.aqb(-591052307), out maximumText))
             {
                 double maximum;
-                if (double.TryParse(maximumText, out maximum))
+                if (double.TryParse(maximumText, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out maximum))
                 {
                     SetMaximumValue(new double?(maximum));
                 }
