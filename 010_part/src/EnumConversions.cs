@@ -65,7 +65,7 @@ internal static class EnumConversions
     {
         double parsed;
         if ((quant.Description?.StartsWith(QuantValuePrefix) ?? false) &&
-            double.TryParse(quant.Description.Split(',')[0].Split('=')[1].Trim(), out parsed))
+            double.TryParse(quant.Description.Split(',')[0].Split('=')[1].Trim(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out parsed))
         {
             value = parsed;
             return true;

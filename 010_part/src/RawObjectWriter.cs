@@ -627,7 +627,7 @@ internal sealed class RawObjectWriter : RawDataWriterBase
                     // into exactly two numbers. Otherwise no mass range is written.
                     var splitTitle = simTitles[i].Substring(simTitles[i].IndexOf(AbfV2Names.ScanWindowsMiddle)).Replace(AbfV2Names.ScanWindowsMiddle, string.Empty).Replace(AbfV2Names.ScanWindowsUnit, string.Empty).Split('-');
 
-                    if (splitTitle.Length == 2 && double.TryParse(splitTitle[0], out var lo) && double.TryParse(splitTitle[1], out var high))
+                    if (splitTitle.Length == 2 && double.TryParse(splitTitle[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var lo) && double.TryParse(splitTitle[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var high))
                     {
                         ValueWriter.Set(quantVol, AbfV2Names.SimTargetLowMass, lo);
                         ValueWriter.Set(quantVol, AbfV2Names.SimTargetHighMass, high);
