@@ -96,7 +96,7 @@ namespace MassLynxRawSDK
         {
             // Unlike the other Set<T> overloads, a null value is skipped here. The set is left
             // unchanged and no exception is raised.
-            if (value != null) _massLynxParametersProvider.SetParameterValue(_parameters, (int)item, value.ToString());
+            if (value != null) _massLynxParametersProvider.SetParameterValue(_parameters, (int)item, ToText(value));
             return this;
         }
         /// <summary>
@@ -114,9 +114,9 @@ namespace MassLynxRawSDK
         /// </summary>
         public MassLynxParameters Set<T>(MassLynxScanItem item, T value)
         {
-            // Unlike the lock-mass Set<T>, numbers are formatted with the current culture; null
+            // As in the lock-mass Set<T>, numbers are formatted with the invariant culture; null
             // throws.
-            _massLynxParametersProvider.SetParameterValue(_parameters, (int)item, value.ToString());
+            _massLynxParametersProvider.SetParameterValue(_parameters, (int)item, ToText(value));
             return this;
         }
         /// <summary>
@@ -134,7 +134,7 @@ namespace MassLynxRawSDK
         /// </summary>
         public MassLynxParameters Set<T>(MassLynxHeaderItem item, T value)
         {
-            _massLynxParametersProvider.SetParameterValue(_parameters, (int)item, value.ToString());
+            _massLynxParametersProvider.SetParameterValue(_parameters, (int)item, ToText(value));
             return this;
         }
         /// <summary>
@@ -170,7 +170,7 @@ namespace MassLynxRawSDK
         /// </summary>
         public MassLynxParameters Set<T>(FunctionDefinition item, T value)
         {
-            _massLynxParametersProvider.SetParameterValue(_parameters, (int)item, value.ToString());
+            _massLynxParametersProvider.SetParameterValue(_parameters, (int)item, ToText(value));
             return this;
         }
         /// <summary>
@@ -187,7 +187,7 @@ namespace MassLynxRawSDK
         /// </summary>
         public MassLynxParameters Set<T>(AnalogParameter item, T value)
         {
-            _massLynxParametersProvider.SetParameterValue(_parameters, (int)item, value.ToString());
+            _massLynxParametersProvider.SetParameterValue(_parameters, (int)item, ToText(value));
             return this;
         }
         /// <summary>
@@ -214,7 +214,7 @@ namespace MassLynxRawSDK
         /// </summary>
         public MassLynxParameters Set<T>(CentroidParameter item, T value)
         {
-            _massLynxParametersProvider.SetParameterValue(_parameters, (int)item, value.ToString());
+            _massLynxParametersProvider.SetParameterValue(_parameters, (int)item, ToText(value));
             return this;
         }
 
@@ -349,6 +349,7 @@ namespace MassLynxRawSDK
             _massLynxParametersProvider.SetParameterValue(_parameters, item, value ? "1" : "0");
             return this;
         }
+        private static string ToText<T>(T value) => value is IFormattable f ? f.ToString(null, CultureInfo.InvariantCulture) : value.ToString();
         // Use C# destructor syntax for finalization code.
         // This destructor will run only if the Dispose method 
         // does not get called.
