@@ -8,7 +8,7 @@ internal sealed class ConverterAssemblyLoader
     private static readonly string fullFolderName = $"{"UmVpZnljcy5IaXZlLkNvbnZlcnRlci5cQmFzZQ=="}";
     private static readonly string resolverFolderName = $"{"QmFzZQ=="}";
     internal static readonly string defaultFolderName = $"{"Q29tbXVuaWNhdGlvbi5jbHI="}";
-    private static string[] subFolders = new string[] { string.Empty };
+    private static readonly System.Threading.AsyncLocal<string[]> subFolders = new System.Threading.AsyncLocal<string[]>();
     private static string secondaryPath;
 
     public ConverterAssemblyLoader()
@@ -27,12 +27,12 @@ internal sealed class ConverterAssemblyLoader
 
     internal static string[] GetSubFolders()
     {
-        return subFolders;
+        return subFolders.Value ?? new string[] { string.Empty };
     }
 
     internal static void SetSubFolders(string[] value)
     {
-        subFolders = value;
+        subFolders.Value = value;
     }
 
     internal static string GetSecondaryPath()
