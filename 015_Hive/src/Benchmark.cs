@@ -44,9 +44,9 @@ internal sealed class Benchmark
 				codec = new BitCodec(bits, false);
 				ushort ushortValue = (ushort)codec.GetMinUnsigned();
 
-				// The second bound stops the ushort counter before it wraps at 65535 when the
+				// The break below stops the ushort counter before it wraps at 65535 when the
 				// codec range is wider than 16 bits.
-				while (ushortValue <= codec.GetMaxUnsigned() && ushortValue < ushort.MaxValue)
+				while (ushortValue <= codec.GetMaxUnsigned())
 				{
 					byte[] ushortBytes = codec.Encode(ushortValue, offset, bits);
 
@@ -59,7 +59,7 @@ internal sealed class Benchmark
 
 					// Breaking at the max before incrementing avoids overflow when the max equals
 					// the type's own limit.
-					if (ushortValue == codec.GetMaxUnsigned()) break;
+					if (ushortValue == codec.GetMaxUnsigned() || ushortValue == ushort.MaxValue) break;
 					ushortValue++;
 				}
 
@@ -71,9 +71,9 @@ internal sealed class Benchmark
 				break;
 			case "high":
 				codec = new BitCodec(bits, true);
-				short shortValue = (short)codec.GetMinSigned().Value;
+				short shortValue = (short)Math.Max(codec.GetMinSigned().Value, short.MinValue);
 
-				while (shortValue <= codec.GetMaxSigned() && shortValue < short.MaxValue)
+				while (shortValue <= codec.GetMaxSigned())
 				{
 					byte[] shortBytes = codec.Encode(shortValue, offset, bits);
 
@@ -84,7 +84,7 @@ internal sealed class Benchmark
 					}
 					count++;
 
-					if (shortValue == codec.GetMaxSigned()) break;
+					if (shortValue == codec.GetMaxSigned() || shortValue == short.MaxValue) break;
 					shortValue++;
 				}
 
