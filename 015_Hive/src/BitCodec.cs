@@ -118,12 +118,12 @@ internal sealed class BitCodec
         DecodeCore(bytes, 0, out magnitude, out negative);
         if (IsSigned())
         {
-            minSigned = -(long)magnitude;
+            minSigned = -(long)Math.Min(magnitude, (ulong)long.MaxValue);
             // Clearing the sign bit in the all-ones pattern gives the positive maximum; the
             // minimum is its negation, so zero has two encodings.
             bytes[0] ^= 128;
             DecodeCore(bytes, 0, out magnitude, out negative);
-            maxSigned = (long)magnitude;
+            maxSigned = (long)Math.Min(magnitude, (ulong)long.MaxValue);
             if (verbose)
             {
                 Console.WriteLine(StringDecoder.Lookup(-1765057353), minSigned, maxSigned);
