@@ -282,6 +282,7 @@ internal sealed partial class HiveWriter : IDisposable
     {
         FlushBuffer();
         dataWriter.Write(buffer, 0, buffer.Length);
+        streamPosition += buffer.Length;
     }
 
     /// <summary>
@@ -337,12 +338,12 @@ internal sealed partial class HiveWriter : IDisposable
     {
         if (bufferArray.Length <= bufferPosition + appendingBufferSize || bufferPosition + appendingBufferSize < 0)
         {
-            // In deferred mode the contents cannot be flushed, so the array grows by half and the
-            // bytes are copied. From 256 KiB it grows to at least 384 KiB, which is enough only
-            // when the request fits inside that growth.
+            // In deferred mode the contents cannot be flushed, so the array grows by half, as often
+            // as the request needs, and the bytes are copied. From 256 KiB it grows to at least
+            // 384 KiB.
             if (deferWrites)
             {
-                if (bufferArray.Length <= bufferPosition + appendingBufferSize)
+                while (bufferArray.Length <= bufferPosition + appendingBufferSize)
                 {
                     byte[] expanded = ArrayPool<byte>.Shared.Rent((int)(bufferArray.Length * 1.5));
                     bufferArray.CopyTo(expanded, 0);
@@ -371,7 +372,7 @@ internal sealed partial class HiveWriter : IDisposable
         {
             if (deferWrites)
             {
-                if (bufferArray.Length <= bufferPosition + appendingBufferSize)
+                while (bufferArray.Length <= bufferPosition + appendingBufferSize)
                 {
                     byte[] expanded = ArrayPool<byte>.Shared.Rent((int)(bufferArray.Length * 1.5));
                     bufferArray.CopyTo(expanded, 0);
@@ -1007,8 +1008,8 @@ internal sealed partial class HiveWriter : IDisposable
         content[offset++] = 0xD0;
 
         int[] buffer = decimal.GetBits(value);
-        System.Buffer.BlockCopy(buffer, 0, content, offset, buffer.Length);
-        offset += buffer.Length;
+        System.Buffer.BlockCopy(buffer, 0, content, offset, buffer.Length * 4);
+        offset += buffer.Length * 4;
     }
 
     /// <summary>
@@ -2622,8 +2623,8 @@ internal sealed partial class HiveWriter : IDisposable
 
     /// <summary>
     /// Returns the pooled arrays and closes the stream only when this instance opened it. Runs
-    /// once; later calls return at once. When called from the finalizer, any pending flush still
-    /// goes to a stream that may already be finalized.
+    /// once; later calls return at once. From the finalizer, pending bytes are dropped rather than
+    /// flushed into a stream that may already be finalized.
     /// </summary>
     protected void DisposeCore(Boolean disposing)
     {
@@ -2632,7 +2633,14 @@ internal sealed partial class HiveWriter : IDisposable
             return;
         }
 
-        ReleaseBuffer();
+        if (disposing)
+        {
+            ReleaseBuffer();
+        }
+        else if (bufferArray != null)
+        {
+            ArrayPool<byte>.Shared.Return(this.bufferArray, false);
+        }
         ReleaseWorkBuffers();
 
         if (this.ownsStream)
