@@ -57,14 +57,14 @@ internal sealed class AdditionalCondition : IEquatable<AdditionalCondition?>
     }
 
     /// <summary>
-    /// The field numbers 1 to 4 here must match the cases in ReadFrom. A value must be set before
-    /// writing, because .Value on an empty nullable throws InvalidOperationException.
+    /// The field numbers 1 to 4 here must match the cases in ReadFrom. An unset value is written as
+    /// an absent optional field.
     /// </summary>
     public void WriteTo(AnnotationWriter writer)
     {
         writer.Write(HiveBlockKind.BeginOfAdditionalCondition);
         MeasurementHelpers.WriteField(writer, 1u, new FixedUInt((byte)this.GetKind()));
-        MeasurementHelpers.WriteField(writer, 2u, this.GetValue().Value);
+        MeasurementHelpers.WriteField(writer, 2u, this.GetValue());
         MeasurementHelpers.WriteField(writer, 3u, this.GetFirstRange());
         MeasurementHelpers.WriteField(writer, 4u, this.GetSecondRange());
         writer.Write(HiveBlockKind.EndOfAdditionalCondition);
