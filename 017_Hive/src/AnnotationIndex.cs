@@ -256,11 +256,11 @@ internal sealed class AnnotationIndex
             return;
         }
         // When the first entry already starts at dataOffset, cutting the file just after it
-        // removes every other block.
+        // removes every other block before the index is rewritten.
         if (GetFirstEntry().GetOffset() == dataOffset)
         {
             writer.GetStream().SetLength(GetFirstEntry().GetOffset() + (long)GetFirstEntry().GetLength());
-            RecordIndexIfNeeded(writer);
+            WriteIndex(writer);
             return;
         }
         if (GetFirstEntry().GetLength() > 0)
