@@ -37,6 +37,10 @@ internal static class Statistics
       return ~num;
     }
 
+    while ( num > 0 && values[ num - 1 ].CompareTo( value ) == 0 )
+    {
+      num--;
+    }
     return num;
   }
 
