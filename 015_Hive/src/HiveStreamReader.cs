@@ -160,7 +160,7 @@ internal sealed partial class HiveStreamReader : IDisposable
 
   private void EnsureBuffered(int count)
   {
-    if (this.inMemory)
+    if (this.inMemory || this.isDecompressed)
       return;
     if (this.buffer.Length < this.position + count)
       this.Seek(this.GetAbsolutePosition(), Math.Max(this.buffer.Length, count));
