@@ -34,6 +34,18 @@ public class WriterTests
     }
 
     [Fact]
+    public void DisposedWriterAndParametersAreReleasedOnce()
+    {
+        var writer = new MassLynxRawWriter(Path.Combine(Path.GetTempPath(), "mlw" + Guid.NewGuid().ToString("N") + ".raw"));
+        writer.Dispose();
+        writer.Dispose();
+        Assert.Throws<ObjectDisposedException>(() => writer.Close());
+        var parameters = new MassLynxParameters();
+        parameters.Dispose();
+        parameters.Dispose();
+    }
+
+    [Fact]
     public void SampleListAndParametersKeepTheirValues()
     {
         using var row = new MassLynxParameters().Set(MassLynxSampleListItem.FILE_NAME, "S1").Set(MassLynxSampleListItem.FILE_TEXT, "blank");
@@ -44,5 +56,7 @@ public class WriterTests
         using var list = new MassLynxSampleList();
         list.AddRow(row);
         Assert.Equal("700=S1\t701=blank\n", list.ToString());
+        using var masses = new MassLynxParameters().Set(MassLynxSampleListItem.MASS_D, "d").Set(MassLynxSampleListItem.MASS_N, "n");
+        Assert.Equal("d", masses.Get(MassLynxSampleListItem.MASS_D));
     }
 }

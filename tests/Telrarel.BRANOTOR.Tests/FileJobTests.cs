@@ -23,6 +23,7 @@ namespace Telrarel.BRANOTOR.Tests
                 Assert.Equal(2, m.FunctionCount);
                 Assert.Equal(3u, m.Header.SmryMS.ScanCount);
                 Assert.Equal(1u, m.Header.SmryMSMS.ScanCount);
+                Assert.Equal(5.0, m.Header.SmryMS.MinIntensity);
                 BRANOTOR_FunctionElem f1 = m.Functions[0];
 
                 var tic = f1.Get_TIC();
@@ -96,6 +97,12 @@ namespace Telrarel.BRANOTOR.Tests
             }
             Assert.Throws<ArgumentException>(() => BRANOTOR_FilesOperation.DeleteMeasures(b, new System.Collections.Generic.List<int> { 2 }));
             Assert.Throws<ApplicationException>(() => Data.Write(a, BRANOTOR_OUTFILE_OPTIONS.MultiMeasure, "X"));
+            Data.Write(a, BRANOTOR_OUTFILE_OPTIONS.Append, "A3");
+            Assert.Equal(new[] { "A1", "A2", "A3" }, Names(a));
+            string c = Path.Combine(dir, "c.abf");
+            Data.Write(c, BRANOTOR_OUTFILE_OPTIONS.MultiMeasure, "C1");
+            BRANOTOR_FilesOperation.AppendFile(b, c, new System.Collections.Generic.List<int> { 0 });
+            Assert.Equal(new[] { "B1", "A2" }, Names(b));
         }
 
         [Fact]

@@ -136,6 +136,36 @@ public class MzMLTests
     }
 
     [Fact]
+    public void ChromatogramOnlyRunFinalizesWithoutSpectrumStore()
+    {
+        var (session, parser, _) = Parser(Options());
+        var chromatogram = new Chromatogram();
+        chromatogram.GetBinaryDataArrays().Add(Array(CVID.MS_time_array, new[] { 0.5, 1.0 }, false, false));
+        chromatogram.GetBinaryDataArrays().Add(Array(CVID.MS_intensity_array, new[] { 3.25, 17.5 }, false, false));
+        Call(parser, "FinalizeRawData", null);
+        Call(parser, "FinalizeChromatogram", 1);
+        Call(parser, "parseChromatogram", chromatogram);
+        session.Commit();
+    }
+
+    [Fact]
+    public void PrecursorWithoutIsolationWindowKeepsSelectedIon()
+    {
+        var (session, parser, _) = Parser(Options());
+        var ms2 = Spectrum("2", 2, false, 0.2, new[] { 150.0 }, new[] { 4.0 }, false, false);
+        var precursor = new Precursor();
+        precursor.SetSelectedIons(new[] { new SelectedIon() }.ToList<SelectedIon>());
+        precursor.GetSelectedIons()[0].AddCVParam(CVID.MS_selected_ion_m_z, "445.12", CVID.CVID_Unknown);
+        precursor.SetActivation(new Activation());
+        ms2.SetPrecursors(new[] { precursor }.ToList<Precursor>());
+        Call(parser, "SetUpRawData", 1);
+        Call(parser, "parseSpectrum", ms2);
+        Call(parser, "FinalizeRawData", null);
+        var spectra = ((MzMLSession.ChannelRecord)session.GetChannelSettings(RawMSData.MsChannel)).Details;
+        Assert.Equal(445.12, spectra[1].GetOptionalOffset());
+    }
+
+    [Fact]
     public void ProfileIsCentroidedAndMsnIsOnlyCountedWhenOnlyMs1IsKept()
     {
         double[] mz = Enumerable.Range(0, 9).Select(i => 500 + i * 0.01).ToArray();

@@ -22,14 +22,15 @@ public class SciexTests
         return (measurements.Count, functions[0].Select(f => f.Name).ToList(), spectra.OrderBy(p => p.First).Select(p => p.Second).ToArray());
     }
 
-    // Job: a .wiff2 file whose two experiments (MS1 and product ion) are merged by retention time, one sample.
+    // Job: a .wiff2 file whose two experiments (MS1 and product ion) are merged by retention time, one sample; a third
+    // experiment without spectra is skipped.
     [Fact]
     public void ConvertWiff2MergesExperimentsByRetentionTime()
     {
         string src = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".wiff2");
         File.WriteAllText(src, string.Join("\n", "#WIFF2 1", "SAMPLE s1 Sample One", "USER=anna", "START=2024-05-01T10:00:00Z",
             "EXPERIMENT e1 TOFMS 1 + 1", "SPECTRUM 0.10", "100 10", "SPECTRUM 0.30", "100 30",
-            "EXPERIMENT e2 TOFMSMS 2 + 1", "SPECTRUM 0.20 445.1 35 0.5 0.5", "150 5"));
+            "EXPERIMENT e2 TOFMSMS 2 + 1", "SPECTRUM 0.20 445.1 35 0.5 0.5", "150 5", "EXPERIMENT e3 TOFMSMS 2 + 1"));
         var ms = new MemoryStream();
         var converter = new SciexWiffConverter { ConversionOptions = new RawDataDefaultConversionOptions() };
         using (var writer = new HmdFileWriter(ms, converter.ConversionOptions, false))

@@ -52,6 +52,8 @@ public class ThermoFisherTests
         string[] headers = Header.Split('\t');
         var entry = new SrmMethodTableEntry("195.1\t138\t Caffeine \t20\t1.5".Split('\t'), headers);
         Assert.Equal(("Caffeine", 195.1, 138.0, 20.0, (double?)1.5, (double?)null), (entry.Name, entry.Q1, entry.Q3, entry.CE, entry.RTstart, entry.RTstop));
+        // A column named at index 0 is read too.
+        Assert.Equal("Caffeine", new SrmMethodTableEntry("Caffeine\t195.1\t138\t20".Split('\t'), "Compound\tPrecursor (m/z)\tProduct (m/z)\tCollision Energy (V)".Split('\t')).Name);
 
         var match = Regex.Match("Caf|1|2|Neg|195.1|138|x", @"(.*)\|(.*)\|(.*)\|(.*)\|(.*)\|(.*)\|(.*)");
         var fromText = new SrmMethodTableEntry(match);

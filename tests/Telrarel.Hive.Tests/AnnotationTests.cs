@@ -59,4 +59,15 @@ public class AnnotationTests : IDisposable
         Assert.Equal(0L, Read((store, _, _) => store.GetFirstEntry().GetOffset()));
         Assert.Equal(3, Read((_, _, m) => m[0].QualAnalysisCollection[0].SpectrumCollection.Count));
     }
+
+    [Fact]
+    public void CompactingKeepsOnlyTheFileAnnotation()
+    {
+        byte[] file = [9, 8, 7];
+        Edit((store, writer, _) => store.WriteNewEntry(writer, file));
+        Edit((store, writer, _) => store.WriteExistingEntry(writer, 0, [1, 2, 3, 4, 5]));
+        Edit((store, writer, _) => store.CompactEntries(writer));
+        Assert.Equal(0L, Read((store, _, _) => store.GetEntries()[0].GetOffset()));
+        Assert.Equal(file, Read((store, reader, _) => store.GetFirstEntry().ReadSegment(reader)));
+    }
 }

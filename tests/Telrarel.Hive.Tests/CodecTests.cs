@@ -95,6 +95,20 @@ public class CodecTests
     }
 
     [Fact]
+    public void AnalysisSettingsEnabledFlagReplacesStoredCanRoute()
+    {
+        using var reader = ReaderOf(w =>
+        {
+            MeasurementHelpers.WriteField(w, 13u, true);
+            MeasurementHelpers.WriteField(w, 55u, new Dictionary<string, string> { ["CanRoute"] = "No" });
+            w.Write(HiveBlockKind.EndOfFunctionDescription);
+        });
+        var settings = new AnalysisSettings();
+        settings.ReadFrom(reader);
+        Assert.Equal("Yes", settings.GetExtraParameters()["CanRoute"]);
+    }
+
+    [Fact]
     public void OnlyMajorAndMinorDecideANewerVersion()
     {
         Assert.False(VersionHelper.IsNewerVersion(new Version(3, 6, 9), VersionHelper.GetMinimumVersion()));

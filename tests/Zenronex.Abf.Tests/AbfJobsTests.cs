@@ -133,6 +133,7 @@ namespace Zenronex.Abf.Tests
                 Assert.Equal(new List<string> { "a", "b" }, raw.ReadAnnotation());
                 Assert.Equal(1, raw.MeasurementCollection.Count);
                 raw.RemoveAnnotation();
+                Assert.Null(raw.GetAnnotationType());
             }
             using (var raw = new RawObject(file)) Assert.Null(raw.GetAnnotationType());
         }
@@ -187,6 +188,16 @@ namespace Zenronex.Abf.Tests
             var averaged = chromatogram.SlidingWindowAverage(3, SlidingWindowAverageOptions.PeakPositionAtWindowCenter).ChromatogramPointCollection;
             Assert.Equal(new[] { 3f, 2f, 3f, 1.5f }, averaged.Select(p => p.Intensity));
             Assert.Equal(new[] { 1.5f, 2f, 3f, 3.5f }, averaged.Select(p => p.Rt));
+            Assert.Equal(123.5f, new ChromatogramPoint(1, 2) { BaseXvalue = 123.5f }.BaseXvalue.Value);
+        }
+
+        [Fact]
+        public void RangesOverlappingBeyondASeparateOneAreMerged()
+        {
+            var a = new ValueRangesCollection<double>(new ValueRange<double>(1.0, 2.0), new ValueRange<double>(10.0, 12.0), new ValueRange<double>(11.0, 13.0), new ValueRange<double>(10.0, 11.0));
+            Assert.Equal(new[] { 2.0, 13.0 }, a.Select(r => r.Hi));
+            var b = new ValueRangesCollection<double>(new ValueRange<double>(1.0, 2.0), new ValueRange<double>(10.0, 12.0), new ValueRange<double>(20.0, 22.0), new ValueRange<double>(11.0, 21.0));
+            Assert.Equal(new[] { 2.0, 22.0 }, b.Select(r => r.Hi));
         }
 
         [Fact]
@@ -198,6 +209,8 @@ namespace Zenronex.Abf.Tests
             Assert.Equal(1800.0, range.Max);
             Assert.Equal(VdpPolarity.Positive, polarity);
             Assert.False(info.TryToParseFilterStr("ITMS - c ESI Full ms", out _, out _, out _));
+            Assert.True(info.TryToParseFilterStr("FTMS + c NSI Full ms2 500.00@hcd30.00 [100.0000-1000.0000]", out _, out _, out var ms2));
+            Assert.True(ms2);
 
             var abf = path("img.abf");
             File.WriteAllText(abf, "");
