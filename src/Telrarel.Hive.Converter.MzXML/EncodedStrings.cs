@@ -1,6 +1,6 @@
 /// <summary>
 /// The string table this part reads its element names, keys and messages from: the program holds
-/// the decoder as StringLookup (004_part/src/StringLookup.cs), so Resolve hands on to it.
+/// the decoder as StringLookup (src/Telrarel.Hive.Converter.Host/StringLookup.cs), so Resolve hands on to it.
 /// </summary>
 internal static class EncodedStrings
 {
