@@ -121,11 +121,11 @@ namespace Telrarel.BRANOTOR
             // An empty array passes this check and fails later in CheckConfiguration.
             if (srcPaths == null)
             {
-                throw new ArgumentException(s.dw(-859930809));
+                throw new ArgumentException(StringLookup.GetString(-859930809));
             }
             if (destPath == null || destPath == string.Empty)
             {
-                throw new ArgumentException(s.dw(-859930777));
+                throw new ArgumentException(StringLookup.GetString(-859930777));
             }
 
             // These are stored before validation, so they stay set even when the call returns an
@@ -153,7 +153,7 @@ namespace Telrarel.BRANOTOR
                 retVal.Status |= CONVERTER_STATUS_VALUES.InvalidSrcFile;
                 // retVal still holds its initial empty message here, so no separator is added
                 // before the exception text.
-                if (0 < retVal.Message.Length) { retVal.Message += s.dw(-859931001); }
+                if (0 < retVal.Message.Length) { retVal.Message += StringLookup.GetString(-859931001); }
                 retVal.Message  += nsE.Message;
 
                 return retVal;
@@ -180,114 +180,114 @@ namespace Telrarel.BRANOTOR
                 // Each option is optional and only applied when its key is present. A present key
                 // with a value of the wrong type makes the cast throw InvalidCastException, and a
                 // null value unboxed to bool throws NullReferenceException.
-                if (this.OptionParameters.ContainsKey(s.dw(-859930946)))
+                if (this.OptionParameters.ContainsKey(StringLookup.GetString(-859930946)))
                 {
                     // The cast accepts null or a boxed float only. A boxed double or int throws.
-                    clientProc.PercentIntensityCutoff = (float?)this.OptionParameters[s.dw(-859930946)];
+                    clientProc.PercentIntensityCutoff = (float?)this.OptionParameters[StringLookup.GetString(-859930946)];
                 }
 
-                if (this.OptionParameters.ContainsKey(s.dw(-859930975)))
+                if (this.OptionParameters.ContainsKey(StringLookup.GetString(-859930975)))
                 {
-                    if ((bool)this.OptionParameters[s.dw(-859930975)])
+                    if ((bool)this.OptionParameters[StringLookup.GetString(-859930975)])
                     {
                         clientProc.All_ShouldTakeOnlyFirstMeasurementFirstMS1Function = true;
                     }
                 }
 
-                if (this.OptionParameters.ContainsKey(s.dw(-859930900)))
+                if (this.OptionParameters.ContainsKey(StringLookup.GetString(-859930900)))
                 {
-                    if ((bool)this.OptionParameters[s.dw(-859930900)])
+                    if ((bool)this.OptionParameters[StringLookup.GetString(-859930900)])
                     {
                         clientProc.ABWiff_ForceToSeparateMsFunctons = true;
                     }
                 }
 
-                if (this.OptionParameters.ContainsKey(s.dw(-859931118)))
+                if (this.OptionParameters.ContainsKey(StringLookup.GetString(-859931118)))
                 {
-                    if ((bool)this.OptionParameters[s.dw(-859931118)])
+                    if ((bool)this.OptionParameters[StringLookup.GetString(-859931118)])
                     {
                         clientProc.Waters_ForceToSeparateMsFunctionsExceptTargetMonitoring = true;
                     }
                 }
 
-                if (this.OptionParameters.ContainsKey(s.dw(-859931078)))
+                if (this.OptionParameters.ContainsKey(StringLookup.GetString(-859931078)))
                 {
-                    if ((bool)this.OptionParameters[s.dw(-859931078)])
+                    if ((bool)this.OptionParameters[StringLookup.GetString(-859931078)])
                     {
                         clientProc.Waters_ForceToSeparatePosNegMsFunctions = true;
                     }
                 }
 
-                if (this.OptionParameters.ContainsKey(s.dw(-859931104)))
+                if (this.OptionParameters.ContainsKey(StringLookup.GetString(-859931104)))
                 {
-                    if ((bool)this.OptionParameters[s.dw(-859931104)])
+                    if ((bool)this.OptionParameters[StringLookup.GetString(-859931104)])
                     {
                         clientProc.Waters_ForceToSuppressMsLevelAssignmentFromCollisionEnergyForMultipleTofMsFunctions = true;
                     }
                 }
 
-                if (this.OptionParameters.ContainsKey(s.dw(-859931017)))
+                if (this.OptionParameters.ContainsKey(StringLookup.GetString(-859931017)))
                 {
-                    if ((bool)this.OptionParameters[s.dw(-859931017)])
+                    if ((bool)this.OptionParameters[StringLookup.GetString(-859931017)])
                     {
                         clientProc.Waters_ForceTentativelyAssignPolarityToDualMsFunctions = true;
                     }
                 }
 
-                if (this.OptionParameters.ContainsKey(s.dw(-859931244)) && (bool)this.OptionParameters[s.dw(-859931244)])
+                if (this.OptionParameters.ContainsKey(StringLookup.GetString(-859931244)) && (bool)this.OptionParameters[StringLookup.GetString(-859931244)])
                 {
                     clientProc.Waters_ShouldTakeOnlyFirstFunctionAsMS1 = true;
                 }
 
 
-                if (this.OptionParameters.ContainsKey(s.dw(-859931219)) && (bool)this.OptionParameters[s.dw(-859931219)])
+                if (this.OptionParameters.ContainsKey(StringLookup.GetString(-859931219)) && (bool)this.OptionParameters[StringLookup.GetString(-859931219)])
                 {
                     clientProc.Waters_DoNotEliminateReferenceMsFunctionForMSE = true;
                 }
 
-                if (this.OptionParameters.ContainsKey(s.dw(-859931137)) && (bool)this.OptionParameters[s.dw(-859931137)])
+                if (this.OptionParameters.ContainsKey(StringLookup.GetString(-859931137)) && (bool)this.OptionParameters[StringLookup.GetString(-859931137)])
                 {
                     clientProc.Waters_SkipGeneratingObviousReferenceMS = true;
                 }
 
 
-                if (this.OptionParameters.ContainsKey(s.dw(-859931368)) && (bool)this.OptionParameters[s.dw(-859931368)])
+                if (this.OptionParameters.ContainsKey(StringLookup.GetString(-859931368)) && (bool)this.OptionParameters[StringLookup.GetString(-859931368)])
                 {   //  the value is true
                     clientProc.IsOutputFileSeparateByMeasurementFunction = true;
                 }
 
 
-                if (this.OptionParameters.ContainsKey(s.dw(-859931339)) && (bool)this.OptionParameters[s.dw(-859931339)])
+                if (this.OptionParameters.ContainsKey(StringLookup.GetString(-859931339)) && (bool)this.OptionParameters[StringLookup.GetString(-859931339)])
                 {   //  the value is true
                     clientProc.UseSampleFileNameForSeparateMeasurement = true;
                 }
 
-                if (this.OptionParameters.ContainsKey(s.dw(-859931321)) && (bool)this.OptionParameters[s.dw(-859931321)])
+                if (this.OptionParameters.ContainsKey(StringLookup.GetString(-859931321)) && (bool)this.OptionParameters[StringLookup.GetString(-859931321)])
                 {   //  the value is true
                     clientProc.ShimadzuQGD_ShouldAlwaysTakeScanFunction = true;
                 }
 
-                if (this.OptionParameters.ContainsKey(s.dw(-859931292)) && (bool)this.OptionParameters[s.dw(-859931292)])
+                if (this.OptionParameters.ContainsKey(StringLookup.GetString(-859931292)) && (bool)this.OptionParameters[StringLookup.GetString(-859931292)])
                 {   //  the value is true
                     clientProc.ShimadzuIoModule_ForceToTakeCompoundChromatogramsOnly = true;
                 }
 
-                if (this.OptionParameters.ContainsKey(s.dw(-859931463)) && (bool)this.OptionParameters[s.dw(-859931463)])
+                if (this.OptionParameters.ContainsKey(StringLookup.GetString(-859931463)) && (bool)this.OptionParameters[StringLookup.GetString(-859931463)])
                 {   //  the value is true
                     clientProc.ShimadzuIoModule_ForceToTakeCentroidSpectrumPeaks = true;
                 }
 
-                if (this.OptionParameters.ContainsKey(s.dw(-859931438)) && (bool)this.OptionParameters[s.dw(-859931438)])
+                if (this.OptionParameters.ContainsKey(StringLookup.GetString(-859931438)) && (bool)this.OptionParameters[StringLookup.GetString(-859931438)])
                 {   //  the value is true
                     clientProc.ShimadzuIoModule_ShouldAlwaysTakeScanFunction = true;
                 }
 
-                if (this.OptionParameters.ContainsKey(s.dw(-859931412)) && (bool)this.OptionParameters[s.dw(-859931412)])
+                if (this.OptionParameters.ContainsKey(StringLookup.GetString(-859931412)) && (bool)this.OptionParameters[StringLookup.GetString(-859931412)])
                 {   //  the value is true
                     clientProc.ShimadzuIoModule_ShouldTreatQ3ScanAsMS1 = true;
                 }
 
-                if (this.OptionParameters.ContainsKey(s.dw(-859931636)) && (bool)this.OptionParameters[s.dw(-859931636)])
+                if (this.OptionParameters.ContainsKey(StringLookup.GetString(-859931636)) && (bool)this.OptionParameters[StringLookup.GetString(-859931636)])
                 {   //  the value is true
                     clientProc.ShimadzuIoModule_ForceToSeparateQualFuncForEachEvent = true;
                 }
@@ -295,29 +295,29 @@ namespace Telrarel.BRANOTOR
 
                 // An Undef value is treated the same as an absent key and leaves the client
                 // default in place.
-                if (this.OptionParameters.ContainsKey(s.dw(-859931553)) &&
-                    (ShimadzuIoModule.QgdChromatogramsOrderOptions)this.OptionParameters[s.dw(-859931553)] !=
+                if (this.OptionParameters.ContainsKey(StringLookup.GetString(-859931553)) &&
+                    (ShimadzuIoModule.QgdChromatogramsOrderOptions)this.OptionParameters[StringLookup.GetString(-859931553)] !=
                     ShimadzuIoModule.QgdChromatogramsOrderOptions.Undef)
                 {   //  the value is not Undef
-                    clientProc.ShimadzuIoModule_QgdChromatogramOrderOption = (ShimadzuIoModule.QgdChromatogramsOrderOptions)this.OptionParameters[s.dw(-859931553)];
+                    clientProc.ShimadzuIoModule_QgdChromatogramOrderOption = (ShimadzuIoModule.QgdChromatogramsOrderOptions)this.OptionParameters[StringLookup.GetString(-859931553)];
                 }
 
                 // A blank or whitespace-only encoding name is ignored. A non-string value makes
                 // the cast throw.
-                if (this.OptionParameters.ContainsKey(s.dw(-859931525)) &&
-                    !string.IsNullOrWhiteSpace((string)this.OptionParameters[s.dw(-859931525)]))
+                if (this.OptionParameters.ContainsKey(StringLookup.GetString(-859931525)) &&
+                    !string.IsNullOrWhiteSpace((string)this.OptionParameters[StringLookup.GetString(-859931525)]))
                 {
-                    clientProc.ShimadzuIoModule_ForceQgdStringEncodingName = (string)this.OptionParameters[s.dw(-859931525)];
+                    clientProc.ShimadzuIoModule_ForceQgdStringEncodingName = (string)this.OptionParameters[StringLookup.GetString(-859931525)];
                 }
 
 
 
                 //  RequiredFunctionType
-                if (this.OptionParameters.ContainsKey(s.dw(-859937897)) &&
-                    (BRANOTORConvert_RequiredFunctoinTypes)this.OptionParameters[s.dw(-859937897)] !=
+                if (this.OptionParameters.ContainsKey(StringLookup.GetString(-859937897)) &&
+                    (BRANOTORConvert_RequiredFunctoinTypes)this.OptionParameters[StringLookup.GetString(-859937897)] !=
                     BRANOTORConvert_RequiredFunctoinTypes.NA)
                 {   //  the value is not Undef
-                    clientProc.All_RequiredFunctionType = (BRANOTORConvert_RequiredFunctoinTypes)this.OptionParameters[s.dw(-859937897)];
+                    clientProc.All_RequiredFunctionType = (BRANOTORConvert_RequiredFunctoinTypes)this.OptionParameters[StringLookup.GetString(-859937897)];
                 }
 
 
@@ -375,7 +375,7 @@ namespace Telrarel.BRANOTOR
                 {
                     if (retVal.Message != string.Empty)
                     {
-                        retVal.Message += s.dw(-859934365);
+                        retVal.Message += StringLookup.GetString(-859934365);
                     }
                     retVal.Message += result.Message;
                 }
@@ -397,16 +397,16 @@ namespace Telrarel.BRANOTOR
         {
             if(srcFilePath == null || srcFilePath == string.Empty)
             {
-                throw new ArgumentException(s.dw(-859937860));
+                throw new ArgumentException(StringLookup.GetString(-859937860));
             }
 
             if(IsBranotorFileExtension == null || IsBranotorFileExtension == string.Empty)
             {   //  default
-                IsBranotorFileExtension = s.dw(-859933723);
+                IsBranotorFileExtension = StringLookup.GetString(-859933723);
             }
             else if(IsBranotorFileExtension[0] != '.')
             {   //  add .
-                IsBranotorFileExtension = s.dw(-859933654) + IsBranotorFileExtension;
+                IsBranotorFileExtension = StringLookup.GetString(-859933654) + IsBranotorFileExtension;
             }
 
             if(fileDirName == null || fileDirName == string.Empty)
@@ -489,7 +489,7 @@ namespace Telrarel.BRANOTOR
                 {
                     ret.Status |= CONVERTER_STATUS_VALUES.SrcFileNotFound;
                     ret.Severity = CONVERTER_STATUS_SEVERITY.Error;
-                    sb.AppendLine(s.dw(-859937827));
+                    sb.AppendLine(StringLookup.GetString(-859937827));
                 }
                 else
                 {
@@ -500,7 +500,7 @@ namespace Telrarel.BRANOTOR
                     {
                         ret.Status |= CONVERTER_STATUS_VALUES.UnknownSrcFileType;
                         ret.Severity = CONVERTER_STATUS_SEVERITY.Error;
-                        sb.AppendLine(s.dw(-859937855));
+                        sb.AppendLine(StringLookup.GetString(-859937855));
                     }
 
                     if (outOpt.IsSeparateFiles())
@@ -509,7 +509,7 @@ namespace Telrarel.BRANOTOR
                         {   //  when multiple function is not included into a file
                             ret.Status |= CONVERTER_STATUS_VALUES.InvalidDestFile;
                             ret.Severity = CONVERTER_STATUS_SEVERITY.Error;
-                            sb.AppendLine(s.dw(-859937822));
+                            sb.AppendLine(StringLookup.GetString(-859937822));
                         }
                     }
                 }
@@ -524,7 +524,7 @@ namespace Telrarel.BRANOTOR
             {
                 ret.Status |= CONVERTER_STATUS_VALUES.SrcDestSamePath;
                 ret.Severity = CONVERTER_STATUS_SEVERITY.Error;
-                sb.AppendLine(s.dw(-859938000));
+                sb.AppendLine(StringLookup.GetString(-859938000));
             }
 
 
@@ -535,14 +535,14 @@ namespace Telrarel.BRANOTOR
                 // A destination with no extension is accepted only if it matches the pattern. Any
                 // extension that is present must not be empty, a bare separator or a known
                 // raw-file extension.
-                if (ext != string.Empty || Regex.IsMatch(destPath, s.dw(-859934139)) == false)
+                if (ext != string.Empty || Regex.IsMatch(destPath, StringLookup.GetString(-859934139)) == false)
                 {   //  check ext
-                    if (ext == string.Empty || ext == s.dw(-859933654)
+                    if (ext == string.Empty || ext == StringLookup.GetString(-859933654)
                         || this.rawFileTypes.IsRawExtension(ext))
                     {
                         ret.Status |= CONVERTER_STATUS_VALUES.InvalidDestFile;
                         ret.Severity = CONVERTER_STATUS_SEVERITY.Error;
-                        sb.AppendLine(s.dw(-859937983));
+                        sb.AppendLine(StringLookup.GetString(-859937983));
                     }
                 }
 
@@ -567,7 +567,7 @@ namespace Telrarel.BRANOTOR
                     {
                         ret.Status |= CONVERTER_STATUS_VALUES.DestFileAlreadyExists;
                         ret.Severity = CONVERTER_STATUS_SEVERITY.Error;
-                        sb.AppendLine(s.dw(-859938152));
+                        sb.AppendLine(StringLookup.GetString(-859938152));
                     }
                     // Without Overwrite, an existing destination must already be a multi-measure
                     // file. This is what lets Append add to it.
@@ -575,7 +575,7 @@ namespace Telrarel.BRANOTOR
                     {
                         ret.Status |= CONVERTER_STATUS_VALUES.InvalidDestFile;
                         ret.Severity = CONVERTER_STATUS_SEVERITY.Error;
-                        sb.AppendLine(s.dw(-859938090));
+                        sb.AppendLine(StringLookup.GetString(-859938090));
                     }
                 }
 
@@ -587,7 +587,7 @@ namespace Telrarel.BRANOTOR
                 {
                     ret.Status |= CONVERTER_STATUS_VALUES.InvalidOption;
                     ret.Severity = CONVERTER_STATUS_SEVERITY.Error;
-                    sb.AppendLine(s.dw(-859938074));
+                    sb.AppendLine(StringLookup.GetString(-859938074));
                 }
             }
 

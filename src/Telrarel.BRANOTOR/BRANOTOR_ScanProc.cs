@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 
-using s = Telrarel.BRANOTOR_Strings;
 
 #endregion
 
@@ -60,7 +59,7 @@ namespace Telrarel.BRANOTOR
 			( BRANOTOR_Scan src, BRANOTOR_PEAK_TYPE type, bool isNoID ) : this ( )
 		{
 			if ( SummaryOnly )
-				throw new Exception ( s.dw(-859939076) );
+				throw new Exception ( StringLookup.GetString(-859939076) );
 
 			// src must hold a spectrum list, because a summary-only source has a null Scan and
 			// this loop throws. Spectra with no peaks are dropped, so the result can hold fewer

@@ -27,7 +27,7 @@ namespace Telrarel.BRANOTOR
             converterStatusRetval.Severity = a.Severity | b.Severity;
             // Messages are joined with a fixed separator, which is added even when one side is
             // empty or null.
-            converterStatusRetval.Message = a.Message + s.dw(-859934365) + b.Message;
+            converterStatusRetval.Message = a.Message + StringLookup.GetString(-859934365) + b.Message;
             return converterStatusRetval;
         }
     }

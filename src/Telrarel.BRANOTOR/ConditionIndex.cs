@@ -55,7 +55,7 @@ namespace Telrarel.BRANOTOR
         public int CompareTo(Object obj)
         {
             if (obj == null) return 1;
-            if (this.GetType() != obj.GetType()) { throw new ArgumentException( s.dw( -859948135), s.dw( -859948098) ); }
+            if (this.GetType() != obj.GetType()) { throw new ArgumentException( StringLookup.GetString( -859948135), StringLookup.GetString( -859948098) ); }
             ConditionIndex compare = (ConditionIndex)obj;
             // The other entry's condition number is used only when it is set (not -1) and differs;
             // equal numbers fall through to time, then loop count.

@@ -14,13 +14,13 @@ namespace Telrarel.BRANOTOR
     [DataMember]
     public string DummyTitle;
 
-    public DummyAnnotation() => this.DummyTitle = s.dw(-859932296);
+    public DummyAnnotation() => this.DummyTitle = StringLookup.GetString(-859932296);
 
     /// <summary>
     /// True only while DummyTitle still holds the constructor default.
     /// </summary>
-    public bool Check() => this.DummyTitle == s.dw(-859932296);
+    public bool Check() => this.DummyTitle == StringLookup.GetString(-859932296);
 
-    public void DUMP() => Console.WriteLine(s.dw(-859932516), (object) this.DummyTitle, (object) this.Check());
+    public void DUMP() => Console.WriteLine(StringLookup.GetString(-859932516), (object) this.DummyTitle, (object) this.Check());
   }
 }

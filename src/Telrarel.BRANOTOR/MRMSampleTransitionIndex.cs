@@ -17,11 +17,11 @@ namespace Telrarel.BRANOTOR
         /// by that position.
         /// </summary>
         protected List<MRMSampleTransitionElem> list = new List<MRMSampleTransitionElem>();
-        private Regex transitionRegex = new Regex(s.dw(-859932498));
-        private Regex sampleNameRegex = new Regex(s.dw(-859932475));
-        private Regex sampleNameAltRegex = new Regex(s.dw(-859932432));
-        private Regex compoundRegex = new Regex(s.dw(-859932641));
-        private Regex compoundAltRegex = new Regex(s.dw(-859932665));
+        private Regex transitionRegex = new Regex(StringLookup.GetString(-859932498));
+        private Regex sampleNameRegex = new Regex(StringLookup.GetString(-859932475));
+        private Regex sampleNameAltRegex = new Regex(StringLookup.GetString(-859932432));
+        private Regex compoundRegex = new Regex(StringLookup.GetString(-859932641));
+        private Regex compoundAltRegex = new Regex(StringLookup.GetString(-859932665));
 
         /// <summary>
         /// A new index refuses queries until it is marked ready.
@@ -117,7 +117,7 @@ namespace Telrarel.BRANOTOR
         protected void checkReady()
         {
             if (!this.isReady)
-                throw new Exception(s.dw(-859932618));
+                throw new Exception(StringLookup.GetString(-859932618));
         }
 
         /// <summary>

@@ -45,20 +45,4 @@ namespace Telrarel.BRANOTOR
     {
         internal const string BRANOTOR_FILE_EXT = ".abf";
     }
-
-    /// <summary>
-    /// The hidden strings of this assembly, looked up through the program's decoder.
-    /// </summary>
-    internal static class s
-    {
-        internal static string dw(int id) => Telrarel.BRANOTOR_Strings.dw(id);
-    }
-}
-
-namespace Telrarel
-{
-    internal static class BRANOTOR_Strings
-    {
-        internal static string dw(int id) => StringLookup.GetString(id);
-    }
 }

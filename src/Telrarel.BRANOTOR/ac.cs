@@ -27,8 +27,8 @@ namespace Telrarel.BRANOTOR
         /// </summary>
         private static PdsVersionEntry[] entries = {
               new PdsVersionEntry( BRANOTOR_PDS_VERSION_ID.PDS_VERSION_INIT   , string.Empty )
-            , new PdsVersionEntry( BRANOTOR_PDS_VERSION_ID.PDS_VERSION_SMPLSEL , s.dw( -859940723) )
-            , new PdsVersionEntry( BRANOTOR_PDS_VERSION_ID.PDS_VERSION_SPOTDTCT1 , s.dw( -859940734) )
+            , new PdsVersionEntry( BRANOTOR_PDS_VERSION_ID.PDS_VERSION_SMPLSEL , StringLookup.GetString( -859940723) )
+            , new PdsVersionEntry( BRANOTOR_PDS_VERSION_ID.PDS_VERSION_SPOTDTCT1 , StringLookup.GetString( -859940734) )
         } ;
         //***********************************************
         internal static BRANOTOR_PDS_VERSION_ID ToVersionId( string a )
@@ -52,7 +52,7 @@ namespace Telrarel.BRANOTOR
                     return entries[i].Name ;
                 }
             }
-            throw new ArgumentException( s.dw( -859940681) ) ;
+            throw new ArgumentException( StringLookup.GetString( -859940681) ) ;
         }
         //***********************************************
     }

@@ -40,8 +40,8 @@ internal static class BinaryTextExtensions
         {
             RawDataAccessException exc = new RawDataAccessException(
                 MessageStore.ALROLIA532003, null, null,
-                new System.ArgumentException(), StringLookup.nu(-1660143534),
-                StringLookup.nu(-1660143570), 21);
+                new System.ArgumentException(), StringLookup.GetString(-1660143534),
+                StringLookup.GetString(-1660143570), 21);
             throw exc;
         }
 

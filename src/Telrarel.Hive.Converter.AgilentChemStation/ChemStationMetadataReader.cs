@@ -61,67 +61,67 @@ internal sealed class ChemStationMetadataReader
     }
 
     /// <summary>区切り行にマッチする正規表現</summary>
-    private static readonly Regex separatorLineRegex = new Regex(StringLookup.nu(-1660148604));
+    private static readonly Regex separatorLineRegex = new Regex(StringLookup.GetString(-1660148604));
 
     /// <summary>Ms セクションのタイトル行にマッチする正規表現</summary>
-    private static readonly Regex msSectionTitleRegex = new Regex(StringLookup.nu(-1660148592));
+    private static readonly Regex msSectionTitleRegex = new Regex(StringLookup.GetString(-1660148592));
 
     /// <summary>表の見出し行にマッチする正規表現</summary>
-    private static readonly Regex tableHeaderLineRegex = new Regex(StringLookup.nu(-1660148869));
+    private static readonly Regex tableHeaderLineRegex = new Regex(StringLookup.GetString(-1660148869));
 
     /// <summary>Ms 取込情報の番号の行にマッチする正規表現</summary>
-    private static readonly Regex msEntryLineRegex = new Regex(StringLookup.nu(-1660148908));
+    private static readonly Regex msEntryLineRegex = new Regex(StringLookup.GetString(-1660148908));
 
     /// <summary>ポラリティの行にマッチする正規表現</summary>
-    private static readonly Regex polarityLineRegex = new Regex(StringLookup.nu(-1660148950));
+    private static readonly Regex polarityLineRegex = new Regex(StringLookup.GetString(-1660148950));
 
     /// <summary>範囲ブロックの開始行にマッチする正規表現</summary>
-    private static readonly Regex msRangeBlockRegex = new Regex(StringLookup.nu(-1660148982));
+    private static readonly Regex msRangeBlockRegex = new Regex(StringLookup.GetString(-1660148982));
 
     /// <summary>範囲ブロックの1行目にマッチする正規表現</summary>
-    private static readonly Regex msRangeBlockLine1Regex = new Regex(StringLookup.nu(-1660148753));
+    private static readonly Regex msRangeBlockLine1Regex = new Regex(StringLookup.GetString(-1660148753));
 
     /// <summary>範囲ブロックの2行目にマッチする正規表現</summary>
-    private static readonly Regex msRangeBlockLine2Regex = new Regex(StringLookup.nu(-1660148779));
+    private static readonly Regex msRangeBlockLine2Regex = new Regex(StringLookup.GetString(-1660148779));
 
     /// <summary>範囲ブロックの3行目にマッチする正規表現</summary>
-    private static readonly Regex msRangeBlockLine3Regex = new Regex(StringLookup.nu(-1660148805));
+    private static readonly Regex msRangeBlockLine3Regex = new Regex(StringLookup.GetString(-1660148805));
 
     /// <summary>範囲の値の行にマッチする正規表現</summary>
-    private static readonly Regex msRangeValuesRegex = new Regex(StringLookup.nu(-1660148835));
+    private static readonly Regex msRangeValuesRegex = new Regex(StringLookup.GetString(-1660148835));
 
     /// <summary>Ms 取込情報の終端行にマッチする正規表現</summary>
-    private static readonly Regex msEntryEndRegex = new Regex(StringLookup.nu(-1660149123));
+    private static readonly Regex msEntryEndRegex = new Regex(StringLookup.GetString(-1660149123));
 
     /// <summary>Dad セクションのタイトル行にマッチする正規表現</summary>
-    private static readonly Regex dadSectionTitleRegex = new Regex(StringLookup.nu(-1660149164));
+    private static readonly Regex dadSectionTitleRegex = new Regex(StringLookup.GetString(-1660149164));
 
     /// <summary>Signal 表の見出し行にマッチする正規表現</summary>
-    private static readonly Regex signalTableHeaderRegex = new Regex(StringLookup.nu(-1660149207));
+    private static readonly Regex signalTableHeaderRegex = new Regex(StringLookup.GetString(-1660149207));
 
     /// <summary>Signal 情報の行にマッチする正規表現</summary>
-    private static readonly Regex signalInfoLineRegex = new Regex(StringLookup.nu(-1660149232));
+    private static readonly Regex signalInfoLineRegex = new Regex(StringLookup.GetString(-1660149232));
 
     /// <summary>Dad セクションのタイトル行にマッチする正規表現（別形式）</summary>
-    private static readonly Regex dadSectionTitle2Regex = new Regex(StringLookup.nu(-1660149049));
+    private static readonly Regex dadSectionTitle2Regex = new Regex(StringLookup.GetString(-1660149049));
 
     /// <summary>Wavelength Range 表の見出し行にマッチする正規表現</summary>
-    private static readonly Regex wavelengthRangeLineRegex = new Regex(StringLookup.nu(-1660149035), RegexOptions.IgnoreCase);
+    private static readonly Regex wavelengthRangeLineRegex = new Regex(StringLookup.GetString(-1660149035), RegexOptions.IgnoreCase);
 
     /// <summary>無視する行にマッチする正規表現（1）</summary>
-    private static readonly Regex ignoreLineWavelengthRegex = new Regex(StringLookup.nu(-1660149099));
+    private static readonly Regex ignoreLineWavelengthRegex = new Regex(StringLookup.GetString(-1660149099));
 
     /// <summary>無視する行にマッチする正規表現（2）</summary>
-    private static readonly Regex ignoreLineBandwidthRegex = new Regex(StringLookup.nu(-1660149408));
+    private static readonly Regex ignoreLineBandwidthRegex = new Regex(StringLookup.GetString(-1660149408));
 
     /// <summary>Signal 情報の行にマッチする正規表現 Wavelength Range 用</summary>
-    private static readonly Regex signalInfoLineForWavelengthRangeRegex = new Regex(StringLookup.nu(-1660149391), RegexOptions.IgnoreCase);
+    private static readonly Regex signalInfoLineForWavelengthRangeRegex = new Regex(StringLookup.GetString(-1660149391), RegexOptions.IgnoreCase);
 
     /// <summary>BandWidth 表の見出し行にマッチする正規表現</summary>
-    private static readonly Regex bandWidthHeaderLineRegex = new Regex(StringLookup.nu(-1660149450), RegexOptions.IgnoreCase);
+    private static readonly Regex bandWidthHeaderLineRegex = new Regex(StringLookup.GetString(-1660149450), RegexOptions.IgnoreCase);
 
     /// <summary>BandWidth 情報の行にマッチする正規表現</summary>
-    private static readonly Regex bandWidthLineRegex = new Regex(StringLookup.nu(-1660149486));
+    private static readonly Regex bandWidthLineRegex = new Regex(StringLookup.GetString(-1660149486));
 
     /// <summary>
     /// ファイルパス取得処理
@@ -257,9 +257,9 @@ internal sealed class ChemStationMetadataReader
                                 // The value is tested against the positive pattern first, then the
                                 // negative one; text that matches neither is stored as
                                 // ALROLIA_POLARITY_NULL.
-                                msAcqInfo.csm(Regex.IsMatch(polarity, StringLookup.nu(-1660149257), RegexOptions.IgnoreCase)
+                                msAcqInfo.csm(Regex.IsMatch(polarity, StringLookup.GetString(-1660149257), RegexOptions.IgnoreCase)
                                     ? AlroliaPolarityTypes.Positive
-                                    : Regex.IsMatch(polarity, StringLookup.nu(-1660149256), RegexOptions.IgnoreCase)
+                                    : Regex.IsMatch(polarity, StringLookup.GetString(-1660149256), RegexOptions.IgnoreCase)
                                         ? AlroliaPolarityTypes.Negative
                                         : AlroliaPolarityTypes.NA);
                             }

@@ -27,12 +27,12 @@ internal sealed class ConversionBenchmark
         // runs.
         for (int level = 2; level <= 26; level++)
         {
-            tester.TestCompressor(StringLookup.nu(-1660142059), level, 0, 0);
-            tester.TestCompressor(StringLookup.nu(-1660142056), level, 0, 0);
-            tester.TestCompressor(StringLookup.nu(-1660141844), level, 0, 0);
-            tester.TestCompressor(StringLookup.nu(-1660141837), level, 0, 0);
-            tester.TestCompressor(StringLookup.nu(-1660141881), level, 0, 0);
-            tester.TestCompressor(StringLookup.nu(-1660141878), level, 0, 0);
+            tester.TestCompressor(StringLookup.GetString(-1660142059), level, 0, 0);
+            tester.TestCompressor(StringLookup.GetString(-1660142056), level, 0, 0);
+            tester.TestCompressor(StringLookup.GetString(-1660141844), level, 0, 0);
+            tester.TestCompressor(StringLookup.GetString(-1660141837), level, 0, 0);
+            tester.TestCompressor(StringLookup.GetString(-1660141881), level, 0, 0);
+            tester.TestCompressor(StringLookup.GetString(-1660141878), level, 0, 0);
         }
     }
 
@@ -47,7 +47,7 @@ internal sealed class ConversionBenchmark
     {
         // The expected counts are passed through to the output and the codec; RunBenchmarks always
         // passes 0 for both.
-        Console.WriteLine(StringLookup.nu(-1660141858), kind, level, expectedConsumed, expectedProduced);
+        Console.WriteLine(StringLookup.GetString(-1660141858), kind, level, expectedConsumed, expectedProduced);
 
         stopwatch.Reset();
         stopwatch.Start();
@@ -56,7 +56,7 @@ internal sealed class ConversionBenchmark
         ulong count = 0;
 
         BinaryIntegerCodec codec;
-        if (kind == StringLookup.nu(-1660142059))
+        if (kind == StringLookup.GetString(-1660142059))
         {
             codec = new BinaryIntegerCodec(level, false);
 
@@ -70,7 +70,7 @@ internal sealed class ConversionBenchmark
                 ushort ret = codec.ni(array, expectedConsumed);
                 if (i != ret)
                 {
-                    Console.WriteLine(StringLookup.nu(-1660142228), ret, i, kind);
+                    Console.WriteLine(StringLookup.GetString(-1660142228), ret, i, kind);
                 }
 
                 count++;
@@ -86,10 +86,10 @@ internal sealed class ConversionBenchmark
             // a message is printed when na returns true.
             if (codec.na(codec.mw().Value + 1UL))
             {
-                Console.WriteLine(StringLookup.nu(-1660142299), kind);
+                Console.WriteLine(StringLookup.GetString(-1660142299), kind);
             }
         }
-        else if (kind == StringLookup.nu(-1660142056))
+        else if (kind == StringLookup.GetString(-1660142056))
         {
             codec = new BinaryIntegerCodec(level, true);
 
@@ -99,7 +99,7 @@ internal sealed class ConversionBenchmark
                 short ret = codec.nj(array, expectedConsumed);
                 if (j != ret)
                 {
-                    Console.WriteLine(StringLookup.nu(-1660142228), ret, j, kind);
+                    Console.WriteLine(StringLookup.GetString(-1660142228), ret, j, kind);
                 }
 
                 count++;
@@ -113,15 +113,15 @@ internal sealed class ConversionBenchmark
             // each is cast to ulong before the call.
             if (codec.na((ulong)(codec.mz().Value - 1L)))
             {
-                Console.WriteLine(StringLookup.nu(-1660142299), kind);
+                Console.WriteLine(StringLookup.GetString(-1660142299), kind);
             }
 
             if (codec.na((ulong)(codec.my().Value + 1L)))
             {
-                Console.WriteLine(StringLookup.nu(-1660142299), kind);
+                Console.WriteLine(StringLookup.GetString(-1660142299), kind);
             }
         }
-        else if (kind == StringLookup.nu(-1660141844))
+        else if (kind == StringLookup.GetString(-1660141844))
         {
             codec = new BinaryIntegerCodec(level, false);
 
@@ -131,7 +131,7 @@ internal sealed class ConversionBenchmark
                 uint ret = codec.ng(array, expectedConsumed);
                 if (k != ret)
                 {
-                    Console.WriteLine(StringLookup.nu(-1660142228), ret, k, kind);
+                    Console.WriteLine(StringLookup.GetString(-1660142228), ret, k, kind);
                 }
 
                 count++;
@@ -143,10 +143,10 @@ internal sealed class ConversionBenchmark
 
             if (codec.na(codec.mw().Value + 1UL))
             {
-                Console.WriteLine(StringLookup.nu(-1660142299), kind);
+                Console.WriteLine(StringLookup.GetString(-1660142299), kind);
             }
         }
-        else if (kind == StringLookup.nu(-1660141837))
+        else if (kind == StringLookup.GetString(-1660141837))
         {
             codec = new BinaryIntegerCodec(level, true);
 
@@ -156,7 +156,7 @@ internal sealed class ConversionBenchmark
                 int ret = codec.nh(array, expectedConsumed);
                 if (l != ret)
                 {
-                    Console.WriteLine(StringLookup.nu(-1660142228), ret, l, kind);
+                    Console.WriteLine(StringLookup.GetString(-1660142228), ret, l, kind);
                 }
 
                 count++;
@@ -168,15 +168,15 @@ internal sealed class ConversionBenchmark
 
             if (codec.na((ulong)(codec.mz().Value - 1L)))
             {
-                Console.WriteLine(StringLookup.nu(-1660142299), kind);
+                Console.WriteLine(StringLookup.GetString(-1660142299), kind);
             }
 
             if (codec.na((ulong)(codec.my().Value + 1L)))
             {
-                Console.WriteLine(StringLookup.nu(-1660142299), kind);
+                Console.WriteLine(StringLookup.GetString(-1660142299), kind);
             }
         }
-        else if (kind == StringLookup.nu(-1660141881))
+        else if (kind == StringLookup.GetString(-1660141881))
         {
             codec = new BinaryIntegerCodec(level, false);
 
@@ -188,7 +188,7 @@ internal sealed class ConversionBenchmark
                 ulong ret = codec.ne(array, expectedConsumed);
                 if (m != ret)
                 {
-                    Console.WriteLine(StringLookup.nu(-1660142228), ret, m, kind);
+                    Console.WriteLine(StringLookup.GetString(-1660142228), ret, m, kind);
                 }
 
                 count++;
@@ -202,10 +202,10 @@ internal sealed class ConversionBenchmark
             // the value tested.
             if (codec.na(codec.mw().Value + 1UL))
             {
-                Console.WriteLine(StringLookup.nu(-1660142299), kind);
+                Console.WriteLine(StringLookup.GetString(-1660142299), kind);
             }
         }
-        else if (kind == StringLookup.nu(-1660141878))
+        else if (kind == StringLookup.GetString(-1660141878))
         {
             codec = new BinaryIntegerCodec(level, true);
 
@@ -215,7 +215,7 @@ internal sealed class ConversionBenchmark
                 long ret = codec.nf(array, expectedConsumed);
                 if (n != ret)
                 {
-                    Console.WriteLine(StringLookup.nu(-1660142228), ret, n, kind);
+                    Console.WriteLine(StringLookup.GetString(-1660142228), ret, n, kind);
                 }
 
                 count++;
@@ -229,19 +229,19 @@ internal sealed class ConversionBenchmark
             // context.
             if (codec.na((ulong)(codec.mz().Value - 1L)))
             {
-                Console.WriteLine(StringLookup.nu(-1660142299), kind);
+                Console.WriteLine(StringLookup.GetString(-1660142299), kind);
             }
 
             if (codec.na((ulong)(codec.my().Value + 1L)))
             {
-                Console.WriteLine(StringLookup.nu(-1660142299), kind);
+                Console.WriteLine(StringLookup.GetString(-1660142299), kind);
             }
         }
 
         stopwatch.Stop();
         // The elapsed time covers the whole run, including the round trips, the bound checks and
         // every console write.
-        Console.WriteLine(StringLookup.nu(-1660142325), kind, stopwatch.Elapsed, count);
+        Console.WriteLine(StringLookup.GetString(-1660142325), kind, stopwatch.Elapsed, count);
         Console.WriteLine();
     }
 }

@@ -29,7 +29,7 @@ internal static class ConverterFactory
         }
         else
         {
-            throw new HiveConversionCoreException(string.Format(StringLookup.nu(-1660143847), converter.ConversionOptions.FileFormatVersion));
+            throw new HiveConversionCoreException(string.Format(StringLookup.GetString(-1660143847), converter.ConversionOptions.FileFormatVersion));
         }
     }
 
@@ -53,7 +53,7 @@ internal static class ConverterFactory
         }
         else
         {
-            throw new HiveConversionCoreException(string.Format(StringLookup.nu(-1660143847), converter.ConversionOptions.FileFormatVersion));
+            throw new HiveConversionCoreException(string.Format(StringLookup.GetString(-1660143847), converter.ConversionOptions.FileFormatVersion));
         }
     }
 

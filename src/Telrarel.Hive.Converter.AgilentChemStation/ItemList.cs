@@ -39,6 +39,6 @@ internal sealed class ItemList
 
     public override string ToString()
     {
-        return string.Format(StringLookup.nu(-1660145116), this.GetCount());
+        return string.Format(StringLookup.GetString(-1660145116), this.GetCount());
     }
 }

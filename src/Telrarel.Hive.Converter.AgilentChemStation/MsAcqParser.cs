@@ -58,10 +58,10 @@ internal sealed class MsAcqParser
     private readonly Dictionary<int, MsAcqInfo> _ModuleInfoDict = new Dictionary<int, MsAcqInfo>();
 
     /// <summary>モジュール序数を取り出す正規表現</summary>
-    private static readonly Regex RegexModuleSeq = new Regex(StringLookup.nu(-1660148064));
+    private static readonly Regex RegexModuleSeq = new Regex(StringLookup.GetString(-1660148064));
 
     /// <summary>データ項目を取り出す正規表現</summary>
-    private static readonly Regex RegexDataItem = new Regex(StringLookup.nu(-1660148094));
+    private static readonly Regex RegexDataItem = new Regex(StringLookup.GetString(-1660148094));
 
     #endregion フィールド
 
@@ -128,7 +128,7 @@ internal sealed class MsAcqParser
                 string sLine = sr.ReadLine();
 
                 // モジュール情報の初期化
-                if (sLine.StartsWith(StringLookup.nu(-1660147819)))
+                if (sLine.StartsWith(StringLookup.GetString(-1660147819)))
                 {
                     // The same marker later closes the current section; resetting the ordinal here
                     // keeps a previous module's number from leaking into lines that carry no
@@ -139,23 +139,23 @@ internal sealed class MsAcqParser
                 // セクション開始行のチェック
 
                 // 各セクションの開始行を見つけたら、解析中のセクションを更新する。
-                if (sLine.StartsWith(StringLookup.nu(-1660148372), StringComparison.InvariantCultureIgnoreCase))
+                if (sLine.StartsWith(StringLookup.GetString(-1660148372), StringComparison.InvariantCultureIgnoreCase))
                 {
                     state = SectionKind.LcFrsm;
                 }
-                else if (sLine.StartsWith(StringLookup.nu(-1660148354), StringComparison.InvariantCultureIgnoreCase))
+                else if (sLine.StartsWith(StringLookup.GetString(-1660148354), StringComparison.InvariantCultureIgnoreCase))
                 {
                     state = SectionKind.LcModule;
                 }
-                else if (sLine.StartsWith(StringLookup.nu(-1660148402), StringComparison.InvariantCultureIgnoreCase))
+                else if (sLine.StartsWith(StringLookup.GetString(-1660148402), StringComparison.InvariantCultureIgnoreCase))
                 {
                     state = SectionKind.MsModule;
                 }
-                else if (sLine.StartsWith(StringLookup.nu(-1660148386), StringComparison.InvariantCultureIgnoreCase))
+                else if (sLine.StartsWith(StringLookup.GetString(-1660148386), StringComparison.InvariantCultureIgnoreCase))
                 {
                     state = SectionKind.MsAcqPccParam;
                 }
-                else if (sLine.StartsWith(StringLookup.nu(-1660148437), StringComparison.InvariantCultureIgnoreCase))
+                else if (sLine.StartsWith(StringLookup.GetString(-1660148437), StringComparison.InvariantCultureIgnoreCase))
                 {
                     // Both of these headers select the same section, but only this one carries a
                     // module ordinal; when the regex finds none the ordinal becomes 0.
@@ -165,31 +165,31 @@ internal sealed class MsAcqParser
                     // file read.
                     moduleSeq = ma.Success ? int.Parse(ma.Groups[1].Value) : 0;
                 }
-                else if (sLine.StartsWith(StringLookup.nu(-1660148476), StringComparison.InvariantCultureIgnoreCase))
+                else if (sLine.StartsWith(StringLookup.GetString(-1660148476), StringComparison.InvariantCultureIgnoreCase))
                 {
                     state = SectionKind.MsAcqCseInit;
                     Match ma = RegexModuleSeq.Match(sLine);
                     moduleSeq = ma.Success ? int.Parse(ma.Groups[1].Value) : 0;
                 }
-                else if (sLine.StartsWith(StringLookup.nu(-1660148472), StringComparison.InvariantCultureIgnoreCase))
+                else if (sLine.StartsWith(StringLookup.GetString(-1660148472), StringComparison.InvariantCultureIgnoreCase))
                 {
                     state = SectionKind.MsAcqMcode;
                     Match ma = RegexModuleSeq.Match(sLine);
                     moduleSeq = ma.Success ? int.Parse(ma.Groups[1].Value) : 0;
                 }
-                else if (sLine.StartsWith(StringLookup.nu(-1660148452), StringComparison.InvariantCultureIgnoreCase))
+                else if (sLine.StartsWith(StringLookup.GetString(-1660148452), StringComparison.InvariantCultureIgnoreCase))
                 {
                     state = SectionKind.MsAcqSsCurveParam;
                     Match ma = RegexModuleSeq.Match(sLine);
                     moduleSeq = ma.Success ? int.Parse(ma.Groups[1].Value) : 0;
                 }
-                else if (sLine.StartsWith(StringLookup.nu(-1660148256), StringComparison.InvariantCultureIgnoreCase))
+                else if (sLine.StartsWith(StringLookup.GetString(-1660148256), StringComparison.InvariantCultureIgnoreCase))
                 {
                     // This header only changes the section; the ordinal set by an earlier header
                     // is kept.
                     state = SectionKind.MsAcqHeader;
                 }
-                else if (sLine.StartsWith(StringLookup.nu(-1660148228), StringComparison.InvariantCultureIgnoreCase))
+                else if (sLine.StartsWith(StringLookup.GetString(-1660148228), StringComparison.InvariantCultureIgnoreCase))
                 {
                     state = SectionKind.InjInfo;
                     Match ma = RegexModuleSeq.Match(sLine);
@@ -201,15 +201,15 @@ internal sealed class MsAcqParser
                         moduleSeq = 1;
                     }
                 }
-                else if (sLine.StartsWith(StringLookup.nu(-1660148275), StringComparison.InvariantCultureIgnoreCase))
+                else if (sLine.StartsWith(StringLookup.GetString(-1660148275), StringComparison.InvariantCultureIgnoreCase))
                 {
                     state = SectionKind.RepeatingLinesMsAcqPccParam;
                 }
-                else if (sLine.StartsWith(StringLookup.nu(-1660148272), StringComparison.InvariantCultureIgnoreCase))
+                else if (sLine.StartsWith(StringLookup.GetString(-1660148272), StringComparison.InvariantCultureIgnoreCase))
                 {
                     state = SectionKind.SsAcqParam;
                 }
-                else if (sLine.StartsWith(StringLookup.nu(-1660147819), StringComparison.InvariantCultureIgnoreCase))
+                else if (sLine.StartsWith(StringLookup.GetString(-1660147819), StringComparison.InvariantCultureIgnoreCase))
                 {
                     state = SectionKind.Normal;
                 }
@@ -286,24 +286,24 @@ internal sealed class MsAcqParser
         // This key mixes polarity and mode in one value, so both are tested by regex and each can
         // be stored independently; a value matching neither stays Unknown or None and is ignored
         // when stored.
-        if (string.Compare(type, StringLookup.nu(-1660148299), true) == 0)
+        if (string.Compare(type, StringLookup.GetString(-1660148299), true) == 0)
         {
             AlroliaPolarityTypes polarity = AlroliaPolarityTypes.NA;
-            if (Regex.IsMatch(value, StringLookup.nu(-1660148352), RegexOptions.IgnoreCase))
+            if (Regex.IsMatch(value, StringLookup.GetString(-1660148352), RegexOptions.IgnoreCase))
             {
                 polarity = AlroliaPolarityTypes.Positive;
             }
-            else if (Regex.IsMatch(value, StringLookup.nu(-1660148342), RegexOptions.IgnoreCase))
+            else if (Regex.IsMatch(value, StringLookup.GetString(-1660148342), RegexOptions.IgnoreCase))
             {
                 polarity = AlroliaPolarityTypes.Negative;
             }
 
             MsAcqModes modes = MsAcqModes.None;
-            if (Regex.IsMatch(value, StringLookup.nu(-1660148324), RegexOptions.IgnoreCase))
+            if (Regex.IsMatch(value, StringLookup.GetString(-1660148324), RegexOptions.IgnoreCase))
             {
                 modes = MsAcqModes.Scan;
             }
-            else if (Regex.IsMatch(value, StringLookup.nu(-1660148639), RegexOptions.IgnoreCase))
+            else if (Regex.IsMatch(value, StringLookup.GetString(-1660148639), RegexOptions.IgnoreCase))
             {
                 modes = MsAcqModes.SIM;
             }
@@ -311,26 +311,26 @@ internal sealed class MsAcqParser
             SetMassSpectrometerInfo(moduleSeq, PropertyKind.Polarity, polarity);
             SetMassSpectrometerInfo(moduleSeq, PropertyKind.SampleData, modes);
         }
-        else if (string.Compare(type, StringLookup.nu(-1660148629), true) == 0)
+        else if (string.Compare(type, StringLookup.GetString(-1660148629), true) == 0)
         {
             // Only exact, case-sensitive matches count here, unlike the key names, which are
             // compared ignoring case.
-            MsAcqModes modes = value == StringLookup.nu(-1660148616) ? MsAcqModes.SIM
-                : value == StringLookup.nu(-1660148672) ? MsAcqModes.Scan
+            MsAcqModes modes = value == StringLookup.GetString(-1660148616) ? MsAcqModes.SIM
+                : value == StringLookup.GetString(-1660148672) ? MsAcqModes.Scan
                 : MsAcqModes.None;
             SetMassSpectrometerInfo(moduleSeq, PropertyKind.SampleData, modes);
         }
-        else if (string.Compare(type, StringLookup.nu(-1660148664), true) == 0)
+        else if (string.Compare(type, StringLookup.GetString(-1660148664), true) == 0)
         {
-            bool msEnabled = value == StringLookup.nu(-1660148616);
+            bool msEnabled = value == StringLookup.GetString(-1660148616);
             SetMassSpectrometerInfo(moduleSeq, PropertyKind.MsEnabled, msEnabled);
         }
-        else if (string.Compare(type, StringLookup.nu(-1660145342), true) == 0)
+        else if (string.Compare(type, StringLookup.GetString(-1660145342), true) == 0)
         {
             // The same two literals are reused with the opposite meaning for polarity: the one
             // that means SIM above means negative here.
-            AlroliaPolarityTypes polarity = value == StringLookup.nu(-1660148616) ? AlroliaPolarityTypes.Negative
-                : value == StringLookup.nu(-1660148672) ? AlroliaPolarityTypes.Positive
+            AlroliaPolarityTypes polarity = value == StringLookup.GetString(-1660148616) ? AlroliaPolarityTypes.Negative
+                : value == StringLookup.GetString(-1660148672) ? AlroliaPolarityTypes.Positive
                 : AlroliaPolarityTypes.NA;
             SetMassSpectrometerInfo(moduleSeq, PropertyKind.Polarity, polarity);
         }
@@ -354,14 +354,14 @@ internal sealed class MsAcqParser
         string text = ma.Groups[4].Value;
         // Unlike AnalyzeMsModule, the key name is taken from group 1 here, and the module ordinal
         // comes from the section header rather than the line.
-        if (string.Compare(type, StringLookup.nu(-1660148700), true) == 0)
+        if (string.Compare(type, StringLookup.GetString(-1660148700), true) == 0)
         {
             // -1 marks a value that did not parse; the negative check when storing drops it, so an
             // earlier valid time is kept.
             double value = double.TryParse(text, out double val) ? val : -1;
             SetMassSpectrometerInfo(moduleSeq, PropertyKind.RepeatingTime, value);
         }
-        else if (string.Compare(type, StringLookup.nu(-1660148683), true) == 0)
+        else if (string.Compare(type, StringLookup.GetString(-1660148683), true) == 0)
         {
             double value = double.TryParse(text, out double val) ? val : -1;
             SetMassSpectrometerInfo(moduleSeq, PropertyKind.MinCycleTime, value);
@@ -381,7 +381,7 @@ internal sealed class MsAcqParser
         if (module == 0)
         {
             var exception = new RawDataAccessException(MessageStore.ALROLIA532005, null, null,
-                new ArgumentException(), StringLookup.nu(-1660148731), StringLookup.nu(-1660148708), 170);
+                new ArgumentException(), StringLookup.GetString(-1660148731), StringLookup.GetString(-1660148708), 170);
             throw exception;
         }
         else if (!this.GetAcqInfos().ContainsKey(module))

@@ -16,16 +16,16 @@ internal sealed class ReportLocator
     {
         // The file directly in the folder is tried first; the subfolder copy is read only when
         // that file is absent.
-        if (File.Exists(Path.Combine(folderPath, StringLookup.nu(-1660146542))))
+        if (File.Exists(Path.Combine(folderPath, StringLookup.GetString(-1660146542))))
         {
-            reader = new ChemStationMetadataReader(Path.Combine(folderPath, StringLookup.nu(-1660146542)));
+            reader = new ChemStationMetadataReader(Path.Combine(folderPath, StringLookup.GetString(-1660146542)));
             return;
         }
 
         // When neither location has the file, reader stays null and GetReader returns null.
-        if (Directory.Exists(Path.Combine(folderPath, StringLookup.nu(-1660146438))) && File.Exists(Path.Combine(folderPath, StringLookup.nu(-1660146438), StringLookup.nu(-1660146542))))
+        if (Directory.Exists(Path.Combine(folderPath, StringLookup.GetString(-1660146438))) && File.Exists(Path.Combine(folderPath, StringLookup.GetString(-1660146438), StringLookup.GetString(-1660146542))))
         {
-            reader = new ChemStationMetadataReader(Path.Combine(folderPath, StringLookup.nu(-1660146438), StringLookup.nu(-1660146542)));
+            reader = new ChemStationMetadataReader(Path.Combine(folderPath, StringLookup.GetString(-1660146438), StringLookup.GetString(-1660146542)));
         }
     }
 

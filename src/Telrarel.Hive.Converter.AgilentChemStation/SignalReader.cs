@@ -45,7 +45,7 @@ internal sealed class Pair<T0, T1>
     [DebuggerHidden]
     public override string ToString()
     {
-        string format = StringLookup.nu(-1660143804);
+        string format = StringLookup.GetString(-1660143804);
         object[] arguments = new object[2];
         // A null member goes in as null and is formatted as empty text.
         arguments[0] = first != null ? first.ToString() : null;

@@ -17,7 +17,7 @@ internal class XmlConfigBase
     {
         var root = element.Document?.Root;
         if (root == null) return Namespace;
-        return root.Attribute(StringLookup.nu(-1660148145))?.Value ?? StringLookup.nu(-1660148141);
+        return root.Attribute(StringLookup.GetString(-1660148145))?.Value ?? StringLookup.GetString(-1660148141);
     }
 
     protected XmlConfigBase(string path)
@@ -25,7 +25,7 @@ internal class XmlConfigBase
         this.document = XDocument.Load(path);
         // Takes the namespace from an attribute on the root; a missing root or attribute falls
         // back to a fixed namespace.
-        Namespace = this.document.Document.Root?.Attribute(StringLookup.nu(-1660148145))?.Value ?? StringLookup.nu(-1660148141);
+        Namespace = this.document.Document.Root?.Attribute(StringLookup.GetString(-1660148145))?.Value ?? StringLookup.GetString(-1660148141);
     }
 
     internal static class RecordParser
@@ -36,7 +36,7 @@ internal class XmlConfigBase
         /// </summary>
         internal static XmlItem[][] ParseRecords(XElement element)
         {
-            var records = element.Descendants(GetNamespace(element) + StringLookup.nu(-1660147892));
+            var records = element.Descendants(GetNamespace(element) + StringLookup.GetString(-1660147892));
             if (records == null)
             {
                 return null;
@@ -60,7 +60,7 @@ internal class XmlConfigBase
 
         private static XmlItem[] ParseItems(XElement record)
         {
-            var elements = record.Descendants(GetNamespace(record) + StringLookup.nu(-1660143479));
+            var elements = record.Descendants(GetNamespace(record) + StringLookup.GetString(-1660143479));
             if (elements == null)
             {
                 return null;
@@ -80,7 +80,7 @@ internal class XmlConfigBase
         /// </summary>
         private static bool IsMeasurementItem(XmlItem item)
         {
-            return (string.Equals(item.GetKind(), StringLookup.nu(-1660143463), StringComparison.InvariantCultureIgnoreCase) || string.Equals(item.GetCategory(), StringLookup.nu(-1660147857), StringComparison.InvariantCultureIgnoreCase)) && string.Equals(item.GetValueText(), StringLookup.nu(-1660142616), StringComparison.InvariantCultureIgnoreCase);
+            return (string.Equals(item.GetKind(), StringLookup.GetString(-1660143463), StringComparison.InvariantCultureIgnoreCase) || string.Equals(item.GetCategory(), StringLookup.GetString(-1660147857), StringComparison.InvariantCultureIgnoreCase)) && string.Equals(item.GetValueText(), StringLookup.GetString(-1660142616), StringComparison.InvariantCultureIgnoreCase);
         }
     }
 
@@ -97,11 +97,11 @@ internal class XmlConfigBase
         protected internal XmlItem(XElement element)
         {
             // Only the local name is checked, so an item element from any namespace is accepted.
-            if (element.Name.LocalName != StringLookup.nu(-1660143479)) throw new RawDataAccessException(MessageStore.ALROLIA532004, (Exception)null, (string)null, new ArgumentException(StringLookup.nu(-1660147882) + element.Name.LocalName), StringLookup.nu(-1660147913), StringLookup.nu(-1660147909), 32);
-            var kindElement = element.Element(GetNamespace(element) + StringLookup.nu(-1660147808));
-            var categoryElement = element.Element(GetNamespace(element) + StringLookup.nu(-1660147787));
-            var unitElement = element.Element(GetNamespace(element) + StringLookup.nu(-1660147780));
-            var valueElement = element.Element(GetNamespace(element) + StringLookup.nu(-1660147839));
+            if (element.Name.LocalName != StringLookup.GetString(-1660143479)) throw new RawDataAccessException(MessageStore.ALROLIA532004, (Exception)null, (string)null, new ArgumentException(StringLookup.GetString(-1660147882) + element.Name.LocalName), StringLookup.GetString(-1660147913), StringLookup.GetString(-1660147909), 32);
+            var kindElement = element.Element(GetNamespace(element) + StringLookup.GetString(-1660147808));
+            var categoryElement = element.Element(GetNamespace(element) + StringLookup.GetString(-1660147787));
+            var unitElement = element.Element(GetNamespace(element) + StringLookup.GetString(-1660147780));
+            var valueElement = element.Element(GetNamespace(element) + StringLookup.GetString(-1660147839));
             if (kindElement != null)
             {
                 this.kind = kindElement.Value;
@@ -175,7 +175,7 @@ internal class XmlConfigBase
 
         public override string ToString()
         {
-            return StringLookup.nu(-1660147819) + this.GetCategory() + StringLookup.nu(-1660147811) + this.GetKind() + StringLookup.nu(-1660148124) + this.GetValueText() + StringLookup.nu(-1660148114) + this.GetUnit() + StringLookup.nu(-1660148111);
+            return StringLookup.GetString(-1660147819) + this.GetCategory() + StringLookup.GetString(-1660147811) + this.GetKind() + StringLookup.GetString(-1660148124) + this.GetValueText() + StringLookup.GetString(-1660148114) + this.GetUnit() + StringLookup.GetString(-1660148111);
         }
 
     }
@@ -191,10 +191,10 @@ internal class XmlConfigBase
         private readonly XElement element;
         protected internal XmlSection(XElement element)
         {
-            if (element.Name.LocalName != StringLookup.nu(-1660148103)) throw new RawDataAccessException(MessageStore.ALROLIA532004, (Exception)null, (string)null, new ArgumentException(StringLookup.nu(-1660147882) + element.Name.LocalName), StringLookup.nu(-1660147913), StringLookup.nu(-1660147909), 57);
+            if (element.Name.LocalName != StringLookup.GetString(-1660148103)) throw new RawDataAccessException(MessageStore.ALROLIA532004, (Exception)null, (string)null, new ArgumentException(StringLookup.GetString(-1660147882) + element.Name.LocalName), StringLookup.GetString(-1660147913), StringLookup.GetString(-1660147909), 57);
             this.element = element;
-            var nameElement = element.Element(GetNamespace(element) + StringLookup.nu(-1660147808));
-            var textElement = element.Element(GetNamespace(element) + StringLookup.nu(-1660147787));
+            var nameElement = element.Element(GetNamespace(element) + StringLookup.GetString(-1660147808));
+            var textElement = element.Element(GetNamespace(element) + StringLookup.GetString(-1660147787));
             if (nameElement != null)
             {
                 this.name = nameElement.Value;
@@ -238,7 +238,7 @@ internal class XmlConfigBase
 
         public override string ToString()
         {
-            return StringLookup.nu(-1660147819) + this.GetText() + StringLookup.nu(-1660147811) + this.GetName();
+            return StringLookup.GetString(-1660147819) + this.GetText() + StringLookup.GetString(-1660147811) + this.GetName();
         }
 
     }
@@ -259,16 +259,16 @@ internal sealed class ChannelInfo
     private readonly double? upperLimit;
     internal ChannelInfo(XmlConfigBase.XmlItem[] items)
     {
-        this.label = items.FirstOrDefault(item => string.Equals(item.GetKind(), StringLookup.nu(-1660142773), StringComparison.InvariantCultureIgnoreCase))?.GetValueText();
+        this.label = items.FirstOrDefault(item => string.Equals(item.GetKind(), StringLookup.GetString(-1660142773), StringComparison.InvariantCultureIgnoreCase))?.GetValueText();
         // A bound that is missing or does not parse becomes 0. The limits below stay null in that
         // case.
-        this.lowerBound = items.FirstOrDefault(item => string.Equals(item.GetKind(), StringLookup.nu(-1660142754), StringComparison.InvariantCultureIgnoreCase))?.GetNumericValue() ?? default(double);
-        this.upperBound = items.FirstOrDefault(item => string.Equals(item.GetKind(), StringLookup.nu(-1660142807), StringComparison.InvariantCultureIgnoreCase))?.GetNumericValue() ?? default(double);
+        this.lowerBound = items.FirstOrDefault(item => string.Equals(item.GetKind(), StringLookup.GetString(-1660142754), StringComparison.InvariantCultureIgnoreCase))?.GetNumericValue() ?? default(double);
+        this.upperBound = items.FirstOrDefault(item => string.Equals(item.GetKind(), StringLookup.GetString(-1660142807), StringComparison.InvariantCultureIgnoreCase))?.GetNumericValue() ?? default(double);
         // Enabled only when the value text equals the same marker IsMeasurementItem tests for. A
         // missing item gives false.
-        this.enabled = string.Equals(items.FirstOrDefault(item => string.Equals(item.GetKind(), StringLookup.nu(-1660142791), StringComparison.InvariantCultureIgnoreCase))?.GetValueText() ?? string.Empty, StringLookup.nu(-1660142616), StringComparison.InvariantCultureIgnoreCase);
-        this.lowerLimit = items.FirstOrDefault(item => string.Equals(item.GetKind(), StringLookup.nu(-1660142834), StringComparison.InvariantCultureIgnoreCase))?.GetNumericValue();
-        this.upperLimit = items.FirstOrDefault(item => string.Equals(item.GetKind(), StringLookup.nu(-1660142823), StringComparison.InvariantCultureIgnoreCase))?.GetNumericValue();
+        this.enabled = string.Equals(items.FirstOrDefault(item => string.Equals(item.GetKind(), StringLookup.GetString(-1660142791), StringComparison.InvariantCultureIgnoreCase))?.GetValueText() ?? string.Empty, StringLookup.GetString(-1660142616), StringComparison.InvariantCultureIgnoreCase);
+        this.lowerLimit = items.FirstOrDefault(item => string.Equals(item.GetKind(), StringLookup.GetString(-1660142834), StringComparison.InvariantCultureIgnoreCase))?.GetNumericValue();
+        this.upperLimit = items.FirstOrDefault(item => string.Equals(item.GetKind(), StringLookup.GetString(-1660142823), StringComparison.InvariantCultureIgnoreCase))?.GetNumericValue();
     }
 
     internal string GetLabel()
@@ -283,8 +283,8 @@ internal sealed class ChannelInfo
     /// </summary>
     internal string GetNormalizedLabel()
     {
-        if (this.GetLabel() == null || !Regex.IsMatch(this.GetLabel(), StringLookup.nu(-1660142606))) return this.GetLabel();
-        return Regex.Replace(this.GetLabel(), StringLookup.nu(-1660142653), match => match.Groups[1].Value);
+        if (this.GetLabel() == null || !Regex.IsMatch(this.GetLabel(), StringLookup.GetString(-1660142606))) return this.GetLabel();
+        return Regex.Replace(this.GetLabel(), StringLookup.GetString(-1660142653), match => match.Groups[1].Value);
     }
 
     internal double GetLowerBound()
@@ -326,7 +326,7 @@ internal sealed class ChannelInfo
     public override string ToString()
     {
         // Limits are appended only for enabled channels. A null limit formats as empty text.
-        return string.Format(StringLookup.nu(-1660142625), this.GetNormalizedLabel(), this.GetLowerBound(), this.GetUpperBound()) + (this.IsEnabled() ? string.Format(StringLookup.nu(-1660142667), this.GetLowerLimit(), this.GetUpperLimit()) : string.Empty);
+        return string.Format(StringLookup.GetString(-1660142625), this.GetNormalizedLabel(), this.GetLowerBound(), this.GetUpperBound()) + (this.IsEnabled() ? string.Format(StringLookup.GetString(-1660142667), this.GetLowerLimit(), this.GetUpperLimit()) : string.Empty);
     }
 
 }
@@ -469,7 +469,7 @@ internal struct TwelveBitValue : IConvertible
 
     string IConvertible.ToString(IFormatProvider provider)
     {
-        return string.Format(provider, StringLookup.nu(-1660145140), this.GetValue());
+        return string.Format(provider, StringLookup.GetString(-1660145140), this.GetValue());
     }
 
     /// <summary>

@@ -100,7 +100,7 @@ if (!string.IsNullOrEmpty(GetLabel()))
 // The label is stored only when no channel has a detector.
 if (result.avr().All(channel => channel.bae() == null))
 {
-result.avn().Add(StringLookup.bhz(-72661704), GetLabel());
+result.avn().Add(StringLookup.GetString(-72661704), GetLabel());
 }
 
 }

@@ -135,7 +135,7 @@ internal abstract class ConversionReaderBase : IDisposable
         writer.__n133e244e2fa31aceab0b9641(this.GetProductCount());
         // Counts are written before this check, so the sink has already received them when the
         // all-zero case throws.
-        if ((this.GetMs1Count()) + (this.GetMs2Count()) + (this.GetPrecursorCount()) + (this.GetProductCount()) == 0) { throw new RawDataAccessException(MessageStore.ALROLIA001015, null, null, null, StringLookup.bhz(-72654566), StringLookup.bhz(-72654472), 109); }
+        if ((this.GetMs1Count()) + (this.GetMs2Count()) + (this.GetPrecursorCount()) + (this.GetProductCount()) == 0) { throw new RawDataAccessException(MessageStore.ALROLIA001015, null, null, null, StringLookup.GetString(-72654566), StringLookup.GetString(-72654472), 109); }
     }
 
     /// <summary>

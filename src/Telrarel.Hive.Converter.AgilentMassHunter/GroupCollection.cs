@@ -40,7 +40,7 @@ return GetGroups().Concat(other.GetGroups()).ToList();
 public override string ToString()
 {
 string format;
-format = StringLookup.bhz(-72661686);
+format = StringLookup.GetString(-72661686);
 
 object count;
 count = GetGroupCount();

@@ -72,19 +72,19 @@ if (reader.NodeType == XmlNodeType.Element)
 {
 name = reader.LocalName;
 
-if (name == StringLookup.bhz(-72656254))
+if (name == StringLookup.GetString(-72656254))
 {
 inBlock = true;
 }
-else if (name == StringLookup.bhz(-72656240))
+else if (name == StringLookup.GetString(-72656240))
 {
 inGroup = true;
 }
-else if (name == StringLookup.bhz(-72656282))
+else if (name == StringLookup.GetString(-72656282))
 {
 inEntry = true;
 }
-else if (name == StringLookup.bhz(-72656268))
+else if (name == StringLookup.GetString(-72656268))
 {
 inSegment = true;
 }
@@ -95,7 +95,7 @@ name = reader.LocalName;
 
 // Closing a block or segment clears both carried values, so the next one never inherits numbers
 // from its sibling.
-if (name == StringLookup.bhz(-72656254))
+if (name == StringLookup.GetString(-72656254))
 {
 secondaryValue = null;
 primaryValue = secondaryValue;
@@ -103,16 +103,16 @@ blockNumber = 0;
 inBlock = false;
 blockFlag = null;
 }
-else if (name == StringLookup.bhz(-72656240))
+else if (name == StringLookup.GetString(-72656240))
 {
 groupNumber = 0;
 inGroup = false;
 }
-else if (name == StringLookup.bhz(-72656282))
+else if (name == StringLookup.GetString(-72656282))
 {
 inEntry = false;
 }
-else if (name == StringLookup.bhz(-72656268))
+else if (name == StringLookup.GetString(-72656268))
 {
 secondaryValue = null;
 primaryValue = secondaryValue;
@@ -128,7 +128,7 @@ continue;
 
 name = reader.LocalName;
 
-if (name == StringLookup.bhz(-72656320))
+if (name == StringLookup.GetString(-72656320))
 {
 int number = 0;
 
@@ -156,7 +156,7 @@ segment.adu(segmentNumber = number);
 }
 }
 }
-else if (name == StringLookup.bhz(-72656292))
+else if (name == StringLookup.GetString(-72656292))
 {
 double value;
 
@@ -170,7 +170,7 @@ segment.adw(value);
 }
 }
 }
-else if (name == StringLookup.bhz(-72656340))
+else if (name == StringLookup.GetString(-72656340))
 {
 double value;
 
@@ -184,7 +184,7 @@ segment.ady(value);
 }
 }
 }
-else if (name == StringLookup.bhz(-72656282))
+else if (name == StringLookup.GetString(-72656282))
 {
 entry = new ScanEntry();
 entries.Add(entry);
@@ -197,7 +197,7 @@ if (blockFlag.HasValue)
 entry.brn(blockFlag.Value);
 }
 }
-else if (name == StringLookup.bhz(-72656268))
+else if (name == StringLookup.GetString(-72656268))
 {
 // A segment starts from the current carried values. Its own child elements can overwrite them
 // afterwards.
@@ -207,7 +207,7 @@ created.adw(primaryValue);
 created.ady(secondaryValue);
 segment = created;
 }
-else if (name == StringLookup.bhz(-72656322))
+else if (name == StringLookup.GetString(-72656322))
 {
 bool flag;
 
@@ -224,24 +224,24 @@ if (inEntry)
 {
 name = reader.LocalName;
 
-if (name == StringLookup.bhz(-72656372))
+if (name == StringLookup.GetString(-72656372))
 {
 entry.bqj(reader.ReadString());
 }
-else if (name == StringLookup.bhz(-72656365))
+else if (name == StringLookup.GetString(-72656365))
 {
 // Unparsable text stores 0 here. Several other fields keep their previous value instead.
 double value = 0d;
 double.TryParse(reader.ReadString(), out value);
 entry.bql(value);
 }
-else if (name == StringLookup.bhz(-72656414))
+else if (name == StringLookup.GetString(-72656414))
 {
 double value = 0d;
 double.TryParse(reader.ReadString(), out value);
 entry.bqn(value);
 }
-else if (name == StringLookup.bhz(-72656387))
+else if (name == StringLookup.GetString(-72656387))
 {
 double value;
 
@@ -250,7 +250,7 @@ if (double.TryParse(reader.ReadString(), out value))
 entry.bqp(value);
 }
 }
-else if (name == StringLookup.bhz(-72656435))
+else if (name == StringLookup.GetString(-72656435))
 {
 double value;
 
@@ -259,7 +259,7 @@ if (double.TryParse(reader.ReadString(), out value))
 entry.bqr(value);
 }
 }
-else if (name == StringLookup.bhz(-72656419))
+else if (name == StringLookup.GetString(-72656419))
 {
 double value;
 
@@ -268,7 +268,7 @@ if (double.TryParse(reader.ReadString(), out value))
 entry.bqt(value);
 }
 }
-else if (name == StringLookup.bhz(-72656477))
+else if (name == StringLookup.GetString(-72656477))
 {
 double value;
 
@@ -277,25 +277,25 @@ if (double.TryParse(reader.ReadString(), out value))
 entry.bqv(value);
 }
 }
-else if (name == StringLookup.bhz(-72656463))
+else if (name == StringLookup.GetString(-72656463))
 {
 double value = 0d;
 double.TryParse(reader.ReadString(), out value);
 entry.bqx(value);
 }
-else if (name == StringLookup.bhz(-72656485))
+else if (name == StringLookup.GetString(-72656485))
 {
 double value = 0d;
 double.TryParse(reader.ReadString(), out value);
 entry.brb(value);
 }
-else if (name == StringLookup.bhz(-72656489))
+else if (name == StringLookup.GetString(-72656489))
 {
 bool value = false;
 bool.TryParse(reader.ReadString(), out value);
 entry.brd(value);
 }
-else if (name == StringLookup.bhz(-72656544))
+else if (name == StringLookup.GetString(-72656544))
 {
 double value;
 
@@ -306,7 +306,7 @@ entry.brl(value);
 }
 }
 
-if (inSegment && reader.LocalName == StringLookup.bhz(-72656526))
+if (inSegment && reader.LocalName == StringLookup.GetString(-72656526))
 {
 int point;
 
@@ -333,15 +333,15 @@ SetItems(entries.Where(item => item.brm() != false).OrderBy(item => item.bqy()).
 }
 internal void PrintItems()
 {
-Console.WriteLine(StringLookup.bhz(-72656570));
+Console.WriteLine(StringLookup.GetString(-72656570));
 
 foreach (ScanEntry entry in GetItems())
 {
 Console.WriteLine(entry.ToString());
 }
 
-Console.WriteLine(StringLookup.bhz(-72656596), GetItems().Count);
-Console.Write(StringLookup.bhz(-72656615));
+Console.WriteLine(StringLookup.GetString(-72656596), GetItems().Count);
+Console.Write(StringLookup.GetString(-72656615));
 // Blocks until a line is read from the console.
 Console.ReadLine();
 

@@ -117,111 +117,111 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
         string batchIndex = string.Empty;
 
         var isDone = false;
-        AttributeWriter.adi<AlroliaInstrumentManufacturers>(entry, StringLookup.bhz(-72661404), AlroliaInstrumentManufacturers.Agilent);
-        AttributeWriter.adi(entry, StringLookup.bhz(-72661230), StringLookup.bhz(-72659484));
+        AttributeWriter.adi<AlroliaInstrumentManufacturers>(entry, StringLookup.GetString(-72661404), AlroliaInstrumentManufacturers.Agilent);
+        AttributeWriter.adi(entry, StringLookup.GetString(-72661230), StringLookup.GetString(-72659484));
 
         foreach (IBDASampleData sampleInfo in sampleInfos)
         {
             string internalName = sampleInfo.InternalName;
-            if (internalName == StringLookup.bhz(-72659520))
+            if (internalName == StringLookup.GetString(-72659520))
             {
-                AttributeWriter.adi(entry, StringLookup.bhz(-72661295), sampleInfo.DisplayValue);
+                AttributeWriter.adi(entry, StringLookup.GetString(-72661295), sampleInfo.DisplayValue);
             }
-            else if (internalName == StringLookup.bhz(-72659536))
+            else if (internalName == StringLookup.GetString(-72659536))
             {
-                AttributeWriter.adi(entry, StringLookup.bhz(-72661312), sampleInfo.DisplayValue);
+                AttributeWriter.adi(entry, StringLookup.GetString(-72661312), sampleInfo.DisplayValue);
                 batchIndex = sampleInfo.DisplayValue;
             }
-            else if (internalName == StringLookup.bhz(-72659564))
+            else if (internalName == StringLookup.GetString(-72659564))
             {
-                AttributeWriter.adi(entry, StringLookup.bhz(-72659834), sampleInfo.DisplayValue);
+                AttributeWriter.adi(entry, StringLookup.GetString(-72659834), sampleInfo.DisplayValue);
             }
-            else if (internalName == StringLookup.bhz(-72659504))
+            else if (internalName == StringLookup.GetString(-72659504))
             {
-                AttributeWriter.adi(entry, StringLookup.bhz(-72659862), sampleInfo.DisplayValue);
+                AttributeWriter.adi(entry, StringLookup.GetString(-72659862), sampleInfo.DisplayValue);
             }
-            else if (internalName == StringLookup.bhz(-72659588))
+            else if (internalName == StringLookup.GetString(-72659588))
             {
                 if (!string.IsNullOrEmpty(sampleInfo.DisplayValue))
                 {
                     _analysisFileName = Path.GetFileName(sampleInfo.DisplayValue);
-                    AttributeWriter.adi(entry, StringLookup.bhz(-72661344), _analysisFileName);
+                    AttributeWriter.adi(entry, StringLookup.GetString(-72661344), _analysisFileName);
                     // The full path is also written when it differs from the bare file name.
                     if (sampleInfo.DisplayValue != _analysisFileName)
                     {
-                        AttributeWriter.adi(entry, StringLookup.bhz(-72659867), sampleInfo.DisplayValue);
+                        AttributeWriter.adi(entry, StringLookup.GetString(-72659867), sampleInfo.DisplayValue);
                     }
                 }
             }
-            else if (internalName == StringLookup.bhz(-72659639))
+            else if (internalName == StringLookup.GetString(-72659639))
             {
-                AttributeWriter.adi(entry, StringLookup.bhz(-72659902), sampleInfo.DisplayValue);
+                AttributeWriter.adi(entry, StringLookup.GetString(-72659902), sampleInfo.DisplayValue);
             }
-            else if (internalName == StringLookup.bhz(-72659627))
+            else if (internalName == StringLookup.GetString(-72659627))
             {
-                AttributeWriter.adi(entry, StringLookup.bhz(-72661493), sampleInfo.DisplayValue);
+                AttributeWriter.adi(entry, StringLookup.GetString(-72661493), sampleInfo.DisplayValue);
             }
-            else if (internalName == StringLookup.bhz(-72659688))
+            else if (internalName == StringLookup.GetString(-72659688))
             {
-                AttributeWriter.adi(entry, StringLookup.bhz(-72661477), sampleInfo.DisplayValue);
+                AttributeWriter.adi(entry, StringLookup.GetString(-72661477), sampleInfo.DisplayValue);
             }
-            else if (internalName == StringLookup.bhz(-72659722))
+            else if (internalName == StringLookup.GetString(-72659722))
             {
-                AttributeWriter.adi(entry, StringLookup.bhz(-72661506), sampleInfo.DisplayValue);
+                AttributeWriter.adi(entry, StringLookup.GetString(-72661506), sampleInfo.DisplayValue);
             }
-            else if (internalName == StringLookup.bhz(-72659552))
+            else if (internalName == StringLookup.GetString(-72659552))
             {
-                AttributeWriter.adi(entry, StringLookup.bhz(-72659876), sampleInfo.DisplayValue);
+                AttributeWriter.adi(entry, StringLookup.GetString(-72659876), sampleInfo.DisplayValue);
             }
-            else if (internalName == StringLookup.bhz(-72659752))
+            else if (internalName == StringLookup.GetString(-72659752))
             {
-                AttributeWriter.adi(entry, StringLookup.bhz(-72659921), sampleInfo.DisplayValue);
+                AttributeWriter.adi(entry, StringLookup.GetString(-72659921), sampleInfo.DisplayValue);
             }
-            else if (internalName == StringLookup.bhz(-72659796))
+            else if (internalName == StringLookup.GetString(-72659796))
             {
-                AttributeWriter.adi(entry, StringLookup.bhz(-72661595), sampleInfo.DisplayValue);
+                AttributeWriter.adi(entry, StringLookup.GetString(-72661595), sampleInfo.DisplayValue);
             }
-            else if (internalName == StringLookup.bhz(-72659621) || internalName == StringLookup.bhz(-72659789))
+            else if (internalName == StringLookup.GetString(-72659621) || internalName == StringLookup.GetString(-72659789))
             {
                 // Only the first date that parses is written; the fixed formats are tried before
                 // the general parse, and later date fields are ignored.
                 if (!string.IsNullOrWhiteSpace(sampleInfo.DisplayValue) && !isDone)
                 {
                     if (DateTimeOffset.TryParseExact(sampleInfo.DisplayValue,
-                        new[] { StringLookup.bhz(-72659918),
-                            StringLookup.bhz(-72659949),
-                            StringLookup.bhz(-72657921),
-                            StringLookup.bhz(-72657959),
-                            StringLookup.bhz(-72658010),
-                            StringLookup.bhz(-72658043),
-                            StringLookup.bhz(-72658073)
+                        new[] { StringLookup.GetString(-72659918),
+                            StringLookup.GetString(-72659949),
+                            StringLookup.GetString(-72657921),
+                            StringLookup.GetString(-72657959),
+                            StringLookup.GetString(-72658010),
+                            StringLookup.GetString(-72658043),
+                            StringLookup.GetString(-72658073)
                         },
                         null, DateTimeStyles.AllowWhiteSpaces, out var offsetDateTime))
                     {
-                        AttributeWriter.adi<DateTime>(entry, StringLookup.bhz(-72661459), offsetDateTime.UtcDateTime);
+                        AttributeWriter.adi<DateTime>(entry, StringLookup.GetString(-72661459), offsetDateTime.UtcDateTime);
                         isDone = true;
                     }
                     else if (DateTimeOffset.TryParse(sampleInfo.DisplayValue, out offsetDateTime))
                     {
-                        AttributeWriter.adi<DateTime>(entry, StringLookup.bhz(-72661459), offsetDateTime.UtcDateTime);
+                        AttributeWriter.adi<DateTime>(entry, StringLookup.GetString(-72661459), offsetDateTime.UtcDateTime);
                         isDone = true;
                     }
                 }
             }
-            else if (internalName == StringLookup.bhz(-72659731))
+            else if (internalName == StringLookup.GetString(-72659731))
             {
-                AttributeWriter.adi(entry, StringLookup.bhz(-72661439), sampleInfo.DisplayValue);
+                AttributeWriter.adi(entry, StringLookup.GetString(-72661439), sampleInfo.DisplayValue);
             }
-            else if (internalName == StringLookup.bhz(-72659654))
+            else if (internalName == StringLookup.GetString(-72659654))
             {
-                AttributeWriter.adi(entry, StringLookup.bhz(-72658105), sampleInfo.DisplayValue);
+                AttributeWriter.adi(entry, StringLookup.GetString(-72658105), sampleInfo.DisplayValue);
             }
         }
 
         // The acquisition XML is read only if it exists and the batch value, with its prefix
         // removed, parses as an integer.
-        var acqXmlPath = Path.GetDirectoryName(sourcePath) + StringLookup.bhz(-72658136);
-        if (File.Exists(acqXmlPath) && int.TryParse(batchIndex.Replace(StringLookup.bhz(-72658126), string.Empty), out var startSeq))
+        var acqXmlPath = Path.GetDirectoryName(sourcePath) + StringLookup.GetString(-72658136);
+        if (File.Exists(acqXmlPath) && int.TryParse(batchIndex.Replace(StringLookup.GetString(-72658126), string.Empty), out var startSeq))
         {
             string methodPath = string.Empty;
             string acqStartTime = string.Empty;
@@ -246,30 +246,30 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                 {
                     if (xml.HasValue)
                     {
-                        if (nodeName.ToLower().CompareTo(StringLookup.bhz(-72658163)) == 0 && xml.NodeType == XmlNodeType.Text && xml.Value.ToString().Length > 0)
+                        if (nodeName.ToLower().CompareTo(StringLookup.GetString(-72658163)) == 0 && xml.NodeType == XmlNodeType.Text && xml.Value.ToString().Length > 0)
                         {
                             currentMethodPath = xml.Value.ToString();
                         }
-                        if (nodeName.ToLower().CompareTo(StringLookup.bhz(-72658145)) == 0 && xml.NodeType == XmlNodeType.Text && xml.Value.ToString().Length > 0)
+                        if (nodeName.ToLower().CompareTo(StringLookup.GetString(-72658145)) == 0 && xml.NodeType == XmlNodeType.Text && xml.Value.ToString().Length > 0)
                         {
                             currentAcqStartTime = xml.Value.ToString();
                         }
-                        if (nodeName.ToLower().CompareTo(StringLookup.bhz(-72658193)) == 0 && xml.NodeType == XmlNodeType.Text && xml.Value.ToString().Length > 0)
+                        if (nodeName.ToLower().CompareTo(StringLookup.GetString(-72658193)) == 0 && xml.NodeType == XmlNodeType.Text && xml.Value.ToString().Length > 0)
                         {
                             elmentName = xml.Value.ToString();
                         }
-                        if (nodeName.ToLower().CompareTo(StringLookup.bhz(-72658179)) == 0 && xml.NodeType == XmlNodeType.Text && xml.Value.ToString().Length > 0)
+                        if (nodeName.ToLower().CompareTo(StringLookup.GetString(-72658179)) == 0 && xml.NodeType == XmlNodeType.Text && xml.Value.ToString().Length > 0)
                         {
                             val = xml.Value.ToString();
                         }
                     }
 
-                    if (xml.LocalName.ToLower().CompareTo(StringLookup.bhz(-72658231)) == 0)
+                    if (xml.LocalName.ToLower().CompareTo(StringLookup.GetString(-72658231)) == 0)
                     {
                         if (elmentName.Length > 0)
                         {
                             var type = elmentName.ToLower().Trim();
-                            if (type == StringLookup.bhz(-72658235))
+                            if (type == StringLookup.GetString(-72658235))
                             {
                                 // An empty value is skipped; otherwise the first character is dropped
                                 // before the number check, so only values like a letter and then digits
@@ -279,7 +279,7 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                                     vials.Add(val.Trim());
                                 }
                             }
-                            else if (type == StringLookup.bhz(-72658126))
+                            else if (type == StringLookup.GetString(-72658126))
                             {
                                 // Rows from the matching sequence number are collected until a
                                 // different number follows, which ends the scan.
@@ -292,19 +292,19 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                                     done = true;
                                 }
                             }
-                            else if (type == StringLookup.bhz(-72658258))
+                            else if (type == StringLookup.GetString(-72658258))
                             {
                                 vials.Add(val.Trim());
                             }
-                            else if (type == StringLookup.bhz(-72658248))
+                            else if (type == StringLookup.GetString(-72658248))
                             {
                                 vials.Add(val.Trim());
                             }
-                            else if (type == StringLookup.bhz(-72658296))
+                            else if (type == StringLookup.GetString(-72658296))
                             {
                                 vials.Add(val.Trim());
                             }
-                            else if (type == StringLookup.bhz(-72658285))
+                            else if (type == StringLookup.GetString(-72658285))
                             {
                                 // A row is kept only inside the matching sequence and with exactly
                                 // four vial parts; the parts are cleared after each row either
@@ -313,7 +313,7 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                                 {
                                     methodPath = currentMethodPath;
                                     acqStartTime = currentAcqStartTime;
-                                    vialPos.Add(string.Join(StringLookup.bhz(-72658333), (IEnumerable<string>)vials));
+                                    vialPos.Add(string.Join(StringLookup.GetString(-72658333), (IEnumerable<string>)vials));
                                 }
                                 vials.Clear();
                             }
@@ -332,9 +332,9 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
             // was found.
             if (ListHelper.adg<string>(vialPos))
             {
-                AttributeWriter.adi(entry, StringLookup.bhz(-72658309), methodPath);
-                AttributeWriter.adi(entry, StringLookup.bhz(-72658368), acqStartTime);
-                AttributeWriter.adi(entry, StringLookup.bhz(-72658385), string.Join(Environment.NewLine, vialPos));
+                AttributeWriter.adi(entry, StringLookup.GetString(-72658309), methodPath);
+                AttributeWriter.adi(entry, StringLookup.GetString(-72658368), acqStartTime);
+                AttributeWriter.adi(entry, StringLookup.GetString(-72658385), string.Join(Environment.NewLine, vialPos));
             }
         }
         entry.__n657ad17127047bcece207941();
@@ -420,7 +420,7 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                 if (!isAdded)
                 {
                     throw new RawDataAccessException(MessageStore.ALROLIA531008, null,
-                        StringLookup.bhz(-72658421) + scanInfo.ScanTypes.ToString() + StringLookup.bhz(-72658409));
+                        StringLookup.GetString(-72658421) + scanInfo.ScanTypes.ToString() + StringLookup.GetString(-72658409));
                 }
             }
         }
@@ -602,17 +602,17 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
             // A missing time range is reported as a message and does not stop the export.
             if (timeRange == null)
             {
-                string message = StringLookup.bhz(-72658496);
+                string message = StringLookup.GetString(-72658496);
                 GetResultDetail().SendMessage(MessageStore.ALROLIA531001, message);
             }
             energyThreshold = levelEnergies.Select(x => Math.Abs(x.Key.bhp())).Min();
             if (levelEnergies.Any(x => x.Key.bho() == MSLevel.All))
             {
-                section.__necfbd190ce3211326a66b8d5(StringLookup.bhz(-72658575));
+                section.__necfbd190ce3211326a66b8d5(StringLookup.GetString(-72658575));
             }
             else
             {
-                section.__necfbd190ce3211326a66b8d5(StringLookup.bhz(-72658621));
+                section.__necfbd190ce3211326a66b8d5(StringLookup.GetString(-72658621));
             }
         }
 
@@ -628,7 +628,7 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                 spectrum.__n2f03526f0ddf7c2fa4e62511();
                 if (scanRecord.FragmentorVoltage > 0d)
                 {
-                    AttributeWriter.adi<double>(spectrum, StringLookup.bhz(-72660224), scanRecord.FragmentorVoltage);
+                    AttributeWriter.adi<double>(spectrum, StringLookup.GetString(-72660224), scanRecord.FragmentorVoltage);
                 }
                 bmn(spectrum, filteredScanRecord.Index, energyThreshold, timeRange, filteredScanRecord.KeyScan, filteredScanRecord.ScanType);
                 spectrum.__n6ebf9cd66f9248206805f63c();
@@ -727,12 +727,12 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
             var message = new StringBuilder();
             if (_excludedScans.Count > 10)
             {
-                message.Append(string.Format(StringLookup.bhz(-72658643), _excludedScans.Count));
+                message.Append(string.Format(StringLookup.GetString(-72658643), _excludedScans.Count));
             }
             else
             {
-                message.Append(string.Format(StringLookup.bhz(-72658705), _excludedScans.Count));
-                string scans = string.Join(StringLookup.bhz(-72658780), _excludedScans);
+                message.Append(string.Format(StringLookup.GetString(-72658705), _excludedScans.Count));
+                string scans = string.Join(StringLookup.GetString(-72658780), _excludedScans);
                 message.AppendLine(scans);
             }
             GetResultDetail().SendMessage(MessageStore.ALROLIA531003, message);
@@ -741,10 +741,10 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
         if (_oversizedDataScans.Count > 0)
         {
             var message = new StringBuilder();
-            message.AppendLine(string.Format(StringLookup.bhz(-72658755), _oversizedDataScans.Count));
+            message.AppendLine(string.Format(StringLookup.GetString(-72658755), _oversizedDataScans.Count));
             if (_oversizedDataScans.Count <= 10)
             {
-                string scans = string.Join(StringLookup.bhz(-72658888), _oversizedDataScans);
+                string scans = string.Join(StringLookup.GetString(-72658888), _oversizedDataScans);
                 message.AppendLine(scans);
             }
             GetResultDetail().SendMessage(MessageStore.ALROLIA531002, message);
@@ -761,16 +761,16 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
         if (_nonexistentChromatograms.Count > 0)
         {
             var message = new StringBuilder();
-            message.AppendLine(string.Format(StringLookup.bhz(-72658895), _nonexistentChromatograms.Count));
-            message.Append(string.Join(StringLookup.bhz(-72658780), _nonexistentChromatograms));
+            message.AppendLine(string.Format(StringLookup.GetString(-72658895), _nonexistentChromatograms.Count));
+            message.Append(string.Join(StringLookup.GetString(-72658780), _nonexistentChromatograms));
             GetResultDetail().SendMessage(MessageStore.ALROLIA531004, message);
             _nonexistentChromatograms.Clear();
         }
         if (unusedKeys.Count > 0)
         {
             var message = new StringBuilder();
-            message.AppendLine(string.Format(StringLookup.bhz(-72656910), unusedKeys.Count));
-            message.Append(string.Join(StringLookup.bhz(-72658780), unusedKeys.Select(x => x.ToString())));
+            message.AppendLine(string.Format(StringLookup.GetString(-72656910), unusedKeys.Count));
+            message.Append(string.Join(StringLookup.GetString(-72658780), unusedKeys.Select(x => x.ToString())));
             GetResultDetail().SendMessage(MessageStore.ALROLIA531004, message);
         }
     }
@@ -781,16 +781,16 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
     /// </summary>
     private (string, MethodFile) OpenMethodFile()
     {
-        string methodName = string.IsNullOrEmpty(_analysisFileName) ? StringLookup.bhz(-72656965) : _analysisFileName;
-        string methodFolder = Path.Combine(sourcePath, StringLookup.bhz(-72657009), methodName);
-        string xmlPath = Path.Combine(methodFolder, StringLookup.bhz(-72656999));
+        string methodName = string.IsNullOrEmpty(_analysisFileName) ? StringLookup.GetString(-72656965) : _analysisFileName;
+        string methodFolder = Path.Combine(sourcePath, StringLookup.GetString(-72657009), methodName);
+        string xmlPath = Path.Combine(methodFolder, StringLookup.GetString(-72656999));
         if (!File.Exists(xmlPath))
         {
-            xmlPath = Path.Combine(methodFolder, StringLookup.bhz(-72657056));
+            xmlPath = Path.Combine(methodFolder, StringLookup.GetString(-72657056));
         }
         if (!File.Exists(xmlPath))
         {
-            throw new RawDataAccessException(MessageStore.ALROLIA531010, null, StringLookup.bhz(-72657040));
+            throw new RawDataAccessException(MessageStore.ALROLIA531010, null, StringLookup.GetString(-72657040));
         }
         var methodFile = new MethodFile(xmlPath);
         return (methodFolder, methodFile);
@@ -855,11 +855,11 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                 {
                     if (1d < scanTimeStart - item.bqy())
                     {
-                        throw new RawDataAccessException(MessageStore.ALROLIA531011, null, StringLookup.bhz(-72657165) + string.Format(StringLookup.bhz(-72657230), chromFoundCount, item.bqy(), scanTimeStart, chargeCount, item));
+                        throw new RawDataAccessException(MessageStore.ALROLIA531011, null, StringLookup.GetString(-72657165) + string.Format(StringLookup.GetString(-72657230), chromFoundCount, item.bqy(), scanTimeStart, chargeCount, item));
                     }
                     if (1d < item.bqy() - scanTimeStart)
                     {
-                        throw new RawDataAccessException(MessageStore.ALROLIA531012, null, StringLookup.bhz(-72657350) + string.Format(StringLookup.bhz(-72657413), chromFoundCount, item.bqy(), scanTimeStart, chargeCount, item));
+                        throw new RawDataAccessException(MessageStore.ALROLIA531012, null, StringLookup.GetString(-72657350) + string.Format(StringLookup.GetString(-72657413), chromFoundCount, item.bqy(), scanTimeStart, chargeCount, item));
                     }
                 }
 
@@ -909,9 +909,9 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                             {
                                 if (!firstMismatchAllowed)
                                 {
-                                    throw new RawDataAccessException(MessageStore.ALROLIA531013, null, StringLookup.bhz(-72657509)
-                                        + string.Format(StringLookup.bhz(-72657589), chargeCount, item.bqk(), item.bqm(), item.bqw(), item.bqy())
-                                        + string.Format(StringLookup.bhz(-72657625), scanStart, scanEnd, chromInfo.CollisionEnergy, chromInfo.AcquiredTimeRange[0].Start));
+                                    throw new RawDataAccessException(MessageStore.ALROLIA531013, null, StringLookup.GetString(-72657509)
+                                        + string.Format(StringLookup.GetString(-72657589), chargeCount, item.bqk(), item.bqm(), item.bqw(), item.bqy())
+                                        + string.Format(StringLookup.GetString(-72657625), scanStart, scanEnd, chromInfo.CollisionEnergy, chromInfo.AcquiredTimeRange[0].Start));
                                 }
                             }
                             else
@@ -926,11 +926,11 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                         // either direction.
                         if (1d < scanTimeStart - chromInfo.AcquiredTimeRange[0].Start)
                         {
-                            throw new RawDataAccessException(MessageStore.ALROLIA531011, null, StringLookup.bhz(-72657165) + string.Format(StringLookup.bhz(-72657637), i, chromInfo.AcquiredTimeRange[0].Start, scanTimeStart, chargeCount, item));
+                            throw new RawDataAccessException(MessageStore.ALROLIA531011, null, StringLookup.GetString(-72657165) + string.Format(StringLookup.GetString(-72657637), i, chromInfo.AcquiredTimeRange[0].Start, scanTimeStart, chargeCount, item));
                         }
                         if (1d < chromInfo.AcquiredTimeRange[0].Start - scanTimeStart)
                         {
-                            throw new RawDataAccessException(MessageStore.ALROLIA531012, null, StringLookup.bhz(-72657350) + string.Format(StringLookup.bhz(-72657759), i, chromInfo.AcquiredTimeRange[0].Start, scanTimeStart, chargeCount, item));
+                            throw new RawDataAccessException(MessageStore.ALROLIA531012, null, StringLookup.GetString(-72657350) + string.Format(StringLookup.GetString(-72657759), i, chromInfo.AcquiredTimeRange[0].Start, scanTimeStart, chargeCount, item));
                         }
                     }
 
@@ -960,9 +960,9 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                     // energy to within 0.1.
                     if (0.1 < Math.Abs(scanStart - item.bqk()) || 0.1 < Math.Abs(scanEnd - item.bqm()) || 0.1 < Math.Abs(chromInfo.CollisionEnergy - item.bqw()))
                     {
-                        throw new RawDataAccessException(MessageStore.ALROLIA531013, null, StringLookup.bhz(-72657844)
-                            + string.Format(StringLookup.bhz(-72657589), chargeCount, item.bqk(), item.bqm(), item.bqw(), item.bqy())
-                            + string.Format(StringLookup.bhz(-72657625), scanStart, scanEnd, chromInfo.CollisionEnergy, chromInfo.AcquiredTimeRange[0].Start));
+                        throw new RawDataAccessException(MessageStore.ALROLIA531013, null, StringLookup.GetString(-72657844)
+                            + string.Format(StringLookup.GetString(-72657589), chargeCount, item.bqk(), item.bqm(), item.bqw(), item.bqy())
+                            + string.Format(StringLookup.GetString(-72657625), scanStart, scanEnd, chromInfo.CollisionEnergy, chromInfo.AcquiredTimeRange[0].Start));
                     }
                 }
             }
@@ -970,17 +970,17 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
             handle.__neccb73496ba3e8fb4f4a97c1(precursorRange);
             handle.__nbc4a8cdd82996b89e8544733(AlroliaDetectorTypes.MS);
             handle.__nbfc4f056821b95d32da4a2b0(AlroliaQuanAnalysisTypes.SRM);
-            AttributeWriter.adi<double>(handle, StringLookup.bhz(-72661889), charge.Key.ry);
-            AttributeWriter.adi<double>(handle, StringLookup.bhz(-72661950), charge.Key.rz);
-            AttributeWriter.adi<double>(handle, StringLookup.bhz(-72661763), charge.Key.sa);
-            AttributeWriter.adi(handle, StringLookup.bhz(-72661817), charge.Key.gt);
-            AttributeWriter.adi<AlroliaPolarityTypes>(handle, StringLookup.bhz(-72661908), GetPolarityType(prevPolarity));
+            AttributeWriter.adi<double>(handle, StringLookup.GetString(-72661889), charge.Key.ry);
+            AttributeWriter.adi<double>(handle, StringLookup.GetString(-72661950), charge.Key.rz);
+            AttributeWriter.adi<double>(handle, StringLookup.GetString(-72661763), charge.Key.sa);
+            AttributeWriter.adi(handle, StringLookup.GetString(-72661817), charge.Key.gt);
+            AttributeWriter.adi<AlroliaPolarityTypes>(handle, StringLookup.GetString(-72661908), GetPolarityType(prevPolarity));
 
             // The group's own value is preferred; the report index is searched only when the first
             // item has none.
             if (charge.Count() >= 1 && charge.First().brk().HasValue)
             {
-                AttributeWriter.adi<double>(handle, StringLookup.bhz(-72661846), charge.First().brk());
+                AttributeWriter.adi<double>(handle, StringLookup.GetString(-72661846), charge.First().brk());
             }
             else if (_reportIndex != null)
             {
@@ -989,7 +989,7 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                 {
                     if (measurement.GetThirdValue().HasValue)
                     {
-                        AttributeWriter.adi<double>(handle, StringLookup.bhz(-72661846), measurement.GetThirdValue().Value);
+                        AttributeWriter.adi<double>(handle, StringLookup.GetString(-72661846), measurement.GetThirdValue().Value);
                     }
                 }
             }
@@ -1024,11 +1024,11 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
             handle.__neccb73496ba3e8fb4f4a97c1(timeRange);
             handle.__nbfc4f056821b95d32da4a2b0(AlroliaQuanAnalysisTypes.SIM);
             var massRange = chromInfo.MeasuredMassRange[0] as CenterWidthRange;
-            AttributeWriter.adi<double>(handle, StringLookup.bhz(-72661834), massRange.Center);
-            AttributeWriter.adi<double>(handle, StringLookup.bhz(-72661883), massRange.Width);
-            AttributeWriter.adi<AlroliaPolarityTypes>(handle, StringLookup.bhz(-72661908), GetPolarityType(chromInfo.IonPolarity));
-            AttributeWriter.adi<double>(handle, StringLookup.bhz(-72661763), chromInfo.CollisionEnergy);
-            AttributeWriter.adi(handle, StringLookup.bhz(-72657883), StringLookup.bhz(-72657915));
+            AttributeWriter.adi<double>(handle, StringLookup.GetString(-72661834), massRange.Center);
+            AttributeWriter.adi<double>(handle, StringLookup.GetString(-72661883), massRange.Width);
+            AttributeWriter.adi<AlroliaPolarityTypes>(handle, StringLookup.GetString(-72661908), GetPolarityType(chromInfo.IonPolarity));
+            AttributeWriter.adi<double>(handle, StringLookup.GetString(-72661763), chromInfo.CollisionEnergy);
+            AttributeWriter.adi(handle, StringLookup.GetString(-72657883), StringLookup.GetString(-72657915));
             handle.__n657ad17127047bcece207941();
             SpectrumPoints.hs(handle, chromInfo.XArray, chromInfo.YArray);
             handle.__n6ebf9cd66f9248206805f63c();
@@ -1070,8 +1070,8 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                                         handle.__n2f03526f0ddf7c2fa4e62511();
                                         handle.__nbc4a8cdd82996b89e8544733(AlroliaDetectorTypes.Analog);
                                         handle.__nbfc4f056821b95d32da4a2b0(AlroliaQuanAnalysisTypes.NA);
-                                        AttributeWriter.adi(handle, StringLookup.bhz(-72661817), StringLookup.bhz(-72655921) + chromData.SignalName + StringLookup.bhz(-72655909) + chromData.SignalDescription);
-                                        AttributeWriter.adi(handle, StringLookup.bhz(-72657883), string.Format(StringLookup.bhz(-72655917), device.DeviceType));
+                                        AttributeWriter.adi(handle, StringLookup.GetString(-72661817), StringLookup.GetString(-72655921) + chromData.SignalName + StringLookup.GetString(-72655909) + chromData.SignalDescription);
+                                        AttributeWriter.adi(handle, StringLookup.GetString(-72657883), string.Format(StringLookup.GetString(-72655917), device.DeviceType));
                                         handle.__n657ad17127047bcece207941();
                                         SpectrumPoints.hs(handle, chromData.XArray, chromData.YArray);
                                         handle.__n6ebf9cd66f9248206805f63c();
@@ -1079,14 +1079,14 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                                 }
                                 catch (Exception e)
                                 {
-                                    GetResultDetail().SendMessage(MessageStore.ALROLIA531006, StringLookup.bhz(-72655961) + signalInfo.SignalName + StringLookup.bhz(-72655997) + e.Message);
+                                    GetResultDetail().SendMessage(MessageStore.ALROLIA531006, StringLookup.GetString(-72655961) + signalInfo.SignalName + StringLookup.GetString(-72655997) + e.Message);
                                 }
                             }
                         }
                     }
                     catch (Exception e)
                     {
-                        GetResultDetail().SendMessage(MessageStore.ALROLIA531005, StringLookup.bhz(-72656041) + e.Message);
+                        GetResultDetail().SendMessage(MessageStore.ALROLIA531005, StringLookup.GetString(-72656041) + e.Message);
                     }
                 }
             }
@@ -1112,8 +1112,8 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                                         handle.__n2f03526f0ddf7c2fa4e62511();
                                         handle.__nbc4a8cdd82996b89e8544733(AlroliaDetectorTypes.DAD);
                                         handle.__nbfc4f056821b95d32da4a2b0(AlroliaQuanAnalysisTypes.NA);
-                                        AttributeWriter.adi(handle, StringLookup.bhz(-72661817), StringLookup.bhz(-72655921) + chromData.SignalName + StringLookup.bhz(-72655909) + chromData.SignalDescription);
-                                        AttributeWriter.adi(handle, StringLookup.bhz(-72657883), string.Format(StringLookup.bhz(-72656177), device.DeviceType));
+                                        AttributeWriter.adi(handle, StringLookup.GetString(-72661817), StringLookup.GetString(-72655921) + chromData.SignalName + StringLookup.GetString(-72655909) + chromData.SignalDescription);
+                                        AttributeWriter.adi(handle, StringLookup.GetString(-72657883), string.Format(StringLookup.GetString(-72656177), device.DeviceType));
                                         handle.__n657ad17127047bcece207941();
                                         SpectrumPoints.hs(handle, chromData.XArray, chromData.YArray);
                                         handle.__n6ebf9cd66f9248206805f63c();
@@ -1121,14 +1121,14 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                                 }
                                 catch (Exception e)
                                 {
-                                    GetResultDetail().SendMessage(MessageStore.ALROLIA531006, StringLookup.bhz(-72655961) + signalInfo.SignalName + StringLookup.bhz(-72655997) + e.Message);
+                                    GetResultDetail().SendMessage(MessageStore.ALROLIA531006, StringLookup.GetString(-72655961) + signalInfo.SignalName + StringLookup.GetString(-72655997) + e.Message);
                                 }
                             }
                         }
                     }
                     catch (Exception e)
                     {
-                        GetResultDetail().SendMessage(MessageStore.ALROLIA531005, StringLookup.bhz(-72656041) + e.Message);
+                        GetResultDetail().SendMessage(MessageStore.ALROLIA531005, StringLookup.GetString(-72656041) + e.Message);
                     }
                 }
 
@@ -1141,7 +1141,7 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                         SectionWriter section = GetDataFile().__n68378737facf772080e17e31(++chargeCount);
                         section.__n2f03526f0ddf7c2fa4e62511();
                         section.__nbc4a8cdd82996b89e8544733(AlroliaDetectorTypes.DAD);
-                        AttributeWriter.adi(section, StringLookup.bhz(-72656169), string.Format(StringLookup.bhz(-72656219), device.DeviceType));
+                        AttributeWriter.adi(section, StringLookup.GetString(-72656169), string.Format(StringLookup.GetString(-72656219), device.DeviceType));
                         section.__n657ad17127047bcece207941();
                         section.__ncac088748b9114acd52785b8((uint)chrom.XArray.Length);
 

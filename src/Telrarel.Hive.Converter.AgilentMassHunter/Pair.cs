@@ -38,7 +38,7 @@ return (-2100654935 + EqualityComparer<T0>.Default.GetHashCode(first)) * -152113
 public override string ToString()
 {
 string format;
-format = StringLookup.bhz(-72662034);
+format = StringLookup.GetString(-72662034);
 
 T0 firstValue;
 firstValue = first;

@@ -243,29 +243,29 @@ internal sealed class ReportIndex
 		}
 	}
 
-	private static readonly string Key_CompoundList = StringLookup.bhz(-72655628);
+	private static readonly string Key_CompoundList = StringLookup.GetString(-72655628);
 
-	private static readonly string Key_CompoundID = StringLookup.bhz(-72655215);
+	private static readonly string Key_CompoundID = StringLookup.GetString(-72655215);
 
-	private static readonly string Key_IonFormula = StringLookup.bhz(-72655248);
+	private static readonly string Key_IonFormula = StringLookup.GetString(-72655248);
 
-	private static readonly string Key_CompoundName = StringLookup.bhz(-72655279);
+	private static readonly string Key_CompoundName = StringLookup.GetString(-72655279);
 
-	private static readonly string Key_RadicalCode = StringLookup.bhz(-72655306);
+	private static readonly string Key_RadicalCode = StringLookup.GetString(-72655306);
 
-	private static readonly string Key_tgName = StringLookup.bhz(-72655382);
+	private static readonly string Key_tgName = StringLookup.GetString(-72655382);
 
-	private static readonly string Key_TgThreoName = StringLookup.bhz(-72655412);
+	private static readonly string Key_TgThreoName = StringLookup.GetString(-72655412);
 
-	private static readonly string Key_DB = StringLookup.bhz(-72655444);
+	private static readonly string Key_DB = StringLookup.GetString(-72655444);
 
-	private static readonly string Key_R2 = StringLookup.bhz(-72655479);
+	private static readonly string Key_R2 = StringLookup.GetString(-72655479);
 
-	private static readonly string Key_ECS = StringLookup.bhz(-72655472);
+	private static readonly string Key_ECS = StringLookup.GetString(-72655472);
 
-	private static readonly string Key_ISOpre = StringLookup.bhz(-72655501);
+	private static readonly string Key_ISOpre = StringLookup.GetString(-72655501);
 
-	private static readonly string Key_CorrelationCode = StringLookup.bhz(-72655534);
+	private static readonly string Key_CorrelationCode = StringLookup.GetString(-72655534);
 
 	private string filePath;
 

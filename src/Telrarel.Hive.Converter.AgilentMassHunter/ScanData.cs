@@ -54,7 +54,7 @@ GetWriter().ob(target);
 }
 else
 {
-throw new Telrarel.Hive.Converter.HiveConversionCoreException(StringLookup.bhz(-72662583));
+throw new Telrarel.Hive.Converter.HiveConversionCoreException(StringLookup.GetString(-72662583));
 }
 
 }

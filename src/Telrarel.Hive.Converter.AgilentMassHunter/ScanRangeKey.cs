@@ -111,5 +111,5 @@ internal sealed class ScanRangeKey
         return tmp ^ this.GetMsLevel().GetHashCode();
     }
 
-    public override string ToString() => string.Format(StringLookup.bhz(-72656618), this.GetScanType(), this.GetScanValue(), this.GetMsLevel(), this.GetPrimaryRange(), this.GetSecondaryRange(), this.GetTolerance(), this.GetNeutralLoss());
+    public override string ToString() => string.Format(StringLookup.GetString(-72656618), this.GetScanType(), this.GetScanValue(), this.GetMsLevel(), this.GetPrimaryRange(), this.GetSecondaryRange(), this.GetTolerance(), this.GetNeutralLoss());
 }

@@ -52,7 +52,7 @@ internal sealed class Triple<T0, T1, T2>
     [DebuggerHidden]
     public override string ToString()
     {
-        string format = StringLookup.bhz(-72662059);
+        string format = StringLookup.GetString(-72662059);
         var args = new object[]
         {
             this.first?.ToString(),

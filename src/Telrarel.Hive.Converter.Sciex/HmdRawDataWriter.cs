@@ -199,10 +199,10 @@ internal sealed class HmdRawDataWriter : AlroliaFileWriter, IRawDataWriter
         /// </summary>
         public override void SetProperty(string key, object value)
         {
-            if (key == StringLookup.jr(-1457178817)) _chromatogram.Name = (string)value;
-            else if (key == StringLookup.jr(-1457179449)) _chromatogram.PrecursorMz = (double)value;
-            else if (key == StringLookup.jr(-1457179464)) _chromatogram.ProductMz = (double)value;
-            else if (key == StringLookup.jr(-1457179434)) _chromatogram.Polarity = (AlroliaPolarityTypes)value;
+            if (key == StringLookup.GetString(-1457178817)) _chromatogram.Name = (string)value;
+            else if (key == StringLookup.GetString(-1457179449)) _chromatogram.PrecursorMz = (double)value;
+            else if (key == StringLookup.GetString(-1457179464)) _chromatogram.ProductMz = (double)value;
+            else if (key == StringLookup.GetString(-1457179434)) _chromatogram.Polarity = (AlroliaPolarityTypes)value;
         }
 
         public override void SetQuanAnalysisType(AlroliaQuanAnalysisTypes quanAnalysisType) => _chromatogram.QuanType = quanAnalysisType;

@@ -20,7 +20,7 @@ internal sealed class SampleExporter : SampleProcessorBase
         // The license keys are set before the provider is created, inside this constructor.
         Clearcore2.Licensing.LicenseKeys.Keys = new string[]
         {
-            StringLookup.jr(-1457184739)
+            StringLookup.GetString(-1457184739)
         };
         this.rd(fileWriter);
         this.provider = new Clearcore2.Data.AnalystDataProvider.AnalystWiffDataProvider();
@@ -63,7 +63,7 @@ internal sealed class SampleExporter : SampleProcessorBase
         }
         catch (Exception ex)
         {
-            throw new RawDataAccessException(MessageStore.ALROLIA041003, ex, (string)null, (Exception)null, StringLookup.jr(-1457184294), StringLookup.jr(-1457184308), 56);
+            throw new RawDataAccessException(MessageStore.ALROLIA041003, ex, (string)null, (Exception)null, StringLookup.GetString(-1457184294), StringLookup.GetString(-1457184308), 56);
         }
         hasSuccess = false;
         hasFailures = false;
@@ -109,15 +109,15 @@ internal sealed class SampleExporter : SampleProcessorBase
             {
                 // An exception with this specific message stops the whole batch, whichever sample
                 // raised it.
-                if (ex.Message == StringLookup.jr(-1457184429))
+                if (ex.Message == StringLookup.GetString(-1457184429))
                 {
-                    throw new RawDataAccessException(MessageStore.ALROLIA041004, (Exception)null, (string)null, ex, StringLookup.jr(-1457184294), StringLookup.jr(-1457184308), 81);
+                    throw new RawDataAccessException(MessageStore.ALROLIA041004, (Exception)null, (string)null, ex, StringLookup.GetString(-1457184294), StringLookup.GetString(-1457184308), 81);
                 }
                 // When the batch has only one sample, its failure is raised at once instead of
                 // being collected.
                 if (sampleCount == 1)
                 {
-                    throw new RawDataAccessException(MessageStore.ALROLIA541005, ex, StringLookup.jr(-1457184490), (Exception)null, StringLookup.jr(-1457184294), StringLookup.jr(-1457184308), 84);
+                    throw new RawDataAccessException(MessageStore.ALROLIA541005, ex, StringLookup.GetString(-1457184490), (Exception)null, StringLookup.GetString(-1457184294), StringLookup.GetString(-1457184308), 84);
                 }
                 // Failed samples are reported by 1-based position in the batch, not by the
                 // renumbered output index.
@@ -133,21 +133,21 @@ internal sealed class SampleExporter : SampleProcessorBase
         {
             if (hasFailures)
             {
-                throw new RawDataAccessException(MessageStore.ALROLIA541006, (Exception)null, string.Format(StringLookup.jr(-1457183005), sampleCount), (Exception)null, StringLookup.jr(-1457184294), StringLookup.jr(-1457184308), 94);
+                throw new RawDataAccessException(MessageStore.ALROLIA541006, (Exception)null, string.Format(StringLookup.GetString(-1457183005), sampleCount), (Exception)null, StringLookup.GetString(-1457184294), StringLookup.GetString(-1457184308), 94);
             }
             else
             {
-                throw new RawDataAccessException(MessageStore.ALROLIA041007, (Exception)null, (string)null, (Exception)null, StringLookup.jr(-1457184294), StringLookup.jr(-1457184308), 96);
+                throw new RawDataAccessException(MessageStore.ALROLIA041007, (Exception)null, (string)null, (Exception)null, StringLookup.GetString(-1457184294), StringLookup.GetString(-1457184308), 96);
             }
         }
         else if (hasFailures)
         {
-            string message = StringLookup.jr(-1457183073) + string.Join<int>(StringLookup.jr(-1457183105), failedSamples) + StringLookup.jr(-1457183130);
+            string message = StringLookup.GetString(-1457183073) + string.Join<int>(StringLookup.GetString(-1457183105), failedSamples) + StringLookup.GetString(-1457183130);
             this.sf().SendMessage(MessageStore.ALROLIA541001, message);
         }
         if (skippedCount > 0)
         {
-            this.sf().SendMessage(MessageStore.ALROLIA041013, string.Format(StringLookup.jr(-1457183189), skippedCount));
+            this.sf().SendMessage(MessageStore.ALROLIA041013, string.Format(StringLookup.GetString(-1457183189), skippedCount));
         }
     }
 
@@ -165,10 +165,10 @@ internal sealed class SampleExporter : SampleProcessorBase
     private void WriteSampleMetadata(AlroliaSampleWriter sampleWriter, Clearcore2.Data.DataAccess.SampleData.Sample sample)
     {
         SampleInfo details = sample.Details;
-        MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.jr(-1457180312), StringLookup.jr(-1457183224));
-        MetadataHelper.pg<AlroliaInstrumentManufacturers>((IMetadataTarget)sampleWriter, StringLookup.jr(-1457178914), AlroliaInstrumentManufacturers.SCIEX);
-        MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.jr(-1457180358), details.SampleName);
-        MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.jr(-1457180371), details.SampleID);
+        MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457180312), StringLookup.GetString(-1457183224));
+        MetadataHelper.pg<AlroliaInstrumentManufacturers>((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457178914), AlroliaInstrumentManufacturers.SCIEX);
+        MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457180358), details.SampleName);
+        MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457180371), details.SampleID);
         string methodName = null;
         string methodPath = null;
         string acquisitionMethod;
@@ -197,39 +197,39 @@ internal sealed class SampleExporter : SampleProcessorBase
         }
         if (methodName != null)
         {
-            MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.jr(-1457180390), methodName);
+            MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457180390), methodName);
         }
         if (methodPath != null)
         {
-            MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.jr(-1457182750), methodPath);
+            MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457182750), methodPath);
         }
-        MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.jr(-1457178947), details.InstrumentName);
+        MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457178947), details.InstrumentName);
         // A local time is re-tagged as Unspecified with the same ticks, so the wall-clock value is
         // kept and nothing downstream converts it to another zone.
         if (details.AcquisitionDateTime.Kind == DateTimeKind.Local)
         {
-            MetadataHelper.pg<DateTime>((IMetadataTarget)sampleWriter, StringLookup.jr(-1457178983), new DateTime(details.AcquisitionDateTime.Ticks, DateTimeKind.Unspecified));
+            MetadataHelper.pg<DateTime>((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457178983), new DateTime(details.AcquisitionDateTime.Ticks, DateTimeKind.Unspecified));
         }
         else
         {
-            MetadataHelper.pg<DateTime>((IMetadataTarget)sampleWriter, StringLookup.jr(-1457178983), details.AcquisitionDateTime);
+            MetadataHelper.pg<DateTime>((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457178983), details.AcquisitionDateTime);
         }
-        MetadataHelper.pg<double>((IMetadataTarget)sampleWriter, StringLookup.jr(-1457178901), details.DilutionFactor);
-        MetadataHelper.pg<double>((IMetadataTarget)sampleWriter, StringLookup.jr(-1457178891), details.InjectionVolume);
-        MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.jr(-1457182755), details.SampleType.ToString());
-        MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.jr(-1457182798), details.SampleComment);
-        MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.jr(-1457182810), details.InstrumentSerialNumber);
-        MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.jr(-1457179135), details.UserName);
-        MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.jr(-1457179092), details.Vial);
-        MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.jr(-1457179021), details.Plate);
-        MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.jr(-1457182845), details.Rack);
-        MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.jr(-1457182864), details.SoftwareVersion);
-        MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.jr(-1457182874), details.BatchName);
+        MetadataHelper.pg<double>((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457178901), details.DilutionFactor);
+        MetadataHelper.pg<double>((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457178891), details.InjectionVolume);
+        MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457182755), details.SampleType.ToString());
+        MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457182798), details.SampleComment);
+        MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457182810), details.InstrumentSerialNumber);
+        MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457179135), details.UserName);
+        MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457179092), details.Vial);
+        MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457179021), details.Plate);
+        MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457182845), details.Rack);
+        MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457182864), details.SoftwareVersion);
+        MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457182874), details.BatchName);
         // Each custom field is written under a common prefix plus the field's own name, so the key
         // order follows the field index.
         for (int fieldIndex = 0; fieldIndex < details.NumCustomFields; fieldIndex++)
         {
-            MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.jr(-1457182890) + details.GetCustomFieldName(fieldIndex), details.GetCustomFieldValue(fieldIndex));
+            MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457182890) + details.GetCustomFieldName(fieldIndex), details.GetCustomFieldValue(fieldIndex));
         }
         sampleWriter.__n020a6e516c6b4f1cd3439a54();
     }
@@ -283,7 +283,7 @@ internal sealed class SampleExporter : SampleProcessorBase
                     default:
                         // Any experiment type outside the listed ones stops the sample with an
                         // error.
-                        throw new RawDataAccessException(MessageStore.ALROLIA541008, (Exception)null, string.Format(StringLookup.jr(-1457182898), experiment.Details.ExperimentType), (Exception)null, StringLookup.jr(-1457182952), StringLookup.jr(-1457184308), 197);
+                        throw new RawDataAccessException(MessageStore.ALROLIA541008, (Exception)null, string.Format(StringLookup.GetString(-1457182898), experiment.Details.ExperimentType), (Exception)null, StringLookup.GetString(-1457182952), StringLookup.GetString(-1457184308), 197);
                 }
             }
         }
@@ -306,7 +306,7 @@ internal sealed class SampleExporter : SampleProcessorBase
         // A sample that produced no detector of any kind is treated as an error.
         if (detectorIndex == 0)
         {
-            throw new RawDataAccessException(MessageStore.ALROLIA041009, (Exception)null, (string)null, (Exception)null, StringLookup.jr(-1457182952), StringLookup.jr(-1457184308), 212);
+            throw new RawDataAccessException(MessageStore.ALROLIA041009, (Exception)null, (string)null, (Exception)null, StringLookup.GetString(-1457182952), StringLookup.GetString(-1457184308), 212);
         }
     }
 
@@ -466,7 +466,7 @@ internal sealed class SampleExporter : SampleProcessorBase
         detectorWriter.__n97ad56ca5cb448c67c1976dd(scanCount);
         if (singlePrecursor)
         {
-            detectorWriter.__nb2497e6c4e350926d129c4ba(StringLookup.jr(-1457182964));
+            detectorWriter.__nb2497e6c4e350926d129c4ba(StringLookup.GetString(-1457182964));
         }
         detectorWriter.__n020a6e516c6b4f1cd3439a54();
         uint spectrumNumber = 0u;
@@ -535,7 +535,7 @@ internal sealed class SampleExporter : SampleProcessorBase
         spectrumWriter.__n8bf53d734634f8cc373beb70(new ushort?((ushort)spectrum.Info.MSLevel));
         spectrumWriter.__nf4f04cc66c2c36dbd892ad8e(this.ToAlroliaPolarity(experiment.Details.Polarity));
         spectrumWriter.__naf74f9531bc9a36bb711559d(new AlroliaValueRange<double>(experiment.Details.StartMass, experiment.Details.EndMass));
-        MetadataHelper.pg((IMetadataTarget)spectrumWriter, StringLookup.jr(-1457183491), spectrum.Info.GetFullDescription());
+        MetadataHelper.pg((IMetadataTarget)spectrumWriter, StringLookup.GetString(-1457183491), spectrum.Info.GetFullDescription());
         FragmentBasedScanMassRange fragmentRange;
         // Precursor values are written only for scans above MS level 1 that have a nonzero parent
         // m/z, and only when skipPrecursor is false.
@@ -560,48 +560,48 @@ internal sealed class SampleExporter : SampleProcessorBase
         switch (experiment.Details.ExperimentType)
         {
             case ExperimentType.Product:
-                if (experiment.Details.ExperimentName == StringLookup.jr(-1457183505))
+                if (experiment.Details.ExperimentName == StringLookup.GetString(-1457183505))
                 {
                     fixedMass = this.GetFixedMass(experiment);
                     // A missing fixed mass counts as 0 in the derived ranges. The fixed-mass entry
                     // itself is written as a nullable value.
                     mass = fixedMass.GetValueOrDefault();
-                    MetadataHelper.pg<double>((IMetadataTarget)spectrumWriter, StringLookup.jr(-1457179246), fixedMass);
-                    MetadataHelper.pg<ValueTuple<double, double>>((IMetadataTarget)spectrumWriter, StringLookup.jr(-1457179192), new ValueTuple<double, double>(mass, mass));
-                    MetadataHelper.pg<ValueTuple<double, double>>((IMetadataTarget)spectrumWriter, StringLookup.jr(-1457179201), new ValueTuple<double, double>(experiment.Details.StartMass, experiment.Details.EndMass));
-                    MetadataHelper.pg((IMetadataTarget)spectrumWriter, StringLookup.jr(-1457179182), StringLookup.jr(-1457178319));
+                    MetadataHelper.pg<double>((IMetadataTarget)spectrumWriter, StringLookup.GetString(-1457179246), fixedMass);
+                    MetadataHelper.pg<ValueTuple<double, double>>((IMetadataTarget)spectrumWriter, StringLookup.GetString(-1457179192), new ValueTuple<double, double>(mass, mass));
+                    MetadataHelper.pg<ValueTuple<double, double>>((IMetadataTarget)spectrumWriter, StringLookup.GetString(-1457179201), new ValueTuple<double, double>(experiment.Details.StartMass, experiment.Details.EndMass));
+                    MetadataHelper.pg((IMetadataTarget)spectrumWriter, StringLookup.GetString(-1457179182), StringLookup.GetString(-1457178319));
                 }
                 break;
             case ExperimentType.Precursor:
                 fixedMass = this.GetFixedMass(experiment);
                 mass = fixedMass.GetValueOrDefault();
-                MetadataHelper.pg<double>((IMetadataTarget)spectrumWriter, StringLookup.jr(-1457179246), fixedMass);
-                MetadataHelper.pg<ValueTuple<double, double>>((IMetadataTarget)spectrumWriter, StringLookup.jr(-1457179192), new ValueTuple<double, double>(experiment.Details.StartMass, experiment.Details.EndMass));
-                MetadataHelper.pg<ValueTuple<double, double>>((IMetadataTarget)spectrumWriter, StringLookup.jr(-1457179201), new ValueTuple<double, double>(mass, mass));
-                MetadataHelper.pg((IMetadataTarget)spectrumWriter, StringLookup.jr(-1457179182), StringLookup.jr(-1457178328));
+                MetadataHelper.pg<double>((IMetadataTarget)spectrumWriter, StringLookup.GetString(-1457179246), fixedMass);
+                MetadataHelper.pg<ValueTuple<double, double>>((IMetadataTarget)spectrumWriter, StringLookup.GetString(-1457179192), new ValueTuple<double, double>(experiment.Details.StartMass, experiment.Details.EndMass));
+                MetadataHelper.pg<ValueTuple<double, double>>((IMetadataTarget)spectrumWriter, StringLookup.GetString(-1457179201), new ValueTuple<double, double>(mass, mass));
+                MetadataHelper.pg((IMetadataTarget)spectrumWriter, StringLookup.GetString(-1457179182), StringLookup.GetString(-1457178328));
                 break;
             case ExperimentType.NeutralGainOrLoss:
                 fixedMass = this.GetFixedMass(experiment);
                 mass = fixedMass.GetValueOrDefault();
-                MetadataHelper.pg<ValueTuple<double, double>>((IMetadataTarget)spectrumWriter, StringLookup.jr(-1457179192), new ValueTuple<double, double>(experiment.Details.StartMass, experiment.Details.EndMass));
+                MetadataHelper.pg<ValueTuple<double, double>>((IMetadataTarget)spectrumWriter, StringLookup.GetString(-1457179192), new ValueTuple<double, double>(experiment.Details.StartMass, experiment.Details.EndMass));
                 // The second range is the scan range shifted by the fixed mass. For example, scan
                 // 100 to 500 with fixed mass -18 gives 118 to 518.
-                MetadataHelper.pg<ValueTuple<double, double>>((IMetadataTarget)spectrumWriter, StringLookup.jr(-1457179201), new ValueTuple<double, double>(experiment.Details.StartMass - mass, experiment.Details.EndMass - mass));
+                MetadataHelper.pg<ValueTuple<double, double>>((IMetadataTarget)spectrumWriter, StringLookup.GetString(-1457179201), new ValueTuple<double, double>(experiment.Details.StartMass - mass, experiment.Details.EndMass - mass));
                 // A negative fixed mass is stored by its magnitude under the other label. For
                 // example, -18 is written as 18.
                 if (fixedMass.GetValueOrDefault() < 0.0 && fixedMass.HasValue)
                 {
-                    MetadataHelper.pg<double>((IMetadataTarget)spectrumWriter, StringLookup.jr(-1457179246), new double?(-fixedMass.GetValueOrDefault()));
-                    MetadataHelper.pg((IMetadataTarget)spectrumWriter, StringLookup.jr(-1457179182), StringLookup.jr(-1457176864));
+                    MetadataHelper.pg<double>((IMetadataTarget)spectrumWriter, StringLookup.GetString(-1457179246), new double?(-fixedMass.GetValueOrDefault()));
+                    MetadataHelper.pg((IMetadataTarget)spectrumWriter, StringLookup.GetString(-1457179182), StringLookup.GetString(-1457176864));
                 }
                 else
                 {
-                    MetadataHelper.pg<double>((IMetadataTarget)spectrumWriter, StringLookup.jr(-1457179246), fixedMass);
-                    MetadataHelper.pg((IMetadataTarget)spectrumWriter, StringLookup.jr(-1457179182), StringLookup.jr(-1457178363));
+                    MetadataHelper.pg<double>((IMetadataTarget)spectrumWriter, StringLookup.GetString(-1457179246), fixedMass);
+                    MetadataHelper.pg((IMetadataTarget)spectrumWriter, StringLookup.GetString(-1457179182), StringLookup.GetString(-1457178363));
                 }
                 break;
         }
-        MetadataHelper.pg<int>((IMetadataTarget)spectrumWriter, StringLookup.jr(-1457179331), spectrum.Info.ExperimentIndex);
+        MetadataHelper.pg<int>((IMetadataTarget)spectrumWriter, StringLookup.GetString(-1457179331), spectrum.Info.ExperimentIndex);
         if (0 < ((experiment.Details.Parameters != null) ? experiment.Details.Parameters.Count : 0))
         {
             foreach (KeyValuePair<string, Clearcore2.Data.DataAccess.SampleData.Parameter> parameter in experiment.Details.Parameters)
@@ -610,11 +610,11 @@ internal sealed class SampleExporter : SampleProcessorBase
                 // it is written as a start-stop pair under the same key.
                 if (parameter.Value.Start == parameter.Value.Stop)
                 {
-                    MetadataHelper.pg<float>((IMetadataTarget)spectrumWriter, StringLookup.jr(-1457183530) + parameter.Key, new float?(parameter.Value.Start));
+                    MetadataHelper.pg<float>((IMetadataTarget)spectrumWriter, StringLookup.GetString(-1457183530) + parameter.Key, new float?(parameter.Value.Start));
                 }
                 else
                 {
-                    MetadataHelper.pg<ValueTuple<float, float>>((IMetadataTarget)spectrumWriter, StringLookup.jr(-1457183530) + parameter.Key, new ValueTuple<float, float>(parameter.Value.Start, parameter.Value.Stop));
+                    MetadataHelper.pg<ValueTuple<float, float>>((IMetadataTarget)spectrumWriter, StringLookup.GetString(-1457183530) + parameter.Key, new ValueTuple<float, float>(parameter.Value.Start, parameter.Value.Stop));
                 }
             }
         }
@@ -669,17 +669,17 @@ internal sealed class SampleExporter : SampleProcessorBase
                     mrmWriter.__n4fa881b8cbbd9477d2894a0d(timeRange);
                     mrmWriter.__n52f3f396563888e32f698920(AlroliaQuanAnalysisTypes.SRM);
                     // A null ID is passed through as null. Otherwise it is trimmed.
-                    MetadataHelper.pg((IMetadataTarget)mrmWriter, StringLookup.jr(-1457178817), mrmRange.ID?.Trim());
-                    MetadataHelper.pg((IMetadataTarget)mrmWriter, StringLookup.jr(-1457183491), ((Clearcore2.Data.XYDataInfo)((Clearcore2.Data.MSExperimentData)chromatogram).Info).GetDescription(false));
+                    MetadataHelper.pg((IMetadataTarget)mrmWriter, StringLookup.GetString(-1457178817), mrmRange.ID?.Trim());
+                    MetadataHelper.pg((IMetadataTarget)mrmWriter, StringLookup.GetString(-1457183491), ((Clearcore2.Data.XYDataInfo)((Clearcore2.Data.MSExperimentData)chromatogram).Info).GetDescription(false));
                     // Expected retention time is written only when it is positive, so zero counts
                     // as not set.
                     if (mrmRange.ExpectedRT > 0.0)
                     {
-                        MetadataHelper.pg<double>((IMetadataTarget)mrmWriter, StringLookup.jr(-1457178864), mrmRange.ExpectedRT);
+                        MetadataHelper.pg<double>((IMetadataTarget)mrmWriter, StringLookup.GetString(-1457178864), mrmRange.ExpectedRT);
                     }
-                    MetadataHelper.pg<double>((IMetadataTarget)mrmWriter, StringLookup.jr(-1457179449), mrmRange.Q1Mass);
-                    MetadataHelper.pg<double>((IMetadataTarget)mrmWriter, StringLookup.jr(-1457179464), mrmRange.Q3Mass);
-                    MetadataHelper.pg<AlroliaPolarityTypes>((IMetadataTarget)mrmWriter, StringLookup.jr(-1457179434), this.ToAlroliaPolarity(details.Polarity));
+                    MetadataHelper.pg<double>((IMetadataTarget)mrmWriter, StringLookup.GetString(-1457179449), mrmRange.Q1Mass);
+                    MetadataHelper.pg<double>((IMetadataTarget)mrmWriter, StringLookup.GetString(-1457179464), mrmRange.Q3Mass);
+                    MetadataHelper.pg<AlroliaPolarityTypes>((IMetadataTarget)mrmWriter, StringLookup.GetString(-1457179434), this.ToAlroliaPolarity(details.Polarity));
                     mrmWriter.__n020a6e516c6b4f1cd3439a54();
                     mrmWriter.__nbe76bb8026151c24474cbb76(xValues, yValues);
                     mrmWriter.__n2dead27ede28b1a5ccc22671();
@@ -702,14 +702,14 @@ internal sealed class SampleExporter : SampleProcessorBase
                     AlroliaValueRange<double> timeRange = new AlroliaValueRange<double>(xValues);
                     simWriter.__n4fa881b8cbbd9477d2894a0d(timeRange);
                     simWriter.__n52f3f396563888e32f698920(AlroliaQuanAnalysisTypes.SIM);
-                    MetadataHelper.pg((IMetadataTarget)simWriter, StringLookup.jr(-1457178817), simRange.ID?.Trim());
-                    MetadataHelper.pg((IMetadataTarget)simWriter, StringLookup.jr(-1457183491), ((Clearcore2.Data.XYDataInfo)((Clearcore2.Data.MSExperimentData)chromatogram).Info).GetDescription(false));
+                    MetadataHelper.pg((IMetadataTarget)simWriter, StringLookup.GetString(-1457178817), simRange.ID?.Trim());
+                    MetadataHelper.pg((IMetadataTarget)simWriter, StringLookup.GetString(-1457183491), ((Clearcore2.Data.XYDataInfo)((Clearcore2.Data.MSExperimentData)chromatogram).Info).GetDescription(false));
                     if (simRange.ExpectedRT > 0.0)
                     {
-                        MetadataHelper.pg<double>((IMetadataTarget)simWriter, StringLookup.jr(-1457178864), simRange.ExpectedRT);
+                        MetadataHelper.pg<double>((IMetadataTarget)simWriter, StringLookup.GetString(-1457178864), simRange.ExpectedRT);
                     }
-                    MetadataHelper.pg<double>((IMetadataTarget)simWriter, StringLookup.jr(-1457178868), simRange.Mass);
-                    MetadataHelper.pg<AlroliaPolarityTypes>((IMetadataTarget)simWriter, StringLookup.jr(-1457179434), this.ToAlroliaPolarity(details.Polarity));
+                    MetadataHelper.pg<double>((IMetadataTarget)simWriter, StringLookup.GetString(-1457178868), simRange.Mass);
+                    MetadataHelper.pg<AlroliaPolarityTypes>((IMetadataTarget)simWriter, StringLookup.GetString(-1457179434), this.ToAlroliaPolarity(details.Polarity));
                     simWriter.__n020a6e516c6b4f1cd3439a54();
                     simWriter.__nbe76bb8026151c24474cbb76(xValues, yValues);
                     simWriter.__n2dead27ede28b1a5ccc22671();
@@ -776,7 +776,7 @@ internal sealed class SampleExporter : SampleProcessorBase
                         label = ((Clearcore2.Data.XYDataInfo)adcData.Info).YName;
                         if (!string.IsNullOrEmpty(((Clearcore2.Data.XYDataInfo)adcData.Info).YUnits))
                         {
-                            label = label + StringLookup.jr(-1457183561) + ((Clearcore2.Data.XYDataInfo)adcData.Info).YUnits + StringLookup.jr(-1457183554);
+                            label = label + StringLookup.GetString(-1457183561) + ((Clearcore2.Data.XYDataInfo)adcData.Info).YUnits + StringLookup.GetString(-1457183554);
                         }
                     }
                     else if (!string.IsNullOrEmpty(((Clearcore2.Data.XYDataInfo)adcData.Info).YUnits))
@@ -787,8 +787,8 @@ internal sealed class SampleExporter : SampleProcessorBase
                     {
                         name = label;
                     }
-                    MetadataHelper.pg((IMetadataTarget)channelWriter, StringLookup.jr(-1457183578), label);
-                    MetadataHelper.pg((IMetadataTarget)channelWriter, StringLookup.jr(-1457178817), name);
+                    MetadataHelper.pg((IMetadataTarget)channelWriter, StringLookup.GetString(-1457183578), label);
+                    MetadataHelper.pg((IMetadataTarget)channelWriter, StringLookup.GetString(-1457178817), name);
                     // If reading the data fails after the writer has been opened, the failure is
                     // reported by channel name and the loop moves on.
                     try
@@ -801,13 +801,13 @@ internal sealed class SampleExporter : SampleProcessorBase
                     }
                     catch (Exception dataException)
                     {
-                        string dataMessage = (StringLookup.jr(-1457183591) + name + StringLookup.jr(-1457183627)) + dataException.Message + StringLookup.jr(-1457176865);
+                        string dataMessage = (StringLookup.GetString(-1457183591) + name + StringLookup.GetString(-1457183627)) + dataException.Message + StringLookup.GetString(-1457176865);
                         this.sf().SendMessage(MessageStore.ALROLIA541002, dataMessage);
                     }
                 }
                 catch (Exception channelException)
                 {
-                    string channelMessage = string.Format(StringLookup.jr(-1457183703), (channelIndex + 1), channelException.Message);
+                    string channelMessage = string.Format(StringLookup.GetString(-1457183703), (channelIndex + 1), channelException.Message);
                     this.sf().SendMessage(MessageStore.ALROLIA541002, channelMessage);
                 }
             }

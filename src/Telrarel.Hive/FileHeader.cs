@@ -22,8 +22,8 @@ internal sealed class FileHeader
 
     private bool isChecksumValid;
 
-    private static readonly string HiveSignature = StringTable.aqb(-591045668);
-    private static readonly string LegacySignature = StringTable.aqb(-591045682);
+    private static readonly string HiveSignature = StringTable.Lookup(-591045668);
+    private static readonly string LegacySignature = StringTable.Lookup(-591045682);
     private static readonly System.Version LastLegacyVersion = new System.Version(2, 6);
     internal static readonly System.Version FirstUnsupportedVersion = VersionHelper.GetMinimumVersion();
 
@@ -131,7 +131,7 @@ internal sealed class FileHeader
             bool hasBeginMarker = reader.TryReadMarker(leadingBytes, ref position, out BlockMarker beginMarker);
             if (!hasStartMarker || !hasBeginMarker || startMarker != BlockMarker.StartOfAbfAsVDP || beginMarker != BlockMarker.BeginOfAbfDescriptor)
             {
-                throw new HiveException(StringTable.aqb(-591045697));
+                throw new HiveException(StringTable.Lookup(-591045697));
             }
             ushort legacyMajor = (ushort)reader.ReadMediumUInt();
             ushort legacyMinor = (ushort)reader.ReadMediumUInt();
@@ -143,7 +143,7 @@ internal sealed class FileHeader
             // Compares major and minor only, so any build number of 2.6 is still accepted.
             if (GetFormatVersion().Major > LastLegacyVersion.Major || (GetFormatVersion().Major == LastLegacyVersion.Major && GetFormatVersion().Minor > LastLegacyVersion.Minor))
             {
-                throw new HiveVersionException($"{StringTable.aqb(-591045743)}{GetFormatVersion()}{StringTable.aqb(-591046539)}");
+                throw new HiveVersionException($"{StringTable.Lookup(-591045743)}{GetFormatVersion()}{StringTable.Lookup(-591046539)}");
             }
             BlockMarker marker = reader.ReadMarker();
             if (marker == BlockMarker.AbfFormatOptions1)
@@ -154,13 +154,13 @@ internal sealed class FileHeader
             }
             if (marker != BlockMarker.EndOfAbfDescriptor)
             {
-                throw new HiveException(StringTable.aqb(-591045945));
+                throw new HiveException(StringTable.Lookup(-591045945));
             }
             return;
         }
         if (signature != HiveSignature)
         {
-            throw new HiveException(StringTable.aqb(-591046571));
+            throw new HiveException(StringTable.Lookup(-591046571));
         }
         // From here on the file uses the hive data-kind scheme, and versions newer than the first
         // unsupported one are rejected.
@@ -169,7 +169,7 @@ internal sealed class FileHeader
         bool hasBeginKind = reader.TryReadDataKind(leadingBytes, ref offset, out HiveBlockKind beginKind);
         if (!hasStartKind || !hasBeginKind || startKind != HiveBlockKind.StartOfHive || beginKind != HiveBlockKind.BeginOfHiveDescription)
         {
-            throw new HiveException(StringTable.aqb(-591046571));
+            throw new HiveException(StringTable.Lookup(-591046571));
         }
         ushort major = (ushort)reader.ReadMediumUInt();
         ushort minor = (ushort)reader.ReadMediumUInt();
@@ -178,7 +178,7 @@ internal sealed class FileHeader
         reader.SetFormatVersion(GetFormatVersion());
         if (VersionHelper.IsNewerVersion(GetFormatVersion(), FirstUnsupportedVersion))
         {
-            throw new HiveVersionException($"{StringTable.aqb(-591045743)}{GetFormatVersion()}{StringTable.aqb(-591046539)}");
+            throw new HiveVersionException($"{StringTable.Lookup(-591045743)}{GetFormatVersion()}{StringTable.Lookup(-591046539)}");
         }
         SetFlags(reader.ReadUInt16());
         // Files newer than 3.2 store a separate converter version; older files reuse the format
@@ -219,7 +219,7 @@ internal sealed class FileHeader
         {
             if (secondaryBlock == null)
             {
-                throw new HiveException(StringTable.aqb(-591046601));
+                throw new HiveException(StringTable.Lookup(-591046601));
             }
             try
             {
@@ -263,7 +263,7 @@ internal sealed class FileHeader
             }
             catch
             {
-                throw new HiveException(StringTable.aqb(-591046601));
+                throw new HiveException(StringTable.Lookup(-591046601));
             }
         }
         reader.ExpectDataKind(HiveBlockKind.EndOfHiveDescription);

@@ -130,7 +130,7 @@ internal sealed class FunctionDescription
             // exception.
             if (entryIndex < 0 || entryIndex >= GetEntries()!.Count)
             {
-                throw new HiveException(StringTable.aqb(-591045945));
+                throw new HiveException(StringTable.Lookup(-591045945));
             }
             item.SetCondition(GetEntries()![entryIndex]);
         }

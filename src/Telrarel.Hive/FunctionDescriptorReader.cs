@@ -86,13 +86,13 @@ internal sealed class FunctionDescriptorReader
                             switch (reader.ReadUInt())
                             {
                                 case 1u:
-                                    GetExtendedDescription().GetAttributes().Add(StringTable.aqb(-591047571), reader.ReadString());
+                                    GetExtendedDescription().GetAttributes().Add(StringTable.Lookup(-591047571), reader.ReadString());
                                     break;
                                 case 2u:
-                                    GetExtendedDescription().GetAttributes().Add(StringTable.aqb(-591047592), reader.ReadString());
+                                    GetExtendedDescription().GetAttributes().Add(StringTable.Lookup(-591047592), reader.ReadString());
                                     break;
                                 case 3u:
-                                    GetExtendedDescription().GetAttributes().Add(StringTable.aqb(-591047605), reader.ReadString());
+                                    GetExtendedDescription().GetAttributes().Add(StringTable.Lookup(-591047605), reader.ReadString());
                                     break;
                                 case 17u:
                                     valueKind = (AcquisitionMode)reader.ReadUInt();
@@ -129,7 +129,7 @@ internal sealed class FunctionDescriptorReader
                         // over from an earlier Read on this instance still triggers this.
                         if (valueKind == AcquisitionMode.DIA)
                         {
-                            GetExtendedDescription().GetAttributes().Add(StringTable.aqb(-591047622), StringTable.aqb(-591047634));
+                            GetExtendedDescription().GetAttributes().Add(StringTable.Lookup(-591047622), StringTable.Lookup(-591047634));
                         }
                     }
                     else
@@ -145,10 +145,10 @@ internal sealed class FunctionDescriptorReader
                             switch (reader.ReadUInt())
                             {
                                 case 1u:
-                                    GetDescription().GetExtraParameters().Add(StringTable.aqb(-591047571), reader.ReadString());
+                                    GetDescription().GetExtraParameters().Add(StringTable.Lookup(-591047571), reader.ReadString());
                                     break;
                                 case 2u:
-                                    GetDescription().GetExtraParameters().Add(StringTable.aqb(-591047592), reader.ReadString());
+                                    GetDescription().GetExtraParameters().Add(StringTable.Lookup(-591047592), reader.ReadString());
                                     break;
                                 case 3u:
                                     GetDescription().SetPolarityFromName(reader.ReadString());
@@ -160,49 +160,49 @@ internal sealed class FunctionDescriptorReader
                                     value = reader.ReadDouble();
                                     break;
                                 case 6u:
-                                    GetDescription().GetExtraParameters().Add(StringTable.aqb(-591047651), reader.ReadDouble().ToString());
+                                    GetDescription().GetExtraParameters().Add(StringTable.Lookup(-591047651), reader.ReadDouble().ToString());
                                     break;
                                 case 7u:
                                     GetDescription().SetTitle(reader.ReadString());
                                     break;
                                 case 8u:
-                                    GetDescription().GetExtraParameters().Add(StringTable.aqb(-591047673), reader.ReadString());
+                                    GetDescription().GetExtraParameters().Add(StringTable.Lookup(-591047673), reader.ReadString());
                                     break;
                                 case 9u:
-                                    GetDescription().GetExtraParameters().Add(StringTable.aqb(-591047437), reader.ReadString());
+                                    GetDescription().GetExtraParameters().Add(StringTable.Lookup(-591047437), reader.ReadString());
                                     break;
                                 case 10u:
                                     GetDescription().SetEndTime(reader.ReadDouble());
                                     break;
                                 case 11u:
-                                    GetDescription().GetExtraParameters().Add(StringTable.aqb(-591047461), reader.ReadString());
+                                    GetDescription().GetExtraParameters().Add(StringTable.Lookup(-591047461), reader.ReadString());
                                     break;
                                 case 12u:
-                                    GetDescription().GetExtraParameters().Add(StringTable.aqb(-591047484), reader.ReadString());
+                                    GetDescription().GetExtraParameters().Add(StringTable.Lookup(-591047484), reader.ReadString());
                                     break;
                                 case 13u:
-                                    GetDescription().GetExtraParameters().Add(StringTable.aqb(-591047493), reader.ReadInt16().ToString());
+                                    GetDescription().GetExtraParameters().Add(StringTable.Lookup(-591047493), reader.ReadInt16().ToString());
                                     break;
                                 case 14u:
-                                    GetDescription().GetExtraParameters().Add(StringTable.aqb(-591047513), reader.ReadInt16().ToString());
+                                    GetDescription().GetExtraParameters().Add(StringTable.Lookup(-591047513), reader.ReadInt16().ToString());
                                     break;
                                 case 15u:
-                                    GetDescription().GetExtraParameters().Add(StringTable.aqb(-591047535), reader.ReadInt16().ToString());
+                                    GetDescription().GetExtraParameters().Add(StringTable.Lookup(-591047535), reader.ReadInt16().ToString());
                                     break;
                                 case 16u:
-                                    GetDescription().GetExtraParameters().Add(StringTable.aqb(-591047297), reader.ReadInt16().ToString());
+                                    GetDescription().GetExtraParameters().Add(StringTable.Lookup(-591047297), reader.ReadInt16().ToString());
                                     break;
                                 case 18u:
                                     GetDescription().SetEnabled(reader.ReadBool());
                                     break;
                                 case 19u:
-                                    GetDescription().GetExtraParameters().Add(StringTable.aqb(-591047323), reader.ReadInt16().ToString());
+                                    GetDescription().GetExtraParameters().Add(StringTable.Lookup(-591047323), reader.ReadInt16().ToString());
                                     break;
                                 case 20u:
-                                    GetDescription().GetExtraParameters().Add(StringTable.aqb(-591047343), reader.ReadInt16().ToString());
+                                    GetDescription().GetExtraParameters().Add(StringTable.Lookup(-591047343), reader.ReadInt16().ToString());
                                     break;
                                 case 21u:
-                                    GetDescription().GetExtraParameters().Add(StringTable.aqb(-591047363), reader.ReadInt16().ToString());
+                                    GetDescription().GetExtraParameters().Add(StringTable.Lookup(-591047363), reader.ReadInt16().ToString());
                                     break;
                                 case 22u:
                                     GetDescription().SetStartMz(reader.ReadDouble());
@@ -211,7 +211,7 @@ internal sealed class FunctionDescriptorReader
                                     text = reader.ReadString();
                                     break;
                                 case 24u:
-                                    GetDescription().GetExtraParameters().Add(StringTable.aqb(-591047383), reader.ReadString());
+                                    GetDescription().GetExtraParameters().Add(StringTable.Lookup(-591047383), reader.ReadString());
                                     break;
                                 case 25u:
                                     // Tags 25 and 26 both feed the same range. The first value
@@ -242,7 +242,7 @@ internal sealed class FunctionDescriptorReader
                                     GetDescription().SetEnabled(2 != reader.ReadUInt());
                                     break;
                                 case 28u:
-                                    GetDescription().GetExtraParameters().Add(StringTable.aqb(-591047401), reader.ReadDouble().ToString());
+                                    GetDescription().GetExtraParameters().Add(StringTable.Lookup(-591047401), reader.ReadDouble().ToString());
                                     break;
                                 default:
                                     {
@@ -254,10 +254,10 @@ internal sealed class FunctionDescriptorReader
                         // The text marker takes precedence over the numeric branches below. When
                         // the text matches, primaryValue becomes the offset no matter what value
                         // holds.
-                        if (text.StartsWith(StringTable.aqb(-591047180)))
+                        if (text.StartsWith(StringTable.Lookup(-591047180)))
                         {
                             GetDescription().SetQuanAnalysisType(QuanAnalysisTypes.GOP);
-                            GetDescription().GetExtraParameters().Add(StringTable.aqb(-591047206), true.ToString());
+                            GetDescription().GetExtraParameters().Add(StringTable.Lookup(-591047206), true.ToString());
                             GetDescription().SetOffset(primaryValue);
                             // The first comma-separated part holds the threshold after '='. The
                             // remaining parts are scanned for two optional key forms.
@@ -266,26 +266,26 @@ internal sealed class FunctionDescriptorReader
                             {
                                 GetDescription().SetThreshold(result);
                             }
-                            GetDescription().GetExtraParameters().Add(StringTable.aqb(-591047232), StringTable.aqb(-591047259));
+                            GetDescription().GetExtraParameters().Add(StringTable.Lookup(-591047232), StringTable.Lookup(-591047259));
                             for (int i = 1; i < parts.Length; i++)
                             {
-                                if (parts[i].Contains(StringTable.aqb(-591047276)))
+                                if (parts[i].Contains(StringTable.Lookup(-591047276)))
                                 {
                                     // The bounds are cut from the marker onward, both markers are
                                     // stripped, and the rest is split on '-'. For example, a
                                     // remainder of "10-20" yields the bounds 10 and 20. A negative
                                     // bound splits into more than two pieces and is skipped.
-                                    string[] bounds = parts[i].Substring(parts[i].IndexOf(StringTable.aqb(-591046905))).Replace(StringTable.aqb(-591046905), string.Empty).Replace(StringTable.aqb(-591047281), string.Empty)
+                                    string[] bounds = parts[i].Substring(parts[i].IndexOf(StringTable.Lookup(-591046905))).Replace(StringTable.Lookup(-591046905), string.Empty).Replace(StringTable.Lookup(-591047281), string.Empty)
                                         .Split('-');
                                     if (bounds.Length == 2 && double.TryParse(bounds[0], out var result2) && double.TryParse(bounds[1], out var result3))
                                     {
-                                        GetDescription().GetExtraParameters().Add(StringTable.aqb(-591047289), result2.ToString());
-                                        GetDescription().GetExtraParameters().Add(StringTable.aqb(-591046033), result3.ToString());
+                                        GetDescription().GetExtraParameters().Add(StringTable.Lookup(-591047289), result2.ToString());
+                                        GetDescription().GetExtraParameters().Add(StringTable.Lookup(-591046033), result3.ToString());
                                     }
                                 }
-                                else if (parts[i].Contains(StringTable.aqb(-591046057)))
+                                else if (parts[i].Contains(StringTable.Lookup(-591046057)))
                                 {
-                                    GetDescription().GetExtraParameters().Add(StringTable.aqb(-591046087), parts[i].Replace(StringTable.aqb(-591046105), string.Empty));
+                                    GetDescription().GetExtraParameters().Add(StringTable.Lookup(-591046087), parts[i].Replace(StringTable.Lookup(-591046105), string.Empty));
                                 }
                             }
                         }
@@ -317,7 +317,7 @@ internal sealed class FunctionDescriptorReader
                             GetDescription().SetDataMode(AnalysisKind.Default);
                         }
                         // The raw text of tag 23 is always stored, even when it is empty.
-                        GetDescription().GetExtraParameters().Add(StringTable.aqb(-591046134), text);
+                        GetDescription().GetExtraParameters().Add(StringTable.Lookup(-591046134), text);
                     }
                     // The end marker must follow the last tag, which catches a stream that has
                     // lost alignment.
@@ -360,7 +360,7 @@ internal sealed class FunctionDescriptorReader
         }
         else
         {
-            throw new HiveException(StringTable.aqb(-591045900));
+            throw new HiveException(StringTable.Lookup(-591045900));
         }
     }
 }

@@ -52,7 +52,7 @@ internal sealed class FunctionIndexTable
             {
                 if (marker != BlockMarker.OriginOfRelativeAddress)
                 {
-                    throw new Exception(StringTable.aqb(-591045945));
+                    throw new Exception(StringTable.Lookup(-591045945));
                 }
                 SetSectionOffset(reader.ReadInt64());
             }
@@ -80,7 +80,7 @@ internal sealed class FunctionIndexTable
             long[] array = reader.ReadAsArrayInt64();
             if (num2 == 0 || array == null || num2 > array.Length)
             {
-                throw new HiveException(StringTable.aqb(-591045974));
+                throw new HiveException(StringTable.Lookup(-591045974));
             }
             // The per-chunk info records are compressed; the offset array before them is not.
             reader.EnterCompressedBlock();
@@ -98,6 +98,6 @@ internal sealed class FunctionIndexTable
 
     public override string ToString()
     {
-        return StringTable.aqb(-591045788) + GetEntryCount() + StringTable.aqb(-591045819);
+        return StringTable.Lookup(-591045788) + GetEntryCount() + StringTable.Lookup(-591045819);
     }
 }

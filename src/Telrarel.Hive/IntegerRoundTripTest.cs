@@ -22,22 +22,22 @@ internal sealed class IntegerRoundTripTest
         IntegerRoundTripTest test = new IntegerRoundTripTest();
         for (int i = 2; i <= 26; i++)
         {
-            test.RunRoundTrip(StringTable.aqb(-591050766), i, 0, 0);
-            test.RunRoundTrip(StringTable.aqb(-591050777), i, 0, 0);
-            test.RunRoundTrip(StringTable.aqb(-591050789), i, 0, 0);
-            test.RunRoundTrip(StringTable.aqb(-591050808), i, 0, 0);
-            test.RunRoundTrip(StringTable.aqb(-591050820), i, 0, 0);
-            test.RunRoundTrip(StringTable.aqb(-591050831), i, 0, 0);
+            test.RunRoundTrip(StringTable.Lookup(-591050766), i, 0, 0);
+            test.RunRoundTrip(StringTable.Lookup(-591050777), i, 0, 0);
+            test.RunRoundTrip(StringTable.Lookup(-591050789), i, 0, 0);
+            test.RunRoundTrip(StringTable.Lookup(-591050808), i, 0, 0);
+            test.RunRoundTrip(StringTable.Lookup(-591050820), i, 0, 0);
+            test.RunRoundTrip(StringTable.Lookup(-591050831), i, 0, 0);
         }
     }
 
     private void RunRoundTrip(string typeName, int bits, int offset, int reserved)
     {
-        Console.WriteLine(StringTable.aqb(-591050843), typeName, bits, offset, reserved);
+        Console.WriteLine(StringTable.Lookup(-591050843), typeName, bits, offset, reserved);
         stopwatch.Reset();
         stopwatch.Start();
         ulong count = 0uL;
-        if (typeName == StringTable.aqb(-591050766))
+        if (typeName == StringTable.Lookup(-591050766))
         {
             IntegerCodec codec = new IntegerCodec(bits, false);
             ushort value = (ushort)codec.aoh().Value;
@@ -49,7 +49,7 @@ internal sealed class IntegerRoundTripTest
                 ushort decoded = codec.aos(encoded, offset);
                 if (value != decoded)
                 {
-                    Console.WriteLine(StringTable.aqb(-591051685), decoded, value, typeName);
+                    Console.WriteLine(StringTable.Lookup(-591051685), decoded, value, typeName);
                 }
                 count++;
                 // The loop breaks on the maximum before incrementing. Incrementing first could
@@ -64,10 +64,10 @@ internal sealed class IntegerRoundTripTest
             // as a failure.
             if (codec.aok(codec.aog().Value + 1))
             {
-                Console.WriteLine(StringTable.aqb(-591051742), typeName);
+                Console.WriteLine(StringTable.Lookup(-591051742), typeName);
             }
         }
-        else if (typeName == StringTable.aqb(-591050777))
+        else if (typeName == StringTable.Lookup(-591050777))
         {
             IntegerCodec codec = new IntegerCodec(bits, true);
             short value = (short)codec.aoj().Value;
@@ -77,7 +77,7 @@ internal sealed class IntegerRoundTripTest
                 short decoded = codec.aot(encoded, offset);
                 if (value != decoded)
                 {
-                    Console.WriteLine(StringTable.aqb(-591051685), decoded, value, typeName);
+                    Console.WriteLine(StringTable.Lookup(-591051685), decoded, value, typeName);
                 }
                 count++;
                 if (value == codec.aoi().Value)
@@ -91,14 +91,14 @@ internal sealed class IntegerRoundTripTest
             // two's-complement form.
             if (codec.aok((ulong)(codec.aoj().Value - 1)))
             {
-                Console.WriteLine(StringTable.aqb(-591051742), typeName);
+                Console.WriteLine(StringTable.Lookup(-591051742), typeName);
             }
             if (codec.aok((ulong)(codec.aoi().Value + 1)))
             {
-                Console.WriteLine(StringTable.aqb(-591051742), typeName);
+                Console.WriteLine(StringTable.Lookup(-591051742), typeName);
             }
         }
-        else if (typeName == StringTable.aqb(-591050789))
+        else if (typeName == StringTable.Lookup(-591050789))
         {
             IntegerCodec codec = new IntegerCodec(bits, false);
             uint value = (uint)codec.aoh().Value;
@@ -108,7 +108,7 @@ internal sealed class IntegerRoundTripTest
                 uint decoded = codec.aoq(encoded, offset);
                 if (value != decoded)
                 {
-                    Console.WriteLine(StringTable.aqb(-591051685), decoded, value, typeName);
+                    Console.WriteLine(StringTable.Lookup(-591051685), decoded, value, typeName);
                 }
                 count++;
                 if (value == codec.aog().Value)
@@ -119,10 +119,10 @@ internal sealed class IntegerRoundTripTest
             }
             if (codec.aok(codec.aog().Value + 1))
             {
-                Console.WriteLine(StringTable.aqb(-591051742), typeName);
+                Console.WriteLine(StringTable.Lookup(-591051742), typeName);
             }
         }
-        else if (typeName == StringTable.aqb(-591050808))
+        else if (typeName == StringTable.Lookup(-591050808))
         {
             IntegerCodec codec = new IntegerCodec(bits, true);
             int value = (int)codec.aoj().Value;
@@ -132,7 +132,7 @@ internal sealed class IntegerRoundTripTest
                 int decoded = codec.aor(encoded, offset);
                 if (value != decoded)
                 {
-                    Console.WriteLine(StringTable.aqb(-591051685), decoded, value, typeName);
+                    Console.WriteLine(StringTable.Lookup(-591051685), decoded, value, typeName);
                 }
                 count++;
                 if (value == codec.aoi().Value)
@@ -143,14 +143,14 @@ internal sealed class IntegerRoundTripTest
             }
             if (codec.aok((ulong)(codec.aoj().Value - 1)))
             {
-                Console.WriteLine(StringTable.aqb(-591051742), typeName);
+                Console.WriteLine(StringTable.Lookup(-591051742), typeName);
             }
             if (codec.aok((ulong)(codec.aoi().Value + 1)))
             {
-                Console.WriteLine(StringTable.aqb(-591051742), typeName);
+                Console.WriteLine(StringTable.Lookup(-591051742), typeName);
             }
         }
-        else if (typeName == StringTable.aqb(-591050820))
+        else if (typeName == StringTable.Lookup(-591050820))
         {
             IntegerCodec codec = new IntegerCodec(bits, false);
             ulong value = codec.aoh().Value;
@@ -162,7 +162,7 @@ internal sealed class IntegerRoundTripTest
                 ulong decoded = codec.aoo(encoded, offset);
                 if (value != decoded)
                 {
-                    Console.WriteLine(StringTable.aqb(-591051685), decoded, value, typeName);
+                    Console.WriteLine(StringTable.Lookup(-591051685), decoded, value, typeName);
                 }
                 count++;
                 if (value == codec.aog().Value)
@@ -173,10 +173,10 @@ internal sealed class IntegerRoundTripTest
             }
             if (codec.aok(codec.aog().Value + 1))
             {
-                Console.WriteLine(StringTable.aqb(-591051742), typeName);
+                Console.WriteLine(StringTable.Lookup(-591051742), typeName);
             }
         }
-        else if (typeName == StringTable.aqb(-591050831))
+        else if (typeName == StringTable.Lookup(-591050831))
         {
             IntegerCodec codec = new IntegerCodec(bits, true);
             long value = codec.aoj().Value;
@@ -186,7 +186,7 @@ internal sealed class IntegerRoundTripTest
                 long decoded = codec.aop(encoded, offset);
                 if (value != decoded)
                 {
-                    Console.WriteLine(StringTable.aqb(-591051685), decoded, value, typeName);
+                    Console.WriteLine(StringTable.Lookup(-591051685), decoded, value, typeName);
                 }
                 count++;
                 if (value == codec.aoi().Value)
@@ -197,16 +197,16 @@ internal sealed class IntegerRoundTripTest
             }
             if (codec.aok((ulong)(codec.aoj().Value - 1)))
             {
-                Console.WriteLine(StringTable.aqb(-591051742), typeName);
+                Console.WriteLine(StringTable.Lookup(-591051742), typeName);
             }
             if (codec.aok((ulong)(codec.aoi().Value + 1)))
             {
-                Console.WriteLine(StringTable.aqb(-591051742), typeName);
+                Console.WriteLine(StringTable.Lookup(-591051742), typeName);
             }
         }
 
         stopwatch.Stop();
-        Console.WriteLine(StringTable.aqb(-591051536), typeName, stopwatch.Elapsed, count);
+        Console.WriteLine(StringTable.Lookup(-591051536), typeName, stopwatch.Elapsed, count);
         Console.WriteLine();
     }
 }

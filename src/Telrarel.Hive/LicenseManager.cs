@@ -97,7 +97,7 @@ internal sealed class LicenseManager
 
     private System.String[] GetTrustedHashes()
     {
-        return new String[]{StringTable.aqb(-591051926), StringTable.aqb(-591051999)};
+        return new String[]{StringTable.Lookup(-591051926), StringTable.Lookup(-591051999)};
     }
 
     internal void CheckLicenseExpiry()
@@ -105,7 +105,7 @@ internal sealed class LicenseManager
         // The cutoff is lifted only after VerifySignature has succeeded on this instance.
         if (!IsVerified() && DateTime.Now >= new DateTime(2027, 4, 1))
         {
-            throw new HiveLicenseException(StringTable.aqb(-591051816));
+            throw new HiveLicenseException(StringTable.Lookup(-591051816));
         }
     }
 

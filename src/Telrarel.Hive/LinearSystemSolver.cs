@@ -52,19 +52,19 @@ internal sealed class LinearSystemSolver
     {
         if (GetCoefficients() == null || GetConstants() == null)
         {
-            throw new NullReferenceException(StringTable.aqb(-591045827));
+            throw new NullReferenceException(StringTable.Lookup(-591045827));
         }
         if (GetCoefficients().Length != size)
         {
-            throw new ArgumentOutOfRangeException(StringTable.aqb(-591045873));
+            throw new ArgumentOutOfRangeException(StringTable.Lookup(-591045873));
         }
         if (GetCoefficients().Any((double[] coefficientRow) => coefficientRow.Length != size))
         {
-            throw new ArgumentOutOfRangeException(StringTable.aqb(-591045873));
+            throw new ArgumentOutOfRangeException(StringTable.Lookup(-591045873));
         }
         if (GetConstants().Length != size)
         {
-            throw new ArgumentOutOfRangeException(StringTable.aqb(-591045641));
+            throw new ArgumentOutOfRangeException(StringTable.Lookup(-591045641));
         }
         SetSolution(new double[size]);
         augmented = new double[size][];

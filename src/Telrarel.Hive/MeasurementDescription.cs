@@ -234,15 +234,15 @@ internal sealed class MeasurementDescription
         // Exact whole-name matches are only tried when the substring search found nothing.
         if (result == InstrumentManufacturers.None)
         {
-            if (name.Equals(StringTable.aqb(-591052768), StringComparison.OrdinalIgnoreCase))
+            if (name.Equals(StringTable.Lookup(-591052768), StringComparison.OrdinalIgnoreCase))
             {
                 result = InstrumentManufacturers.Oest;
             }
-            else if (name.Equals(StringTable.aqb(-591052779), StringComparison.OrdinalIgnoreCase))
+            else if (name.Equals(StringTable.Lookup(-591052779), StringComparison.OrdinalIgnoreCase))
             {
                 result = InstrumentManufacturers.Hioki;
             }
-            else if (name.Equals(StringTable.aqb(-591052792), StringComparison.OrdinalIgnoreCase))
+            else if (name.Equals(StringTable.Lookup(-591052792), StringComparison.OrdinalIgnoreCase))
             {
                 result = InstrumentManufacturers.Hioki;
             }
@@ -317,7 +317,7 @@ internal sealed class MeasurementDescription
                     }
                     else if (key == 4u)
                     {
-                        AddLegacyAttribute(StringTable.aqb(-591052547), text);
+                        AddLegacyAttribute(StringTable.Lookup(-591052547), text);
                     }
                     else if (key == 5u)
                     {
@@ -325,11 +325,11 @@ internal sealed class MeasurementDescription
                     }
                     else if (key == 6u)
                     {
-                        AddLegacyAttribute(StringTable.aqb(-591052565), text);
+                        AddLegacyAttribute(StringTable.Lookup(-591052565), text);
                     }
                     else if (key == 7u)
                     {
-                        AddLegacyAttribute(StringTable.aqb(-591052602), text);
+                        AddLegacyAttribute(StringTable.Lookup(-591052602), text);
                     }
                     else if (key == 8u)
                     {
@@ -339,11 +339,11 @@ internal sealed class MeasurementDescription
                     }
                     else if (key == 9u)
                     {
-                        AddLegacyAttribute(StringTable.aqb(-591052638), text);
+                        AddLegacyAttribute(StringTable.Lookup(-591052638), text);
                     }
                     else if (key == 10u)
                     {
-                        AddLegacyAttribute(StringTable.aqb(-591052671), text);
+                        AddLegacyAttribute(StringTable.Lookup(-591052671), text);
                     }
                     else if (key == 11u)
                     {
@@ -359,11 +359,11 @@ internal sealed class MeasurementDescription
                     }
                     else if (key == 14u)
                     {
-                        AddLegacyAttribute(StringTable.aqb(-591052447), text);
+                        AddLegacyAttribute(StringTable.Lookup(-591052447), text);
                     }
                     else if (key == 15u)
                     {
-                        AddLegacyAttribute(StringTable.aqb(-591052463), text);
+                        AddLegacyAttribute(StringTable.Lookup(-591052463), text);
                     }
                     else if (key == 16u)
                     {
@@ -371,11 +371,11 @@ internal sealed class MeasurementDescription
                     }
                     else if (key == 17u)
                     {
-                        AddLegacyAttribute(StringTable.aqb(-591052482), text);
+                        AddLegacyAttribute(StringTable.Lookup(-591052482), text);
                     }
                     else if (key == 18u)
                     {
-                        AddLegacyAttribute(StringTable.aqb(-591052502), text);
+                        AddLegacyAttribute(StringTable.Lookup(-591052502), text);
                     }
                     else if (key == 19u)
                     {
@@ -383,39 +383,39 @@ internal sealed class MeasurementDescription
                     }
                     else if (key == 20u)
                     {
-                        AddLegacyAttribute(StringTable.aqb(-591052518), text);
+                        AddLegacyAttribute(StringTable.Lookup(-591052518), text);
                     }
                     else if (key == 21u)
                     {
-                        AddLegacyAttribute(StringTable.aqb(-591052537), text);
+                        AddLegacyAttribute(StringTable.Lookup(-591052537), text);
                     }
                     else if (key == 22u)
                     {
-                        AddLegacyAttribute(StringTable.aqb(-591052307), text);
+                        AddLegacyAttribute(StringTable.Lookup(-591052307), text);
                     }
                     else if (key == 23u)
                     {
-                        AddLegacyAttribute(StringTable.aqb(-591052332), text);
+                        AddLegacyAttribute(StringTable.Lookup(-591052332), text);
                     }
                     else if (key == 24u)
                     {
-                        AddLegacyAttribute(StringTable.aqb(-591052351), text);
+                        AddLegacyAttribute(StringTable.Lookup(-591052351), text);
                     }
                     else if (key == 25u)
                     {
-                        AddLegacyAttribute(StringTable.aqb(-591052365), text);
+                        AddLegacyAttribute(StringTable.Lookup(-591052365), text);
                     }
                     else if (key == 26u)
                     {
-                        AddLegacyAttribute(StringTable.aqb(-591052388), text);
+                        AddLegacyAttribute(StringTable.Lookup(-591052388), text);
                     }
                     else if (key == 27u)
                     {
-                        AddLegacyAttribute(StringTable.aqb(-591052416), text);
+                        AddLegacyAttribute(StringTable.Lookup(-591052416), text);
                     }
                     else if (key == 28u)
                     {
-                        AddLegacyAttribute(StringTable.aqb(-591051153), text);
+                        AddLegacyAttribute(StringTable.Lookup(-591051153), text);
                     }
                     else if (key == 29u)
                     {
@@ -440,14 +440,14 @@ internal sealed class MeasurementDescription
             if (string.IsNullOrEmpty(GetSerialNumber()))
             {
                 string serialText;
-                if (legacyAttributes.TryGetValue(StringTable.aqb(-591052565), out serialText))
+                if (legacyAttributes.TryGetValue(StringTable.Lookup(-591052565), out serialText))
                 {
                     SetSerialNumber(serialText);
                 }
                 else
                 {
                     string serialAlternative;
-                    if (legacyAttributes.TryGetValue(StringTable.aqb(-591052602), out serialAlternative))
+                    if (legacyAttributes.TryGetValue(StringTable.Lookup(-591052602), out serialAlternative))
                     {
                         SetSerialNumber(serialAlternative);
                     }
@@ -458,14 +458,14 @@ internal sealed class MeasurementDescription
             if (string.IsNullOrEmpty(timestampText))
             {
                 string dateText;
-                if (legacyAttributes.TryGetValue(StringTable.aqb(-591052638), out dateText))
+                if (legacyAttributes.TryGetValue(StringTable.Lookup(-591052638), out dateText))
                 {
                     timestampText = dateText;
                 }
                 else
                 {
                     string dateAlternative;
-                    if (legacyAttributes.TryGetValue(StringTable.aqb(-591052671), out dateAlternative))
+                    if (legacyAttributes.TryGetValue(StringTable.Lookup(-591052671), out dateAlternative))
                     {
                         timestampText = dateAlternative;
                     }
@@ -484,10 +484,10 @@ internal sealed class MeasurementDescription
                 // unset.
                 if (DateTime.TryParseExact(timestampText, new string[]
                 {
-                    StringTable.aqb(-591051170),
-                    StringTable.aqb(-591051198),
-                    StringTable.aqb(-591051229)
-                }, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AllowWhiteSpaces, out parsed) || DateTime.TryParseExact(timestampText, StringTable.aqb(-591051261), System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AllowWhiteSpaces, out parsed) || DateTime.TryParseExact(timestampText, StringTable.aqb(-591051029), System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AllowWhiteSpaces, out parsed) || DateTime.TryParse(timestampText, out parsed))
+                    StringTable.Lookup(-591051170),
+                    StringTable.Lookup(-591051198),
+                    StringTable.Lookup(-591051229)
+                }, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AllowWhiteSpaces, out parsed) || DateTime.TryParseExact(timestampText, StringTable.Lookup(-591051261), System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AllowWhiteSpaces, out parsed) || DateTime.TryParseExact(timestampText, StringTable.Lookup(-591051029), System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AllowWhiteSpaces, out parsed) || DateTime.TryParse(timestampText, out parsed))
                 {
                     // A Local result is converted to UTC; for the Oest manufacturer an unqualified
                     // time is taken as already UTC; other manufacturers keep the parsed kind.
@@ -508,7 +508,7 @@ internal sealed class MeasurementDescription
             string minimumText;
             // A present but unparsable legacy value explicitly clears the limit to null instead of
             // leaving it unset.
-            if (legacyAttributes.TryGetValue(StringTable.aqb(-591052537), out minimumText))
+            if (legacyAttributes.TryGetValue(StringTable.Lookup(-591052537), out minimumText))
             {
                 double minimum;
                 if (double.TryParse(minimumText, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out minimum))
@@ -521,7 +521,7 @@ internal sealed class MeasurementDescription
                 }
             }
             string maximumText;
-            if (legacyAttributes.TryGetValue(StringTable.aqb(-591052307), out maximumText))
+            if (legacyAttributes.TryGetValue(StringTable.Lookup(-591052307), out maximumText))
             {
                 double maximum;
                 if (double.TryParse(maximumText, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out maximum))
@@ -536,14 +536,14 @@ internal sealed class MeasurementDescription
             if (string.IsNullOrEmpty(GetOperatorName()))
             {
                 string operatorText;
-                if (legacyAttributes.TryGetValue(StringTable.aqb(-591052447), out operatorText))
+                if (legacyAttributes.TryGetValue(StringTable.Lookup(-591052447), out operatorText))
                 {
                     SetOperatorName(operatorText);
                 }
                 else
                 {
                     string operatorAlternative;
-                    if (legacyAttributes.TryGetValue(StringTable.aqb(-591052463), out operatorAlternative))
+                    if (legacyAttributes.TryGetValue(StringTable.Lookup(-591052463), out operatorAlternative))
                     {
                         SetOperatorName(operatorAlternative);
                     }

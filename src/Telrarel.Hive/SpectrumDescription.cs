@@ -382,7 +382,7 @@ internal sealed class SpectrumDescription
         reader.ReadUInt32();
         SetMinimumMz(reader.ReadSingle());
         Dictionary<string, string> dictionary = new Dictionary<string, string>();
-        dictionary.Add(StringTable.aqb(-591051841), num.ToString());
+        dictionary.Add(StringTable.Lookup(-591051841), num.ToString());
         ScanSelectionMode selection = ScanSelectionMode.NoSelection;
         while (true)
         {
@@ -410,7 +410,7 @@ internal sealed class SpectrumDescription
                 {
                     // Dictionary.Add throws if the same tag appears twice, so a repeated tag is
                     // reported as an error rather than silently overwritten.
-                    dictionary.Add(StringTable.aqb(-591051872), ((AcquisitionMode)(byte)reader.ReadUInt()).ToString());
+                    dictionary.Add(StringTable.Lookup(-591051872), ((AcquisitionMode)(byte)reader.ReadUInt()).ToString());
                     continue;
                 }
                 if (num2 == 5)
@@ -430,13 +430,13 @@ internal sealed class SpectrumDescription
                 }
                 if (num2 == 8)
                 {
-                    dictionary.Add(StringTable.aqb(-591051893), reader.ReadUInt32().ToString());
+                    dictionary.Add(StringTable.Lookup(-591051893), reader.ReadUInt32().ToString());
                     continue;
                 }
                 if (num2 == 9)
                 {
                     Dictionary<string, string> dictionary2 = dictionary;
-                    string key = StringTable.aqb(-591052685);
+                    string key = StringTable.Lookup(-591052685);
                     float num5 = reader.ReadSingle();
                     dictionary2.Add(key, num5.ToString());
                     continue;
@@ -444,7 +444,7 @@ internal sealed class SpectrumDescription
                 if (num2 == 10)
                 {
                     Dictionary<string, string> dictionary3 = dictionary;
-                    string key2 = StringTable.aqb(-591052718);
+                    string key2 = StringTable.Lookup(-591052718);
                     float num5 = reader.ReadSingle();
                     dictionary3.Add(key2, num5.ToString());
                     continue;
@@ -490,7 +490,7 @@ internal sealed class SpectrumDescription
             case ScanSelectionMode.MSG3Only:
             case ScanSelectionMode.MSG3Preferable:
             case ScanSelectionMode.MSG4Only:
-                dictionary.Add(StringTable.aqb(-591052751), selection.ToString());
+                dictionary.Add(StringTable.Lookup(-591052751), selection.ToString());
                 break;
         }
         // A mass range is set only when both the low and the high bound were present.

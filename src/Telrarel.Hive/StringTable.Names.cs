@@ -8,8 +8,6 @@ using System.Collections.Generic;
 /// </summary>
 internal static partial class StringTable
 {
-    internal static string aqb(int id) => Lookup(id);
-
     internal static string GetString(int id) => Lookup(id);
 
     [Flags]

@@ -5,66 +5,66 @@ internal static class TextResources
 {
     public static string GetText01()
     {
-        return StringTable.aqb(-591046632);
+        return StringTable.Lookup(-591046632);
     }
 
     public static string GetText02()
     {
-        return StringTable.aqb(-591046445);
+        return StringTable.Lookup(-591046445);
     }
 
     public static string GetText03()
     {
-        return StringTable.aqb(-591046522);
+        return StringTable.Lookup(-591046522);
     }
 
     public static string GetText04()
     {
-        return StringTable.aqb(-591046352);
+        return StringTable.Lookup(-591046352);
     }
 
     public static string GetText05()
     {
-        return StringTable.aqb(-591046174);
+        return StringTable.Lookup(-591046174);
     }
 
     public static string GetText06()
     {
-        return StringTable.aqb(-591046260);
+        return StringTable.Lookup(-591046260);
     }
 
     public static string GetText07()
     {
-        return StringTable.aqb(-591045057);
+        return StringTable.Lookup(-591045057);
     }
 
     public static string GetText08()
     {
-        return StringTable.aqb(-591044886);
+        return StringTable.Lookup(-591044886);
     }
 
     public static string GetText09()
     {
-        return StringTable.aqb(-591044958);
+        return StringTable.Lookup(-591044958);
     }
 
     public static string GetText10()
     {
-        return StringTable.aqb(-591044773);
+        return StringTable.Lookup(-591044773);
     }
 
     public static string GetText11()
     {
-        return StringTable.aqb(-591044852);
+        return StringTable.Lookup(-591044852);
     }
 
     public static string GetText12()
     {
-        return StringTable.aqb(-591044669);
+        return StringTable.Lookup(-591044669);
     }
 
     public static string GetText13()
     {
-        return StringTable.aqb(-591045517);
+        return StringTable.Lookup(-591045517);
     }
 }

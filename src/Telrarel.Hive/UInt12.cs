@@ -147,7 +147,7 @@ internal struct UInt12 : IConvertible
 
     string IConvertible.ToString(IFormatProvider provider)
     {
-        return string.Format(provider, StringTable.aqb(-591051094), GetValue());
+        return string.Format(provider, StringTable.Lookup(-591051094), GetValue());
     }
 
     /// <summary>

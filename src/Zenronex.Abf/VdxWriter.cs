@@ -11,7 +11,7 @@ public VersatileDataIndexWriter(VersatileDataIndex baseIndex)
 {
     if (baseIndex.getIndexTypeForDerivativeOnly() != VersatileDataIndex.VersatileDataIndexTypes.MeasurementIndex)
     {
-        throw new NotSupportedException(q.ii(-782574027));
+        throw new NotSupportedException(StringLookup.GetString(-782574027));
     }
 
     _indexType = VersatileDataIndex.VersatileDataIndexTypes.MeasurementIndex;

@@ -46,7 +46,7 @@ public class SciexTests
 
     // Job: a .wiff batch (two samples; MS and product-ion scans, one MRM, one DAD channel) as HmdConverter calls the
     // converter. It reaches the WIFF reader (SampleExporter) and stops there at the hidden Clearcore2 licence key
-    // (StringLookup.jr: no string resource is shipped); every later step of the reader names hidden strings too.
+    // (StringLookup.GetString: no string resource is shipped); every later step of the reader names hidden strings too.
     [Fact]
     public void ConvertWiffReachesTheWiffReaderAndStopsAtItsHiddenKey()
     {

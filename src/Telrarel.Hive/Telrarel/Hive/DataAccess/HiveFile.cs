@@ -16,7 +16,7 @@ namespace Telrarel.Hive.DataAccess
             // Only 64-bit processes are supported.
             if (!Environment.Is64BitProcess)
             {
-                throw new HiveException(StringTable.aqb(-591048099));
+                throw new HiveException(StringTable.Lookup(-591048099));
             }
             LicenseManager.GetInstance().CheckLicenseExpiry();
             reader = new DataReader(filePath, 64);
@@ -76,7 +76,7 @@ namespace Telrarel.Hive.DataAccess
             {
                 return AnnotationStore.GetFirstEntry().ReadSegment(reader);
             }
-            throw new HiveException($"{StringTable.aqb(-591048147)}{reader.GetFormatVersion()}{StringTable.aqb(-591048166)}");
+            throw new HiveException($"{StringTable.Lookup(-591048147)}{reader.GetFormatVersion()}{StringTable.Lookup(-591048166)}");
         }
 
         public void WriteFileAnnotation(byte[] annotationBytes)
@@ -148,7 +148,7 @@ namespace Telrarel.Hive.DataAccess
             }
             else
             {
-                throw new HiveException($"{StringTable.aqb(-591048147)}{reader.GetFormatVersion()}{StringTable.aqb(-591048166)}");
+                throw new HiveException($"{StringTable.Lookup(-591048147)}{reader.GetFormatVersion()}{StringTable.Lookup(-591048166)}");
             }
             writer.Dispose();
             reader.Refill();
