@@ -83,8 +83,7 @@ namespace Zenronex.Abf.API.Thermo
             if ( !_m.Success )
                 return false;
 
-            // Only the captured sign is searched for polarity and MS level, not the whole filter
-            // text.
+            // Polarity and MS level are searched in the text between FTMS and the bracket.
             string _restOfFilter_ = _m.Groups[1].Value;
 
 
