@@ -493,8 +493,8 @@ namespace Telrarel.BRANOTOR
                 }
                 else
                 {
-                    var fileInfo = this.rawFileTypes.vy(srcPath, false);
-                    ret.RawType = fileInfo.cn;
+                    var fileInfo = this.rawFileTypes.GetEntry(srcPath, false);
+                    ret.RawType = fileInfo.rawType;
 
                     if (ret.RawType == RawFileType.Unknown || ret.RawType == RawFileType.Unsupported || ret.RawType == RawFileType.Undef)
                     {
@@ -505,7 +505,7 @@ namespace Telrarel.BRANOTOR
 
                     if (outOpt.IsSeparateFiles())
                     {
-                        if (fileInfo.cx == false)
+                        if (fileInfo.multiMeasure == false)
                         {   //  when multiple function is not included into a file
                             ret.Status |= CONVERTER_STATUS_VALUES.InvalidDestFile;
                             ret.Severity = CONVERTER_STATUS_SEVERITY.Error;

@@ -1,20 +1,20 @@
 namespace Telrarel.BRANOTOR {
     public partial class RawFileTypeDict {
         /// <summary>
-        /// Lazy iterator: vt is indexed only as the caller advances, and entries come back in array
+        /// Lazy iterator: entries is indexed only as the caller advances, and entries come back in array
         /// order.
         /// </summary>
-        private System.Collections.Generic.IEnumerable<k> EnumerateTypes(bool includeAll) {
-            for (int index = 0; index < vt.Length; index++) {
-                k entry = vt[index];
-                // With includeAll false, entries whose cu is false are skipped.
-                if (!includeAll && !entry.cu) continue;
+        private System.Collections.Generic.IEnumerable<RawFileTypeEntry> EnumerateTypes(bool includeAll) {
+            for (int index = 0; index < entries.Length; index++) {
+                RawFileTypeEntry entry = entries[index];
+                // With includeAll false, entries whose listed is false are skipped.
+                if (!includeAll && !entry.listed) continue;
                 yield return entry;
             }
         }
 
-        private System.Collections.Generic.IEnumerable<k> EnumerateFlaggedTypes() {
-            foreach (k entry in EnumerateTypes(false)) {
+        private System.Collections.Generic.IEnumerable<RawFileTypeEntry> EnumerateFlaggedTypes() {
+            foreach (RawFileTypeEntry entry in EnumerateTypes(false)) {
                 yield return entry;
             }
         }

@@ -10,64 +10,64 @@ namespace Telrarel.BRANOTOR
     /// </summary>
     public partial class RawFileTypeDict
     {
-        static readonly k[] table =
+        static readonly RawFileTypeEntry[] table =
         {
-            new k(".mzxml", false, RawFileType.MzXml, true, false),
-            new k(".mzml", false, RawFileType.MzML, true, false),
-            new k(".mzdata", false, RawFileType.MzData, true, false),
-            new k(".cdf", false, RawFileType.netCDF, true, false),
-            new k(".raw", false, RawFileType.ThermoRaw, true, false),
-            new k(".raw", true, RawFileType.WatersRaw, true, false),
-            new k(".wiff", false, RawFileType.AbWiff, true, true),
-            new k(".wiff2", false, RawFileType.SciexWiff2, true, true),
-            new k(".d", true, RawFileType.AgilentD, true, false),
-            new k(".lcd", false, RawFileType.ShimadzuLCD, true, false),
-            new k(".qgd", false, RawFileType.ShimadzuIoModule, true, false),
-            new k(".tcs", false, RawFileType.TestConversionServer, true, true),
+            new RawFileTypeEntry(".mzxml", false, RawFileType.MzXml, true, false),
+            new RawFileTypeEntry(".mzml", false, RawFileType.MzML, true, false),
+            new RawFileTypeEntry(".mzdata", false, RawFileType.MzData, true, false),
+            new RawFileTypeEntry(".cdf", false, RawFileType.netCDF, true, false),
+            new RawFileTypeEntry(".raw", false, RawFileType.ThermoRaw, true, false),
+            new RawFileTypeEntry(".raw", true, RawFileType.WatersRaw, true, false),
+            new RawFileTypeEntry(".wiff", false, RawFileType.AbWiff, true, true),
+            new RawFileTypeEntry(".wiff2", false, RawFileType.SciexWiff2, true, true),
+            new RawFileTypeEntry(".d", true, RawFileType.AgilentD, true, false),
+            new RawFileTypeEntry(".lcd", false, RawFileType.ShimadzuLCD, true, false),
+            new RawFileTypeEntry(".qgd", false, RawFileType.ShimadzuIoModule, true, false),
+            new RawFileTypeEntry(".tcs", false, RawFileType.TestConversionServer, true, true),
         };
 
-        readonly k[] vt;
+        readonly RawFileTypeEntry[] entries;
 
         public RawFileTypeDict(bool singleton)
         {
-            vt = table;
+            entries = table;
         }
 
         /// <summary>
         /// The entry for a path; Unsupported for an unknown kind.
         /// </summary>
-        internal k vy(string path, bool select)
+        internal RawFileTypeEntry GetEntry(string path, bool select)
         {
             string ext = Path.GetExtension(path.TrimEnd('/', '\\')).ToLowerInvariant();
             bool isDir = Directory.Exists(path);
             return EnumerateTypes(true).FirstOrDefault(e => e.ext == ext && e.isDir == isDir)
-                ?? new k(ext, isDir, RawFileType.Unsupported, false, false);
+                ?? new RawFileTypeEntry(ext, isDir, RawFileType.Unsupported, false, false);
         }
 
-        public RawFileType CheckType_RawType(string path, bool select) => vy(path, select).cn;
+        public RawFileType CheckType_RawType(string path, bool select) => GetEntry(path, select).rawType;
 
-        public bool IsRawExtension(string ext) => vt.Any(e => string.Equals(e.ext, ext, StringComparison.OrdinalIgnoreCase));
+        public bool IsRawExtension(string ext) => entries.Any(e => string.Equals(e.ext, ext, StringComparison.OrdinalIgnoreCase));
     }
 
     /// <summary>
-    /// An entry of RawFileTypeDict: extension, folder or file, the raw type (cn), whether it is
-    /// listed (cu), and whether one raw file can hold several measurements (cx).
+    /// An entry of RawFileTypeDict: extension, folder or file, the raw type (rawType), whether it is
+    /// listed (listed), and whether one raw file can hold several measurements (multiMeasure).
     /// </summary>
-    internal sealed class k
+    internal sealed class RawFileTypeEntry
     {
         internal readonly string ext;
         internal readonly bool isDir;
-        internal readonly RawFileType cn;
-        internal readonly bool cu;
-        internal readonly bool cx;
+        internal readonly RawFileType rawType;
+        internal readonly bool listed;
+        internal readonly bool multiMeasure;
 
-        internal k(string ext, bool isDir, RawFileType type, bool listed, bool multiMeasure)
+        internal RawFileTypeEntry(string ext, bool isDir, RawFileType type, bool listed, bool multiMeasure)
         {
             this.ext = ext;
             this.isDir = isDir;
-            cn = type;
-            cu = listed;
-            cx = multiMeasure;
+            rawType = type;
+            this.listed = listed;
+            this.multiMeasure = multiMeasure;
         }
     }
 
