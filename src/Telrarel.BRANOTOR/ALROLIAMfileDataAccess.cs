@@ -5,7 +5,7 @@ namespace Telrarel.BRANOTOR
 {
     /// <summary>
     /// The BRANOTOR file ("M-file"): a run of VL_Data records. A single-measurement (RP) file holds
-    /// one header (z), FLS, FHS, RDS, VLS and PDS; a multi-measurement file (MR, AL, or XA with an
+    /// one header (BRANOTOR_Header), FLS, FHS, RDS, VLS and PDS; a multi-measurement file (MR, AL, or XA with an
     /// annotation area) starts with its own header and holds measurements appended one after the
     /// other, found through the multi-measurement header (MMH) at the end.
     /// </summary>
@@ -14,7 +14,7 @@ namespace Telrarel.BRANOTOR
         public static bool DEBUG = false;
 
         // Sections of a single-measurement file, and the MMH of a multi-measurement file.
-        internal z uq;
+        internal BRANOTOR_Header uq;
         internal BRANOTOR_FLS ur;
         internal BRANOTOR_FHS us;
         internal BRANOTOR_RDS ut;
@@ -56,7 +56,7 @@ namespace Telrarel.BRANOTOR
             }
             IsCreate = true;
             fileCompat = IsMultiCompat(compatRead) ? compatRead : BRANOTOR_FILE_COMPAT.BRANOTOR_FILE_COMPAT_RP_V1;
-            uq = new z(0, this, fileCompat);
+            uq = new BRANOTOR_Header(0, this, fileCompat);
             uq.Write();
             if (IsMultiCompat(fileCompat))
             {
@@ -85,9 +85,9 @@ namespace Telrarel.BRANOTOR
 
         void Open()
         {
-            uq = new z(0, this, BRANOTOR_FILE_COMPAT.BRANOTOR_FILE_COMPAT_UNK);
+            uq = new BRANOTOR_Header(0, this, BRANOTOR_FILE_COMPAT.BRANOTOR_FILE_COMPAT_UNK);
             uq.cj();
-            fileCompat = uq.aaq();
+            fileCompat = uq.GetCompat();
             if (IsMultiCompat(fileCompat))
             {
                 uw = new BRANOTOR_MMH(this);

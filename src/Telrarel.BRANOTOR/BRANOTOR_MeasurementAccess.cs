@@ -12,7 +12,7 @@ namespace Telrarel.BRANOTOR
     {
         internal ALROLIAMfileDataAccess oa;
         private BRANOTOR_Measurement measurement;
-        private z header;
+        private BRANOTOR_Header header;
         public BRANOTOR_FLS FLS;
         public BRANOTOR_FHS FHS;
         public BRANOTOR_RDS RDS;
@@ -114,7 +114,7 @@ namespace Telrarel.BRANOTOR
                 // Offset of the measurement's header, taken from the multi-measurement index.
                 long ref_mesure = this.oa.uw.dk(mesNdx);     // RP format file only : Contains measuerment offset.
 
-                this.header = new z(ref_mesure, this.oa, BRANOTOR_FILE_COMPAT.BRANOTOR_FILE_COMPAT_RP_V1);
+                this.header = new BRANOTOR_Header(ref_mesure, this.oa, BRANOTOR_FILE_COMPAT.BRANOTOR_FILE_COMPAT_RP_V1);
 
                 // Construction order follows the dependencies: FHS needs FLS, RDS needs FHS and
                 // VLS, and PDS needs VLS.
@@ -130,8 +130,8 @@ namespace Telrarel.BRANOTOR
                 // links the sections.
                 this.header.cj();
 
-                if (this.header.aaq() != BRANOTOR_FILE_COMPAT.BRANOTOR_FILE_COMPAT_RP_V1)
-                    throw new System.IO.InvalidDataException(string.Format(Strings.MeasurementAccess_Msg01, this.header.aaq()));
+                if (this.header.GetCompat() != BRANOTOR_FILE_COMPAT.BRANOTOR_FILE_COMPAT_RP_V1)
+                    throw new System.IO.InvalidDataException(string.Format(Strings.MeasurementAccess_Msg01, this.header.GetCompat()));
 
                 FLS.ks(RDS, VLS, PDS);
 
@@ -217,7 +217,7 @@ namespace Telrarel.BRANOTOR
             // same offset Get later reads back through dk.
             this.oa.uw.dk(newpos);
 
-            this.header = new z(newpos, this.oa, BRANOTOR_FILE_COMPAT.BRANOTOR_FILE_COMPAT_RP_V1);
+            this.header = new BRANOTOR_Header(newpos, this.oa, BRANOTOR_FILE_COMPAT.BRANOTOR_FILE_COMPAT_RP_V1);
 
             FLS = new BRANOTOR_FLS(this.oa, this.header);
             FHS = new BRANOTOR_FHS(this.oa, this.FLS);

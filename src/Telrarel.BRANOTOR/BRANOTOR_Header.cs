@@ -7,12 +7,12 @@ namespace Telrarel.BRANOTOR
     /// multi-measurement file. The version (BRANOTOR_Version) is stored as fixed-width ASCII, so
     /// the block has a fixed length and the FLS can follow it at a known position.
     /// </summary>
-    internal sealed class z : ALROLIAMfileDataBlock
+    internal sealed class BRANOTOR_Header : ALROLIAMfileDataBlock
     {
         internal const int VersionWidth = 32;
         BRANOTOR_FILE_COMPAT compat;
 
-        internal z(long pos, ALROLIAMfileDataAccess f, BRANOTOR_FILE_COMPAT compat) : base(4 + VersionWidth, pos, f)
+        internal BRANOTOR_Header(long pos, ALROLIAMfileDataAccess f, BRANOTOR_FILE_COMPAT compat) : base(4 + VersionWidth, pos, f)
         {
             this.compat = compat;
         }
@@ -20,7 +20,7 @@ namespace Telrarel.BRANOTOR
         /// <summary>
         /// Compatibility level of the file or measurement this header opens.
         /// </summary>
-        internal BRANOTOR_FILE_COMPAT aaq() => compat;
+        internal BRANOTOR_FILE_COMPAT GetCompat() => compat;
 
         public override void Write()
         {
