@@ -14,13 +14,13 @@ namespace Telrarel.BRANOTOR
         public static bool DEBUG = false;
 
         // Sections of a single-measurement file, and the MMH of a multi-measurement file.
-        internal BRANOTOR_Header uq;
-        internal BRANOTOR_FLS ur;
-        internal BRANOTOR_FHS us;
-        internal BRANOTOR_RDS ut;
-        internal BRANOTOR_VLS uu;
-        internal BRANOTOR_PDS uv;
-        internal BRANOTOR_MMH uw;
+        internal BRANOTOR_Header header;
+        internal BRANOTOR_FLS FLS;
+        internal BRANOTOR_FHS FHS;
+        internal BRANOTOR_RDS RDS;
+        internal BRANOTOR_VLS VLS;
+        internal BRANOTOR_PDS PDS;
+        internal BRANOTOR_MMH MMH;
 
         /// <summary>
         /// End of the data written last (set by the PDS and the annotation); the MMH goes there.
@@ -56,13 +56,13 @@ namespace Telrarel.BRANOTOR
             }
             IsCreate = true;
             fileCompat = IsMultiCompat(compatRead) ? compatRead : BRANOTOR_FILE_COMPAT.BRANOTOR_FILE_COMPAT_RP_V1;
-            uq = new BRANOTOR_Header(0, this, fileCompat);
-            uq.Write();
+            header = new BRANOTOR_Header(0, this, fileCompat);
+            header.Write();
             if (IsMultiCompat(fileCompat))
             {
-                uw = new BRANOTOR_MMH(this);
+                MMH = new BRANOTOR_MMH(this);
                 DataEnd = Position;
-                uw.Write();
+                MMH.Write();
             }
             else
             {
@@ -76,36 +76,36 @@ namespace Telrarel.BRANOTOR
 
         void SetSections()
         {
-            ur = new BRANOTOR_FLS(this, uq);
-            us = new BRANOTOR_FHS(this, ur);
-            uu = new BRANOTOR_VLS(this);
-            ut = new BRANOTOR_RDS(this, us, uu);
-            uv = new BRANOTOR_PDS(this, uu);
+            FLS = new BRANOTOR_FLS(this, header);
+            FHS = new BRANOTOR_FHS(this, FLS);
+            VLS = new BRANOTOR_VLS(this);
+            RDS = new BRANOTOR_RDS(this, FHS, VLS);
+            PDS = new BRANOTOR_PDS(this, VLS);
         }
 
         void Open()
         {
-            uq = new BRANOTOR_Header(0, this, BRANOTOR_FILE_COMPAT.BRANOTOR_FILE_COMPAT_UNK);
-            uq.cj();
-            fileCompat = uq.GetCompat();
+            header = new BRANOTOR_Header(0, this, BRANOTOR_FILE_COMPAT.BRANOTOR_FILE_COMPAT_UNK);
+            header.cj();
+            fileCompat = header.GetCompat();
             if (IsMultiCompat(fileCompat))
             {
-                uw = new BRANOTOR_MMH(this);
-                uw.load();
+                MMH = new BRANOTOR_MMH(this);
+                MMH.load();
             }
             else
             {
                 SetSections();
-                ur.ks(ut, uu, uv);
-                uu.cj();
+                FLS.ks(RDS, VLS, PDS);
+                VLS.cj();
             }
             new BRANOTOR_MeasurementAccess(this);
         }
 
         public BRANOTOR_MeasurementCollection Measurements => measurements;
         public bool IsCreate { get; private set; }
-        public bool IsMultiMeasure => uw != null;
-        public int CountMeasurements => uw != null ? uw.Count : 1;
+        public bool IsMultiMeasure => MMH != null;
+        public int CountMeasurements => MMH != null ? MMH.Count : 1;
 
         /// <summary>
         /// Compatibility of the measurement container; an annotated file holds MR measurements.
@@ -146,9 +146,9 @@ namespace Telrarel.BRANOTOR
         public AnnotationImageWithName ReadAnnotImageWhole()
         {
             var ret = new AnnotationImageWithName();
-            if (uw != null && uw.annotPos >= 0)
+            if (MMH != null && MMH.annotPos >= 0)
             {
-                Seek(uw.annotPos, SeekOrigin.Begin);
+                Seek(MMH.annotPos, SeekOrigin.Begin);
                 ResetRead();
                 VL_Data d = Read();
                 d.UnpackData();
@@ -167,18 +167,18 @@ namespace Telrarel.BRANOTOR
         /// </summary>
         public void WriteAnnotImageWhole(AnnotationImageWithName annot)
         {
-            if (uw == null || annot == null || annot.Image == null) return;
+            if (MMH == null || annot == null || annot.Image == null) return;
             string header = annot.Header ?? string.Empty;
             var d = new VL_Data((uint)(2 + System.Text.Encoding.UTF8.GetByteCount(header) + 4 + annot.Image.Length));
             d.PackData(header);
             d.PackData(annot.Image, annot.Image.Length);
-            Seek(uw.fpos, SeekOrigin.Begin);
+            Seek(MMH.fpos, SeekOrigin.Begin);
             long pos = Position;
             Write(d);
             WriteEOS();
-            uw.annotPos = pos;
+            MMH.annotPos = pos;
             DataEnd = Position;
-            uw.Write();
+            MMH.Write();
         }
 
         public void WriteAnnotation(object annotation)

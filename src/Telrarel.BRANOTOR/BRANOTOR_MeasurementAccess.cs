@@ -37,12 +37,12 @@ namespace Telrarel.BRANOTOR
             {
 
                 this.SetCurrentNdx(0);
-                this.header = branotor.uq;
-                FLS = branotor.ur;
-                FHS = branotor.us;
-                RDS = branotor.ut;
-                VLS = branotor.uu;
-                PDS = branotor.uv;
+                this.header = branotor.header;
+                FLS = branotor.FLS;
+                FHS = branotor.FHS;
+                RDS = branotor.RDS;
+                VLS = branotor.VLS;
+                PDS = branotor.PDS;
                 // In create mode there is nothing to read yet, so Measurement stays null until
                 // data is written.
                 if (branotor.IsCreate)
@@ -112,7 +112,7 @@ namespace Telrarel.BRANOTOR
                 }
                 this.SetCurrentNdx(mesNdx);
                 // Offset of the measurement's header, taken from the multi-measurement index.
-                long ref_mesure = this.oa.uw.dk(mesNdx);     // RP format file only : Contains measuerment offset.
+                long ref_mesure = this.oa.MMH.dk(mesNdx);     // RP format file only : Contains measuerment offset.
 
                 this.header = new BRANOTOR_Header(ref_mesure, this.oa, BRANOTOR_FILE_COMPAT.BRANOTOR_FILE_COMPAT_RP_V1);
 
@@ -210,12 +210,12 @@ namespace Telrarel.BRANOTOR
             if (!existemeasurement)
             {
                 //   First Measurement
-                this.oa.uw.dl();
+                this.oa.MMH.dl();
             }
 
             // Registers the new measurement's header offset in the multi-measurement index, the
             // same offset Get later reads back through dk.
-            this.oa.uw.dk(newpos);
+            this.oa.MMH.dk(newpos);
 
             this.header = new BRANOTOR_Header(newpos, this.oa, BRANOTOR_FILE_COMPAT.BRANOTOR_FILE_COMPAT_RP_V1);
 
@@ -242,7 +242,7 @@ namespace Telrarel.BRANOTOR
         {
             // Called after the measurement's sections are complete, so the index written includes
             // the offset added by AppendStart.
-            this.oa.uw.Write();
+            this.oa.MMH.Write();
         }
 
         /// <summary>
@@ -276,7 +276,7 @@ namespace Telrarel.BRANOTOR
                     case "PDS": return this.PDS.GetInternalData(key);
                     case "MMH":
                         // Files without a multi-measurement structure give null for MMH.
-                        if (this.oa.uw != null) return this.oa.uw.GetInternalData(key);
+                        if (this.oa.MMH != null) return this.oa.MMH.GetInternalData(key);
                         else return null;
                 }
             }
