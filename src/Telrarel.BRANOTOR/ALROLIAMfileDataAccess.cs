@@ -86,7 +86,7 @@ namespace Telrarel.BRANOTOR
         void Open()
         {
             header = new BRANOTOR_Header(0, this, BRANOTOR_FILE_COMPAT.BRANOTOR_FILE_COMPAT_UNK);
-            header.cj();
+            header.ReadBlock();
             fileCompat = header.GetCompat();
             if (IsMultiCompat(fileCompat))
             {
@@ -96,8 +96,8 @@ namespace Telrarel.BRANOTOR
             else
             {
                 SetSections();
-                FLS.ks(RDS, VLS, PDS);
-                VLS.cj();
+                FLS.LocateSections(RDS, VLS, PDS);
+                VLS.ReadBlock();
             }
             new BRANOTOR_MeasurementAccess(this);
         }

@@ -51,7 +51,7 @@ namespace Telrarel.BRANOTOR
 
         internal long getDataPos() => fpos;
 
-        internal void dd(long pos) { fpos = pos; }
+        internal void setDataPos(long pos) { fpos = pos; }
 
         /// <summary>
         /// Writes the block's image at its position.
@@ -104,7 +104,7 @@ namespace Telrarel.BRANOTOR
         /// <summary>
         /// Reads the block: the raw image for a fixed-length block, else its records.
         /// </summary>
-        internal virtual void cj()
+        internal virtual void ReadBlock()
         {
             if (len > 0)
             {
@@ -128,8 +128,6 @@ namespace Telrarel.BRANOTOR
             }
             return null;
         }
-
-        internal virtual void cl() { printSummary(); }
 
         internal virtual void printSummary()
         {

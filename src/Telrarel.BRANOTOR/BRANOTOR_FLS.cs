@@ -67,7 +67,7 @@ namespace Telrarel.BRANOTOR
             {
                 System.Console.WriteLine("#file pointer is " + lp);
 
-                cl();
+                printSummary();
             }
 
             // The layout is RDS at offset 0, VLS at offset 8 and PDS at offset 16, each in the
@@ -105,9 +105,9 @@ namespace Telrarel.BRANOTOR
             // the slot was written.
             facc.Seek(lp, SeekOrigin.Begin);
         }
-        internal override void cj() // note dll bound
+        internal override void ReadBlock() // note dll bound
         {
-            base.cj();
+            base.ReadBlock();
             // Reading the slot also updates the saved positions, so a Write that follows with
             // unchanged positions does nothing.
             savedRDSpos = ALROLIAMfileDataBlock.fpos_RDS = BitConverter.ToInt64(img, 0);
@@ -116,7 +116,7 @@ namespace Telrarel.BRANOTOR
         }
 
         // note dll bound
-        internal void ks(
+        internal void LocateSections(
             BRANOTOR_RDS rrs,
             BRANOTOR_VLS rvls,
             BRANOTOR_PDS rps
@@ -124,11 +124,11 @@ namespace Telrarel.BRANOTOR
         {
             // The slot must be read first, because the three blocks are placed at the positions it
             // holds.
-            cj();
+            ReadBlock();
 
-            rrs.dd(ALROLIAMfileDataBlock.fpos_RDS);
-            rvls.dd(ALROLIAMfileDataBlock.fpos_VLS);
-            rps.dd(ALROLIAMfileDataBlock.fpos_PDS);
+            rrs.setDataPos(ALROLIAMfileDataBlock.fpos_RDS);
+            rvls.setDataPos(ALROLIAMfileDataBlock.fpos_VLS);
+            rps.setDataPos(ALROLIAMfileDataBlock.fpos_PDS);
         }
 
         public override object GetInternalData(string key)
@@ -150,9 +150,9 @@ namespace Telrarel.BRANOTOR
                 return base.GetInternalData(key);
         }
 
-        internal override void cl()
+        internal override void printSummary()
         {
-            base.cl();
+            base.printSummary();
             System.Console.WriteLine("#file pointer of RDS is " + fpos_RDS);
             System.Console.WriteLine("#file pointer of VLS is " + fpos_VLS);
             System.Console.WriteLine("#file pointer of PDS is " + fpos_PDS);

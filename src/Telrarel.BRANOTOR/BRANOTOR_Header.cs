@@ -29,9 +29,9 @@ namespace Telrarel.BRANOTOR
             base.Write();
         }
 
-        internal override void cj()
+        internal override void ReadBlock()
         {
-            base.cj();
+            base.ReadBlock();
             image = new VL_Data();
             image.Image = img;
             image.UnpackData();

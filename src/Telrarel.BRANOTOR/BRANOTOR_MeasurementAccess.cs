@@ -128,17 +128,17 @@ namespace Telrarel.BRANOTOR
 
                 // The header must be read before its compatibility value is checked and before FLS
                 // links the sections.
-                this.header.cj();
+                this.header.ReadBlock();
 
                 if (this.header.GetCompat() != BRANOTOR_FILE_COMPAT.BRANOTOR_FILE_COMPAT_RP_V1)
                     throw new System.IO.InvalidDataException(string.Format(Strings.MeasurementAccess_Msg01, this.header.GetCompat()));
 
-                FLS.ks(RDS, VLS, PDS);
+                FLS.LocateSections(RDS, VLS, PDS);
 
                 // Skipping the VLS read saves time when only the other sections are needed.
                 if (!skip_VLS)
                 {
-                    VLS.cj();
+                    VLS.ReadBlock();
                 }
 
                 this.SetMeasurement(new BRANOTOR_Measurement(this));
