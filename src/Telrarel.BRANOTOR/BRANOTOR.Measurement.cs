@@ -31,7 +31,7 @@ namespace Telrarel.BRANOTOR
         {
             branotor = access;
             access.FHS.checkWrite(this);
-            var facc = access.oa;
+            var facc = access.fileAccess;
             foreach (long pos in access.VLS.getExternalScan())
             {
                 facc.Seek(pos, SeekOrigin.Begin);
@@ -41,7 +41,7 @@ namespace Telrarel.BRANOTOR
         }
 
         public BRANOTOR_MesHeader Header => header;
-        internal void ns(BRANOTOR_MesHeader value) { header = value; }
+        internal void SetHeader(BRANOTOR_MesHeader value) { header = value; }
 
         public BRANOTOR_MeasurementAccess DataStore => branotor;
 
@@ -130,18 +130,6 @@ namespace Telrarel.BRANOTOR
         /// Function type of a function made of raw spectra.
         /// </summary>
         public const BRANOTOR_FUNC_TYPE FE_TYPE_RAW = BRANOTOR_FUNC_TYPE.BRANOTOR_FUNC_MS;
-    }
-
-    public partial class BRANOTOR_MesHeader
-    {
-        /// <summary>The header image written to the FHS.</summary>
-        internal VL_Data abb() => ToVLImage();
-
-        /// <summary>Restores the header from the FHS image.</summary>
-        internal void pr(VL_Data image) => FromVLImage(image);
-
-        /// <summary>Sets the number of functions.</summary>
-        internal void pr(int numFunc) => setNumFunc(numFunc);
     }
 
     public partial class BRANOTOR_VLS

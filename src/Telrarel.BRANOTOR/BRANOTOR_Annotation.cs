@@ -106,7 +106,7 @@ namespace Telrarel.BRANOTOR
             {
                 mesAcc = new BRANOTOR_MeasurementAccess(dest);
 
-                if (ALROLIAMfileDataAccess.DEBUG) { Console.WriteLine("Current number of measurements in dest file: {0}. current oa: {1}", mesAcc.CountMeasurements, mesAcc.oa); }
+                if (ALROLIAMfileDataAccess.DEBUG) { Console.WriteLine("Current number of measurements in dest file: {0}. current oa: {1}", mesAcc.CountMeasurements, mesAcc.fileAccess); }
 
                 // AppendStart runs before anything is written so the new measurement is placed
                 // after the ones already in destFile.

@@ -36,7 +36,7 @@ namespace Telrarel.BRANOTOR
 
         void write_fhs(BRANOTOR_MesHeader branotor_mes)
         {
-            image = branotor_mes.abb();
+            image = branotor_mes.ToVLImage();
 
             if (ALROLIAMfileDataAccess.DEBUG)
             {
@@ -78,7 +78,7 @@ namespace Telrarel.BRANOTOR
             /* initial pointer. may not have anything inside */
             base.image_create();
 
-            a.pr(image);
+            a.FromVLImage(image);
             if (ALROLIAMfileDataAccess.DEBUG)
             {
                 a.DumpHeader();

@@ -19,10 +19,10 @@ namespace Telrarel.BRANOTOR
         internal int Count => offsets.Count;
 
         /// <summary>Offset of the header of measurement n.</summary>
-        internal long dk(int n) => offsets[n];
+        internal long GetMeasurementOffset(int n) => offsets[n];
 
         /// <summary>Registers a measurement header offset once.</summary>
-        internal void dk(long pos)
+        internal void AddMeasurementOffset(long pos)
         {
             if (!offsets.Contains(pos)) offsets.Add(pos);
         }

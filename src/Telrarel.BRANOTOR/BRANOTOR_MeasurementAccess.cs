@@ -10,7 +10,7 @@ namespace Telrarel.BRANOTOR
     /// </summary>
     public class BRANOTOR_MeasurementAccess
     {
-        internal ALROLIAMfileDataAccess oa;
+        internal ALROLIAMfileDataAccess fileAccess;
         private BRANOTOR_Measurement measurement;
         private BRANOTOR_Header header;
         public BRANOTOR_FLS FLS;
@@ -24,12 +24,12 @@ namespace Telrarel.BRANOTOR
         [Obsolete("Application Programmer no longer need to call this explicitly for read access")]
         public BRANOTOR_MeasurementAccess(ALROLIAMfileDataAccess branotor)
         {
-            this.oa = branotor;
+            this.fileAccess = branotor;
 
             // Index -1 means no measurement is selected yet. It is set before registering with the
             // collection so the collection never sees a stale index.
             this.SetCurrentNdx(-1);
-            branotor.Measurements.oh(this);
+            branotor.Measurements.SetAccess(this);
 
             // A single-measurement file has exactly one measurement, so it reuses the sections the
             // file object already holds instead of reading them again here.
@@ -68,21 +68,21 @@ namespace Telrarel.BRANOTOR
 
         public bool IsMultiMeasure
         {
-            get { return oa.IsMultiMeasure; }
+            get { return fileAccess.IsMultiMeasure; }
         }
         [Obsolete("Should use Count")]
         public int CountMeasurements
         {
-            get { return oa.CountMeasurements; }
+            get { return fileAccess.CountMeasurements; }
         }
         public int Count
         {
-            get { return oa.CountMeasurements; }
+            get { return fileAccess.CountMeasurements; }
         }
 
         public bool IsCreate
         {
-            get { return oa.IsCreate; }
+            get { return fileAccess.IsCreate; }
         }
 
         public int CurrentMeasurmentNdx
@@ -112,19 +112,19 @@ namespace Telrarel.BRANOTOR
                 }
                 this.SetCurrentNdx(mesNdx);
                 // Offset of the measurement's header, taken from the multi-measurement index.
-                long ref_mesure = this.oa.MMH.dk(mesNdx);     // RP format file only : Contains measuerment offset.
+                long ref_mesure = this.fileAccess.MMH.GetMeasurementOffset(mesNdx);     // RP format file only : Contains measuerment offset.
 
-                this.header = new BRANOTOR_Header(ref_mesure, this.oa, BRANOTOR_FILE_COMPAT.BRANOTOR_FILE_COMPAT_RP_V1);
+                this.header = new BRANOTOR_Header(ref_mesure, this.fileAccess, BRANOTOR_FILE_COMPAT.BRANOTOR_FILE_COMPAT_RP_V1);
 
                 // Construction order follows the dependencies: FHS needs FLS, RDS needs FHS and
                 // VLS, and PDS needs VLS.
-                FLS = new BRANOTOR_FLS(this.oa, this.header);
-                FHS = new BRANOTOR_FHS(this.oa, this.FLS);
-                VLS = new BRANOTOR_VLS(this.oa);
-                RDS = new BRANOTOR_RDS(this.oa, this.FHS, this.VLS);
+                FLS = new BRANOTOR_FLS(this.fileAccess, this.header);
+                FHS = new BRANOTOR_FHS(this.fileAccess, this.FLS);
+                VLS = new BRANOTOR_VLS(this.fileAccess);
+                RDS = new BRANOTOR_RDS(this.fileAccess, this.FHS, this.VLS);
 
                 //Is it DEDITALED VLS in MESSUREMENT file?
-                PDS = new BRANOTOR_PDS(this.oa, VLS);
+                PDS = new BRANOTOR_PDS(this.fileAccess, VLS);
 
                 // The header must be read before its compatibility value is checked and before FLS
                 // links the sections.
@@ -180,7 +180,7 @@ namespace Telrarel.BRANOTOR
             {
                 // Multiple Append access, the same object is reused,
 
-                oa.Seek(this.appendPosition, System.IO.SeekOrigin.Begin);
+                fileAccess.Seek(this.appendPosition, System.IO.SeekOrigin.Begin);
                 existemeasurement = true;
                 if (ALROLIAMfileDataAccess.DEBUG)
                 {
@@ -190,40 +190,40 @@ namespace Telrarel.BRANOTOR
             else
             {
                 // First Append access
-                oa.Seek(0, System.IO.SeekOrigin.End);
+                fileAccess.Seek(0, System.IO.SeekOrigin.End);
             }
             // Remember where this append began, so a repeated AppendStart can return to it.
-            this.appendPosition = this.oa.Position;
+            this.appendPosition = this.fileAccess.Position;
             if (ALROLIAMfileDataAccess.DEBUG)
             {
-                System.Console.WriteLine(Strings.MeasurementAccess_Msg04, this.oa.Position);
+                System.Console.WriteLine(Strings.MeasurementAccess_Msg04, this.fileAccess.Position);
             }
 
             // The end-of-section marker comes first. The new measurement begins right after it, at
             // newpos.
-            oa.WriteEOS();
+            fileAccess.WriteEOS();
 
-            long newpos = this.oa.Position;
+            long newpos = this.fileAccess.Position;
 
 
             // dl runs only on the first append through this object. Repeated appends skip it.
             if (!existemeasurement)
             {
                 //   First Measurement
-                this.oa.MMH.dl();
+                this.fileAccess.MMH.dl();
             }
 
             // Registers the new measurement's header offset in the multi-measurement index, the
-            // same offset Get later reads back through dk.
-            this.oa.MMH.dk(newpos);
+            // same offset Get later reads back through GetMeasurementOffset.
+            this.fileAccess.MMH.AddMeasurementOffset(newpos);
 
-            this.header = new BRANOTOR_Header(newpos, this.oa, BRANOTOR_FILE_COMPAT.BRANOTOR_FILE_COMPAT_RP_V1);
+            this.header = new BRANOTOR_Header(newpos, this.fileAccess, BRANOTOR_FILE_COMPAT.BRANOTOR_FILE_COMPAT_RP_V1);
 
-            FLS = new BRANOTOR_FLS(this.oa, this.header);
-            FHS = new BRANOTOR_FHS(this.oa, this.FLS);
-            VLS = new BRANOTOR_VLS(this.oa);
-            RDS = new BRANOTOR_RDS(this.oa, this.FHS, this.VLS);
-            PDS = new BRANOTOR_PDS(this.oa, this.VLS);
+            FLS = new BRANOTOR_FLS(this.fileAccess, this.header);
+            FHS = new BRANOTOR_FHS(this.fileAccess, this.FLS);
+            VLS = new BRANOTOR_VLS(this.fileAccess);
+            RDS = new BRANOTOR_RDS(this.fileAccess, this.FHS, this.VLS);
+            PDS = new BRANOTOR_PDS(this.fileAccess, this.VLS);
 
 
             // The header is written before FLS, so FLS follows it in the file.
@@ -242,7 +242,7 @@ namespace Telrarel.BRANOTOR
         {
             // Called after the measurement's sections are complete, so the index written includes
             // the offset added by AppendStart.
-            this.oa.MMH.Write();
+            this.fileAccess.MMH.Write();
         }
 
         /// <summary>
@@ -276,7 +276,7 @@ namespace Telrarel.BRANOTOR
                     case "PDS": return this.PDS.GetInternalData(key);
                     case "MMH":
                         // Files without a multi-measurement structure give null for MMH.
-                        if (this.oa.MMH != null) return this.oa.MMH.GetInternalData(key);
+                        if (this.fileAccess.MMH != null) return this.fileAccess.MMH.GetInternalData(key);
                         else return null;
                 }
             }
@@ -297,8 +297,8 @@ namespace Telrarel.BRANOTOR
 
             tst_branotor.RDS.Write_RDS_start();
             BRANOTOR_Measurement tstmes = new BRANOTOR_Measurement();
-            tstmes.ns(new BRANOTOR_MesHeader(tstmes, inMes.Header));
-            tstmes.Header.pr(1); // single scan does not need centroier
+            tstmes.SetHeader(new BRANOTOR_MesHeader(tstmes, inMes.Header));
+            tstmes.Header.setNumFunc(1); // single scan does not need centroier
 
             BRANOTOR_FunctionElem fe = new BRANOTOR_FunctionElem(tstmes, 1, BRANOTOR_FunctionElem.FE_TYPE_RAW, string.Empty);
 
@@ -327,11 +327,11 @@ namespace Telrarel.BRANOTOR
     {
         private BRANOTOR_MeasurementAccess access;
         internal BRANOTOR_MeasurementCollection() { }
-        internal BRANOTOR_MeasurementAccess oh()
+        internal BRANOTOR_MeasurementAccess GetAccess()
         {
             return this.access;
         }
-        internal void oh(BRANOTOR_MeasurementAccess value)
+        internal void SetAccess(BRANOTOR_MeasurementAccess value)
         {
             this.access = value;
         }
