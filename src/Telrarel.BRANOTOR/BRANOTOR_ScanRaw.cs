@@ -9,7 +9,7 @@ namespace Telrarel.BRANOTOR
 {
 	public class BRANOTOR_ScanRaw : BRANOTOR_Scan
 	{
-		internal BRANOTOR_Function sa;
+		internal BRANOTOR_Function function;
 
 
 		#region Constructors
@@ -17,7 +17,7 @@ protected internal BRANOTOR_ScanRaw(BRANOTOR_Function fnc,bool summaryOnly)
 	{
 		// The function is kept as given and may be null, since the parameterless constructor
 		// passes null.
-		sa = fnc;
+		function = fnc;
 
 		SummaryOnly = summaryOnly;
 		Scan        = summaryOnly ? null : new System.Collections.Generic.List<BRANOTOR_Spectrum>();
@@ -31,8 +31,8 @@ protected internal BRANOTOR_ScanRaw(BRANOTOR_Function fnc,bool summaryOnly)
 
 		public BRANOTOR_ScanRaw ( BRANOTOR_ScanRaw src )
 		{
-			// sa is taken from src, not copied, so both objects refer to the same function.
-			sa = src.sa;
+			// function is taken from src, not copied, so both objects refer to the same function.
+			function = src.function;
 
 			Scan = src.Scan == null ? null : new List<BRANOTOR_Spectrum>();
 
@@ -49,7 +49,7 @@ protected internal BRANOTOR_ScanRaw(BRANOTOR_Function fnc,bool summaryOnly)
 
 		public BRANOTOR_ScanRaw ( BRANOTOR_ScanRaw src,  bool dummy )
 		{
-			sa = src.sa;
+			function = src.function;
 
 			Scan = src.Scan == null ? null : new List<BRANOTOR_Spectrum>();
 
@@ -58,7 +58,7 @@ protected internal BRANOTOR_ScanRaw(BRANOTOR_Function fnc,bool summaryOnly)
 			}
 
 			SummaryOnly = src.SummaryOnly;
-			// Derived data is reset to empty; only the spectra, sa and SummaryOnly carry over.
+			// Derived data is reset to empty; only the spectra, function and SummaryOnly carry over.
 			Summary     = new BRANOTOR_DATA_RANGE();
 			BasePeak    = new BRANOTOR_MassChro(
 						  BRANOTOR_MASSCHRO_TYPE.CHROMATOGRAM );

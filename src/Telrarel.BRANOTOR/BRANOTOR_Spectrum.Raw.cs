@@ -11,7 +11,7 @@ namespace Telrarel.BRANOTOR
     /// </summary>
     public class BRANOTOR_Spectrum
     {
-        internal BRANOTOR_PEAK_RAW[] sy = new BRANOTOR_PEAK_RAW[0];
+        internal BRANOTOR_PEAK_RAW[] rawPeaks = new BRANOTOR_PEAK_RAW[0];
 
         public BRANOTOR_Spectrum() { }
 
@@ -25,7 +25,7 @@ namespace Telrarel.BRANOTOR
             BasePeakMz = src.BasePeakMz;
             TIC = src.TIC;
             MinInt = src.MinInt;
-            sy = (BRANOTOR_PEAK_RAW[])src.sy.Clone();
+            rawPeaks = (BRANOTOR_PEAK_RAW[])src.rawPeaks.Clone();
         }
 
         /// <summary>
@@ -49,11 +49,11 @@ namespace Telrarel.BRANOTOR
             dat.UnpackData(out d); BasePeakMz = d;
             dat.UnpackData(out d); TIC = d;
             dat.UnpackData(out d); MinInt = d;
-            sy = new BRANOTOR_PEAK_RAW[(dat.DatLen - 50) / 8];
-            for (int i = 0; i < sy.Length; i++)
+            rawPeaks = new BRANOTOR_PEAK_RAW[(dat.DatLen - 50) / 8];
+            for (int i = 0; i < rawPeaks.Length; i++)
             {
-                dat.UnpackData(out sy[i].Mz);
-                dat.UnpackData(out sy[i].SigInt);
+                dat.UnpackData(out rawPeaks[i].Mz);
+                dat.UnpackData(out rawPeaks[i].SigInt);
             }
         }
 
@@ -72,15 +72,15 @@ namespace Telrarel.BRANOTOR
         /// <summary>
         /// Number of peaks; it follows the peak array, so setting it changes nothing.
         /// </summary>
-        public virtual uint NumPeaks { get => (uint)sy.Length; set { } }
-        public virtual double MzLow => sy.Length == 0 ? 0 : sy[0].Mz;
-        public virtual double MzHigh => sy.Length == 0 ? 0 : sy[sy.Length - 1].Mz;
-        public BRANOTOR_PEAK_RAW[] Spectrum => sy;
-        public BRANOTOR_PEAK_RAW[] Spect => sy;
+        public virtual uint NumPeaks { get => (uint)rawPeaks.Length; set { } }
+        public virtual double MzLow => rawPeaks.Length == 0 ? 0 : rawPeaks[0].Mz;
+        public virtual double MzHigh => rawPeaks.Length == 0 ? 0 : rawPeaks[rawPeaks.Length - 1].Mz;
+        public BRANOTOR_PEAK_RAW[] Spectrum => rawPeaks;
+        public BRANOTOR_PEAK_RAW[] Spect => rawPeaks;
 
         internal virtual VL_Data pack()
         {
-            VL_Data s = new VL_Data((uint)(50 + 8 * sy.Length));
+            VL_Data s = new VL_Data((uint)(50 + 8 * rawPeaks.Length));
             s.PackData(ScanNum);
             s.PackData(MsLevel);
             s.PackData(Polarity);
@@ -89,7 +89,7 @@ namespace Telrarel.BRANOTOR
             s.PackData(BasePeakMz);
             s.PackData(TIC);
             s.PackData(MinInt);
-            foreach (var p in sy)
+            foreach (var p in rawPeaks)
             {
                 s.PackData(p.Mz);
                 s.PackData(p.SigInt);
@@ -114,7 +114,7 @@ namespace Telrarel.BRANOTOR
 
         void SetPeaks(BRANOTOR_PEAK_RAW[] peaks)
         {
-            sy = peaks;
+            rawPeaks = peaks;
             TIC = BasePeakInt = BasePeakMz = 0;
             MinInt = peaks.Length == 0 ? 0 : double.MaxValue;
             foreach (var p in peaks)
@@ -132,7 +132,7 @@ namespace Telrarel.BRANOTOR
         public virtual BRANOTOR_Spectrum RestrictRange(MZ_RANGE_SERIES mzSeries, double minInt)
         {
             var kept = new List<BRANOTOR_PEAK_RAW>();
-            foreach (var p in sy)
+            foreach (var p in rawPeaks)
             {
                 if ((mzSeries == null || mzSeries.IsSelected(p.Mz)) && (minInt <= 0 || minInt <= p.SigInt)) kept.Add(p);
             }
@@ -152,8 +152,8 @@ namespace Telrarel.BRANOTOR
 
         public virtual void DumpData()
         {
-            Console.WriteLine(": {0}: {1}: {2}", ScanNum, MsLevel, sy.Length);
-            foreach (var p in sy) Console.Write("{0} {1}, ", p.Mz, p.SigInt);
+            Console.WriteLine(": {0}: {1}: {2}", ScanNum, MsLevel, rawPeaks.Length);
+            foreach (var p in rawPeaks) Console.Write("{0} {1}, ", p.Mz, p.SigInt);
             Console.WriteLine();
         }
     }

@@ -3,19 +3,19 @@ using System.Collections.Generic;
 
 namespace Telrarel.BRANOTOR {
 	public class BRANOTOR_SpectrumProc : BRANOTOR_Spectrum {
-		internal BRANOTOR_PEAK_PROC[] tg;
+		internal BRANOTOR_PEAK_PROC[] procPeaks;
 		/// <summary>
 		/// One counter shared by every instance: NextSpotID hands out 0, 1, 2, … across all
 		/// spectra, and ResetSpotID restarts it for all of them.
 		/// </summary>
-		static long th = -1L;
+		static long lastSpotId = -1L;
 
 		internal BRANOTOR_SpectrumProc() {
 		}
 
 		internal BRANOTOR_SpectrumProc(int a)
 			: this() {
-			tg = new BRANOTOR_PEAK_PROC[a];
+			procPeaks = new BRANOTOR_PEAK_PROC[a];
 		}
 
 		internal BRANOTOR_SpectrumProc(int a, int b, int d)
@@ -34,16 +34,16 @@ namespace Telrarel.BRANOTOR {
 		internal BRANOTOR_SpectrumProc(List<double[]> spc) {
 			// The first two entries of spc are not peaks and are skipped, so the list needs at
 			// least two entries.
-			tg = new BRANOTOR_PEAK_PROC[spc.Count - 2];
+			procPeaks = new BRANOTOR_PEAK_PROC[spc.Count - 2];
 			// Starting at MaxValue lets the first peak set MinInt; with no peaks it stays
 			// MaxValue.
 			MinInt = Double.MaxValue;
 			for (int i = 2; i < spc.Count; i++) {
-				tg[i - 2].Mz = (float)spc[i][0];
-				tg[i - 2].SigInt = (float)spc[i][1];
-				tg[i - 2].RTmin = (float)RT.TotalMinutes;
-				tg[i - 2].SpotID = NextSpotID;
-				tg[i - 2].Type = BRANOTOR_PEAK_TYPE.BRANOTOR_PEAK_UNPROCESSED;
+				procPeaks[i - 2].Mz = (float)spc[i][0];
+				procPeaks[i - 2].SigInt = (float)spc[i][1];
+				procPeaks[i - 2].RTmin = (float)RT.TotalMinutes;
+				procPeaks[i - 2].SpotID = NextSpotID;
+				procPeaks[i - 2].Type = BRANOTOR_PEAK_TYPE.BRANOTOR_PEAK_UNPROCESSED;
 
 				TIC += spc[i][1];
 				// A strict comparison keeps the first of several equal maxima as the base peak.
@@ -70,8 +70,8 @@ namespace Telrarel.BRANOTOR {
 			RT = rt;
 			// RT is only assigned after the list constructor has filled RTmin, so every peak is
 			// refreshed here.
-			for (int i = 0; i < tg.Length; i++) {
-				tg[i].RTmin = (float)RTmin;
+			for (int i = 0; i < procPeaks.Length; i++) {
+				procPeaks[i].RTmin = (float)RTmin;
 			}
 		}
 
@@ -83,7 +83,7 @@ namespace Telrarel.BRANOTOR {
 			// Uses the same 50 header and 21 per peak sizes as pack; for example, DatLen 113 gives
 			// (113 - 50) / 21 = 3 peaks.
 			int num = (int)(dat.DatLen - 50) / 21;
-			tg = new BRANOTOR_PEAK_PROC[num];
+			procPeaks = new BRANOTOR_PEAK_PROC[num];
 
 			dat.UnpackData();
 
@@ -110,16 +110,16 @@ namespace Telrarel.BRANOTOR {
 			for (i = 0; i < num; i++) {
 				long s;
 				dat.UnpackData(out s);
-				tg[i].SpotID = s;
+				procPeaks[i].SpotID = s;
 				dat.UnpackData(out f);
-				tg[i].RTmin = f;
+				procPeaks[i].RTmin = f;
 				dat.UnpackData(out f);
-				tg[i].Mz = f;
+				procPeaks[i].Mz = f;
 				dat.UnpackData(out f);
-				tg[i].SigInt = f;
+				procPeaks[i].SigInt = f;
 				byte b;
 				dat.UnpackData(out b);
-				tg[i].Type = (BRANOTOR_PEAK_TYPE)b;
+				procPeaks[i].Type = (BRANOTOR_PEAK_TYPE)b;
 			}
 		}
 
@@ -130,19 +130,19 @@ namespace Telrarel.BRANOTOR {
 				   src.Polarity, src.RT) {
 			MinInt = Double.MaxValue;
 			for (int i = 0; i < NumPeaks; i++) {
-				tg[i].Mz = src.sy[i].Mz;
-				tg[i].SigInt = src.sy[i].SigInt;
-				tg[i].RTmin = (float)RTmin;
+				procPeaks[i].Mz = src.rawPeaks[i].Mz;
+				procPeaks[i].SigInt = src.rawPeaks[i].SigInt;
+				procPeaks[i].RTmin = (float)RTmin;
 				// A -1 ID does not advance the shared counter.
-				tg[i].SpotID = isNoID ? -1 : NextSpotID;
-				tg[i].Type = type;
-				TIC += src.sy[i].SigInt;
-				if (BasePeakInt < src.sy[i].SigInt) {
-					BasePeakInt = src.sy[i].SigInt;
-					BasePeakMz = src.sy[i].Mz;
+				procPeaks[i].SpotID = isNoID ? -1 : NextSpotID;
+				procPeaks[i].Type = type;
+				TIC += src.rawPeaks[i].SigInt;
+				if (BasePeakInt < src.rawPeaks[i].SigInt) {
+					BasePeakInt = src.rawPeaks[i].SigInt;
+					BasePeakMz = src.rawPeaks[i].Mz;
 				}
-				if (MinInt > src.sy[i].SigInt) {
-					MinInt = src.sy[i].SigInt;
+				if (MinInt > src.rawPeaks[i].SigInt) {
+					MinInt = src.rawPeaks[i].SigInt;
 				}
 			}
 		}
@@ -153,53 +153,53 @@ namespace Telrarel.BRANOTOR {
 
 		public BRANOTOR_PEAK_PROC[] Spect {
 			get {
-				return tg;
+				return procPeaks;
 			}
 		}
 
 		public override uint NumPeaks {
 			get {
-				return (uint)tg.Length;
+				return (uint)procPeaks.Length;
 			}
 		}
 
 		public override double MzLow {
 			get {
-				if (tg == null || tg.Length == 0) {
+				if (procPeaks == null || procPeaks.Length == 0) {
 					return 0;
 				}
 				// MzLow and MzHigh assume peaks are sorted by ascending m/z.
-				return tg[0].Mz;
+				return procPeaks[0].Mz;
 			}
 		}
 
 		public override double MzHigh {
 			get {
-				if (tg == null || tg.Length == 0) {
+				if (procPeaks == null || procPeaks.Length == 0) {
 					return 0;
 				}
-				return tg[tg.Length - 1].Mz;
+				return procPeaks[procPeaks.Length - 1].Mz;
 			}
 		}
 
 		public long NextSpotID {
 			get {
-				return ++th;
+				return ++lastSpotId;
 			}
 		}
 
 		public long CurrSpotID {
 			get {
-				return th;
+				return lastSpotId;
 			}
 		}
 
 		public void ResetSpotID() {
-			th = -1L;
+			lastSpotId = -1L;
 		}
 
 		internal override VL_Data pack() {
-			VL_Data s = new VL_Data((uint)(50 + 21 * tg.Length));
+			VL_Data s = new VL_Data((uint)(50 + 21 * procPeaks.Length));
 			//50 is a safe size for header, 21: size for per peak
 
 			s.PackData(ScanNum);
@@ -211,12 +211,12 @@ namespace Telrarel.BRANOTOR {
 			s.PackData(TIC);
 			s.PackData(MinInt);
 
-			for (int i = 0; i < tg.Length; i++) {
-				s.PackData(tg[i].SpotID);
-				s.PackData(tg[i].RTmin);
-				s.PackData(tg[i].Mz);
-				s.PackData(tg[i].SigInt);
-				s.PackData((byte)tg[i].Type);
+			for (int i = 0; i < procPeaks.Length; i++) {
+				s.PackData(procPeaks[i].SpotID);
+				s.PackData(procPeaks[i].RTmin);
+				s.PackData(procPeaks[i].Mz);
+				s.PackData(procPeaks[i].SigInt);
+				s.PackData((byte)procPeaks[i].Type);
 			}
 
 			return s;
@@ -257,40 +257,40 @@ namespace Telrarel.BRANOTOR {
 			newSpc.Polarity = Polarity;
 			newSpc.RT = RT;
 			newSpc.MinInt = Double.MaxValue;
-			for (int i = 0; i < tg.Length; i++) {
+			for (int i = 0; i < procPeaks.Length; i++) {
 				if (rng != null) {
 					if (isRangeExcluded) {
-						if (rng.Min <= tg[i].Mz && tg[i].Mz <= rng.Max) {
+						if (rng.Min <= procPeaks[i].Mz && procPeaks[i].Mz <= rng.Max) {
 							continue;
 						}
 					}
 					else {
-						if (tg[i].Mz < rng.Min) {
+						if (procPeaks[i].Mz < rng.Min) {
 							continue;
 						}
-						if (rng.Max < tg[i].Mz) {
+						if (rng.Max < procPeaks[i].Mz) {
 							// Ascending m/z means no later peak can fall inside the range.
 							break;
 						}
 					}
 				}
 				// A minInt of zero or less turns off intensity filtering.
-				if (minInt > 0 && tg[i].SigInt < minInt) {
+				if (minInt > 0 && procPeaks[i].SigInt < minInt) {
 					continue;
 				}
 
-				lst.Add(tg[i]);
-				newSpc.TIC += tg[i].SigInt;
-				if (newSpc.BasePeakInt < tg[i].SigInt) {
-					newSpc.BasePeakInt = tg[i].SigInt;
-					newSpc.BasePeakMz = tg[i].Mz;
+				lst.Add(procPeaks[i]);
+				newSpc.TIC += procPeaks[i].SigInt;
+				if (newSpc.BasePeakInt < procPeaks[i].SigInt) {
+					newSpc.BasePeakInt = procPeaks[i].SigInt;
+					newSpc.BasePeakMz = procPeaks[i].Mz;
 				}
-				if (newSpc.MinInt > tg[i].SigInt) {
-					newSpc.MinInt = tg[i].SigInt;
+				if (newSpc.MinInt > procPeaks[i].SigInt) {
+					newSpc.MinInt = procPeaks[i].SigInt;
 				}
 			}
 			newSpc.NumPeaks = (uint)lst.Count;
-			newSpc.tg = lst.ToArray();
+			newSpc.procPeaks = lst.ToArray();
 			return newSpc;
 		}
 
@@ -302,12 +302,12 @@ namespace Telrarel.BRANOTOR {
 			// Sorts the caller's list in place so MzLow and MzHigh hold.
 			dat.Sort(new MzComparer());
 			BasePeakMz = BasePeakInt = TIC = 0;
-			tg = new BRANOTOR_PEAK_PROC[dat.Count];
+			procPeaks = new BRANOTOR_PEAK_PROC[dat.Count];
 			for (int i = 0; i < dat.Count; i++) {
-				tg[i].SigInt = (float)dat[i][1];
-				tg[i].Mz = (float)dat[i][0];
-				tg[i].SpotID = NextSpotID;
-				tg[i].Type = BRANOTOR_PEAK_TYPE.BRANOTOR_PEAK_UNPROCESSED;
+				procPeaks[i].SigInt = (float)dat[i][1];
+				procPeaks[i].Mz = (float)dat[i][0];
+				procPeaks[i].SpotID = NextSpotID;
+				procPeaks[i].Type = BRANOTOR_PEAK_TYPE.BRANOTOR_PEAK_UNPROCESSED;
 				TIC += dat[i][1];
 				if (BasePeakInt < dat[i][1]) {
 					BasePeakInt = dat[i][1];
@@ -317,10 +317,10 @@ namespace Telrarel.BRANOTOR {
 		}
 
 		public override void DumpData() {
-			Console.WriteLine(": {0}: {1}: {2}", ScanNum, MsLevel, tg.Length);
-			for (int j = 0; j < tg.Length; j++) {
-				Console.Write("{0} {1} {2} {3} {4}, ", tg[j].SpotID,
-										 tg[j].SigInt, tg[j].Mz, tg[j].RTmin, tg[j].Type);
+			Console.WriteLine(": {0}: {1}: {2}", ScanNum, MsLevel, procPeaks.Length);
+			for (int j = 0; j < procPeaks.Length; j++) {
+				Console.Write("{0} {1} {2} {3} {4}, ", procPeaks[j].SpotID,
+										 procPeaks[j].SigInt, procPeaks[j].Mz, procPeaks[j].RTmin, procPeaks[j].Type);
 			}
 			Console.WriteLine();
 		}
