@@ -135,7 +135,7 @@ internal static class ValueWriter
 
         public object Value { get; }
 
-        public string __n9d3f37284314fc83544fec56() => this.Value is System.DateTime time
+        public string ValueText() => this.Value is System.DateTime time
             ? time.ToString("o", CultureInfo.InvariantCulture)
             : System.Convert.ToString(this.Value, CultureInfo.InvariantCulture);
     }

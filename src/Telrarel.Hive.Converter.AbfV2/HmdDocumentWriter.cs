@@ -57,23 +57,22 @@ internal sealed class HmdDocumentWriter : IDocumentWriter, IWorkspace, IRecordWr
 
     #region IWorkspace
 
-    public IWorkspace awg() => this;
-    public IWorkspace aws() => this;
-    public IWorkspace amm() => this;
-    public IRecordWriter awu() => this;
-    public int azb() => this.layout[0];
-    public void azc(int value) => this.layout[0] = value;
-    public int azd() => this.layout[1];
-    public void aze(int value) => this.layout[1] = value;
-    public int azf() => this.layout[2];
-    public void azg(int value) => this.layout[2] = value;
-    public int azh() => this.layout[3];
-    public void azi(int value) => this.layout[3] = value;
-    public void azs(int segmentIndex) => this.closedSets++;
-    public void beg() => this.writer.ThrowIfCancellationRequested();
-    public void bef() => this.writer.ReportProgress(this.numberOfSets == 0 ? 0f : (float)(this.closedSets + 1) / this.numberOfSets);
-    public string bei() => Text(this.current, AbfV2Names.InstrumentIdentifier) ?? Text(this.current, AbfV2Names.InstrumentName);
-    public InstrumentHolder bdm() => this.instrument;
+    public IWorkspace Layout() => this;
+    public IWorkspace Document() => this;
+    public IWorkspace Sample() => this;
+    public IRecordWriter Records() => this;
+    public int GetPageWidth() => this.layout[0];
+    public void SetPageWidth(int value) => this.layout[0] = value;
+    public int GetPageHeight() => this.layout[1];
+    public void SetPageHeight(int value) => this.layout[1] = value;
+    public int GetMarginLeft() => this.layout[2];
+    public void SetMarginLeft(int value) => this.layout[2] = value;
+    public int GetMarginTop() => this.layout[3];
+    public void SetMarginTop(int value) => this.layout[3] = value;
+    public void OnSegmentClosed(int segmentIndex) => this.closedSets++;
+    public void ReportPageProgress() => this.writer.ReportProgress(this.numberOfSets == 0 ? 0f : (float)(this.closedSets + 1) / this.numberOfSets);
+    public string GetInstrumentId() => Text(this.current, AbfV2Names.InstrumentIdentifier) ?? Text(this.current, AbfV2Names.InstrumentName);
+    public InstrumentHolder GetInstrument() => this.instrument;
 
     /// <summary>Begins the measurement of a data set whose properties are committed.</summary>
     public void CommitPage(IPageSource page)
@@ -97,7 +96,7 @@ internal sealed class HmdDocumentWriter : IDocumentWriter, IWorkspace, IRecordWr
         }
         foreach (var item in page.Items)
         {
-            measurement.Properties[item.Name] = item.__n9d3f37284314fc83544fec56();
+            measurement.Properties[item.Name] = item.ValueText();
         }
         this.writer.BeginMeasurement(measurement);
     }
@@ -107,7 +106,7 @@ internal sealed class HmdDocumentWriter : IDocumentWriter, IWorkspace, IRecordWr
     #region IRecordWriter
 
     /// <summary>The page end tag closes the open measurement.</summary>
-    public void abb(RecordTag tag)
+    public void Write(RecordTag tag)
     {
         this.records.Write((ushort)tag);
         if (tag == RecordTag.PageEnd)
@@ -116,16 +115,16 @@ internal sealed class HmdDocumentWriter : IDocumentWriter, IWorkspace, IRecordWr
         }
     }
 
-    public void abb(string value) => this.records.Write(value ?? string.Empty);
-    public void abb(DateTime value) => this.records.Write(value.ToBinary());
-    public void abb(WireValue value) => this.records.Write(value.Value);
-    public void abb(double value) => this.records.Write(value);
+    public void Write(string value) => this.records.Write(value ?? string.Empty);
+    public void Write(DateTime value) => this.records.Write(value.ToBinary());
+    public void Write(WireValue value) => this.records.Write(value.Value);
+    public void Write(double value) => this.records.Write(value);
 
     #endregion
 
     internal static object Value(IPageSource page, string name) => page?.Items.LastOrDefault(i => i.Name == name)?.Value;
 
-    internal static string Text(IPageSource page, string name) => page?.Items.LastOrDefault(i => i.Name == name)?.__n9d3f37284314fc83544fec56();
+    internal static string Text(IPageSource page, string name) => page?.Items.LastOrDefault(i => i.Name == name)?.ValueText();
 
     internal static double? Number(IPageSource page, string name)
     {

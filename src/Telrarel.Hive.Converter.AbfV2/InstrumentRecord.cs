@@ -171,36 +171,36 @@ internal sealed class InstrumentRecord
 
     public void WriteTo(IRecordWriter writer)
     {
-        writer.abb(RecordTag.InstrumentBegin);
-        writer.abb(this.Id);
-        BinaryHelpers.mj(writer, 1u, this.Name);
-        BinaryHelpers.mj(writer, 2u, this.Code);
-        BinaryHelpers.mj(writer, 3u, this.Model);
-        BinaryHelpers.mj(writer, 4u, this.MinimumValue);
-        BinaryHelpers.mj(writer, 5u, this.MaximumValue);
-        BinaryHelpers.mj(writer, 6u, this.Comment);
-        BinaryHelpers.mj(writer, 7u, this.Vendor);
-        BinaryHelpers.mj(writer, 8u, this.SoftwareVersion);
-        BinaryHelpers.mj(writer, 9u, this.FirmwareVersion);
-        BinaryHelpers.mj(writer, 10u, this.SerialNumber);
+        writer.Write(RecordTag.InstrumentBegin);
+        writer.Write(this.Id);
+        BinaryHelpers.WriteTagged(writer, 1u, this.Name);
+        BinaryHelpers.WriteTagged(writer, 2u, this.Code);
+        BinaryHelpers.WriteTagged(writer, 3u, this.Model);
+        BinaryHelpers.WriteTagged(writer, 4u, this.MinimumValue);
+        BinaryHelpers.WriteTagged(writer, 5u, this.MaximumValue);
+        BinaryHelpers.WriteTagged(writer, 6u, this.Comment);
+        BinaryHelpers.WriteTagged(writer, 7u, this.Vendor);
+        BinaryHelpers.WriteTagged(writer, 8u, this.SoftwareVersion);
+        BinaryHelpers.WriteTagged(writer, 9u, this.FirmwareVersion);
+        BinaryHelpers.WriteTagged(writer, 10u, this.SerialNumber);
 
         // Fields 11 and 12 are written by hand as tag then value. The time is written only when
         // set, and the manufacturer only when it is not Unknown.
         if (this.AcquisitionTime.HasValue)
         {
-            writer.abb(new WireValue(11u));
-            writer.abb(this.AcquisitionTime.Value);
+            writer.Write(new WireValue(11u));
+            writer.Write(this.AcquisitionTime.Value);
         }
 
         if (this.Manufacturer != AlroliaInstrumentManufacturers.NA)
         {
-            writer.abb(new WireValue(12u));
-            writer.abb(new WireValue((uint)(int)this.Manufacturer));
+            writer.Write(new WireValue(12u));
+            writer.Write(new WireValue((uint)(int)this.Manufacturer));
         }
 
-        BinaryHelpers.mj(writer, 13u, this.Description);
+        BinaryHelpers.WriteTagged(writer, 13u, this.Description);
         // Properties use tag 55, outside the run of 1 to 13.
-        BinaryHelpers.mj(writer, 55u, this.Properties);
-        writer.abb(RecordTag.InstrumentEnd);
+        BinaryHelpers.WriteTagged(writer, 55u, this.Properties);
+        writer.Write(RecordTag.InstrumentEnd);
     }
 }

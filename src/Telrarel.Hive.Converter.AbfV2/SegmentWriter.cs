@@ -44,26 +44,26 @@ internal sealed partial class SegmentWriter : IMeasurementWriter, IPageSource, I
     /// </summary>
     public int PageWidth
     {
-        get => this.m_workspace.awg().azb();
-        set => this.m_workspace.awg().azc(value);
+        get => this.m_workspace.Layout().GetPageWidth();
+        set => this.m_workspace.Layout().SetPageWidth(value);
     }
 
     public int PageHeight
     {
-        get => this.m_workspace.awg().azd();
-        set => this.m_workspace.awg().aze(value);
+        get => this.m_workspace.Layout().GetPageHeight();
+        set => this.m_workspace.Layout().SetPageHeight(value);
     }
 
     public int MarginLeft
     {
-        get => this.m_workspace.awg().azf();
-        set => this.m_workspace.awg().azg(value);
+        get => this.m_workspace.Layout().GetMarginLeft();
+        set => this.m_workspace.Layout().SetMarginLeft(value);
     }
 
     public int MarginTop
     {
-        get => this.m_workspace.awg().azh();
-        set => this.m_workspace.awg().azi(value);
+        get => this.m_workspace.Layout().GetMarginTop();
+        set => this.m_workspace.Layout().SetMarginTop(value);
     }
 
     public void AddItem(IPageItem item)
@@ -98,19 +98,19 @@ internal sealed partial class SegmentWriter : IMeasurementWriter, IPageSource, I
         Match match = pattern.Match(entry.Key);
         if (match.Success)
         {
-            return new Pair<string, string>(match.Groups[1].Value, entry.Value.__n9d3f37284314fc83544fec56());
+            return new Pair<string, string>(match.Groups[1].Value, entry.Value.ValueText());
         }
 
         // The kept key survives only with non-blank text. Blank text falls through to the skip
         // check.
-        if (keysToKeep.Contains(entry.Key) && !string.IsNullOrWhiteSpace(entry.Value.__n9d3f37284314fc83544fec56()))
+        if (keysToKeep.Contains(entry.Key) && !string.IsNullOrWhiteSpace(entry.Value.ValueText()))
         {
-            return new Pair<string, string>(entry.Key, entry.Value.__n9d3f37284314fc83544fec56());
+            return new Pair<string, string>(entry.Key, entry.Value.ValueText());
         }
 
         if (!keysToSkip.Contains(entry.Key))
         {
-            return new Pair<string, string>(entry.Key, entry.Value.__n9d3f37284314fc83544fec56());
+            return new Pair<string, string>(entry.Key, entry.Value.ValueText());
         }
 
         return null;
@@ -118,7 +118,7 @@ internal sealed partial class SegmentWriter : IMeasurementWriter, IPageSource, I
 
     public void BeginPage()
     {
-        this.m_workspace.awu().abb(RecordTag.PageBegin);
+        this.m_workspace.Records().Write(RecordTag.PageBegin);
     }
 
     /// <summary>
@@ -128,16 +128,16 @@ internal sealed partial class SegmentWriter : IMeasurementWriter, IPageSource, I
     public void EndPage()
     {
         this.extractMetaDataAndFillInSampleInfo();
-        this.m_workspace.aws().amm().beg();
-        this.m_workspace.aws().amm().bef();
-        this.m_workspace.awu().abb(RecordTag.PageEnd);
+        this.m_workspace.Document().Sample().ThrowIfAborted();
+        this.m_workspace.Document().Sample().ReportPageProgress();
+        this.m_workspace.Records().Write(RecordTag.PageEnd);
         // The segment index is handed to the workspace only after the page has closed.
-        this.m_workspace.awg().azs(this.SegmentIndex);
+        this.m_workspace.Layout().OnSegmentClosed(this.SegmentIndex);
     }
 
     private void extractMetaDataAndFillInSampleInfo()
     {
-        string instrumentId = this.m_workspace.aws().amm().bei();
-        this.m_workspace.aws().amm().bdm().Instrument.Id = BinaryHelpers.mn(instrumentId);
+        string instrumentId = this.m_workspace.Document().Sample().GetInstrumentId();
+        this.m_workspace.Document().Sample().GetInstrument().Instrument.Id = BinaryHelpers.TrimOrNull(instrumentId);
     }
 }

@@ -46,13 +46,13 @@ internal sealed class ValueRecord : IEquatable<ValueRecord>
 
     public void WriteTo(IRecordWriter writer)
     {
-        writer.abb(RecordTag.ValueRecordBegin);
-        BinaryHelpers.mj(writer, 1u, new WireValue((byte)this.Kind));
+        writer.Write(RecordTag.ValueRecordBegin);
+        BinaryHelpers.WriteTagged(writer, 1u, new WireValue((byte)this.Kind));
         // Limit must be set before writing, because Value throws when it is empty.
-        BinaryHelpers.mj(writer, 2u, new double?(this.Limit.Value));
-        BinaryHelpers.mj(writer, 3u, this.LowRange);
-        BinaryHelpers.mj(writer, 4u, this.HighRange);
-        writer.abb(RecordTag.ValueRecordEnd);
+        BinaryHelpers.WriteTagged(writer, 2u, new double?(this.Limit.Value));
+        BinaryHelpers.WriteTagged(writer, 3u, this.LowRange);
+        BinaryHelpers.WriteTagged(writer, 4u, this.HighRange);
+        writer.Write(RecordTag.ValueRecordEnd);
     }
 
     public override bool Equals(object obj) => this.Equals(obj as ValueRecord);

@@ -35,41 +35,41 @@ internal interface IPageRenderer
     void EndPage();
 }
 
-/// <summary>A named item of a record; the obfuscated member gives its text.</summary>
+/// <summary>A named item of a record; ValueText gives its text.</summary>
 internal interface IPageItem
 {
     string Name { get; }
     object Value { get; }
-    string __n9d3f37284314fc83544fec56();
+    string ValueText();
 }
 
 /// <summary>
-/// The workspace a SegmentWriter pages into: layout values (awg), the open sample (aws().amm()) and
-/// the record stream (awu).
+/// The workspace a SegmentWriter pages into: layout values (Layout), the open sample (Document().Sample())
+/// and the record stream (Records).
 /// </summary>
 internal interface IWorkspace
 {
-    IWorkspace awg();
-    IWorkspace aws();
-    IWorkspace amm();
-    IRecordWriter awu();
-    int azb();
-    void azc(int value);
-    int azd();
-    void aze(int value);
-    int azf();
-    void azg(int value);
-    int azh();
-    void azi(int value);
+    IWorkspace Layout();
+    IWorkspace Document();
+    IWorkspace Sample();
+    IRecordWriter Records();
+    int GetPageWidth();
+    void SetPageWidth(int value);
+    int GetPageHeight();
+    void SetPageHeight(int value);
+    int GetMarginLeft();
+    void SetMarginLeft(int value);
+    int GetMarginTop();
+    void SetMarginTop(int value);
     /// <summary>Takes the index of the segment whose page has closed.</summary>
-    void azs(int segmentIndex);
+    void OnSegmentClosed(int segmentIndex);
     /// <summary>Checks for cancellation before the page closes.</summary>
-    void beg();
+    void ThrowIfAborted();
     /// <summary>Reports progress before the page closes.</summary>
-    void bef();
+    void ReportPageProgress();
     /// <summary>The instrument id of the open sample.</summary>
-    string bei();
-    InstrumentHolder bdm();
+    string GetInstrumentId();
+    InstrumentHolder GetInstrument();
     /// <summary>Opens the sample of a page whose properties are complete.</summary>
     void CommitPage(IPageSource page);
 }
@@ -77,11 +77,11 @@ internal interface IWorkspace
 /// <summary>The tagged record stream.</summary>
 internal interface IRecordWriter
 {
-    void abb(RecordTag tag);
-    void abb(string value);
-    void abb(DateTime value);
-    void abb(WireValue value);
-    void abb(double value);
+    void Write(RecordTag tag);
+    void Write(string value);
+    void Write(DateTime value);
+    void Write(WireValue value);
+    void Write(double value);
 }
 
 internal enum RecordTag : ushort
@@ -112,46 +112,46 @@ internal readonly struct WireValue
 /// <summary>Tagged fields of the record stream: the tag, then the value; a missing value writes nothing.</summary>
 internal static class BinaryHelpers
 {
-    public static void mj(IRecordWriter writer, uint tag, string value)
+    public static void WriteTagged(IRecordWriter writer, uint tag, string value)
     {
         if (value == null) return;
-        writer.abb(new WireValue(tag));
-        writer.abb(value);
+        writer.Write(new WireValue(tag));
+        writer.Write(value);
     }
 
-    public static void mj(IRecordWriter writer, uint tag, double? value)
+    public static void WriteTagged(IRecordWriter writer, uint tag, double? value)
     {
         if (!value.HasValue) return;
-        writer.abb(new WireValue(tag));
-        writer.abb(value.Value);
+        writer.Write(new WireValue(tag));
+        writer.Write(value.Value);
     }
 
-    public static void mj(IRecordWriter writer, uint tag, WireValue value)
+    public static void WriteTagged(IRecordWriter writer, uint tag, WireValue value)
     {
-        writer.abb(new WireValue(tag));
-        writer.abb(value);
+        writer.Write(new WireValue(tag));
+        writer.Write(value);
     }
 
-    public static void mj(IRecordWriter writer, uint tag, AlroliaValueRange<double> value)
+    public static void WriteTagged(IRecordWriter writer, uint tag, AlroliaValueRange<double> value)
     {
         if ((object)value == null) return;
-        writer.abb(new WireValue(tag));
-        writer.abb(value.Min);
-        writer.abb(value.Max);
+        writer.Write(new WireValue(tag));
+        writer.Write(value.Min);
+        writer.Write(value.Max);
     }
 
-    public static void mj(IRecordWriter writer, uint tag, Dictionary<string, string> value)
+    public static void WriteTagged(IRecordWriter writer, uint tag, Dictionary<string, string> value)
     {
         if (value == null) return;
-        writer.abb(new WireValue(tag));
-        writer.abb(new WireValue((uint)value.Count));
+        writer.Write(new WireValue(tag));
+        writer.Write(new WireValue((uint)value.Count));
         foreach (var pair in value)
         {
-            writer.abb(pair.Key);
-            writer.abb(pair.Value ?? string.Empty);
+            writer.Write(pair.Key);
+            writer.Write(pair.Value ?? string.Empty);
         }
     }
 
     /// <summary>An id as it is stored: trimmed, and null when blank.</summary>
-    public static string mn(string id) => string.IsNullOrWhiteSpace(id) ? null : id.Trim();
+    public static string TrimOrNull(string id) => string.IsNullOrWhiteSpace(id) ? null : id.Trim();
 }
