@@ -455,7 +455,7 @@ internal sealed class ValueWriter
         this.writer = new BinaryWriter(stream);
     }
 
-    public void aaa(ValueKind kind) => this.writer.Write((uint)kind);
+    public void Write(ValueKind kind) => this.writer.Write((uint)kind);
 
-    public void aaa(long value) => this.writer.Write(value);
+    public void Write(long value) => this.writer.Write(value);
 }

@@ -50,9 +50,9 @@ internal sealed class ValueHolder
     {
         // The kind tag is written first, then the secondary and tertiary values. The primary value
         // is not written here.
-        writer.aaa((ValueKind)10u);
+        writer.Write((ValueKind)10u);
 
-        writer.aaa(GetSecondaryValue());
-        writer.aaa(GetTertiaryValue());
+        writer.Write(GetSecondaryValue());
+        writer.Write(GetTertiaryValue());
     }
 }
