@@ -10,8 +10,8 @@ namespace Zenronex.Abf.V2
     {
         #region private members
 
-        double bba;
-        double bbb;
+        double _x;
+        double _y;
         #endregion
 
         #region public constructor and methods
@@ -28,8 +28,8 @@ namespace Zenronex.Abf.V2
                 throw new ArgumentOutOfRangeException();
             if (y < 0 || 9.2211E+18 < y)
                 throw new ArgumentOutOfRangeException();
-            bba = x;
-            bbb = y;
+            _x = x;
+            _y = y;
         }
 
         /// <summary>
@@ -37,14 +37,14 @@ namespace Zenronex.Abf.V2
         /// </summary>
         public double X
         {
-            get => bba;
+            get => _x;
             set
             {
                 // Same X bound as the constructor, so an instance never holds an X outside 0 to
                 // 2147500000.
                 if (value < 0 || 2147500000 < value)
                     throw new ArgumentOutOfRangeException();
-                bba = value;
+                _x = value;
             }
         }
         /// <summary>
@@ -52,14 +52,14 @@ namespace Zenronex.Abf.V2
         /// </summary>
         public double Y
         {
-            get => bbb;
+            get => _y;
             set
             {
                 // Same Y bound as the constructor, so an instance never holds a Y outside 0 to
                 // 9.2211E+18.
                 if (value < 0 || 9.2211E+18 < value)
                     throw new ArgumentOutOfRangeException();
-                bbb = value;
+                _y = value;
             }
 
         }
@@ -97,7 +97,7 @@ namespace Zenronex.Abf.V2
             const double deltaY = 1e-3;
             // Tolerances are relative to this instance, so equality is not symmetric and two zero
             // values match only exactly. Example: with X 500, another X matches within 0.0005.
-            return Math.Abs(bba - val.bba) <= (bba * deltaX) && Math.Abs(bbb - val.bbb) <= (bbb * deltaY);
+            return Math.Abs(_x - val._x) <= (_x * deltaX) && Math.Abs(_y - val._y) <= (_y * deltaY);
         }
 
         /// <summary>
@@ -108,7 +108,7 @@ namespace Zenronex.Abf.V2
         {
             // This hash is exact while Equals is tolerant, so nearly equal values can hash
             // differently.
-            return bba.GetHashCode() ^ bbb.GetHashCode();
+            return _x.GetHashCode() ^ _y.GetHashCode();
         }
 
         /// <summary>
@@ -117,7 +117,7 @@ namespace Zenronex.Abf.V2
         /// <returns></returns>
         public override string ToString()
         {
-            return string.Format("( bwd:{0}, bwt:{1} )", bba, bbb);
+            return string.Format("( bwd:{0}, bwt:{1} )", _x, _y);
         }
     }
 }
