@@ -300,9 +300,7 @@ namespace Zenronex.Abf.API
             if (_annotationReader == null)
                 return null;
 
-            var annotation = _annotationReader.GetAnnotationObject(annotationObjectType, applyMaxBufferForBinaryReader);
-
-            return annotation;
+            return _annotationReader.GetAnnotationObject(annotationObjectType, applyMaxBufferForBinaryReader);
         }
 
         /// <summary>

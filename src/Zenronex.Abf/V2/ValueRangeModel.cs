@@ -231,8 +231,7 @@ namespace Zenronex.Abf.V2
 			{
 				// Example: Min 2 and Max 7.5 give 5.5. This throws when uninitialized, and long
 				// values beyond 2^53 lose precision in double.
-				double wid = Convert.ToDouble(Max) - Convert.ToDouble(Min);
-				return wid;
+				return Convert.ToDouble(Max) - Convert.ToDouble(Min);
 			}
 		}
 

@@ -454,25 +454,25 @@ namespace Zenronex.Abf.V2
                             throw new VersatileDataPackDataException("State.ExpectsSegNoValue: No integer found");
                         // Segment, event, identifier and channel numbers are stored as shorts and
                         // widened to nullable ints. A stored -1 stays -1.
-                        _msSegmentNo = (int)((short)valueObject);
+                        _msSegmentNo = ((short)valueObject);
                         state = State.ExpectsEventNo;
                         break;
                     case State.ExpectsEventNoValue:
                         if (type != typeof(short))
                             throw new VersatileDataPackDataException("State.ExpectsEventNoValue: No integer found");
-                        _msEventNo = (int)((short)valueObject);
+                        _msEventNo = ((short)valueObject);
                         state = State.ExpectsTimeSegNo;
                         break;
                     case State.ExpectsTimeSegNoValue:
                         if (type != typeof(short))
                             throw new VersatileDataPackDataException("State.ExpectsTimeSegNoValue: No integer found");
-                        _timeSegmentNo = (int)((short)valueObject);
+                        _timeSegmentNo = ((short)valueObject);
                         state = State.ExpectsScanSegNo;
                         break;
                     case State.ExpectsScanSegNoValue:
                         if (type != typeof(short))
                             throw new VersatileDataPackDataException("State.ExpectsScanSegNoValue: No integer found");
-                        _scanSegmentNo = (int)((short)valueObject);
+                        _scanSegmentNo = ((short)valueObject);
                         state = State.ExpectsAcquisitionType;
                         break;
                     case State.ExpectsAcquisitionTypeValue:
@@ -492,19 +492,19 @@ namespace Zenronex.Abf.V2
                     case State.ExpectsTransIdValue:
                         if (type != typeof(short))
                             throw new VersatileDataPackDataException("State.ExpectsTransIdValue: No integer found");
-                        _mrmTransitionId = (int)((short)valueObject);
+                        _mrmTransitionId = ((short)valueObject);
                         state = State.ExpectsExpId;
                         break;
                     case State.ExpectsExpIdValue:
                         if (type != typeof(short))
                             throw new VersatileDataPackDataException("State.ExpectsExpIdValue: No integer found");
-                        _mrmExperimentId = (int)((short)valueObject);
+                        _mrmExperimentId = ((short)valueObject);
                         state = State.ExpectsChannelNo;
                         break;
                     case State.ExpectsChannelNoValue:
                         if (type != typeof(short))
                             throw new VersatileDataPackDataException("State.ExpectsChannelNoValue: No integer found");
-                        _msChannelNo = (int)((short)valueObject);
+                        _msChannelNo = ((short)valueObject);
                         state = State.ExpectsCollEnergy;
                         break;
                     case State.ExpectsCollEnergyValue:

@@ -32,7 +32,7 @@ namespace Zenronex.Abf.V2
         public void AssignInternalBuffer()
         {
             // Fixed-size staging buffer; records must fit before WriteBufferAndClear flushes it.
-            _internalBuffer = new byte[262160];
+            _internalBuffer = new byte[VersatileDataCommonBuffer.blockBufferSize];
             _vdp = new VersatileDataPack(_internalBuffer, this, this.actionToRecordCurrentFileLocationForSpecifiedElement);
         }
 

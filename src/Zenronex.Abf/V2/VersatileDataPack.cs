@@ -950,8 +950,7 @@ namespace Zenronex.Abf.V2
             this.packCollectionData(collection, 0b_11110010,
                         temp =>
                         {
-                            var tempBuf = BitConverter.GetBytes(temp.TotalSeconds);
-                            return tempBuf;
+                            return BitConverter.GetBytes(temp.TotalSeconds);
                         }, XYPackLength);
         }
 
@@ -964,8 +963,7 @@ namespace Zenronex.Abf.V2
             this.packCollectionData(collection, 0b_11110011,
                         temp =>
                         {
-                            var tempBuf = BitConverter.GetBytes(temp.ToBinary());
-                            return tempBuf;
+                            return BitConverter.GetBytes(temp.ToBinary());
                         }, XYPackLength);
         }
 
@@ -1125,8 +1123,7 @@ namespace Zenronex.Abf.V2
                 {
                     var tempPack = new VersatileDataPack();
                     tempPack.PackData(temp);
-                    var tempBuf = tempPack.ByteImage;
-                    return tempBuf;
+                    return tempPack.ByteImage;
                 },
                 temp => this.byteLengthOfStringPacking(temp)
                 );
@@ -1146,8 +1143,7 @@ namespace Zenronex.Abf.V2
                 {
                     var tempPack = new VersatileDataPack();
                     tempPack.PackData(temp, Encoding.UTF8);
-                    var tempBuf = tempPack.ByteImage;
-                    return tempBuf;
+                    return tempPack.ByteImage;
                 },
                 temp => this.byteLengthOfStringPacking(temp, Encoding.UTF8)
                 );
@@ -1164,8 +1160,7 @@ namespace Zenronex.Abf.V2
                 {
                     var tempPack = new VersatileDataPack();
                     tempPack.PackData(temp);
-                    var tempBuf = tempPack.ByteImage;
-                    return tempBuf;
+                    return tempPack.ByteImage;
                 },
                 temp => this.byteLengthOfByteArrayPacking(temp)
                 );
@@ -1180,8 +1175,7 @@ namespace Zenronex.Abf.V2
                {
                    var tempPack = new VersatileDataPack();
                    tempPack.PackData(temp);
-                   var tempBuf = tempPack.ByteImage;
-                   return tempBuf;
+                   return tempPack.ByteImage;
                },
                 temp => this.byteLengthOfVDPPacking(temp)
                 );
@@ -1647,8 +1641,7 @@ namespace Zenronex.Abf.V2
                                     data = new UnpackedCollection<Int16>(new IFEnumerableForUnpackingFixedLengthValues<Int16>(bytelength, _memStream.Position, this, 2,
                                      temp =>
                                      {
-                                         var tempValue = (Int16)(temp[0] | (temp[1] << 8));
-                                         return tempValue;
+                                         return (Int16)(temp[0] | (temp[1] << 8));
                                      }));
                                     return typeof(IEnumerable<Int16>);
                                 }
@@ -1657,8 +1650,7 @@ namespace Zenronex.Abf.V2
                                     data = new UnpackedCollection<UInt16>(new IFEnumerableForUnpackingFixedLengthValues<UInt16>(bytelength, _memStream.Position, this, 2,
                                      temp =>
                                      {
-                                         var tempValue = (UInt16)(temp[0] | (temp[1] << 8));
-                                         return tempValue;
+                                         return (UInt16)(temp[0] | (temp[1] << 8));
                                      }));
                                     return typeof(IEnumerable<UInt16>);
                                 }
@@ -1667,8 +1659,7 @@ namespace Zenronex.Abf.V2
                                     data = new UnpackedCollection<Int32>(new IFEnumerableForUnpackingFixedLengthValues<Int32>(bytelength, _memStream.Position, this, 4,
                                      temp =>
                                      {
-                                         var tempValue = (Int32)(temp[0] | (temp[1] << 8) | (temp[2] << 16) | (temp[3] << 24));
-                                         return tempValue;
+                                         return (Int32)(temp[0] | (temp[1] << 8) | (temp[2] << 16) | (temp[3] << 24));
                                      }));
                                     return typeof(IEnumerable<Int32>);
                                 }
@@ -1677,8 +1668,7 @@ namespace Zenronex.Abf.V2
                                     data = new UnpackedCollection<UInt32>(new IFEnumerableForUnpackingFixedLengthValues<UInt32>(bytelength, _memStream.Position, this, 4,
                                      temp =>
                                      {
-                                         var tempValue = (UInt32)(temp[0] | (temp[1] << 8) | (temp[2] << 16) | (temp[3] << 24));
-                                         return tempValue;
+                                         return (UInt32)(temp[0] | (temp[1] << 8) | (temp[2] << 16) | (temp[3] << 24));
                                      }));
                                     return typeof(IEnumerable<UInt32>);
                                 }
@@ -1687,8 +1677,7 @@ namespace Zenronex.Abf.V2
                                     data = new UnpackedCollection<Int64>(new IFEnumerableForUnpackingFixedLengthValues<Int64>(bytelength, _memStream.Position, this, 8,
                                      temp =>
                                      {
-                                         var tempValue = BitConverter.ToInt64(temp, 0);
-                                         return tempValue;
+                                         return BitConverter.ToInt64(temp, 0);
                                      }));
                                     return typeof(IEnumerable<Int64>);
                                 }
@@ -1697,8 +1686,7 @@ namespace Zenronex.Abf.V2
                                     data = new UnpackedCollection<UInt64>(new IFEnumerableForUnpackingFixedLengthValues<UInt64>(bytelength, _memStream.Position, this, 8,
                                      temp =>
                                      {
-                                         var tempValue = BitConverter.ToUInt64(temp, 0);
-                                         return tempValue;
+                                         return BitConverter.ToUInt64(temp, 0);
                                      }));
                                     return typeof(IEnumerable<UInt64>);
                                 }
@@ -1707,8 +1695,7 @@ namespace Zenronex.Abf.V2
                                     data = new UnpackedCollection<Single>(new IFEnumerableForUnpackingFixedLengthValues<Single>(bytelength, _memStream.Position, this, 4,
                                      temp =>
                                      {
-                                         var tempValue = BitConverter.ToSingle(temp, 0);
-                                         return tempValue;
+                                         return BitConverter.ToSingle(temp, 0);
                                      }));
                                     return typeof(IEnumerable<Single>);
                                 }
@@ -1717,8 +1704,7 @@ namespace Zenronex.Abf.V2
                                     data = new UnpackedCollection<double>(new IFEnumerableForUnpackingFixedLengthValues<Double>(bytelength, _memStream.Position, this, 8,
                                      temp =>
                                      {
-                                         var tempValue = BitConverter.ToDouble(temp, 0);
-                                         return tempValue;
+                                         return BitConverter.ToDouble(temp, 0);
                                      }));
                                     return typeof(IEnumerable<Double>);
                                 }
@@ -1760,8 +1746,7 @@ namespace Zenronex.Abf.V2
                                      {
                                          var tempBytes = new int[4];
                                          System.Buffer.BlockCopy(temp, 0, tempBytes, 0, 16);
-                                         var tempValue = new decimal(tempBytes);
-                                         return tempValue;
+                                         return new decimal(tempBytes);
                                      }));
                                 return typeof(IEnumerable<Decimal>);
                             case 0b_0001: //241
@@ -1775,16 +1760,14 @@ namespace Zenronex.Abf.V2
                                 data = new UnpackedCollection<TimeSpan>(new IFEnumerableForUnpackingFixedLengthValues<TimeSpan>(bytelength, _memStream.Position, this, 8,
                                      temp =>
                                      {
-                                         var tempValue = TimeSpan.FromSeconds(BitConverter.ToDouble(temp, 0));
-                                         return tempValue;
+                                         return TimeSpan.FromSeconds(BitConverter.ToDouble(temp, 0));
                                      }));
                                 return typeof(IEnumerable<TimeSpan>);
                             case 0b_0011: //243
                                 data = new UnpackedCollection<DateTime>(new IFEnumerableForUnpackingFixedLengthValues<DateTime>(bytelength, _memStream.Position, this, 8,
                                      temp =>
                                      {
-                                         var tempValue = DateTime.FromBinary(BitConverter.ToInt64(temp, 0));
-                                         return tempValue;
+                                         return DateTime.FromBinary(BitConverter.ToInt64(temp, 0));
                                      }));
                                 return typeof(IEnumerable<DateTime>);
                             case 0b_0100: //244
