@@ -52,7 +52,7 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
 
         internal (EventKey Key, uint? KeyId) ToUnitKey((MassEventInfo Event, uint? KeyId, List<CompoundEntry> Params, bool IsTic, bool IsBpc) x)
         {
-            return (ChromatogramFactory.cpd(x.Event), x.KeyId);
+            return (ChromatogramFactory.CreateMzRangeKey(x.Event), x.KeyId);
         }
 
         internal (IdentEntry Data, int Index) PairWithIndex(IdentEntry x, int y)
@@ -400,22 +400,22 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
         {
             // A record id of 0 is replaced by FallbackId, so the written id is never 0 unless
             // FallbackId is.
-            Attributes.aaa<int>(writer, ResourceStrings.aqq(-1556082652), (record.apt() == 0) ? FallbackId : record.apt());
+            Attributes.SetUserParam(writer, ResourceStrings.aqq(-1556082652), (record.GetMcpId() == 0) ? FallbackId : record.GetMcpId());
             Owner.ApplyScanInfo(writer, record, false);
-            Attributes.aaa(writer, ResourceStrings.aqq(-1556082661), (UseLibrary ? ResourceStrings.aqq(-1556082340) : ResourceStrings.aqq(-1556082359)) + ResourceStrings.aqq(-1556082385));
-            Attributes.aaa<bool>(writer, ResourceStrings.aqq(-1556086368), UseLibrary);
-            Attributes.aaa<AlroliaCompoundIdentificationTypes>(writer, ResourceStrings.aqq(-1556086458), UseLibrary ? AlroliaCompoundIdentificationTypes.Target : AlroliaCompoundIdentificationTypes.Reference);
+            Attributes.SetUserParam(writer, ResourceStrings.aqq(-1556082661), (UseLibrary ? ResourceStrings.aqq(-1556082340) : ResourceStrings.aqq(-1556082359)) + ResourceStrings.aqq(-1556082385));
+            Attributes.SetUserParam(writer, ResourceStrings.aqq(-1556086368), UseLibrary);
+            Attributes.SetUserParam(writer, ResourceStrings.aqq(-1556086458), UseLibrary ? AlroliaCompoundIdentificationTypes.Target : AlroliaCompoundIdentificationTypes.Reference);
             // The RInt attribute is written only when an identification table is attached, so
             // readers must treat it as optional.
             if (IdentTable != null)
             {
-                Attributes.aaa<double>(writer, ResourceStrings.aqq(-1556082328), IdentTable.RInt);
+                Attributes.SetUserParam(writer, ResourceStrings.aqq(-1556082328), IdentTable.RInt);
             }
             // Likewise, the analysis mode is written only when the event and its mode are both
             // present.
             if (EventInfo?.AnalysisMode != null)
             {
-                Attributes.aaa(writer, ResourceStrings.aqq(-1556082636), EventInfo.AnalysisMode.ToString());
+                Attributes.SetUserParam(writer, ResourceStrings.aqq(-1556082636), EventInfo.AnalysisMode.ToString());
             }
             // Compound attributes are written last, after the per-record and identification-type
             // attributes.
@@ -553,13 +553,13 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
             {
                 // For an ion target, an entry is excluded only when start mass, ppm and ppm type
                 // all differ; a single matching field keeps it.
-                return entry.GetIdentTable().StartMass != ionTarget.byb() && entry.GetIdentTable().Ppm != ionTarget.byf() && entry.GetIdentTable().PpmType != ionTarget.byd();
+                return entry.GetIdentTable().StartMass != ionTarget.MidMass && entry.GetIdentTable().Ppm != ionTarget.Ppm && entry.GetIdentTable().PpmType != ionTarget.PpmType;
             }
             MassRangeFilter rangeFilter = Source as MassRangeFilter;
             // Range bounds are scaled by 10000 and truncated toward zero before comparing, e.g.
             // 123.45678 becomes 1234567. An entry is excluded only when both start and end differ.
             // Any other target type is never excluded.
-            return rangeFilter != null && (entry.GetIdentTable().StartMass != (int)(rangeFilter.bzq() * 10000d) && entry.GetIdentTable().EndMass != (int)(rangeFilter.bzs() * 10000d));
+            return rangeFilter != null && (entry.GetIdentTable().StartMass != (int)(rangeFilter.ProductIon * 10000d) && entry.GetIdentTable().EndMass != (int)(rangeFilter.ProductIon * 10000d));
         }
     }
 

@@ -23,7 +23,6 @@ internal sealed record CeRecord(short Segment, short Event, short Channel)
     public short GetMz() => Event;
     public short GetIntensity() => Channel;
     public short GetMcpId() => Event;
-    public short apt() => Event;
 }
 
 /// <summary>One chromatogram the builder is asked to write.</summary>
@@ -52,9 +51,6 @@ internal sealed class IonChromatogramTarget : ChromatogramTarget
     public short PpmType { get; }
     public short Ppm { get; }
     public int? RefMass { get; }
-    public int byb() => MidMass;
-    public short byd() => PpmType;
-    public short byf() => Ppm;
 }
 
 /// <summary>A SIM or MRM target: precursor and product m/z (Da), its name and collision energy.</summary>
@@ -67,9 +63,6 @@ internal sealed class MassRangeFilter : ChromatogramTarget
     public string UniqueName { get; }
     public double CollisionEnergy { get; }
     public int MidMass { get; }
-    /// <summary>The product m/z range (one mass) the ident ions are compared with.</summary>
-    public double bzq() => ProductIon;
-    public double bzs() => ProductIon;
 }
 
 internal readonly record struct ChromPoint(double Time, double Intensity);
@@ -88,13 +81,12 @@ internal static class ChromatogramFactory
     internal static ChromatogramBuilder.EventKey CreateEventKey(MassEventInfo info) => new ChromatogramBuilder.MassRangeKey(info);
     internal static CeRecord CreateCeRecord(MassEventInfo info) => new CeRecord(info);
     /// <summary>The unit key events are merged by: start m/z, polarity and segment.</summary>
-    internal static ChromatogramBuilder.EventKey cpd(MassEventInfo info) => new ChromatogramBuilder.MzRange(info);
+    internal static ChromatogramBuilder.EventKey CreateMzRangeKey(MassEventInfo info) => new ChromatogramBuilder.MzRange(info);
 }
 
 internal static class Attributes
 {
     internal static void SetUserParam(AttributeWriter writer, string name, object value) => writer.AddEntry(new Telrarel.Hive.Converter.Base.UserParam(name, value));
-    internal static void aaa<T>(AttributeWriter writer, string name, T value) => SetUserParam(writer, name, value);
 }
 
 /// <summary>Names of the compound-table SIM and MRM chromatograms ({0}: precursor m/z).</summary>

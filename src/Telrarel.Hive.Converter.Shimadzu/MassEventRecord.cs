@@ -112,7 +112,7 @@ internal sealed class MassEventRecord : System.IEquatable<MassEventRecord>
 
 	internal short GetHeaderCodeC()
 	{
-		return GetHeader().apt();
+		return GetHeader().GetMcpId();
 	}
 
 	internal int GetDetailFirstValue()
