@@ -21,7 +21,7 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
         ref uint scanNoOffset,
         Func<ChartSource> getChromatogramFunc,
         MassEventInfo massEvent,
-        int scanIndex)
+        int delayTime)
     {
         // Modes not listed leave the level null, so no MS level is stored and such scans are never
         // dropped by the MS2 filter.
@@ -66,14 +66,13 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
         scan.SetIonPolarPointer(ChromatogramHelper.ToAlroliaPolarity(data.Polarity));
         if (msLevel != null)
             scan.SetMsLevelPointer(new ushort?(msLevel.Value));
-        scan.SetCentroidModeNoPointer(data.ScanNo);
-        // The scan index is added to the raw retention time before conversion, so scans sharing a
-        // retention time still get distinct times.
-        scan.SetTimeMinPointer(new double?(ConvertTimeTo(data.RetentionTime + scanIndex)));
+        scan.SetRawScanNo(data.ScanNo);
+        // The MS1 delay time (0 unless the compound table is considered) is added to the raw
+        // retention time before conversion.
+        scan.SetTimeMinPointer(new double?(ConvertTimeTo(data.RetentionTime + delayTime)));
         var analysisMode = data.AnalysisMode;
-        var storedMsLevel = scan.GetScanTypePointer();
-        // Precursor and collision details are written only when the stored scan type reports a
-        // level above 1.
+        var storedMsLevel = scan.GetMsLevel();
+        // Precursor and collision details are written only when the stored MS level is above 1.
         if (storedMsLevel > 1)
         {
             scan.SetCollisionEnergyPointer(new double?(data.CollisionEnergy));
@@ -161,7 +160,7 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
         }
 
         // This flag is set from the profile data even when profiles are not kept below.
-        scan.SetProfilePointNumPointer(new bool?(data.ProfileList != null && data.ProfileList.Count > 0));
+        scan.SetHasProfile(new bool?(data.ProfileList != null && data.ProfileList.Count > 0));
 
         scan.UpdateMetadata("scanEventNo", (int)data.EventNo);
         // Peaks must be declared before they are added and fixed afterwards; an empty pair of

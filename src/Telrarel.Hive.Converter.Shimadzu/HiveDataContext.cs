@@ -260,14 +260,14 @@ namespace Telrarel.Hive.Converter.Base
         public void SetScanNoPointer() => metadata["scanNo"] = number;
         public void SetIonPolarPointer(AlroliaPolarityTypes polarity) => spectrum.Polarity = polarity;
         public void SetMsLevelPointer(ushort? level) { msLevel = level; spectrum.MsLevel = level ?? 1; }
-        public void SetCentroidModeNoPointer(uint scanNo) => metadata["rawScanNo"] = scanNo;
+        public void SetRawScanNo(uint scanNo) => metadata["rawScanNo"] = scanNo;
         public void SetTimeMinPointer(double? minutes) => spectrum.RetentionTime = minutes ?? 0;
         /// <summary>The MS level stored for the scan.</summary>
-        public ushort? GetScanTypePointer() => msLevel;
+        public ushort? GetMsLevel() => msLevel;
         public void SetCollisionEnergyPointer(double? ce) => spectrum.CollisionEnergy = ce;
         public void SetPrecursorMzPointer(double? mz) => spectrum.PrecursorMz = mz;
         public void SetPrecursorMzRangePointer(AlroliaValueRange<double> range) => metadata["precursorRange"] = range;
-        public void SetProfilePointNumPointer(bool? hasProfile) => metadata["hasProfile"] = hasProfile;
+        public void SetHasProfile(bool? hasProfile) => metadata["hasProfile"] = hasProfile;
         public void UpdateMetadata(string key, object value) => metadata[key] = value;
         public void DeclarePeaks() { spectrum.Mz = new double[0]; spectrum.Intensity = new double[0]; }
         public void AddPeaks(double[] mz, double[] intensity, bool profile)
