@@ -10,36 +10,36 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
 {
   private sealed partial class PdaExportContext
   {
-    internal void LoadSpectrum(int @as, int by)
+    internal void LoadSpectrum(int retentionTimeMs, int index)
     {
       // Spectrum records are numbered from 1, so the zero-based index is shifted by one.
-      SpectrumRecord @do = this.source.GetSpectrum((uint)(by + 1));
+      SpectrumRecord record = this.source.GetSpectrum((uint)(index + 1));
       // Retention time and points are set between BeginUpdate and EndUpdate so the record is
       // updated as one change.
-      @do.BeginUpdate();
-      @do.SetRetentionTime(new double?(ChromatogramBuilder.GetRetentionTime(@as)));
-      PDASpectrumObject @if;
+      record.BeginUpdate();
+      record.SetRetentionTime(new double?(ChromatogramBuilder.GetRetentionTime(retentionTimeMs)));
+      PDASpectrumObject pdaSpectrum;
       bool loaded = false;
       // A failed read or a spectrum with zero total points leaves loaded false, and the record is
       // still given empty arrays below so every record ends up with a point set.
-      if (this.Owner.dataObject.LSSData.PDASpectrum.GetPDASpectrum(out @if, @as, 0) == IoModuleResult.Success)
+      if (this.Owner.dataObject.LSSData.PDASpectrum.GetPDASpectrum(out pdaSpectrum, retentionTimeMs, 0) == IoModuleResult.Success)
       {
-        int on = 0;
-        uint? @in = @if?.TotalPoints;
+        int noPoints = 0;
+        uint? totalPoints = pdaSpectrum?.TotalPoints;
         // The test needs HasValue because a null spectrum object makes TotalPoints null and
-        // GetValueOrDefault returns 0; with on fixed at 0 this means "at least one point".
-        if ((uint)on < @in.GetValueOrDefault() & @in.HasValue)
+        // GetValueOrDefault returns 0; with noPoints fixed at 0 this means "at least one point".
+        if ((uint)noPoints < totalPoints.GetValueOrDefault() & totalPoints.HasValue)
         {
           // Wavelengths are stored as integers in hundredths, so a stored 25400 becomes 254.0.
-          @do.SetPoints(@if.WavelengthDataList.Select(((Func<int, double>)((int @is) => (double)@is * 0.01))).ToArray(), @if.SpectrumDataList.ToArray(), false);
+          record.SetPoints(pdaSpectrum.WavelengthDataList.Select(((Func<int, double>)((int wavelength) => (double)wavelength * 0.01))).ToArray(), pdaSpectrum.SpectrumDataList.ToArray(), false);
           loaded = true;
         }
       }
       if (!loaded)
       {
-        @do.SetPoints(new double[0], new double[0], false);
+        record.SetPoints(new double[0], new double[0], false);
       }
-      @do.EndUpdate();
+      record.EndUpdate();
     }
   }
 
@@ -65,8 +65,8 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
       // Gathers every active compound across all methods in the group; Distinct drops a compound
       // listed by more than one method. With none at all there is nothing to match, so the result
       // is null.
-      List<CompoundEntry> @do = this.group.SelectMany(DelegateCache.Instance.ActiveCompounds).Distinct().ToList();
-      if (@do.Count == 0)
+      List<CompoundEntry> candidates = this.group.SelectMany(DelegateCache.Instance.ActiveCompounds).Distinct().ToList();
+      if (candidates.Count == 0)
       {
         return null;
       }
@@ -74,90 +74,90 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
       // The filter is created once and cached in the field, so later calls reuse the same
       // delegate. A compound whose table name equals the group key, ignoring case, wins outright
       // when it is the only one.
-      List<CompoundEntry> @in = @do.Where(this.compoundFilter ?? (this.compoundFilter = this.MatchesGroupName)).ToList();
-      if (@in.Count == 1)
+      List<CompoundEntry> nameMatches = candidates.Where(this.compoundFilter ?? (this.compoundFilter = this.MatchesGroupName)).ToList();
+      if (nameMatches.Count == 1)
       {
-        return @in.Single();
+        return nameMatches.Single();
       }
 
       // With several name matches, only those go on to the event join; with no name match, all
       // active compounds stay as candidates.
-      if (1 < @in.Count)
+      if (1 < nameMatches.Count)
       {
-        @do = @in;
+        candidates = nameMatches;
       }
 
-      (EventEntry, EventGroup2, CompoundEntry, int) @is = @do.Join<CompoundEntry, (EventEntry, EventGroup2), (int, int, short), (EventEntry, EventGroup2, CompoundEntry)>(
+      (EventEntry, EventGroup2, CompoundEntry, int) bestRow = candidates.Join<CompoundEntry, (EventEntry, EventGroup2), (int, int, short), (EventEntry, EventGroup2, CompoundEntry)>(
           this.group.SelectMany(DelegateCache.Instance.PairEntriesWithLinks),
           DelegateCache.Instance.KeyOfCompound,
-          ((EventEntry, EventGroup2) @as) => (@as.Item1.GetInfo().StartMz, @as.Item1.GetInfo().EndMz, @as.Item1.GetInfo().Event),
-          (CompoundEntry @as, (EventEntry, EventGroup2) by) => (by.Item1, by.Item2, @as))
-        .Select(((EventEntry, EventGroup2, CompoundEntry) @as) =>
+          ((EventEntry, EventGroup2) eventRow) => (eventRow.Item1.GetInfo().StartMz, eventRow.Item1.GetInfo().EndMz, eventRow.Item1.GetInfo().Event),
+          (CompoundEntry compound, (EventEntry, EventGroup2) eventRow) => (eventRow.Item1, eventRow.Item2, compound))
+        .Select(((EventEntry, EventGroup2, CompoundEntry) row) =>
         {
-          EventDistanceContext by = new EventDistanceContext();
-          by.row = @as;
+          EventDistanceContext distanceContext = new EventDistanceContext();
+          distanceContext.row = row;
           // Events that fail IsCandidate leave the sequence empty, and DefaultIfEmpty turns that
           // into int.MaxValue, which FindBestPeak treats as "no usable event". Only the smallest
           // distance is kept.
-          int @or = by.row.Item2.GetEvents().Where(by.IsCandidate).Select(by.GetDistance).DefaultIfEmpty(int.MaxValue).OrderBy((int @if) => @if).First();
-          return (by.row.Item1, by.row.Item2, by.row.Item3, @or);
+          int distance = distanceContext.row.Item2.GetEvents().Where(distanceContext.IsCandidate).Select(distanceContext.GetDistance).DefaultIfEmpty(int.MaxValue).OrderBy((int rtDistance) => rtDistance).First();
+          return (distanceContext.row.Item1, distanceContext.row.Item2, distanceContext.row.Item3, distance);
         })
         .DefaultIfEmpty((null, null, null, int.MaxValue)).First();
       // Item4 is int.MaxValue both when no join row matched (DefaultIfEmpty then supplies a tuple
       // with null items and int.MaxValue) and when a row had no candidate event, so this test
       // passes only for a joined row with a usable event.
-      if (@is.Item4 != int.MaxValue)
+      if (bestRow.Item4 != int.MaxValue)
       {
-        this.options = ChromatogramFactory.CreateCeRecord(@is.Item1.GetInfo());
+        this.options = ChromatogramFactory.CreateCeRecord(bestRow.Item1.GetInfo());
       }
 
       // Options are set before returning, so a caller reading options after a null result sees the
       // value from any earlier call.
-      if (@is.Item4 != int.MaxValue)
+      if (bestRow.Item4 != int.MaxValue)
       {
-        return @is.Item3;
+        return bestRow.Item3;
       }
 
       return null;
     }
 
-    internal bool MatchesGroupName(CompoundEntry @as)
+    internal bool MatchesGroupName(CompoundEntry compound)
     {
-      return string.Equals(@as.GetCompoundTable().Name, this.group.Key, 
+      return string.Equals(compound.GetCompoundTable().Name, this.group.Key, 
         StringComparison.InvariantCultureIgnoreCase);
     }
 
-    internal EventEntry FindEventSlot(MethodData @as)
+    internal EventEntry FindEventSlot(MethodData methodData)
     {
-      return @as.GetSegment().GetEvents().FirstOrDefault(this.eventFilter ?? (this.eventFilter = this.IsInEventWindow));
+      return methodData.GetSegment().GetEvents().FirstOrDefault(this.eventFilter ?? (this.eventFilter = this.IsInEventWindow));
     }
 
-    internal bool IsInEventWindow(EventEntry @as)
+    internal bool IsInEventWindow(EventEntry entry)
     {
       // Both retention time bounds are inclusive: with StartRt 100, EndRt 200, a compound at Rt
       // 200 is in the window and one at 201 is not.
-      return @as.GetInfo().Event == this.peak.GetCompoundTable().EventNo && @as.GetInfo().StartRt <= 
-        this.peak.GetCompoundTable().Rt && this.peak.GetCompoundTable().Rt <= @as.GetInfo().EndRt;
+      return entry.GetInfo().Event == this.peak.GetCompoundTable().EventNo && entry.GetInfo().StartRt <= 
+        this.peak.GetCompoundTable().Rt && this.peak.GetCompoundTable().Rt <= entry.GetInfo().EndRt;
     }
 
-    internal bool IsSameEvent(EventEntry @as)
+    internal bool IsSameEvent(EventEntry entry)
     {
-      return @as.GetInfo().Event == this.peak.GetCompoundTable().EventNo;
+      return entry.GetInfo().Event == this.peak.GetCompoundTable().EventNo;
     }
 
     /// <summary>
     /// Distance to the nearer edge of the event window. With StartRt 100, EndRt 200 and Rt 90 the
     /// result is 10; with Rt 150 it is 50, so a point inside the window is not scored as zero.
     /// </summary>
-    internal int RtDistance(EventEntry @as)
+    internal int RtDistance(EventEntry entry)
     {
-      return Math.Min(Math.Abs(@as.GetInfo().StartRt - this.peak.GetCompoundTable().Rt), 
-        Math.Abs(@as.GetInfo().EndRt - this.peak.GetCompoundTable().Rt));
+      return Math.Min(Math.Abs(entry.GetInfo().StartRt - this.peak.GetCompoundTable().Rt), 
+        Math.Abs(entry.GetInfo().EndRt - this.peak.GetCompoundTable().Rt));
     }
 
-    internal CompoundHit CreateEntry(MethodData @as)
+    internal CompoundHit CreateEntry(MethodData methodData)
     {
-      return new CompoundHit(this.group.Key, @as.GetSegment(), this.peak, false, this.options);
+      return new CompoundHit(this.group.Key, methodData.GetSegment(), this.peak, false, this.options);
     }
   }
 
@@ -171,16 +171,16 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
     /// <summary>
     /// Inclusive on both ends, as in the event window test.
     /// </summary>
-    internal bool IsWithinRtWindow(CompoundEntry @as)
+    internal bool IsWithinRtWindow(CompoundEntry compound)
     {
-      return this.rtWindow.StartRt <= @as.GetCompoundTable().Rt && @as.GetCompoundTable().Rt <= this.rtWindow.EndRt;
+      return this.rtWindow.StartRt <= compound.GetCompoundTable().Rt && compound.GetCompoundTable().Rt <= this.rtWindow.EndRt;
     }
 
-    internal (MassEventInfo, uint?, List<CompoundEntry>, bool, bool) CreateResult(MassEventInfo @as)
+    internal (MassEventInfo, uint?, List<CompoundEntry>, bool, bool) CreateResult(MassEventInfo info)
     {
       // Every result shares the same peaks list instance and carries polarity from the window, not
       // from the event info.
-      return (@as, 0u, this.peaks, this.rtWindow.IsNegative, false);
+      return (info, 0u, this.peaks, this.rtWindow.IsNegative, false);
     }
   }
 
@@ -190,22 +190,22 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
   /// </summary>
   private sealed class MassEventInfoComparer : IEqualityComparer<MassEventInfo>
   {
-    public bool Equals(MassEventInfo @as, MassEventInfo by)
+    public bool Equals(MassEventInfo x, MassEventInfo y)
     {
-      return @as.Event == by.Event && @as.Segment == by.Segment && 
-        @as.Channel == by.Channel && @as.StartMz == by.StartMz && 
-        @as.EndMz == by.EndMz && @as.StartRt == by.StartRt && 
-        @as.EndRt == by.EndRt && @as.CE == by.CE && 
-        @as.Polarity == by.Polarity;
+      return x.Event == y.Event && x.Segment == y.Segment && 
+        x.Channel == y.Channel && x.StartMz == y.StartMz && 
+        x.EndMz == y.EndMz && x.StartRt == y.StartRt && 
+        x.EndRt == y.EndRt && x.CE == y.CE && 
+        x.Polarity == y.Polarity;
     }
 
-    public int GetHashCode(MassEventInfo @as)
+    public int GetHashCode(MassEventInfo info)
     {
       // Fields are combined with XOR, so equal values in two fields cancel; equal objects still
       // hash alike, which is all the comparer needs.
-      return @as.Event ^ @as.Segment ^ @as.Channel ^ @as.StartMz ^ 
-        @as.EndMz ^ @as.StartRt ^ @as.EndRt ^ @as.CE.GetHashCode() ^ 
-        @as.Polarity.GetHashCode();
+      return info.Event ^ info.Segment ^ info.Channel ^ info.StartMz ^ 
+        info.EndMz ^ info.StartRt ^ info.EndRt ^ info.CE.GetHashCode() ^ 
+        info.Polarity.GetHashCode();
     }
   }
 
@@ -221,27 +221,27 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
 
     private short segment;
 
-    public MassRangeKey(int @as, int by, Polarities @do, double @if, short @in)
+    public MassRangeKey(int startMz, int endMz, Polarities polarity, double collisionEnergy, short segment)
     {
-      this.startMz = @as;
-      this.endMz = by;
-      this.polarity = @do;
-      this.collisionEnergy = @if;
-      this.segment = @in;
+      this.startMz = startMz;
+      this.endMz = endMz;
+      this.polarity = polarity;
+      this.collisionEnergy = collisionEnergy;
+      this.segment = segment;
     }
 
-    internal MassRangeKey(MassEventInfo @as) : this(@as.StartMz, @as.EndMz, @as.Polarity, 
-      @as.CE, @as.Segment)
+    internal MassRangeKey(MassEventInfo info) : this(info.StartMz, info.EndMz, info.Polarity, 
+      info.CE, info.Segment)
     {
     }
 
-    protected MassRangeKey(ChromatogramBuilder.MassRangeKey @as)
+    protected MassRangeKey(ChromatogramBuilder.MassRangeKey original)
     {
-      this.startMz = @as.startMz;
-      this.endMz = @as.endMz;
-      this.polarity = @as.polarity;
-      this.collisionEnergy = @as.collisionEnergy;
-      this.segment = @as.segment;
+      this.startMz = original.startMz;
+      this.endMz = original.endMz;
+      this.polarity = original.polarity;
+      this.collisionEnergy = original.collisionEnergy;
+      this.segment = original.segment;
     }
 
     protected Type GetEqualityContract()
@@ -254,9 +254,9 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
       return this.startMz;
     }
 
-    public void SetStartMz(int @as)
+    public void SetStartMz(int value)
     {
-      this.startMz = @as;
+      this.startMz = value;
     }
 
     public int GetEndMz()
@@ -264,9 +264,9 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
       return this.endMz;
     }
 
-    public void SetEndMz(int @as)
+    public void SetEndMz(int value)
     {
-      this.endMz = @as;
+      this.endMz = value;
     }
 
     public Polarities GetPolarity()
@@ -274,9 +274,9 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
       return this.polarity;
     }
 
-    public void SetPolarity(Polarities @as)
+    public void SetPolarity(Polarities value)
     {
-      this.polarity = @as;
+      this.polarity = value;
     }
 
     public double GetCollisionEnergy()
@@ -284,9 +284,9 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
       return this.collisionEnergy;
     }
 
-    public void SetCollisionEnergy(double @as)
+    public void SetCollisionEnergy(double value)
     {
-      this.collisionEnergy = @as;
+      this.collisionEnergy = value;
     }
 
     public short GetSegment()
@@ -294,50 +294,50 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
       return this.segment;
     }
 
-    public void SetSegment(short @as)
+    public void SetSegment(short value)
     {
-      this.segment = @as;
+      this.segment = value;
     }
 
     public override string ToString()
     {
-      StringBuilder @as = new StringBuilder(ResourceStrings.GetString(-1556079225));
-      @as.Append(ResourceStrings.GetString(-1556081576));
-      if (this.PrintMembers(@as))
+      StringBuilder builder = new StringBuilder(ResourceStrings.GetString(-1556079225));
+      builder.Append(ResourceStrings.GetString(-1556081576));
+      if (this.PrintMembers(builder))
       {
-        @as.Append(' ');
+        builder.Append(' ');
       }
 
-      @as.Append('}');
-      return @as.ToString();
+      builder.Append('}');
+      return builder.ToString();
     }
 
-    protected bool PrintMembers(StringBuilder @as)
+    protected bool PrintMembers(StringBuilder builder)
     {
       // Guards the recursive formatting of nested members against stack overflow.
       RuntimeHelpers.EnsureSufficientExecutionStack();
-      @as.Append(ResourceStrings.GetString(-1556079137));
-      @as.Append(this.GetStartMz().ToString());
-      @as.Append(ResourceStrings.GetString(-1556081712));
-      @as.Append(this.GetEndMz().ToString());
-      @as.Append(ResourceStrings.GetString(-1556079186));
-      @as.Append(this.GetPolarity().ToString());
-      @as.Append(ResourceStrings.GetString(-1556079248));
-      @as.Append(this.GetCollisionEnergy().ToString());
-      @as.Append(ResourceStrings.GetString(-1556079182));
-      @as.Append(this.GetSegment().ToString());
+      builder.Append(ResourceStrings.GetString(-1556079137));
+      builder.Append(this.GetStartMz().ToString());
+      builder.Append(ResourceStrings.GetString(-1556081712));
+      builder.Append(this.GetEndMz().ToString());
+      builder.Append(ResourceStrings.GetString(-1556079186));
+      builder.Append(this.GetPolarity().ToString());
+      builder.Append(ResourceStrings.GetString(-1556079248));
+      builder.Append(this.GetCollisionEnergy().ToString());
+      builder.Append(ResourceStrings.GetString(-1556079182));
+      builder.Append(this.GetSegment().ToString());
       return true;
     }
 
-    public static bool operator !=(ChromatogramBuilder.MassRangeKey @as, ChromatogramBuilder.MassRangeKey by)
+    public static bool operator !=(ChromatogramBuilder.MassRangeKey left, ChromatogramBuilder.MassRangeKey right)
     {
-      return !(@as == by);
+      return !(left == right);
     }
 
-    public static bool operator ==(ChromatogramBuilder.MassRangeKey @as, ChromatogramBuilder.MassRangeKey by)
+    public static bool operator ==(ChromatogramBuilder.MassRangeKey left, ChromatogramBuilder.MassRangeKey right)
     {
       // Reference check first so two nulls compare equal without calling Equals on null.
-      return (object)@as == (object)by || (object)@as != null && @as.Equals(by);
+      return (object)left == (object)right || (object)left != null && left.Equals(right);
     }
 
     public override int GetHashCode()
@@ -353,21 +353,21 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
         Default.GetHashCode(this.segment);
     }
 
-    public override bool Equals(object @as)
+    public override bool Equals(object obj)
     {
-      return this.Equals(@as as ChromatogramBuilder.MassRangeKey);
+      return this.Equals(obj as ChromatogramBuilder.MassRangeKey);
     }
 
-    public bool Equals(ChromatogramBuilder.MassRangeKey @as)
+    public bool Equals(ChromatogramBuilder.MassRangeKey other)
     {
       // Collision energy is compared exactly as a double, so values differing only by rounding
       // make distinct keys.
-      return (object)this == (object)@as || (object)@as != null && this.GetEqualityContract() ==
-        @as.GetEqualityContract() && EqualityComparer<int>.Default.Equals(this.
-        startMz, @as.startMz) && EqualityComparer<int>.Default.Equals(this.endMz, @as.endMz) &&
-        EqualityComparer<Polarities>.Default.Equals(this.polarity, @as.polarity) && EqualityComparer<
-          double>.Default.Equals(this.collisionEnergy, @as.collisionEnergy) && EqualityComparer<short>.Default.
-        Equals(this.segment, @as.segment);
+      return (object)this == (object)other || (object)other != null && this.GetEqualityContract() ==
+        other.GetEqualityContract() && EqualityComparer<int>.Default.Equals(this.
+        startMz, other.startMz) && EqualityComparer<int>.Default.Equals(this.endMz, other.endMz) &&
+        EqualityComparer<Polarities>.Default.Equals(this.polarity, other.polarity) && EqualityComparer<
+          double>.Default.Equals(this.collisionEnergy, other.collisionEnergy) && EqualityComparer<short>.Default.
+        Equals(this.segment, other.segment);
     }
 
     public ChromatogramBuilder.MassRangeKey Clone()
@@ -376,13 +376,13 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
     }
 
     public void Deconstruct(
-      out int @as, out int by, out Polarities @do, out double @if, out short @in)
+      out int startMz, out int endMz, out Polarities polarity, out double collisionEnergy, out short segment)
     {
-      @as = this.GetStartMz();
-      by = this.GetEndMz();
-      @do = this.GetPolarity();
-      @if = this.GetCollisionEnergy();
-      @in = this.GetSegment();
+      startMz = this.GetStartMz();
+      endMz = this.GetEndMz();
+      polarity = this.GetPolarity();
+      collisionEnergy = this.GetCollisionEnergy();
+      segment = this.GetSegment();
     }
   }
 
@@ -400,24 +400,24 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
 
     public GroupFactory channel;
 
-    internal (EventEntry, int, GroupKey) AssignOrdinal(EventEntry @as)
+    internal (EventEntry, int, GroupKey) AssignOrdinal(EventEntry entry)
     {
-      (EventEntry, int, GroupKey) @if = this.prevSegment != @as.GetInfo().Segment - 1 || this.prevEndRt != @as.GetInfo().StartRt ? (@as, 
-        ++this.ordinal, this.group.Key) : (@as, this.ordinal, this.group.Key);
+      (EventEntry, int, GroupKey) numbered = this.prevSegment != entry.GetInfo().Segment - 1 || this.prevEndRt != entry.GetInfo().StartRt ? (entry, 
+        ++this.ordinal, this.group.Key) : (entry, this.ordinal, this.group.Key);
       // The previous segment and end time must be updated after the comparison, so each event is
       // compared with the one before it in enumeration order.
-      this.prevSegment = @as.GetInfo().Segment;
-      this.prevEndRt = @as.GetInfo().EndRt;
-      return @if;
+      this.prevSegment = entry.GetInfo().Segment;
+      this.prevEndRt = entry.GetInfo().EndRt;
+      return numbered;
     }
 
-    internal EventGroup2 BuildSegmentGroup(IGrouping<int, (EventEntry, int, GroupKey)> @as)
+    internal EventGroup2 BuildSegmentGroup(IGrouping<int, (EventEntry, int, GroupKey)> segmentGroup)
     {
       // The group's channel index is stored one-based. The first item's key is used for the whole
       // group, so all items are expected to share it.
-      return new EventGroup2(@as.First().Item3, this.channel.Label, 
-        this.index + 1, @as.Key, @as.Select(((Func<(EventEntry, int, GroupKey), EventEntry>)((
-        (EventEntry, int, GroupKey) @by) => @by.Item1))).ToList());
+      return new EventGroup2(segmentGroup.First().Item3, this.channel.Label, 
+        this.index + 1, segmentGroup.Key, segmentGroup.Select(((Func<(EventEntry, int, GroupKey), EventEntry>)((
+        (EventEntry, int, GroupKey) item) => item.Item1))).ToList());
     }
   }
 
@@ -425,9 +425,9 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
   {
     public IGrouping<uint, CompoundEntry> group;
 
-    internal (uint, MassCompoundTable) SelectCompoundTable(CompoundEntry @as)
+    internal (uint, MassCompoundTable) SelectCompoundTable(CompoundEntry compound)
     {
-      return (this.group.Key, @as.GetCompoundTable());
+      return (this.group.Key, compound.GetCompoundTable());
     }
   }
 
@@ -445,25 +445,25 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
 
     private string label;
 
-    public IdentifiedPeak(MassEventInfo @as, MassCompoundTable by, MassIdentTable @do, 
-      int @if, bool @in, string @is)
+    public IdentifiedPeak(MassEventInfo eventInfo, MassCompoundTable compoundTable, MassIdentTable identTable, 
+      int identIndex, bool isFlagged, string label)
     {
-      this.eventInfo = @as;
-      this.compoundTable = by;
-      this.identTable = @do;
-      this.identIndex = @if;
-      this.isFlagged = @in;
-      this.label = @is;
+      this.eventInfo = eventInfo;
+      this.compoundTable = compoundTable;
+      this.identTable = identTable;
+      this.identIndex = identIndex;
+      this.isFlagged = isFlagged;
+      this.label = label;
     }
 
-    protected IdentifiedPeak(ChromatogramBuilder.IdentifiedPeak @as)
+    protected IdentifiedPeak(ChromatogramBuilder.IdentifiedPeak original)
     {
-      this.eventInfo = @as.eventInfo;
-      this.compoundTable = @as.compoundTable;
-      this.identTable = @as.identTable;
-      this.identIndex = @as.identIndex;
-      this.isFlagged = @as.isFlagged;
-      this.label = @as.label;
+      this.eventInfo = original.eventInfo;
+      this.compoundTable = original.compoundTable;
+      this.identTable = original.identTable;
+      this.identIndex = original.identIndex;
+      this.isFlagged = original.isFlagged;
+      this.label = original.label;
     }
 
     protected Type EqualityContract
@@ -479,9 +479,9 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
       return this.eventInfo;
     }
 
-    public void SetEventInfo(MassEventInfo @as)
+    public void SetEventInfo(MassEventInfo value)
     {
-      this.eventInfo = @as;
+      this.eventInfo = value;
     }
 
     public MassCompoundTable GetCompoundTable()
@@ -489,9 +489,9 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
       return this.compoundTable;
     }
 
-    public void SetCompoundTable(MassCompoundTable @as)
+    public void SetCompoundTable(MassCompoundTable value)
     {
-      this.compoundTable = @as;
+      this.compoundTable = value;
     }
 
     public MassIdentTable GetIdentTable()
@@ -499,9 +499,9 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
       return this.identTable;
     }
 
-    public void SetIdentTable(MassIdentTable @as)
+    public void SetIdentTable(MassIdentTable value)
     {
-      this.identTable = @as;
+      this.identTable = value;
     }
 
     public int GetIdentIndex()
@@ -509,9 +509,9 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
       return this.identIndex;
     }
 
-    public void SetIdentIndex(int @as)
+    public void SetIdentIndex(int value)
     {
-      this.identIndex = @as;
+      this.identIndex = value;
     }
 
     public bool GetIsFlagged()
@@ -519,9 +519,9 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
       return this.isFlagged;
     }
 
-    public void SetIsFlagged(bool @as)
+    public void SetIsFlagged(bool value)
     {
-      this.isFlagged = @as;
+      this.isFlagged = value;
     }
 
     public string GetLabel()
@@ -529,9 +529,9 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
       return this.label;
     }
 
-    public void SetLabel(string @as)
+    public void SetLabel(string value)
     {
-      this.label = @as;
+      this.label = value;
     }
 
     public bool? MatchesMassRange()
@@ -544,45 +544,45 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
 
     public override string ToString()
     {
-      StringBuilder @as = new StringBuilder(ResourceStrings.GetString(-1556078668));
-      @as.Append(ResourceStrings.GetString(-1556081576));
-      if (this.PrintMembers(@as))
+      StringBuilder builder = new StringBuilder(ResourceStrings.GetString(-1556078668));
+      builder.Append(ResourceStrings.GetString(-1556081576));
+      if (this.PrintMembers(builder))
       {
-        @as.Append(' ');
+        builder.Append(' ');
       }
 
-      @as.Append('}');
-      return @as.ToString();
+      builder.Append('}');
+      return builder.ToString();
     }
 
-    protected bool PrintMembers(StringBuilder @as)
+    protected bool PrintMembers(StringBuilder builder)
     {
       RuntimeHelpers.EnsureSufficientExecutionStack();
-      @as.Append(ResourceStrings.GetString(-1556078691));
-      @as.Append(this.GetEventInfo());
-      @as.Append(ResourceStrings.GetString(-1556078738));
-      @as.Append(this.GetCompoundTable());
-      @as.Append(ResourceStrings.GetString(-1556078775));
-      @as.Append(this.GetIdentTable());
-      @as.Append(ResourceStrings.GetString(-1556078763));
-      @as.Append(this.GetIdentIndex().ToString());
-      @as.Append(ResourceStrings.GetString(-1556078790));
-      @as.Append(this.GetIsFlagged().ToString());
-      @as.Append(ResourceStrings.GetString(-1556078819));
-      @as.Append(this.GetLabel());
-      @as.Append(ResourceStrings.GetString(-1556079386));
-      @as.Append(this.MatchesMassRange().ToString());
+      builder.Append(ResourceStrings.GetString(-1556078691));
+      builder.Append(this.GetEventInfo());
+      builder.Append(ResourceStrings.GetString(-1556078738));
+      builder.Append(this.GetCompoundTable());
+      builder.Append(ResourceStrings.GetString(-1556078775));
+      builder.Append(this.GetIdentTable());
+      builder.Append(ResourceStrings.GetString(-1556078763));
+      builder.Append(this.GetIdentIndex().ToString());
+      builder.Append(ResourceStrings.GetString(-1556078790));
+      builder.Append(this.GetIsFlagged().ToString());
+      builder.Append(ResourceStrings.GetString(-1556078819));
+      builder.Append(this.GetLabel());
+      builder.Append(ResourceStrings.GetString(-1556079386));
+      builder.Append(this.MatchesMassRange().ToString());
       return true;
     }
 
-    public static bool operator !=(ChromatogramBuilder.IdentifiedPeak @as, ChromatogramBuilder.IdentifiedPeak by)
+    public static bool operator !=(ChromatogramBuilder.IdentifiedPeak left, ChromatogramBuilder.IdentifiedPeak right)
     {
-      return !(@as == by);
+      return !(left == right);
     }
 
-    public static bool operator ==(ChromatogramBuilder.IdentifiedPeak @as, ChromatogramBuilder.IdentifiedPeak by)
+    public static bool operator ==(ChromatogramBuilder.IdentifiedPeak left, ChromatogramBuilder.IdentifiedPeak right)
     {
-      return (object)@as == (object)by || (object)@as != null && @as.Equals(by);
+      return (object)left == (object)right || (object)left != null && left.Equals(right);
     }
 
     public override int GetHashCode()
@@ -596,20 +596,20 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
         Default.GetHashCode(this.label);
     }
 
-    public override bool Equals(object @as)
+    public override bool Equals(object obj)
     {
-      return this.Equals(@as as ChromatogramBuilder.IdentifiedPeak);
+      return this.Equals(obj as ChromatogramBuilder.IdentifiedPeak);
     }
 
-    public bool Equals(ChromatogramBuilder.IdentifiedPeak @as)
+    public bool Equals(ChromatogramBuilder.IdentifiedPeak other)
     {
-      return (object)this == (object)@as || (object)@as != null && this.EqualityContract == @as.EqualityContract && EqualityComparer<
-        MassEventInfo>.Default.Equals(this.eventInfo, @as.eventInfo) && EqualityComparer<
-          MassCompoundTable>.Default.Equals(this.compoundTable, @as.compoundTable) && EqualityComparer<
-            MassIdentTable>.Default.Equals(this.identTable, @as.identTable) && EqualityComparer<int>.
-        Default.Equals(this.identIndex, @as.identIndex) && EqualityComparer<bool>.Default.
-        Equals(this.isFlagged, @as.isFlagged) && EqualityComparer<string>.Default.Equals(this.
-        label, @as.label);
+      return (object)this == (object)other || (object)other != null && this.EqualityContract == other.EqualityContract && EqualityComparer<
+        MassEventInfo>.Default.Equals(this.eventInfo, other.eventInfo) && EqualityComparer<
+          MassCompoundTable>.Default.Equals(this.compoundTable, other.compoundTable) && EqualityComparer<
+            MassIdentTable>.Default.Equals(this.identTable, other.identTable) && EqualityComparer<int>.
+        Default.Equals(this.identIndex, other.identIndex) && EqualityComparer<bool>.Default.
+        Equals(this.isFlagged, other.isFlagged) && EqualityComparer<string>.Default.Equals(this.
+        label, other.label);
     }
 
     public ChromatogramBuilder.IdentifiedPeak Clone()
@@ -617,15 +617,15 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
       return new ChromatogramBuilder.IdentifiedPeak(this);
     }
 
-    public void Deconstruct(out MassEventInfo @as, out MassCompoundTable by, 
-      out MassIdentTable @do, out int @if, out bool @in, out string @is)
+    public void Deconstruct(out MassEventInfo eventInfo, out MassCompoundTable compoundTable, 
+      out MassIdentTable identTable, out int identIndex, out bool isFlagged, out string label)
     {
-      @as = this.GetEventInfo();
-      by = this.GetCompoundTable();
-      @do = this.GetIdentTable();
-      @if = this.GetIdentIndex();
-      @in = this.GetIsFlagged();
-      @is = this.GetLabel();
+      eventInfo = this.GetEventInfo();
+      compoundTable = this.GetCompoundTable();
+      identTable = this.GetIdentTable();
+      identIndex = this.GetIdentIndex();
+      isFlagged = this.GetIsFlagged();
+      label = this.GetLabel();
     }
   }
 
@@ -635,21 +635,21 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
 
     private List<CompoundEntry> peaks;
 
-    public MethodData(EventGroup2 @as, List<CompoundEntry> by)
+    public MethodData(EventGroup2 segment, List<CompoundEntry> peaks)
     {
-      this.segment = @as;
-      this.peaks = by;
+      this.segment = segment;
+      this.peaks = peaks;
     }
 
-    internal MethodData(EventGroup2 @as, IEnumerable<CompoundEntry> by) : this(@as, by.ToList())
+    internal MethodData(EventGroup2 segment, IEnumerable<CompoundEntry> peaks) : this(segment, peaks.ToList())
     {
     }
 
-    protected MethodData(ChromatogramBuilder.MethodData @as)
+    protected MethodData(ChromatogramBuilder.MethodData original)
     {
-      this.segment = @as.segment;
+      this.segment = original.segment;
       // The copy shares the peaks list with the source; changes through either are seen by both.
-      this.peaks = @as.peaks;
+      this.peaks = original.peaks;
     }
 
     protected Type EqualityContract
@@ -665,9 +665,9 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
       return this.segment;
     }
 
-    public void SetSegment(EventGroup2 @as)
+    public void SetSegment(EventGroup2 value)
     {
-      this.segment = @as;
+      this.segment = value;
     }
 
     public List<CompoundEntry> GetPeaks()
@@ -675,42 +675,42 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
       return this.peaks;
     }
 
-    public void SetPeaks(List<CompoundEntry> @as)
+    public void SetPeaks(List<CompoundEntry> value)
     {
-      this.peaks = @as;
+      this.peaks = value;
     }
 
     public override string ToString()
     {
-      StringBuilder @as = new StringBuilder(ResourceStrings.GetString(-1556079660));
-      @as.Append(ResourceStrings.GetString(-1556081576));
-      if (this.PrintMembers(@as))
+      StringBuilder builder = new StringBuilder(ResourceStrings.GetString(-1556079660));
+      builder.Append(ResourceStrings.GetString(-1556081576));
+      if (this.PrintMembers(builder))
       {
-        @as.Append(' ');
+        builder.Append(' ');
       }
 
-      @as.Append('}');
-      return @as.ToString();
+      builder.Append('}');
+      return builder.ToString();
     }
 
-    protected bool PrintMembers(StringBuilder @as)
+    protected bool PrintMembers(StringBuilder builder)
     {
       RuntimeHelpers.EnsureSufficientExecutionStack();
-      @as.Append(ResourceStrings.GetString(-1556079739));
-      @as.Append(this.GetSegment());
-      @as.Append(ResourceStrings.GetString(-1556079767));
-      @as.Append(this.GetPeaks());
+      builder.Append(ResourceStrings.GetString(-1556079739));
+      builder.Append(this.GetSegment());
+      builder.Append(ResourceStrings.GetString(-1556079767));
+      builder.Append(this.GetPeaks());
       return true;
     }
 
-    public static bool operator !=(ChromatogramBuilder.MethodData @as, ChromatogramBuilder.MethodData by)
+    public static bool operator !=(ChromatogramBuilder.MethodData left, ChromatogramBuilder.MethodData right)
     {
-      return !(@as == by);
+      return !(left == right);
     }
 
-    public static bool operator ==(ChromatogramBuilder.MethodData @as, ChromatogramBuilder.MethodData by)
+    public static bool operator ==(ChromatogramBuilder.MethodData left, ChromatogramBuilder.MethodData right)
     {
-      return (object)@as == (object)by || (object)@as != null && @as.Equals(by);
+      return (object)left == (object)right || (object)left != null && left.Equals(right);
     }
 
     public override int GetHashCode()
@@ -722,16 +722,16 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
         EqualityComparer<List<CompoundEntry>>.Default.GetHashCode(this.peaks);
     }
 
-    public override bool Equals(object @as)
+    public override bool Equals(object obj)
     {
-      return this.Equals(@as as ChromatogramBuilder.MethodData);
+      return this.Equals(obj as ChromatogramBuilder.MethodData);
     }
 
-    public bool Equals(ChromatogramBuilder.MethodData @as)
+    public bool Equals(ChromatogramBuilder.MethodData other)
     {
-      return (object)this == (object)@as || (object)@as != null && this.EqualityContract == @as.EqualityContract && EqualityComparer<
-        EventGroup2>.Default.Equals(this.segment, @as.segment) && EqualityComparer<
-          List<CompoundEntry>>.Default.Equals(this.peaks, @as.peaks);
+      return (object)this == (object)other || (object)other != null && this.EqualityContract == other.EqualityContract && EqualityComparer<
+        EventGroup2>.Default.Equals(this.segment, other.segment) && EqualityComparer<
+          List<CompoundEntry>>.Default.Equals(this.peaks, other.peaks);
     }
 
     public ChromatogramBuilder.MethodData Clone()
@@ -739,10 +739,10 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
       return new ChromatogramBuilder.MethodData(this);
     }
 
-    public void Deconstruct(out EventGroup2 @as, out List<CompoundEntry> by)
+    public void Deconstruct(out EventGroup2 segment, out List<CompoundEntry> peaks)
     {
-      @as = this.GetSegment();
-      by = this.GetPeaks();
+      segment = this.GetSegment();
+      peaks = this.GetPeaks();
     }
   }
 
@@ -756,17 +756,17 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
     /// Remembers only the first event info that produced a chromatogram; later hits return their
     /// chromatogram without replacing it.
     /// </summary>
-    internal MassChromatogramObject TryGetChromatogram(MassEventInfo @as)
+    internal MassChromatogramObject TryGetChromatogram(MassEventInfo info)
     {
-      MassChromatogramObject by;
-      if (this.owner.TryGetEventChromatogram(out by, ChromatogramHelper.ToTransition(@as)))
+      MassChromatogramObject chromatogram;
+      if (this.owner.TryGetEventChromatogram(out chromatogram, ChromatogramHelper.ToTransition(info)))
       {
         if (this.eventInfo == null)
         {
-          this.eventInfo = @as;
+          this.eventInfo = info;
         }
 
-        return by;
+        return chromatogram;
       }
 
       return null;
@@ -789,22 +789,22 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
     /// Defaults: a new hit is not primary and has no options unless given.
     /// </summary>
     public CompoundHit(
-      string @as, EventGroup2 by, CompoundEntry @do, bool @if = false, CeRecord @in = null)
+      string name, EventGroup2 segment, CompoundEntry peak, bool isPrimary = false, CeRecord options = null)
     {
-      this.name = @as;
-      this.segment = by;
-      this.peak = @do;
-      this.isPrimary = @if;
-      this.options = @in;
+      this.name = name;
+      this.segment = segment;
+      this.peak = peak;
+      this.isPrimary = isPrimary;
+      this.options = options;
     }
 
-    protected CompoundHit(ChromatogramBuilder.CompoundHit @as)
+    protected CompoundHit(ChromatogramBuilder.CompoundHit original)
     {
-      this.name = @as.name;
-      this.segment = @as.segment;
-      this.peak = @as.peak;
-      this.isPrimary = @as.isPrimary;
-      this.options = @as.options;
+      this.name = original.name;
+      this.segment = original.segment;
+      this.peak = original.peak;
+      this.isPrimary = original.isPrimary;
+      this.options = original.options;
     }
 
     protected Type EqualityContract
@@ -820,9 +820,9 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
       return this.name;
     }
 
-    public void SetName(string @as)
+    public void SetName(string value)
     {
-      this.name = @as;
+      this.name = value;
     }
 
     public EventGroup2 Segment
@@ -842,9 +842,9 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
       return this.peak;
     }
 
-    public void SetPeak(CompoundEntry @as)
+    public void SetPeak(CompoundEntry value)
     {
-      this.peak = @as;
+      this.peak = value;
     }
 
     public bool GetIsPrimary()
@@ -852,9 +852,9 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
       return this.isPrimary;
     }
 
-    public void SetIsPrimary(bool @as)
+    public void SetIsPrimary(bool value)
     {
-      this.isPrimary = @as;
+      this.isPrimary = value;
     }
 
     public CeRecord GetOptions()
@@ -862,48 +862,48 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
       return this.options;
     }
 
-    public void SetOptions(CeRecord @as)
+    public void SetOptions(CeRecord value)
     {
-      this.options = @as;
+      this.options = value;
     }
 
     public override string ToString()
     {
-      StringBuilder @as = new StringBuilder(ResourceStrings.GetString(-1556080063));
-      @as.Append(ResourceStrings.GetString(-1556081576));
-      if (this.PrintMembers(@as))
+      StringBuilder builder = new StringBuilder(ResourceStrings.GetString(-1556080063));
+      builder.Append(ResourceStrings.GetString(-1556081576));
+      if (this.PrintMembers(builder))
       {
-        @as.Append(' ');
+        builder.Append(' ');
       }
 
-      @as.Append('}');
-      return @as.ToString();
+      builder.Append('}');
+      return builder.ToString();
     }
 
-    protected bool PrintMembers(StringBuilder @as)
+    protected bool PrintMembers(StringBuilder builder)
     {
       RuntimeHelpers.EnsureSufficientExecutionStack();
-      @as.Append(ResourceStrings.GetString(-1556080120));
-      @as.Append(this.GetName());
-      @as.Append(ResourceStrings.GetString(-1556080124));
-      @as.Append(this.Segment);
-      @as.Append(ResourceStrings.GetString(-1556079638));
-      @as.Append(this.GetPeak());
-      @as.Append(ResourceStrings.GetString(-1556079621));
-      @as.Append(this.GetIsPrimary().ToString());
-      @as.Append(ResourceStrings.GetString(-1556079665));
-      @as.Append(this.GetOptions());
+      builder.Append(ResourceStrings.GetString(-1556080120));
+      builder.Append(this.GetName());
+      builder.Append(ResourceStrings.GetString(-1556080124));
+      builder.Append(this.Segment);
+      builder.Append(ResourceStrings.GetString(-1556079638));
+      builder.Append(this.GetPeak());
+      builder.Append(ResourceStrings.GetString(-1556079621));
+      builder.Append(this.GetIsPrimary().ToString());
+      builder.Append(ResourceStrings.GetString(-1556079665));
+      builder.Append(this.GetOptions());
       return true;
     }
 
-    public static bool operator !=(ChromatogramBuilder.CompoundHit @as, ChromatogramBuilder.CompoundHit by)
+    public static bool operator !=(ChromatogramBuilder.CompoundHit left, ChromatogramBuilder.CompoundHit right)
     {
-      return !(@as == by);
+      return !(left == right);
     }
 
-    public static bool operator ==(ChromatogramBuilder.CompoundHit @as, ChromatogramBuilder.CompoundHit by)
+    public static bool operator ==(ChromatogramBuilder.CompoundHit left, ChromatogramBuilder.CompoundHit right)
     {
-      return (object)@as == (object)by || (object)@as != null && @as.Equals(by);
+      return (object)left == (object)right || (object)left != null && left.Equals(right);
     }
   }
 }
