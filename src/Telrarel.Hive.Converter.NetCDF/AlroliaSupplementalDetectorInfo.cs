@@ -26,9 +26,9 @@ internal sealed class AlroliaSupplementalDetectorInfo
     internal string GetName() => _name;
     internal string GetUnit() => _unit;
     internal string GetDescription() => _description;
-    internal void aop(string name) => _name = name;
-    internal void aor(string unit) => _unit = unit;
-    internal void aot(string description) => _description = description;
+    internal void SetName(string name) => _name = name;
+    internal void SetUnit(string unit) => _unit = unit;
+    internal void SetDescription(string description) => _description = description;
 
     /// <summary>
     /// The ordinate variable (the one the chromatogram test of NetCdfDataset requires), as doubles.

@@ -27,22 +27,22 @@ internal sealed class MeasurementRecord
             AlroliaSupplementalDetectorInfo detectorInfo = new AlroliaSupplementalDetectorInfo(this, measurementType);
             this.detectorInfos = new List<AlroliaSupplementalDetectorInfo> { detectorInfo };
             // Null or empty attributes are dropped before joining. If both are missing, the result
-            // is empty and aop is not called. The second attribute is the same one read as
-            // instrumentModel below, so its text can reach both aop and aor.
+            // is empty and SetName is not called. The second attribute is the same one read as
+            // instrumentModel below, so its text can reach both SetName and SetUnit.
             string ionSourceInfo = string.Join(ResourceStrings.beg(-465560151), new string[] { this.Source().GetTextAttribute(ResourceStrings.beg(-465560129)), this.Source().GetTextAttribute(ResourceStrings.beg(-465560186)) }.Where(str => !string.IsNullOrEmpty(str)));
             if (!string.IsNullOrEmpty(ionSourceInfo))
             {
-                detectorInfo.aop(ionSourceInfo);
+                detectorInfo.SetName(ionSourceInfo);
             }
             string instrumentModel = this.Source().GetTextAttribute(ResourceStrings.beg(-465560186));
             if (!string.IsNullOrEmpty(instrumentModel))
             {
-                detectorInfo.aor(instrumentModel);
+                detectorInfo.SetUnit(instrumentModel);
             }
             string instrumentSerialNumber = this.Source().GetTextAttribute(ResourceStrings.beg(-465560174));
             if (!string.IsNullOrEmpty(instrumentSerialNumber))
             {
-                detectorInfo.aot(instrumentSerialNumber);
+                detectorInfo.SetDescription(instrumentSerialNumber);
             }
         }
         else
