@@ -20,10 +20,10 @@ internal sealed class MeasurementRecord
         this.SetMeasurementType(measurementType);
         if (ms2ToMs_Ms2)
         {
-            // PDA is replaced by type 4 in both the stored type and the local variable, so
-            // MeasurementType() and the detector info see 4, never PDA. isPda sends the list to
-            // ScansIfPda instead of ScansUnlessPda.
-            if (measurementType == Telrarel.ALROLIA.NetCdfReader.MeasurementType.PDA) { measurementType = (MeasurementType)4; this.SetMeasurementType((MeasurementType)4); this.isPda = true; }
+            // PDA is replaced by MS_Chrom in both the stored type and the local variable, so
+            // MeasurementType() and the detector info see MS_Chrom, never PDA. isPda sends the list
+            // to ScansIfPda instead of ScansUnlessPda.
+            if (measurementType == Telrarel.ALROLIA.NetCdfReader.MeasurementType.PDA) { measurementType = Telrarel.ALROLIA.NetCdfReader.MeasurementType.MS_Chrom; this.SetMeasurementType(Telrarel.ALROLIA.NetCdfReader.MeasurementType.MS_Chrom); this.isPda = true; }
             AlroliaSupplementalDetectorInfo detectorInfo = new AlroliaSupplementalDetectorInfo(this, measurementType);
             this.detectorInfos = new List<AlroliaSupplementalDetectorInfo> { detectorInfo };
             // Null or empty attributes are dropped before joining. If both are missing, the result
@@ -78,12 +78,12 @@ internal sealed class MeasurementRecord
         this.SetSourceFile(this.Source().GetTextAttribute(ResourceStrings.beg(-465559695)) ?? this.Source().GetTextAttribute(ResourceStrings.beg(-465559762)));
         this.SetSoftwareVersion(this.Source().GetTextAttribute(ResourceStrings.beg(-465559794)));
         // A null polarity becomes empty for the same reason as the process method. The first
-        // matching pattern decides the value, and no match gives 0.
+        // matching pattern decides the value, and no match gives NA.
         string polarity = this.Source().GetTextAttribute(ResourceStrings.beg(-465559782)) ?? string.Empty;
-        if (Regex.IsMatch(polarity, ResourceStrings.beg(-465559555), RegexOptions.IgnoreCase))      { this.SetPolarity((AlroliaPolarityTypes)1); }
-        else if (Regex.IsMatch(polarity, ResourceStrings.beg(-465559604), RegexOptions.IgnoreCase)) { this.SetPolarity((AlroliaPolarityTypes)2); }
-        else if (Regex.IsMatch(polarity, ResourceStrings.beg(-465559585), RegexOptions.IgnoreCase)) { this.SetPolarity((AlroliaPolarityTypes)3); }
-        else { this.SetPolarity((AlroliaPolarityTypes)0); }
+        if (Regex.IsMatch(polarity, ResourceStrings.beg(-465559555), RegexOptions.IgnoreCase))      { this.SetPolarity(AlroliaPolarityTypes.Positive); }
+        else if (Regex.IsMatch(polarity, ResourceStrings.beg(-465559604), RegexOptions.IgnoreCase)) { this.SetPolarity(AlroliaPolarityTypes.Negative); }
+        else if (Regex.IsMatch(polarity, ResourceStrings.beg(-465559585), RegexOptions.IgnoreCase)) { this.SetPolarity(AlroliaPolarityTypes.Both); }
+        else { this.SetPolarity(AlroliaPolarityTypes.NA); }
         // These descriptive fields always start empty. No input sets them.
         this.SetUnitName(string.Empty);
         this.SetUnitSymbol(string.Empty);
