@@ -236,7 +236,7 @@ internal sealed class ChemStationMetadataReader
                         // aborts the whole read.
                         currentMsAcqInfo = int.Parse(entryMatch.Groups[1].Value);
                         var newMsAcqInfo = new MsAcqInfo();
-                        newMsAcqInfo.csp(true);
+                        newMsAcqInfo.SetActive(true);
                         msAcqInfo = newMsAcqInfo;
                         // The indexer replaces any earlier entry with the same number, so a
                         // duplicate number keeps only the last one.
@@ -257,7 +257,7 @@ internal sealed class ChemStationMetadataReader
                                 // The value is tested against the positive pattern first, then the
                                 // negative one; text that matches neither is stored as
                                 // ALROLIA_POLARITY_NULL.
-                                msAcqInfo.csm(Regex.IsMatch(polarity, StringLookup.GetString(-1660149257), RegexOptions.IgnoreCase)
+                                msAcqInfo.SetPolarity(Regex.IsMatch(polarity, StringLookup.GetString(-1660149257), RegexOptions.IgnoreCase)
                                     ? AlroliaPolarityTypes.Positive
                                     : Regex.IsMatch(polarity, StringLookup.GetString(-1660149256), RegexOptions.IgnoreCase)
                                         ? AlroliaPolarityTypes.Negative
@@ -275,7 +275,7 @@ internal sealed class ChemStationMetadataReader
                         {
                             if (msAcqInfo != null)
                             {
-                                msAcqInfo.csp(false);
+                                msAcqInfo.SetActive(false);
                             }
 
                             // The entry-end line returns to MsTable, so a following entry line can
@@ -317,12 +317,12 @@ internal sealed class ChemStationMetadataReader
                         // and the state still returns to MsTable.
                         if (double.TryParse(startText, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value) && msAcqInfo != null)
                         {
-                            msAcqInfo.csn(value);
+                            msAcqInfo.SetScanMassLow(value);
                         }
 
                         if (double.TryParse(endText, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value) && msAcqInfo != null)
                         {
-                            msAcqInfo.cso(value);
+                            msAcqInfo.SetScanMassHigh(value);
                         }
 
                         // Only one values line is taken per range block, and control goes back to
@@ -401,7 +401,7 @@ internal sealed class ChemStationMetadataReader
                             DadSignalParam dadSignalParam = standardLineSeqNo >= GetSignalParams().Count ? null : GetSignalParams()[standardLineSeqNo++];
                             if (dadSignalParam != null)
                             {
-                                dadSignalParam.cse(match2);
+                                dadSignalParam.ParseRange(match2);
                             }
 
                             state = ParseState.BandwidthRows;

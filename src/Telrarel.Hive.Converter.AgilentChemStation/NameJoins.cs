@@ -10,14 +10,7 @@ using Telrarel.ALROLIA.Common;
 /// </summary>
 internal static class NameJoins
 {
-    // MsAcqInfo (ChemStationMetadataReader)
-    internal static void csp(this MsAcqInfo info, bool value) => info.SetActive(value);
-    internal static void csm(this MsAcqInfo info, AlroliaPolarityTypes value) => info.SetPolarity(value);
-    internal static void csn(this MsAcqInfo info, double value) => info.SetScanMassLow(value);
-    internal static void cso(this MsAcqInfo info, double value) => info.SetScanMassHigh(value);
-
-    // DadSignalParam (ChemStationMetadataReader, RawDataExporter)
-    internal static void cse(this DadSignalParam param, Match match) => param.ParseRange(match);
+    // DadSignalParam (RawDataExporter)
     internal static double? GetWavelength(this DadSignalParam param) => param.LowValue();
     internal static double? GetBandwidth(this DadSignalParam param) => param.HighValue();
     internal static double? GetReferenceWavelength(this DadSignalParam param) => param.RangeLow();
