@@ -10,19 +10,9 @@ using Telrarel.ALROLIA.Common;
 /// </summary>
 internal static class NameJoins
 {
-    // DadSignalParam (RawDataExporter)
-    internal static double? GetWavelength(this DadSignalParam param) => param.LowValue();
-    internal static double? GetBandwidth(this DadSignalParam param) => param.HighValue();
-    internal static double? GetReferenceWavelength(this DadSignalParam param) => param.RangeLow();
-    internal static double? GetReferenceBandwidth(this DadSignalParam param) => param.RangeHigh();
-
     // ChannelInfo (RawDataExporter, MsWindData)
     internal static string GetName(this ChannelInfo info) => info.GetLabel();
     internal static string GetSignal(this ChannelInfo info) => info.GetNormalizedLabel();
-    internal static double GetWavelength(this ChannelInfo info) => info.GetLowerBound();
-    internal static double GetBandwidth(this ChannelInfo info) => info.GetUpperBound();
-    internal static double? GetReferenceWavelength(this ChannelInfo info) => info.GetLowerLimit();
-    internal static double? GetReferenceBandwidth(this ChannelInfo info) => info.GetUpperLimit();
 
     // XML helpers (XmlAnalysisConfig, RawDataExporter)
     internal static string GetKind(this XmlConfigBase.XmlSection section) => section.GetName();

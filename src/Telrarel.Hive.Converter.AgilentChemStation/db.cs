@@ -252,23 +252,23 @@ internal class XmlConfigBase
 internal sealed class ChannelInfo
 {
     private readonly string label;
-    private readonly double lowerBound;
-    private readonly double upperBound;
+    private readonly double wavelength;
+    private readonly double bandwidth;
     private readonly bool enabled;
-    private readonly double? lowerLimit;
-    private readonly double? upperLimit;
+    private readonly double? referenceWavelength;
+    private readonly double? referenceBandwidth;
     internal ChannelInfo(XmlConfigBase.XmlItem[] items)
     {
         this.label = items.FirstOrDefault(item => string.Equals(item.GetKind(), StringLookup.GetString(-1660142773), StringComparison.InvariantCultureIgnoreCase))?.GetValueText();
-        // A bound that is missing or does not parse becomes 0. The limits below stay null in that
-        // case.
-        this.lowerBound = items.FirstOrDefault(item => string.Equals(item.GetKind(), StringLookup.GetString(-1660142754), StringComparison.InvariantCultureIgnoreCase))?.GetNumericValue() ?? default(double);
-        this.upperBound = items.FirstOrDefault(item => string.Equals(item.GetKind(), StringLookup.GetString(-1660142807), StringComparison.InvariantCultureIgnoreCase))?.GetNumericValue() ?? default(double);
+        // A wavelength or bandwidth that is missing or does not parse becomes 0. The reference
+        // values below stay null in that case.
+        this.wavelength = items.FirstOrDefault(item => string.Equals(item.GetKind(), StringLookup.GetString(-1660142754), StringComparison.InvariantCultureIgnoreCase))?.GetNumericValue() ?? default(double);
+        this.bandwidth = items.FirstOrDefault(item => string.Equals(item.GetKind(), StringLookup.GetString(-1660142807), StringComparison.InvariantCultureIgnoreCase))?.GetNumericValue() ?? default(double);
         // Enabled only when the value text equals the same marker IsMeasurementItem tests for. A
         // missing item gives false.
         this.enabled = string.Equals(items.FirstOrDefault(item => string.Equals(item.GetKind(), StringLookup.GetString(-1660142791), StringComparison.InvariantCultureIgnoreCase))?.GetValueText() ?? string.Empty, StringLookup.GetString(-1660142616), StringComparison.InvariantCultureIgnoreCase);
-        this.lowerLimit = items.FirstOrDefault(item => string.Equals(item.GetKind(), StringLookup.GetString(-1660142834), StringComparison.InvariantCultureIgnoreCase))?.GetNumericValue();
-        this.upperLimit = items.FirstOrDefault(item => string.Equals(item.GetKind(), StringLookup.GetString(-1660142823), StringComparison.InvariantCultureIgnoreCase))?.GetNumericValue();
+        this.referenceWavelength = items.FirstOrDefault(item => string.Equals(item.GetKind(), StringLookup.GetString(-1660142834), StringComparison.InvariantCultureIgnoreCase))?.GetNumericValue();
+        this.referenceBandwidth = items.FirstOrDefault(item => string.Equals(item.GetKind(), StringLookup.GetString(-1660142823), StringComparison.InvariantCultureIgnoreCase))?.GetNumericValue();
     }
 
     internal string GetLabel()
@@ -287,14 +287,14 @@ internal sealed class ChannelInfo
         return Regex.Replace(this.GetLabel(), StringLookup.GetString(-1660142653), match => match.Groups[1].Value);
     }
 
-    internal double GetLowerBound()
+    internal double GetWavelength()
     {
-        return this.lowerBound;
+        return this.wavelength;
     }
 
-    internal double GetUpperBound()
+    internal double GetBandwidth()
     {
-        return this.upperBound;
+        return this.bandwidth;
     }
 
     internal bool IsEnabled()
@@ -302,31 +302,31 @@ internal sealed class ChannelInfo
         return this.enabled;
     }
 
-    internal double? GetLowerLimit()
+    internal double? GetReferenceWavelength()
     {
-        return this.lowerLimit;
+        return this.referenceWavelength;
     }
 
-    internal double? GetUpperLimit()
+    internal double? GetReferenceBandwidth()
     {
-        return this.upperLimit;
+        return this.referenceBandwidth;
     }
 
     public override bool Equals(object obj)
     {
         var other = obj as ChannelInfo;
-        return other != null && this.GetLabel() == other.GetLabel() && this.GetLowerBound() == other.GetLowerBound() && this.GetUpperBound() == other.GetUpperBound() && this.IsEnabled() == other.IsEnabled() && this.GetLowerLimit() == other.GetLowerLimit() && this.GetUpperLimit() == other.GetUpperLimit();
+        return other != null && this.GetLabel() == other.GetLabel() && this.GetWavelength() == other.GetWavelength() && this.GetBandwidth() == other.GetBandwidth() && this.IsEnabled() == other.IsEnabled() && this.GetReferenceWavelength() == other.GetReferenceWavelength() && this.GetReferenceBandwidth() == other.GetReferenceBandwidth();
     }
 
     public override int GetHashCode()
     {
-        return (this.GetLabel()?.GetHashCode() ?? 0) ^ this.GetLowerBound().GetHashCode() ^ this.GetUpperBound().GetHashCode() ^ this.IsEnabled().GetHashCode() ^ (this.GetLowerLimit()?.GetHashCode() ?? 0) ^ (this.GetUpperLimit()?.GetHashCode() ?? 0);
+        return (this.GetLabel()?.GetHashCode() ?? 0) ^ this.GetWavelength().GetHashCode() ^ this.GetBandwidth().GetHashCode() ^ this.IsEnabled().GetHashCode() ^ (this.GetReferenceWavelength()?.GetHashCode() ?? 0) ^ (this.GetReferenceBandwidth()?.GetHashCode() ?? 0);
     }
 
     public override string ToString()
     {
-        // Limits are appended only for enabled channels. A null limit formats as empty text.
-        return string.Format(StringLookup.GetString(-1660142625), this.GetNormalizedLabel(), this.GetLowerBound(), this.GetUpperBound()) + (this.IsEnabled() ? string.Format(StringLookup.GetString(-1660142667), this.GetLowerLimit(), this.GetUpperLimit()) : string.Empty);
+        // Reference values are appended only for enabled channels. A null one formats as empty text.
+        return string.Format(StringLookup.GetString(-1660142625), this.GetNormalizedLabel(), this.GetWavelength(), this.GetBandwidth()) + (this.IsEnabled() ? string.Format(StringLookup.GetString(-1660142667), this.GetReferenceWavelength(), this.GetReferenceBandwidth()) : string.Empty);
     }
 
 }

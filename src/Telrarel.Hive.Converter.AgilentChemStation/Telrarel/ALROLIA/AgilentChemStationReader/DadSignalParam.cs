@@ -25,40 +25,40 @@ namespace Telrarel.ALROLIA.AgilentChemStationReader
             {
                 SetSignalID(wlRegMatch.Groups[1].Value);
                 SetStoredStr(wlRegMatch.Groups[2].Value);
-                SetLowText(wlRegMatch.Groups[3].Value);
-                SetHighText(wlRegMatch.Groups[4].Value);
+                SetWavelengthText(wlRegMatch.Groups[3].Value);
+                SetBandwidthText(wlRegMatch.Groups[4].Value);
 
                 // True only when the stored text is "Ref", ignoring case.
-                SetIsStored(string.Equals(StoredStr, "Ref", StringComparison.InvariantCultureIgnoreCase));
+                SetIsReference(string.Equals(StoredStr, "Ref", StringComparison.InvariantCultureIgnoreCase));
 
                 double _n;
                 // Text that does not parse in the current culture leaves the value null.
-                if (double.TryParse(LowText(), out _n))
-                    SetLowValue(_n);
+                if (double.TryParse(WavelengthText(), out _n))
+                    SetWavelength(_n);
 
-                if (double.TryParse(HighText(), out _n))
-                    SetHighValue((double?)_n);
+                if (double.TryParse(BandwidthText(), out _n))
+                    SetBandwidth((double?)_n);
             }
             else if (wlRegMatch.Groups.Count == 7)
             {
                 // In this layout the stored text comes first and the signal ID second. Group 3 is
-                // not read, and group 6 decides IsEnabled.
+                // not read, and group 6 decides IsResponse.
                 SetStoredStr(wlRegMatch.Groups[1].Value);
                 SetSignalID(wlRegMatch.Groups[2].Value);
-                SetLowText(wlRegMatch.Groups[4].Value);
-                SetHighText(wlRegMatch.Groups[5].Value);
+                SetWavelengthText(wlRegMatch.Groups[4].Value);
+                SetBandwidthText(wlRegMatch.Groups[5].Value);
 
                 string _resIndicator = wlRegMatch.Groups[6].Value;
-                SetIsEnabled(string.Equals(_resIndicator, "Ref", StringComparison.InvariantCultureIgnoreCase));
+                SetIsResponse(string.Equals(_resIndicator, "Ref", StringComparison.InvariantCultureIgnoreCase));
 
-                SetIsStored(string.Equals(StoredStr, "Ref", StringComparison.InvariantCultureIgnoreCase));
+                SetIsReference(string.Equals(StoredStr, "Ref", StringComparison.InvariantCultureIgnoreCase));
 
                 double _n;
-                if (double.TryParse(LowText(), out _n))
-                    SetLowValue(_n);
+                if (double.TryParse(WavelengthText(), out _n))
+                    SetWavelength(_n);
 
-                if (double.TryParse(HighText(), out _n))
-                    SetHighValue((double?)_n);
+                if (double.TryParse(BandwidthText(), out _n))
+                    SetBandwidth((double?)_n);
             }
         }
 
@@ -80,75 +80,75 @@ namespace Telrarel.ALROLIA.AgilentChemStationReader
             _storedWaveLengthStr = value;
         }
 
-        internal string LowText()
+        internal string WavelengthText()
         {
             return _wlStr;
         }
-        private void SetLowText(string value)
+        private void SetWavelengthText(string value)
         {
             _wlStr = value;
         }
 
-        internal string HighText()
+        internal string BandwidthText()
         {
             return _bwStr;
         }
-        private void SetHighText(string value)
+        private void SetBandwidthText(string value)
         {
             _bwStr = value;
         }
 
-        internal bool IsStored()
+        internal bool IsReference()
         {
             return _isRef;
         }
-        private void SetIsStored(bool value)
+        private void SetIsReference(bool value)
         {
             _isRef = value;
         }
 
-        internal double? LowValue()
+        internal double? GetWavelength()
         {
             return _wavelength;
         }
-        private void SetLowValue(double? value)
+        private void SetWavelength(double? value)
         {
             _wavelength = value;
         }
 
-        internal double? HighValue()
+        internal double? GetBandwidth()
         {
             return _bandWidth;
         }
-        private void SetHighValue(double? value)
+        private void SetBandwidth(double? value)
         {
             _bandWidth = value;
         }
 
-        internal bool IsEnabled()
+        internal bool IsResponse()
         {
             return _isResponse;
         }
 
-        private void SetIsEnabled(bool value)
+        private void SetIsResponse(bool value)
         {
             _isResponse = value;
         }
 
-        internal double? RangeLow()
+        internal double? GetReferenceWavelength()
         {
             return _refWaveLength;
         }
-        private void SetRangeLow(double? value)
+        private void SetReferenceWavelength(double? value)
         {
             _refWaveLength = value;
         }
 
-        internal double? RangeHigh()
+        internal double? GetReferenceBandwidth()
         {
             return _refBandwidth;
         }
-        private void SetRangeHigh(double? value)
+        private void SetReferenceBandwidth(double? value)
         {
             _refBandwidth = value;
         }
@@ -164,17 +164,17 @@ namespace Telrarel.ALROLIA.AgilentChemStationReader
                 string _val = wlRegMatch.Groups[2].Value;
                 double _n;
                 if (!string.IsNullOrEmpty(_val) && double.TryParse(_val, out _n))
-                    SetRangeLow(_n);
+                    SetReferenceWavelength(_n);
 
                 _val = wlRegMatch.Groups[3].Value;
                 if (!string.IsNullOrEmpty(_val) && double.TryParse(_val, out _n))
-                    SetRangeHigh(_n);
+                    SetReferenceBandwidth(_n);
             }
         }
 
         /// <summary>
         /// Compares the raw text rather than the parsed numbers, so "254" and "254.0" differ.
-        /// IsEnabled and the range values take no part.
+        /// IsResponse and the reference values take no part.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -182,8 +182,8 @@ namespace Telrarel.ALROLIA.AgilentChemStationReader
             return _other != null
                 && SignalID == _other.SignalID
                 && StoredStr == _other.StoredStr
-                && LowText() == _other.LowText()
-                && HighText() == _other.HighText();
+                && WavelengthText() == _other.WavelengthText()
+                && BandwidthText() == _other.BandwidthText();
         }
 
         /// <summary>
@@ -194,16 +194,16 @@ namespace Telrarel.ALROLIA.AgilentChemStationReader
         {
             return SignalID.GetHashCode()
                 ^ StoredStr.GetHashCode()
-                ^ LowText().GetHashCode()
-                ^ HighText().GetHashCode();
+                ^ WavelengthText().GetHashCode()
+                ^ BandwidthText().GetHashCode();
         }
 
         /// <summary>
-        /// Signals that are not stored are shown in square brackets.
+        /// Signals that are not references are shown in square brackets.
         /// </summary>
         public override string ToString()
         {
-            if (!IsStored())
+            if (!IsReference())
                 return "[" + ToStringCore() + "]";
             else
                 return ToStringCore();
@@ -212,7 +212,7 @@ namespace Telrarel.ALROLIA.AgilentChemStationReader
         private string ToStringCore()
         {
             // Null values format as empty text.
-            return string.Format("WL:{1}nm, BW:{2}nm. RefWL:{3}nm. RefBW:{4}nm.", SignalID, LowValue(), HighValue(), RangeLow(), RangeHigh());
+            return string.Format("WL:{1}nm, BW:{2}nm. RefWL:{3}nm. RefBW:{4}nm.", SignalID, GetWavelength(), GetBandwidth(), GetReferenceWavelength(), GetReferenceBandwidth());
         }
     }
 }
