@@ -62,12 +62,12 @@ internal sealed class ConversionBenchmark
 
             // The break below stops i++ from wrapping to 0 once the maximum or ushort.MaxValue
             // has been tested.
-            for (ushort i = (ushort)codec.mx().Value; i <= codec.mw().Value; i++)
+            for (ushort i = (ushort)codec.GetUnsignedMin().Value; i <= codec.GetUnsignedMax().Value; i++)
             {
-                var array = codec.nc(i, expectedConsumed, level);
+                var array = codec.Encode(i, expectedConsumed, level);
                 // Each value is encoded and then decoded, and any mismatch is printed instead of
                 // thrown, so one run reports every failing value.
-                ushort ret = codec.ni(array, expectedConsumed);
+                ushort ret = codec.DecodeUInt16(array, expectedConsumed);
                 if (i != ret)
                 {
                     Console.WriteLine(StringLookup.GetString(-1660142228), ret, i, kind);
@@ -76,15 +76,15 @@ internal sealed class ConversionBenchmark
                 count++;
                 // The break runs on the last value, so the maximum is still tested, but i++ never
                 // runs past it and cannot overflow.
-                if (i == codec.mw().Value || i == ushort.MaxValue)
+                if (i == codec.GetUnsignedMax().Value || i == ushort.MaxValue)
                 {
                     break;
                 }
             }
 
             // One past the maximum is tested to see whether the codec reports it as out of range;
-            // a message is printed when na returns true.
-            if (codec.na(codec.mw().Value + 1UL))
+            // a message is printed when IsInRange returns true.
+            if (codec.IsInRange(codec.GetUnsignedMax().Value + 1UL))
             {
                 Console.WriteLine(StringLookup.GetString(-1660142299), kind);
             }
@@ -93,17 +93,17 @@ internal sealed class ConversionBenchmark
         {
             codec = new BinaryIntegerCodec(level, true);
 
-            for (short j = (short)codec.mz().Value; j <= codec.my().Value; j++)
+            for (short j = (short)codec.GetSignedMin().Value; j <= codec.GetSignedMax().Value; j++)
             {
-                var array = codec.nc(j, expectedConsumed, level);
-                short ret = codec.nj(array, expectedConsumed);
+                var array = codec.Encode(j, expectedConsumed, level);
+                short ret = codec.DecodeInt16(array, expectedConsumed);
                 if (j != ret)
                 {
                     Console.WriteLine(StringLookup.GetString(-1660142228), ret, j, kind);
                 }
 
                 count++;
-                if (j == codec.my().Value || j == short.MaxValue)
+                if (j == codec.GetSignedMax().Value || j == short.MaxValue)
                 {
                     break;
                 }
@@ -111,12 +111,12 @@ internal sealed class ConversionBenchmark
 
             // For signed kinds, both one below the minimum and one above the maximum are tested;
             // each is cast to ulong before the call.
-            if (codec.na((ulong)(codec.mz().Value - 1L)))
+            if (codec.IsInRange((ulong)(codec.GetSignedMin().Value - 1L)))
             {
                 Console.WriteLine(StringLookup.GetString(-1660142299), kind);
             }
 
-            if (codec.na((ulong)(codec.my().Value + 1L)))
+            if (codec.IsInRange((ulong)(codec.GetSignedMax().Value + 1L)))
             {
                 Console.WriteLine(StringLookup.GetString(-1660142299), kind);
             }
@@ -125,23 +125,23 @@ internal sealed class ConversionBenchmark
         {
             codec = new BinaryIntegerCodec(level, false);
 
-            for (uint k = (uint)codec.mx().Value; k <= codec.mw().Value && k < uint.MaxValue; k++)
+            for (uint k = (uint)codec.GetUnsignedMin().Value; k <= codec.GetUnsignedMax().Value && k < uint.MaxValue; k++)
             {
-                var array = codec.nc(k, expectedConsumed, level);
-                uint ret = codec.ng(array, expectedConsumed);
+                var array = codec.Encode(k, expectedConsumed, level);
+                uint ret = codec.DecodeUInt32(array, expectedConsumed);
                 if (k != ret)
                 {
                     Console.WriteLine(StringLookup.GetString(-1660142228), ret, k, kind);
                 }
 
                 count++;
-                if (k == codec.mw().Value)
+                if (k == codec.GetUnsignedMax().Value)
                 {
                     break;
                 }
             }
 
-            if (codec.na(codec.mw().Value + 1UL))
+            if (codec.IsInRange(codec.GetUnsignedMax().Value + 1UL))
             {
                 Console.WriteLine(StringLookup.GetString(-1660142299), kind);
             }
@@ -150,28 +150,28 @@ internal sealed class ConversionBenchmark
         {
             codec = new BinaryIntegerCodec(level, true);
 
-            for (int l = (int)codec.mz().Value; l <= codec.my().Value && l < int.MaxValue; l++)
+            for (int l = (int)codec.GetSignedMin().Value; l <= codec.GetSignedMax().Value && l < int.MaxValue; l++)
             {
-                var array = codec.nc(l, expectedConsumed, level);
-                int ret = codec.nh(array, expectedConsumed);
+                var array = codec.Encode(l, expectedConsumed, level);
+                int ret = codec.DecodeInt32(array, expectedConsumed);
                 if (l != ret)
                 {
                     Console.WriteLine(StringLookup.GetString(-1660142228), ret, l, kind);
                 }
 
                 count++;
-                if (l == codec.my().Value)
+                if (l == codec.GetSignedMax().Value)
                 {
                     break;
                 }
             }
 
-            if (codec.na((ulong)(codec.mz().Value - 1L)))
+            if (codec.IsInRange((ulong)(codec.GetSignedMin().Value - 1L)))
             {
                 Console.WriteLine(StringLookup.GetString(-1660142299), kind);
             }
 
-            if (codec.na((ulong)(codec.my().Value + 1L)))
+            if (codec.IsInRange((ulong)(codec.GetSignedMax().Value + 1L)))
             {
                 Console.WriteLine(StringLookup.GetString(-1660142299), kind);
             }
@@ -182,25 +182,25 @@ internal sealed class ConversionBenchmark
 
             // The ulong loop has no type-limit guard, so the break on the maximum is the only
             // thing that stops the loop if that maximum is ulong.MaxValue.
-            for (ulong m = codec.mx().Value; m <= codec.mw().Value; m++)
+            for (ulong m = codec.GetUnsignedMin().Value; m <= codec.GetUnsignedMax().Value; m++)
             {
-                var array = codec.nc(m, expectedConsumed, level);
-                ulong ret = codec.ne(array, expectedConsumed);
+                var array = codec.Encode(m, expectedConsumed, level);
+                ulong ret = codec.DecodeUnsigned(array, expectedConsumed);
                 if (m != ret)
                 {
                     Console.WriteLine(StringLookup.GetString(-1660142228), ret, m, kind);
                 }
 
                 count++;
-                if (m == codec.mw().Value)
+                if (m == codec.GetUnsignedMax().Value)
                 {
                     break;
                 }
             }
 
-            // When mw is ulong.MaxValue, adding 1UL wraps to 0 in an unchecked context, so 0 is
-            // the value tested.
-            if (codec.na(codec.mw().Value + 1UL))
+            // When GetUnsignedMax is ulong.MaxValue, adding 1UL wraps to 0 in an unchecked context,
+            // so 0 is the value tested.
+            if (codec.IsInRange(codec.GetUnsignedMax().Value + 1UL))
             {
                 Console.WriteLine(StringLookup.GetString(-1660142299), kind);
             }
@@ -209,30 +209,30 @@ internal sealed class ConversionBenchmark
         {
             codec = new BinaryIntegerCodec(level, true);
 
-            for (long n = codec.mz().Value; n <= codec.my().Value; n++)
+            for (long n = codec.GetSignedMin().Value; n <= codec.GetSignedMax().Value; n++)
             {
-                var array = codec.nc(n, expectedConsumed, level);
-                long ret = codec.nf(array, expectedConsumed);
+                var array = codec.Encode(n, expectedConsumed, level);
+                long ret = codec.DecodeSigned(array, expectedConsumed);
                 if (n != ret)
                 {
                     Console.WriteLine(StringLookup.GetString(-1660142228), ret, n, kind);
                 }
 
                 count++;
-                if (n == codec.my().Value)
+                if (n == codec.GetSignedMax().Value)
                 {
                     break;
                 }
             }
 
-            // If mz is long.MinValue, subtracting 1 wraps to long.MaxValue in an unchecked
-            // context.
-            if (codec.na((ulong)(codec.mz().Value - 1L)))
+            // If GetSignedMin is long.MinValue, subtracting 1 wraps to long.MaxValue in an
+            // unchecked context.
+            if (codec.IsInRange((ulong)(codec.GetSignedMin().Value - 1L)))
             {
                 Console.WriteLine(StringLookup.GetString(-1660142299), kind);
             }
 
-            if (codec.na((ulong)(codec.my().Value + 1L)))
+            if (codec.IsInRange((ulong)(codec.GetSignedMax().Value + 1L)))
             {
                 Console.WriteLine(StringLookup.GetString(-1660142299), kind);
             }
