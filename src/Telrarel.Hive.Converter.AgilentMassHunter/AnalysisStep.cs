@@ -214,7 +214,7 @@ group.SetRank(channels.IndexOf(group.Channel()));
 result.avs(channels);
 result.avu(groups);
 }
-public override void __n657ad17127047bcece207941()
+public override void Commit()
 {
 
 if (__n6c2f3bf403f51087fd5ec02d() == AlroliaDetectorTypes.Prm)
@@ -223,6 +223,6 @@ if (__n6c2f3bf403f51087fd5ec02d() == AlroliaDetectorTypes.Prm)
 aaf.SetReady(true);
 }
 
-base.__n657ad17127047bcece207941();
+base.Commit();
 }
 }

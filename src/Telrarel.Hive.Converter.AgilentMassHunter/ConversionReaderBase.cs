@@ -129,10 +129,10 @@ internal abstract class ConversionReaderBase : IDisposable
     }
     protected void WriteCounts(CountSink writer)
     {
-        writer.__nf87673fd3acc00ad41ab7ece(this.GetMs1Count());
-        writer.__nd0415b85eafb9e71ca4c8d4e(this.GetMs2Count());
-        writer.__n34ea5ba090d0ed0c996a1683(this.GetPrecursorCount());
-        writer.__n133e244e2fa31aceab0b9641(this.GetProductCount());
+        writer.SetMs1Count(this.GetMs1Count());
+        writer.SetMs2Count(this.GetMs2Count());
+        writer.SetPrecursorCount(this.GetPrecursorCount());
+        writer.SetProductCount(this.GetProductCount());
         // Counts are written before this check, so the sink has already received them when the
         // all-zero case throws.
         if ((this.GetMs1Count()) + (this.GetMs2Count()) + (this.GetPrecursorCount()) + (this.GetProductCount()) == 0) { throw new RawDataAccessException(MessageStore.ALROLIA001015, null, null, null, StringLookup.GetString(-72654566), StringLookup.GetString(-72654472), 109); }

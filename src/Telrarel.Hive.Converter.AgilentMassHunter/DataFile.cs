@@ -10,16 +10,16 @@ using Telrarel.Hive.Converter;
 internal interface RecordWriter
 {
     /// <summary>Begins the node.</summary>
-    void __n2f03526f0ddf7c2fa4e62511();
+    void Begin();
 
     /// <summary>Ends the node.</summary>
-    void __n6ebf9cd66f9248206805f63c();
+    void End();
 }
 
 internal interface AttributeTarget : RecordWriter
 {
     /// <summary>Commits the attributes set so far.</summary>
-    void __n657ad17127047bcece207941();
+    void Commit();
 
     void SetAttribute(string key, object value);
 }
@@ -27,55 +27,55 @@ internal interface AttributeTarget : RecordWriter
 /// <summary>The written file: the sample (1), and data sets numbered in one sequence.</summary>
 internal interface DataFile
 {
-    CountSink __ne0765961e2bee89a0c4825a9(int index);
+    CountSink CreateSample(int index);
 
-    SectionWriter __n68378737facf772080e17e31(int index);
+    SectionWriter CreateSection(int index);
 
-    ChromatogramWriter __nc3e6b3ba19634e7ce6531707(int index);
+    ChromatogramWriter CreateChromatogram(int index);
 }
 
 /// <summary>The sample, with the number of data sets of each kind.</summary>
 internal interface CountSink : AttributeTarget
 {
-    void __nf87673fd3acc00ad41ab7ece(int count);
+    void SetMs1Count(int count);
 
-    void __nd0415b85eafb9e71ca4c8d4e(int count);
+    void SetMs2Count(int count);
 
-    void __n34ea5ba090d0ed0c996a1683(int count);
+    void SetPrecursorCount(int count);
 
-    void __n133e244e2fa31aceab0b9641(int count);
+    void SetProductCount(int count);
 }
 
 /// <summary>A spectrum data set.</summary>
 internal interface SectionWriter : AttributeTarget
 {
-    void __nbc4a8cdd82996b89e8544733(AlroliaDetectorTypes detectorType);
+    void SetDetectorType(AlroliaDetectorTypes detectorType);
 
-    void __ncac088748b9114acd52785b8(uint count);
+    void SetCount(uint count);
 
-    SpectrumWriter __n8f50bd0bf35e39d512ecd939(uint index);
+    SpectrumWriter CreateSpectrum(uint index);
 
-    void __necfbd190ce3211326a66b8d5(string name);
+    void SetName(string name);
 }
 
 internal interface SpectrumWriter : AttributeTarget
 {
-    void __ne148eccc6e36a80cdfe28538(double? retentionTime);
+    void SetRetentionTime(double? retentionTime);
 
     /// <summary>Writes the points; x is null for a TOF profile given as calibration coefficients.</summary>
-    void __n7e948691bdf1cb328360c664(double[] x, double[] y, double[] coefficients, int kind);
+    void SetPoints(double[] x, double[] y, double[] coefficients, int kind);
 }
 
 /// <summary>A chromatogram data set.</summary>
 internal interface ChromatogramWriter : AttributeTarget
 {
-    void __neccb73496ba3e8fb4f4a97c1(AlroliaValueRange<double> timeRange);
+    void SetTimeRange(AlroliaValueRange<double> timeRange);
 
-    void __nbc4a8cdd82996b89e8544733(AlroliaDetectorTypes detectorType);
+    void SetDetectorType(AlroliaDetectorTypes detectorType);
 
-    void __nbfc4f056821b95d32da4a2b0(AlroliaQuanAnalysisTypes quanType);
+    void SetQuanType(AlroliaQuanAnalysisTypes quanType);
 
-    void __n7e948691bdf1cb328360c664(double[] x, double[] y, double[] coefficients, int kind);
+    void SetPoints(double[] x, double[] y, double[] coefficients, int kind);
 }
 
 internal static class AttributeWriter
@@ -95,10 +95,10 @@ internal static class AttributeWriter
 internal static class SpectrumPoints
 {
     internal static void hs(ChromatogramWriter writer, double[] x, float[] y)
-        => writer.__n7e948691bdf1cb328360c664(x, ToDouble(y), null, 0);
+        => writer.SetPoints(x, ToDouble(y), null, 0);
 
     internal static void hq(SpectrumWriter writer, double[] x, float[] y, bool centroid)
-        => writer.__n7e948691bdf1cb328360c664(x, ToDouble(y), null, centroid ? 1 : 0);
+        => writer.SetPoints(x, ToDouble(y), null, centroid ? 1 : 0);
 
     private static double[] ToDouble(float[] values) => values == null ? new double[0] : Array.ConvertAll(values, v => (double)v);
 }
@@ -114,13 +114,13 @@ internal abstract class MhNode : AttributeTarget
     internal int Kind { get; private set; }
     internal AlroliaDetectorTypes DetectorType { get; private set; }
 
-    public void __n2f03526f0ddf7c2fa4e62511() => Ended = false;
-    public virtual void __n6ebf9cd66f9248206805f63c() => Ended = true;
-    public void __n657ad17127047bcece207941() { }
+    public void Begin() => Ended = false;
+    public virtual void End() => Ended = true;
+    public void Commit() { }
     public void SetAttribute(string key, object value) => Attributes[key] = value;
-    public void __nbc4a8cdd82996b89e8544733(AlroliaDetectorTypes detectorType) => DetectorType = detectorType;
+    public void SetDetectorType(AlroliaDetectorTypes detectorType) => DetectorType = detectorType;
 
-    public void __n7e948691bdf1cb328360c664(double[] x, double[] y, double[] coefficients, int kind)
+    public void SetPoints(double[] x, double[] y, double[] coefficients, int kind)
     {
         X = x;
         Y = y;
@@ -133,10 +133,10 @@ internal sealed class MhSample : MhNode, CountSink
 {
     internal readonly int[] Counts = new int[4];
 
-    public void __nf87673fd3acc00ad41ab7ece(int count) => Counts[0] = count;
-    public void __nd0415b85eafb9e71ca4c8d4e(int count) => Counts[1] = count;
-    public void __n34ea5ba090d0ed0c996a1683(int count) => Counts[2] = count;
-    public void __n133e244e2fa31aceab0b9641(int count) => Counts[3] = count;
+    public void SetMs1Count(int count) => Counts[0] = count;
+    public void SetMs2Count(int count) => Counts[1] = count;
+    public void SetPrecursorCount(int count) => Counts[2] = count;
+    public void SetProductCount(int count) => Counts[3] = count;
 }
 
 internal sealed class MhSection : MhNode, SectionWriter
@@ -146,9 +146,9 @@ internal sealed class MhSection : MhNode, SectionWriter
     internal uint Count { get; private set; }
     internal string Name { get; private set; }
 
-    public void __ncac088748b9114acd52785b8(uint count) => Count = count;
-    public SpectrumWriter __n8f50bd0bf35e39d512ecd939(uint index) => spectra[index] = new MhSpectrum();
-    public void __necfbd190ce3211326a66b8d5(string name) => Name = name;
+    public void SetCount(uint count) => Count = count;
+    public SpectrumWriter CreateSpectrum(uint index) => spectra[index] = new MhSpectrum();
+    public void SetName(string name) => Name = name;
 
     internal IEnumerable<MhSpectrum> GetSpectra() => spectra.OrderBy(x => x.Key).Select(x => x.Value).Where(x => x.Ended);
 }
@@ -157,7 +157,7 @@ internal sealed class MhSpectrum : MhNode, SpectrumWriter
 {
     internal double? RetentionTime { get; private set; }
 
-    public void __ne148eccc6e36a80cdfe28538(double? retentionTime) => RetentionTime = retentionTime;
+    public void SetRetentionTime(double? retentionTime) => RetentionTime = retentionTime;
 }
 
 internal sealed class MhChromatogram : MhNode, ChromatogramWriter
@@ -165,8 +165,8 @@ internal sealed class MhChromatogram : MhNode, ChromatogramWriter
     internal AlroliaValueRange<double> TimeRange { get; private set; }
     internal AlroliaQuanAnalysisTypes QuanType { get; private set; }
 
-    public void __neccb73496ba3e8fb4f4a97c1(AlroliaValueRange<double> timeRange) => TimeRange = timeRange;
-    public void __nbfc4f056821b95d32da4a2b0(AlroliaQuanAnalysisTypes quanType) => QuanType = quanType;
+    public void SetTimeRange(AlroliaValueRange<double> timeRange) => TimeRange = timeRange;
+    public void SetQuanType(AlroliaQuanAnalysisTypes quanType) => QuanType = quanType;
 }
 
 /// <summary>
@@ -187,16 +187,16 @@ internal sealed class MhDataFile : MhNode, DataFile, IDisposable
     internal static DataFile Create(Stream destStream, IRawDataConverter converter)
         => new MhDataFile(new HmdFileWriter(destStream, converter.ConversionOptions, converter.ProgressAction, converter.CancellationToken));
 
-    public CountSink __ne0765961e2bee89a0c4825a9(int index) => Sample = new MhSample();
-    public SectionWriter __n68378737facf772080e17e31(int index) => (SectionWriter)(dataSets[index] = new MhSection());
-    public ChromatogramWriter __nc3e6b3ba19634e7ce6531707(int index) => (ChromatogramWriter)(dataSets[index] = new MhChromatogram());
+    public CountSink CreateSample(int index) => Sample = new MhSample();
+    public SectionWriter CreateSection(int index) => (SectionWriter)(dataSets[index] = new MhSection());
+    public ChromatogramWriter CreateChromatogram(int index) => (ChromatogramWriter)(dataSets[index] = new MhChromatogram());
 
     /// <summary>The data sets that were ended, in number order.</summary>
     internal IEnumerable<MhNode> GetDataSets() => dataSets.OrderBy(x => x.Key).Select(x => x.Value).Where(x => x.Ended);
 
-    public override void __n6ebf9cd66f9248206805f63c()
+    public override void End()
     {
-        base.__n6ebf9cd66f9248206805f63c();
+        base.End();
         HiveOutput.Write(this, writer);
     }
 

@@ -27,7 +27,7 @@ internal sealed partial class MsdrExporter
             ? (ushort)(Math.Abs(record.CollisionEnergy) > energyThreshold.Value ? 2 : 1)
             : GetPrepUtilValue(data);
 
-        spectrum.__ne148eccc6e36a80cdfe28538(record.RetentionTime);
+        spectrum.SetRetentionTime(record.RetentionTime);
         AttributeWriter.adi(spectrum, nameof(MSLevel), msLevel);
         AttributeWriter.adi(spectrum, nameof(MSScanType), scanType);
         if (msLevel > 1)
@@ -35,7 +35,7 @@ internal sealed partial class MsdrExporter
             AttributeWriter.adi(spectrum, nameof(record.CollisionEnergy), record.CollisionEnergy);
             AttributeWriter.adi(spectrum, nameof(record.MZOfInterest), keyScan?.GetScanValue() ?? record.MZOfInterest);
         }
-        spectrum.__n657ad17127047bcece207941();
+        spectrum.Commit();
 
         if (data.XArray == null || data.XArray.Length != data.YArray?.Length)
         {

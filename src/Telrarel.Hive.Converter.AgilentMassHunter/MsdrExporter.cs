@@ -53,9 +53,9 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
     public override void SetSourcePath(string path)
     {
         sourcePath = path;
-        ((RecordWriter)GetDataFile()).__n2f03526f0ddf7c2fa4e62511();
+        ((RecordWriter)GetDataFile()).Begin();
         OpenAndValidate();
-        ((RecordWriter)GetDataFile()).__n6ebf9cd66f9248206805f63c();
+        ((RecordWriter)GetDataFile()).End();
     }
 
     /// <summary>
@@ -102,14 +102,14 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
 
     private void CreateHeader()
     {
-        CountSink entry = GetDataFile().__ne0765961e2bee89a0c4825a9(1);
-        entry.__n2f03526f0ddf7c2fa4e62511();
+        CountSink entry = GetDataFile().CreateSample(1);
+        entry.Begin();
         IBDASampleData[] sampleInfos = _dataReader.GetSampleCollection();
 
         AddInstrumentInformation(entry, sampleInfos);
         WriteScans(entry);
 
-        entry.__n6ebf9cd66f9248206805f63c();
+        entry.End();
     }
 
     private void AddInstrumentInformation(CountSink entry, IBDASampleData[] sampleInfos)
@@ -337,7 +337,7 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                 AttributeWriter.adi(entry, StringLookup.GetString(-72658385), string.Join(Environment.NewLine, vialPos));
             }
         }
-        entry.__n657ad17127047bcece207941();
+        entry.Commit();
     }
 
     public void WriteScans(CountSink entry)
@@ -578,11 +578,11 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
     {
         long totalScans = _dataReader.MSScanFileInformation.TotalScansPresent;
         DataFile dataFile = GetDataFile();
-        SectionWriter section = dataFile.__n68378737facf772080e17e31(++chargeCount);
-        section.__n2f03526f0ddf7c2fa4e62511();
-        section.__nbc4a8cdd82996b89e8544733(AlroliaDetectorTypes.MS);
-        section.__ncac088748b9114acd52785b8((uint)totalScans);
-        section.__n657ad17127047bcece207941();
+        SectionWriter section = dataFile.CreateSection(++chargeCount);
+        section.Begin();
+        section.SetDetectorType(AlroliaDetectorTypes.MS);
+        section.SetCount((uint)totalScans);
+        section.Commit();
 
         double? energyThreshold = null;
         AlroliaValueRange<double> timeRange = null;
@@ -608,11 +608,11 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
             energyThreshold = levelEnergies.Select(x => Math.Abs(x.Key.bhp())).Min();
             if (levelEnergies.Any(x => x.Key.bho() == MSLevel.All))
             {
-                section.__necfbd190ce3211326a66b8d5(StringLookup.GetString(-72658575));
+                section.SetName(StringLookup.GetString(-72658575));
             }
             else
             {
-                section.__necfbd190ce3211326a66b8d5(StringLookup.GetString(-72658621));
+                section.SetName(StringLookup.GetString(-72658621));
             }
         }
 
@@ -624,14 +624,14 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
             // scans above the energy threshold are skipped.
             if (!ShouldKeepOnlyMs1Spectra() || scanRecord.MSLevel != MSLevel.MSMS && (!energyThreshold.HasValue || !(scanRecord.CollisionEnergy > energyThreshold.Value)))
             {
-                SpectrumWriter spectrum = section.__n8f50bd0bf35e39d512ecd939(++spectrumIndex);
-                spectrum.__n2f03526f0ddf7c2fa4e62511();
+                SpectrumWriter spectrum = section.CreateSpectrum(++spectrumIndex);
+                spectrum.Begin();
                 if (scanRecord.FragmentorVoltage > 0d)
                 {
                     AttributeWriter.adi<double>(spectrum, StringLookup.GetString(-72660224), scanRecord.FragmentorVoltage);
                 }
                 bmn(spectrum, filteredScanRecord.Index, energyThreshold, timeRange, filteredScanRecord.KeyScan, filteredScanRecord.ScanType);
-                spectrum.__n6ebf9cd66f9248206805f63c();
+                spectrum.End();
             }
         }
         // An empty section is not closed and its index is handed back, so the caller sees
@@ -640,7 +640,7 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
         {
             // Scan issues are reported only when at least one spectrum was written.
             ReportScanIssues();
-            section.__n6ebf9cd66f9248206805f63c();
+            section.End();
             return;
         }
         chargeCount = chargeCount - 1;
@@ -689,7 +689,7 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                 coefficients[10] = firstBin;
                 coefficients[11] = binStep;
                 coefficients[12] = digits;
-                writer.__n7e948691bdf1cb328360c664(null, Array.ConvertAll<float, double>(spectrum.YArray, x => x), coefficients, 1);
+                writer.SetPoints(null, Array.ConvertAll<float, double>(spectrum.YArray, x => x), coefficients, 1);
                 return true;
             }
         }
@@ -834,8 +834,8 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                 continue;
             }
 
-            ChromatogramWriter handle = GetDataFile().__nc3e6b3ba19634e7ce6531707(++chargeCount);
-            handle.__n2f03526f0ddf7c2fa4e62511();
+            ChromatogramWriter handle = GetDataFile().CreateChromatogram(++chargeCount);
+            handle.Begin();
 
             double[] xValues = null;
             float[] yValues = null;
@@ -967,9 +967,9 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                 }
             }
 
-            handle.__neccb73496ba3e8fb4f4a97c1(precursorRange);
-            handle.__nbc4a8cdd82996b89e8544733(AlroliaDetectorTypes.MS);
-            handle.__nbfc4f056821b95d32da4a2b0(AlroliaQuanAnalysisTypes.SRM);
+            handle.SetTimeRange(precursorRange);
+            handle.SetDetectorType(AlroliaDetectorTypes.MS);
+            handle.SetQuanType(AlroliaQuanAnalysisTypes.SRM);
             AttributeWriter.adi<double>(handle, StringLookup.GetString(-72661889), charge.Key.ry);
             AttributeWriter.adi<double>(handle, StringLookup.GetString(-72661950), charge.Key.rz);
             AttributeWriter.adi<double>(handle, StringLookup.GetString(-72661763), charge.Key.sa);
@@ -994,9 +994,9 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                 }
             }
 
-            handle.__n657ad17127047bcece207941();
+            handle.Commit();
             SpectrumPoints.hs(handle, xValues, yValues);
-            handle.__n6ebf9cd66f9248206805f63c();
+            handle.End();
         }
 
         ReportChromatogramIssues(unusedKeys);
@@ -1018,20 +1018,20 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
         foreach (var chromInfo in sortedChromData)
         {
             var timeRange = new AlroliaValueRange<double>(chromInfo.AcquiredTimeRange[0].Start, chromInfo.AcquiredTimeRange[0].End);
-            ChromatogramWriter handle = GetDataFile().__nc3e6b3ba19634e7ce6531707(++chargeCount);
-            handle.__n2f03526f0ddf7c2fa4e62511();
-            handle.__nbc4a8cdd82996b89e8544733(AlroliaDetectorTypes.MS);
-            handle.__neccb73496ba3e8fb4f4a97c1(timeRange);
-            handle.__nbfc4f056821b95d32da4a2b0(AlroliaQuanAnalysisTypes.SIM);
+            ChromatogramWriter handle = GetDataFile().CreateChromatogram(++chargeCount);
+            handle.Begin();
+            handle.SetDetectorType(AlroliaDetectorTypes.MS);
+            handle.SetTimeRange(timeRange);
+            handle.SetQuanType(AlroliaQuanAnalysisTypes.SIM);
             var massRange = chromInfo.MeasuredMassRange[0] as CenterWidthRange;
             AttributeWriter.adi<double>(handle, StringLookup.GetString(-72661834), massRange.Center);
             AttributeWriter.adi<double>(handle, StringLookup.GetString(-72661883), massRange.Width);
             AttributeWriter.adi<AlroliaPolarityTypes>(handle, StringLookup.GetString(-72661908), GetPolarityType(chromInfo.IonPolarity));
             AttributeWriter.adi<double>(handle, StringLookup.GetString(-72661763), chromInfo.CollisionEnergy);
             AttributeWriter.adi(handle, StringLookup.GetString(-72657883), StringLookup.GetString(-72657915));
-            handle.__n657ad17127047bcece207941();
+            handle.Commit();
             SpectrumPoints.hs(handle, chromInfo.XArray, chromInfo.YArray);
-            handle.__n6ebf9cd66f9248206805f63c();
+            handle.End();
         }
     }
 
@@ -1066,15 +1066,15 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                                     var chromData = dataInterface.GetSignal(signalInfo);
                                     if (chromData != null && chromData.TotalDataPoints != 0)
                                     {
-                                        ChromatogramWriter handle = GetDataFile().__nc3e6b3ba19634e7ce6531707(++chargeCount);
-                                        handle.__n2f03526f0ddf7c2fa4e62511();
-                                        handle.__nbc4a8cdd82996b89e8544733(AlroliaDetectorTypes.Analog);
-                                        handle.__nbfc4f056821b95d32da4a2b0(AlroliaQuanAnalysisTypes.NA);
+                                        ChromatogramWriter handle = GetDataFile().CreateChromatogram(++chargeCount);
+                                        handle.Begin();
+                                        handle.SetDetectorType(AlroliaDetectorTypes.Analog);
+                                        handle.SetQuanType(AlroliaQuanAnalysisTypes.NA);
                                         AttributeWriter.adi(handle, StringLookup.GetString(-72661817), StringLookup.GetString(-72655921) + chromData.SignalName + StringLookup.GetString(-72655909) + chromData.SignalDescription);
                                         AttributeWriter.adi(handle, StringLookup.GetString(-72657883), string.Format(StringLookup.GetString(-72655917), device.DeviceType));
-                                        handle.__n657ad17127047bcece207941();
+                                        handle.Commit();
                                         SpectrumPoints.hs(handle, chromData.XArray, chromData.YArray);
-                                        handle.__n6ebf9cd66f9248206805f63c();
+                                        handle.End();
                                     }
                                 }
                                 catch (Exception e)
@@ -1108,15 +1108,15 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                                     var chromData = dataInterface.GetSignal(signalInfo);
                                     if (chromData != null && chromData.TotalDataPoints != 0)
                                     {
-                                        ChromatogramWriter handle = GetDataFile().__nc3e6b3ba19634e7ce6531707(++chargeCount);
-                                        handle.__n2f03526f0ddf7c2fa4e62511();
-                                        handle.__nbc4a8cdd82996b89e8544733(AlroliaDetectorTypes.DAD);
-                                        handle.__nbfc4f056821b95d32da4a2b0(AlroliaQuanAnalysisTypes.NA);
+                                        ChromatogramWriter handle = GetDataFile().CreateChromatogram(++chargeCount);
+                                        handle.Begin();
+                                        handle.SetDetectorType(AlroliaDetectorTypes.DAD);
+                                        handle.SetQuanType(AlroliaQuanAnalysisTypes.NA);
                                         AttributeWriter.adi(handle, StringLookup.GetString(-72661817), StringLookup.GetString(-72655921) + chromData.SignalName + StringLookup.GetString(-72655909) + chromData.SignalDescription);
                                         AttributeWriter.adi(handle, StringLookup.GetString(-72657883), string.Format(StringLookup.GetString(-72656177), device.DeviceType));
-                                        handle.__n657ad17127047bcece207941();
+                                        handle.Commit();
                                         SpectrumPoints.hs(handle, chromData.XArray, chromData.YArray);
-                                        handle.__n6ebf9cd66f9248206805f63c();
+                                        handle.End();
                                     }
                                 }
                                 catch (Exception e)
@@ -1138,12 +1138,12 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                     var chrom = dataInterface.GetTWC(device);
                     if (chrom != null && chrom.TotalDataPoints != 0)
                     {
-                        SectionWriter section = GetDataFile().__n68378737facf772080e17e31(++chargeCount);
-                        section.__n2f03526f0ddf7c2fa4e62511();
-                        section.__nbc4a8cdd82996b89e8544733(AlroliaDetectorTypes.DAD);
+                        SectionWriter section = GetDataFile().CreateSection(++chargeCount);
+                        section.Begin();
+                        section.SetDetectorType(AlroliaDetectorTypes.DAD);
                         AttributeWriter.adi(section, StringLookup.GetString(-72656169), string.Format(StringLookup.GetString(-72656219), device.DeviceType));
-                        section.__n657ad17127047bcece207941();
-                        section.__ncac088748b9114acd52785b8((uint)chrom.XArray.Length);
+                        section.Commit();
+                        section.SetCount((uint)chrom.XArray.Length);
 
                         uint spectrumIndex = 0u;
                         // One UV spectrum is read per chromatogram time; a null result skips that
@@ -1159,12 +1159,12 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                             }
                             if (spectra.Length == 1)
                             {
-                                SpectrumWriter spectrum = section.__n8f50bd0bf35e39d512ecd939(++spectrumIndex);
-                                spectrum.__n2f03526f0ddf7c2fa4e62511();
-                                spectrum.__ne148eccc6e36a80cdfe28538(new double?(chrom.XArray[i]));
-                                spectrum.__n657ad17127047bcece207941();
+                                SpectrumWriter spectrum = section.CreateSpectrum(++spectrumIndex);
+                                spectrum.Begin();
+                                spectrum.SetRetentionTime(new double?(chrom.XArray[i]));
+                                spectrum.Commit();
                                 SpectrumPoints.hq(spectrum, spectra[0].XArray, spectra[0].YArray, false);
-                                spectrum.__n6ebf9cd66f9248206805f63c();
+                                spectrum.End();
                             }
                             else
                             {
@@ -1188,15 +1188,15 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                                         }
                                     }
                                 }
-                                SpectrumWriter spectrum = section.__n8f50bd0bf35e39d512ecd939(++spectrumIndex);
-                                spectrum.__n2f03526f0ddf7c2fa4e62511();
-                                spectrum.__ne148eccc6e36a80cdfe28538(new double?(chrom.XArray[i]));
-                                spectrum.__n657ad17127047bcece207941();
+                                SpectrumWriter spectrum = section.CreateSpectrum(++spectrumIndex);
+                                spectrum.Begin();
+                                spectrum.SetRetentionTime(new double?(chrom.XArray[i]));
+                                spectrum.Commit();
                                 SpectrumPoints.hq(spectrum, xValues, yValues, false);
-                                spectrum.__n6ebf9cd66f9248206805f63c();
+                                spectrum.End();
                             }
                         }
-                        section.__n6ebf9cd66f9248206805f63c();
+                        section.End();
                     }
                 }
             }

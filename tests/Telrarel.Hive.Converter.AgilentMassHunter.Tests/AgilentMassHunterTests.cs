@@ -50,8 +50,8 @@ public class AgilentMassHunterTests : IDisposable
         Assert.True(reader.OpenDataFile(dir));
         typeof(MsdrExporter).GetField("_dataReader", flags).SetValue(exporter, reader);
 
-        exporter.WriteScans(file.__ne0765961e2bee89a0c4825a9(1));
-        ((RecordWriter)file).__n6ebf9cd66f9248206805f63c();
+        exporter.WriteScans(file.CreateSample(1));
+        ((RecordWriter)file).End();
         Assert.Equal(1, writer.MeasurementCount);
         return (MhSection)file.GetDataSets().Single();
     }
