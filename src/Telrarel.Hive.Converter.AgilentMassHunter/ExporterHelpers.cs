@@ -95,7 +95,7 @@ internal sealed class GroupKey : ChromKey
 {
     internal readonly string gt;
 
-    internal GroupKey(ScanEntry entry) : base(entry.bqk(), entry.bqm(), entry.bqw()) => gt = entry.bqi() ?? string.Empty;
+    internal GroupKey(ScanEntry entry) : base(entry.GetPrimary(), entry.GetSecondary(), entry.GetEnergy()) => gt = entry.GetName() ?? string.Empty;
 
     public override bool Equals(object obj) => obj is GroupKey other && Equals((ChromKey)other) && gt == other.gt;
 

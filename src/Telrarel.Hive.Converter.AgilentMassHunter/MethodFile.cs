@@ -138,9 +138,9 @@ if (int.TryParse(reader.ReadString(), out number))
 // segment.
 if (inEntry)
 {
-entry.brj(number);
-entry.brh(groupNumber);
-entry.brf(blockNumber);
+entry.SetNumber(number);
+entry.SetGroup(groupNumber);
+entry.SetBlock(blockNumber);
 }
 else if (inGroup)
 {
@@ -152,7 +152,7 @@ blockNumber = number;
 }
 else if (inSegment)
 {
-segment.adu(segmentNumber = number);
+segment.SetNumber(segmentNumber = number);
 }
 }
 }
@@ -166,7 +166,7 @@ primaryValue = value;
 
 if (inSegment)
 {
-segment.adw(value);
+segment.SetPrimary(value);
 }
 }
 }
@@ -180,7 +180,7 @@ secondaryValue = value;
 
 if (inSegment)
 {
-segment.ady(value);
+segment.SetSecondary(value);
 }
 }
 }
@@ -190,11 +190,11 @@ entry = new ScanEntry();
 entries.Add(entry);
 // An entry takes the primary value and block flag current at its start tag. Values parsed later in
 // the block do not reach it.
-entry.bqz(primaryValue);
+entry.SetTime(primaryValue);
 
 if (blockFlag.HasValue)
 {
-entry.brn(blockFlag.Value);
+entry.SetActive(blockFlag.Value);
 }
 }
 else if (name == StringLookup.GetString(-72656268))
@@ -202,9 +202,9 @@ else if (name == StringLookup.GetString(-72656268))
 // A segment starts from the current carried values. Its own child elements can overwrite them
 // afterwards.
 Segment created = new Segment();
-created.adu(segmentNumber);
-created.adw(primaryValue);
-created.ady(secondaryValue);
+created.SetNumber(segmentNumber);
+created.SetPrimary(primaryValue);
+created.SetSecondary(secondaryValue);
 segment = created;
 }
 else if (name == StringLookup.GetString(-72656322))
@@ -226,20 +226,20 @@ name = reader.LocalName;
 
 if (name == StringLookup.GetString(-72656372))
 {
-entry.bqj(reader.ReadString());
+entry.SetName(reader.ReadString());
 }
 else if (name == StringLookup.GetString(-72656365))
 {
 // Unparsable text stores 0 here. Several other fields keep their previous value instead.
 double value = 0d;
 double.TryParse(reader.ReadString(), out value);
-entry.bql(value);
+entry.SetPrimary(value);
 }
 else if (name == StringLookup.GetString(-72656414))
 {
 double value = 0d;
 double.TryParse(reader.ReadString(), out value);
-entry.bqn(value);
+entry.SetSecondary(value);
 }
 else if (name == StringLookup.GetString(-72656387))
 {
@@ -247,7 +247,7 @@ double value;
 
 if (double.TryParse(reader.ReadString(), out value))
 {
-entry.bqp(value);
+entry.SetPrimaryStop(value);
 }
 }
 else if (name == StringLookup.GetString(-72656435))
@@ -256,7 +256,7 @@ double value;
 
 if (double.TryParse(reader.ReadString(), out value))
 {
-entry.bqr(value);
+entry.SetSecondaryStop(value);
 }
 }
 else if (name == StringLookup.GetString(-72656419))
@@ -265,7 +265,7 @@ double value;
 
 if (double.TryParse(reader.ReadString(), out value))
 {
-entry.bqt(value);
+entry.SetPrimaryStep(value);
 }
 }
 else if (name == StringLookup.GetString(-72656477))
@@ -274,26 +274,26 @@ double value;
 
 if (double.TryParse(reader.ReadString(), out value))
 {
-entry.bqv(value);
+entry.SetSecondaryStep(value);
 }
 }
 else if (name == StringLookup.GetString(-72656463))
 {
 double value = 0d;
 double.TryParse(reader.ReadString(), out value);
-entry.bqx(value);
+entry.SetEnergy(value);
 }
 else if (name == StringLookup.GetString(-72656485))
 {
 double value = 0d;
 double.TryParse(reader.ReadString(), out value);
-entry.brb(value);
+entry.SetExtra(value);
 }
 else if (name == StringLookup.GetString(-72656489))
 {
 bool value = false;
 bool.TryParse(reader.ReadString(), out value);
-entry.brd(value);
+entry.SetFlag(value);
 }
 else if (name == StringLookup.GetString(-72656544))
 {
@@ -301,7 +301,7 @@ double value;
 
 if (double.TryParse(reader.ReadString(), out value))
 {
-entry.brl(value);
+entry.SetValue(value);
 }
 }
 }
@@ -312,7 +312,7 @@ int point;
 
 if (int.TryParse(reader.ReadString(), out point))
 {
-segment.adz().Add(point);
+segment.GetPoints().Add(point);
 }
 }
 
@@ -327,8 +327,8 @@ textReader.Dispose();
 
 }
 
-// Drops entries whose brm() is false. Sorts by bqy ascending, then bqk and bqm descending.
-SetItems(entries.Where(item => item.brm() != false).OrderBy(item => item.bqy()).ThenByDescending(item => item.bqk()).ThenByDescending(item => item.bqm()).ToList());
+// Drops entries whose GetActive() is false. Sorts by GetTime ascending, then GetPrimary and GetSecondary descending.
+SetItems(entries.Where(item => item.GetActive() != false).OrderBy(item => item.GetTime()).ThenByDescending(item => item.GetPrimary()).ThenByDescending(item => item.GetSecondary()).ToList());
 
 }
 internal void PrintItems()

@@ -848,30 +848,30 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
             var prevPolarity = IonPolarity.Unassigned;
             // Items are taken in time order; consecutive items whose times differ by more than 1
             // in either direction stop the export, with separate errors for earlier and later.
-            foreach (var item in charge.OrderBy(x => x.bqy()))
+            foreach (var item in charge.OrderBy(x => x.GetTime()))
             {
                 chromFoundCount++;
                 if (0d < scanTimeStart)
                 {
-                    if (1d < scanTimeStart - item.bqy())
+                    if (1d < scanTimeStart - item.GetTime())
                     {
-                        throw new RawDataAccessException(MessageStore.ALROLIA531011, null, StringLookup.GetString(-72657165) + string.Format(StringLookup.GetString(-72657230), chromFoundCount, item.bqy(), scanTimeStart, chargeCount, item));
+                        throw new RawDataAccessException(MessageStore.ALROLIA531011, null, StringLookup.GetString(-72657165) + string.Format(StringLookup.GetString(-72657230), chromFoundCount, item.GetTime(), scanTimeStart, chargeCount, item));
                     }
-                    if (1d < item.bqy() - scanTimeStart)
+                    if (1d < item.GetTime() - scanTimeStart)
                     {
-                        throw new RawDataAccessException(MessageStore.ALROLIA531012, null, StringLookup.GetString(-72657350) + string.Format(StringLookup.GetString(-72657413), chromFoundCount, item.bqy(), scanTimeStart, chargeCount, item));
+                        throw new RawDataAccessException(MessageStore.ALROLIA531012, null, StringLookup.GetString(-72657350) + string.Format(StringLookup.GetString(-72657413), chromFoundCount, item.GetTime(), scanTimeStart, chargeCount, item));
                     }
                 }
 
                 IBDAChromData[] chromInfos;
                 // With a time, only the chromatogram whose start is nearest that time is used;
                 // without one, all chromatograms for the key are joined in start order.
-                if (item.bqy().HasValue)
+                if (item.GetTime().HasValue)
                 {
                     chromInfos = new[]
                     {
                         allUids[analysisInfoKey]
-                            .Select(x => new TimedChromatogram<IBDAChromData, double>(x, Math.Abs(x.AcquiredTimeRange[0].Start - item.bqy().Value)))
+                            .Select(x => new TimedChromatogram<IBDAChromData, double>(x, Math.Abs(x.AcquiredTimeRange[0].Start - item.GetTime().Value)))
                             .OrderBy(x => x.adf())
                             .First()
                             .ade()
@@ -900,9 +900,9 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                     scanEnd = ChromMath.rx(chromInfo);
                     if (i == 0)
                     {
-                        if (item.bqy().HasValue)
+                        if (item.GetTime().HasValue)
                         {
-                            double difference = Math.Abs(chromInfo.AcquiredTimeRange[0].Start - item.bqy().Value);
+                            double difference = Math.Abs(chromInfo.AcquiredTimeRange[0].Start - item.GetTime().Value);
                             // Only the first item may start more than 0.1 away from its time; once
                             // one item matches within 0.1, a later mismatch is an error.
                             if (0.1 < difference)
@@ -910,7 +910,7 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                                 if (!firstMismatchAllowed)
                                 {
                                     throw new RawDataAccessException(MessageStore.ALROLIA531013, null, StringLookup.GetString(-72657509)
-                                        + string.Format(StringLookup.GetString(-72657589), chargeCount, item.bqk(), item.bqm(), item.bqw(), item.bqy())
+                                        + string.Format(StringLookup.GetString(-72657589), chargeCount, item.GetPrimary(), item.GetSecondary(), item.GetEnergy(), item.GetTime())
                                         + string.Format(StringLookup.GetString(-72657625), scanStart, scanEnd, chromInfo.CollisionEnergy, chromInfo.AcquiredTimeRange[0].Start));
                                 }
                             }
@@ -958,10 +958,10 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                     scanTimeStart = chromInfo.AcquiredTimeRange[0].End;
                     // Every segment must agree with the group's scan start, scan end and collision
                     // energy to within 0.1.
-                    if (0.1 < Math.Abs(scanStart - item.bqk()) || 0.1 < Math.Abs(scanEnd - item.bqm()) || 0.1 < Math.Abs(chromInfo.CollisionEnergy - item.bqw()))
+                    if (0.1 < Math.Abs(scanStart - item.GetPrimary()) || 0.1 < Math.Abs(scanEnd - item.GetSecondary()) || 0.1 < Math.Abs(chromInfo.CollisionEnergy - item.GetEnergy()))
                     {
                         throw new RawDataAccessException(MessageStore.ALROLIA531013, null, StringLookup.GetString(-72657844)
-                            + string.Format(StringLookup.GetString(-72657589), chargeCount, item.bqk(), item.bqm(), item.bqw(), item.bqy())
+                            + string.Format(StringLookup.GetString(-72657589), chargeCount, item.GetPrimary(), item.GetSecondary(), item.GetEnergy(), item.GetTime())
                             + string.Format(StringLookup.GetString(-72657625), scanStart, scanEnd, chromInfo.CollisionEnergy, chromInfo.AcquiredTimeRange[0].Start));
                     }
                 }
@@ -978,9 +978,9 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
 
             // The group's own value is preferred; the report index is searched only when the first
             // item has none.
-            if (charge.Count() >= 1 && charge.First().brk().HasValue)
+            if (charge.Count() >= 1 && charge.First().GetValue().HasValue)
             {
-                AttributeWriter.adi<double>(handle, StringLookup.GetString(-72661846), charge.First().brk());
+                AttributeWriter.adi<double>(handle, StringLookup.GetString(-72661846), charge.First().GetValue());
             }
             else if (_reportIndex != null)
             {

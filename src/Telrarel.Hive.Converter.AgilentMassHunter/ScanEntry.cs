@@ -14,38 +14,38 @@ internal sealed class ScanEntry
     private int block, group, number;
     private bool? active;
 
-    internal string bqi() => name;
-    internal void bqj(string v) => name = v;
-    internal double bqk() => primary;
-    internal void bql(double v) => primary = v;
-    internal double bqm() => secondary;
-    internal void bqn(double v) => secondary = v;
-    internal double bqo() => primaryStop;
-    internal void bqp(double v) => primaryStop = v;
-    internal double bqq() => secondaryStop;
-    internal void bqr(double v) => secondaryStop = v;
-    internal double bqs() => primaryStep;
-    internal void bqt(double v) => primaryStep = v;
-    internal double bqu() => secondaryStep;
-    internal void bqv(double v) => secondaryStep = v;
-    internal double bqw() => energy;
-    internal void bqx(double v) => energy = v;
-    internal double? bqy() => time;
-    internal void bqz(double? v) => time = v;
-    internal double bra() => extra;
-    internal void brb(double v) => extra = v;
-    internal bool brc() => flag;
-    internal void brd(bool v) => flag = v;
-    internal int bre() => block;
-    internal void brf(int v) => block = v;
-    internal int brg() => group;
-    internal void brh(int v) => group = v;
-    internal int bri() => number;
-    internal void brj(int v) => number = v;
-    internal double? brk() => value;
-    internal void brl(double v) => value = v;
-    internal bool? brm() => active;
-    internal void brn(bool v) => active = v;
+    internal string GetName() => name;
+    internal void SetName(string v) => name = v;
+    internal double GetPrimary() => primary;
+    internal void SetPrimary(double v) => primary = v;
+    internal double GetSecondary() => secondary;
+    internal void SetSecondary(double v) => secondary = v;
+    internal double GetPrimaryStop() => primaryStop;
+    internal void SetPrimaryStop(double v) => primaryStop = v;
+    internal double GetSecondaryStop() => secondaryStop;
+    internal void SetSecondaryStop(double v) => secondaryStop = v;
+    internal double GetPrimaryStep() => primaryStep;
+    internal void SetPrimaryStep(double v) => primaryStep = v;
+    internal double GetSecondaryStep() => secondaryStep;
+    internal void SetSecondaryStep(double v) => secondaryStep = v;
+    internal double GetEnergy() => energy;
+    internal void SetEnergy(double v) => energy = v;
+    internal double? GetTime() => time;
+    internal void SetTime(double? v) => time = v;
+    internal double GetExtra() => extra;
+    internal void SetExtra(double v) => extra = v;
+    internal bool GetFlag() => flag;
+    internal void SetFlag(bool v) => flag = v;
+    internal int GetBlock() => block;
+    internal void SetBlock(int v) => block = v;
+    internal int GetGroup() => group;
+    internal void SetGroup(int v) => group = v;
+    internal int GetNumber() => number;
+    internal void SetNumber(int v) => number = v;
+    internal double? GetValue() => value;
+    internal void SetValue(double v) => value = v;
+    internal bool? GetActive() => active;
+    internal void SetActive(bool v) => active = v;
 
     public override string ToString()
         => string.Join("\t", name, primary, secondary, energy, time, block, group, number, value, active);
@@ -61,13 +61,13 @@ internal sealed class Segment
     private double? primary, secondary;
     private readonly List<int> points = new List<int>();
 
-    internal int adt() => number;
-    internal void adu(int v) => number = v;
-    internal double? adv() => primary;
-    internal void adw(double? v) => primary = v;
-    internal double? adx() => secondary;
-    internal void ady(double? v) => secondary = v;
-    internal List<int> adz() => points;
+    internal int GetNumber() => number;
+    internal void SetNumber(int v) => number = v;
+    internal double? GetPrimary() => primary;
+    internal void SetPrimary(double? v) => primary = v;
+    internal double? GetSecondary() => secondary;
+    internal void SetSecondary(double? v) => secondary = v;
+    internal List<int> GetPoints() => points;
 }
 
 /// <summary>The kind of an MS/MS scan of the method.</summary>

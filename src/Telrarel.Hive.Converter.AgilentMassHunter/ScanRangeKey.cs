@@ -24,15 +24,15 @@ internal sealed class ScanRangeKey
 
     internal ScanRangeKey(ScanEntry rawSpec)
     {
-        primaryRange = new ValueRange3<double>(rawSpec.bqk(), rawSpec.bqo(), rawSpec.bqs());
+        primaryRange = new ValueRange3<double>(rawSpec.GetPrimary(), rawSpec.GetPrimaryStop(), rawSpec.GetPrimaryStep());
 
-        secondaryRange = new ValueRange3<double>(rawSpec.bqm(), rawSpec.bqq(), rawSpec.bqu());
+        secondaryRange = new ValueRange3<double>(rawSpec.GetSecondary(), rawSpec.GetSecondaryStop(), rawSpec.GetSecondaryStep());
 
-        tolerance = rawSpec.bqw();
+        tolerance = rawSpec.GetEnergy();
 
-        neutralLoss = rawSpec.bqy();
+        neutralLoss = rawSpec.GetTime();
 
-        msLevel = rawSpec.bre();
+        msLevel = rawSpec.GetBlock();
 
         // Classification reads the fields assigned above, so it has to run after them.
         var tmp = ClassifyScan();
