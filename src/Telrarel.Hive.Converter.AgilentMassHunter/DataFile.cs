@@ -80,10 +80,10 @@ internal interface ChromatogramWriter : AttributeTarget
 
 internal static class AttributeWriter
 {
-    internal static void adi<T>(AttributeTarget writer, string key, T value) => writer.SetAttribute(key, value);
+    internal static void SetAttribute<T>(AttributeTarget writer, string key, T value) => writer.SetAttribute(key, value);
 
     /// <summary>Sets the attribute only when the value is present.</summary>
-    internal static void adi<T>(AttributeTarget writer, string key, T? value) where T : struct
+    internal static void SetAttribute<T>(AttributeTarget writer, string key, T? value) where T : struct
     {
         if (value.HasValue)
         {
@@ -94,10 +94,10 @@ internal static class AttributeWriter
 
 internal static class SpectrumPoints
 {
-    internal static void hs(ChromatogramWriter writer, double[] x, float[] y)
+    internal static void WriteChromatogramPoints(ChromatogramWriter writer, double[] x, float[] y)
         => writer.SetPoints(x, ToDouble(y), null, 0);
 
-    internal static void hq(SpectrumWriter writer, double[] x, float[] y, bool centroid)
+    internal static void WriteSpectrumPoints(SpectrumWriter writer, double[] x, float[] y, bool centroid)
         => writer.SetPoints(x, ToDouble(y), null, centroid ? 1 : 0);
 
     private static double[] ToDouble(float[] values) => values == null ? new double[0] : Array.ConvertAll(values, v => (double)v);

@@ -10,7 +10,7 @@ internal static class ExceptionFilter
     /// <summary>
     /// True for an I/O error the open maps to "file in use or unreadable"; gives the HRESULT.
     /// </summary>
-    internal static bool aeo(IOException ex, out int code)
+    internal static bool TryGetHResult(IOException ex, out int code)
     {
         code = ex.HResult;
         return true;
@@ -20,7 +20,7 @@ internal static class ExceptionFilter
 internal static class ListHelper
 {
     /// <summary>True when the list holds any item.</summary>
-    internal static bool adg<T>(List<T> list) => list != null && list.Count > 0;
+    internal static bool HasItems<T>(List<T> list) => list != null && list.Count > 0;
 }
 
 internal static class RangeReader
@@ -28,7 +28,7 @@ internal static class RangeReader
     /// <summary>
     /// The acquired retention-time range of the data file, or null when it cannot be read.
     /// </summary>
-    internal static AlroliaValueRange<double> bbc(string path)
+    internal static AlroliaValueRange<double> ReadRetentionTimeRange(string path)
     {
         try
         {
@@ -57,10 +57,10 @@ internal static class RangeReader
 internal static class ChromMath
 {
     /// <summary>The precursor m/z of an MRM chromatogram.</summary>
-    internal static double rw(IBDAChromData data) => data.MZOfInterest[0].Start;
+    internal static double GetPrecursorMz(IBDAChromData data) => data.MZOfInterest[0].Start;
 
     /// <summary>The product m/z of an MRM chromatogram.</summary>
-    internal static double rx(IBDAChromData data)
+    internal static double GetProductMz(IBDAChromData data)
         => data.MeasuredMassRange[0] is CenterWidthRange range ? range.Center : data.MeasuredMassRange[0].Start;
 }
 
@@ -69,39 +69,39 @@ internal static class ChromMath
 /// </summary>
 internal class ChromKey : IEquatable<ChromKey>
 {
-    internal readonly double ry, rz, sa;
+    internal readonly double Precursor, Product, Energy;
 
-    internal ChromKey(IBDAChromData data) : this(ChromMath.rw(data), ChromMath.rx(data), data.CollisionEnergy) { }
+    internal ChromKey(IBDAChromData data) : this(ChromMath.GetPrecursorMz(data), ChromMath.GetProductMz(data), data.CollisionEnergy) { }
 
     protected ChromKey(double precursor, double product, double energy)
     {
-        ry = precursor;
-        rz = product;
-        sa = energy;
+        Precursor = precursor;
+        Product = product;
+        Energy = energy;
     }
 
     public bool Equals(ChromKey other)
-        => other != null && Math.Round(ry, 1) == Math.Round(other.ry, 1) && Math.Round(rz, 1) == Math.Round(other.rz, 1) && Math.Round(sa, 1) == Math.Round(other.sa, 1);
+        => other != null && Math.Round(Precursor, 1) == Math.Round(other.Precursor, 1) && Math.Round(Product, 1) == Math.Round(other.Product, 1) && Math.Round(Energy, 1) == Math.Round(other.Energy, 1);
 
     public override bool Equals(object obj) => Equals(obj as ChromKey);
 
-    public override int GetHashCode() => (Math.Round(ry, 1), Math.Round(rz, 1), Math.Round(sa, 1)).GetHashCode();
+    public override int GetHashCode() => (Math.Round(Precursor, 1), Math.Round(Product, 1), Math.Round(Energy, 1)).GetHashCode();
 
-    public override string ToString() => $"{ry}>{rz} CE {sa}";
+    public override string ToString() => $"{Precursor}>{Product} CE {Energy}";
 }
 
 /// <summary>The transition of a method row together with its compound name.</summary>
 internal sealed class GroupKey : ChromKey
 {
-    internal readonly string gt;
+    internal readonly string CompoundName;
 
-    internal GroupKey(ScanEntry entry) : base(entry.GetPrimary(), entry.GetSecondary(), entry.GetEnergy()) => gt = entry.GetName() ?? string.Empty;
+    internal GroupKey(ScanEntry entry) : base(entry.GetPrimary(), entry.GetSecondary(), entry.GetEnergy()) => CompoundName = entry.GetName() ?? string.Empty;
 
-    public override bool Equals(object obj) => obj is GroupKey other && Equals((ChromKey)other) && gt == other.gt;
+    public override bool Equals(object obj) => obj is GroupKey other && Equals((ChromKey)other) && CompoundName == other.CompoundName;
 
     public override int GetHashCode() => base.GetHashCode();
 
-    public override string ToString() => gt + " " + base.ToString();
+    public override string ToString() => CompoundName + " " + base.ToString();
 }
 
 /// <summary>An MS level and collision energy pair.</summary>
@@ -116,9 +116,9 @@ internal sealed class LevelEnergyKey<T0, T1>
         this.energy = energy;
     }
 
-    internal T0 bho() => level;
+    internal T0 GetLevel() => level;
 
-    internal T1 bhp() => energy;
+    internal T1 GetEnergy() => energy;
 
     public override bool Equals(object obj)
         => obj is LevelEnergyKey<T0, T1> other && EqualityComparer<T0>.Default.Equals(level, other.level) && EqualityComparer<T1>.Default.Equals(energy, other.energy);
@@ -138,7 +138,7 @@ internal sealed class TimedChromatogram<T0, T1>
         this.distance = distance;
     }
 
-    internal T0 ade() => item;
+    internal T0 GetItem() => item;
 
-    internal T1 adf() => distance;
+    internal T1 GetDistance() => distance;
 }

@@ -28,23 +28,23 @@ internal sealed partial class MsdrExporter
             : GetPrepUtilValue(data);
 
         spectrum.SetRetentionTime(record.RetentionTime);
-        AttributeWriter.adi(spectrum, nameof(MSLevel), msLevel);
-        AttributeWriter.adi(spectrum, nameof(MSScanType), scanType);
+        AttributeWriter.SetAttribute(spectrum, nameof(MSLevel), msLevel);
+        AttributeWriter.SetAttribute(spectrum, nameof(MSScanType), scanType);
         if (msLevel > 1)
         {
-            AttributeWriter.adi(spectrum, nameof(record.CollisionEnergy), record.CollisionEnergy);
-            AttributeWriter.adi(spectrum, nameof(record.MZOfInterest), keyScan?.GetScanValue() ?? record.MZOfInterest);
+            AttributeWriter.SetAttribute(spectrum, nameof(record.CollisionEnergy), record.CollisionEnergy);
+            AttributeWriter.SetAttribute(spectrum, nameof(record.MZOfInterest), keyScan?.GetScanValue() ?? record.MZOfInterest);
         }
         spectrum.Commit();
 
         if (data.XArray == null || data.XArray.Length != data.YArray?.Length)
         {
             _oversizedDataScans.Add(record.ScanID.ToString());
-            SpectrumPoints.hq(spectrum, new double[0], new float[0], true);
+            SpectrumPoints.WriteSpectrumPoints(spectrum, new double[0], new float[0], true);
         }
         else if (!ShouldKeepProfileSpectra() || !TryWriteTofCalibration(spectrum, data))
         {
-            SpectrumPoints.hq(spectrum, data.XArray, data.YArray, !ShouldKeepProfileSpectra());
+            SpectrumPoints.WriteSpectrumPoints(spectrum, data.XArray, data.YArray, !ShouldKeepProfileSpectra());
         }
     }
 }

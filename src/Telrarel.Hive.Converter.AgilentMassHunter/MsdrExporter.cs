@@ -75,7 +75,7 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
         {
             throw;
         }
-        catch (IOException ex) when (ExceptionFilter.aeo(ex, out _))
+        catch (IOException ex) when (ExceptionFilter.TryGetHResult(ex, out _))
         {
             throw new RawDataAccessException(MessageStore.ALROLIA031014, ex);
         }
@@ -117,69 +117,69 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
         string batchIndex = string.Empty;
 
         var isDone = false;
-        AttributeWriter.adi<AlroliaInstrumentManufacturers>(entry, StringLookup.GetString(-72661404), AlroliaInstrumentManufacturers.Agilent);
-        AttributeWriter.adi(entry, StringLookup.GetString(-72661230), StringLookup.GetString(-72659484));
+        AttributeWriter.SetAttribute<AlroliaInstrumentManufacturers>(entry, StringLookup.GetString(-72661404), AlroliaInstrumentManufacturers.Agilent);
+        AttributeWriter.SetAttribute(entry, StringLookup.GetString(-72661230), StringLookup.GetString(-72659484));
 
         foreach (IBDASampleData sampleInfo in sampleInfos)
         {
             string internalName = sampleInfo.InternalName;
             if (internalName == StringLookup.GetString(-72659520))
             {
-                AttributeWriter.adi(entry, StringLookup.GetString(-72661295), sampleInfo.DisplayValue);
+                AttributeWriter.SetAttribute(entry, StringLookup.GetString(-72661295), sampleInfo.DisplayValue);
             }
             else if (internalName == StringLookup.GetString(-72659536))
             {
-                AttributeWriter.adi(entry, StringLookup.GetString(-72661312), sampleInfo.DisplayValue);
+                AttributeWriter.SetAttribute(entry, StringLookup.GetString(-72661312), sampleInfo.DisplayValue);
                 batchIndex = sampleInfo.DisplayValue;
             }
             else if (internalName == StringLookup.GetString(-72659564))
             {
-                AttributeWriter.adi(entry, StringLookup.GetString(-72659834), sampleInfo.DisplayValue);
+                AttributeWriter.SetAttribute(entry, StringLookup.GetString(-72659834), sampleInfo.DisplayValue);
             }
             else if (internalName == StringLookup.GetString(-72659504))
             {
-                AttributeWriter.adi(entry, StringLookup.GetString(-72659862), sampleInfo.DisplayValue);
+                AttributeWriter.SetAttribute(entry, StringLookup.GetString(-72659862), sampleInfo.DisplayValue);
             }
             else if (internalName == StringLookup.GetString(-72659588))
             {
                 if (!string.IsNullOrEmpty(sampleInfo.DisplayValue))
                 {
                     _analysisFileName = Path.GetFileName(sampleInfo.DisplayValue);
-                    AttributeWriter.adi(entry, StringLookup.GetString(-72661344), _analysisFileName);
+                    AttributeWriter.SetAttribute(entry, StringLookup.GetString(-72661344), _analysisFileName);
                     // The full path is also written when it differs from the bare file name.
                     if (sampleInfo.DisplayValue != _analysisFileName)
                     {
-                        AttributeWriter.adi(entry, StringLookup.GetString(-72659867), sampleInfo.DisplayValue);
+                        AttributeWriter.SetAttribute(entry, StringLookup.GetString(-72659867), sampleInfo.DisplayValue);
                     }
                 }
             }
             else if (internalName == StringLookup.GetString(-72659639))
             {
-                AttributeWriter.adi(entry, StringLookup.GetString(-72659902), sampleInfo.DisplayValue);
+                AttributeWriter.SetAttribute(entry, StringLookup.GetString(-72659902), sampleInfo.DisplayValue);
             }
             else if (internalName == StringLookup.GetString(-72659627))
             {
-                AttributeWriter.adi(entry, StringLookup.GetString(-72661493), sampleInfo.DisplayValue);
+                AttributeWriter.SetAttribute(entry, StringLookup.GetString(-72661493), sampleInfo.DisplayValue);
             }
             else if (internalName == StringLookup.GetString(-72659688))
             {
-                AttributeWriter.adi(entry, StringLookup.GetString(-72661477), sampleInfo.DisplayValue);
+                AttributeWriter.SetAttribute(entry, StringLookup.GetString(-72661477), sampleInfo.DisplayValue);
             }
             else if (internalName == StringLookup.GetString(-72659722))
             {
-                AttributeWriter.adi(entry, StringLookup.GetString(-72661506), sampleInfo.DisplayValue);
+                AttributeWriter.SetAttribute(entry, StringLookup.GetString(-72661506), sampleInfo.DisplayValue);
             }
             else if (internalName == StringLookup.GetString(-72659552))
             {
-                AttributeWriter.adi(entry, StringLookup.GetString(-72659876), sampleInfo.DisplayValue);
+                AttributeWriter.SetAttribute(entry, StringLookup.GetString(-72659876), sampleInfo.DisplayValue);
             }
             else if (internalName == StringLookup.GetString(-72659752))
             {
-                AttributeWriter.adi(entry, StringLookup.GetString(-72659921), sampleInfo.DisplayValue);
+                AttributeWriter.SetAttribute(entry, StringLookup.GetString(-72659921), sampleInfo.DisplayValue);
             }
             else if (internalName == StringLookup.GetString(-72659796))
             {
-                AttributeWriter.adi(entry, StringLookup.GetString(-72661595), sampleInfo.DisplayValue);
+                AttributeWriter.SetAttribute(entry, StringLookup.GetString(-72661595), sampleInfo.DisplayValue);
             }
             else if (internalName == StringLookup.GetString(-72659621) || internalName == StringLookup.GetString(-72659789))
             {
@@ -198,23 +198,23 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                         },
                         null, DateTimeStyles.AllowWhiteSpaces, out var offsetDateTime))
                     {
-                        AttributeWriter.adi<DateTime>(entry, StringLookup.GetString(-72661459), offsetDateTime.UtcDateTime);
+                        AttributeWriter.SetAttribute<DateTime>(entry, StringLookup.GetString(-72661459), offsetDateTime.UtcDateTime);
                         isDone = true;
                     }
                     else if (DateTimeOffset.TryParse(sampleInfo.DisplayValue, out offsetDateTime))
                     {
-                        AttributeWriter.adi<DateTime>(entry, StringLookup.GetString(-72661459), offsetDateTime.UtcDateTime);
+                        AttributeWriter.SetAttribute<DateTime>(entry, StringLookup.GetString(-72661459), offsetDateTime.UtcDateTime);
                         isDone = true;
                     }
                 }
             }
             else if (internalName == StringLookup.GetString(-72659731))
             {
-                AttributeWriter.adi(entry, StringLookup.GetString(-72661439), sampleInfo.DisplayValue);
+                AttributeWriter.SetAttribute(entry, StringLookup.GetString(-72661439), sampleInfo.DisplayValue);
             }
             else if (internalName == StringLookup.GetString(-72659654))
             {
-                AttributeWriter.adi(entry, StringLookup.GetString(-72658105), sampleInfo.DisplayValue);
+                AttributeWriter.SetAttribute(entry, StringLookup.GetString(-72658105), sampleInfo.DisplayValue);
             }
         }
 
@@ -330,11 +330,11 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
             }
             // Method path, start time and vial positions are written only when at least one row
             // was found.
-            if (ListHelper.adg<string>(vialPos))
+            if (ListHelper.HasItems<string>(vialPos))
             {
-                AttributeWriter.adi(entry, StringLookup.GetString(-72658309), methodPath);
-                AttributeWriter.adi(entry, StringLookup.GetString(-72658368), acqStartTime);
-                AttributeWriter.adi(entry, StringLookup.GetString(-72658385), string.Join(Environment.NewLine, vialPos));
+                AttributeWriter.SetAttribute(entry, StringLookup.GetString(-72658309), methodPath);
+                AttributeWriter.SetAttribute(entry, StringLookup.GetString(-72658368), acqStartTime);
+                AttributeWriter.SetAttribute(entry, StringLookup.GetString(-72658385), string.Join(Environment.NewLine, vialPos));
             }
         }
         entry.Commit();
@@ -596,17 +596,17 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
         // With such a group, the smallest absolute collision energy over all groups becomes the
         // threshold; for energies 0, 10 and 20 the threshold is 0, so only scans at 0 or less stay
         // when only MS1 is kept.
-        if (0 < levelEnergies.Count(x => (x.Key.bho() == MSLevel.MS || x.Key.bho() == MSLevel.All) && !(x.Key.bhp() == 0d)))
+        if (0 < levelEnergies.Count(x => (x.Key.GetLevel() == MSLevel.MS || x.Key.GetLevel() == MSLevel.All) && !(x.Key.GetEnergy() == 0d)))
         {
-            timeRange = RangeReader.bbc(sourcePath);
+            timeRange = RangeReader.ReadRetentionTimeRange(sourcePath);
             // A missing time range is reported as a message and does not stop the export.
             if (timeRange == null)
             {
                 string message = StringLookup.GetString(-72658496);
                 GetResultDetail().SendMessage(MessageStore.ALROLIA531001, message);
             }
-            energyThreshold = levelEnergies.Select(x => Math.Abs(x.Key.bhp())).Min();
-            if (levelEnergies.Any(x => x.Key.bho() == MSLevel.All))
+            energyThreshold = levelEnergies.Select(x => Math.Abs(x.Key.GetEnergy())).Min();
+            if (levelEnergies.Any(x => x.Key.GetLevel() == MSLevel.All))
             {
                 section.SetName(StringLookup.GetString(-72658575));
             }
@@ -628,7 +628,7 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                 spectrum.Begin();
                 if (scanRecord.FragmentorVoltage > 0d)
                 {
-                    AttributeWriter.adi<double>(spectrum, StringLookup.GetString(-72660224), scanRecord.FragmentorVoltage);
+                    AttributeWriter.SetAttribute<double>(spectrum, StringLookup.GetString(-72660224), scanRecord.FragmentorVoltage);
                 }
                 bmn(spectrum, filteredScanRecord.Index, energyThreshold, timeRange, filteredScanRecord.KeyScan, filteredScanRecord.ScanType);
                 spectrum.End();
@@ -713,7 +713,7 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
     private void CreateMhdScanRecord()
     {
         MethodFile methodFile = OpenMethodFile().Item2;
-        _keyScanRecords = methodFile.age().Select(x => new ScanRangeKey(x)).ToList();
+        _keyScanRecords = methodFile.GetItems().Select(x => new ScanRangeKey(x)).ToList();
     }
 
     /// <summary>
@@ -802,12 +802,12 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
     private void CreateScanRecordForMsSpectrumProfile()
     {
         var (methodFolder, methodFile) = OpenMethodFile();
-        _groupedKeyScans = methodFile.age()
+        _groupedKeyScans = methodFile.GetItems()
             .GroupBy(x => new GroupKey(x))
-            .OrderBy(group => group.Key.gt)
-            .ThenBy(group => group.Key.ry)
-            .ThenBy(group => group.Key.rz)
-            .ThenBy(group => group.Key.sa);
+            .OrderBy(group => group.Key.CompoundName)
+            .ThenBy(group => group.Key.Precursor)
+            .ThenBy(group => group.Key.Product)
+            .ThenBy(group => group.Key.Energy);
 
         // The report index is used later only when a group has no value of its own.
         _reportIndex = ReportIndex.OpenLatest(methodFolder);
@@ -872,9 +872,9 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                     {
                         allUids[analysisInfoKey]
                             .Select(x => new TimedChromatogram<IBDAChromData, double>(x, Math.Abs(x.AcquiredTimeRange[0].Start - item.GetTime().Value)))
-                            .OrderBy(x => x.adf())
+                            .OrderBy(x => x.GetDistance())
                             .First()
-                            .ade()
+                            .GetItem()
                     };
                 }
                 else
@@ -896,8 +896,8 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                     {
                         prevPolarity = IonPolarity.Mixed;
                     }
-                    scanStart = ChromMath.rw(chromInfo);
-                    scanEnd = ChromMath.rx(chromInfo);
+                    scanStart = ChromMath.GetPrecursorMz(chromInfo);
+                    scanEnd = ChromMath.GetProductMz(chromInfo);
                     if (i == 0)
                     {
                         if (item.GetTime().HasValue)
@@ -970,32 +970,32 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
             handle.SetTimeRange(precursorRange);
             handle.SetDetectorType(AlroliaDetectorTypes.MS);
             handle.SetQuanType(AlroliaQuanAnalysisTypes.SRM);
-            AttributeWriter.adi<double>(handle, StringLookup.GetString(-72661889), charge.Key.ry);
-            AttributeWriter.adi<double>(handle, StringLookup.GetString(-72661950), charge.Key.rz);
-            AttributeWriter.adi<double>(handle, StringLookup.GetString(-72661763), charge.Key.sa);
-            AttributeWriter.adi(handle, StringLookup.GetString(-72661817), charge.Key.gt);
-            AttributeWriter.adi<AlroliaPolarityTypes>(handle, StringLookup.GetString(-72661908), GetPolarityType(prevPolarity));
+            AttributeWriter.SetAttribute<double>(handle, StringLookup.GetString(-72661889), charge.Key.Precursor);
+            AttributeWriter.SetAttribute<double>(handle, StringLookup.GetString(-72661950), charge.Key.Product);
+            AttributeWriter.SetAttribute<double>(handle, StringLookup.GetString(-72661763), charge.Key.Energy);
+            AttributeWriter.SetAttribute(handle, StringLookup.GetString(-72661817), charge.Key.CompoundName);
+            AttributeWriter.SetAttribute<AlroliaPolarityTypes>(handle, StringLookup.GetString(-72661908), GetPolarityType(prevPolarity));
 
             // The group's own value is preferred; the report index is searched only when the first
             // item has none.
             if (charge.Count() >= 1 && charge.First().GetValue().HasValue)
             {
-                AttributeWriter.adi<double>(handle, StringLookup.GetString(-72661846), charge.First().GetValue());
+                AttributeWriter.SetAttribute<double>(handle, StringLookup.GetString(-72661846), charge.First().GetValue());
             }
             else if (_reportIndex != null)
             {
                 GroupKey groupKey = charge.Key;
-                if ((int)_reportIndex.FindMeasurement(groupKey.gt, groupKey.ry, groupKey.rz, groupKey.sa, out Measurement measurement) != 0)
+                if ((int)_reportIndex.FindMeasurement(groupKey.CompoundName, groupKey.Precursor, groupKey.Product, groupKey.Energy, out Measurement measurement) != 0)
                 {
                     if (measurement.GetThirdValue().HasValue)
                     {
-                        AttributeWriter.adi<double>(handle, StringLookup.GetString(-72661846), measurement.GetThirdValue().Value);
+                        AttributeWriter.SetAttribute<double>(handle, StringLookup.GetString(-72661846), measurement.GetThirdValue().Value);
                     }
                 }
             }
 
             handle.Commit();
-            SpectrumPoints.hs(handle, xValues, yValues);
+            SpectrumPoints.WriteChromatogramPoints(handle, xValues, yValues);
             handle.End();
         }
 
@@ -1024,13 +1024,13 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
             handle.SetTimeRange(timeRange);
             handle.SetQuanType(AlroliaQuanAnalysisTypes.SIM);
             var massRange = chromInfo.MeasuredMassRange[0] as CenterWidthRange;
-            AttributeWriter.adi<double>(handle, StringLookup.GetString(-72661834), massRange.Center);
-            AttributeWriter.adi<double>(handle, StringLookup.GetString(-72661883), massRange.Width);
-            AttributeWriter.adi<AlroliaPolarityTypes>(handle, StringLookup.GetString(-72661908), GetPolarityType(chromInfo.IonPolarity));
-            AttributeWriter.adi<double>(handle, StringLookup.GetString(-72661763), chromInfo.CollisionEnergy);
-            AttributeWriter.adi(handle, StringLookup.GetString(-72657883), StringLookup.GetString(-72657915));
+            AttributeWriter.SetAttribute<double>(handle, StringLookup.GetString(-72661834), massRange.Center);
+            AttributeWriter.SetAttribute<double>(handle, StringLookup.GetString(-72661883), massRange.Width);
+            AttributeWriter.SetAttribute<AlroliaPolarityTypes>(handle, StringLookup.GetString(-72661908), GetPolarityType(chromInfo.IonPolarity));
+            AttributeWriter.SetAttribute<double>(handle, StringLookup.GetString(-72661763), chromInfo.CollisionEnergy);
+            AttributeWriter.SetAttribute(handle, StringLookup.GetString(-72657883), StringLookup.GetString(-72657915));
             handle.Commit();
-            SpectrumPoints.hs(handle, chromInfo.XArray, chromInfo.YArray);
+            SpectrumPoints.WriteChromatogramPoints(handle, chromInfo.XArray, chromInfo.YArray);
             handle.End();
         }
     }
@@ -1070,10 +1070,10 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                                         handle.Begin();
                                         handle.SetDetectorType(AlroliaDetectorTypes.Analog);
                                         handle.SetQuanType(AlroliaQuanAnalysisTypes.NA);
-                                        AttributeWriter.adi(handle, StringLookup.GetString(-72661817), StringLookup.GetString(-72655921) + chromData.SignalName + StringLookup.GetString(-72655909) + chromData.SignalDescription);
-                                        AttributeWriter.adi(handle, StringLookup.GetString(-72657883), string.Format(StringLookup.GetString(-72655917), device.DeviceType));
+                                        AttributeWriter.SetAttribute(handle, StringLookup.GetString(-72661817), StringLookup.GetString(-72655921) + chromData.SignalName + StringLookup.GetString(-72655909) + chromData.SignalDescription);
+                                        AttributeWriter.SetAttribute(handle, StringLookup.GetString(-72657883), string.Format(StringLookup.GetString(-72655917), device.DeviceType));
                                         handle.Commit();
-                                        SpectrumPoints.hs(handle, chromData.XArray, chromData.YArray);
+                                        SpectrumPoints.WriteChromatogramPoints(handle, chromData.XArray, chromData.YArray);
                                         handle.End();
                                     }
                                 }
@@ -1112,10 +1112,10 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                                         handle.Begin();
                                         handle.SetDetectorType(AlroliaDetectorTypes.DAD);
                                         handle.SetQuanType(AlroliaQuanAnalysisTypes.NA);
-                                        AttributeWriter.adi(handle, StringLookup.GetString(-72661817), StringLookup.GetString(-72655921) + chromData.SignalName + StringLookup.GetString(-72655909) + chromData.SignalDescription);
-                                        AttributeWriter.adi(handle, StringLookup.GetString(-72657883), string.Format(StringLookup.GetString(-72656177), device.DeviceType));
+                                        AttributeWriter.SetAttribute(handle, StringLookup.GetString(-72661817), StringLookup.GetString(-72655921) + chromData.SignalName + StringLookup.GetString(-72655909) + chromData.SignalDescription);
+                                        AttributeWriter.SetAttribute(handle, StringLookup.GetString(-72657883), string.Format(StringLookup.GetString(-72656177), device.DeviceType));
                                         handle.Commit();
-                                        SpectrumPoints.hs(handle, chromData.XArray, chromData.YArray);
+                                        SpectrumPoints.WriteChromatogramPoints(handle, chromData.XArray, chromData.YArray);
                                         handle.End();
                                     }
                                 }
@@ -1141,7 +1141,7 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                         SectionWriter section = GetDataFile().CreateSection(++chargeCount);
                         section.Begin();
                         section.SetDetectorType(AlroliaDetectorTypes.DAD);
-                        AttributeWriter.adi(section, StringLookup.GetString(-72656169), string.Format(StringLookup.GetString(-72656219), device.DeviceType));
+                        AttributeWriter.SetAttribute(section, StringLookup.GetString(-72656169), string.Format(StringLookup.GetString(-72656219), device.DeviceType));
                         section.Commit();
                         section.SetCount((uint)chrom.XArray.Length);
 
@@ -1163,7 +1163,7 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                                 spectrum.Begin();
                                 spectrum.SetRetentionTime(new double?(chrom.XArray[i]));
                                 spectrum.Commit();
-                                SpectrumPoints.hq(spectrum, spectra[0].XArray, spectra[0].YArray, false);
+                                SpectrumPoints.WriteSpectrumPoints(spectrum, spectra[0].XArray, spectra[0].YArray, false);
                                 spectrum.End();
                             }
                             else
@@ -1192,7 +1192,7 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                                 spectrum.Begin();
                                 spectrum.SetRetentionTime(new double?(chrom.XArray[i]));
                                 spectrum.Commit();
-                                SpectrumPoints.hq(spectrum, xValues, yValues, false);
+                                SpectrumPoints.WriteSpectrumPoints(spectrum, xValues, yValues, false);
                                 spectrum.End();
                             }
                         }

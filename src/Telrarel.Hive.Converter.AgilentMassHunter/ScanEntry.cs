@@ -78,9 +78,3 @@ internal enum ScanKind
     ProductScan,
     ConstantNeutralLossOrGainScan,
 }
-
-internal static class MethodFileExtensions
-{
-    /// <summary>The enabled scan rows of the method (MethodFile.GetItems).</summary>
-    internal static List<ScanEntry> age(this MethodFile methodFile) => methodFile.GetItems();
-}
