@@ -3,7 +3,7 @@ using Telrarel.ALROLIA.AgilentMassHunterReader;
 using System.Collections.Generic;
 
 /// <summary>
-/// Identifies a scan by its two ranges, tolerance, neutral loss and MS level, and derives a scan
+/// Identifies a scan by its two ranges, collision energy, retention time and MS level, and derives a scan
 /// kind and value from the ranges.
 /// </summary>
 internal sealed class ScanRangeKey
@@ -12,9 +12,9 @@ internal sealed class ScanRangeKey
 
     private readonly ValueRange3<double> secondaryRange;
 
-    private readonly double tolerance;
+    private readonly double collisionEnergy;
 
-    private readonly double? neutralLoss;
+    private readonly double? retentionTime;
 
     private readonly int msLevel;
 
@@ -28,9 +28,9 @@ internal sealed class ScanRangeKey
 
         secondaryRange = new ValueRange3<double>(rawSpec.GetSecondary(), rawSpec.GetSecondaryStop(), rawSpec.GetSecondaryStep());
 
-        tolerance = rawSpec.GetEnergy();
+        collisionEnergy = rawSpec.GetEnergy();
 
-        neutralLoss = rawSpec.GetTime();
+        retentionTime = rawSpec.GetTime();
 
         msLevel = rawSpec.GetBlock();
 
@@ -46,9 +46,9 @@ internal sealed class ScanRangeKey
 
     public ValueRange3<double> GetSecondaryRange() => this.secondaryRange;
 
-    public double GetTolerance() => this.tolerance;
+    public double GetCollisionEnergy() => this.collisionEnergy;
 
-    public double? GetNeutralLoss() => this.neutralLoss;
+    public double? GetRetentionTime() => this.retentionTime;
 
     public int GetMsLevel() => this.msLevel;
 
@@ -92,8 +92,8 @@ internal sealed class ScanRangeKey
         {
             if (this.GetPrimaryRange()?.Equals(sp.GetPrimaryRange()) ?? sp.GetPrimaryRange() == null)
                 if (this.GetSecondaryRange()?.Equals(sp.GetSecondaryRange()) ?? sp.GetSecondaryRange() == null)
-                    if (this.GetTolerance() == sp.GetTolerance())
-                        if (this.GetNeutralLoss().GetValueOrDefault() == sp.GetNeutralLoss().GetValueOrDefault() && this.GetNeutralLoss().HasValue == sp.GetNeutralLoss().HasValue)
+                    if (this.GetCollisionEnergy() == sp.GetCollisionEnergy())
+                        if (this.GetRetentionTime().GetValueOrDefault() == sp.GetRetentionTime().GetValueOrDefault() && this.GetRetentionTime().HasValue == sp.GetRetentionTime().HasValue)
                             if (this.GetMsLevel() == sp.GetMsLevel())
                                 return true;
         }
@@ -106,10 +106,10 @@ internal sealed class ScanRangeKey
     public override int GetHashCode()
     {
         var tmp = (this.GetPrimaryRange()?.GetHashCode() ?? 0) ^ (this.GetSecondaryRange()?.GetHashCode() ?? 0)
-            ^ this.GetTolerance().GetHashCode();
-        tmp ^= this.GetNeutralLoss()?.GetHashCode() ?? 0;
+            ^ this.GetCollisionEnergy().GetHashCode();
+        tmp ^= this.GetRetentionTime()?.GetHashCode() ?? 0;
         return tmp ^ this.GetMsLevel().GetHashCode();
     }
 
-    public override string ToString() => string.Format(StringLookup.GetString(-72656618), this.GetScanType(), this.GetScanValue(), this.GetMsLevel(), this.GetPrimaryRange(), this.GetSecondaryRange(), this.GetTolerance(), this.GetNeutralLoss());
+    public override string ToString() => string.Format(StringLookup.GetString(-72656618), this.GetScanType(), this.GetScanValue(), this.GetMsLevel(), this.GetPrimaryRange(), this.GetSecondaryRange(), this.GetCollisionEnergy(), this.GetRetentionTime());
 }
