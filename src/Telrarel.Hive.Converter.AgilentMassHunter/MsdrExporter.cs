@@ -373,9 +373,9 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
 
         WriteCounts(entry);
 
-        // Each written section or chromatogram takes the next number, so chargeCount is both the
+        // Each written section or chromatogram takes the next number, so dataSetCount is both the
         // running index and the total written; zero at the end means nothing was exported.
-        int chargeCount = 0;
+        int dataSetCount = 0;
         if (_dataReader.FileInformation.IsMSDataPresent())
         {
             if (HasTicScans() || HasBpcScans())
@@ -390,7 +390,7 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                 {
                     if (HasBpcScans() && GetQuanAlternateRequested())
                     {
-                        AddChargeCountProfileMs(ref chargeCount);
+                        WriteProfileMsChromatograms(ref dataSetCount);
                     }
 
                     isAdded = true;
@@ -400,7 +400,7 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                 {
                     if (HasBpcScans() && GetQuanRequested())
                     {
-                        WriteTwcChromatograms(ref chargeCount);
+                        WriteTwcChromatograms(ref dataSetCount);
                     }
 
                     isAdded = true;
@@ -409,10 +409,10 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                 if (HasTicScans())
                 {
                     // The TIC section counts as added only if it kept its index;
-                    // AddChargeCountForTic takes back its index when no spectrum was written.
-                    var targetAdded = chargeCount;
-                    AddChargeCountForTic(ref chargeCount);
-                    if (targetAdded < chargeCount)
+                    // WriteTicSection takes back its index when no spectrum was written.
+                    var targetAdded = dataSetCount;
+                    WriteTicSection(ref dataSetCount);
+                    if (targetAdded < dataSetCount)
                     {
                         isAdded = true;
                     }
@@ -427,10 +427,10 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
 
         if (_dataReader.FileInformation.IsNonMSDataPresent() && !IsFullScanOnly())
         {
-            WriteNonMsData(ref chargeCount);
+            WriteNonMsData(ref dataSetCount);
         }
 
-        if (chargeCount == 0)
+        if (dataSetCount == 0)
         {
             throw new RawDataAccessException(MessageStore.ALROLIA031009);
         }
@@ -492,7 +492,7 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
             {
                 CreateScanRecordForMsSpectrumProfile();
                 // One MS2 entry is counted per key-scan group, matching the one chromatogram per
-                // group written by AddChargeCountProfileMs, though groups with no chromatogram are
+                // group written by WriteProfileMsChromatograms, though groups with no chromatogram are
                 // skipped there.
                 SetMs2Count(GetMs2Count() + _groupedKeyScans.Count());
             }
@@ -574,11 +574,11 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
     /// Writes one MS section holding the filtered full-scan spectra; the section header is written
     /// with the total scan count before filtering.
     /// </summary>
-    private void AddChargeCountForTic(ref int chargeCount)
+    private void WriteTicSection(ref int dataSetCount)
     {
         long totalScans = _dataReader.MSScanFileInformation.TotalScansPresent;
         DataFile dataFile = GetDataFile();
-        SectionWriter section = dataFile.CreateSection(++chargeCount);
+        SectionWriter section = dataFile.CreateSection(++dataSetCount);
         section.Begin();
         section.SetDetectorType(AlroliaDetectorTypes.MS);
         section.SetCount((uint)totalScans);
@@ -635,7 +635,7 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
             }
         }
         // An empty section is not closed and its index is handed back, so the caller sees
-        // chargeCount unchanged.
+        // dataSetCount unchanged.
         if (spectrumIndex > 0u)
         {
             // Scan issues are reported only when at least one spectrum was written.
@@ -643,7 +643,7 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
             section.End();
             return;
         }
-        chargeCount = chargeCount - 1;
+        dataSetCount = dataSetCount - 1;
     }
 
     /// <summary>
@@ -813,7 +813,7 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
         _reportIndex = ReportIndex.OpenLatest(methodFolder);
     }
 
-    private void AddChargeCountProfileMs(ref int chargeCount)
+    private void WriteProfileMsChromatograms(ref int dataSetCount)
     {
         IBDAChromFilter chromFilter = new BDAChromFilter();
         chromFilter.ChromatogramType = ContributionChromType;
@@ -834,7 +834,7 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                 continue;
             }
 
-            ChromatogramWriter handle = GetDataFile().CreateChromatogram(++chargeCount);
+            ChromatogramWriter handle = GetDataFile().CreateChromatogram(++dataSetCount);
             handle.Begin();
 
             double[] xValues = null;
@@ -855,11 +855,11 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                 {
                     if (1d < scanTimeStart - item.GetTime())
                     {
-                        throw new RawDataAccessException(MessageStore.ALROLIA531011, null, StringLookup.GetString(-72657165) + string.Format(StringLookup.GetString(-72657230), chromFoundCount, item.GetTime(), scanTimeStart, chargeCount, item));
+                        throw new RawDataAccessException(MessageStore.ALROLIA531011, null, StringLookup.GetString(-72657165) + string.Format(StringLookup.GetString(-72657230), chromFoundCount, item.GetTime(), scanTimeStart, dataSetCount, item));
                     }
                     if (1d < item.GetTime() - scanTimeStart)
                     {
-                        throw new RawDataAccessException(MessageStore.ALROLIA531012, null, StringLookup.GetString(-72657350) + string.Format(StringLookup.GetString(-72657413), chromFoundCount, item.GetTime(), scanTimeStart, chargeCount, item));
+                        throw new RawDataAccessException(MessageStore.ALROLIA531012, null, StringLookup.GetString(-72657350) + string.Format(StringLookup.GetString(-72657413), chromFoundCount, item.GetTime(), scanTimeStart, dataSetCount, item));
                     }
                 }
 
@@ -910,7 +910,7 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                                 if (!firstMismatchAllowed)
                                 {
                                     throw new RawDataAccessException(MessageStore.ALROLIA531013, null, StringLookup.GetString(-72657509)
-                                        + string.Format(StringLookup.GetString(-72657589), chargeCount, item.GetPrimary(), item.GetSecondary(), item.GetEnergy(), item.GetTime())
+                                        + string.Format(StringLookup.GetString(-72657589), dataSetCount, item.GetPrimary(), item.GetSecondary(), item.GetEnergy(), item.GetTime())
                                         + string.Format(StringLookup.GetString(-72657625), scanStart, scanEnd, chromInfo.CollisionEnergy, chromInfo.AcquiredTimeRange[0].Start));
                                 }
                             }
@@ -926,11 +926,11 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                         // either direction.
                         if (1d < scanTimeStart - chromInfo.AcquiredTimeRange[0].Start)
                         {
-                            throw new RawDataAccessException(MessageStore.ALROLIA531011, null, StringLookup.GetString(-72657165) + string.Format(StringLookup.GetString(-72657637), i, chromInfo.AcquiredTimeRange[0].Start, scanTimeStart, chargeCount, item));
+                            throw new RawDataAccessException(MessageStore.ALROLIA531011, null, StringLookup.GetString(-72657165) + string.Format(StringLookup.GetString(-72657637), i, chromInfo.AcquiredTimeRange[0].Start, scanTimeStart, dataSetCount, item));
                         }
                         if (1d < chromInfo.AcquiredTimeRange[0].Start - scanTimeStart)
                         {
-                            throw new RawDataAccessException(MessageStore.ALROLIA531012, null, StringLookup.GetString(-72657350) + string.Format(StringLookup.GetString(-72657759), i, chromInfo.AcquiredTimeRange[0].Start, scanTimeStart, chargeCount, item));
+                            throw new RawDataAccessException(MessageStore.ALROLIA531012, null, StringLookup.GetString(-72657350) + string.Format(StringLookup.GetString(-72657759), i, chromInfo.AcquiredTimeRange[0].Start, scanTimeStart, dataSetCount, item));
                         }
                     }
 
@@ -961,7 +961,7 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                     if (0.1 < Math.Abs(scanStart - item.GetPrimary()) || 0.1 < Math.Abs(scanEnd - item.GetSecondary()) || 0.1 < Math.Abs(chromInfo.CollisionEnergy - item.GetEnergy()))
                     {
                         throw new RawDataAccessException(MessageStore.ALROLIA531013, null, StringLookup.GetString(-72657844)
-                            + string.Format(StringLookup.GetString(-72657589), chargeCount, item.GetPrimary(), item.GetSecondary(), item.GetEnergy(), item.GetTime())
+                            + string.Format(StringLookup.GetString(-72657589), dataSetCount, item.GetPrimary(), item.GetSecondary(), item.GetEnergy(), item.GetTime())
                             + string.Format(StringLookup.GetString(-72657625), scanStart, scanEnd, chromInfo.CollisionEnergy, chromInfo.AcquiredTimeRange[0].Start));
                     }
                 }
@@ -1002,7 +1002,7 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
         ReportChromatogramIssues(unusedKeys);
     }
 
-    public void WriteTwcChromatograms(ref int chargeCount)
+    public void WriteTwcChromatograms(ref int dataSetCount)
     {
         IBDAChromFilter chromFilter = new BDAChromFilter();
         chromFilter.ChromatogramType = SelectedIonChromType;
@@ -1018,7 +1018,7 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
         foreach (var chromInfo in sortedChromData)
         {
             var timeRange = new AlroliaValueRange<double>(chromInfo.AcquiredTimeRange[0].Start, chromInfo.AcquiredTimeRange[0].End);
-            ChromatogramWriter handle = GetDataFile().CreateChromatogram(++chargeCount);
+            ChromatogramWriter handle = GetDataFile().CreateChromatogram(++dataSetCount);
             handle.Begin();
             handle.SetDetectorType(AlroliaDetectorTypes.MS);
             handle.SetTimeRange(timeRange);
@@ -1039,7 +1039,7 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
     /// Writes analog and UV signals as chromatograms and UV spectra as a section; a failure on one
     /// signal is reported and the next one is tried.
     /// </summary>
-    public void WriteNonMsData(ref int chargeCount)
+    public void WriteNonMsData(ref int dataSetCount)
     {
         var dataInterface = _dataReader as INonmsDataReader;
         var devs = dataInterface.GetNonmsDevices();
@@ -1066,7 +1066,7 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                                     var chromData = dataInterface.GetSignal(signalInfo);
                                     if (chromData != null && chromData.TotalDataPoints != 0)
                                     {
-                                        ChromatogramWriter handle = GetDataFile().CreateChromatogram(++chargeCount);
+                                        ChromatogramWriter handle = GetDataFile().CreateChromatogram(++dataSetCount);
                                         handle.Begin();
                                         handle.SetDetectorType(AlroliaDetectorTypes.Analog);
                                         handle.SetQuanType(AlroliaQuanAnalysisTypes.NA);
@@ -1108,7 +1108,7 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                                     var chromData = dataInterface.GetSignal(signalInfo);
                                     if (chromData != null && chromData.TotalDataPoints != 0)
                                     {
-                                        ChromatogramWriter handle = GetDataFile().CreateChromatogram(++chargeCount);
+                                        ChromatogramWriter handle = GetDataFile().CreateChromatogram(++dataSetCount);
                                         handle.Begin();
                                         handle.SetDetectorType(AlroliaDetectorTypes.DAD);
                                         handle.SetQuanType(AlroliaQuanAnalysisTypes.NA);
@@ -1138,7 +1138,7 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                     var chrom = dataInterface.GetTWC(device);
                     if (chrom != null && chrom.TotalDataPoints != 0)
                     {
-                        SectionWriter section = GetDataFile().CreateSection(++chargeCount);
+                        SectionWriter section = GetDataFile().CreateSection(++dataSetCount);
                         section.Begin();
                         section.SetDetectorType(AlroliaDetectorTypes.DAD);
                         AttributeWriter.SetAttribute(section, StringLookup.GetString(-72656169), string.Format(StringLookup.GetString(-72656219), device.DeviceType));
