@@ -15,25 +15,25 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
     /// MSScanType values are flags; every test below masks with a single flag, so a scan may carry
     /// several of these at once.
     /// </summary>
-    private const MSScanType FullScanType = (MSScanType)1;
-    private const MSScanType SelectedIonScanType = (MSScanType)2;
-    private const MSScanType ContributionScanType = (MSScanType)256;
-    private const MSScanType ProductScanType = (MSScanType)512;
-    private const MSScanType PrecursorScanType = (MSScanType)1024;
-    private const MSScanType NeutralGainScanType = (MSScanType)2048;
-    private const MSScanType NeutralLossScanType = (MSScanType)4096;
+    private const MSScanType FullScanType = MSScanType.Scan;
+    private const MSScanType SelectedIonScanType = MSScanType.SelectedIon;
+    private const MSScanType ContributionScanType = MSScanType.MultipleReaction;
+    private const MSScanType ProductScanType = MSScanType.ProductIon;
+    private const MSScanType PrecursorScanType = MSScanType.PrecursorIon;
+    private const MSScanType NeutralGainScanType = MSScanType.NeutralGain;
+    private const MSScanType NeutralLossScanType = MSScanType.NeutralLoss;
 
-    private const ChromType ContributionChromType = (ChromType)10;
-    private const ChromType SelectedIonChromType = (ChromType)11;
+    private const ChromType ContributionChromType = ChromType.MultipleReaction;
+    private const ChromType SelectedIonChromType = ChromType.SelectedIonMonitoring;
 
-    private const DeviceType TofDeviceType = (DeviceType)5;
-    private const DeviceType UvDeviceTypeA = (DeviceType)14;
-    private const DeviceType AnalogDeviceTypeA = (DeviceType)15;
-    private const DeviceType AnalogDeviceTypeB = (DeviceType)16;
-    private const DeviceType UvDeviceTypeB = (DeviceType)82;
-    private const DeviceType UvDeviceTypeC = (DeviceType)99;
+    private const DeviceType TofDeviceType = DeviceType.TOF;
+    private const DeviceType UvDeviceTypeA = DeviceType.DiodeArrayDetector;
+    private const DeviceType AnalogDeviceTypeA = DeviceType.AnalogDigitalConverter;
+    private const DeviceType AnalogDeviceTypeB = DeviceType.ADCA;
+    private const DeviceType UvDeviceTypeB = DeviceType.VariableWavelengthDetector;
+    private const DeviceType UvDeviceTypeC = DeviceType.MultiWavelengthDetector;
 
-    private const StoredDataType SignalDataType = (StoredDataType)1;
+    private const StoredDataType SignalDataType = StoredDataType.Chromatograms;
 
     private string _analysisFileName;
     private IList<(int Index, IMSScanRecord ScanRecord, MSScanType ScanType, ScanRangeKey KeyScan)> _filteredScanRecords;
