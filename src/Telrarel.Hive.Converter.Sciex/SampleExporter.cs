@@ -22,7 +22,7 @@ internal sealed class SampleExporter : SampleProcessorBase
         {
             StringLookup.GetString(-1457184739)
         };
-        this.rd(fileWriter);
+        this.SetFileWriter(fileWriter);
         this.provider = new Clearcore2.Data.AnalystDataProvider.AnalystWiffDataProvider();
     }
 
@@ -36,12 +36,12 @@ internal sealed class SampleExporter : SampleProcessorBase
         this.experiments = value;
     }
 
-    public override void __n5af921f6259617320314baac(string path)
+    public override void WriteData(string path)
     {
-        this.qn = path;
-        ((AlroliaWriterBase)this.rc()).__n93663d32fa1862eee41085b9();
+        this._absolutePathToWiffFile = path;
+        ((AlroliaWriterBase)this.GetFileWriter()).__n93663d32fa1862eee41085b9();
         this.ExportSamples();
-        ((AlroliaWriterBase)this.rc()).__n2dead27ede28b1a5ccc22671();
+        ((AlroliaWriterBase)this.GetFileWriter()).__n2dead27ede28b1a5ccc22671();
     }
 
     public void ExportSamples()
@@ -56,9 +56,9 @@ internal sealed class SampleExporter : SampleProcessorBase
         {
             // Any failure to open the batch or read its sample names is wrapped in one error, with
             // the original exception kept as the cause.
-            this.batch = Clearcore2.Data.AnalystDataProvider.AnalystDataProviderFactory.CreateBatch(this.qn, this.provider);
+            this.batch = Clearcore2.Data.AnalystDataProvider.AnalystDataProviderFactory.CreateBatch(this._absolutePathToWiffFile, this.provider);
             string[] sampleNames = this.batch.GetSampleNames();
-            this.rc().__n741b343de79e85892ee7229b(sampleNames.Length);
+            this.GetFileWriter().__n741b343de79e85892ee7229b(sampleNames.Length);
             sampleCount = sampleNames.Length;
         }
         catch (Exception ex)
@@ -72,11 +72,11 @@ internal sealed class SampleExporter : SampleProcessorBase
         sampleWriter = null;
         for (sampleIndex = 0; sampleIndex < sampleCount; sampleIndex++)
         {
-            this.sm();
+            this.ThrowIfCanceled();
             // Sample numbers stay contiguous when samples are skipped. For example, if sample 2 of
             // 4 is skipped, sample 3 is written as number 2. The writer for a skipped sample is
             // requested again with the same number on the next pass.
-            sampleWriter = this.rc().__n3929d78d2df7bb7b5e45e7a1(sampleIndex + 1 - skippedCount);
+            sampleWriter = this.GetFileWriter().__n3929d78d2df7bb7b5e45e7a1(sampleIndex + 1 - skippedCount);
             try
             {
                 Clearcore2.Data.DataAccess.SampleData.Sample sample = this.batch.GetSample(sampleIndex);
@@ -91,7 +91,7 @@ internal sealed class SampleExporter : SampleProcessorBase
                     // is lowered by one for each skip, so the total matches the samples actually
                     // written.
                     skippedCount++;
-                    AlroliaFileWriter fileWriter = this.rc();
+                    AlroliaFileWriter fileWriter = this.GetFileWriter();
                     int count = fileWriter.__n4aaf8931a218a703d548af09();
                     fileWriter.__n741b343de79e85892ee7229b(count - 1);
                     continue;
@@ -143,18 +143,18 @@ internal sealed class SampleExporter : SampleProcessorBase
         else if (hasFailures)
         {
             string message = StringLookup.GetString(-1457183073) + string.Join<int>(StringLookup.GetString(-1457183105), failedSamples) + StringLookup.GetString(-1457183130);
-            this.sf().SendMessage(MessageStore.ALROLIA541001, message);
+            this.GetResult().SendMessage(MessageStore.ALROLIA541001, message);
         }
         if (skippedCount > 0)
         {
-            this.sf().SendMessage(MessageStore.ALROLIA041013, string.Format(StringLookup.GetString(-1457183189), skippedCount));
+            this.GetResult().SendMessage(MessageStore.ALROLIA041013, string.Format(StringLookup.GetString(-1457183189), skippedCount));
         }
     }
 
     public void WriteSample(AlroliaSampleWriter sampleWriter, Clearcore2.Data.DataAccess.SampleData.Sample sample)
     {
         // The experiment list and channel counts must be prepared before the sample writer is
-        // opened, since sn receives the writer only after they are set.
+        // opened, since DeclareDetectorCount receives the writer only after they are set.
         List<ValueTuple<Clearcore2.Data.DataAccess.SampleData.MSExperiment, int>> selectedExperiments = this.PrepareSample(sampleWriter, sample);
         sampleWriter.__n93663d32fa1862eee41085b9();
         this.WriteSampleMetadata(sampleWriter, sample);
@@ -242,7 +242,7 @@ internal sealed class SampleExporter : SampleProcessorBase
         List<ValueTuple<Clearcore2.Data.DataAccess.SampleData.MSExperiment, int>> selectedExperiments;
         this.CollectExperiments(sample, out selectedExperiments);
         this.CountDetectorChannels(sample);
-        this.sn(sampleWriter);
+        this.DeclareDetectorCount(sampleWriter);
         return selectedExperiments;
     }
 
@@ -264,7 +264,7 @@ internal sealed class SampleExporter : SampleProcessorBase
                     case ExperimentType.Product:
                     case ExperimentType.Precursor:
                     case ExperimentType.NeutralGainOrLoss:
-                        if (this.re())
+                        if (this.IsTargetExperiment())
                         {
                             this.GetExperiments().Add(experiment);
                             // The experiment is added to the list before its scans are collected,
@@ -275,7 +275,7 @@ internal sealed class SampleExporter : SampleProcessorBase
                         break;
                     case ExperimentType.SIM:
                     case ExperimentType.MRM:
-                        if (this.rg())
+                        if (this.IsQuanRequested())
                         {
                             this.WriteChromatograms(experiment, ref detectorIndex);
                         }
@@ -292,14 +292,14 @@ internal sealed class SampleExporter : SampleProcessorBase
         {
             this.WriteSpectra(scansByTime, scanCount, singlePrecursor, ref detectorIndex);
         }
-        else if (this.re() && this.sh() && this.rq() > 0)
+        else if (this.IsTargetExperiment() && this.IsMs1OnlyMode() && this.GetSpectrumDetectorCount() > 0)
         {
             // No spectra were produced, so the declared detector count is lowered by one. This
-            // happens when re() and sh() both return true and a spectrum detector was counted.
+            // happens when IsTargetExperiment() and IsMs1OnlyMode() both return true and a spectrum detector was counted.
             int count = sampleWriter.__nf4ee50908345f8425ebd652e();
             sampleWriter.__n32cb5d9184459823a3d1ca5a(count - 1);
         }
-        if (!this.ry())
+        if (!this.IsNeitherDadNorAnalogRequested())
         {
             this.WriteDetectorChannels(sample, ref detectorIndex);
         }
@@ -314,8 +314,8 @@ internal sealed class SampleExporter : SampleProcessorBase
     {
         SampleExporter.ExperimentSource source = new SampleExporter.ExperimentSource();
         source.Sample = sample;
-        this.rt(0);
-        this.rr(0);
+        this.SetChromatogramDetectorCount(0);
+        this.SetSpectrumDetectorCount(0);
         selectedExperiments = new List<ValueTuple<Clearcore2.Data.DataAccess.SampleData.MSExperiment, int>>();
         if (source.Sample.HasMassSpectrometerData)
         {
@@ -335,26 +335,26 @@ internal sealed class SampleExporter : SampleProcessorBase
                     case ExperimentType.NeutralGainOrLoss:
                         // Only profile spectra are selected. Other spectrum types of these
                         // experiment types are ignored.
-                        if (spectrumType == SpectrumType.Profile && this.re())
+                        if (spectrumType == SpectrumType.Profile && this.IsTargetExperiment())
                         {
                             hasSpectra = true;
                             selectedExperiments.Add(entry);
                         }
                         break;
                     case ExperimentType.SIM:
-                        if (this.rg() && this.rm())
+                        if (this.IsQuanRequested() && this.IsSimRequested())
                         {
                             // Every SIM or MRM mass range becomes its own chromatogram detector,
                             // so the count grows by the number of ranges, not by the number of
                             // experiments. A null range list counts as zero.
-                            this.rt(this.rs() + rangeCount);
+                            this.SetChromatogramDetectorCount(this.GetChromatogramDetectorCount() + rangeCount);
                             selectedExperiments.Add(entry);
                         }
                         break;
                     case ExperimentType.MRM:
-                        if (this.rg() && this.ro())
+                        if (this.IsQuanRequested() && this.IsSrmRequested())
                         {
-                            this.rt(this.rs() + rangeCount);
+                            this.SetChromatogramDetectorCount(this.GetChromatogramDetectorCount() + rangeCount);
                             selectedExperiments.Add(entry);
                         }
                         break;
@@ -364,8 +364,8 @@ internal sealed class SampleExporter : SampleProcessorBase
             {
                 // All selected spectra share one detector, so the count grows by one no matter how
                 // many experiments contribute.
-                int spectrumDetectors = this.rq();
-                this.rr(spectrumDetectors + 1);
+                int spectrumDetectors = this.GetSpectrumDetectorCount();
+                this.SetSpectrumDetectorCount(spectrumDetectors + 1);
             }
         }
     }
@@ -390,23 +390,23 @@ internal sealed class SampleExporter : SampleProcessorBase
     }
 
     /// <summary>
-    /// When ry() returns true, nothing here is reset and the existing values remain.
+    /// When IsNeitherDadNorAnalogRequested() returns true, nothing here is reset and the existing values remain.
     /// </summary>
     private void CountDetectorChannels(Clearcore2.Data.DataAccess.SampleData.Sample sample)
     {
-        if (this.ry())
+        if (this.IsNeitherDadNorAnalogRequested())
         {
             return;
         }
-        this.rx(0);
-        if (sample.HasDADData && this.ri())
+        this.SetAnalogChannelCount(0);
+        if (sample.HasDADData && this.IsDadRequested())
         {
-            this.rv(1);
+            this.SetDadChannelCount(1);
         }
-        if (sample.HasADCData && this.rk())
+        if (sample.HasADCData && this.IsAnalogRequested())
         {
             // Analog channels add their full channel count. The DAD data is limited to one.
-            this.rx(this.rw() + sample.ADCSample.ChannelCount);
+            this.SetAnalogChannelCount(this.GetAnalogChannelCount() + sample.ADCSample.ChannelCount);
         }
     }
 
@@ -419,7 +419,7 @@ internal sealed class SampleExporter : SampleProcessorBase
         for (int scanIndex = 0; scanIndex < experiment.Details.NumberOfScans; scanIndex++)
         {
             MassSpectrumInfo info = experiment.GetMassSpectrumInfo(scanIndex);
-            if (this.sh() && info.MSLevel > 1)
+            if (this.IsMs1OnlyMode() && info.MSLevel > 1)
             {
                 // A scan that is not recorded must be taken off scanCount. Otherwise the declared
                 // spectrum count and the batch arithmetic in WriteSpectra would exceed the number
@@ -458,7 +458,7 @@ internal sealed class SampleExporter : SampleProcessorBase
     {
         SampleExporter.ParallelState state = new SampleExporter.ParallelState();
         state.Owner = this;
-        AlroliaFileWriter fileWriter = this.rc();
+        AlroliaFileWriter fileWriter = this.GetFileWriter();
         detectorIndex++;
         AlroliaDetectorWriter detectorWriter = fileWriter.__n054c6a3c7d05a0df484966c8(detectorIndex);
         detectorWriter.__n93663d32fa1862eee41085b9();
@@ -620,9 +620,9 @@ internal sealed class SampleExporter : SampleProcessorBase
         }
         spectrumWriter.__n020a6e516c6b4f1cd3439a54();
         // The centroided arrays are always written. The calibrated data below is added only when
-        // sg() returns true and the result was centroided here.
+        // IsProfileOutputEnabled() returns true and the result was centroided here.
         spectrumWriter.__nb6b19b8db23028b1f3794b5c(result.GetXValues(), result.GetYValues(), false);
-        if (this.sg() && result.IsCentroid())
+        if (this.IsProfileOutputEnabled() && result.IsCentroid())
         {
             // A result is marked calibrated only when sparse TOF arrays were built. The three
             // calibration constants are written alongside those arrays.
@@ -653,9 +653,9 @@ internal sealed class SampleExporter : SampleProcessorBase
         {
             if (details.SpectrumType == SpectrumType.Mrm)
             {
-                if (this.ro())
+                if (this.IsSrmRequested())
                 {
-                    AlroliaFileWriter fileWriter = this.rc();
+                    AlroliaFileWriter fileWriter = this.GetFileWriter();
                     detectorIndex++;
                     mrmWriter = fileWriter.__nf06f635439c168f2f614a9ee(detectorIndex);
                     mrmWriter.__n93663d32fa1862eee41085b9();
@@ -687,9 +687,9 @@ internal sealed class SampleExporter : SampleProcessorBase
             }
             else if (details.SpectrumType == SpectrumType.Sim)
             {
-                if (this.rm())
+                if (this.IsSimRequested())
                 {
-                    AlroliaFileWriter fileWriter = this.rc();
+                    AlroliaFileWriter fileWriter = this.GetFileWriter();
                     detectorIndex++;
                     simWriter = fileWriter.__nf06f635439c168f2f614a9ee(detectorIndex);
                     simWriter.__n93663d32fa1862eee41085b9();
@@ -723,9 +723,9 @@ internal sealed class SampleExporter : SampleProcessorBase
         ADCChromatogram adcData;
         AlroliaChromatogramWriter channelWriter;
         AlroliaDetectorWriter dadWriter;
-        if (this.sb())
+        if (this.HasDadChannels())
         {
-            AlroliaFileWriter fileWriter = this.rc();
+            AlroliaFileWriter fileWriter = this.GetFileWriter();
             detectorIndex++;
             dadWriter = fileWriter.__n054c6a3c7d05a0df484966c8(detectorIndex);
             dadWriter.__n93663d32fa1862eee41085b9();
@@ -750,10 +750,10 @@ internal sealed class SampleExporter : SampleProcessorBase
             }
             dadWriter.__n2dead27ede28b1a5ccc22671();
         }
-        if (this.sc())
+        if (this.HasAnalogChannels())
         {
-            // The loop runs up to rw(), not up to the sample's own channel count.
-            for (int channelIndex = 0; channelIndex < this.rw(); channelIndex++)
+            // The loop runs up to GetAnalogChannelCount(), not up to the sample's own channel count.
+            for (int channelIndex = 0; channelIndex < this.GetAnalogChannelCount(); channelIndex++)
             {
                 // A channel that fails is reported by its 1-based number, and the next channel is
                 // still tried.
@@ -761,7 +761,7 @@ internal sealed class SampleExporter : SampleProcessorBase
                 {
                     adcData = sample.ADCSample.GetADCData(channelIndex);
                     string channelName = sample.ADCSample.GetChannelNameAt(channelIndex);
-                    AlroliaFileWriter fileWriter = this.rc();
+                    AlroliaFileWriter fileWriter = this.GetFileWriter();
                     detectorIndex++;
                     channelWriter = fileWriter.__nf06f635439c168f2f614a9ee(detectorIndex);
                     channelWriter.__n93663d32fa1862eee41085b9();
@@ -802,13 +802,13 @@ internal sealed class SampleExporter : SampleProcessorBase
                     catch (Exception dataException)
                     {
                         string dataMessage = (StringLookup.GetString(-1457183591) + name + StringLookup.GetString(-1457183627)) + dataException.Message + StringLookup.GetString(-1457176865);
-                        this.sf().SendMessage(MessageStore.ALROLIA541002, dataMessage);
+                        this.GetResult().SendMessage(MessageStore.ALROLIA541002, dataMessage);
                     }
                 }
                 catch (Exception channelException)
                 {
                     string channelMessage = string.Format(StringLookup.GetString(-1457183703), (channelIndex + 1), channelException.Message);
-                    this.sf().SendMessage(MessageStore.ALROLIA541002, channelMessage);
+                    this.GetResult().SendMessage(MessageStore.ALROLIA541002, channelMessage);
                 }
             }
         }
@@ -876,9 +876,9 @@ internal sealed class SampleExporter : SampleProcessorBase
 
     protected override void Dispose(bool disposing)
     {
-        // When rb is true, Dispose returns at once, so the provider is not closed a second time
+        // When _disposed is true, Dispose returns at once, so the provider is not closed a second time
         // and the base class is not disposed again.
-        if (this.rb)
+        if (this._disposed)
         {
             return;
         }
@@ -988,7 +988,7 @@ internal sealed class SampleExporter : SampleProcessorBase
                     arrays = processor.GetResultArrays();
                     result.SetXValues(arrays.Item1);
                     result.SetYValues(arrays.Item2);
-                    if (this.State.Owner.sg())
+                    if (this.State.Owner.IsProfileOutputEnabled())
                     {
                         calibration = result.GetSpectrum().Info.Calibration as DefaultTofCalibration;
                         if (calibration != null)

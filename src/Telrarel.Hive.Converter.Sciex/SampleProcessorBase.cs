@@ -2,7 +2,7 @@ using System;
 using Telrarel.ALROLIA.Common;
 
 /// <summary>
-/// Base of the WIFF reader: holds the file writer (rd/rc), the source path (qn), the detector counts of the
+/// Base of the WIFF reader: holds the file writer, the source path, the detector counts of the
 /// sample being prepared and answers the option questions the reader asks.
 /// </summary>
 internal abstract class SampleProcessorBase : IDisposable
@@ -16,53 +16,53 @@ internal abstract class SampleProcessorBase : IDisposable
     /// <summary>
     /// The absolute path of the .wiff file being read.
     /// </summary>
-    protected string qn;
+    protected string _absolutePathToWiffFile;
 
     /// <summary>
     /// True once the reader has been disposed.
     /// </summary>
-    protected bool rb;
+    protected bool _disposed;
 
     /// <summary>
     /// Reads the file at path and writes all its samples.
     /// </summary>
-    public abstract void __n5af921f6259617320314baac(string path);
+    public abstract void WriteData(string path);
 
-    internal void rd(AlroliaFileWriter fileWriter) => _fileWriter = fileWriter;
-    internal AlroliaFileWriter rc() => _fileWriter;
-    internal AlroliaConversionResultDetail sf() => _fileWriter.GetResult();
-    internal void sm() => _fileWriter.ThrowIfCanceled();
+    internal void SetFileWriter(AlroliaFileWriter fileWriter) => _fileWriter = fileWriter;
+    internal AlroliaFileWriter GetFileWriter() => _fileWriter;
+    internal AlroliaConversionResultDetail GetResult() => _fileWriter.GetResult();
+    internal void ThrowIfCanceled() => _fileWriter.ThrowIfCanceled();
 
     private RawDataConversionOptionsAbs Options => _fileWriter.GetOptions();
     private bool Wants(AlroliaAnalysisTypes type) => (Options.DesiredAnalysisType & type) != 0;
 
     /// <summary>MS (qualitative) spectra are read.</summary>
-    internal bool re() => Wants(AlroliaAnalysisTypes.Qual);
+    internal bool IsTargetExperiment() => Wants(AlroliaAnalysisTypes.Qual);
     /// <summary>SIM/MRM chromatograms (quantitative analyses) are read.</summary>
-    internal bool rg() => Wants(AlroliaAnalysisTypes.Quan);
-    internal bool ri() => Wants(AlroliaAnalysisTypes.DAD);
-    internal bool rk() => Wants(AlroliaAnalysisTypes.Analog);
-    internal bool rm() => (Options.DesiredQuanAnalysisType & AlroliaQuanAnalysisTypes.SIM) != 0;
-    internal bool ro() => (Options.DesiredQuanAnalysisType & AlroliaQuanAnalysisTypes.SRM) != 0;
+    internal bool IsQuanRequested() => Wants(AlroliaAnalysisTypes.Quan);
+    internal bool IsDadRequested() => Wants(AlroliaAnalysisTypes.DAD);
+    internal bool IsAnalogRequested() => Wants(AlroliaAnalysisTypes.Analog);
+    internal bool IsSimRequested() => (Options.DesiredQuanAnalysisType & AlroliaQuanAnalysisTypes.SIM) != 0;
+    internal bool IsSrmRequested() => (Options.DesiredQuanAnalysisType & AlroliaQuanAnalysisTypes.SRM) != 0;
     /// <summary>Neither DAD nor analog channels are asked for.</summary>
-    internal bool ry() => !ri() && !rk();
-    internal bool sb() => _dadChannels > 0;
-    internal bool sc() => _analogChannels > 0;
-    internal bool sg() => Options.KeepProfileSpectra;
-    internal bool sh() => Options.KeepOnlyMs1Spectra;
+    internal bool IsNeitherDadNorAnalogRequested() => !IsDadRequested() && !IsAnalogRequested();
+    internal bool HasDadChannels() => _dadChannels > 0;
+    internal bool HasAnalogChannels() => _analogChannels > 0;
+    internal bool IsProfileOutputEnabled() => Options.KeepProfileSpectra;
+    internal bool IsMs1OnlyMode() => Options.KeepOnlyMs1Spectra;
 
-    internal int rq() => _spectrumDetectors;
-    internal void rr(int count) => _spectrumDetectors = count;
-    internal int rs() => _chromatogramDetectors;
-    internal void rt(int count) => _chromatogramDetectors = count;
-    internal void rv(int count) => _dadChannels = count;
-    internal int rw() => _analogChannels;
-    internal void rx(int count) => _analogChannels = count;
+    internal int GetSpectrumDetectorCount() => _spectrumDetectors;
+    internal void SetSpectrumDetectorCount(int count) => _spectrumDetectors = count;
+    internal int GetChromatogramDetectorCount() => _chromatogramDetectors;
+    internal void SetChromatogramDetectorCount(int count) => _chromatogramDetectors = count;
+    internal void SetDadChannelCount(int count) => _dadChannels = count;
+    internal int GetAnalogChannelCount() => _analogChannels;
+    internal void SetAnalogChannelCount(int count) => _analogChannels = count;
 
     /// <summary>
     /// Declares the detectors counted for the sample on its writer.
     /// </summary>
-    internal void sn(AlroliaSampleWriter sampleWriter) => sampleWriter.__n32cb5d9184459823a3d1ca5a(_spectrumDetectors + _chromatogramDetectors + _dadChannels + _analogChannels);
+    internal void DeclareDetectorCount(AlroliaSampleWriter sampleWriter) => sampleWriter.__n32cb5d9184459823a3d1ca5a(_spectrumDetectors + _chromatogramDetectors + _dadChannels + _analogChannels);
 
     public void Dispose()
     {
@@ -70,5 +70,5 @@ internal abstract class SampleProcessorBase : IDisposable
         GC.SuppressFinalize(this);
     }
 
-    protected virtual void Dispose(bool disposing) => rb = true;
+    protected virtual void Dispose(bool disposing) => _disposed = true;
 }

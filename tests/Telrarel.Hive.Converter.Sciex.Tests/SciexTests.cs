@@ -64,7 +64,7 @@ public class SciexTests
     }
 
     // The step of the .wiff job that runs behind the hidden strings: the DAD channel of a sample. The exporter is
-    // set up as its constructor does after the licence-key lookup (rd with the file writer); it writes the DAD
+    // set up as its constructor does after the licence-key lookup (SetFileWriter with the file writer); it writes the DAD
     // spectra of the open sample as one DAD function.
     [Fact]
     public void WiffDadChannelIsWrittenAsDadSpectra()
@@ -77,8 +77,8 @@ public class SciexTests
         {
             var fileWriter = new HmdRawDataWriter(writer);
             var exporter = (SampleExporter)RuntimeHelpers.GetUninitializedObject(typeof(SampleExporter));
-            exporter.rd(fileWriter);
-            exporter.rv(1);
+            exporter.SetFileWriter(fileWriter);
+            exporter.SetDadChannelCount(1);
             AlroliaSampleWriter sampleWriter = fileWriter.__n3929d78d2df7bb7b5e45e7a1(1);
             sampleWriter.__n93663d32fa1862eee41085b9();
             sampleWriter.__n020a6e516c6b4f1cd3439a54();

@@ -40,7 +40,7 @@ namespace Telrarel.Hive.Converter
             {
                 using (var reader = new SampleExporter(new HmdRawDataWriter(writer)))
                 {
-                    reader.__n5af921f6259617320314baac(src);
+                    reader.WriteData(src);
                 }
             }
 
