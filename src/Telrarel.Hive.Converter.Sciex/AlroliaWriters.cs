@@ -80,12 +80,12 @@ internal abstract class AlroliaSampleWriter : AlroliaWriterBase, ISampleWriter, 
 internal abstract class AlroliaDetectorWriter : AlroliaWriterBase, IExperimentWriter
 {
     public abstract void SetDetectorType(AlroliaDetectorTypes detectorType);
-    public abstract void SetSampleRateMs(uint value);
+    public abstract void SetSpectrumCount(uint value);
     public abstract void SetOutputTag(string value);
     public abstract ISpectrumWriter BeginCycle(uint cycleIndex);
 
     internal void __n83c411b5785005c9b4b6d17d(AlroliaDetectorTypes detectorType) => SetDetectorType(detectorType);
-    internal void __n97ad56ca5cb448c67c1976dd(uint spectrumCount) => SetSampleRateMs(spectrumCount);
+    internal void __n97ad56ca5cb448c67c1976dd(uint spectrumCount) => SetSpectrumCount(spectrumCount);
     internal void __nb2497e6c4e350926d129c4ba(string tag) => SetOutputTag(tag);
     internal AlroliaSpectrumWriter __ne5b373179915477edae8c80c(uint spectrumNumber) => (AlroliaSpectrumWriter)BeginCycle(spectrumNumber);
 }

@@ -119,7 +119,7 @@ internal sealed class HmdRawDataWriter : AlroliaFileWriter, IRawDataWriter
         public override void EndExperiment() { }
         public override void FlushRecordCache() { }
         public override void SetDetectorType(AlroliaDetectorTypes detectorType) => _analysisType = detectorType == AlroliaDetectorTypes.DAD ? AlroliaAnalysisTypes.DAD : AlroliaAnalysisTypes.Qual;
-        public override void SetSampleRateMs(uint value) { }
+        public override void SetSpectrumCount(uint value) { }
         public override void SetOutputTag(string value) => _outputTag = value;
         public override ISpectrumWriter BeginCycle(uint cycleIndex) => new SpectrumRecord(_owner, _outputTag, _analysisType);
     }

@@ -39,7 +39,7 @@ internal interface IMetadataWriter
 internal interface IExperimentWriter : IWriteSession, IRecordWriter
 {
     void SetDetectorType(AlroliaDetectorTypes detectorType);
-    void SetSampleRateMs(uint value);
+    void SetSpectrumCount(uint value);
     void SetOutputTag(string value);
     ISpectrumWriter BeginCycle(uint cycleIndex);
 }

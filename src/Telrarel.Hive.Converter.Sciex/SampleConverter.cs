@@ -335,9 +335,9 @@ internal sealed class SampleConverter : DataWriterBase
         IExperimentWriter experimentWriter = dataWriter.CreateExperimentWriter(chromatogramIndex);
         experimentWriter.BeginExperiment();
         experimentWriter.SetDetectorType(AlroliaDetectorTypes.MS);
-        // The spectrum count is passed as the sample rate; the writer derives its progress
+        // The spectrum count is passed on; the writer derives its progress
         // interval from it.
-        experimentWriter.SetSampleRateMs(spectrumCount);
+        experimentWriter.SetSpectrumCount(spectrumCount);
         if (mergeTotalIonChromatogram)
         {
             experimentWriter.SetOutputTag("MergedTic");

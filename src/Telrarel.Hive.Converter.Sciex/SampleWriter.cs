@@ -8,7 +8,7 @@ internal sealed class SampleWriter : SpectrumWriterBase, IExperimentWriter, IRec
     #region フィールド
 
     /// <summary> Spectrumの総数</summary>
-    private uint _sampleRateMs;
+    private uint _spectrumCount;
 
     /// <summary> 出力に付けるタグ</summary>
     private string _outputTag;
@@ -37,14 +37,14 @@ internal sealed class SampleWriter : SpectrumWriterBase, IExperimentWriter, IRec
         _outputTag = value;
     }
 
-    public uint GetSampleRateMs()
+    public uint GetSpectrumCount()
     {
-        return _sampleRateMs;
+        return _spectrumCount;
     }
 
-    public void SetSampleRateMs(uint value)
+    public void SetSpectrumCount(uint value)
     {
-        _sampleRateMs = value;
+        _spectrumCount = value;
         // Progress is reported every value/1000 cycles; for example, 25000 spectra report every 25
         // cycles.
         _reportInterval = value / 1000u;
@@ -61,13 +61,13 @@ internal sealed class SampleWriter : SpectrumWriterBase, IExperimentWriter, IRec
         GetProgressReporter().SetCycleIndex(cycleIndex);
         // Below 1000 the interval would be 0 and the modulo would divide by zero, so every cycle
         // is reported instead.
-        if (GetSampleRateMs() < 1000u)
+        if (GetSpectrumCount() < 1000u)
         {
-            _context.GetProgress().ReportCycle(GetExperimentNumber(), GetSampleRateMs(), cycleIndex, GetDetectorType() == AlroliaDetectorTypes.MS);
+            _context.GetProgress().ReportCycle(GetExperimentNumber(), GetSpectrumCount(), cycleIndex, GetDetectorType() == AlroliaDetectorTypes.MS);
         }
         else if (cycleIndex % _reportInterval == 0u)
         {
-            _context.GetProgress().ReportCycle(GetExperimentNumber(), GetSampleRateMs(), cycleIndex, GetDetectorType() == AlroliaDetectorTypes.MS);
+            _context.GetProgress().ReportCycle(GetExperimentNumber(), GetSpectrumCount(), cycleIndex, GetDetectorType() == AlroliaDetectorTypes.MS);
         }
         return GetProgressReporter();
     }
