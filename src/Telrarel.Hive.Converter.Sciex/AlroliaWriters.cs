@@ -33,10 +33,6 @@ internal abstract class AlroliaWriterBase : IWriteSession, IRecordWriter
     public abstract void BeginExperiment();
     public abstract void EndExperiment();
     public abstract void FlushRecordCache();
-
-    internal void __n93663d32fa1862eee41085b9() => BeginExperiment();
-    internal void __n2dead27ede28b1a5ccc22671() => EndExperiment();
-    internal void __n020a6e516c6b4f1cd3439a54() => FlushRecordCache();
 }
 
 /// <summary>
@@ -54,11 +50,9 @@ internal abstract class AlroliaFileWriter : AlroliaWriterBase
     public abstract IExperimentWriter CreateExperimentWriter(int chromatogramIndex);
     public abstract IDetectorWriter CreateDetectorWriter(int chromatogramIndex);
 
-    internal void __n741b343de79e85892ee7229b(int sampleCount) => SetProgressBarMaxValue(sampleCount);
-    internal int __n4aaf8931a218a703d548af09() => GetProgressBarMaxValue();
-    internal AlroliaSampleWriter __n3929d78d2df7bb7b5e45e7a1(int sampleNumber) => (AlroliaSampleWriter)CreateAppendSampleSpotInformationRecord(sampleNumber);
-    internal AlroliaDetectorWriter __n054c6a3c7d05a0df484966c8(int detectorIndex) => (AlroliaDetectorWriter)CreateExperimentWriter(detectorIndex);
-    internal AlroliaChromatogramWriter __nf06f635439c168f2f614a9ee(int detectorIndex) => (AlroliaChromatogramWriter)CreateDetectorWriter(detectorIndex);
+    internal AlroliaSampleWriter CreateSampleWriter(int sampleNumber) => (AlroliaSampleWriter)CreateAppendSampleSpotInformationRecord(sampleNumber);
+    internal AlroliaDetectorWriter CreateSpectrumDetectorWriter(int detectorIndex) => (AlroliaDetectorWriter)CreateExperimentWriter(detectorIndex);
+    internal AlroliaChromatogramWriter CreateChromatogramWriter(int detectorIndex) => (AlroliaChromatogramWriter)CreateDetectorWriter(detectorIndex);
 }
 
 /// <summary>
@@ -70,8 +64,8 @@ internal abstract class AlroliaSampleWriter : AlroliaWriterBase, ISampleWriter, 
 
     public abstract void SetProperty(string key, object value);
 
-    internal int __nf4ee50908345f8425ebd652e() => _detectorCount;
-    internal void __n32cb5d9184459823a3d1ca5a(int detectorCount) => _detectorCount = detectorCount;
+    internal int GetDetectorCount() => _detectorCount;
+    internal void SetDetectorCount(int detectorCount) => _detectorCount = detectorCount;
 }
 
 /// <summary>
@@ -84,10 +78,7 @@ internal abstract class AlroliaDetectorWriter : AlroliaWriterBase, IExperimentWr
     public abstract void SetOutputTag(string value);
     public abstract ISpectrumWriter BeginCycle(uint cycleIndex);
 
-    internal void __n83c411b5785005c9b4b6d17d(AlroliaDetectorTypes detectorType) => SetDetectorType(detectorType);
-    internal void __n97ad56ca5cb448c67c1976dd(uint spectrumCount) => SetSpectrumCount(spectrumCount);
-    internal void __nb2497e6c4e350926d129c4ba(string tag) => SetOutputTag(tag);
-    internal AlroliaSpectrumWriter __ne5b373179915477edae8c80c(uint spectrumNumber) => (AlroliaSpectrumWriter)BeginCycle(spectrumNumber);
+    internal AlroliaSpectrumWriter BeginSpectrum(uint spectrumNumber) => (AlroliaSpectrumWriter)BeginCycle(spectrumNumber);
 }
 
 /// <summary>
@@ -110,29 +101,25 @@ internal abstract class AlroliaSpectrumWriter : AlroliaWriterBase, ISpectrumWrit
     public abstract void WriteSpectrumData(double[] xValues, double[] yValues, bool isProfile);
     public abstract void WriteProfileData(double[] xValues, double[] yValues);
 
-    internal void __n235c8df96fa90bb34db9a6f4(uint? scanNumber) => ScanNumber = scanNumber;
-    internal void __naf74f9531bc9a36bb711559d(AlroliaValueRange<double> massRange) => MassRange = massRange;
-    internal void __nf4f04cc66c2c36dbd892ad8e(AlroliaPolarityTypes polarity) => SetPolarity(polarity);
-    internal void __n8c8aaba861aa6433a5da7ca4(AlroliaValueRange<double> window) => SetIsolationWindow(window);
-    internal void __nb6b19b8db23028b1f3794b5c(double[] xValues, double[] yValues, bool isProfile) => WriteSpectrumData(xValues, yValues, isProfile);
-    internal void __n5ca48a9d0c48ac3c27d3ec48(double[] xValues, double[] yValues) => WriteProfileData(xValues, yValues);
+    internal void SetScanNumber(uint? scanNumber) => ScanNumber = scanNumber;
+    internal void SetMassRange(AlroliaValueRange<double> massRange) => MassRange = massRange;
 
-    internal void __n2ed70ab378f0a7e134a2afc6(double? collisionEnergy)
+    internal void SetCollisionEnergy(double? collisionEnergy)
     {
         if (collisionEnergy.HasValue) SetCollisionEnergy(collisionEnergy.Value);
     }
 
-    internal void __n609cfb96720337ca982517de(double? retentionTime)
+    internal void SetRetentionTime(double? retentionTime)
     {
         if (retentionTime.HasValue) SetRetentionTime(retentionTime.Value);
     }
 
-    internal void __n8bf53d734634f8cc373beb70(ushort? msLevel)
+    internal void SetMsLevel(ushort? msLevel)
     {
         if (msLevel.HasValue) SetMsLevel(msLevel.Value);
     }
 
-    internal void __nfa119619a53c21fce528361b(double? precursorMz)
+    internal void SetPrecursorMz(double? precursorMz)
     {
         if (precursorMz.HasValue) SetPrecursorMz(precursorMz.Value);
     }
@@ -140,7 +127,7 @@ internal abstract class AlroliaSpectrumWriter : AlroliaWriterBase, ISpectrumWrit
     /// <summary>
     /// The spectrum was centroided by the reader.
     /// </summary>
-    internal void __naf235401f3ef3649a819597e(bool? centroided)
+    internal void SetCentroided(bool? centroided)
     {
         if (centroided.HasValue) SetIsProfile(!centroided.Value);
     }
@@ -149,7 +136,7 @@ internal abstract class AlroliaSpectrumWriter : AlroliaWriterBase, ISpectrumWrit
     /// Profile data as flight-time index steps (each from the previous kept index) and intensities; the TOF
     /// calibration (A, T0, time resolution) inverts CentroidProcessor's index: m/z = ((index * resolution - T0) * A)^2.
     /// </summary>
-    internal void __n7d370caa4b98e7a9df4bdec0(int[] timeDeltas, double[] intensities, double[] calibration, byte kind)
+    internal void WriteTofProfileData(int[] timeDeltas, double[] intensities, double[] calibration, byte kind)
     {
         double[] masses = new double[timeDeltas.Length];
         long index = 0;
@@ -176,8 +163,5 @@ internal abstract class AlroliaChromatogramWriter : AlroliaWriterBase, IDetector
     public abstract void SetQuanAnalysisType(AlroliaQuanAnalysisTypes quanAnalysisType);
     public abstract void WriteChromatogramData(double[] times, double[] intensities);
 
-    internal void __n83c411b5785005c9b4b6d17d(AlroliaDetectorTypes detectorType) => SetDetectorType(detectorType);
-    internal void __n52f3f396563888e32f698920(AlroliaQuanAnalysisTypes quanAnalysisType) => SetQuanAnalysisType(quanAnalysisType);
-    internal void __n4fa881b8cbbd9477d2894a0d(AlroliaValueRange<double> timeRange) => TimeRange = timeRange;
-    internal void __nbe76bb8026151c24474cbb76(double[] times, double[] intensities) => WriteChromatogramData(times, intensities);
+    internal void SetTimeRange(AlroliaValueRange<double> timeRange) => TimeRange = timeRange;
 }

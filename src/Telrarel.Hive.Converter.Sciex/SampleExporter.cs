@@ -39,9 +39,9 @@ internal sealed class SampleExporter : SampleProcessorBase
     public override void WriteData(string path)
     {
         this._absolutePathToWiffFile = path;
-        ((AlroliaWriterBase)this.GetFileWriter()).__n93663d32fa1862eee41085b9();
+        this.GetFileWriter().BeginExperiment();
         this.ExportSamples();
-        ((AlroliaWriterBase)this.GetFileWriter()).__n2dead27ede28b1a5ccc22671();
+        this.GetFileWriter().EndExperiment();
     }
 
     public void ExportSamples()
@@ -58,7 +58,7 @@ internal sealed class SampleExporter : SampleProcessorBase
             // the original exception kept as the cause.
             this.batch = Clearcore2.Data.AnalystDataProvider.AnalystDataProviderFactory.CreateBatch(this._absolutePathToWiffFile, this.provider);
             string[] sampleNames = this.batch.GetSampleNames();
-            this.GetFileWriter().__n741b343de79e85892ee7229b(sampleNames.Length);
+            this.GetFileWriter().SetProgressBarMaxValue(sampleNames.Length);
             sampleCount = sampleNames.Length;
         }
         catch (Exception ex)
@@ -76,7 +76,7 @@ internal sealed class SampleExporter : SampleProcessorBase
             // Sample numbers stay contiguous when samples are skipped. For example, if sample 2 of
             // 4 is skipped, sample 3 is written as number 2. The writer for a skipped sample is
             // requested again with the same number on the next pass.
-            sampleWriter = this.GetFileWriter().__n3929d78d2df7bb7b5e45e7a1(sampleIndex + 1 - skippedCount);
+            sampleWriter = this.GetFileWriter().CreateSampleWriter(sampleIndex + 1 - skippedCount);
             try
             {
                 Clearcore2.Data.DataAccess.SampleData.Sample sample = this.batch.GetSample(sampleIndex);
@@ -92,8 +92,8 @@ internal sealed class SampleExporter : SampleProcessorBase
                     // written.
                     skippedCount++;
                     AlroliaFileWriter fileWriter = this.GetFileWriter();
-                    int count = fileWriter.__n4aaf8931a218a703d548af09();
-                    fileWriter.__n741b343de79e85892ee7229b(count - 1);
+                    int count = fileWriter.GetProgressBarMaxValue();
+                    fileWriter.SetProgressBarMaxValue(count - 1);
                     continue;
                 }
                 else
@@ -156,10 +156,10 @@ internal sealed class SampleExporter : SampleProcessorBase
         // The experiment list and channel counts must be prepared before the sample writer is
         // opened, since DeclareDetectorCount receives the writer only after they are set.
         List<ValueTuple<Clearcore2.Data.DataAccess.SampleData.MSExperiment, int>> selectedExperiments = this.PrepareSample(sampleWriter, sample);
-        sampleWriter.__n93663d32fa1862eee41085b9();
+        sampleWriter.BeginExperiment();
         this.WriteSampleMetadata(sampleWriter, sample);
         this.WriteSampleData(sampleWriter, sample, selectedExperiments);
-        sampleWriter.__n2dead27ede28b1a5ccc22671();
+        sampleWriter.EndExperiment();
     }
 
     private void WriteSampleMetadata(AlroliaSampleWriter sampleWriter, Clearcore2.Data.DataAccess.SampleData.Sample sample)
@@ -231,7 +231,7 @@ internal sealed class SampleExporter : SampleProcessorBase
         {
             MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457182890) + details.GetCustomFieldName(fieldIndex), details.GetCustomFieldValue(fieldIndex));
         }
-        sampleWriter.__n020a6e516c6b4f1cd3439a54();
+        sampleWriter.FlushRecordCache();
     }
 
     private List<ValueTuple<Clearcore2.Data.DataAccess.SampleData.MSExperiment, int>> PrepareSample(AlroliaSampleWriter sampleWriter, Clearcore2.Data.DataAccess.SampleData.Sample sample)
@@ -296,8 +296,8 @@ internal sealed class SampleExporter : SampleProcessorBase
         {
             // No spectra were produced, so the declared detector count is lowered by one. This
             // happens when IsTargetExperiment() and IsMs1OnlyMode() both return true and a spectrum detector was counted.
-            int count = sampleWriter.__nf4ee50908345f8425ebd652e();
-            sampleWriter.__n32cb5d9184459823a3d1ca5a(count - 1);
+            int count = sampleWriter.GetDetectorCount();
+            sampleWriter.SetDetectorCount(count - 1);
         }
         if (!this.IsNeitherDadNorAnalogRequested())
         {
@@ -460,15 +460,15 @@ internal sealed class SampleExporter : SampleProcessorBase
         state.Owner = this;
         AlroliaFileWriter fileWriter = this.GetFileWriter();
         detectorIndex++;
-        AlroliaDetectorWriter detectorWriter = fileWriter.__n054c6a3c7d05a0df484966c8(detectorIndex);
-        detectorWriter.__n93663d32fa1862eee41085b9();
-        detectorWriter.__n83c411b5785005c9b4b6d17d(AlroliaDetectorTypes.MS);
-        detectorWriter.__n97ad56ca5cb448c67c1976dd(scanCount);
+        AlroliaDetectorWriter detectorWriter = fileWriter.CreateSpectrumDetectorWriter(detectorIndex);
+        detectorWriter.BeginExperiment();
+        detectorWriter.SetDetectorType(AlroliaDetectorTypes.MS);
+        detectorWriter.SetSpectrumCount(scanCount);
         if (singlePrecursor)
         {
-            detectorWriter.__nb2497e6c4e350926d129c4ba(StringLookup.GetString(-1457182964));
+            detectorWriter.SetOutputTag(StringLookup.GetString(-1457182964));
         }
-        detectorWriter.__n020a6e516c6b4f1cd3439a54();
+        detectorWriter.FlushRecordCache();
         uint spectrumNumber = 0u;
         int batchSize = 100;
         // This is a ceiling division. For example, 250 scans make 2 full batches plus a remainder
@@ -516,32 +516,32 @@ internal sealed class SampleExporter : SampleProcessorBase
             for (int resultIndex = 0; resultIndex < count; resultIndex++)
             {
                 spectrumNumber++;
-                AlroliaSpectrumWriter spectrumWriter = detectorWriter.__ne5b373179915477edae8c80c(spectrumNumber);
-                spectrumWriter.__n93663d32fa1862eee41085b9();
+                AlroliaSpectrumWriter spectrumWriter = detectorWriter.BeginSpectrum(spectrumNumber);
+                spectrumWriter.BeginExperiment();
                 this.WriteSpectrum(spectrumWriter, worker.State.Results[resultIndex], false);
-                spectrumWriter.__n2dead27ede28b1a5ccc22671();
+                spectrumWriter.EndExperiment();
             }
         }
-        detectorWriter.__n2dead27ede28b1a5ccc22671();
+        detectorWriter.EndExperiment();
     }
 
     public void WriteSpectrum(AlroliaSpectrumWriter spectrumWriter, SampleExporter.SpectrumResult result, bool skipPrecursor)
     {
         MassSpectrum spectrum = result.GetSpectrum();
         Clearcore2.Data.DataAccess.SampleData.MSExperiment experiment = result.GetExperiment();
-        spectrumWriter.__n235c8df96fa90bb34db9a6f4(new uint?((uint)result.GetSpectrumIndex()));
-        spectrumWriter.__n2ed70ab378f0a7e134a2afc6(new double?(spectrum.Info.CollisionEnergy));
-        spectrumWriter.__n609cfb96720337ca982517de(new double?(spectrum.Info.StartRT));
-        spectrumWriter.__n8bf53d734634f8cc373beb70(new ushort?((ushort)spectrum.Info.MSLevel));
-        spectrumWriter.__nf4f04cc66c2c36dbd892ad8e(this.ToAlroliaPolarity(experiment.Details.Polarity));
-        spectrumWriter.__naf74f9531bc9a36bb711559d(new AlroliaValueRange<double>(experiment.Details.StartMass, experiment.Details.EndMass));
+        spectrumWriter.SetScanNumber(new uint?((uint)result.GetSpectrumIndex()));
+        spectrumWriter.SetCollisionEnergy(new double?(spectrum.Info.CollisionEnergy));
+        spectrumWriter.SetRetentionTime(new double?(spectrum.Info.StartRT));
+        spectrumWriter.SetMsLevel(new ushort?((ushort)spectrum.Info.MSLevel));
+        spectrumWriter.SetPolarity(this.ToAlroliaPolarity(experiment.Details.Polarity));
+        spectrumWriter.SetMassRange(new AlroliaValueRange<double>(experiment.Details.StartMass, experiment.Details.EndMass));
         MetadataHelper.pg((IMetadataTarget)spectrumWriter, StringLookup.GetString(-1457183491), spectrum.Info.GetFullDescription());
         FragmentBasedScanMassRange fragmentRange;
         // Precursor values are written only for scans above MS level 1 that have a nonzero parent
         // m/z, and only when skipPrecursor is false.
         if (!skipPrecursor && spectrum.Info.MSLevel > 1 && spectrum.Info.ParentMZ != 0.0)
         {
-            spectrumWriter.__nfa119619a53c21fce528361b(new double?(spectrum.Info.ParentMZ));
+            spectrumWriter.SetPrecursorMz(new double?(spectrum.Info.ParentMZ));
             if (experiment.Details.MassRangeInfo.Length != 0)
             {
                 fragmentRange = experiment.Details.MassRangeInfo[0] as FragmentBasedScanMassRange;
@@ -550,11 +550,11 @@ internal sealed class SampleExporter : SampleProcessorBase
                     // The isolation window is centred on the parent m/z. For example, parent 500.0
                     // with window 1.0 gives 499.5 to 500.5. A window of zero or less writes no
                     // range.
-                    spectrumWriter.__n8c8aaba861aa6433a5da7ca4(new AlroliaValueRange<double>(spectrum.Info.ParentMZ - fragmentRange.IsolationWindow * 0.5, spectrum.Info.ParentMZ + fragmentRange.IsolationWindow * 0.5));
+                    spectrumWriter.SetIsolationWindow(new AlroliaValueRange<double>(spectrum.Info.ParentMZ - fragmentRange.IsolationWindow * 0.5, spectrum.Info.ParentMZ + fragmentRange.IsolationWindow * 0.5));
                 }
             }
         }
-        spectrumWriter.__naf235401f3ef3649a819597e(new bool?(result.IsCentroid()));
+        spectrumWriter.SetCentroided(new bool?(result.IsCentroid()));
         double? fixedMass = default(double?);
         double mass = 0.0;
         switch (experiment.Details.ExperimentType)
@@ -618,10 +618,10 @@ internal sealed class SampleExporter : SampleProcessorBase
                 }
             }
         }
-        spectrumWriter.__n020a6e516c6b4f1cd3439a54();
+        spectrumWriter.FlushRecordCache();
         // The centroided arrays are always written. The calibrated data below is added only when
         // IsProfileOutputEnabled() returns true and the result was centroided here.
-        spectrumWriter.__nb6b19b8db23028b1f3794b5c(result.GetXValues(), result.GetYValues(), false);
+        spectrumWriter.WriteSpectrumData(result.GetXValues(), result.GetYValues(), false);
         if (this.IsProfileOutputEnabled() && result.IsCentroid())
         {
             // A result is marked calibrated only when sparse TOF arrays were built. The three
@@ -631,12 +631,12 @@ internal sealed class SampleExporter : SampleProcessorBase
                 Clearcore2.Data.AnalystDataProvider.DefaultTofCalibration calibration = spectrum.Info.Calibration as Clearcore2.Data.AnalystDataProvider.DefaultTofCalibration;
                 if (calibration != null)
                 {
-                    spectrumWriter.__n7d370caa4b98e7a9df4bdec0(result.GetIndices(), result.GetWeights(), new double[] { calibration.CalA, calibration.CalT0, calibration.TimeResolution }, (byte)0);
+                    spectrumWriter.WriteTofProfileData(result.GetIndices(), result.GetWeights(), new double[] { calibration.CalA, calibration.CalT0, calibration.TimeResolution }, (byte)0);
                 }
             }
             else
             {
-                spectrumWriter.__n5ca48a9d0c48ac3c27d3ec48(result.GetCalibratedX(), result.GetCalibratedY());
+                spectrumWriter.WriteProfileData(result.GetCalibratedX(), result.GetCalibratedY());
             }
         }
     }
@@ -657,17 +657,17 @@ internal sealed class SampleExporter : SampleProcessorBase
                 {
                     AlroliaFileWriter fileWriter = this.GetFileWriter();
                     detectorIndex++;
-                    mrmWriter = fileWriter.__nf06f635439c168f2f614a9ee(detectorIndex);
-                    mrmWriter.__n93663d32fa1862eee41085b9();
-                    mrmWriter.__n83c411b5785005c9b4b6d17d(AlroliaDetectorTypes.MS);
+                    mrmWriter = fileWriter.CreateChromatogramWriter(detectorIndex);
+                    mrmWriter.BeginExperiment();
+                    mrmWriter.SetDetectorType(AlroliaDetectorTypes.MS);
                     MRMMassRange mrmRange = details.MassRangeInfo[rangeIndex] as MRMMassRange;
                     ExtractedIonChromatogramSettings settings = new ExtractedIonChromatogramSettings(rangeIndex);
                     Clearcore2.Data.ExtractedIonChromatogram chromatogram = experiment.GetExtractedIonChromatogram(settings);
                     double[] xValues = ((Clearcore2.Data.XYData)chromatogram).GetActualXValues();
                     double[] yValues = ((Clearcore2.Data.XYData)chromatogram).GetActualYValues();
                     AlroliaValueRange<double> timeRange = new AlroliaValueRange<double>(xValues);
-                    mrmWriter.__n4fa881b8cbbd9477d2894a0d(timeRange);
-                    mrmWriter.__n52f3f396563888e32f698920(AlroliaQuanAnalysisTypes.SRM);
+                    mrmWriter.SetTimeRange(timeRange);
+                    mrmWriter.SetQuanAnalysisType(AlroliaQuanAnalysisTypes.SRM);
                     // A null ID is passed through as null. Otherwise it is trimmed.
                     MetadataHelper.pg((IMetadataTarget)mrmWriter, StringLookup.GetString(-1457178817), mrmRange.ID?.Trim());
                     MetadataHelper.pg((IMetadataTarget)mrmWriter, StringLookup.GetString(-1457183491), ((Clearcore2.Data.XYDataInfo)((Clearcore2.Data.MSExperimentData)chromatogram).Info).GetDescription(false));
@@ -680,9 +680,9 @@ internal sealed class SampleExporter : SampleProcessorBase
                     MetadataHelper.pg<double>((IMetadataTarget)mrmWriter, StringLookup.GetString(-1457179449), mrmRange.Q1Mass);
                     MetadataHelper.pg<double>((IMetadataTarget)mrmWriter, StringLookup.GetString(-1457179464), mrmRange.Q3Mass);
                     MetadataHelper.pg<AlroliaPolarityTypes>((IMetadataTarget)mrmWriter, StringLookup.GetString(-1457179434), this.ToAlroliaPolarity(details.Polarity));
-                    mrmWriter.__n020a6e516c6b4f1cd3439a54();
-                    mrmWriter.__nbe76bb8026151c24474cbb76(xValues, yValues);
-                    mrmWriter.__n2dead27ede28b1a5ccc22671();
+                    mrmWriter.FlushRecordCache();
+                    mrmWriter.WriteChromatogramData(xValues, yValues);
+                    mrmWriter.EndExperiment();
                 }
             }
             else if (details.SpectrumType == SpectrumType.Sim)
@@ -691,17 +691,17 @@ internal sealed class SampleExporter : SampleProcessorBase
                 {
                     AlroliaFileWriter fileWriter = this.GetFileWriter();
                     detectorIndex++;
-                    simWriter = fileWriter.__nf06f635439c168f2f614a9ee(detectorIndex);
-                    simWriter.__n93663d32fa1862eee41085b9();
-                    simWriter.__n83c411b5785005c9b4b6d17d(AlroliaDetectorTypes.MS);
+                    simWriter = fileWriter.CreateChromatogramWriter(detectorIndex);
+                    simWriter.BeginExperiment();
+                    simWriter.SetDetectorType(AlroliaDetectorTypes.MS);
                     SIMMassRange simRange = details.MassRangeInfo[rangeIndex] as SIMMassRange;
                     ExtractedIonChromatogramSettings settings = new ExtractedIonChromatogramSettings(rangeIndex);
                     Clearcore2.Data.ExtractedIonChromatogram chromatogram = experiment.GetExtractedIonChromatogram(settings);
                     double[] xValues = ((Clearcore2.Data.XYData)chromatogram).GetActualXValues();
                     double[] yValues = ((Clearcore2.Data.XYData)chromatogram).GetActualYValues();
                     AlroliaValueRange<double> timeRange = new AlroliaValueRange<double>(xValues);
-                    simWriter.__n4fa881b8cbbd9477d2894a0d(timeRange);
-                    simWriter.__n52f3f396563888e32f698920(AlroliaQuanAnalysisTypes.SIM);
+                    simWriter.SetTimeRange(timeRange);
+                    simWriter.SetQuanAnalysisType(AlroliaQuanAnalysisTypes.SIM);
                     MetadataHelper.pg((IMetadataTarget)simWriter, StringLookup.GetString(-1457178817), simRange.ID?.Trim());
                     MetadataHelper.pg((IMetadataTarget)simWriter, StringLookup.GetString(-1457183491), ((Clearcore2.Data.XYDataInfo)((Clearcore2.Data.MSExperimentData)chromatogram).Info).GetDescription(false));
                     if (simRange.ExpectedRT > 0.0)
@@ -710,9 +710,9 @@ internal sealed class SampleExporter : SampleProcessorBase
                     }
                     MetadataHelper.pg<double>((IMetadataTarget)simWriter, StringLookup.GetString(-1457178868), simRange.Mass);
                     MetadataHelper.pg<AlroliaPolarityTypes>((IMetadataTarget)simWriter, StringLookup.GetString(-1457179434), this.ToAlroliaPolarity(details.Polarity));
-                    simWriter.__n020a6e516c6b4f1cd3439a54();
-                    simWriter.__nbe76bb8026151c24474cbb76(xValues, yValues);
-                    simWriter.__n2dead27ede28b1a5ccc22671();
+                    simWriter.FlushRecordCache();
+                    simWriter.WriteChromatogramData(xValues, yValues);
+                    simWriter.EndExperiment();
                 }
             }
         }
@@ -727,28 +727,28 @@ internal sealed class SampleExporter : SampleProcessorBase
         {
             AlroliaFileWriter fileWriter = this.GetFileWriter();
             detectorIndex++;
-            dadWriter = fileWriter.__n054c6a3c7d05a0df484966c8(detectorIndex);
-            dadWriter.__n93663d32fa1862eee41085b9();
-            dadWriter.__n83c411b5785005c9b4b6d17d(AlroliaDetectorTypes.DAD);
+            dadWriter = fileWriter.CreateSpectrumDetectorWriter(detectorIndex);
+            dadWriter.BeginExperiment();
+            dadWriter.SetDetectorType(AlroliaDetectorTypes.DAD);
             // The declared spectrum count is taken from the DAD sample before any spectrum is
             // read.
-            dadWriter.__n97ad56ca5cb448c67c1976dd((uint)sample.DADSample.NumberOfSpectra);
-            dadWriter.__n020a6e516c6b4f1cd3439a54();
+            dadWriter.SetSpectrumCount((uint)sample.DADSample.NumberOfSpectra);
+            dadWriter.FlushRecordCache();
             uint spectrumNumber = 0u;
             for (int spectrumIndex = 0; spectrumIndex < sample.DADSample.NumberOfSpectra; spectrumIndex++)
             {
                 WavelengthSpectrum wavelengthSpectrum = sample.DADSample.GetWavelengthSpectrum(spectrumIndex);
                 spectrumNumber++;
-                AlroliaSpectrumWriter spectrumWriter = dadWriter.__ne5b373179915477edae8c80c(spectrumNumber);
-                spectrumWriter.__n93663d32fa1862eee41085b9();
-                spectrumWriter.__n609cfb96720337ca982517de(new double?(wavelengthSpectrum.Info.StartRT));
-                spectrumWriter.__n020a6e516c6b4f1cd3439a54();
+                AlroliaSpectrumWriter spectrumWriter = dadWriter.BeginSpectrum(spectrumNumber);
+                spectrumWriter.BeginExperiment();
+                spectrumWriter.SetRetentionTime(new double?(wavelengthSpectrum.Info.StartRT));
+                spectrumWriter.FlushRecordCache();
                 double[] xValues = ((Clearcore2.Data.XYData)wavelengthSpectrum).GetActualXValues();
                 double[] yValues = ((Clearcore2.Data.XYData)wavelengthSpectrum).GetActualYValues();
-                spectrumWriter.__nb6b19b8db23028b1f3794b5c(xValues, yValues, false);
-                spectrumWriter.__n2dead27ede28b1a5ccc22671();
+                spectrumWriter.WriteSpectrumData(xValues, yValues, false);
+                spectrumWriter.EndExperiment();
             }
-            dadWriter.__n2dead27ede28b1a5ccc22671();
+            dadWriter.EndExperiment();
         }
         if (this.HasAnalogChannels())
         {
@@ -763,9 +763,9 @@ internal sealed class SampleExporter : SampleProcessorBase
                     string channelName = sample.ADCSample.GetChannelNameAt(channelIndex);
                     AlroliaFileWriter fileWriter = this.GetFileWriter();
                     detectorIndex++;
-                    channelWriter = fileWriter.__nf06f635439c168f2f614a9ee(detectorIndex);
-                    channelWriter.__n93663d32fa1862eee41085b9();
-                    channelWriter.__n83c411b5785005c9b4b6d17d(AlroliaDetectorTypes.Analog);
+                    channelWriter = fileWriter.CreateChromatogramWriter(detectorIndex);
+                    channelWriter.BeginExperiment();
+                    channelWriter.SetDetectorType(AlroliaDetectorTypes.Analog);
                     string label = string.Empty;
                     string name = channelName;
                     // The label is the Y name, with the units appended when both exist. If there
@@ -795,9 +795,9 @@ internal sealed class SampleExporter : SampleProcessorBase
                     {
                         double[] xValues = ((Clearcore2.Data.XYData)adcData).GetActualXValues();
                         double[] yValues = ((Clearcore2.Data.XYData)adcData).GetActualYValues();
-                        channelWriter.__n020a6e516c6b4f1cd3439a54();
-                        channelWriter.__nbe76bb8026151c24474cbb76(xValues, yValues);
-                        channelWriter.__n2dead27ede28b1a5ccc22671();
+                        channelWriter.FlushRecordCache();
+                        channelWriter.WriteChromatogramData(xValues, yValues);
+                        channelWriter.EndExperiment();
                     }
                     catch (Exception dataException)
                     {

@@ -62,7 +62,7 @@ internal abstract class SampleProcessorBase : IDisposable
     /// <summary>
     /// Declares the detectors counted for the sample on its writer.
     /// </summary>
-    internal void DeclareDetectorCount(AlroliaSampleWriter sampleWriter) => sampleWriter.__n32cb5d9184459823a3d1ca5a(_spectrumDetectors + _chromatogramDetectors + _dadChannels + _analogChannels);
+    internal void DeclareDetectorCount(AlroliaSampleWriter sampleWriter) => sampleWriter.SetDetectorCount(_spectrumDetectors + _chromatogramDetectors + _dadChannels + _analogChannels);
 
     public void Dispose()
     {

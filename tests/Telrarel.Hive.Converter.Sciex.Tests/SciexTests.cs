@@ -79,13 +79,13 @@ public class SciexTests
             var exporter = (SampleExporter)RuntimeHelpers.GetUninitializedObject(typeof(SampleExporter));
             exporter.SetFileWriter(fileWriter);
             exporter.SetDadChannelCount(1);
-            AlroliaSampleWriter sampleWriter = fileWriter.__n3929d78d2df7bb7b5e45e7a1(1);
-            sampleWriter.__n93663d32fa1862eee41085b9();
-            sampleWriter.__n020a6e516c6b4f1cd3439a54();
+            AlroliaSampleWriter sampleWriter = fileWriter.CreateSampleWriter(1);
+            sampleWriter.BeginExperiment();
+            sampleWriter.FlushRecordCache();
             int detectorIndex = 0;
             exporter.WriteDetectorChannels(sample, ref detectorIndex);
-            sampleWriter.__n2dead27ede28b1a5ccc22671();
-            fileWriter.__n2dead27ede28b1a5ccc22671();
+            sampleWriter.EndExperiment();
+            fileWriter.EndExperiment();
             Assert.Equal(1, detectorIndex);
         }
         var (count, names, times) = ReadBack(ms.ToArray());
