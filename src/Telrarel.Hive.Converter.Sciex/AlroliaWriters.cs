@@ -13,12 +13,12 @@ internal static class MetadataHelper
     /// <summary>
     /// Sets a named value on the writer; a null value is not written.
     /// </summary>
-    internal static void pg(IMetadataTarget target, string key, string value)
+    internal static void SetProperty(IMetadataTarget target, string key, string value)
     {
         if (value != null) target.SetProperty(key, value);
     }
 
-    internal static void pg<T>(IMetadataTarget target, string key, T? value) where T : struct
+    internal static void SetProperty<T>(IMetadataTarget target, string key, T? value) where T : struct
     {
         if (value.HasValue) target.SetProperty(key, value.Value);
     }

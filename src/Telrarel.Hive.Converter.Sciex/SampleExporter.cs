@@ -165,10 +165,10 @@ internal sealed class SampleExporter : SampleProcessorBase
     private void WriteSampleMetadata(AlroliaSampleWriter sampleWriter, Clearcore2.Data.DataAccess.SampleData.Sample sample)
     {
         SampleInfo details = sample.Details;
-        MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457180312), StringLookup.GetString(-1457183224));
-        MetadataHelper.pg<AlroliaInstrumentManufacturers>((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457178914), AlroliaInstrumentManufacturers.SCIEX);
-        MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457180358), details.SampleName);
-        MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457180371), details.SampleID);
+        MetadataHelper.SetProperty(sampleWriter, StringLookup.GetString(-1457180312), StringLookup.GetString(-1457183224));
+        MetadataHelper.SetProperty<AlroliaInstrumentManufacturers>(sampleWriter, StringLookup.GetString(-1457178914), AlroliaInstrumentManufacturers.SCIEX);
+        MetadataHelper.SetProperty(sampleWriter, StringLookup.GetString(-1457180358), details.SampleName);
+        MetadataHelper.SetProperty(sampleWriter, StringLookup.GetString(-1457180371), details.SampleID);
         string methodName = null;
         string methodPath = null;
         string acquisitionMethod;
@@ -197,39 +197,39 @@ internal sealed class SampleExporter : SampleProcessorBase
         }
         if (methodName != null)
         {
-            MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457180390), methodName);
+            MetadataHelper.SetProperty(sampleWriter, StringLookup.GetString(-1457180390), methodName);
         }
         if (methodPath != null)
         {
-            MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457182750), methodPath);
+            MetadataHelper.SetProperty(sampleWriter, StringLookup.GetString(-1457182750), methodPath);
         }
-        MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457178947), details.InstrumentName);
+        MetadataHelper.SetProperty(sampleWriter, StringLookup.GetString(-1457178947), details.InstrumentName);
         // A local time is re-tagged as Unspecified with the same ticks, so the wall-clock value is
         // kept and nothing downstream converts it to another zone.
         if (details.AcquisitionDateTime.Kind == DateTimeKind.Local)
         {
-            MetadataHelper.pg<DateTime>((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457178983), new DateTime(details.AcquisitionDateTime.Ticks, DateTimeKind.Unspecified));
+            MetadataHelper.SetProperty<DateTime>(sampleWriter, StringLookup.GetString(-1457178983), new DateTime(details.AcquisitionDateTime.Ticks, DateTimeKind.Unspecified));
         }
         else
         {
-            MetadataHelper.pg<DateTime>((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457178983), details.AcquisitionDateTime);
+            MetadataHelper.SetProperty<DateTime>(sampleWriter, StringLookup.GetString(-1457178983), details.AcquisitionDateTime);
         }
-        MetadataHelper.pg<double>((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457178901), details.DilutionFactor);
-        MetadataHelper.pg<double>((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457178891), details.InjectionVolume);
-        MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457182755), details.SampleType.ToString());
-        MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457182798), details.SampleComment);
-        MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457182810), details.InstrumentSerialNumber);
-        MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457179135), details.UserName);
-        MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457179092), details.Vial);
-        MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457179021), details.Plate);
-        MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457182845), details.Rack);
-        MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457182864), details.SoftwareVersion);
-        MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457182874), details.BatchName);
+        MetadataHelper.SetProperty<double>(sampleWriter, StringLookup.GetString(-1457178901), details.DilutionFactor);
+        MetadataHelper.SetProperty<double>(sampleWriter, StringLookup.GetString(-1457178891), details.InjectionVolume);
+        MetadataHelper.SetProperty(sampleWriter, StringLookup.GetString(-1457182755), details.SampleType.ToString());
+        MetadataHelper.SetProperty(sampleWriter, StringLookup.GetString(-1457182798), details.SampleComment);
+        MetadataHelper.SetProperty(sampleWriter, StringLookup.GetString(-1457182810), details.InstrumentSerialNumber);
+        MetadataHelper.SetProperty(sampleWriter, StringLookup.GetString(-1457179135), details.UserName);
+        MetadataHelper.SetProperty(sampleWriter, StringLookup.GetString(-1457179092), details.Vial);
+        MetadataHelper.SetProperty(sampleWriter, StringLookup.GetString(-1457179021), details.Plate);
+        MetadataHelper.SetProperty(sampleWriter, StringLookup.GetString(-1457182845), details.Rack);
+        MetadataHelper.SetProperty(sampleWriter, StringLookup.GetString(-1457182864), details.SoftwareVersion);
+        MetadataHelper.SetProperty(sampleWriter, StringLookup.GetString(-1457182874), details.BatchName);
         // Each custom field is written under a common prefix plus the field's own name, so the key
         // order follows the field index.
         for (int fieldIndex = 0; fieldIndex < details.NumCustomFields; fieldIndex++)
         {
-            MetadataHelper.pg((IMetadataTarget)sampleWriter, StringLookup.GetString(-1457182890) + details.GetCustomFieldName(fieldIndex), details.GetCustomFieldValue(fieldIndex));
+            MetadataHelper.SetProperty(sampleWriter, StringLookup.GetString(-1457182890) + details.GetCustomFieldName(fieldIndex), details.GetCustomFieldValue(fieldIndex));
         }
         sampleWriter.FlushRecordCache();
     }
@@ -535,7 +535,7 @@ internal sealed class SampleExporter : SampleProcessorBase
         spectrumWriter.SetMsLevel(new ushort?((ushort)spectrum.Info.MSLevel));
         spectrumWriter.SetPolarity(this.ToAlroliaPolarity(experiment.Details.Polarity));
         spectrumWriter.SetMassRange(new AlroliaValueRange<double>(experiment.Details.StartMass, experiment.Details.EndMass));
-        MetadataHelper.pg((IMetadataTarget)spectrumWriter, StringLookup.GetString(-1457183491), spectrum.Info.GetFullDescription());
+        MetadataHelper.SetProperty(spectrumWriter, StringLookup.GetString(-1457183491), spectrum.Info.GetFullDescription());
         FragmentBasedScanMassRange fragmentRange;
         // Precursor values are written only for scans above MS level 1 that have a nonzero parent
         // m/z, and only when skipPrecursor is false.
@@ -566,42 +566,42 @@ internal sealed class SampleExporter : SampleProcessorBase
                     // A missing fixed mass counts as 0 in the derived ranges. The fixed-mass entry
                     // itself is written as a nullable value.
                     mass = fixedMass.GetValueOrDefault();
-                    MetadataHelper.pg<double>((IMetadataTarget)spectrumWriter, StringLookup.GetString(-1457179246), fixedMass);
-                    MetadataHelper.pg<ValueTuple<double, double>>((IMetadataTarget)spectrumWriter, StringLookup.GetString(-1457179192), new ValueTuple<double, double>(mass, mass));
-                    MetadataHelper.pg<ValueTuple<double, double>>((IMetadataTarget)spectrumWriter, StringLookup.GetString(-1457179201), new ValueTuple<double, double>(experiment.Details.StartMass, experiment.Details.EndMass));
-                    MetadataHelper.pg((IMetadataTarget)spectrumWriter, StringLookup.GetString(-1457179182), StringLookup.GetString(-1457178319));
+                    MetadataHelper.SetProperty<double>(spectrumWriter, StringLookup.GetString(-1457179246), fixedMass);
+                    MetadataHelper.SetProperty<ValueTuple<double, double>>(spectrumWriter, StringLookup.GetString(-1457179192), new ValueTuple<double, double>(mass, mass));
+                    MetadataHelper.SetProperty<ValueTuple<double, double>>(spectrumWriter, StringLookup.GetString(-1457179201), new ValueTuple<double, double>(experiment.Details.StartMass, experiment.Details.EndMass));
+                    MetadataHelper.SetProperty(spectrumWriter, StringLookup.GetString(-1457179182), StringLookup.GetString(-1457178319));
                 }
                 break;
             case ExperimentType.Precursor:
                 fixedMass = this.GetFixedMass(experiment);
                 mass = fixedMass.GetValueOrDefault();
-                MetadataHelper.pg<double>((IMetadataTarget)spectrumWriter, StringLookup.GetString(-1457179246), fixedMass);
-                MetadataHelper.pg<ValueTuple<double, double>>((IMetadataTarget)spectrumWriter, StringLookup.GetString(-1457179192), new ValueTuple<double, double>(experiment.Details.StartMass, experiment.Details.EndMass));
-                MetadataHelper.pg<ValueTuple<double, double>>((IMetadataTarget)spectrumWriter, StringLookup.GetString(-1457179201), new ValueTuple<double, double>(mass, mass));
-                MetadataHelper.pg((IMetadataTarget)spectrumWriter, StringLookup.GetString(-1457179182), StringLookup.GetString(-1457178328));
+                MetadataHelper.SetProperty<double>(spectrumWriter, StringLookup.GetString(-1457179246), fixedMass);
+                MetadataHelper.SetProperty<ValueTuple<double, double>>(spectrumWriter, StringLookup.GetString(-1457179192), new ValueTuple<double, double>(experiment.Details.StartMass, experiment.Details.EndMass));
+                MetadataHelper.SetProperty<ValueTuple<double, double>>(spectrumWriter, StringLookup.GetString(-1457179201), new ValueTuple<double, double>(mass, mass));
+                MetadataHelper.SetProperty(spectrumWriter, StringLookup.GetString(-1457179182), StringLookup.GetString(-1457178328));
                 break;
             case ExperimentType.NeutralGainOrLoss:
                 fixedMass = this.GetFixedMass(experiment);
                 mass = fixedMass.GetValueOrDefault();
-                MetadataHelper.pg<ValueTuple<double, double>>((IMetadataTarget)spectrumWriter, StringLookup.GetString(-1457179192), new ValueTuple<double, double>(experiment.Details.StartMass, experiment.Details.EndMass));
+                MetadataHelper.SetProperty<ValueTuple<double, double>>(spectrumWriter, StringLookup.GetString(-1457179192), new ValueTuple<double, double>(experiment.Details.StartMass, experiment.Details.EndMass));
                 // The second range is the scan range shifted by the fixed mass. For example, scan
                 // 100 to 500 with fixed mass -18 gives 118 to 518.
-                MetadataHelper.pg<ValueTuple<double, double>>((IMetadataTarget)spectrumWriter, StringLookup.GetString(-1457179201), new ValueTuple<double, double>(experiment.Details.StartMass - mass, experiment.Details.EndMass - mass));
+                MetadataHelper.SetProperty<ValueTuple<double, double>>(spectrumWriter, StringLookup.GetString(-1457179201), new ValueTuple<double, double>(experiment.Details.StartMass - mass, experiment.Details.EndMass - mass));
                 // A negative fixed mass is stored by its magnitude under the other label. For
                 // example, -18 is written as 18.
                 if (fixedMass.GetValueOrDefault() < 0.0 && fixedMass.HasValue)
                 {
-                    MetadataHelper.pg<double>((IMetadataTarget)spectrumWriter, StringLookup.GetString(-1457179246), new double?(-fixedMass.GetValueOrDefault()));
-                    MetadataHelper.pg((IMetadataTarget)spectrumWriter, StringLookup.GetString(-1457179182), StringLookup.GetString(-1457176864));
+                    MetadataHelper.SetProperty<double>(spectrumWriter, StringLookup.GetString(-1457179246), new double?(-fixedMass.GetValueOrDefault()));
+                    MetadataHelper.SetProperty(spectrumWriter, StringLookup.GetString(-1457179182), StringLookup.GetString(-1457176864));
                 }
                 else
                 {
-                    MetadataHelper.pg<double>((IMetadataTarget)spectrumWriter, StringLookup.GetString(-1457179246), fixedMass);
-                    MetadataHelper.pg((IMetadataTarget)spectrumWriter, StringLookup.GetString(-1457179182), StringLookup.GetString(-1457178363));
+                    MetadataHelper.SetProperty<double>(spectrumWriter, StringLookup.GetString(-1457179246), fixedMass);
+                    MetadataHelper.SetProperty(spectrumWriter, StringLookup.GetString(-1457179182), StringLookup.GetString(-1457178363));
                 }
                 break;
         }
-        MetadataHelper.pg<int>((IMetadataTarget)spectrumWriter, StringLookup.GetString(-1457179331), spectrum.Info.ExperimentIndex);
+        MetadataHelper.SetProperty<int>(spectrumWriter, StringLookup.GetString(-1457179331), spectrum.Info.ExperimentIndex);
         if (0 < ((experiment.Details.Parameters != null) ? experiment.Details.Parameters.Count : 0))
         {
             foreach (KeyValuePair<string, Clearcore2.Data.DataAccess.SampleData.Parameter> parameter in experiment.Details.Parameters)
@@ -610,11 +610,11 @@ internal sealed class SampleExporter : SampleProcessorBase
                 // it is written as a start-stop pair under the same key.
                 if (parameter.Value.Start == parameter.Value.Stop)
                 {
-                    MetadataHelper.pg<float>((IMetadataTarget)spectrumWriter, StringLookup.GetString(-1457183530) + parameter.Key, new float?(parameter.Value.Start));
+                    MetadataHelper.SetProperty<float>(spectrumWriter, StringLookup.GetString(-1457183530) + parameter.Key, new float?(parameter.Value.Start));
                 }
                 else
                 {
-                    MetadataHelper.pg<ValueTuple<float, float>>((IMetadataTarget)spectrumWriter, StringLookup.GetString(-1457183530) + parameter.Key, new ValueTuple<float, float>(parameter.Value.Start, parameter.Value.Stop));
+                    MetadataHelper.SetProperty<ValueTuple<float, float>>(spectrumWriter, StringLookup.GetString(-1457183530) + parameter.Key, new ValueTuple<float, float>(parameter.Value.Start, parameter.Value.Stop));
                 }
             }
         }
@@ -669,17 +669,17 @@ internal sealed class SampleExporter : SampleProcessorBase
                     mrmWriter.SetTimeRange(timeRange);
                     mrmWriter.SetQuanAnalysisType(AlroliaQuanAnalysisTypes.SRM);
                     // A null ID is passed through as null. Otherwise it is trimmed.
-                    MetadataHelper.pg((IMetadataTarget)mrmWriter, StringLookup.GetString(-1457178817), mrmRange.ID?.Trim());
-                    MetadataHelper.pg((IMetadataTarget)mrmWriter, StringLookup.GetString(-1457183491), ((Clearcore2.Data.XYDataInfo)((Clearcore2.Data.MSExperimentData)chromatogram).Info).GetDescription(false));
+                    MetadataHelper.SetProperty(mrmWriter, StringLookup.GetString(-1457178817), mrmRange.ID?.Trim());
+                    MetadataHelper.SetProperty(mrmWriter, StringLookup.GetString(-1457183491), ((Clearcore2.Data.XYDataInfo)((Clearcore2.Data.MSExperimentData)chromatogram).Info).GetDescription(false));
                     // Expected retention time is written only when it is positive, so zero counts
                     // as not set.
                     if (mrmRange.ExpectedRT > 0.0)
                     {
-                        MetadataHelper.pg<double>((IMetadataTarget)mrmWriter, StringLookup.GetString(-1457178864), mrmRange.ExpectedRT);
+                        MetadataHelper.SetProperty<double>(mrmWriter, StringLookup.GetString(-1457178864), mrmRange.ExpectedRT);
                     }
-                    MetadataHelper.pg<double>((IMetadataTarget)mrmWriter, StringLookup.GetString(-1457179449), mrmRange.Q1Mass);
-                    MetadataHelper.pg<double>((IMetadataTarget)mrmWriter, StringLookup.GetString(-1457179464), mrmRange.Q3Mass);
-                    MetadataHelper.pg<AlroliaPolarityTypes>((IMetadataTarget)mrmWriter, StringLookup.GetString(-1457179434), this.ToAlroliaPolarity(details.Polarity));
+                    MetadataHelper.SetProperty<double>(mrmWriter, StringLookup.GetString(-1457179449), mrmRange.Q1Mass);
+                    MetadataHelper.SetProperty<double>(mrmWriter, StringLookup.GetString(-1457179464), mrmRange.Q3Mass);
+                    MetadataHelper.SetProperty<AlroliaPolarityTypes>(mrmWriter, StringLookup.GetString(-1457179434), this.ToAlroliaPolarity(details.Polarity));
                     mrmWriter.FlushRecordCache();
                     mrmWriter.WriteChromatogramData(xValues, yValues);
                     mrmWriter.EndExperiment();
@@ -702,14 +702,14 @@ internal sealed class SampleExporter : SampleProcessorBase
                     AlroliaValueRange<double> timeRange = new AlroliaValueRange<double>(xValues);
                     simWriter.SetTimeRange(timeRange);
                     simWriter.SetQuanAnalysisType(AlroliaQuanAnalysisTypes.SIM);
-                    MetadataHelper.pg((IMetadataTarget)simWriter, StringLookup.GetString(-1457178817), simRange.ID?.Trim());
-                    MetadataHelper.pg((IMetadataTarget)simWriter, StringLookup.GetString(-1457183491), ((Clearcore2.Data.XYDataInfo)((Clearcore2.Data.MSExperimentData)chromatogram).Info).GetDescription(false));
+                    MetadataHelper.SetProperty(simWriter, StringLookup.GetString(-1457178817), simRange.ID?.Trim());
+                    MetadataHelper.SetProperty(simWriter, StringLookup.GetString(-1457183491), ((Clearcore2.Data.XYDataInfo)((Clearcore2.Data.MSExperimentData)chromatogram).Info).GetDescription(false));
                     if (simRange.ExpectedRT > 0.0)
                     {
-                        MetadataHelper.pg<double>((IMetadataTarget)simWriter, StringLookup.GetString(-1457178864), simRange.ExpectedRT);
+                        MetadataHelper.SetProperty<double>(simWriter, StringLookup.GetString(-1457178864), simRange.ExpectedRT);
                     }
-                    MetadataHelper.pg<double>((IMetadataTarget)simWriter, StringLookup.GetString(-1457178868), simRange.Mass);
-                    MetadataHelper.pg<AlroliaPolarityTypes>((IMetadataTarget)simWriter, StringLookup.GetString(-1457179434), this.ToAlroliaPolarity(details.Polarity));
+                    MetadataHelper.SetProperty<double>(simWriter, StringLookup.GetString(-1457178868), simRange.Mass);
+                    MetadataHelper.SetProperty<AlroliaPolarityTypes>(simWriter, StringLookup.GetString(-1457179434), this.ToAlroliaPolarity(details.Polarity));
                     simWriter.FlushRecordCache();
                     simWriter.WriteChromatogramData(xValues, yValues);
                     simWriter.EndExperiment();
@@ -787,8 +787,8 @@ internal sealed class SampleExporter : SampleProcessorBase
                     {
                         name = label;
                     }
-                    MetadataHelper.pg((IMetadataTarget)channelWriter, StringLookup.GetString(-1457183578), label);
-                    MetadataHelper.pg((IMetadataTarget)channelWriter, StringLookup.GetString(-1457178817), name);
+                    MetadataHelper.SetProperty(channelWriter, StringLookup.GetString(-1457183578), label);
+                    MetadataHelper.SetProperty(channelWriter, StringLookup.GetString(-1457178817), name);
                     // If reading the data fails after the writer has been opened, the failure is
                     // reported by channel name and the loop moves on.
                     try
