@@ -106,7 +106,7 @@ internal sealed class CentroidProcessor
     {
         var list = GetResults();
         // This returns the masses and intensities as parallel arrays in result order.
-        return (list.Select(point => point.bkm()).ToArray(), list.Select(point => point.bko()).ToArray());
+        return (list.Select(point => point.GetMass()).ToArray(), list.Select(point => point.GetIntensity()).ToArray());
     }
     #endregion
 
@@ -626,8 +626,8 @@ internal sealed class CentroidProcessor
             {
                 List<CentroidPeak> peakList = GetPeaks();
                 CentroidPeak peak = new CentroidPeak(GetXValues()[index], GetRawIntensities()[index]);
-                peak.acz(GetRegionIds()[index]);
-                peak.adg(GetSmoothedIntensities()[index]);
+                peak.SetRegionId(GetRegionIds()[index]);
+                peak.SetSmoothedIntensity(GetSmoothedIntensities()[index]);
                 peakList.Add(peak);
             }
         }
@@ -977,11 +977,11 @@ internal sealed class CentroidProcessor
                 {
                     List<PeakDetail> details = GetPeakDetails();
                     PeakDetail detail = new PeakDetail();
-                    detail.aqa(GetXValues()[first]);
-                    detail.aqc(GetXValues()[last]);
-                    detail.apw(GetXValues()[maxIndex]);
-                    detail.apy(weightedMass / weightSum);
-                    detail.apu(maxIntensity);
+                    detail.SetStartMass(GetXValues()[first]);
+                    detail.SetEndMass(GetXValues()[last]);
+                    detail.SetApexMass(GetXValues()[maxIndex]);
+                    detail.SetCentroidMass(weightedMass / weightSum);
+                    detail.SetIntensity(maxIntensity);
                     details.Add(detail);
                 }
             }
@@ -992,11 +992,11 @@ internal sealed class CentroidProcessor
                 {
                     List<PeakDetail> details = GetPeakDetails();
                     PeakDetail detail = new PeakDetail();
-                    detail.aqa(GetXValues()[first]);
-                    detail.aqc(GetXValues()[last]);
-                    detail.apw(GetXValues()[maxIndex]);
-                    detail.apy(GetXValues()[peak]);
-                    detail.apu(maxIntensity);
+                    detail.SetStartMass(GetXValues()[first]);
+                    detail.SetEndMass(GetXValues()[last]);
+                    detail.SetApexMass(GetXValues()[maxIndex]);
+                    detail.SetCentroidMass(GetXValues()[peak]);
+                    detail.SetIntensity(maxIntensity);
                     details.Add(detail);
                 }
             }

@@ -2,7 +2,7 @@ using System;
 
 /// <summary>
 /// One profile point as CentroidProcessor labels it (with record details on): mass, raw intensity,
-/// region id (acz) and smoothed intensity (adg).
+/// region id and smoothed intensity.
 /// </summary>
 internal sealed class CentroidPeak
 {
@@ -21,12 +21,12 @@ internal sealed class CentroidPeak
     internal double GetIntensity() => _intensity;
     internal int GetRegionId() => _regionId;
     internal double GetSmoothedIntensity() => _smoothedIntensity;
-    internal void acz(int regionId) => _regionId = regionId;
-    internal void adg(double smoothedIntensity) => _smoothedIntensity = smoothedIntensity;
+    internal void SetRegionId(int regionId) => _regionId = regionId;
+    internal void SetSmoothedIntensity(double smoothedIntensity) => _smoothedIntensity = smoothedIntensity;
 }
 
 /// <summary>
-/// A centroided point of a profile spectrum: mass (bkm) and intensity (bko).
+/// A centroided point of a profile spectrum: mass and intensity.
 /// </summary>
 internal sealed class ProfilePoint
 {
@@ -39,8 +39,8 @@ internal sealed class ProfilePoint
         _intensity = intensity;
     }
 
-    internal double bkm() => _mass;
-    internal double bko() => _intensity;
+    internal double GetMass() => _mass;
+    internal double GetIntensity() => _intensity;
 }
 
 /// <summary>
@@ -54,11 +54,11 @@ internal sealed class PeakDetail
     internal double CentroidMass { get; private set; }
     internal double Intensity { get; private set; }
 
-    internal void aqa(double value) => StartMass = value;
-    internal void aqc(double value) => EndMass = value;
-    internal void apw(double value) => ApexMass = value;
-    internal void apy(double value) => CentroidMass = value;
-    internal void apu(double value) => Intensity = value;
+    internal void SetStartMass(double value) => StartMass = value;
+    internal void SetEndMass(double value) => EndMass = value;
+    internal void SetApexMass(double value) => ApexMass = value;
+    internal void SetCentroidMass(double value) => CentroidMass = value;
+    internal void SetIntensity(double value) => Intensity = value;
 }
 
 internal static class SortNumberArray
