@@ -314,10 +314,10 @@ internal abstract class ConversionBase : IDisposable
 	/// </summary>
 	protected void WriteCounts(IAlroliaScanSettings scanSettings)
 	{
-		scanSettings.__nb08fa1b53bbb06432adcaf56(this.GetMs1Count());
-		scanSettings.SetStepSize(this.GetMs2Count());
-		scanSettings.__ne2af8c1d47abaab71f8bc579(this.GetMs3Count());
-		scanSettings.SetDwellTime(this.GetMs4Count());
+		scanSettings.SetMs1Count(this.GetMs1Count());
+		scanSettings.SetMs2Count(this.GetMs2Count());
+		scanSettings.SetMs3Count(this.GetMs3Count());
+		scanSettings.SetMs4Count(this.GetMs4Count());
 
 		if (this.GetMs1Count() + this.GetMs2Count() + this.GetMs3Count() + this.GetMs4Count() == 0)
 		{

@@ -163,10 +163,10 @@ internal sealed class HiveFileConverter : IAlroliaDevice, IRunnable
         internal int DetectorCount;
 
         public void SetIndex(int index) => Index = index;
-        public void __nb08fa1b53bbb06432adcaf56(int count) => ScanCounts[0] = count;
-        public void SetStepSize(int count) => ScanCounts[1] = count;
-        public void __ne2af8c1d47abaab71f8bc579(int count) => ScanCounts[2] = count;
-        public void SetDwellTime(int count) => ScanCounts[3] = count;
+        public void SetMs1Count(int count) => ScanCounts[0] = count;
+        public void SetMs2Count(int count) => ScanCounts[1] = count;
+        public void SetMs3Count(int count) => ScanCounts[2] = count;
+        public void SetMs4Count(int count) => ScanCounts[3] = count;
         public void IncrementCounters(int count) => Interlocked.Add(ref DetectorCount, count);
     }
 

@@ -54,16 +54,16 @@ internal interface IAlroliaScanSettings : IRunnable
     void SetIndex(int index);
 
     /// <summary>Count of MS1 scans.</summary>
-    void __nb08fa1b53bbb06432adcaf56(int count);
+    void SetMs1Count(int count);
 
     /// <summary>Count of MS2 scans.</summary>
-    void SetStepSize(int count);
+    void SetMs2Count(int count);
 
     /// <summary>Count of MS3 scans.</summary>
-    void __ne2af8c1d47abaab71f8bc579(int count);
+    void SetMs3Count(int count);
 
     /// <summary>Count of MS4 scans.</summary>
-    void SetDwellTime(int count);
+    void SetMs4Count(int count);
 
     /// <summary>Adds to the number of detectors (channels) written.</summary>
     void IncrementCounters(int count);
