@@ -5,7 +5,7 @@ using System.Text;
 
 /// <summary>
 /// The rest of ArrayLoader: the option kinds its callers set and Decode reads, and the two entry
-/// points that start a decode (AppendText for the streamed peaks, bzq for one whole text node).
+/// points that start a decode (AppendText for the streamed peaks, DecodeBase64 for one whole text node).
 /// </summary>
 internal sealed partial class ArrayLoader
 {
@@ -65,7 +65,7 @@ internal sealed partial class ArrayLoader
     }
 
     /// <summary>Decodes one complete Base64 text at once.</summary>
-    public Array bzq(string b64)
+    public Array DecodeBase64(string b64)
     {
         this.SetResult(this.Decode(b64));
         return this.GetResult();

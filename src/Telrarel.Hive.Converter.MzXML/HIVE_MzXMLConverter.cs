@@ -353,7 +353,7 @@ internal sealed class BinaryArrayParser : ElementSaxHandler
 		ArrayLoader loader = new ArrayLoader( this.loadOptions );
 		// The whole text node is decoded in one call, so the loader sees the complete encoded
 		// string only after the length check has passed.
-		Array array = loader.bzq( text );
+		Array array = loader.DecodeBase64( text );
 		// The decoded element count must equal the declared count, or DefaultCount when the count
 		// attribute is absent or unparsable.
 		if ( array.Length != this.expectedCount )

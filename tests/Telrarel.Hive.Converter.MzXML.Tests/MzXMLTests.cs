@@ -143,23 +143,23 @@ public class MzXMLTests
         var slof = fixedPoint(1000).Concat(BitConverter.GetBytes((ushort)Math.Round(Math.Log(2) * 1000))).ToArray();
         var loader = new ArrayLoader();
         loader.Options.SetDataKind(ArrayLoader.DataKind.NumpressLinear);
-        Assert.Equal(new[] { 1.0, 2.0, 3.0 }, (double[])loader.bzq(Convert.ToBase64String(linear)));
+        Assert.Equal(new[] { 1.0, 2.0, 3.0 }, (double[])loader.DecodeBase64(Convert.ToBase64String(linear)));
         loader.Options.SetDataKind(ArrayLoader.DataKind.NumpressPic);
-        Assert.Equal(new[] { 1.0, 2.0, 3.0 }, (double[])loader.bzq(Convert.ToBase64String(new byte[] { 0x71, 0x72, 0x73 })));
+        Assert.Equal(new[] { 1.0, 2.0, 3.0 }, (double[])loader.DecodeBase64(Convert.ToBase64String(new byte[] { 0x71, 0x72, 0x73 })));
         loader.Options.SetDataKind(ArrayLoader.DataKind.NumpressSlof);
-        Assert.Equal(1.0, ((double[])loader.bzq(Convert.ToBase64String(slof)))[0], 3);
+        Assert.Equal(1.0, ((double[])loader.DecodeBase64(Convert.ToBase64String(slof)))[0], 3);
     }
 
     [Fact]
     public void DecodeErrors()
     {
         var loader = Loader(false, true);
-        Assert.Throws<FormatException>(() => loader.bzq("not base64!"));
-        Assert.Throws<InvalidDataException>(() => loader.bzq(Convert.ToBase64String(new byte[] { 1, 2, 3, 4 })));
+        Assert.Throws<FormatException>(() => loader.DecodeBase64("not base64!"));
+        Assert.Throws<InvalidDataException>(() => loader.DecodeBase64(Convert.ToBase64String(new byte[] { 1, 2, 3, 4 })));
         loader = new ArrayLoader();
         loader.Options.SetDataKind(ArrayLoader.DataKind.NumpressLinear);
-        Assert.Throws<InvalidDataException>(() => loader.bzq(Convert.ToBase64String(new byte[14])));
+        Assert.Throws<InvalidDataException>(() => loader.DecodeBase64(Convert.ToBase64String(new byte[14])));
         loader.Options.SetDataKind(ArrayLoader.DataKind.NumpressPic);
-        Assert.Throws<InvalidDataException>(() => loader.bzq(Convert.ToBase64String(new byte[] { 0x30 })));
+        Assert.Throws<InvalidDataException>(() => loader.DecodeBase64(Convert.ToBase64String(new byte[] { 0x30 })));
     }
 }

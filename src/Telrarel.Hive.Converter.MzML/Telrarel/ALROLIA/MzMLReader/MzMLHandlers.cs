@@ -267,7 +267,7 @@ namespace Telrarel.ALROLIA.MzMLReader
                 default:
                     throw new RawDataAccessException(MessageStore.ALROLIA520016, null, dataType.ToString());
             }
-            Array values = new ArrayLoader(options).bzq(base64.Trim());
+            Array values = new ArrayLoader(options).DecodeBase64(base64.Trim());
             if (values.Length != expectedCount)
                 throw new RawDataAccessException(MessageStore.ALROLIA520014, null, values.Length + " != " + expectedCount);
             return values;
