@@ -75,19 +75,19 @@ internal sealed partial class QuanAnalyzer : DetectorBase, IQuantChannel, IDetec
     SessionState state = CreateSessionState();
 
     // The point count comes from xValues; yValues is assumed to be the same length.
-    state.GetScanData().bbx().rd(xValues.Length);
-    ChunkWriter writer = owner.GetIndex().md();
+    state.GetScanData().GetChromatogramHeader().SetChannelCount(xValues.Length);
+    ChunkWriter writer = owner.GetIndex().GetCurrentEntry();
 
     // The state is added to the block list before its data is written.
     writer.GetBlocks().Add(state);
 
     if (DetectorType() == AlroliaDetectorTypes.Opti)
     {
-      writer.WriteBlockData(state, xValues, yValues, owner.GetIndex().mf().aea());
+      writer.WriteBlockData(state, xValues, yValues, owner.GetIndex().GetContentInfo().GetAnalogIntensityAccuracyPower());
     }
     else
     {
-      writer.WriteBlockData(state, xValues, yValues, owner.GetIndex().mf().aee());
+      writer.WriteBlockData(state, xValues, yValues, owner.GetIndex().GetContentInfo().GetMsIntensityAccuracyPower());
     }
 
     // Labels are cleared after each call, so labels added for one block never carry into the next.

@@ -28,20 +28,10 @@ internal sealed partial class HiveSaver
     internal ChunkWriter GetWriter() => GetCurrentEntry();
 
     internal ChunkWriter Store() => GetCurrentEntry();
-
-    internal ChunkWriter md() => GetCurrentEntry();
-
-    internal AnalysisSettings mf() => GetContentInfo();
 }
 
 internal sealed partial class AnalysisSettings
 {
-    /// <summary>Intensity precision of analog (UV) traces.</summary>
-    internal ushort aea() => GetAnalogIntensityAccuracyPower();
-
-    /// <summary>Intensity precision of MS traces.</summary>
-    internal ushort aee() => GetMsIntensityAccuracyPower();
-
     internal ushort GetSpectrumFormat() => GetMsIntensityAccuracyPower();
 
     internal ushort GetSampleFormat() => GetDadIntensityAccuracyPower();
@@ -83,9 +73,7 @@ internal sealed partial class ResultDispatcher
 
     public DetectorSettings GetHeader() => GetPrimaryTarget();
 
-    public AlroliaAnalysisOptions GetChromatogramHeader() => bbx();
-
-    public AlroliaAnalysisOptions bbx() => GetFallbackTarget() ?? SetAndGet(new AlroliaAnalysisOptions());
+    public AlroliaAnalysisOptions GetChromatogramHeader() => GetFallbackTarget() ?? SetAndGet(new AlroliaAnalysisOptions());
 
     public void WriteTo(CompressedHiveWriter writer) => Dispatch(writer);
 
@@ -98,9 +86,6 @@ internal sealed partial class ResultDispatcher
 
 internal sealed partial class AlroliaAnalysisOptions
 {
-    /// <summary>Point count of the chromatogram.</summary>
-    public void rd(int count) => SetChannelCount(count);
-
     public AlroliaQuanAnalysisTypes GetChromatogramType() => GetQuanAnalysisType();
 }
 
@@ -227,7 +212,7 @@ internal sealed partial class QuanAnalyzer
     private SessionState CreateSessionState()
     {
         var state = new SessionState();
-        AlroliaAnalysisOptions options = state.GetScanData().bbx();
+        AlroliaAnalysisOptions options = state.GetScanData().GetChromatogramHeader();
         options.SetDetectorType((Telrarel.ALROLIA.Common.AlroliaDetectorTypes)DetectorType());
         options.SetQuanAnalysisType(QuanAnalysisType());
         var properties = new Dictionary<string, string>();
