@@ -8,41 +8,41 @@ internal interface IAcquisitionSettings : ILabelHolder, ILifecycle
 {
     uint ChannelId();
 
-    uint? TriggerDelay();
+    uint? ScanNumber();
 
-    void TriggerDelay(uint? p0);
+    void ScanNumber(uint? p0);
 
-    double? Gain();
+    double? RetentionTime();
 
-    void Gain(double? p0);
+    void RetentionTime(double? p0);
 
     AlroliaPolarityTypes Polarity();
 
     void Polarity(AlroliaPolarityTypes p0);
 
-    ushort? PreTriggerSamples();
+    ushort? PrecursorLevel();
 
-    void PreTriggerSamples(ushort? p0);
+    void PrecursorLevel(ushort? p0);
 
-    double? Offset();
+    double? PrecursorMz();
 
-    void Offset(double? p0);
+    void PrecursorMz(double? p0);
 
-    AlroliaValueRange<double> VoltageRange();
+    AlroliaValueRange<double> IsolationRange();
 
-    void VoltageRange(AlroliaValueRange<double> p0);
+    void IsolationRange(AlroliaValueRange<double> p0);
 
     double? Threshold();
 
     void Threshold(double? p0);
 
-    AlroliaValueRange<double> TimeRange();
+    AlroliaValueRange<double> ScanRange();
 
-    void TimeRange(AlroliaValueRange<double> p0);
+    void ScanRange(AlroliaValueRange<double> p0);
 
-    bool? IsEnabled();
+    bool? IsContinuous();
 
-    void IsEnabled(bool? p0);
+    void IsContinuous(bool? p0);
 
     void ApplyCalibration(double[] p0, double[] p1, bool p2);
 

@@ -107,7 +107,7 @@ internal sealed class EmptyMarker
 {
 }
 /// <summary>
-/// Per-spectrum record: holds readings under acquisition-setting names, turns them into a Session
+/// Per-spectrum record: holds the spectrum's readings, turns them into a Session
 /// on the writer, and keeps segment-to-session mapping on the shared context.
 /// </summary>
 internal sealed class SpectrumInfo : IAcquisitionSettings, ILabelHolder, ILifecycle
@@ -122,17 +122,17 @@ internal sealed class SpectrumInfo : IAcquisitionSettings, ILabelHolder, ILifecy
 
 	private AlroliaPolarityTypes polarityType;
 
-	private ushort? segmentNumber;
+	private ushort? precursorLevel;
 
-	private double? tic;
+	private double? precursorMz;
 
-	private AlroliaValueRange<double> massRange;
+	private AlroliaValueRange<double> isolationRange;
 
 	private double? basePeakIonValue;
 
-	private AlroliaValueRange<double> intensityRange;
+	private AlroliaValueRange<double> scanRange;
 
-	private bool? isCentroidSpectrum;
+	private bool? isContinuous;
 
 	private PeakSummary peakSummary;
 
@@ -153,22 +153,22 @@ internal sealed class SpectrumInfo : IAcquisitionSettings, ILabelHolder, ILifecy
 		this.scanNumber = scanNumber;
 	}
 
-	public uint? TriggerDelay()
+	public uint? ScanNumber()
 	{
 		return startScan;
 	}
 
-	public void TriggerDelay(uint? value)
+	public void ScanNumber(uint? value)
 	{
 		startScan = value;
 	}
 
-	public double? Gain()
+	public double? RetentionTime()
 	{
 		return retentionTime;
 	}
 
-	public void Gain(double? value)
+	public void RetentionTime(double? value)
 	{
 		retentionTime = value;
 	}
@@ -183,34 +183,34 @@ internal sealed class SpectrumInfo : IAcquisitionSettings, ILabelHolder, ILifecy
 		polarityType = value;
 	}
 
-	public ushort? PreTriggerSamples()
+	public ushort? PrecursorLevel()
 	{
-		return segmentNumber;
+		return precursorLevel;
 	}
 
-	public void PreTriggerSamples(ushort? value)
+	public void PrecursorLevel(ushort? value)
 	{
-		segmentNumber = value;
+		precursorLevel = value;
 	}
 
-	public double? Offset()
+	public double? PrecursorMz()
 	{
-		return tic;
+		return precursorMz;
 	}
 
-	public void Offset(double? value)
+	public void PrecursorMz(double? value)
 	{
-		tic = value;
+		precursorMz = value;
 	}
 
-	public AlroliaValueRange<double> VoltageRange()
+	public AlroliaValueRange<double> IsolationRange()
 	{
-		return massRange;
+		return isolationRange;
 	}
 
-	public void VoltageRange(AlroliaValueRange<double> value)
+	public void IsolationRange(AlroliaValueRange<double> value)
 	{
-		massRange = value;
+		isolationRange = value;
 	}
 
 	public double? Threshold()
@@ -223,14 +223,14 @@ internal sealed class SpectrumInfo : IAcquisitionSettings, ILabelHolder, ILifecy
 		basePeakIonValue = value;
 	}
 
-	public AlroliaValueRange<double> TimeRange()
+	public AlroliaValueRange<double> ScanRange()
 	{
-		return intensityRange;
+		return scanRange;
 	}
 
-	public void TimeRange(AlroliaValueRange<double> value)
+	public void ScanRange(AlroliaValueRange<double> value)
 	{
-		intensityRange = value;
+		scanRange = value;
 	}
 
 	public List<INamed> Labels()
@@ -243,14 +243,14 @@ internal sealed class SpectrumInfo : IAcquisitionSettings, ILabelHolder, ILifecy
 		this.additionalData = additionalData;
 	}
 
-	public bool? IsEnabled()
+	public bool? IsContinuous()
 	{
-		return isCentroidSpectrum;
+		return isContinuous;
 	}
 
-	public void IsEnabled(bool? value)
+	public void IsContinuous(bool? value)
 	{
-		isCentroidSpectrum = value;
+		isContinuous = value;
 	}
 
 	private Session AddSession(bool hasDrift)
@@ -263,30 +263,30 @@ internal sealed class SpectrumInfo : IAcquisitionSettings, ILabelHolder, ILifecy
 		// Sessions are numbered from 1, so spectrum number 1 maps to track 0; this matches the
 		// ChannelId()-1 lookups in SetCalibrationData and ConfigureSegments.
 		options.SetTrackCount((int)ChannelId() - 1);
-		options.SetLowerBound(Gain());
+		options.SetLowerBound(RetentionTime());
 		// When the context is complete only the track count, lower bound and labels are set; the
 		// segment mapping is not updated.
 		if (!context.GetIsComplete())
 		{
 			options.SetUpperBound(Threshold());
-			options.SetThresholdCode(PreTriggerSamples());
+			options.SetThresholdCode(PrecursorLevel());
 			// The start offset is read before RecordSection stores this segment, so it links to
 			// the previous segment's session, not this one.
-			if (TryGetPreviousSection(PreTriggerSamples(), out var value))
+			if (TryGetPreviousSection(PrecursorLevel(), out var value))
 			{
 				options.SetStartOffset(value);
 			}
-			RecordSection(PreTriggerSamples(), options.TrackCount());
+			RecordSection(PrecursorLevel(), options.TrackCount());
 			options.SetPolarity(Polarity());
-			options.SetMidpoint(Offset());
-			options.SetFrequencyRange(VoltageRange());
+			options.SetMidpoint(PrecursorMz());
+			options.SetFrequencyRange(IsolationRange());
 			// Frame count is 4 with drift and 1 otherwise; the later calibration and segment calls
 			// overwrite it with 3.
 			options.SetFrameCount((uint)(hasDrift ? 4 : 1));
-			options.SetAmplitudeRange(TimeRange());
-			// Frame size: 4 with drift or when the centroid flag is unknown, otherwise 2 for true
+			options.SetAmplitudeRange(ScanRange());
+			// Frame size: 4 with drift or when the continuous flag is unknown, otherwise 2 for true
 			// and 1 for false.
-			options.SetFrameSize((uint)((!hasDrift && IsEnabled().HasValue) ? (IsEnabled().Value ? 2 : 1) : 4));
+			options.SetFrameSize((uint)((!hasDrift && IsContinuous().HasValue) ? (IsContinuous().Value ? 2 : 1) : 4));
 		}
 		options.SetNamedItems(dictionary);
 		ApplyTags(options, dictionary);
@@ -501,15 +501,15 @@ internal sealed class SpectrumInfo : IAcquisitionSettings, ILabelHolder, ILifecy
 	private void ClearValues()
 	{
 		Labels().Clear();
-		TriggerDelay(null);
-		Gain(null);
+		ScanNumber(null);
+		RetentionTime(null);
 		Polarity(default(AlroliaPolarityTypes));
-		PreTriggerSamples(null);
-		Offset(null);
-		VoltageRange(null);
+		PrecursorLevel(null);
+		PrecursorMz(null);
+		IsolationRange(null);
 		Threshold(null);
-		TimeRange(null);
-		IsEnabled(null);
+		ScanRange(null);
+		IsContinuous(null);
 	}
 
 	public void Labels(INamed attributeItem)

@@ -663,10 +663,10 @@ internal sealed partial class WatersRawDataReader : ConversionBase
             IAcquisitionSettings scanInfoDescriptor = scanDescriptor.GetSettings(++settingsIndex);
             scanInfoDescriptor.Start();
 
-            scanInfoDescriptor.Gain(dic.Key);
-            // The category is written into PreTriggerSamples, and WriteScanSettings reads it back
+            scanInfoDescriptor.RetentionTime(dic.Key);
+            // The category is written into PrecursorLevel, and WriteScanSettings reads it back
             // to tell MS1 from higher levels; a null category reads back as not greater than 1.
-            scanInfoDescriptor.PreTriggerSamples(categoryList[dic.Value.Id]);
+            scanInfoDescriptor.PrecursorLevel(categoryList[dic.Value.Id]);
             scanInfoDescriptor.Polarity(polarityList[dic.Value.Id]);
             WriteScanSettings(scanInfoDescriptor, dic.Value, rRange);
 
@@ -682,25 +682,25 @@ internal sealed partial class WatersRawDataReader : ConversionBase
         var massRange = new AlroliaValueRange<double>(CommonExtensions.ParseFloatWithPrecision(scanInfo.Function.AcquisitionMassRangeLow),
                                                   CommonExtensions.ParseFloatWithPrecision(scanInfo.Function.AcquisitionMassRangeHigh));
 
-        // For scans above MS1, the offset is the midpoint of the acquisition range, for example
+        // For scans above MS1, the precursor m/z is the midpoint of the acquisition range, for example
         // (50 + 1200) / 2 = 625. Without a range, the scan's end value is used instead, unless
         // that value is 0.
-        if (scanInfoDescriptor.PreTriggerSamples() > 1)
+        if (scanInfoDescriptor.PrecursorLevel() > 1)
         {
             if (acquisitionRange != null)
             {
-                scanInfoDescriptor.VoltageRange(acquisitionRange);
-                scanInfoDescriptor.Offset((acquisitionRange.Min + acquisitionRange.Max) / 2d);
+                scanInfoDescriptor.IsolationRange(acquisitionRange);
+                scanInfoDescriptor.PrecursorMz((acquisitionRange.Min + acquisitionRange.Max) / 2d);
             }
             else if (scanInfo.Threshold != 0f)
             {
-                scanInfoDescriptor.Offset(CommonExtensions.ParseFloatWithPrecision(scanInfo.Threshold));
+                scanInfoDescriptor.PrecursorMz(CommonExtensions.ParseFloatWithPrecision(scanInfo.Threshold));
             }
         }
 
-        scanInfoDescriptor.TimeRange(massRange);
+        scanInfoDescriptor.ScanRange(massRange);
         DictionaryHelpers.SetParameter(scanInfoDescriptor, ResourceLoader.GetString(1856645078), CommonExtensions.ParseFloatWithPrecision(scanInfo.Width));
-        scanInfoDescriptor.IsEnabled(scanInfo.Function.IsContinuum);
+        scanInfoDescriptor.IsContinuous(scanInfo.Function.IsContinuum);
         DictionaryHelpers.SetParameter(scanInfoDescriptor, ResourceLoader.GetString(1856645018), scanInfo.Id);
         scanInfoDescriptor.Refresh();
 
@@ -830,10 +830,10 @@ internal sealed partial class WatersRawDataReader : ConversionBase
                         ScanData scan = sdkFunction.GetScanData(scanIndex, false);
                         IAcquisitionSettings scanInfoDescriptor = scanDescriptor.GetSettings((uint)(scanIndex + 1));
                         scanInfoDescriptor.Start();
-                        scanInfoDescriptor.Gain(scan.GetRetentionTime());
-                        // TriggerDelay carries the 1-based scan number, which is the same as the
+                        scanInfoDescriptor.RetentionTime(scan.GetRetentionTime());
+                        // ScanNumber carries the 1-based scan number, which is the same as the
                         // settings index.
-                        scanInfoDescriptor.TriggerDelay((uint)(scanIndex + 1));
+                        scanInfoDescriptor.ScanNumber((uint)(scanIndex + 1));
                         scanInfoDescriptor.Refresh();
                         ArrayConversions.Train(scanInfoDescriptor, scan.GetXValues(), scan.GetYValues(), false);
                         scanInfoDescriptor.Shutdown();

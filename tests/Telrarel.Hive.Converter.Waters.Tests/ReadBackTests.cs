@@ -39,10 +39,10 @@ public class ReadBackTests
         {
             IAcquisitionSettings scan = scans.GetSettings((uint)i + 1);
             scan.Start();
-            scan.Gain(ms.GetScanData(i, false).GetRetentionTime());
-            scan.PreTriggerSamples((ushort)(i + 1));
-            scan.Offset(i == 1 ? 445.5 : null);   // the second scan is an MS2 scan of precursor 445.5
-            scan.IsEnabled(false);
+            scan.RetentionTime(ms.GetScanData(i, false).GetRetentionTime());
+            scan.PrecursorLevel((ushort)(i + 1));
+            scan.PrecursorMz(i == 1 ? 445.5 : null);   // the second scan is an MS2 scan of precursor 445.5
+            scan.IsContinuous(false);
             scan.Refresh();
             scan.Train(ms.GetSpectrum(i), false);
             scan.Shutdown();
