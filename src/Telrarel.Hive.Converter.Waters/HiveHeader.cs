@@ -35,7 +35,7 @@ internal sealed class HiveHeader
         _mExtendIs = extendIs;
     }
 
-    internal ushort GetExtraFlags() => (ushort)(_mIsCompress);
+    internal ushort GetExtraFlags() => _mIsCompress;
 
     internal void SetExtraFlags(ushort isCompress) => _mIsCompress = isCompress;
 
