@@ -116,7 +116,7 @@ internal sealed partial class AlroliaAnalysisOptions
     /// </summary>
     public void WriteTo(CompressedHiveWriter writer)
     {
-        writer.Write((ChunkId)28u);
+        writer.Write(ChunkId.functions);
         writer.Write(false);
         MetadataCodec.WriteOptionalField(writer, 1u, GetPrimaryValue());
         MetadataCodec.WriteOptionalField(writer, 2u, GetSampleName());
@@ -157,7 +157,7 @@ internal sealed partial class AlroliaAnalysisOptions
         // The property map uses tag 55. It starts empty rather than null unless SetProperties
         // replaces it.
         MetadataCodec.WriteOptionalField(writer, 55u, GetProperties());
-        writer.Write((ChunkId)29u);
+        writer.Write(ChunkId.functions_end);
     }
 
     private bool? _mAutoExported;

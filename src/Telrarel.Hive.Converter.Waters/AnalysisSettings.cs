@@ -4,7 +4,7 @@ using Telrarel.ALROLIA.Common;
 /// The defaults here are the sentinels the writer leaves out: analysis type 15, quan type 255,
 /// accuracy powers 5, 5, 0, 0, 0.
 /// </summary>
-internal sealed partial class AnalysisSettings{private bool _keepOnlyMs1Spectra;private bool _keepProfileSpectra;private AlroliaAnalysisTypes _desiredAnalysisType=(AlroliaAnalysisTypes)15;private AlroliaQuanAnalysisTypes _desiredQuanAnalysisType=(AlroliaQuanAnalysisTypes)255;private bool? _keepLastMsFunction;private bool? _considerCompoundTable;private ushort _mzAccuracyPower=5;private ushort _rtAccuracyPower=5;private ushort _msIntensityAccuracyPower;private ushort _dadIntensityAccuracyPower;private ushort _analogIntensityAccuracyPower;private bool _useSpecifiedChromatogramIntensityPrecision;internal AnalysisSettings(RawDataConversionOptionsAbs rdcOptions){SetDesiredAnalysisType(rdcOptions.DesiredAnalysisType);SetKeepOnlyMs1Spectra(rdcOptions.KeepOnlyMs1Spectra);SetKeepProfileSpectra(rdcOptions.KeepProfileSpectra);SetDesiredQuanAnalysisType(rdcOptions.DesiredQuanAnalysisType);if(rdcOptions is WatersConversionOptions watersConversionOptions){SetKeepLastMsFunction(watersConversionOptions.KeepLastMsFunctionInMSE);}
+internal sealed partial class AnalysisSettings{private bool _keepOnlyMs1Spectra;private bool _keepProfileSpectra;private AlroliaAnalysisTypes _desiredAnalysisType=AlroliaAnalysisTypes.All;private AlroliaQuanAnalysisTypes _desiredQuanAnalysisType=AlroliaQuanAnalysisTypes.All;private bool? _keepLastMsFunction;private bool? _considerCompoundTable;private ushort _mzAccuracyPower=5;private ushort _rtAccuracyPower=5;private ushort _msIntensityAccuracyPower;private ushort _dadIntensityAccuracyPower;private ushort _analogIntensityAccuracyPower;private bool _useSpecifiedChromatogramIntensityPrecision;internal AnalysisSettings(RawDataConversionOptionsAbs rdcOptions){SetDesiredAnalysisType(rdcOptions.DesiredAnalysisType);SetKeepOnlyMs1Spectra(rdcOptions.KeepOnlyMs1Spectra);SetKeepProfileSpectra(rdcOptions.KeepProfileSpectra);SetDesiredQuanAnalysisType(rdcOptions.DesiredQuanAnalysisType);if(rdcOptions is WatersConversionOptions watersConversionOptions){SetKeepLastMsFunction(watersConversionOptions.KeepLastMsFunctionInMSE);}
 // Options of another vendor type leave this setting and the last-function setting null, so neither
 // is written.
 if(rdcOptions is ShimadzuConversionOptions shimadzuConversionOptions){SetConsiderCompoundTable(shimadzuConversionOptions.ConsiderCompoundTable);}
@@ -62,11 +62,11 @@ public void SetConsiderCompoundTable(bool? considerCompoundTable)
 /// Each option is written as a tag followed by its value only when it differs from the default, so
 /// a reader must apply the same defaults.
 /// </summary>
-internal void WriteTo(CompressedHiveWriter writer){writer.Write((ChunkId)6u);if(GetDesiredAnalysisType()!=(AlroliaAnalysisTypes)15){writer.Write(new SectionTag(1u));writer.Write(new SectionTag((uint)GetDesiredAnalysisType()));}
+internal void WriteTo(CompressedHiveWriter writer){writer.Write((ChunkId)6u);if(GetDesiredAnalysisType()!=AlroliaAnalysisTypes.All){writer.Write(new SectionTag(1u));writer.Write(new SectionTag((uint)GetDesiredAnalysisType()));}
 if(GetKeepOnlyMs1Spectra()){writer.Write(new SectionTag(2u));}
 if(GetKeepProfileSpectra()){writer.Write(new SectionTag(3u));}
 // The quan type is written as a bounded 12-bit value, so it has to fit in that range.
-if(GetDesiredQuanAnalysisType()!=(AlroliaQuanAnalysisTypes)255){writer.Write(new SectionTag(4u));writer.Write(new BoundedUInt12((uint)GetDesiredQuanAnalysisType()));}
+if(GetDesiredQuanAnalysisType()!=AlroliaQuanAnalysisTypes.All){writer.Write(new SectionTag(4u));writer.Write(new BoundedUInt12((uint)GetDesiredQuanAnalysisType()));}
 if(GetKeepLastMsFunction().HasValue){writer.Write(new SectionTag(5u));writer.Write(GetKeepLastMsFunction().Value);}
 if(GetMzAccuracyPower()!=5){writer.Write(new SectionTag(6u));writer.Write(new SectionTag(GetMzAccuracyPower()));}
 if(GetRtAccuracyPower()!=5){writer.Write(new SectionTag(7u));writer.Write(new SectionTag(GetRtAccuracyPower()));}

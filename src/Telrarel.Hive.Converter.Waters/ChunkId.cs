@@ -1,7 +1,7 @@
 /// <summary>
 /// Block tags of this copy of the Hive writer under its own names. The copy also writes bare
-/// numbers ((ChunkId)1u start of file, 20u/21u measurement index, 26u/27u function index, 28u/29u
-/// function description, 32u/33u spectrum index), which are the Hive format symbols; each name here
+/// numbers ((ChunkId)1u start of file, 20u/21u measurement index, 26u/27u function index,
+/// 32u/33u spectrum index), which are the Hive format symbols; each name here
 /// takes the symbol of the block it opens or closes. End is the bit that turns an even begin tag
 /// into its end tag (Header | End).
 /// </summary>

@@ -103,7 +103,7 @@ internal sealed partial class HeaderMetadata
     {
         // The field order and tag numbers form the on-disk layout, so reordering them or reusing a
         // tag changes the format. The format tag has no field tag and is always written.
-        src.Write((ChunkId)22u);
+        src.Write(ChunkId.PropertiesStart);
         src.WriteString(GetFormatTag());
         MetadataCodec.WriteOptionalField(src, 1u, GetTitle());
         MetadataCodec.WriteOptionalField(src, 2u, GetOperatorName());
@@ -128,6 +128,6 @@ internal sealed partial class HeaderMetadata
         }
         MetadataCodec.WriteOptionalField(src, 13u, GetNotes());
         MetadataCodec.WriteOptionalField(src, 55u, GetProperties());
-        src.Write((ChunkId)23u);
+        src.Write(ChunkId.PropertiesEnd);
     }
 }
