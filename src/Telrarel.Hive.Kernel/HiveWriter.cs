@@ -1588,30 +1588,30 @@ internal sealed partial class HiveWriter : IDisposable
         mzData.Add(value[0]);
         intensityData.Add(intensity[0]);
 
-        bool kan = false;
+        bool previousWasZero = false;
         // The first and last points are added outside this loop, so with two or more points both
         // are kept. That is also why i+1 is always a valid index here.
         for (int i = 1; i < value.Length - 1; i++)
         {
             if (intensity[i] == 0)
             {
-                if (kan)
+                if (previousWasZero)
                 {
                     if (intensity[i + 1] == 0)
                     {
                         continue;
                     }
 
-                    kan = false;
+                    previousWasZero = false;
                 }
                 else
                 {
-                    kan = true;
+                    previousWasZero = true;
                 }
             }
             else
             {
-                kan = false;
+                previousWasZero = false;
             }
 
             mzData.Add(value[i]);
@@ -1637,39 +1637,39 @@ internal sealed partial class HiveWriter : IDisposable
         offset.Add(0);
         data.Add(value[0]);
 
-        bool kan = false;
-        int calspeed = 0;
+        bool previousWasZero = false;
+        int lastKeptIndex = 0;
         for (int i = 1; i < value.Length - 1; i++)
         {
             if (value[i] == 0)
             {
-                if (kan)
+                if (previousWasZero)
                 {
                     if (value[i + 1] == 0)
                     {
                         continue;
                     }
 
-                    kan = false;
+                    previousWasZero = false;
                 }
                 else
                 {
-                    kan = true;
+                    previousWasZero = true;
                 }
             }
             else
             {
-                kan = false;
+                previousWasZero = false;
             }
 
-            // calspeed is the index of the previous kept point, so these offsets add up to the
+            // lastKeptIndex is the index of the previous kept point, so these offsets add up to the
             // original index.
-            offset.Add(i - calspeed);
-            calspeed = i;
+            offset.Add(i - lastKeptIndex);
+            lastKeptIndex = i;
             data.Add(value[i]);
         }
 
-        offset.Add((value.Length - 1) - calspeed);
+        offset.Add((value.Length - 1) - lastKeptIndex);
         data.Add(value[value.Length - 1]);
 
         offsetValue = offset.ToArray();
@@ -1687,37 +1687,37 @@ internal sealed partial class HiveWriter : IDisposable
         offset.Add(0);
         data.Add(value[0]);
 
-        bool kan = false;
-        int calspeed = 0;
+        bool previousWasZero = false;
+        int lastKeptIndex = 0;
         for (int i = 1; i < value.Length - 1; i++)
         {
             if (value[i] == 0)
             {
-                if (kan)
+                if (previousWasZero)
                 {
                     if (value[i + 1] == 0)
                     {
                         continue;
                     }
 
-                    kan = false;
+                    previousWasZero = false;
                 }
                 else
                 {
-                    kan = true;
+                    previousWasZero = true;
                 }
             }
             else
             {
-                kan = false;
+                previousWasZero = false;
             }
 
-            offset.Add(i - calspeed);
-            calspeed = i;
+            offset.Add(i - lastKeptIndex);
+            lastKeptIndex = i;
             data.Add(value[i]);
         }
 
-        offset.Add((value.Length - 1) - calspeed);
+        offset.Add((value.Length - 1) - lastKeptIndex);
         data.Add(value[value.Length - 1]);
 
         offsetValue = offset.ToArray();
@@ -1735,37 +1735,37 @@ internal sealed partial class HiveWriter : IDisposable
         offset.Add(0);
         data.Add(value[0]);
 
-        bool kan = false;
-        int calspeed = 0;
+        bool previousWasZero = false;
+        int lastKeptIndex = 0;
         for (int i = 1; i < value.Length - 1; i++)
         {
             if (value[i] == 0)
             {
-                if (kan)
+                if (previousWasZero)
                 {
                     if (value[i + 1] == 0)
                     {
                         continue;
                     }
 
-                    kan = false;
+                    previousWasZero = false;
                 }
                 else
                 {
-                    kan = true;
+                    previousWasZero = true;
                 }
             }
             else
             {
-                kan = false;
+                previousWasZero = false;
             }
 
-            offset.Add(i - calspeed);
-            calspeed = i;
+            offset.Add(i - lastKeptIndex);
+            lastKeptIndex = i;
             data.Add(value[i]);
         }
 
-        offset.Add((value.Length - 1) - calspeed);
+        offset.Add((value.Length - 1) - lastKeptIndex);
         data.Add(value[value.Length - 1]);
 
         offsetValue = offset.ToArray();
