@@ -1902,7 +1902,7 @@ internal sealed partial class HiveWriter : IDisposable
             writable = 7 + (intensityResult2.Length * 4) * 2;
             byte[] buffer = RentWorkBuffer(writable);
             WriteLengthHeaderAt(buffer, ref forwarding, new BoundedValue(2u));
-            WriteInt32At(buffer, ref forwarding, (int)intensityResult2.Length);
+            WriteInt32At(buffer, ref forwarding, intensityResult2.Length);
             // In variants 2 and 3 the m/z floats are copied unscaled, because scaling them would
             // not fit in Int32.
             Buffer.BlockCopy(mzData, 0, buffer, forwarding, mzData.Length * 4);
@@ -1990,7 +1990,7 @@ internal sealed partial class HiveWriter : IDisposable
             byte[] buffer = RentWorkBuffer(writable);
             WriteLengthHeaderAt(buffer, ref forwarding, new BoundedValue(6u));
             WriteUInt16At(buffer, ref forwarding, (UInt16)digit2);
-            WriteInt32At(buffer, ref forwarding, (int)intensityResult2.Length);
+            WriteInt32At(buffer, ref forwarding, intensityResult2.Length);
             Buffer.BlockCopy(mzData, 0, buffer, forwarding, mzData.Length * 4);
             forwarding += mzData.Length * 4;
 
