@@ -118,8 +118,7 @@ internal sealed class ConverterAssemblyLoader
             var fileName = Path.Combine(Path.Combine(GetPrimaryPath(), targetDir), requiredAssemblyName.Name + $"{"Lmw"}");
             if (File.Exists(fileName))
             {
-                var ret = Assembly.LoadFrom(fileName);
-                return ret;
+                return Assembly.LoadFrom(fileName);
             }
         }
 
