@@ -143,7 +143,7 @@ namespace MassLynxRawSDK
     /// </summary>
     public enum MassLynxFunctionType : int
     {
-        MS = 200, SIR, DLY, CAT, OFF, PAR, DAU, NL, NG, MRM, Q1F, MS2, DAD, TOF, PSD, TOFS, TOFD, MTOF,
+        MS = RawBase.FUNCTION_TYPE_BASE, SIR, DLY, CAT, OFF, PAR, DAU, NL, NG, MRM, Q1F, MS2, DAD, TOF, PSD, TOFS, TOFD, MTOF,
 	    TOFM, TOFP, ASVS, ASMS, ASVSIR, ASMSIR, QUADD, ASBE, ASB2E, ASCNL, ASMIKES, ASMRM, ASNRMS, 
 	    ASMRMQ,
 	    SIM = SIR, TOFMS = TOFM,
