@@ -40,13 +40,13 @@ internal sealed class IntegerRoundTripTest
         if (typeName == StringTable.Lookup(-591050766))
         {
             IntegerCodec codec = new IntegerCodec(bits, false);
-            ushort value = (ushort)codec.aoh().Value;
+            ushort value = (ushort)codec.GetMinUnsigned().Value;
             // The upper guard stops the loop before the ushort would wrap from its maximum back to
             // zero.
-            while (value <= codec.aog().Value && value < ushort.MaxValue)
+            while (value <= codec.GetMaxUnsigned().Value && value < ushort.MaxValue)
             {
-                byte[] encoded = codec.aom(value, offset, bits);
-                ushort decoded = codec.aos(encoded, offset);
+                byte[] encoded = codec.Encode(value, offset, bits);
+                ushort decoded = codec.DecodeUInt16(encoded, offset);
                 if (value != decoded)
                 {
                     Console.WriteLine(StringTable.Lookup(-591051685), decoded, value, typeName);
@@ -54,15 +54,15 @@ internal sealed class IntegerRoundTripTest
                 count++;
                 // The loop breaks on the maximum before incrementing. Incrementing first could
                 // overflow the loop variable and cause an endless loop for full-width types.
-                if (value == codec.aog().Value)
+                if (value == codec.GetMaxUnsigned().Value)
                 {
                     break;
                 }
                 value++;
             }
-            // A value one past the maximum should be rejected. If aok accepts it, that is reported
+            // A value one past the maximum should be rejected. If IsInRange accepts it, that is reported
             // as a failure.
-            if (codec.aok(codec.aog().Value + 1))
+            if (codec.IsInRange(codec.GetMaxUnsigned().Value + 1))
             {
                 Console.WriteLine(StringTable.Lookup(-591051742), typeName);
             }
@@ -70,17 +70,17 @@ internal sealed class IntegerRoundTripTest
         else if (typeName == StringTable.Lookup(-591050777))
         {
             IntegerCodec codec = new IntegerCodec(bits, true);
-            short value = (short)codec.aoj().Value;
-            while (value <= codec.aoi().Value && value < short.MaxValue)
+            short value = (short)codec.GetMinSigned().Value;
+            while (value <= codec.GetMaxSigned().Value && value < short.MaxValue)
             {
-                byte[] encoded = codec.aom(value, offset, bits);
-                short decoded = codec.aot(encoded, offset);
+                byte[] encoded = codec.Encode(value, offset, bits);
+                short decoded = codec.DecodeInt16(encoded, offset);
                 if (value != decoded)
                 {
                     Console.WriteLine(StringTable.Lookup(-591051685), decoded, value, typeName);
                 }
                 count++;
-                if (value == codec.aoi().Value)
+                if (value == codec.GetMaxSigned().Value)
                 {
                     break;
                 }
@@ -89,11 +89,11 @@ internal sealed class IntegerRoundTripTest
             // For signed codecs, the values one below the minimum and one above the maximum are
             // both checked. Both are cast to ulong, so a negative value is passed in its
             // two's-complement form.
-            if (codec.aok((ulong)(codec.aoj().Value - 1)))
+            if (codec.IsInRange((ulong)(codec.GetMinSigned().Value - 1)))
             {
                 Console.WriteLine(StringTable.Lookup(-591051742), typeName);
             }
-            if (codec.aok((ulong)(codec.aoi().Value + 1)))
+            if (codec.IsInRange((ulong)(codec.GetMaxSigned().Value + 1)))
             {
                 Console.WriteLine(StringTable.Lookup(-591051742), typeName);
             }
@@ -101,23 +101,23 @@ internal sealed class IntegerRoundTripTest
         else if (typeName == StringTable.Lookup(-591050789))
         {
             IntegerCodec codec = new IntegerCodec(bits, false);
-            uint value = (uint)codec.aoh().Value;
-            while (value <= codec.aog().Value && value < uint.MaxValue)
+            uint value = (uint)codec.GetMinUnsigned().Value;
+            while (value <= codec.GetMaxUnsigned().Value && value < uint.MaxValue)
             {
-                byte[] encoded = codec.aom(value, offset, bits);
-                uint decoded = codec.aoq(encoded, offset);
+                byte[] encoded = codec.Encode(value, offset, bits);
+                uint decoded = codec.DecodeUInt32(encoded, offset);
                 if (value != decoded)
                 {
                     Console.WriteLine(StringTable.Lookup(-591051685), decoded, value, typeName);
                 }
                 count++;
-                if (value == codec.aog().Value)
+                if (value == codec.GetMaxUnsigned().Value)
                 {
                     break;
                 }
                 value++;
             }
-            if (codec.aok(codec.aog().Value + 1))
+            if (codec.IsInRange(codec.GetMaxUnsigned().Value + 1))
             {
                 Console.WriteLine(StringTable.Lookup(-591051742), typeName);
             }
@@ -125,27 +125,27 @@ internal sealed class IntegerRoundTripTest
         else if (typeName == StringTable.Lookup(-591050808))
         {
             IntegerCodec codec = new IntegerCodec(bits, true);
-            int value = (int)codec.aoj().Value;
-            while (value <= codec.aoi().Value && value < int.MaxValue)
+            int value = (int)codec.GetMinSigned().Value;
+            while (value <= codec.GetMaxSigned().Value && value < int.MaxValue)
             {
-                byte[] encoded = codec.aom(value, offset, bits);
-                int decoded = codec.aor(encoded, offset);
+                byte[] encoded = codec.Encode(value, offset, bits);
+                int decoded = codec.DecodeInt32(encoded, offset);
                 if (value != decoded)
                 {
                     Console.WriteLine(StringTable.Lookup(-591051685), decoded, value, typeName);
                 }
                 count++;
-                if (value == codec.aoi().Value)
+                if (value == codec.GetMaxSigned().Value)
                 {
                     break;
                 }
                 value++;
             }
-            if (codec.aok((ulong)(codec.aoj().Value - 1)))
+            if (codec.IsInRange((ulong)(codec.GetMinSigned().Value - 1)))
             {
                 Console.WriteLine(StringTable.Lookup(-591051742), typeName);
             }
-            if (codec.aok((ulong)(codec.aoi().Value + 1)))
+            if (codec.IsInRange((ulong)(codec.GetMaxSigned().Value + 1)))
             {
                 Console.WriteLine(StringTable.Lookup(-591051742), typeName);
             }
@@ -153,25 +153,25 @@ internal sealed class IntegerRoundTripTest
         else if (typeName == StringTable.Lookup(-591050820))
         {
             IntegerCodec codec = new IntegerCodec(bits, false);
-            ulong value = codec.aoh().Value;
+            ulong value = codec.GetMinUnsigned().Value;
             // The ulong and long branches have no type-maximum guard, so they rely only on the
             // break above to stop.
-            while (value <= codec.aog().Value)
+            while (value <= codec.GetMaxUnsigned().Value)
             {
-                byte[] encoded = codec.aom(value, offset, bits);
-                ulong decoded = codec.aoo(encoded, offset);
+                byte[] encoded = codec.Encode(value, offset, bits);
+                ulong decoded = codec.DecodeUInt64(encoded, offset);
                 if (value != decoded)
                 {
                     Console.WriteLine(StringTable.Lookup(-591051685), decoded, value, typeName);
                 }
                 count++;
-                if (value == codec.aog().Value)
+                if (value == codec.GetMaxUnsigned().Value)
                 {
                     break;
                 }
                 value++;
             }
-            if (codec.aok(codec.aog().Value + 1))
+            if (codec.IsInRange(codec.GetMaxUnsigned().Value + 1))
             {
                 Console.WriteLine(StringTable.Lookup(-591051742), typeName);
             }
@@ -179,27 +179,27 @@ internal sealed class IntegerRoundTripTest
         else if (typeName == StringTable.Lookup(-591050831))
         {
             IntegerCodec codec = new IntegerCodec(bits, true);
-            long value = codec.aoj().Value;
-            while (value <= codec.aoi().Value)
+            long value = codec.GetMinSigned().Value;
+            while (value <= codec.GetMaxSigned().Value)
             {
-                byte[] encoded = codec.aom(value, offset, bits);
-                long decoded = codec.aop(encoded, offset);
+                byte[] encoded = codec.Encode(value, offset, bits);
+                long decoded = codec.DecodeInt64(encoded, offset);
                 if (value != decoded)
                 {
                     Console.WriteLine(StringTable.Lookup(-591051685), decoded, value, typeName);
                 }
                 count++;
-                if (value == codec.aoi().Value)
+                if (value == codec.GetMaxSigned().Value)
                 {
                     break;
                 }
                 value++;
             }
-            if (codec.aok((ulong)(codec.aoj().Value - 1)))
+            if (codec.IsInRange((ulong)(codec.GetMinSigned().Value - 1)))
             {
                 Console.WriteLine(StringTable.Lookup(-591051742), typeName);
             }
-            if (codec.aok((ulong)(codec.aoi().Value + 1)))
+            if (codec.IsInRange((ulong)(codec.GetMaxSigned().Value + 1)))
             {
                 Console.WriteLine(StringTable.Lookup(-591051742), typeName);
             }
