@@ -59,13 +59,13 @@ internal sealed class ScanChannel : ChannelBase, IParameterSink, ICaptureTarget
     }
 
     /// <inheritdoc />
-    public double? Interval()
+    public double? RetentionTime()
     {
         return this._retentionTime;
     }
 
     /// <inheritdoc />
-    public void SetInterval(double? value)
+    public void SetRetentionTime(double? value)
     {
         this._retentionTime = value;
     }
@@ -83,37 +83,37 @@ internal sealed class ScanChannel : ChannelBase, IParameterSink, ICaptureTarget
     }
 
     /// <inheritdoc />
-    public ushort? TargetIndex()
+    public ushort? PrecursorLevel()
     {
         return this._precursorIonLevel;
     }
 
     /// <inheritdoc />
-    public void SetTargetIndex(ushort? value)
+    public void SetPrecursorLevel(ushort? value)
     {
         this._precursorIonLevel = value;
     }
 
     /// <inheritdoc />
-    public double? Threshold()
+    public double? PrecursorMz()
     {
         return this._precursorIoMonoIsotopicMz;
     }
 
     /// <inheritdoc />
-    public void SetThreshold(double? value)
+    public void SetPrecursorMz(double? value)
     {
         this._precursorIoMonoIsotopicMz = value;
     }
 
     /// <inheritdoc />
-    public AlroliaValueRange<double> AmplitudeRange()
+    public AlroliaValueRange<double> IsolationRange()
     {
         return this._selectedIonMzRange;
     }
 
     /// <inheritdoc />
-    public void SetAmplitudeRange(AlroliaValueRange<double> value)
+    public void SetIsolationRange(AlroliaValueRange<double> value)
     {
         this._selectedIonMzRange = value;
     }
@@ -131,13 +131,13 @@ internal sealed class ScanChannel : ChannelBase, IParameterSink, ICaptureTarget
     }
 
     /// <inheritdoc />
-    public AlroliaValueRange<double> TimeRange()
+    public AlroliaValueRange<double> ScanRange()
     {
         return this._scanRange;
     }
 
     /// <inheritdoc />
-    public void SetTimeRange(AlroliaValueRange<double> value)
+    public void SetScanRange(AlroliaValueRange<double> value)
     {
         this._scanRange = value;
     }
@@ -155,13 +155,13 @@ internal sealed class ScanChannel : ChannelBase, IParameterSink, ICaptureTarget
 
 
     /// <inheritdoc />
-    public bool? IsInverted()
+    public bool? IsContinuous()
     {
         return this._isContinuous;
     }
 
     /// <inheritdoc />
-    public void SetIsInverted(bool? value)
+    public void SetIsContinuous(bool? value)
     {
         this._isContinuous = value;
     }
@@ -176,45 +176,45 @@ internal sealed class ScanChannel : ChannelBase, IParameterSink, ICaptureTarget
     {
         var scan = new Segment();
 
-        var scanMetaData = scan.jl();
+        var scanMetaData = scan.Options();
 
         // フィルター情報から生成
-        var filters = this.Parameters().ToDictionary(_ => _.__n5ed420a72060a80f9f988c44());
+        var filters = this.Parameters().ToDictionary(_ => _.GetName());
 
         // Segment numbers start at 1, while the stored index starts at 0.
-        scanMetaData.lc((int)this.SegmentNumber() - 1);
-        scanMetaData.lm(this.Interval());
+        scanMetaData.SetTrackCount((int)this.SegmentNumber() - 1);
+        scanMetaData.SetLowerBound(this.RetentionTime());
 
-        if (this.Session.qh() == false) // No Peak Detection
+        if (this.Session.GetIsComplete() == false) // No Peak Detection
         {
-            scanMetaData.lo(this.Duration());
-            scanMetaData.li(this.TargetIndex());
+            scanMetaData.SetUpperBound(this.Duration());
+            scanMetaData.SetThresholdCode(this.PrecursorLevel());
             // The parent is looked up before UpdatePrecursorIndex records this scan, so a scan
             // never finds itself as its parent.
-            if (TryGetParentIndex(this.TargetIndex(), out var level))
+            if (TryGetParentIndex(this.PrecursorLevel(), out var level))
             {
-                scanMetaData.le(level);
+                scanMetaData.SetStartOffset(level);
             }
 
-            this.UpdatePrecursorIndex(this.TargetIndex(), scanMetaData.lb());
+            this.UpdatePrecursorIndex(this.PrecursorLevel(), scanMetaData.TrackCount());
 
-            scanMetaData.lk(this.Polarity());
-            scanMetaData.lq(this.Threshold());
-            scanMetaData.ma(this.AmplitudeRange());
-            // A profile write forces 4 in both fields. Otherwise a missing inverted flag also
+            scanMetaData.SetPolarity(this.Polarity());
+            scanMetaData.SetMidpoint(this.PrecursorMz());
+            scanMetaData.SetFrequencyRange(this.IsolationRange());
+            // A profile write forces 4 in both fields. Otherwise a missing continuous flag also
             // gives 4, true gives 2 and false gives 1.
-            scanMetaData.ly((uint)(keepProfile ? 4 : 1));
-            scanMetaData.lw(this.TimeRange());
-            scanMetaData.lu((uint)(keepProfile ? 4 : this.IsInverted() switch { null => 4, true => 2, false => 1 }));
+            scanMetaData.SetFrameCount((uint)(keepProfile ? 4 : 1));
+            scanMetaData.SetAmplitudeRange(this.ScanRange());
+            scanMetaData.SetFrameSize((uint)(keepProfile ? 4 : this.IsContinuous() switch { null => 4, true => 2, false => 1 }));
         }
 
-        scanMetaData.ms(filters);
+        scanMetaData.SetNamedItems(filters);
 
         this.SetExtraValues(scanMetaData, filters);
 
         // The segment is added to the session list here, and UpdateData and WriteByMode later find
         // it by SegmentNumber minus 1.
-        this.Session.qb().sy().nt().Add(scan);
+        this.Session.GetIndex().GetWriter().GetSessions().Add(scan);
 
         return scan;
     }
@@ -223,7 +223,7 @@ internal sealed class ScanChannel : ChannelBase, IParameterSink, ICaptureTarget
     {
         // These keys are left out of the extra values. Each remaining one is stored under its key
         // with its converted value.
-        scanMetaData.mi(filters.Where(_ =>
+        scanMetaData.SetTags(filters.Where(_ =>
                 !_.Key.StartsWith("MSX ")
                 && !_.Key.Equals("MS ")
                 && !_.Key.Equals("Monoisotopic M/Z;")
@@ -236,7 +236,7 @@ internal sealed class ScanChannel : ChannelBase, IParameterSink, ICaptureTarget
                 && !_.Key.Equals("Supplemental Activation")
                 && !_.Key.Equals("HCD Energy eV")
                 && !_.Key.Equals("HCD Energy Orbitrap Result"))
-            .ToDictionary(_ => _.Key, _ => _.Value.__n959b35249210feedb0b8ddf0()));
+            .ToDictionary(_ => _.Key, _ => _.Value.ValueText()));
     }
 
 
@@ -249,42 +249,42 @@ internal sealed class ScanChannel : ChannelBase, IParameterSink, ICaptureTarget
 
         // A level lower than the last recorded one starts a new branch, so links at this level and
         // deeper are dropped before the new index is recorded.
-        if (this.Session.px() > precursorIonLevel)
+        if (this.Session.GetFlags() > precursorIonLevel)
         {
             // Level 1 is the root, so no older link can remain valid and the whole table is
             // cleared.
             if (precursorIonLevel == 1)
             {
-                this.Session.pv().Clear();
+                this.Session.GetMapping().Clear();
             }
             else
             {
                 // Counts down from the last level to this one, inclusive. This leaves the table
                 // holding only the ancestors of the new scan.
-                for (var i = this.Session.px(); i >= precursorIonLevel; i--)
+                for (var i = this.Session.GetFlags(); i >= precursorIonLevel; i--)
                 {
-                    this.Session.pv().Remove(i);
+                    this.Session.GetMapping().Remove(i);
                 }
             }
 
             // Add cannot throw on a duplicate here, because the loop above has just removed this
             // level's key.
-            this.Session.pv().Add(precursorIonLevel.Value, scanMetaIndex);
+            this.Session.GetMapping().Add(precursorIonLevel.Value, scanMetaIndex);
         }
         else
         {
-            if (this.Session.pv().ContainsKey(precursorIonLevel.Value))
+            if (this.Session.GetMapping().ContainsKey(precursorIonLevel.Value))
             {
-                this.Session.pv()[precursorIonLevel.Value] = scanMetaIndex;
+                this.Session.GetMapping()[precursorIonLevel.Value] = scanMetaIndex;
             }
             else
             {
-                this.Session.pv().Add(precursorIonLevel.Value, scanMetaIndex);
+                this.Session.GetMapping().Add(precursorIonLevel.Value, scanMetaIndex);
             }
         }
 
         // Records this level as the last seen, so the next call can tell whether it moved back up.
-        this.Session.py(precursorIonLevel.Value);
+        this.Session.SetFlags(precursorIonLevel.Value);
     }
 
     /// <summary>
@@ -303,7 +303,7 @@ internal sealed class ScanChannel : ChannelBase, IParameterSink, ICaptureTarget
         // looks up key 2.
         var key = precursorIonLevel.Value - 1;
 
-        if (this.Session.pv().TryGetValue(key, out scanMetaIndex))
+        if (this.Session.GetMapping().TryGetValue(key, out scanMetaIndex))
         {
             // 親スキャン番号
             return scanMetaIndex >= 0;
@@ -326,16 +326,16 @@ internal sealed class ScanChannel : ChannelBase, IParameterSink, ICaptureTarget
         }
 
         var scan = this.CreateSegment(writeProfileData);
-        var scanMetaData = scan.jl();
-        if (this.Session.qh())
+        var scanMetaData = scan.Options();
+        if (this.Session.GetIsComplete())
         {
             // ピーク検出
-            if (mzPairs.Length != 0 && this.Session.qf() == null)
+            if (mzPairs.Length != 0 && this.Session.GetSamples() == null)
             {
-                this.Session.qg(DataConverter.ami(mzPairs));
+                this.Session.SetSamples(DataConverter.ToSingleArray(mzPairs));
             }
 
-            this.Session.qb().sy().od(scan, intensityPairs, this.Session.qb().ta().abl());
+            this.Session.GetIndex().GetWriter().WriteSamples(scan, intensityPairs, this.Session.GetIndex().GetSettings().GetSampleFormat());
 
             return;
         }
@@ -347,18 +347,18 @@ internal sealed class ScanChannel : ChannelBase, IParameterSink, ICaptureTarget
 
         // The stats object is reused between calls, so its fields are reset before each write. Min
         // starts at double.MinValue.
-        this._writerMetaData.aca(0.0d);
-        this._writerMetaData.acc(double.MinValue);
-        this._writerMetaData.aby(0.0d);
-        this.Session.qb().sy().nz(scan, mzPairs, intensityPairs, this.Session.qb().ta().abj(), this._writerMetaData);
+        this._writerMetaData.SetPeakMz(0.0d);
+        this._writerMetaData.SetPeakIntensity(double.MinValue);
+        this._writerMetaData.SetTotalIntensity(0.0d);
+        this.Session.GetIndex().GetWriter().WriteSpectrum(scan, mzPairs, intensityPairs, this.Session.GetIndex().GetSettings().GetSpectrumFormat(), this._writerMetaData);
         // The extra stats are copied to the segment only when the writer reports a value above
         // zero.
-        if (this._writerMetaData.abz() > 0.0d)
+        if (this._writerMetaData.GetPeakMz() > 0.0d)
         {
-            scanMetaData.mk(true);
-            scanMetaData.mm(this._writerMetaData.abx());
-            scanMetaData.mo(this._writerMetaData.abz());
-            scanMetaData.mq(this._writerMetaData.acb());
+            scanMetaData.SetFlagged(true);
+            scanMetaData.SetWeightX(this._writerMetaData.GetTotalIntensity());
+            scanMetaData.SetWeightY(this._writerMetaData.GetPeakMz());
+            scanMetaData.SetWeightZ(this._writerMetaData.GetPeakIntensity());
         }
     }
 
@@ -374,14 +374,14 @@ internal sealed class ScanChannel : ChannelBase, IParameterSink, ICaptureTarget
         }
 
         // The segment must already exist. A count below SegmentNumber means it was never created.
-        if (this.Session.qb().sy().nt().Count < this.SegmentNumber())
+        if (this.Session.GetIndex().GetWriter().GetSessions().Count < this.SegmentNumber())
         {
             throw new RawDataAccessException(Results.ALROLIA502003);
         }
 
-        var scan = this.Session.qb().sy().nt()[(int)this.SegmentNumber() - 1];
-        scan.jl().ly(3u);
-        this.Session.qb().sy().oa(scan, masses, intensities, this.Session.qb().ta().abj(), this.Session.pz());
+        var scan = this.Session.GetIndex().GetWriter().GetSessions()[(int)this.SegmentNumber() - 1];
+        scan.Options().SetFrameCount(3u);
+        this.Session.GetIndex().GetWriter().WriteCalibration(scan, masses, intensities, this.Session.GetIndex().GetSettings().GetSpectrumFormat(), this.Session.GetIsReady());
     }
 
     /// <inheritdoc />
@@ -399,27 +399,27 @@ internal sealed class ScanChannel : ChannelBase, IParameterSink, ICaptureTarget
                 throw new RawDataAccessException(Results.ALROLIA502002);
             }
 
-            if (this.Session.qb().sy().nt().Count < this.SegmentNumber())
+            if (this.Session.GetIndex().GetWriter().GetSessions().Count < this.SegmentNumber())
             {
                 throw new RawDataAccessException(Results.ALROLIA502003);
             }
 
-            var scan = this.Session.qb().sy().nt()[(int)this.SegmentNumber() - 1];
-            scan.jl().ly(3u);
-            this.Session.qb().sy().ob(scan, masses, intensities, noises, this.Session.qb().ta().abj());
+            var scan = this.Session.GetIndex().GetWriter().GetSessions()[(int)this.SegmentNumber() - 1];
+            scan.Options().SetFrameCount(3u);
+            this.Session.GetIndex().GetWriter().WriteIndexedSegments(scan, masses, intensities, noises, this.Session.GetIndex().GetSettings().GetSpectrumFormat());
         }
         else if (direction == 1)
         {
             intensities ??= [];
 
-            if (this.Session.qb().sy().nt().Count < this.SegmentNumber())
+            if (this.Session.GetIndex().GetWriter().GetSessions().Count < this.SegmentNumber())
             {
                 throw new RawDataAccessException(Results.ALROLIA502003);
             }
 
-            var scan = this.Session.qb().sy().nt()[(int)this.SegmentNumber() - 1];
-            scan.jl().ly(3u);
-            this.Session.qb().sy().oc(scan, intensities, noises, this.Session.qb().ta().abj());
+            var scan = this.Session.GetIndex().GetWriter().GetSessions()[(int)this.SegmentNumber() - 1];
+            scan.Options().SetFrameCount(3u);
+            this.Session.GetIndex().GetWriter().WriteSegments(scan, intensities, noises, this.Session.GetIndex().GetSettings().GetSpectrumFormat());
         }
     }
 
@@ -442,14 +442,14 @@ internal sealed class ScanChannel : ChannelBase, IParameterSink, ICaptureTarget
         // SegmentNumber is kept.
         this.Parameters().Clear();
         this.SetSampleOffset(null);
-        this.SetInterval(null);
+        this.SetRetentionTime(null);
         this.SetPolarity(default);
-        this.SetTargetIndex(null);
-        this.SetThreshold(null);
-        this.SetAmplitudeRange(null);
+        this.SetPrecursorLevel(null);
+        this.SetPrecursorMz(null);
+        this.SetIsolationRange(null);
         this.SetDuration(null);
-        this.SetTimeRange(null);
-        this.SetIsInverted(null);
+        this.SetScanRange(null);
+        this.SetIsContinuous(null);
     }
 
     /// <inheritdoc />
