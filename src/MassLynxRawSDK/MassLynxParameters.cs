@@ -72,7 +72,7 @@ namespace MassLynxRawSDK
             // Values travel as strings via ToString, with formattable values using the invariant
             // culture. For example, 0.5 becomes "0.5" under any culture. A null
             // reference value throws NullReferenceException.
-            _massLynxParametersProvider.SetParameterValue(_parameters, (int)item, value is IFormattable f ? f.ToString(null, CultureInfo.InvariantCulture) : value.ToString());
+            _massLynxParametersProvider.SetParameterValue(_parameters, (int)item, ToText(value));
             return this;
         }
         /// <summary>
