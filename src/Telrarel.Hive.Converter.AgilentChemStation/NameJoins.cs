@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using Telrarel.ALROLIA.AgilentChemStationReader;
-using Telrarel.ALROLIA.Common;
 
 /// <summary>
 /// The names the readers call for members the classes hold under other names.
