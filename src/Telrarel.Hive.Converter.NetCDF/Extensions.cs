@@ -15,7 +15,7 @@ internal static class Extensions
 
 	internal static string ToShortPath(this string path)
 	{
-		if (path.StartsWith(ResourceStrings.beg(-465567680)))
+		if (path.StartsWith(ResourceStrings.GetString(-465567680)))
 		{
 			path = Path.GetFullPath(path);
 		}
@@ -24,7 +24,7 @@ internal static class Extensions
 		// paths are not handled here.
 		if (GetShortPathName(path, stringBuilder, stringBuilder.Capacity) == 0)
 		{
-			throw new RawDataAccessException(MessageStore.ALROLIA501001, null, null, new Win32Exception(ResourceStrings.beg(-465567656) + path), ResourceStrings.beg(-465567689), ResourceStrings.beg(-465567742), 121);
+			throw new RawDataAccessException(MessageStore.ALROLIA501001, null, null, new Win32Exception(ResourceStrings.GetString(-465567656) + path), ResourceStrings.GetString(-465567689), ResourceStrings.GetString(-465567742), 121);
 		}
 		string text = stringBuilder.ToString();
 		// If the shortened text names no existing file or directory, the input path is returned
@@ -50,53 +50,53 @@ internal static class Extensions
 	internal static bool TryGetMissingResource(this Exception exception, out string resourceName)
 	{
 		resourceName = null;
-		if (exception is FileNotFoundException fileNotFoundException && Regex.IsMatch(((Exception)fileNotFoundException).Message, ResourceStrings.beg(-465567575)))
+		if (exception is FileNotFoundException fileNotFoundException && Regex.IsMatch(((Exception)fileNotFoundException).Message, ResourceStrings.GetString(-465567575)))
 		{
-			if (ResourceStrings.beg(-465567377) != fileNotFoundException.FileName?.ToLower())
+			if (ResourceStrings.GetString(-465567377) != fileNotFoundException.FileName?.ToLower())
 			{
-				if (ResourceStrings.beg(-465567363) != fileNotFoundException.FileName?.ToLower())
+				if (ResourceStrings.GetString(-465567363) != fileNotFoundException.FileName?.ToLower())
 				{
-					if (ResourceStrings.beg(-465567421) != fileNotFoundException.FileName?.ToLower() && ResourceStrings.beg(-465567442) != fileNotFoundException.FileName?.ToLower())
+					if (ResourceStrings.GetString(-465567421) != fileNotFoundException.FileName?.ToLower() && ResourceStrings.GetString(-465567442) != fileNotFoundException.FileName?.ToLower())
 					{
 						// These three checks are independent; a later match overwrites an earlier
 						// one.
-						bool? valueOrDefault = fileNotFoundException.FileName?.ToLower()?.StartsWith(ResourceStrings.beg(-465567254));
+						bool? valueOrDefault = fileNotFoundException.FileName?.ToLower()?.StartsWith(ResourceStrings.GetString(-465567254));
 						if (valueOrDefault.GetValueOrDefault())
 						{
-							resourceName = ResourceStrings.beg(-465567459);
+							resourceName = ResourceStrings.GetString(-465567459);
 						}
-						bool? valueOrDefault2 = fileNotFoundException.FileName?.ToLower()?.StartsWith(ResourceStrings.beg(-465567235));
+						bool? valueOrDefault2 = fileNotFoundException.FileName?.ToLower()?.StartsWith(ResourceStrings.GetString(-465567235));
 						if (valueOrDefault2.GetValueOrDefault())
 						{
-							resourceName = ResourceStrings.beg(-465567459);
+							resourceName = ResourceStrings.GetString(-465567459);
 						}
-						bool? valueOrDefault3 = fileNotFoundException.FileName?.ToLower()?.StartsWith(ResourceStrings.beg(-465567284));
+						bool? valueOrDefault3 = fileNotFoundException.FileName?.ToLower()?.StartsWith(ResourceStrings.GetString(-465567284));
 						if (valueOrDefault3.GetValueOrDefault())
 						{
-							resourceName = ResourceStrings.beg(-465567459);
+							resourceName = ResourceStrings.GetString(-465567459);
 						}
 					}
 					else
 					{
-						resourceName = ResourceStrings.beg(-465567459);
+						resourceName = ResourceStrings.GetString(-465567459);
 					}
 				}
 				else
 				{
-					resourceName = ResourceStrings.beg(-465567476);
+					resourceName = ResourceStrings.GetString(-465567476);
 				}
 			}
 			else
 			{
-				resourceName = ResourceStrings.beg(-465567425);
+				resourceName = ResourceStrings.GetString(-465567425);
 			}
 			return true;
 		}
 		// Matching DllNotFoundExceptions always map to the same resource name as the fallback
 		// branches above.
-		if (exception is DllNotFoundException dllNotFoundException && Regex.IsMatch(((Exception)dllNotFoundException).Message, ResourceStrings.beg(-465567293)))
+		if (exception is DllNotFoundException dllNotFoundException && Regex.IsMatch(((Exception)dllNotFoundException).Message, ResourceStrings.GetString(-465567293)))
 		{
-			resourceName = ResourceStrings.beg(-465567459);
+			resourceName = ResourceStrings.GetString(-465567459);
 			return true;
 		}
 		return false;
@@ -163,13 +163,13 @@ internal static class Extensions
 	{
 		decimals = 0;
 		exponent = 0;
-		Match match = Regex.Match(text, ResourceStrings.beg(-465567344));
+		Match match = Regex.Match(text, ResourceStrings.GetString(-465567344));
 		if (match.Success)
 		{
 			// decimals counts the digits captured by the first pattern's group 1.
 			decimals = match.Groups[1].Value.Length;
 		}
-		Match match2 = Regex.Match(text, ResourceStrings.beg(-465567134), RegexOptions.IgnoreCase);
+		Match match2 = Regex.Match(text, ResourceStrings.GetString(-465567134), RegexOptions.IgnoreCase);
 		if (match2.Success)
 		{
 			exponent = int.Parse(match2.Groups[1].Value);
@@ -195,7 +195,7 @@ internal static class Extensions
 		{
 			// Used only when the default string has neither part; the result is still parsed from
 			// the default string.
-			TryGetNumberParts(value.ToString(ResourceStrings.beg(-465565838)), out decimals, out exponent);
+			TryGetNumberParts(value.ToString(ResourceStrings.GetString(-465565838)), out decimals, out exponent);
 		}
 		// Parsing the shortest float string yields the double the float displays as, not its exact
 		// binary widening.
@@ -223,7 +223,7 @@ internal static class Extensions
 		// Negative offsets pass this check and fail later inside BitConverter instead.
 		if (bytes.Length - offset < 2)
 		{
-			throw new RawDataAccessException(MessageStore.ALROLIA501002, null, null, new ArgumentException(ResourceStrings.beg(-465567157)), ResourceStrings.beg(-465567189), ResourceStrings.beg(-465567742), 266);
+			throw new RawDataAccessException(MessageStore.ALROLIA501002, null, null, new ArgumentException(ResourceStrings.GetString(-465567157)), ResourceStrings.GetString(-465567189), ResourceStrings.GetString(-465567742), 266);
 		}
 		// For an exact-size array at offset 0 the whole array is reversed without Skip and Take;
 		// the result is identical.
@@ -241,7 +241,7 @@ internal static class Extensions
 	{
 		if (bytes.Length - offset < 2)
 		{
-			throw new RawDataAccessException(MessageStore.ALROLIA501003, null, null, new ArgumentException(ResourceStrings.beg(-465567157)), ResourceStrings.beg(-465567180), ResourceStrings.beg(-465567742), 276);
+			throw new RawDataAccessException(MessageStore.ALROLIA501003, null, null, new ArgumentException(ResourceStrings.GetString(-465567157)), ResourceStrings.GetString(-465567180), ResourceStrings.GetString(-465567742), 276);
 		}
 		if (offset == 0 && bytes.Length == 2)
 		{
@@ -255,7 +255,7 @@ internal static class Extensions
 	{
 		if (bytes.Length - offset < 4)
 		{
-			throw new RawDataAccessException(MessageStore.ALROLIA501004, null, null, new ArgumentException(ResourceStrings.beg(-465567157)), ResourceStrings.beg(-465567202), ResourceStrings.beg(-465567742), 285);
+			throw new RawDataAccessException(MessageStore.ALROLIA501004, null, null, new ArgumentException(ResourceStrings.GetString(-465567157)), ResourceStrings.GetString(-465567202), ResourceStrings.GetString(-465567742), 285);
 		}
 		if (offset == 0 && bytes.Length == 4)
 		{
@@ -269,7 +269,7 @@ internal static class Extensions
 	{
 		if (bytes.Length - offset < 4)
 		{
-			throw new RawDataAccessException(MessageStore.ALROLIA501005, null, null, new ArgumentException(ResourceStrings.beg(-465567157)), ResourceStrings.beg(-465566997), ResourceStrings.beg(-465567742), 294);
+			throw new RawDataAccessException(MessageStore.ALROLIA501005, null, null, new ArgumentException(ResourceStrings.GetString(-465567157)), ResourceStrings.GetString(-465566997), ResourceStrings.GetString(-465567742), 294);
 		}
 		if (offset == 0 && bytes.Length == 4)
 		{
@@ -283,7 +283,7 @@ internal static class Extensions
 	{
 		if (bytes.Length - offset < 8)
 		{
-			throw new RawDataAccessException(MessageStore.ALROLIA501006, null, null, new ArgumentException(ResourceStrings.beg(-465567157)), ResourceStrings.beg(-465566987), ResourceStrings.beg(-465567742), 303);
+			throw new RawDataAccessException(MessageStore.ALROLIA501006, null, null, new ArgumentException(ResourceStrings.GetString(-465567157)), ResourceStrings.GetString(-465566987), ResourceStrings.GetString(-465567742), 303);
 		}
 		if (offset == 0 && bytes.Length == 8)
 		{
@@ -297,7 +297,7 @@ internal static class Extensions
 	{
 		if (bytes.Length - offset < 8)
 		{
-			throw new RawDataAccessException(MessageStore.ALROLIA501007, null, null, new ArgumentException(ResourceStrings.beg(-465567157)), ResourceStrings.beg(-465567010), ResourceStrings.beg(-465567742), 312);
+			throw new RawDataAccessException(MessageStore.ALROLIA501007, null, null, new ArgumentException(ResourceStrings.GetString(-465567157)), ResourceStrings.GetString(-465567010), ResourceStrings.GetString(-465567742), 312);
 		}
 		if (offset == 0 && bytes.Length == 8)
 		{
@@ -311,7 +311,7 @@ internal static class Extensions
 	{
 		if (bytes.Length - offset < 4)
 		{
-			throw new RawDataAccessException(MessageStore.ALROLIA501008, null, null, new ArgumentException(ResourceStrings.beg(-465567157)), ResourceStrings.beg(-465567064), ResourceStrings.beg(-465567742), 321);
+			throw new RawDataAccessException(MessageStore.ALROLIA501008, null, null, new ArgumentException(ResourceStrings.GetString(-465567157)), ResourceStrings.GetString(-465567064), ResourceStrings.GetString(-465567742), 321);
 		}
 		if (offset == 0 && bytes.Length == 4)
 		{
@@ -325,7 +325,7 @@ internal static class Extensions
 	{
 		if (bytes.Length - offset < 8)
 		{
-			throw new RawDataAccessException(MessageStore.ALROLIA501009, null, null, new ArgumentException(ResourceStrings.beg(-465567157)), ResourceStrings.beg(-465567054), ResourceStrings.beg(-465567742), 330);
+			throw new RawDataAccessException(MessageStore.ALROLIA501009, null, null, new ArgumentException(ResourceStrings.GetString(-465567157)), ResourceStrings.GetString(-465567054), ResourceStrings.GetString(-465567742), 330);
 		}
 		if (offset == 0 && bytes.Length == 8)
 		{

@@ -50,10 +50,10 @@ internal sealed class LinearSystemSolver
     /// </summary>
     public void Solve()
     {
-        if (this.Coefficients() == null || this.Constants() == null) { throw new NullReferenceException(ResourceStrings.beg(-465564302)); }
-        if (this.Coefficients().Length != this.size) { throw new ArgumentOutOfRangeException(ResourceStrings.beg(-465564384)); }
-        if (this.Coefficients().Any(col => col.Length != this.size)) { throw new ArgumentOutOfRangeException(ResourceStrings.beg(-465564384)); }
-        if (this.Constants().Length != this.size) { throw new ArgumentOutOfRangeException(ResourceStrings.beg(-465564408)); }
+        if (this.Coefficients() == null || this.Constants() == null) { throw new NullReferenceException(ResourceStrings.GetString(-465564302)); }
+        if (this.Coefficients().Length != this.size) { throw new ArgumentOutOfRangeException(ResourceStrings.GetString(-465564384)); }
+        if (this.Coefficients().Any(col => col.Length != this.size)) { throw new ArgumentOutOfRangeException(ResourceStrings.GetString(-465564384)); }
+        if (this.Constants().Length != this.size) { throw new ArgumentOutOfRangeException(ResourceStrings.GetString(-465564408)); }
 
         this.SetSolution(new double[this.size]);
         this.augmented = new double[this.size][];

@@ -10,11 +10,11 @@ static class LongPathHelper
 		}
 
 		path = System.IO.Path.GetFullPath(path);
-		if (path.StartsWith(ResourceStrings.beg(-465564591), StringComparison.OrdinalIgnoreCase))
+		if (path.StartsWith(ResourceStrings.GetString(-465564591), StringComparison.OrdinalIgnoreCase))
 		{
-			return ResourceStrings.beg(-465564640) + path.Substring(8);
+			return ResourceStrings.GetString(-465564640) + path.Substring(8);
 		}
-		if (path.StartsWith(ResourceStrings.beg(-465564615), StringComparison.OrdinalIgnoreCase))
+		if (path.StartsWith(ResourceStrings.GetString(-465564615), StringComparison.OrdinalIgnoreCase))
 		{
 			string withoutPrefix = path.Substring(4);
 			// Strip the four-character prefix only when a drive-rooted path remains; any other
@@ -44,20 +44,20 @@ static class LongPathHelper
 			return path;
 		}
 
-		if (path.StartsWith(ResourceStrings.beg(-465564615), StringComparison.OrdinalIgnoreCase) || path.StartsWith(ResourceStrings.beg(-465564660), StringComparison.OrdinalIgnoreCase) || path.StartsWith(ResourceStrings.beg(-465564669), StringComparison.OrdinalIgnoreCase))
+		if (path.StartsWith(ResourceStrings.GetString(-465564615), StringComparison.OrdinalIgnoreCase) || path.StartsWith(ResourceStrings.GetString(-465564660), StringComparison.OrdinalIgnoreCase) || path.StartsWith(ResourceStrings.GetString(-465564669), StringComparison.OrdinalIgnoreCase))
 		{
 			return path;
 		}
 
-		if (path.StartsWith(ResourceStrings.beg(-465564640), StringComparison.Ordinal))
+		if (path.StartsWith(ResourceStrings.GetString(-465564640), StringComparison.Ordinal))
 		{
 			// The first two characters are replaced, so the share part after them is kept.
-			return ResourceStrings.beg(-465564591) + path.Substring(2);
+			return ResourceStrings.GetString(-465564591) + path.Substring(2);
 		}
 
 		if (IsDriveRootedPath(path))
 		{
-			return ResourceStrings.beg(-465564615) + path;
+			return ResourceStrings.GetString(-465564615) + path;
 		}
 
 		return path;

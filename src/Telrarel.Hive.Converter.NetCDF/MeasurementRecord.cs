@@ -29,17 +29,17 @@ internal sealed class MeasurementRecord
             // Null or empty attributes are dropped before joining. If both are missing, the result
             // is empty and SetName is not called. The second attribute is the same one read as
             // instrumentModel below, so its text can reach both SetName and SetUnit.
-            string ionSourceInfo = string.Join(ResourceStrings.beg(-465560151), new string[] { this.Source().GetTextAttribute(ResourceStrings.beg(-465560129)), this.Source().GetTextAttribute(ResourceStrings.beg(-465560186)) }.Where(str => !string.IsNullOrEmpty(str)));
+            string ionSourceInfo = string.Join(ResourceStrings.GetString(-465560151), new string[] { this.Source().GetTextAttribute(ResourceStrings.GetString(-465560129)), this.Source().GetTextAttribute(ResourceStrings.GetString(-465560186)) }.Where(str => !string.IsNullOrEmpty(str)));
             if (!string.IsNullOrEmpty(ionSourceInfo))
             {
                 detectorInfo.SetName(ionSourceInfo);
             }
-            string instrumentModel = this.Source().GetTextAttribute(ResourceStrings.beg(-465560186));
+            string instrumentModel = this.Source().GetTextAttribute(ResourceStrings.GetString(-465560186));
             if (!string.IsNullOrEmpty(instrumentModel))
             {
                 detectorInfo.SetUnit(instrumentModel);
             }
-            string instrumentSerialNumber = this.Source().GetTextAttribute(ResourceStrings.beg(-465560174));
+            string instrumentSerialNumber = this.Source().GetTextAttribute(ResourceStrings.GetString(-465560174));
             if (!string.IsNullOrEmpty(instrumentSerialNumber))
             {
                 detectorInfo.SetDescription(instrumentSerialNumber);
@@ -53,36 +53,36 @@ internal sealed class MeasurementRecord
         // A missing attribute becomes empty because Regex.IsMatch throws on null input. Empty text
         // matches neither pattern unless a pattern matches empty text, and then the method becomes
         // unknown.
-        string processMethod = this.Source().GetTextAttribute(ResourceStrings.beg(-465559938)) ?? string.Empty;
+        string processMethod = this.Source().GetTextAttribute(ResourceStrings.GetString(-465559938)) ?? string.Empty;
         // The patterns are tried in order and are case-insensitive. The first match wins.
-        if (Regex.IsMatch(processMethod, ResourceStrings.beg(-465559992), RegexOptions.IgnoreCase)) { this.SetProcessMethod(Telrarel.ALROLIA.NetCdfReader.ProcessMethod.centroid); }
-        else if (Regex.IsMatch(processMethod, ResourceStrings.beg(-465559973), RegexOptions.IgnoreCase)) { this.SetProcessMethod(Telrarel.ALROLIA.NetCdfReader.ProcessMethod.profile); }
+        if (Regex.IsMatch(processMethod, ResourceStrings.GetString(-465559992), RegexOptions.IgnoreCase)) { this.SetProcessMethod(Telrarel.ALROLIA.NetCdfReader.ProcessMethod.centroid); }
+        else if (Regex.IsMatch(processMethod, ResourceStrings.GetString(-465559973), RegexOptions.IgnoreCase)) { this.SetProcessMethod(Telrarel.ALROLIA.NetCdfReader.ProcessMethod.profile); }
         else { this.SetProcessMethod(Telrarel.ALROLIA.NetCdfReader.ProcessMethod.unknown); }
-        this.SetPrimaryLabel(this.Source().GetTextAttribute(ResourceStrings.beg(-465560019)));
-        this.SetSecondaryLabel(this.Source().GetTextAttribute(ResourceStrings.beg(-465560015)));
+        this.SetPrimaryLabel(this.Source().GetTextAttribute(ResourceStrings.GetString(-465560019)));
+        this.SetSecondaryLabel(this.Source().GetTextAttribute(ResourceStrings.GetString(-465560015)));
         // The ?? fallbacks here and on the next line act only on null. An attribute that is
         // present but empty is kept and is not replaced by the fallback.
-        this.SetTertiaryLabel(this.Source().GetTextAttribute(ResourceStrings.beg(-465560042)) ?? this.Source().GetTextAttribute(ResourceStrings.beg(-465560129)));
-        this.SetQuaternaryLabel(this.Source().GetTextAttribute(ResourceStrings.beg(-465559836)) ?? this.Source().GetTextAttribute(ResourceStrings.beg(-465559820)));
-        this.SetFileName(this.Source().GetTextAttribute(ResourceStrings.beg(-465559843)));
+        this.SetTertiaryLabel(this.Source().GetTextAttribute(ResourceStrings.GetString(-465560042)) ?? this.Source().GetTextAttribute(ResourceStrings.GetString(-465560129)));
+        this.SetQuaternaryLabel(this.Source().GetTextAttribute(ResourceStrings.GetString(-465559836)) ?? this.Source().GetTextAttribute(ResourceStrings.GetString(-465559820)));
+        this.SetFileName(this.Source().GetTextAttribute(ResourceStrings.GetString(-465559843)));
         // Records built here are never marked as mass- or time-calibrated.
         this.SetIsMassCalibrated(false);
         this.SetIsTimeCalibrated(false);
         // These four values come from textVariables, not from attributes. A missing key gets the
         // same shared default string, so an absent value cannot be told apart from a stored value
         // equal to that default.
-        this.SetModel(this.Source().textVariables.ContainsKey(ResourceStrings.beg(-465559897)) ? this.Source().textVariables[ResourceStrings.beg(-465559897)] : ResourceStrings.beg(-465565950));
-        this.SetSerialNumber(this.Source().textVariables.ContainsKey(ResourceStrings.beg(-465559887)) ? this.Source().textVariables[ResourceStrings.beg(-465559887)] : ResourceStrings.beg(-465565950));
-        this.SetComment(this.Source().textVariables.ContainsKey(ResourceStrings.beg(-465559912)) ? this.Source().textVariables[ResourceStrings.beg(-465559912)] : ResourceStrings.beg(-465565950));
-        this.SetOperatorName(this.Source().textVariables.ContainsKey(ResourceStrings.beg(-465559707)) ? this.Source().textVariables[ResourceStrings.beg(-465559707)] : ResourceStrings.beg(-465565950));
-        this.SetSourceFile(this.Source().GetTextAttribute(ResourceStrings.beg(-465559695)) ?? this.Source().GetTextAttribute(ResourceStrings.beg(-465559762)));
-        this.SetSoftwareVersion(this.Source().GetTextAttribute(ResourceStrings.beg(-465559794)));
+        this.SetModel(this.Source().textVariables.ContainsKey(ResourceStrings.GetString(-465559897)) ? this.Source().textVariables[ResourceStrings.GetString(-465559897)] : ResourceStrings.GetString(-465565950));
+        this.SetSerialNumber(this.Source().textVariables.ContainsKey(ResourceStrings.GetString(-465559887)) ? this.Source().textVariables[ResourceStrings.GetString(-465559887)] : ResourceStrings.GetString(-465565950));
+        this.SetComment(this.Source().textVariables.ContainsKey(ResourceStrings.GetString(-465559912)) ? this.Source().textVariables[ResourceStrings.GetString(-465559912)] : ResourceStrings.GetString(-465565950));
+        this.SetOperatorName(this.Source().textVariables.ContainsKey(ResourceStrings.GetString(-465559707)) ? this.Source().textVariables[ResourceStrings.GetString(-465559707)] : ResourceStrings.GetString(-465565950));
+        this.SetSourceFile(this.Source().GetTextAttribute(ResourceStrings.GetString(-465559695)) ?? this.Source().GetTextAttribute(ResourceStrings.GetString(-465559762)));
+        this.SetSoftwareVersion(this.Source().GetTextAttribute(ResourceStrings.GetString(-465559794)));
         // A null polarity becomes empty for the same reason as the process method. The first
         // matching pattern decides the value, and no match gives NA.
-        string polarity = this.Source().GetTextAttribute(ResourceStrings.beg(-465559782)) ?? string.Empty;
-        if (Regex.IsMatch(polarity, ResourceStrings.beg(-465559555), RegexOptions.IgnoreCase))      { this.SetPolarity(AlroliaPolarityTypes.Positive); }
-        else if (Regex.IsMatch(polarity, ResourceStrings.beg(-465559604), RegexOptions.IgnoreCase)) { this.SetPolarity(AlroliaPolarityTypes.Negative); }
-        else if (Regex.IsMatch(polarity, ResourceStrings.beg(-465559585), RegexOptions.IgnoreCase)) { this.SetPolarity(AlroliaPolarityTypes.Both); }
+        string polarity = this.Source().GetTextAttribute(ResourceStrings.GetString(-465559782)) ?? string.Empty;
+        if (Regex.IsMatch(polarity, ResourceStrings.GetString(-465559555), RegexOptions.IgnoreCase))      { this.SetPolarity(AlroliaPolarityTypes.Positive); }
+        else if (Regex.IsMatch(polarity, ResourceStrings.GetString(-465559604), RegexOptions.IgnoreCase)) { this.SetPolarity(AlroliaPolarityTypes.Negative); }
+        else if (Regex.IsMatch(polarity, ResourceStrings.GetString(-465559585), RegexOptions.IgnoreCase)) { this.SetPolarity(AlroliaPolarityTypes.Both); }
         else { this.SetPolarity(AlroliaPolarityTypes.NA); }
         // These descriptive fields always start empty. No input sets them.
         this.SetUnitName(string.Empty);

@@ -1,10 +1,9 @@
 /// <summary>
-/// The hidden-string lookups of this part, under the three names its files call; all are read
+/// The hidden-string lookups of this part, under the two names its files call; all are read
 /// through the program's decoder, StringLookup.
 /// </summary>
 internal static class ResourceStrings
 {
     internal static string GetString(int id) => StringLookup.GetString(id);
     internal static string Get(int id) => StringLookup.GetString(id);
-    internal static string beg(int id) => StringLookup.GetString(id);
 }

@@ -49,8 +49,8 @@ internal sealed class ChannelLabel : IEquatable<ChannelLabel>
 
 	public override string ToString()
 	{
-		StringBuilder stringBuilder = new StringBuilder(ResourceStrings.aqq(-1556081592));
-		stringBuilder.Append(ResourceStrings.aqq(-1556081576));
+		StringBuilder stringBuilder = new StringBuilder(ResourceStrings.GetString(-1556081592));
+		stringBuilder.Append(ResourceStrings.GetString(-1556081576));
 		if (AppendFields(stringBuilder))
 		{
 			stringBuilder.Append(' ');
@@ -64,9 +64,9 @@ internal sealed class ChannelLabel : IEquatable<ChannelLabel>
 		// Throws InsufficientExecutionStackException instead of overflowing the stack if text
 		// output nests too deeply.
 		RuntimeHelpers.EnsureSufficientExecutionStack();
-		builder.Append(ResourceStrings.aqq(-1556081582));
+		builder.Append(ResourceStrings.GetString(-1556081582));
 		builder.Append(GetChannel().ToString());
-		builder.Append(ResourceStrings.aqq(-1556081618));
+		builder.Append(ResourceStrings.GetString(-1556081618));
 		builder.Append(GetLabel());
 		return true;
 	}

@@ -75,8 +75,8 @@ internal sealed class ChromGroup : IEquatable<ChromGroup>
 
     public override string ToString()
     {
-        StringBuilder builder = new StringBuilder(ResourceStrings.aqq(-1556081763));
-        builder.Append(ResourceStrings.aqq(-1556081576));
+        StringBuilder builder = new StringBuilder(ResourceStrings.GetString(-1556081763));
+        builder.Append(ResourceStrings.GetString(-1556081576));
         // AppendMembers always returns true, so the text always ends with a space before the
         // closing brace.
         if (AppendMembers(builder))
@@ -93,9 +93,9 @@ internal sealed class ChromGroup : IEquatable<ChromGroup>
         // Throws InsufficientExecutionStackException instead of overflowing the stack if member
         // ToString calls recurse too deeply.
         System.Runtime.CompilerServices.RuntimeHelpers.EnsureSufficientExecutionStack();
-        builder.Append(ResourceStrings.aqq(-1556081803));
+        builder.Append(ResourceStrings.GetString(-1556081803));
         builder.Append(GetEventInfo());
-        builder.Append(ResourceStrings.aqq(-1556081854));
+        builder.Append(ResourceStrings.GetString(-1556081854));
         builder.Append(GetContext());
         return true;
     }

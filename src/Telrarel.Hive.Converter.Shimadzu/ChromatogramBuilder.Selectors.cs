@@ -64,7 +64,7 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
         {
             // m/z values are stored as integers scaled by 10000, e.g. 1234567 is shown as
             // 123.4567.
-            return string.Format(ResourceStrings.aqq(-1556081836), x.Event.StartMz / 10000d, x.Event.EndMz / 10000d, x.Event.CE, x.Event.Segment, x.Event.Event, x.Event.Channel);
+            return string.Format(ResourceStrings.GetString(-1556081836), x.Event.StartMz / 10000d, x.Event.EndMz / 10000d, x.Event.CE, x.Event.Segment, x.Event.Event, x.Event.Channel);
         }
 
         internal IEnumerable<short> SelectIdNos((MassEventInfo Event, uint? KeyId, List<CompoundEntry> Params, bool IsTic, bool IsBpc) x)
@@ -99,7 +99,7 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
         {
             // Masses are divided by 10000 and the retention time by 60000, e.g. an Rt of 90000 is
             // shown as 1.5. EndMass is sign-flipped, as in KeyOfCompound.
-            return string.Format(ResourceStrings.aqq(-1556081912), p.GetCompoundTable().IdNo, p.GetCompoundTable().Name, p.GetCompoundTable().StartMass / 10000d, -p.GetCompoundTable().EndMass / 10000d, p.GetCompoundTable().Rt / 60000.0);
+            return string.Format(ResourceStrings.GetString(-1556081912), p.GetCompoundTable().IdNo, p.GetCompoundTable().Name, p.GetCompoundTable().StartMass / 10000d, -p.GetCompoundTable().EndMass / 10000d, p.GetCompoundTable().Rt / 60000.0);
         }
 
         internal DerivativeKey<short, int> ToDerivativeKey(PDAMultiCRTableData x)
@@ -301,7 +301,7 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
         {
             // The first entry (index 0) gets its own label. Later ones are numbered from index +
             // 1, so index 1 is labelled 2.
-            return new EventEntry(group.GetEventInfo(), group.GetContext(), index == 0 ? ResourceStrings.aqq(-1556082441) : string.Format(ResourceStrings.aqq(-1556082457), index + 1));
+            return new EventEntry(group.GetEventInfo(), group.GetContext(), index == 0 ? ResourceStrings.GetString(-1556082441) : string.Format(ResourceStrings.GetString(-1556082457), index + 1));
         }
 
         internal short GetEventOfGroup(EventGroup2 group)
@@ -400,22 +400,22 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
         {
             // A record id of 0 is replaced by FallbackId, so the written id is never 0 unless
             // FallbackId is.
-            Attributes.SetUserParam(writer, ResourceStrings.aqq(-1556082652), (record.GetMcpId() == 0) ? FallbackId : record.GetMcpId());
+            Attributes.SetUserParam(writer, ResourceStrings.GetString(-1556082652), (record.GetMcpId() == 0) ? FallbackId : record.GetMcpId());
             Owner.ApplyScanInfo(writer, record, false);
-            Attributes.SetUserParam(writer, ResourceStrings.aqq(-1556082661), (UseLibrary ? ResourceStrings.aqq(-1556082340) : ResourceStrings.aqq(-1556082359)) + ResourceStrings.aqq(-1556082385));
-            Attributes.SetUserParam(writer, ResourceStrings.aqq(-1556086368), UseLibrary);
-            Attributes.SetUserParam(writer, ResourceStrings.aqq(-1556086458), UseLibrary ? AlroliaCompoundIdentificationTypes.Target : AlroliaCompoundIdentificationTypes.Reference);
+            Attributes.SetUserParam(writer, ResourceStrings.GetString(-1556082661), (UseLibrary ? ResourceStrings.GetString(-1556082340) : ResourceStrings.GetString(-1556082359)) + ResourceStrings.GetString(-1556082385));
+            Attributes.SetUserParam(writer, ResourceStrings.GetString(-1556086368), UseLibrary);
+            Attributes.SetUserParam(writer, ResourceStrings.GetString(-1556086458), UseLibrary ? AlroliaCompoundIdentificationTypes.Target : AlroliaCompoundIdentificationTypes.Reference);
             // The RInt attribute is written only when an identification table is attached, so
             // readers must treat it as optional.
             if (IdentTable != null)
             {
-                Attributes.SetUserParam(writer, ResourceStrings.aqq(-1556082328), IdentTable.RInt);
+                Attributes.SetUserParam(writer, ResourceStrings.GetString(-1556082328), IdentTable.RInt);
             }
             // Likewise, the analysis mode is written only when the event and its mode are both
             // present.
             if (EventInfo?.AnalysisMode != null)
             {
-                Attributes.SetUserParam(writer, ResourceStrings.aqq(-1556082636), EventInfo.AnalysisMode.ToString());
+                Attributes.SetUserParam(writer, ResourceStrings.GetString(-1556082636), EventInfo.AnalysisMode.ToString());
             }
             // Compound attributes are written last, after the per-record and identification-type
             // attributes.

@@ -11,7 +11,6 @@ internal static class ResourceStrings
 {
     internal static string Get(int id) => StringLookup.GetString(id);
     internal static string GetString(int id) => StringLookup.GetString(id);
-    internal static string aqq(int id) => StringLookup.GetString(id);
 }
 
 /// <summary>Key of a mass event (segment, event, channel); also read from an ident record (MSParam, QuantSetting and peak ids).</summary>

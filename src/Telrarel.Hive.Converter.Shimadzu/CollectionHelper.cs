@@ -20,7 +20,7 @@ internal static class CollectionHelper
     /// </summary>
     internal static string ToShortPath(this string path)
     {
-        if (path.StartsWith(ResourceStrings.aqq(-1556083743)))
+        if (path.StartsWith(ResourceStrings.GetString(-1556083743)))
         {
             path = Path.GetFullPath(path);
         }
@@ -30,7 +30,7 @@ internal static class CollectionHelper
         // 0, so no exception is raised here.
         if (GetShortPathName(path, buffer, buffer.Capacity) == 0)
         {
-            throw new RawDataAccessException(MessageStore.ALROLIA501001, (Exception)null, (string?)null, (Exception)new Win32Exception(ResourceStrings.aqq(-1556083719) + path), ResourceStrings.aqq(-1556083750), ResourceStrings.aqq(-1556083793), 121);
+            throw new RawDataAccessException(MessageStore.ALROLIA501001, (Exception)null, (string?)null, (Exception)new Win32Exception(ResourceStrings.GetString(-1556083719) + path), ResourceStrings.GetString(-1556083750), ResourceStrings.GetString(-1556083793), 121);
         }
 
         string shortPath = buffer.ToString();
@@ -61,38 +61,38 @@ internal static class CollectionHelper
     {
         dependencyName = null;
         FileNotFoundException? notFound = exception as FileNotFoundException;
-        if (notFound != null && Regex.IsMatch(notFound.Message, ResourceStrings.aqq(-1556083896)))
+        if (notFound != null && Regex.IsMatch(notFound.Message, ResourceStrings.GetString(-1556083896)))
         {
             // Lower-cased with the current culture before the comparisons below.
             string? fileName = notFound.FileName?.ToLower();
-            if (fileName == ResourceStrings.aqq(-1556083918))
+            if (fileName == ResourceStrings.GetString(-1556083918))
             {
-                dependencyName = ResourceStrings.aqq(-1556084542);
+                dependencyName = ResourceStrings.GetString(-1556084542);
             }
-            else if (fileName == ResourceStrings.aqq(-1556083964))
+            else if (fileName == ResourceStrings.GetString(-1556083964))
             {
-                dependencyName = ResourceStrings.aqq(-1556084523);
+                dependencyName = ResourceStrings.GetString(-1556084523);
             }
-            else if (fileName == ResourceStrings.aqq(-1556084498) || fileName == ResourceStrings.aqq(-1556084493))
+            else if (fileName == ResourceStrings.GetString(-1556084498) || fileName == ResourceStrings.GetString(-1556084493))
             {
-                dependencyName = ResourceStrings.aqq(-1556084572);
+                dependencyName = ResourceStrings.GetString(-1556084572);
             }
             else
             {
                 // These three checks all set the same value, so their order does not matter.
-                if (notFound.FileName?.ToLower()?.StartsWith(ResourceStrings.aqq(-1556084553)) ?? false)
+                if (notFound.FileName?.ToLower()?.StartsWith(ResourceStrings.GetString(-1556084553)) ?? false)
                 {
-                    dependencyName = ResourceStrings.aqq(-1556084572);
+                    dependencyName = ResourceStrings.GetString(-1556084572);
                 }
 
-                if (notFound.FileName?.ToLower()?.StartsWith(ResourceStrings.aqq(-1556084604)) ?? false)
+                if (notFound.FileName?.ToLower()?.StartsWith(ResourceStrings.GetString(-1556084604)) ?? false)
                 {
-                    dependencyName = ResourceStrings.aqq(-1556084572);
+                    dependencyName = ResourceStrings.GetString(-1556084572);
                 }
 
-                if (notFound.FileName?.ToLower()?.StartsWith(ResourceStrings.aqq(-1556084587)) ?? false)
+                if (notFound.FileName?.ToLower()?.StartsWith(ResourceStrings.GetString(-1556084587)) ?? false)
                 {
-                    dependencyName = ResourceStrings.aqq(-1556084572);
+                    dependencyName = ResourceStrings.GetString(-1556084572);
                 }
             }
 
@@ -100,9 +100,9 @@ internal static class CollectionHelper
         }
 
         DllNotFoundException? dllNotFound = exception as DllNotFoundException;
-        if (dllNotFound != null && Regex.IsMatch(dllNotFound.Message, ResourceStrings.aqq(-1556084626)))
+        if (dllNotFound != null && Regex.IsMatch(dllNotFound.Message, ResourceStrings.GetString(-1556084626)))
         {
-            dependencyName = ResourceStrings.aqq(-1556084572);
+            dependencyName = ResourceStrings.GetString(-1556084572);
             return true;
         }
 
@@ -197,7 +197,7 @@ internal static class CollectionHelper
         {
             // The retry with another format only feeds the counts; the result is still parsed from
             // the default text. If this also fails, both counts stay 0.
-            TryParseNotation(value.ToString(ResourceStrings.aqq(-1556083425)), out fractionLength, out exponent);
+            TryParseNotation(value.ToString(ResourceStrings.GetString(-1556083425)), out fractionLength, out exponent);
         }
 
         double result = double.Parse(text);
@@ -212,13 +212,13 @@ internal static class CollectionHelper
     {
         fractionLength = 0;
         exponent = 0;
-        Match fractionMatch = Regex.Match(text, ResourceStrings.aqq(-1556084687));
+        Match fractionMatch = Regex.Match(text, ResourceStrings.GetString(-1556084687));
         if (fractionMatch.Success)
         {
             fractionLength = fractionMatch.Groups[1].Value.Length;
         }
 
-        Match exponentMatch = Regex.Match(text, ResourceStrings.aqq(-1556084721), RegexOptions.IgnoreCase);
+        Match exponentMatch = Regex.Match(text, ResourceStrings.GetString(-1556084721), RegexOptions.IgnoreCase);
         if (exponentMatch.Success)
         {
             exponent = int.Parse(exponentMatch.Groups[1].Value);
@@ -272,7 +272,7 @@ internal static class CollectionHelper
             return BitConverter.ToInt16(Enumerable.Reverse(bytes).ToArray(), 0);
         }
 
-        throw new RawDataAccessException(MessageStore.ALROLIA501002, (Exception)null, (string?)null, (Exception)new ArgumentException(ResourceStrings.aqq(-1556084714)), ResourceStrings.aqq(-1556084234), ResourceStrings.aqq(-1556083793), 266);
+        throw new RawDataAccessException(MessageStore.ALROLIA501002, (Exception)null, (string?)null, (Exception)new ArgumentException(ResourceStrings.GetString(-1556084714)), ResourceStrings.GetString(-1556084234), ResourceStrings.GetString(-1556083793), 266);
     }
 
     /// <summary>
@@ -290,7 +290,7 @@ internal static class CollectionHelper
             return BitConverter.ToUInt16(Enumerable.Reverse(bytes).ToArray(), 0);
         }
 
-        throw new RawDataAccessException(MessageStore.ALROLIA501003, (Exception)null, (string?)null, (Exception)new ArgumentException(ResourceStrings.aqq(-1556084714)), ResourceStrings.aqq(-1556084259), ResourceStrings.aqq(-1556083793), 276);
+        throw new RawDataAccessException(MessageStore.ALROLIA501003, (Exception)null, (string?)null, (Exception)new ArgumentException(ResourceStrings.GetString(-1556084714)), ResourceStrings.GetString(-1556084259), ResourceStrings.GetString(-1556083793), 276);
     }
 
     /// <summary>
@@ -308,7 +308,7 @@ internal static class CollectionHelper
             return BitConverter.ToInt32(Enumerable.Reverse(bytes).ToArray(), 0);
         }
 
-        throw new RawDataAccessException(MessageStore.ALROLIA501004, (Exception)null, (string?)null, (Exception)new ArgumentException(ResourceStrings.aqq(-1556084714)), ResourceStrings.aqq(-1556084317), ResourceStrings.aqq(-1556083793), 285);
+        throw new RawDataAccessException(MessageStore.ALROLIA501004, (Exception)null, (string?)null, (Exception)new ArgumentException(ResourceStrings.GetString(-1556084714)), ResourceStrings.GetString(-1556084317), ResourceStrings.GetString(-1556083793), 285);
     }
 
     internal static uint ReadUInt32BigEndian(this byte[] bytes, int offset)
@@ -323,7 +323,7 @@ internal static class CollectionHelper
             return BitConverter.ToUInt32(Enumerable.Reverse(bytes).ToArray(), 0);
         }
 
-        throw new RawDataAccessException(MessageStore.ALROLIA501005, (Exception)null, (string?)null, (Exception)new ArgumentException(ResourceStrings.aqq(-1556084714)), ResourceStrings.aqq(-1556084298), ResourceStrings.aqq(-1556083793), 294);
+        throw new RawDataAccessException(MessageStore.ALROLIA501005, (Exception)null, (string?)null, (Exception)new ArgumentException(ResourceStrings.GetString(-1556084714)), ResourceStrings.GetString(-1556084298), ResourceStrings.GetString(-1556083793), 294);
     }
 
     internal static long ReadInt64BigEndian(this byte[] bytes, int offset)
@@ -338,7 +338,7 @@ internal static class CollectionHelper
             return BitConverter.ToInt64(Enumerable.Reverse(bytes).ToArray(), 0);
         }
 
-        throw new RawDataAccessException(MessageStore.ALROLIA501006, (Exception)null, (string?)null, (Exception)new ArgumentException(ResourceStrings.aqq(-1556084714)), ResourceStrings.aqq(-1556084324), ResourceStrings.aqq(-1556083793), 303);
+        throw new RawDataAccessException(MessageStore.ALROLIA501006, (Exception)null, (string?)null, (Exception)new ArgumentException(ResourceStrings.GetString(-1556084714)), ResourceStrings.GetString(-1556084324), ResourceStrings.GetString(-1556083793), 303);
     }
 
     internal static ulong ReadUInt64BigEndian(this byte[] bytes, int offset)
@@ -353,7 +353,7 @@ internal static class CollectionHelper
             return BitConverter.ToUInt64(Enumerable.Reverse(bytes).ToArray(), 0);
         }
 
-        throw new RawDataAccessException(MessageStore.ALROLIA501007, (Exception)null, (string?)null, (Exception)new ArgumentException(ResourceStrings.aqq(-1556084714)), ResourceStrings.aqq(-1556084381), ResourceStrings.aqq(-1556083793), 312);
+        throw new RawDataAccessException(MessageStore.ALROLIA501007, (Exception)null, (string?)null, (Exception)new ArgumentException(ResourceStrings.GetString(-1556084714)), ResourceStrings.GetString(-1556084381), ResourceStrings.GetString(-1556083793), 312);
     }
 
     /// <summary>
@@ -371,7 +371,7 @@ internal static class CollectionHelper
             return BitConverter.ToSingle(Enumerable.Reverse(bytes).ToArray(), 0);
         }
 
-        throw new RawDataAccessException(MessageStore.ALROLIA501008, (Exception)null, (string?)null, (Exception)new ArgumentException(ResourceStrings.aqq(-1556084714)), ResourceStrings.aqq(-1556084407), ResourceStrings.aqq(-1556083793), 321);
+        throw new RawDataAccessException(MessageStore.ALROLIA501008, (Exception)null, (string?)null, (Exception)new ArgumentException(ResourceStrings.GetString(-1556084714)), ResourceStrings.GetString(-1556084407), ResourceStrings.GetString(-1556083793), 321);
     }
 
     /// <summary>
@@ -389,6 +389,6 @@ internal static class CollectionHelper
             return BitConverter.ToDouble(Enumerable.Reverse(bytes).ToArray(), 0);
         }
 
-        throw new RawDataAccessException(MessageStore.ALROLIA501009, (Exception)null, (string?)null, (Exception)new ArgumentException(ResourceStrings.aqq(-1556084714)), ResourceStrings.aqq(-1556084385), ResourceStrings.aqq(-1556083793), 330);
+        throw new RawDataAccessException(MessageStore.ALROLIA501009, (Exception)null, (string?)null, (Exception)new ArgumentException(ResourceStrings.GetString(-1556084714)), ResourceStrings.GetString(-1556084385), ResourceStrings.GetString(-1556083793), 330);
     }
 }

@@ -140,8 +140,8 @@ internal sealed class IdentTableRecord : IEquatable<IdentTableRecord>
 
 	public override string ToString()
 	{
-		StringBuilder stringBuilder = new StringBuilder(ResourceStrings.aqq(-1556082136));
-		stringBuilder.Append(ResourceStrings.aqq(-1556081576));
+		StringBuilder stringBuilder = new StringBuilder(ResourceStrings.GetString(-1556082136));
+		stringBuilder.Append(ResourceStrings.GetString(-1556081576));
 		// AppendFields always returns true, so a space always comes before the closing brace.
 		if (AppendFields(stringBuilder))
 		{
@@ -154,22 +154,22 @@ internal sealed class IdentTableRecord : IEquatable<IdentTableRecord>
 	protected bool AppendFields(StringBuilder builder)
 	{
 		RuntimeHelpers.EnsureSufficientExecutionStack();
-		builder.Append(ResourceStrings.aqq(-1556082163));
+		builder.Append(ResourceStrings.GetString(-1556082163));
 		builder.Append(GetKind().ToString());
-		builder.Append(ResourceStrings.aqq(-1556082150));
+		builder.Append(ResourceStrings.GetString(-1556082150));
 		builder.Append(GetStep().ToString());
-		builder.Append(ResourceStrings.aqq(-1556081686));
+		builder.Append(ResourceStrings.GetString(-1556081686));
 		builder.Append(GetGroup().ToString());
-		builder.Append(ResourceStrings.aqq(-1556081670));
+		builder.Append(ResourceStrings.GetString(-1556081670));
 		builder.Append(GetTitle());
-		builder.Append(ResourceStrings.aqq(-1556081713));
+		builder.Append(ResourceStrings.GetString(-1556081713));
 		// A null nullable prints as an empty string, leaving the label with no value after it.
 		builder.Append(GetStart().ToString());
-		builder.Append(ResourceStrings.aqq(-1556081712));
+		builder.Append(ResourceStrings.GetString(-1556081712));
 		builder.Append(GetEnd().ToString());
-		builder.Append(ResourceStrings.aqq(-1556081757));
+		builder.Append(ResourceStrings.GetString(-1556081757));
 		builder.Append(GetThreshold().ToString());
-		builder.Append(ResourceStrings.aqq(-1556081738));
+		builder.Append(ResourceStrings.GetString(-1556081738));
 		builder.Append(GetTolerance().ToString());
 		return true;
 	}

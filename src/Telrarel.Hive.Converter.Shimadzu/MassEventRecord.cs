@@ -166,25 +166,25 @@ internal sealed class MassEventRecord : System.IEquatable<MassEventRecord>
 		// Analysis mode text appears only when it has a value. The acqModeMz part is skipped when
 		// it is null or 0, which also keeps .Value from throwing; it is scaled by 10000, so
 		// 1234567 prints as 123.4567.
-		return string.Format(ResourceStrings.aqq(-1556081219), new object[]
+		return string.Format(ResourceStrings.GetString(-1556081219), new object[]
 		{
 			GetHeader(),
 			GetDetail(),
 			StartMinutes(),
 			EndMinutes()
-		}) + ((!GetAnalysisMode().HasValue) ? string.Empty : string.Format(ResourceStrings.aqq(-1556081254), GetAnalysisMode())) + ((GetAcqModeMz().GetValueOrDefault() == 0) ? string.Empty : string.Format(ResourceStrings.aqq(-1556081257), (double)GetAcqModeMz().Value / 10000.0));
+		}) + ((!GetAnalysisMode().HasValue) ? string.Empty : string.Format(ResourceStrings.GetString(-1556081254), GetAnalysisMode())) + ((GetAcqModeMz().GetValueOrDefault() == 0) ? string.Empty : string.Format(ResourceStrings.GetString(-1556081257), (double)GetAcqModeMz().Value / 10000.0));
 	}
 
 	protected bool AppendFields(StringBuilder builder)
 	{
 		RuntimeHelpers.EnsureSufficientExecutionStack();
-		builder.Append(ResourceStrings.aqq(-1556081305));
+		builder.Append(ResourceStrings.GetString(-1556081305));
 		builder.Append(GetHeader());
-		builder.Append(ResourceStrings.aqq(-1556081294));
+		builder.Append(ResourceStrings.GetString(-1556081294));
 		builder.Append(GetDetail());
-		builder.Append(ResourceStrings.aqq(-1556081341));
+		builder.Append(ResourceStrings.GetString(-1556081341));
 		builder.Append(GetStartTime().ToString());
-		builder.Append(ResourceStrings.aqq(-1556081324));
+		builder.Append(ResourceStrings.GetString(-1556081324));
 		builder.Append(GetEndTime().ToString());
 		return true;
 	}
