@@ -30,7 +30,7 @@ namespace Telrarel.BRANOTOR
         /// <summary>
         /// Called before the first append; the list is already loaded when the file is opened.
         /// </summary>
-        internal void dl() { }
+        internal void PrepareFirstAppend() { }
 
         internal void load()
         {

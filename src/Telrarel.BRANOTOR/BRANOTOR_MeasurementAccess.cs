@@ -206,11 +206,12 @@ namespace Telrarel.BRANOTOR
             long newpos = this.fileAccess.Position;
 
 
-            // dl runs only on the first append through this object. Repeated appends skip it.
+            // PrepareFirstAppend runs only on the first append through this object. Repeated
+            // appends skip it.
             if (!existemeasurement)
             {
                 //   First Measurement
-                this.fileAccess.MMH.dl();
+                this.fileAccess.MMH.PrepareFirstAppend();
             }
 
             // Registers the new measurement's header offset in the multi-measurement index, the
