@@ -15,7 +15,7 @@ internal sealed partial class MsdrExporter
     /// reported as excluded. The profile of a TOF scan is kept as its calibration when the options
     /// keep profiles, otherwise the points are written.
     /// </summary>
-    private void bmn(SpectrumWriter spectrum, int scanIndex, double? energyThreshold, AlroliaValueRange<double> timeRange, ScanRangeKey keyScan, MSScanType scanType)
+    private void WriteScanSpectrum(SpectrumWriter spectrum, int scanIndex, double? energyThreshold, AlroliaValueRange<double> timeRange, ScanRangeKey keyScan, MSScanType scanType)
     {
         IMSScanRecord record = _dataReader.GetScanRecord(scanIndex);
         IBDASpecData data = _dataReader.GetSpectrum(scanIndex);

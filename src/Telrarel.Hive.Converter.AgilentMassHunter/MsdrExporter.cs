@@ -630,7 +630,7 @@ internal sealed partial class MsdrExporter : ConversionReaderBase
                 {
                     AttributeWriter.SetAttribute<double>(spectrum, StringLookup.GetString(-72660224), scanRecord.FragmentorVoltage);
                 }
-                bmn(spectrum, filteredScanRecord.Index, energyThreshold, timeRange, filteredScanRecord.KeyScan, filteredScanRecord.ScanType);
+                WriteScanSpectrum(spectrum, filteredScanRecord.Index, energyThreshold, timeRange, filteredScanRecord.KeyScan, filteredScanRecord.ScanType);
                 spectrum.End();
             }
         }
