@@ -10,7 +10,7 @@ internal abstract class ConversionBase : IDisposable
 	private System.Globalization.CultureInfo originalCulture;
 	private System.Globalization.CultureInfo originalUiCulture;
 	protected string sourceLabel;
-	private IChannelBank dp;
+	private IChannelBank stage;
 	private bool convMs;
 	private bool convMrm;
 	private bool convUvpda;
@@ -52,12 +52,12 @@ internal abstract class ConversionBase : IDisposable
 
 	protected IChannelBank GetStage()
 	{
-		return dp;
+		return stage;
 	}
 
-	protected void SetStage(IChannelBank dp)
+	protected void SetStage(IChannelBank stage)
 	{
-		this.dp = dp;
+		this.stage = stage;
 	}
 
 	protected bool IsCollectingMs1()
