@@ -16,18 +16,16 @@ namespace Zenronex.Abf.V2
         /// <summary>
         /// Center value of range which is represented.
         /// </summary>
-        Double _center;
         /// <summary>
         /// The base constructor receives center and width; this override relies on it to store them
         /// through these properties.
         /// </summary>
-        public override Double Center { get => base.Center; set => base.Center = _center = value; }
+        public override Double Center { get => base.Center; set => base.Center = value; }
 
         /// <summary>
         /// Width value of a range which is to be expressed by this instance.
         /// </summary>
-        Double _width;
-        public override Double Width { get => base.Width; set => base.Width = _width = value; }
+        public override Double Width { get => base.Width; set => base.Width = value; }
 
         /// <summary>
         /// With center 10 and width 4, the bounds are 8 and 12.

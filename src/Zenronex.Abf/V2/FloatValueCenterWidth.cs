@@ -14,14 +14,12 @@ namespace Zenronex.Abf.V2
         /// <summary>
         /// Center value of range which is represented.
         /// </summary>
-        float _center;
-        public override float Center { get => base.Center; set => base.Center = _center = value; }
+        public override float Center { get => base.Center; set => base.Center = value; }
 
         /// <summary>
         /// Width value of a range which is to be expressed by this instance.
         /// </summary>
-        float _width;
-        public override float Width { get => base.Width; set => base.Width = _width = value; }
+        public override float Width { get => base.Width; set => base.Width = value; }
 
         /// <summary>
         /// With center 10 and width 4, the bounds are 8 and 12, all in float precision.
