@@ -218,16 +218,15 @@ internal sealed class DetectorSession
 
             // Not finished yet: the loop waits for its background and conversion tasks and then
             // checks the same slot again.
-            SpectrumProcessor Tmp = current;
-            if (!(Tmp.GetBackgroundTask() is null))
+            if (!(current.GetBackgroundTask() is null))
             {
-                Task tmpTask = Tmp.GetBackgroundTask();
+                Task tmpTask = current.GetBackgroundTask();
                 await tmpTask;
             }
 
-            if (!(Tmp.GetConversionTask() is null))
+            if (!(current.GetConversionTask() is null))
             {
-                Task tmpTask = Tmp.GetConversionTask();
+                Task tmpTask = current.GetConversionTask();
                 await tmpTask;
             }
         }
