@@ -192,6 +192,26 @@ namespace Zenronex.Abf.Tests
         }
 
         [Fact]
+        public void RelativeIntensityCutoffPassesScansWithoutPeaks()
+        {
+            var file = path("e.abf");
+            using (var fileWriter = new VersatileDataFileWriter(file, FileMode.CreateNew))
+            {
+                var abfWriter = new AbfAsVdpWriter();
+                abfWriter.WriteAbfStart(fileWriter);
+                var providers = new List<IFunctionDataProvider> { new Scans { FunctionNumber = 1, ScanSeriesProvider = new[] {
+                    scan(1, 0.1f, VdpPolarity.Positive, 100f, 10f, 200f, 50f), scan(2, 0.2f, VdpPolarity.Positive) } } };
+                abfWriter.AppendWriteMeasurement(new VdpMeasurementWholeWriter(1, "e.raw", providers, abfWriter), fileWriter);
+                abfWriter.WriteAbfComplete(fileWriter);
+            }
+            using (var raw = new RawObject(file))
+            {
+                var tic = raw.MeasurementCollection[0].QualAnalysisCollection[0].GetChromatogram(ChromatogramTypes.TIC, filterConditions: FilterConditions.Factory(relativeIntensityCutoffRatio: 0.5));
+                Assert.Equal(new[] { 50f, 0f }, tic.ChromatogramPointCollection.Select(p => p.Intensity));
+            }
+        }
+
+        [Fact]
         public void RangesOverlappingBeyondASeparateOneAreMerged()
         {
             var a = new ValueRangesCollection<double>(new ValueRange<double>(1.0, 2.0), new ValueRange<double>(10.0, 12.0), new ValueRange<double>(11.0, 13.0), new ValueRange<double>(10.0, 11.0));

@@ -483,8 +483,8 @@ namespace Zenronex.Abf.V2
                 // The relative cutoff only applies when no absolute intensity bound is set.
                 // Finding the maximum runs the lazy scan sequence fully, and Count runs it again,
                 // before the filtered pass reads it a third time; each pass rereads the file. A
-                // scan with no peaks makes the inner Max throw.
-                double maxIntensity = rawEnumerator == null || rawEnumerator.Count() == 0 ? 0 : rawEnumerator.Max(x => x.SpectrumPeaksCollection.Max(spPeak => spPeak.Intensity));
+                // scan with no peaks counts as 0.
+                double maxIntensity = rawEnumerator == null || rawEnumerator.Count() == 0 ? 0 : rawEnumerator.Max(x => x.SpectrumPeaksCollection.Select(spPeak => spPeak.Intensity).DefaultIfEmpty().Max());
                 // The threshold scales the largest peak in any kept scan; e.g. max 2,000,000 with
                 // ratio 0.01 keeps peaks of at least 20,000.
                 double intensityThreshold = maxIntensity * filterCondition.RelativeIntensityCutoffRatio.Value;
@@ -492,7 +492,7 @@ namespace Zenronex.Abf.V2
                     {
                         // Each scan is copied without its peaks and only the peaks at or above the
                         // threshold are added back.
-                        ScanDataProvider target = new ScanDataProvider(scanTmp as ScanDataProvider, false);
+                        ScanDataProvider target = new ScanDataProvider(scanTmp, false);
                         foreach (var spPeakTmp in scanTmp.SpectrumPeaksCollection.Where(spPeak => intensityThreshold <= spPeak.Intensity)) { target.AddSpectrumPeak(spPeakTmp); }
                         return target;
                     });
