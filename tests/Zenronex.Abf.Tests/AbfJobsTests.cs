@@ -212,6 +212,14 @@ namespace Zenronex.Abf.Tests
         }
 
         [Fact]
+        public void SummarizedNumbersAreReadBack()
+        {
+            var numbers = new[] { 1, 2, 3, 5, 7, 8 };
+            Assert.Equal("1-3,5,7-8", numbers.IntegerSeriesToSummarizedString());
+            Assert.Equal(numbers, "1-3,5,7-8".SummarizedStringToIntegerSeries());
+        }
+
+        [Fact]
         public void RangesOverlappingBeyondASeparateOneAreMerged()
         {
             var a = new ValueRangesCollection<double>(new ValueRange<double>(1.0, 2.0), new ValueRange<double>(10.0, 12.0), new ValueRange<double>(11.0, 13.0), new ValueRange<double>(10.0, 11.0));

@@ -40,13 +40,19 @@ namespace Zenronex.Abf.API
         public static IEnumerable<int> SummarizedStringToIntegerSeries(this string summaryStr)
         {
             int thisNum = 0;
+            int lastNum = 0;
             // Null input yields an empty series. Blank or unparsable entries are skipped, and so
-            // is int.MinValue. Ranges like "1-3" are not expanded: they fail TryParse and are
-            // dropped.
+            // is int.MinValue. Ranges like "1-3", as IntegerSeriesToSummarizedString writes them,
+            // are expanded to 1,2,3; the dash of a range is searched after a leading minus sign.
             foreach (var item in
                 from i in (summaryStr ?? string.Empty).Split(',').Select(s => s.Trim())
-                where !string.IsNullOrEmpty(i) && int.TryParse(i, out thisNum) && thisNum != int.MinValue
-                select thisNum)
+                where !string.IsNullOrEmpty(i)
+                let dash = i.IndexOf('-', 1)
+                from n in int.TryParse(i, out thisNum) ? new[] { thisNum }
+                    : 0 < dash && int.TryParse(i.Substring(0, dash), out thisNum) && int.TryParse(i.Substring(dash + 1), out lastNum) && thisNum <= lastNum
+                    ? Enumerable.Range(thisNum, lastNum - thisNum + 1) : Enumerable.Empty<int>()
+                where n != int.MinValue
+                select n)
                 yield return item;
         }
         public static string IntegerSeriesToSummarizedString(this IEnumerable<int> numbers)
