@@ -189,6 +189,9 @@ namespace Zenronex.Abf.Tests
             Assert.Equal(new[] { 3f, 2f, 3f, 1.5f }, averaged.Select(p => p.Intensity));
             Assert.Equal(new[] { 1.5f, 2f, 3f, 3.5f }, averaged.Select(p => p.Rt));
             Assert.Equal(123.5f, new ChromatogramPoint(1, 2) { BaseXvalue = 123.5f }.BaseXvalue.Value);
+            var peaks = new IPeakData[] { new ChromatogramPeak(1, 0), new ChromatogramPeak(2, 6), new ChromatogramPeak(3, 0), new ChromatogramPeak(4, 3), new ChromatogramPeak(5, 9) };
+            var smoothed = peaks.SmoothenBySlidingWindowAverager(3, SlidingWindowAverageOptions.PeakPositionAtWindowCenterWithMissingSegmentEdges).ToList();
+            Assert.Equal(new[] { 2f, 3f, 4f }, smoothed.Select(p => p.Intensity));
         }
 
         [Fact]

@@ -28,11 +28,15 @@ namespace Zenronex.Abf.V2 {
             }
 
             Queue<IPeakData> peaksForAveraging = new Queue<IPeakData>();
+            // The intensities as read: a yielded peak keeps its smoothed intensity, so the
+            // windows after it average these instead.
+            Queue<float> intensitiesForAveraging = new Queue<float>();
             // Integer division: a window of 5 gives 2, and a window of 4 also gives 2.
             int halfNumberOfSenseChannels = numberOfSenseChannels / 2;
             foreach (IPeakData peak in peaks) {
                 // add to the queue
                 peaksForAveraging.Enqueue( peak );
+                intensitiesForAveraging.Enqueue( peak.Intensity );
                 if (peaksForAveraging.Count < halfNumberOfSenseChannels)
                     continue;
                 IPeakData peakToCalculate; // the selection of peak to smooth
@@ -46,28 +50,26 @@ namespace Zenronex.Abf.V2 {
                     // remove one and recalculate
                     peakToCalculate = peaksForAveraging.ElementAt( halfNumberOfSenseChannels );
                     // calculate
-                    float oldIntensity = peakToCalculate.Intensity;
                     // The average covers every peak now queued, which here is always the full
                     // window.
-                    peakToCalculate.Intensity = (float)( peaksForAveraging.Sum( x => x.Intensity ) / peaksForAveraging.Count );
+                    peakToCalculate.Intensity = (float)( intensitiesForAveraging.Sum() / intensitiesForAveraging.Count );
                     // reset state
                     if (numberOfSenseChannels <= peaksForAveraging.Count) {
                         peaksForAveraging.Dequeue();
+                        intensitiesForAveraging.Dequeue();
                     }
                     yield return peakToCalculate;
-                    peakToCalculate.Intensity = oldIntensity;
                 }
                 else {
                     // Leading mode smooths the oldest queued peak over whatever is queued. Early
                     // windows can be shorter than numberOfSenseChannels.
                     peakToCalculate = peaksForAveraging.First();
-                    float oldIntensity = peakToCalculate.Intensity;
-                    peakToCalculate.Intensity = (float)( peaksForAveraging.Sum( x => x.Intensity ) / peaksForAveraging.Count );
+                    peakToCalculate.Intensity = (float)( intensitiesForAveraging.Sum() / intensitiesForAveraging.Count );
                     if (numberOfSenseChannels <= peaksForAveraging.Count) {
                         peaksForAveraging.Dequeue();
+                        intensitiesForAveraging.Dequeue();
                     }
                     yield return peakToCalculate;
-                    peakToCalculate.Intensity = oldIntensity;
 
                 }
             }
@@ -79,13 +81,12 @@ namespace Zenronex.Abf.V2 {
             // Drains the rest of the queue. Each peak is averaged with the peaks still behind it,
             // so the window shrinks to 1 at the end.
             while (0 < peaksForAveraging.Count) {
-                double average = peaksForAveraging.Sum( x => x.Intensity ) / peaksForAveraging.Count;
+                double average = intensitiesForAveraging.Sum() / intensitiesForAveraging.Count;
                 IPeakData peakToCalculate = peaksForAveraging.First();
-                float oldIntensity = peakToCalculate.Intensity;
                 peakToCalculate.Intensity = (float)average;
                 peaksForAveraging.Dequeue();
+                intensitiesForAveraging.Dequeue();
                 yield return peakToCalculate;
-                peakToCalculate.Intensity = oldIntensity;
             }
         }
 
