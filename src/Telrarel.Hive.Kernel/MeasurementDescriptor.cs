@@ -269,8 +269,8 @@ internal sealed class MeasurementDescriptor
                         break;
                     }
                     default: {
-                        // The string is read before the tag is checked, so for an unknown tag the
-                        // default branch reads one more typed value after it.
+                        // The string is read before the tag is checked, so it is the value of an
+                        // unknown tag too.
                         text = reader.ReadString();
                         switch (tag)
                         {
@@ -391,8 +391,7 @@ internal sealed class MeasurementDescriptor
                                 break;
                             }
                             default: {
-                                object ignored;
-                                reader.ReadTypedValue(out ignored);
+                                // Unknown tags are skipped; their value was already read above.
                                 break;
                             }
                         }

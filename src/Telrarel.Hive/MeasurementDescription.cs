@@ -424,10 +424,8 @@ internal sealed class MeasurementDescription
                     }
                     else
                     {
-                        // Unknown keys have their value consumed so the next key is read from the
-                        // right position.
-                        object ignored;
-                        reader.ReadTypedValue(out ignored);
+                        // Unknown keys are skipped; their value was already read as text above,
+                        // so the next key is read from the right position.
                     }
                 }
             }

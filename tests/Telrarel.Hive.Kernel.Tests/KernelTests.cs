@@ -186,6 +186,28 @@ public class KernelTests
         Assert.False(oldSettings.GetFlagC());   // tag 11 overrides the 3.5 default
     }
 
+    // A version 2 descriptor with a tag this reader does not know: its text is skipped and the fields after it are kept.
+    [Fact]
+    public void Version2DescriptorSkipsUnknownTags()
+    {
+        var ms = new MemoryStream();
+        using (var w = new HiveWriter(ms))
+        {
+            w.WriteBlockMarker(FormatSymbols.BeginOfMeasurementDescriptor);
+            w.WriteInt32(0);
+            w.WriteString("sample.raw");
+            StringCodec.WriteField(w, 40u, "later field");
+            StringCodec.WriteField(w, 5u, "Sample A");
+            w.WriteBlockMarker(FormatSymbols.EndOfMeasurementDescriptor);
+            w.FlushBuffer();
+        }
+        var r = Open(ms.ToArray());
+        r.SetFormatVersion(new Version(2, 0));
+        var d = new MeasurementDescriptor();
+        Record.Exception(() => d.Read(r));   // the fallbacks after the fields look up names in the unshipped string table
+        Assert.Equal("Sample A", d.GetSampleName());
+    }
+
     [Fact]
     public void VersionCheckComparesMajorAndMinorOnly()
     {

@@ -8,13 +8,13 @@ using Xunit;
 /// </summary>
 public class CodecTests
 {
-    private static DataReader ReaderOf(Action<AnnotationWriter> write)
+    private static DataReader ReaderOf(Action<AnnotationWriter> write, Version version = null)
     {
         var stream = new MemoryStream();
         write(new AnnotationWriter(stream));
         stream.Position = 0;
         var reader = new DataReader(stream);
-        reader.SetFormatVersion(HiveFileBuilder.Version);
+        reader.SetFormatVersion(version ?? HiveFileBuilder.Version);
         return reader;
     }
 
@@ -92,6 +92,25 @@ public class CodecTests
         var description = new SpectrumDescription();
         description.ReadSpectrumDescription(reader);
         Assert.Equal(3.25, description.GetMinimumMz());
+    }
+
+    [Fact]
+    public void Version2MeasurementSkipsUnknownKeys()
+    {
+        using var reader = ReaderOf(w =>
+        {
+            w.Write(BlockMarker.BeginOfMeasurementDescriptor);
+            w.Write(0);
+            w.Write("sample.raw");
+            MeasurementHelpers.WriteField(w, 40u, "later field");
+            MeasurementHelpers.WriteField(w, 5u, "Sample A");
+            w.Write(BlockMarker.EndOfMeasurementDescriptor);
+        }, new Version(2, 0));
+        var description = new MeasurementDescription();
+        // The fallback steps after the fields look up key names in the string table, which is
+        // not shipped; the fields read before them are checked.
+        Record.Exception(() => description.Read(reader));
+        Assert.Equal("Sample A", description.GetSerialNumber());
     }
 
     [Fact]
