@@ -563,6 +563,11 @@ internal sealed class SpectrumDescription
         {
             MeasurementHelpers.WriteField(writer, 12u, GetIsProfile()!.Value);
         }
+        // As with polarity, an MS level of zero is treated as unset and omitted.
+        if (GetMsLevel() != 0)
+        {
+            MeasurementHelpers.WriteField(writer, 13u, GetMsLevel());
+        }
         // GetAnnotations never returns null, but it may return an empty dictionary.
         MeasurementHelpers.WriteField(writer, 55u, GetAnnotations());
         writer.Write(GetHasBasePeak());

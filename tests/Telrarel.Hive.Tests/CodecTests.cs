@@ -95,6 +95,17 @@ public class CodecTests
     }
 
     [Fact]
+    public void SpectrumDescriptionKeepsMsLevel()
+    {
+        var written = new SpectrumDescription();
+        written.SetMsLevel(2);
+        using var reader = ReaderOf(written.WriteSpectrumDescription);
+        var description = new SpectrumDescription();
+        description.ReadSpectrumDescription(reader);
+        Assert.Equal(2, description.GetMsLevel());
+    }
+
+    [Fact]
     public void Version2MeasurementSkipsUnknownKeys()
     {
         using var reader = ReaderOf(w =>
