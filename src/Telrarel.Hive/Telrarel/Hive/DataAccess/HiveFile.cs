@@ -114,8 +114,8 @@ namespace Telrarel.Hive.DataAccess
                 AnnotationStore.WriteNewEntry(writer, annotationBytes);
             }
             // The reader's buffer is refreshed so it sees the bytes that were just written.
-            reader.Refill();
             writer.Dispose();
+            reader.Refill();
         }
 
         public void ClearFileAnnotation()
