@@ -173,8 +173,8 @@ public class Measurement
 	/// <returns>MeasurementAnnotationのbyte[]の値、ない場合はNULL</returns>
 	public byte[]? ReadMeasurementAnnotation()
 	{
-		// A read-only flusher blocks even this read, so annotations can only be read from a store
-		// that is open for writing.
+		// A file whose checksum verified blocks even this read, as HiveFile.ReadFileAnnotation
+		// does; a file merely opened read-only is not refused here.
 		if (store.flusher.IsReadOnly())
 		{
 			throw new HiveException(TextResources.GetText11());
