@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using Telrarel.Hive.Converter.Core;
@@ -409,8 +410,8 @@ internal sealed partial class ChromatogramBuilder : ChromatogramBase
             double drift;
             // A missing ID attribute throws here, and so does one that is not a short. The
             // optional numeric elements become null when absent or unparsable. TryParse reads them
-            // with the current culture.
-            return new IdentTableRecord(short.Parse(context.element.Attribute("ID").Value), short.Parse(element.Attribute("ID").Value), short.Parse(peak.Attribute("ID").Value), element.Element("MasterIndex")?.Value, double.TryParse(peak.Element("Threshold")?.Value, out threshold) ? threshold : (double?)null, double.TryParse(peak.Element("Width")?.Value, out width) ? width : (double?)null, double.TryParse(peak.Element("Tail........")?.Value, out tail) ? tail : (double?)null, double.TryParse(peak.Element("Drift...MSConverter.2.5.exe")?.Value, out drift) ? drift : (double?)null);
+            // with the invariant culture, whatever the machine's locale.
+            return new IdentTableRecord(short.Parse(context.element.Attribute("ID").Value), short.Parse(element.Attribute("ID").Value), short.Parse(peak.Attribute("ID").Value), element.Element("MasterIndex")?.Value, double.TryParse(peak.Element("Threshold")?.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out threshold) ? threshold : (double?)null, double.TryParse(peak.Element("Width")?.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out width) ? width : (double?)null, double.TryParse(peak.Element("Tail........")?.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out tail) ? tail : (double?)null, double.TryParse(peak.Element("Drift...MSConverter.2.5.exe")?.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out drift) ? drift : (double?)null);
         }
     }
 

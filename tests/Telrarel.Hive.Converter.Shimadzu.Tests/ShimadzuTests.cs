@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Reflection;
+using System.Xml.Linq;
 using System.Linq;
 using Shimadzu.LabSolutions.IO;
 using Shimadzu.LabSolutions.IO.FileProperty;
@@ -161,5 +164,31 @@ public class ShimadzuTests
         content.Ms.KeyIdByEvent[4] = 4;
         Assert.Throws<NullReferenceException>(() => Convert(content, x => x.ConsiderCompoundTable = true));
         Assert.Contains("MRM 445.25>300.25", Convert(content).Functions.Select(f => f.Name)); // no report without post-processing
+    }
+
+    // The peak values of the event XML are read the same whatever the machine's locale.
+    [Fact]
+    public void PeakValuesAreReadWithTheInvariantCulture()
+    {
+        object Make(string name, XElement element)
+        {
+            object o = Activator.CreateInstance(typeof(ChromatogramBuilder).GetNestedType(name, BindingFlags.NonPublic));
+            o.GetType().GetField("element").SetValue(o, element);
+            return o;
+        }
+        object parser = Make("XmlPeakParser", XElement.Parse("<E ID=\"2\"><MasterIndex>M</MasterIndex></E>"));
+        parser.GetType().GetField("context").SetValue(parser, Make("EventXmlContext", XElement.Parse("<C ID=\"1\"/>")));
+        var peak = XElement.Parse("<P ID=\"3\"><Threshold>1.5</Threshold><Width>2.25</Width></P>");
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            var record = (IdentTableRecord)parser.GetType().GetMethod("ParsePeak", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(parser, new object[] { peak });
+            Assert.Equal(new double?[] { 1.5, 2.25 }, new[] { record.GetStart(), record.GetEnd() });
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 }
