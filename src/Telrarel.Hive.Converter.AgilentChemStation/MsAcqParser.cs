@@ -350,9 +350,9 @@ internal sealed class MsAcqParser
             return;
         }
 
-        string type = ma.Groups[1].Value;
+        string type = ma.Groups[2].Value;
         string text = ma.Groups[4].Value;
-        // Unlike AnalyzeMsModule, the key name is taken from group 1 here, and the module ordinal
+        // As in AnalyzeMsModule, the key name is taken from group 2, but the module ordinal
         // comes from the section header rather than the line.
         if (string.Compare(type, StringLookup.GetString(-1660148700), true) == 0)
         {
