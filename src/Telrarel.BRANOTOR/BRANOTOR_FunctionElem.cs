@@ -184,7 +184,7 @@ namespace Telrarel.BRANOTOR
                         SetMRMTransitionQ1(m31.Groups[1].Value); SetMRMTransitionQ3(m31.Groups[2].Value); SetIsMRM(true);
                     }
                     if (m4.Success) {
-                        SetMRMCompoundID(m4.Groups[1].Value);
+                        SetMRMCompoundRT(m4.Groups[1].Value);
                     }
                     return;
                 } else if (m1.Success) {
@@ -221,8 +221,8 @@ namespace Telrarel.BRANOTOR
                 m8 = reQT_MRM.Match(this.Description);
                 if (m8.Success)
                 {
-                    SetMSSegment(m8.Groups[1].Value); SetMSEvent(m8.Groups[2].Value);
-                    SetMRMTransitionQ1(m8.Groups[3].Value); SetMRMTransitionQ3(m8.Groups[4].Value); SetIsMRM(true);
+                    SetMSSegment(m8.Groups[3].Value); SetMSEvent(m8.Groups[4].Value);
+                    SetMRMTransitionQ1(m8.Groups[1].Value); SetMRMTransitionQ3(m8.Groups[2].Value); SetIsMRM(true);
                     return;
                 }
                 // From here on no branch returns, so several later patterns could each overwrite

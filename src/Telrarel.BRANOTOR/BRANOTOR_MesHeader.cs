@@ -529,8 +529,9 @@ namespace Telrarel.BRANOTOR
                 }
             }
             // Anchored with ^, so the vendor word must start the text. "AGILEN" and "Agilent" are
-            // both accepted, and the match is case-sensitive.
-            Regex RgAgl = new Regex(@"(?:^AGILEN|^Agilent)\s+(.*)");
+            // both accepted, and the match is case-sensitive. The vendor word is the maker and the
+            // rest the model.
+            Regex RgAgl = new Regex(@"(^AGILEN|^Agilent)\s+(.*)");
             Match MchAgl = RgAgl.Match(_InstrumentName);
             if (MchAgl.Success)
             {

@@ -2494,7 +2494,8 @@ internal sealed partial class HiveWriter : IDisposable
 
     /// <summary>
     /// Succeeds only for at least 4 entries where mzIndices holds step sizes whose smallest value
-    /// is the base step and the last entry equals it. The leading pair has to be a zero-intensity
+    /// is the base step and the last entry equals it with zero intensity; that entry is not
+    /// stored, as the reader restores it. The leading pair has to be a zero-intensity
     /// point followed by a base step. Each base step, larger gap, base step triple with two zero
     /// intensities merges into one entry whose step is the sum. For example, steps 1,5,1 with
     /// intensities 0,0,9 become one step of 7 with intensity 9.
@@ -2513,7 +2514,7 @@ internal sealed partial class HiveWriter : IDisposable
         List<int> indexList = new List<int>(mzIndices.Length);
         List<float> valueList = new List<float>(intensities.Length);
         int minimumStep = mzIndices.Min();
-        if (mzIndices[mzIndices.Length - 1] > minimumStep)
+        if (mzIndices[mzIndices.Length - 1] > minimumStep || intensities[intensities.Length - 1] != 0f)
         {
             return false;
         }
@@ -2528,7 +2529,7 @@ internal sealed partial class HiveWriter : IDisposable
             return false;
         }
 
-        for (int i = 2; i < mzIndices.Length - 2; i++)
+        for (int i = 2; i < mzIndices.Length - 1; i++)
         {
             // Two larger gaps in a row cannot be merged, so the whole spectrum stays uncollapsed.
             if (mzIndices[i] > minimumStep && mzIndices[i + 1] > minimumStep)

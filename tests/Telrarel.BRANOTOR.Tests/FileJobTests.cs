@@ -20,6 +20,7 @@ namespace Telrarel.BRANOTOR.Tests
                 BRANOTOR_Measurement m = f.Measurements[0];
                 Assert.Equal("S1", m.DataFileName);
                 Assert.Equal("S1", m.SampleName);
+                Assert.Equal(("Agilent", "6460"), (m.InstrumentMaker, m.InstrumentName));
                 Assert.Equal(2, m.FunctionCount);
                 Assert.Equal(3u, m.Header.SmryMS.ScanCount);
                 Assert.Equal(1u, m.Header.SmryMSMS.ScanCount);
@@ -63,6 +64,10 @@ namespace Telrarel.BRANOTOR.Tests
         {
             var fe = new BRANOTOR_FunctionElem(null, 1, BRANOTOR_FUNC_TYPE.BRANOTOR_FUNC_MS, "C1 RT: 1.45, Q1: 195.1000 Q3: 138.0000");
             Assert.Equal(new[] { "195.1000", "138.0000", "1.45" }, new[] { fe.MRMTransitionQ1, fe.MRMTransitionQ3, fe.MRMTransitionStartTime });
+            var rt = new BRANOTOR_FunctionElem(null, 1, BRANOTOR_FUNC_TYPE.BRANOTOR_FUNC_MS, "RT: 1.45");
+            Assert.Equal(new[] { "1.45", "" }, new[] { rt.MRMCompoundRT, rt.MRMCompoundID });
+            var masses = new BRANOTOR_FunctionElem(null, 1, BRANOTOR_FUNC_TYPE.BRANOTOR_FUNC_MS, "Q1: Mass. 195 Q3: Mass. 138");
+            Assert.Equal(new[] { "195", "138", "", "" }, new[] { masses.MRMTransitionQ1, masses.MRMTransitionQ3, masses.MSSegment, masses.MSEvent });
         }
 
         static string[] Names(string path)

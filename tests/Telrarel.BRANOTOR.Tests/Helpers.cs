@@ -41,6 +41,7 @@ namespace Telrarel.BRANOTOR.Tests
                     var h = w.StartMeasurementHeader();
                     h.DataFileName = name;
                     h._Note = "Status" + name;
+                    h._InstrumentName = "Agilent 6460";
                     w.StartMeasurementBody();
                     w.StartNewFunction(1, BRANOTOR_FUNC_TYPE.BRANOTOR_FUNC_MS, "1S [100-1000] +");
                     w.AddSpectrumData(Spectrum(1, 1.0, 1, '+', 100, 10, 200, 50, 300, 5));

@@ -34,8 +34,7 @@ namespace Zenronex.Abf.API.Thermo
         [OnDeserialized]
         void _MyOnDeserializing( StreamingContext aMyStreamingContext )
         {
-            // Keys by DeprecatedEventString; Add keys by ScanEventStr, so the two must hold the
-            // same text for reuse to work after loading.
+            // Keys by ScanEventStr, as Add does, so ids are reused after loading.
             _scanEventStrDict_forBatchAdd = IdToVariableDiaScanInfoDict.ToDictionary( _ => _.Value.ScanEventStr, _ => _.Key );
         }
 
